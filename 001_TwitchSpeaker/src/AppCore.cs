@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using TwitchSpeaker.Enums;
+using Twitch.Common.Enums;
+
+public partial class AppCore
+{
+  /// <summary>
+  /// Reports the reconnect interval and re-arms the reconnect timer while the connection is down
+  /// </summary>
+  private async void RestartReconnectTimer()
+  {
+    valueChanged?.Invoke(this, new ElapsedArgs
+    {
+      IsReconnecting = !isConnected,
+      IntervalSeconds = (int)TimeSpan.FromMilliseconds(reconnectTimer.Interval).TotalSeconds
+    });
+
+    Serilog.Log.Information(Module.p<string>(-1213700953));
+
+    // The interval is reported even when the timer is not re-armed, so listeners always see the
+    // current state.
+    if (disposed || isConnected)
+    {
+      return;
+    }
+
+    // Detach before stopping so the later += leaves exactly one handler attached; re-arming an
+    // enabled timer without this would fire the callback twice per tick.
+    if (reconnectTimer.Enabled)
+    {
+      reconnectTimer.Elapsed -= OnReconnectTimerElapsed;
+      reconnectTimer.Stop();
+    }
+
+    reconnectTimer.Elapsed += OnReconnectTimerElapsed;
+    reconnectTimer.Start();
+  }
+
+  /// <summary>
+  /// Builds the message items from the configured source text and hands them to the processor
+  /// </summary>
+  private async void LoadMessageItems()
+  {
+    List<MessageItem> items = new List<MessageItem>();
+    string sourceText = itemSource.GetText().ToString();
+
+    // Every item type is built from the same source text, which is read only once.
+    items.Add(new KeywordItem(sourceText));
+    items.Add(new PhraseItem(sourceText));
+    items.Add(new PrefixItem(sourceText));
+    items.Add(new SuffixItem(sourceText));
+    items.Add(new EmoteItem(sourceText));
+    items.Add(new MentionItem(sourceText));
+    items.Add(new LinkItem(sourceText));
+    items.Add(new CommandItem(sourceText));
+
+    // Items are handed over before processing starts, so processing begins with the full set.
+    await channel.ProcessItemsAsync(items);
+    await channel.StartProcessing();
+  }
+
+  /// <summary>
+  /// Announces a community goal contribution and reads it out with the configured voice
+  /// </summary>
+  private async void SpeakGoalContribution(SpeakerInfo contribution)
+  {
+    if (!settings.Enabled || !settings.Alerts.CommunityGoal)
+    {
+      return;
+    }
+
+    RequestInfo viewer = await GetViewerAsync(contribution.GetLogin(), contribution.GetUserId(), contribution.GetUserName(), ViewerRole.Viewer, null).ConfigureAwait(false);
+
+    RaiseMessageReceived(Module.p<string>(1162081682), string.Format(Module.p<string>(509838647), contribution.GetDescription(), contribution.GetUserName(), contribution.GetAmount()));
+
+    LogRecord<string, string, string, int, int, string> record = new LogRecord<string, string, string, int, int, string>(
+      GetDisplayName(viewer),
+      string.Format(Module.q<string>(-1625419813), contribution.GetAmount()),
+      contribution.GetDescription(),
+      contribution.GetCurrentAmount(),
+      contribution.GetTargetAmount(),
+      string.Format(Module.s<string>(1396904560), (decimal)contribution.GetProgress() / (decimal)contribution.GetProgressTotal()));
+
+    // The message is raised and the text is formatted even when speaking is off; only playback is
+    // skipped.
+    string text = TemplateFormatter.Format(settings.Alerts.GetTemplate(EventString.GoalContribution), new object[] { record });
+
+    if (!settings.Alerts.Speak)
+    {
+      return;
+    }
+
+    // The default voice is passed as a fallback for the alert voice; with no profile or voice,
+    // nothing is spoken.
+    VoiceProfile profile = clock.FindVoiceProfile(settings.Alerts.Voice, new Guid?[] { settings.DefaultVoice });
+    if (profile == null)
+    {
+      return;
+    }
+
+    VoiceEntry voice = profile.GetVoice();
+    if (voice == null)
+    {
+      return;
+    }
+
+    // The profile's own device takes precedence over the output device setting.
+    Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.Output.DeviceGuid);
+    PlaybackRequest request = new PlaybackRequest
+    {
+      Source = Module.t<string>(-1565817134) + contribution.GetDescription(),
+      Payload = contribution,
+      Voice = voice,
+      Text = text
+    };
+
+    // A speech failure is logged and shown as a message rather than ending the async void method.
+    try
+    {
+      heartbeat.Speak(text, voice, deviceGuid, request);
+    }
+    catch (SpeechException2)
+    {
+      Serilog.Log.Debug(voice.Name + Module.p<string>(865833350) + viewer.Display);
+      RaiseMessageReceived(Module.t<string>(-381717856), voice.Name + Module.q<string>(-1733576030) + viewer.Display);
+    }
+  }
+}

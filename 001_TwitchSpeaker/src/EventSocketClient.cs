@@ -1,0 +1,167 @@
+using System;
+using System.Net.WebSockets;
+using System.Threading.Tasks;
+using System.Timers;
+using Serilog;
+using Timer = System.Timers.Timer;
+
+public partial class EventSocketClient : SocketClientBase
+{
+    #region Fields
+
+    private readonly BotSettings _settings;
+
+    private readonly TokenStore _tokenStore;
+
+    private readonly ViewerCache _viewerCache;
+
+    private readonly ProfileRepository _profileRepository;
+
+    private readonly SpeechEngine _speechEngine;
+
+    private readonly WebsocketHandler WebsocketHandler;
+
+    private bool EndWebSocketConnection;
+
+    private readonly Timer _ReConnectWebsocketTimer;
+
+    #endregion
+
+    #region Events
+
+    public event EventHandler Connected, Disconnected, Closed;
+
+    public bool IsConnected => WebsocketHandler?.IsConnected() ?? false;
+
+    public event EventHandler<Tuple<string, string>> LogMessage;
+
+    #endregion
+
+    /// <summary>
+    /// Wraps a WebsocketHandler and re-raises its connect and close events. It reconnects through a
+    /// one-shot timer whose delay starts at 2 seconds and doubles after each attempt.
+    /// </summary>
+    public EventSocketClient(BotSettings settings, TokenStore tokenStore, ViewerCache viewerCache, ProfileRepository profileRepository, SpeechEngine speechEngine)
+    {
+        _settings = settings;
+        _tokenStore = tokenStore;
+        _viewerCache = viewerCache;
+        _profileRepository = profileRepository;
+        _speechEngine = speechEngine;
+
+        WebsocketHandler = new WebsocketHandler();
+        WebsocketHandler.Connected += WsHandlerOnConnected;
+        WebsocketHandler.OnErrorReceived += _websocketHandlerOnOnErrorReceived;
+        WebsocketHandler.DonationReceived += OnDonation;
+        WebsocketHandler.MerchandiseReceived += OnMerch;
+
+        // AutoReset is false, so each close arms exactly one reconnect attempt and the next
+        // attempt waits for the next close.
+        _ReConnectWebsocketTimer = new Timer();
+        _ReConnectWebsocketTimer.Interval = TimeSpan.FromSeconds(2).TotalMilliseconds;
+        _ReConnectWebsocketTimer.AutoReset = false;
+    }
+
+    private void WsHandlerOnConnected(object sender, string s)
+    {
+        // Unhooks any pending reconnect handler and resets the delay to 2 seconds, so a later drop
+        // starts the backoff over.
+        _ReConnectWebsocketTimer.Elapsed -= _ReConnectWebsocketTimerEvent;
+            
+        _ReConnectWebsocketTimer.Interval = TimeSpan.FromSeconds(2).TotalMilliseconds;
+        Connected?.Invoke(this, EventArgs.Empty);
+    }
+
+    private void _websocketHandlerOnOnErrorReceived(object sender, WebSocketCloseStatus e)
+    {
+        Closed?.Invoke(this, EventArgs.Empty);
+
+        // A deliberate Disconnect(true) must not trigger a reconnect.
+        if (EndWebSocketConnection)
+            return;
+
+        if (!_settings.streamlabs.AutoReconnect)
+            return;
+
+        if (_ReConnectWebsocketTimer.Enabled)
+        {
+            // Unhooks before re-adding so the timer never holds the handler twice, which would
+            // fire two reconnects per tick.
+            _ReConnectWebsocketTimer.Elapsed -= _ReConnectWebsocketTimerEvent;
+            _ReConnectWebsocketTimer.Stop();
+        }
+
+        _ReConnectWebsocketTimer.Elapsed += _ReConnectWebsocketTimerEvent;
+        _ReConnectWebsocketTimer.Start();
+    }
+
+    private async void _ReConnectWebsocketTimerEvent(object sender, ElapsedEventArgs e)
+    {
+        if (EndWebSocketConnection)
+            return;
+
+        Log.Debug("Trying to reconnect to twitch websocket!");
+        // Unhooked before connecting, so a failed attempt only retries after the next close
+        // re-arms the timer.
+        _ReConnectWebsocketTimer.Elapsed -= _ReConnectWebsocketTimerEvent;
+        // Doubles the wait for the next attempt, giving 2, 4, 8 seconds and so on until a
+        // successful connect resets it.
+        _ReConnectWebsocketTimer.Interval *= 2;
+        await ConnectAsync();
+    }
+
+    #region Public
+
+    public void End()
+    {
+    }
+
+    public void StopReconnectTimer()
+    {
+        // Unlike Disconnect, this stops the timer but leaves the Elapsed handler attached.
+        if (_ReConnectWebsocketTimer.Enabled)
+            _ReConnectWebsocketTimer.Stop();
+    }
+
+    public async Task ConnectAsync()
+    {
+        if (!_tokenStore.TryGetToken(KnownGuids.ThirdKey, out var token) || string.IsNullOrEmpty(token.Text))
+        {
+            OnLogMessage("Connection", "No token available.");
+            return;
+        }
+
+        // Clears the end flag so closes on this new connection may reconnect again.
+        EndWebSocketConnection = false;
+        Disconnected?.Invoke(this, EventArgs.Empty);
+
+        WebsocketHandler.SetToken(token.Text);
+        await WebsocketHandler.ConnectAsync();
+    }
+
+    public void Disconnect(bool endConnection = false)
+    {
+        // Set before Close so the close callback sees it and skips auto-reconnect when true.
+        EndWebSocketConnection = endConnection;
+        if (_ReConnectWebsocketTimer.Enabled)
+        {
+            _ReConnectWebsocketTimer.Elapsed -= _ReConnectWebsocketTimerEvent;
+            _ReConnectWebsocketTimer.Stop();
+        }
+
+        if (WebsocketHandler.IsConnected())
+            WebsocketHandler.Close();
+    }
+
+    public void SendMessage(string message) 
+    {
+        WebsocketHandler.SendMessage(message);
+    }
+
+    #endregion
+
+    private void OnLogMessage(string title, string message)
+    {
+        LogMessage?.Invoke(this, new Tuple<string, string>(title, message));
+    }
+}

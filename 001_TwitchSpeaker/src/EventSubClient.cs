@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Generic;
+using Serilog;
+using TwitchSpeaker.Enums;
+
+public partial class EventSubClient
+{
+	private async void OnSubscription(ChatEventSource source)
+	{
+		// The channel is recorded and the viewer looked up before any settings check, so this
+		// happens even when speaking subscriptions is turned off.
+		subscribedChannels.Add(source.UserId);
+		// ConfigureAwait(false) means everything after this may run off the UI thread, including
+		// the RaiseMessageReceived handlers.
+		ViewerInfo2 viewer = await GetViewerAsync(source.UserId, source.UserLogin, source.UserName).ConfigureAwait(false);
+		if (!settings.Enabled)
+		{
+			return;
+		}
+		if (!settings.SubEvents.Speak)
+		{
+			return;
+		}
+		if (!settings.SubEvents.Subscriptions)
+		{
+			return;
+		}
+
+		string tier = TextExtractor.Extract(source.Log);
+		string viewerName = GetViewerName(viewer);
+		string message = source.Message.Trim();
+		if (TryFilterBadWords(ref message))
+		{
+			RaiseMessageReceived(Module.t<string>(-381717856), Module.p<string>(-1613352019) + viewer.Display + Module.q<string>(-320440178));
+			// A filtered message is dropped completely. Later filters skip an empty message, so
+			// each removal reason is reported at most once.
+			message = string.Empty;
+		}
+		if (!string.IsNullOrEmpty(message))
+		{
+			ApplyEmoteFilters(source.Emotes, new List<BannedWord>(), ref message);
+		}
+		if (!string.IsNullOrEmpty(message) && settings.UrlFilter != UrlFilterMode.None)
+		{
+			int index = message.IndexOf(Module.p<string>(872380096));
+			if (index > -1)
+			{
+				if (settings.UrlFilter == UrlFilterMode.Strip)
+				{
+					RaiseMessageReceived(Module.t<string>(-381717856), Module.t<string>(-949799097) + viewer.Display + Module.q<string>(172304664));
+					// Strip mode keeps the text before the match and drops everything after it. In
+					// Drop mode the whole message is cleared.
+					message = message.Substring(0, index);
+				}
+				else
+				{
+					RaiseMessageReceived(Module.q<string>(1285788472), Module.r<string>(1141640833) + viewer.Display + Module.q<string>(285781154));
+					message = string.Empty;
+				}
+			}
+		}
+		int wordCount;
+		if (!string.IsNullOrEmpty(message) && ExceedsWordLimit(message, out wordCount))
+		{
+			RaiseMessageReceived(Module.s<string>(-840426545), string.Format(Module.s<string>(1662395420), viewer.Display, wordCount, message));
+			message = string.Empty;
+		}
+		SpeechRequest<string, string, string> request = new SpeechRequest<string, string, string>(viewerName, tier, message);
+
+		string template;
+		// The template is chosen from the original message, not the filtered one. A message that
+		// was filtered down to nothing still uses the with-message template.
+		if (source.Message.Length > 0)
+		{
+			template = settings.SubEvents.GetMessage(EventString.SubWithMessage);
+		}
+		else
+		{
+			template = settings.SubEvents.GetMessage(EventString.Sub);
+		}
+		string text = TemplateFormatter.Format(template, new object[]
+		{
+			request
+		});
+
+		RaiseMessageReceived(Module.t<string>(-1944456162), string.Concat(new string[]
+		{
+			Module.s<string>(220533831),
+			viewer.Display,
+			Module.p<string>(-991080696),
+			tier,
+			Module.r<string>(2008812754)
+		}));
+		RaiseMessageReceived(Module.t<string>(-381717856), Module.s<string>(1631777949) + text + Module.q<string>(358138645));
+
+		VoiceProfile profile = clock.ResolveVoice(settings.SubEvents.Voice, new Guid?[]
+		{
+			settings.DefaultVoice
+		});
+		if (profile == null)
+		{
+			// Without a voice profile or voice the event has already been shown, but nothing is
+			// spoken.
+			return;
+		}
+		var voice = profile.GetVoice();
+		if (voice == null)
+		{
+			return;
+		}
+		// The profile's own audio device takes precedence over the global output device.
+		Guid? targetGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.AudioOutput.DeviceGuid);
+
+		LogContext context = new LogContext
+		{
+			EventType = Module.q<string>(1595321023),
+			Event = source,
+			Voice = voice,
+			Message = text
+		};
+		try
+		{
+			heartbeat.Enqueue(text, voice, targetGuid, context);
+		}
+		catch (SpeechException2)
+		{
+			Log.Debug(voice.Name + Module.r<string>(746314237) + viewer.Display);
+			RaiseMessageReceived(Module.r<string>(-1638714972), voice.Name + Module.p<string>(117128433) + viewer.Display);
+		}
+	}
+
+	private async void OnWhisper(GiftEvent whisperEvent)
+	{
+		if (!settings.WhisperCommands)
+		{
+			return;
+		}
+		ViewerInfo2 viewer = await GetViewerAsync(whisperEvent.Message.UserId, whisperEvent.Message.UserLogin, whisperEvent.Message.UserName).ConfigureAwait(false);
+		string text = whisperEvent.Message.Text.Trim();
+		if (text.StartsWith(Module.p<string>(775602274)))
+		{
+			// The third argument passes false, unlike calls made for other sources.
+			HandleCommand(viewer, text, false);
+		}
+	}
+}

@@ -1,0 +1,45 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Forms;
+using System.Runtime.CompilerServices;
+
+/// <summary>
+/// List row for a weighted chat filter: weight, enabled flag, and filter text.
+/// </summary>
+public class FilterListItem
+    : ListViewItem
+{
+    private readonly FilterItem _filter;
+
+    public FilterItem Filter => _filter;
+
+    public void DetachFilter()
+    {
+        // Removes the handler from the filter so the filter stops calling into a row that has been
+        // discarded.
+        Filter.PropertyChanged -= OnPropertyChanged;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+    {
+        switch (e.PropertyName)
+        {
+            default:
+                {
+                    // Sub-items are updated on the list's thread; calls from other threads post
+                    // themselves there first.
+                    if (ListView.InvokeRequired)
+                    {
+                        ListView.BeginInvoke(new Action(() => { OnPropertyChanged(sender, e); }));
+                        return;
+                    }
+
+                    SubItems[0].Text = _filter.Weight.ToString();
+                    SubItems[1].Text = _filter.Enabled ? "True" : "False";
+                    SubItems[2].Text = _filter.String;
+                    break;
+                }
+        }
+    }
+}

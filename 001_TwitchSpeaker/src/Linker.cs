@@ -1,0 +1,255 @@
+using System;
+using System.Linq;
+
+public partial class TwitchService
+{
+    internal static string FirstText(RedemptionContext context)
+    {
+        return context.GetFirstText();
+    }
+
+    internal static string SecondText(RedemptionContext context)
+    {
+        return context.GetSecondText();
+    }
+
+    internal static RedemptionPayload GetPayload(RedemptionContext context)
+    {
+        return context.GetPayload();
+    }
+
+    internal static string GetPayloadText(RedemptionPayload payload)
+    {
+        return payload.GetText();
+    }
+
+    internal static int GetPayloadCount(RedemptionPayload payload)
+    {
+        return payload.GetCount();
+    }
+
+    internal static string FormatText(string format, object arg0, object arg1, object arg2)
+    {
+        return string.Format(format, arg0, arg1, arg2);
+    }
+
+    internal static string GetLabel(RedemptionContext context)
+    {
+        return context.GetLabel();
+    }
+
+    internal static string GetDetail(RedemptionPayload payload)
+    {
+        return payload.GetDetail();
+    }
+
+    internal static string GetTitle(ChannelResponse response)
+    {
+        return response.GetTitle();
+    }
+
+    internal static string GetSubtitle(ChannelResponse response)
+    {
+        return response.GetSubtitle();
+    }
+
+    internal static int GetOrdinal(ChannelResponse response)
+    {
+        return response.GetOrdinal();
+    }
+
+    internal static bool IsActive(ChannelResponse response)
+    {
+        return response.IsActive();
+    }
+
+    internal static string GetIdentifier(RedemptionContext context)
+    {
+        return context.GetIdentifier();
+    }
+
+    internal static string JoinStrings(string[] values)
+    {
+        return string.Concat(values);
+    }
+
+    internal static void LogDebug(string message)
+    {
+        global::Serilog.Log.Debug(message);
+    }
+
+    internal static bool IsEmpty(string value)
+    {
+        return string.IsNullOrEmpty(value);
+    }
+
+    internal static string Concatenate(string first, string second)
+    {
+        return first + second;
+    }
+
+    internal static int GetCost(RewardRecord2 record)
+    {
+        return record.GetCost();
+    }
+
+    internal static string GetName(RewardRecord2 record)
+    {
+        return record.GetName();
+    }
+
+    internal static bool HasUserInput(RewardRecord2 record)
+    {
+        return record.HasUserInput();
+    }
+
+    /// <summary>
+    /// Drops the stored reward matching a removal notice. The reward is taken out of the settings
+    /// and saved before RewardRemoved is raised, so listeners see the list already without it.
+    /// </summary>
+    private async void OnRewardRemoved(RewardRemoval removal)
+    {
+        RedemptionFilter filter = new RedemptionFilter();
+        filter.redemption = removal;
+        // FirstOrDefault takes only the first match, so if two stored rewards match, only one is
+        // removed per notice.
+        Character reward = settings.Data.Rewards.FirstOrDefault(new Func<Character, bool>(filter.Matches));
+        // A removal for a reward that was never stored changes nothing: no save and no event.
+        if (reward == null)
+        {
+            return;
+        }
+        settings.Data.Rewards.Remove(reward);
+        settings.Save();
+        // The delegate is copied to a local first so that a handler unsubscribing between the null
+        // check and the call cannot cause a null invocation.
+        EventHandler<Character> eventHandler = RewardRemoved;
+        if (eventHandler != null)
+        {
+            eventHandler(this, reward);
+        }
+    }
+
+    /// <summary>
+    /// Refreshes cost, name and input flag of the matching stored reward. Other fields are left as
+    /// they are.
+    /// </summary>
+    private async void OnRewardUpdated(RedemptionSource source)
+    {
+        RedemptionSourceFilter filter = new RedemptionSourceFilter();
+        filter.source = source;
+        // Only the first matching reward is refreshed; an unknown reward is ignored without
+        // saving.
+        Character reward = settings.Data.Rewards.FirstOrDefault(new Func<Character, bool>(filter.Matches));
+        if (reward == null)
+        {
+            return;
+        }
+        // All three fields are copied before the single save, so the stored data never holds a
+        // half-applied update.
+        reward.Cost = GetCost(filter.source);
+        reward.Name = GetName(filter.source);
+        reward.UserInput = HasUserInput(filter.source);
+        settings.Save();
+        // UserInputChanged is raised on every refresh, even when only the cost or name changed, so
+        // listeners must allow for an unchanged input flag.
+        EventHandler<Character> eventHandler = UserInputChanged;
+        if (eventHandler != null)
+        {
+            eventHandler(this, reward);
+        }
+    }
+}
+
+/// <summary>
+/// Permission scope names sent to the platform when asking for access. The values must match the
+/// platform's spelling exactly.
+/// </summary>
+public class TwitchScopes
+{
+    public const string UserEdit = "user:edit";
+
+    public const string UserReadFollows = "user:read:follows";
+
+    public const string UserReadEmail = "user:read:email";
+
+    public const string ChannelReadStreamKey = "channel:read:stream_key";
+
+    public const string ChannelReadRedemptions = "channel:read:redemptions";
+
+    public const string ChannelReadSubscriptions = "channel:read:subscriptions";
+
+    public const string ChatEdit = "chat:edit";
+
+    public const string ChatRead = "chat:read";
+
+    public const string ChannelModerate = "channel:moderate";
+
+    public const string ModerationRead = "moderation:read";
+
+    public const string BitsRead = "bits:read";
+
+    public const string ChannelEditCommercial = "channel:edit:commercial";
+
+    public const string ChannelManageBroadcast = "channel:manage:broadcast";
+
+    public const string WhispersEdit = "whispers:edit";
+
+    public const string WhispersRead = "whispers:read";
+
+    public const string ChannelReadHypeTrain = "channel:read:hype_train";
+
+    /// <summary>
+    /// Holds the same text as ChannelReadRedemptions, so asking for both names asks for one scope
+    /// twice.
+    /// </summary>
+    public const string ChannelReadRedemptionsAlt = "channel:read:redemptions";
+
+    public const string ChannelManageRedemptions = "channel:manage:redemptions";
+
+    public const string ChannelReadEditors = "channel:read:editors";
+
+    public const string ChannelReadPolls = "channel:read:polls";
+
+    public const string ChannelManagePolls = "channel:manage:polls";
+
+    public const string ChannelReadPredictions = "channel:read:predictions";
+
+    public const string ChannelManagePredictions = "channel:manage:predictions";
+
+    public const string ClipsEdit = "clips:edit";
+
+    public const string ModeratorManageBannedUsers = "moderator:manage:banned_users";
+
+    public const string ModeratorReadBlockedTerms = "moderator:read:blocked_terms";
+
+    public const string ModeratorManageBlockedTerms = "moderator:manage:blocked_terms";
+
+    public const string ModeratorManageAutomod = "moderator:manage:automod";
+
+    public const string ModeratorReadAutomodSettings = "moderator:read:automod_settings";
+
+    public const string ModeratorManageAutomodSettings = "moderator:manage:automod_settings";
+
+    public const string ModeratorReadChatSettings = "moderator:read:chat_settings";
+
+    public const string ModeratorManageChatSettings = "moderator:manage:chat_settings";
+
+    public const string ModeratorManageAnnouncements = "moderator:manage:announcements";
+
+    public const string ModeratorReadChatters = "moderator:read:chatters";
+
+    public const string ModeratorManageChatMessages = "moderator:manage:chat_messages";
+
+    public const string UserManageChatColor = "user:manage:chat_color";
+
+    public const string ChannelManageModerators = "channel:manage:moderators";
+
+    public const string ChannelReadVips = "channel:read:vips";
+
+    public const string ChannelManageVips = "channel:manage:vips";
+
+    public const string UserManageWhispers = "user:manage:whispers";
+
+    public const string ChannelReadCharity = "channel:read:charity";
+}

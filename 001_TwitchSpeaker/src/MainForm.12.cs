@@ -1,0 +1,274 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using Serilog;
+using Serilog.Events;
+using Speaker.Enums;
+using Timer = System.Timers.Timer;
+
+public partial class MainForm : Form
+{
+    private int retryCount = 5;
+    private int retryLimit = 5;
+    private int tickCount = 5;
+    private int tickLimit = 5;
+    private object stateLock = new object();
+    private object eventLock = new object();
+    private List<object> pendingActions = new List<object>();
+    private List<AudioDevice> userBuffer = new List<AudioDevice>();
+    private ObservableCollection<EventRecord> voiceItems = new ObservableCollection<EventRecord>();
+    private object refreshLock = new object();
+    private BindingList<VoiceProfileSnapshot> voiceOptions = new BindingList<VoiceProfileSnapshot>();
+    private BindingList<VoiceType> voiceTypes = new BindingList<VoiceType>();
+    private List<AudioDevice> sortedUsers = new List<AudioDevice>();
+    private BindingList<DeviceEventArgs> messageQueue = new BindingList<DeviceEventArgs>();
+    private BindingList<EventDetails> pendingItems = new BindingList<EventDetails>();
+    private Timer pollTimer2 = new Timer();
+    private object timerLock = new object();
+    private BindingList<ItemViewModel> speakerChoices = new BindingList<ItemViewModel>();
+
+    /// <summary>
+    /// Keeps this constructor out of inlining so it stays its own frame in stack traces and
+    /// profiling.
+    /// </summary>
+    [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+    public MainForm(IServiceProvider serviceProvider,
+                    BotSettings settings,
+                    TokenStore tokenStore,
+                    ViewerCache viewerCache,
+                    ProfileRepository profileRepository,
+                    NotificationService notificationService,
+                    VoiceHistoryStore voiceHistoryStore,
+                    UsageTracker usageTracker,
+                    SpeechEngine speechEngine,
+                    ConnectionHandler connectionHandler,
+                    EventSocketClient eventSocketClient,
+                    DownloadService downloadService,
+                    TipSpeakerClient tipSpeakerClient,
+                    ServiceResolver2 serviceResolver,
+                    UserSession session)
+    {
+        InitializeComponent();
+
+        this.serviceProvider = serviceProvider;
+        this.settings = settings;
+        this.tokenStore = tokenStore;
+        deviceCatalog = viewerCache;
+        deviceRegistry = profileRepository;
+        this.notificationService = notificationService;
+        pastVoiceStore = voiceHistoryStore;
+        this.usageTracker = usageTracker;
+        changeNotifier = speechEngine;
+        connectionManager = connectionHandler;
+        messageBus = eventSocketClient;
+        reloadSource = downloadService;
+        this.tipSpeakerClient = tipSpeakerClient;
+        this.serviceResolver = serviceResolver;
+        userSession = session;
+
+        this.Text = string.Format("{0} {2} - {1}", AppBootstrap.AppName, settings.InstanceName, AppBootstrap.CurrentVersion);
+        Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath);
+
+        logLevelComboBox.Items.Add(LogEventLevel.Information);
+        logLevelComboBox.Items.Add(LogEventLevel.Debug);
+        logLevelComboBox.Items.Add(LogEventLevel.Verbose);
+        logLevelComboBox.SelectedItem = settings.LogLevel;
+        // The handler is hooked after SelectedItem is set from settings, so loading the saved
+        // level does not fire a change back into settings.
+        logLevelComboBox.SelectedIndexChanged += OnLogLevelChanged;
+        categoryComboBox.SelectedIndex = 0;
+
+        mainTabControl.TabPages.Remove(hiddenTabPage);
+
+        settings.PropertyChanged += OnSettingsPropertyChanged;
+
+        queueListBox.DataSource = messageQueue;
+        itemListBox2.DataSource = pendingItems;
+        Log.Debug("Initializing speech engine");
+        changeNotifier.SpeechStarted += UpdateVoiceStatus;
+        changeNotifier.SpeechPaused += ShowVoiceDetails;
+        changeNotifier.SpeechFinished += LogVoiceMessage;
+        changeNotifier.VoiceApplied += ApplyVoiceOnUi;
+
+        changeNotifier.StateChanged += OnStateChanged;
+        changeNotifier.ErrorOccurred += LogMessage;
+
+        // The speech event handlers are attached before Initialize so that state changes and
+        // errors raised while it starts up are not lost.
+        changeNotifier.Initialize();
+        LoadWindowState();
+
+        WireEvents();
+
+        InitializeTray();
+        InitializeShortcuts();
+
+        InitializeTabs();
+        InitializeBindings();
+
+        Log.Debug("Loading profiles");
+        // "Default" is always first and has no AudioDevice, so index 0 in the voice options means
+        // no specific device. Stored profiles follow in repository order.
+        voiceOptions.Add(new VoiceProfileSnapshot
+        {
+            Name = "Default",
+            AudioDevice = null
+        });
+        foreach (var profile in deviceRegistry.Profiles)
+        {
+            // Each profile is added both to voiceOptions and to languageList, so the two stay in
+            // the same order apart from the leading Default entry.
+            voiceOptions.Add(new VoiceProfileSnapshot(profile));
+            languageList.Items.Add(new VoiceListItem2(profile));
+        }
+        deviceRegistry.ProfileAdded += AppendLogItem;
+        LoadProfiles();
+        LoadCommands();
+
+        // Commands are gathered first and added in a single AddRange, so the list control is
+        // updated once rather than once per command.
+        var commandItems = new List<VoiceListItem>();
+        foreach (var command in settings.customCommands.Commands)
+        {
+            commandItems.Add(new VoiceListItem(command));
+        }
+        voiceList.Items.AddRange(commandItems.ToArray());
+
+        // Each checkbox carries its UserRole in Tag, so a shared handler can read the role from
+        // the sender.
+        moderatorCheckBox.Tag = UserRole.Moderator;
+        subscriberCheckBox.Tag = UserRole.Subscriber;
+        vipCheckBox.Tag = UserRole.Vip;
+        regularCheckBox.Tag = UserRole.Regular;
+        viewerCheckBox.Tag = UserRole.Viewer;
+        // The permissions are a flags value, so each box shows whether its bit is set and several
+        // roles can be enabled at once.
+        moderatorCheckBox.Checked = settings.customCommands.Permissions.HasFlag(UserRole.Moderator);
+        subscriberCheckBox.Checked = settings.customCommands.Permissions.HasFlag(UserRole.Subscriber);
+        vipCheckBox.Checked = settings.customCommands.Permissions.HasFlag(UserRole.Vip);
+        regularCheckBox.Checked = settings.customCommands.Permissions.HasFlag(UserRole.Regular);
+        viewerCheckBox.Checked = settings.customCommands.Permissions.HasFlag(UserRole.Viewer);
+
+        ResetVoiceOptions(voiceComboBox);
+        voiceComboBox.KeyDown += OnVoiceComboKeyDown;
+        voiceComboBox.DropDown += AdjustDropDownWidth;
+        voiceComboBox.SelectedIndexChanged += OnVoiceComboSelectionChanged;
+
+        // The text boxes are filled from settings before their TextChanged handlers are attached
+        // below, so loading the values does not write them back.
+        welderiaPasswordBox.Text = settings.AwsSettings.AwsAccessKeyId;
+        allaVelPasswordBox.Text = settings.AwsSettings.AwsSecretAccessKey;
+        configPathTextBox.Text = settings.AwsSettings.GoogleJsonConfig;
+        serviceFileBox.Text = settings.AwsSettings.WatsonServiceFile;
+        secretTextBox.Text = settings.AwsSettings.AzureSubscriptionKey;
+        azureRegionBox.Text = settings.AwsSettings.AzureServiceRegion;
+        mideMexSecretBox.Text = settings.AwsSettings.WelderiaUsername;
+        ttsMonsterKeyBox.Text = settings.AwsSettings.WelderiaPassword;
+        allaVelUsernameBox.Text = settings.AwsSettings.AllaVelUsername;
+        welderiaUsernameBox.Text = settings.AwsSettings.AllaVelPassword;
+        mideMexClientIdBox.Text = settings.AwsSettings.MideMexClient;
+        mideMexClientBox.Text = settings.AwsSettings.MideMexSecret;
+        // The minimum quality is shown as text. The KeyPress handler below lets only digits be
+        // typed into it.
+        minimumQualityBox.Text = settings.AwsSettings.MideMexMinimumQuality.ToString();
+
+        toggleAllaVelButton.Click += UpdateAllaVelFields;
+        mideMexSecretBox.TextChanged += OnWelderiaUsernameChanged;
+        ttsMonsterKeyBox.TextChanged += OnWelderiaPasswordChanged;
+        toggleTtsMonsterButton.Click += UpdateTtsMonsterFields;
+        allaVelUsernameBox.TextChanged += OnAllaVelUsernameChanged;
+        welderiaUsernameBox.TextChanged += OnAllaVelPasswordChanged;
+        toggleMideMexButton.Click += UpdateMideMexFields;
+        mideMexClientIdBox.TextChanged += OnMideMexClientChanged;
+        mideMexClientBox.TextChanged += OnMideMexSecretChanged;
+        minimumQualityBox.KeyPress += OnDigitOnlyKeyPress;
+        minimumQualityBox.TextChanged += OnMinimumQualityChanged;
+        toggleVoiceButton.Click += UpdateVoiceFields;
+        ttsMonsterApiKeyBox.TextChanged += OnTtsMonsterUserIdChanged;
+        ttsMonsterUserIdBox.TextChanged += OnTtsMonsterApiKeyChanged;
+
+        // These subscriptions follow Initialize() above, so an Initialized or Stopped event raised
+        // during that call does not reach these handlers.
+        changeNotifier.Stopped += HandleStopClicked;
+        changeNotifier.Initialized += InitializeVoices;
+        // Calling the stop handler directly puts the controls into their stopped state before the
+        // engine has raised any event.
+        HandleStopClicked(null, EventArgs.Empty);
+
+        voiceButtons = new Dictionary<VoiceType, Button>
+        {
+            { VoiceType.Windows, windowsEngineButton },
+            { VoiceType.Amazon, amazonEngineButton },
+            { VoiceType.Google, googleEngineButton },
+            { VoiceType.Watson, watsonEngineButton },
+            { VoiceType.Azure, azureEngineButton },
+            { VoiceType.Welderia, welderiaEngineButton },
+            { VoiceType.AllaVel, allaVelEngineButton },
+            { VoiceType.MideMex, mideMexEngineButton },
+            { VoiceType.TtsMonster, ttsMonsterEngineButton }
+        };
+
+        // The binding list wraps sortedUsers without copying it, so the devices added to
+        // sortedUsers on the next line show through availableUsers. Replacing sortedUsers with a
+        // new list would leave the combo box bound to the old one.
+        availableUsers = new BindingList<AudioDevice>(sortedUsers);
+        // Devices are ordered by IsNotLocked first, so those for which it returns false come
+        // before the rest. Within each group they are sorted by display text.
+        sortedUsers.AddRange(reloadSource.Devices.OrderBy(IsNotLocked).ThenBy(GetTextOf));
+        reloadSource.DevicesChanged += SortUsers;
+        SetupDeviceComboBox(deviceComboBox);
+        OnRefreshClicked(null, EventArgs.Empty);
+
+        // A saved device that is no longer present gives -1, so selection falls back to the first
+        // entry. On an empty list index 0 is still assigned, which the combo box may reject.
+        var index = sortedUsers.FindIndex(IsSelectedDevice);
+        if (index < 0) index = 0;
+        deviceComboBox.SelectedIndex = index;
+        // The selection handler is attached only after the initial index is set, so restoring the
+        // saved device does not run OnDeviceSelected as if the user had changed it.
+        deviceComboBox.SelectedIndexChanged += OnDeviceSelected;
+        deviceComboBox.DropDown += AdjustDropDownWidth;
+        refreshButton.Click += OnRefreshClicked;
+
+        foreach (var reward in settings.channelPoints.Rewards)
+        {
+            itemList.Items.Add(new VoiceListViewItem(reward));
+        }
+
+        ResetVoiceOptions(speakerComboBox);
+        speakerComboBox.KeyDown += OnVoiceComboKeyDown;
+        speakerComboBox.DropDown += AdjustDropDownWidth;
+        speakerComboBox.SelectedIndexChanged += OnSpeakerComboSelectionChanged;
+
+        LoadSpeakers();
+        PopulateControls();
+        LoadProfileItems();
+        InitializeControls();
+
+        // Volume is stored as a fraction and the slider works in whole percent, so 0.75 becomes
+        // 75. The fractional part is truncated, not rounded.
+        volumeSlider.Value = (int)(settings.Volume * 100f);
+
+        stopMenuItem.Click += OnStopClicked;
+        showMenuItem.Click += EnsureNotifierShown;
+        trayStopMenuItem.Click += OnStopClicked;
+        trayShowMenuItem.Click += EnsureNotifierShown;
+        closeMenuItem.Click += OnFormDisposing;
+        exitMenuItem.Click += OnExitClicked;
+        statusMenuItem.Click += ShowStatusMessage;
+        connectedMenuItem.Click += ShowConnectedMessage;
+        pausedMenuItem.Click += ShowPausedMessage;
+        resourcesMenuItem.Click += ShowResourceMessage;
+
+        // The timer starts disabled and must be enabled elsewhere.
+        pollTimer2.Enabled = false;
+        // A System.Timers.Timer raises Elapsed on a thread-pool thread rather than the UI thread,
+        // so its handler must marshal any control access. Twelve hours is 43,200,000 ms.
+        pollTimer2.Interval = TimeSpan.FromHours(12).TotalMilliseconds;
+        pollTimer2.Elapsed += OnPollTimerElapsed;
+    }
+}

@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+
+public partial class MainForm : Form
+{
+    /// <summary>
+    /// Marshals to the UI thread before touching any list box, since it may be called from another
+    /// thread.
+    /// </summary>
+    private void RefreshVoiceLists()
+    {
+        if (InvokeRequired)
+        {
+            BeginInvoke(new Action(RefreshVoiceLists));
+            return;
+        }
+
+        List<string> list2 = new List<string>();
+        List<string> list = new List<string>();
+        Guid? ignoredVoicesProfile = settings.IgnoredVoicesProfile;
+        if (ignoredVoicesProfile.HasValue)
+        {
+            Guid profileId = ignoredVoicesProfile.HasValue ? ignoredVoicesProfile.GetValueOrDefault() : Guid.Empty;
+            // A set ignored-voices profile id must match a stored profile; an id with no match
+            // throws rather than falling back to empty lists.
+            VoiceProfile2 profile = settings.ignoredVoicesProfiles.FirstOrDefault(candidate => candidate._EGcfkSKJqURAj4Ar2CnepQWR077 == profileId);
+            if (profile == null)
+            {
+                throw new InvalidOperationException();
+            }
+            list = profile._Q6QCw69DH5j3UmQ8hjQTFtqQOwM.ToList();
+            list2 = profile._RvCwobf1zPCAiOtHtAutbPsFWMp.ToList();
+        }
+
+        // Voices listed in the profile's second list are left out of the first box and shown
+        // sorted in the second, so each voice appears in only one of the pair. With no profile
+        // both lists are empty and every voice lands in the first box.
+        IEnumerable<string> available = changeNotifier.VoiceOptions.Select(voice => voice.Name).Except(list2);
+        filteredListBox.Items.Clear();
+        filteredListBox.Items.AddRange(available.OrderBy(name => name).Cast<object>().ToArray());
+        _G7ivDjKSWf2SeDSWz8guaPhevtH.Items.Clear();
+        _G7ivDjKSWf2SeDSWz8guaPhevtH.Items.AddRange(list2.OrderBy(name => name).Cast<object>().ToArray());
+        // This pair keeps the order of the voice options and of the profile's first list, unlike
+        // the sorted pair above.
+        IEnumerable<string> remaining = changeNotifier.VoiceOptions.Select(voice => voice.Name).Except(list);
+        activeListBox.Items.Clear();
+        activeListBox.Items.AddRange(remaining.Cast<object>().ToArray());
+        primaryList.Items.Clear();
+        primaryList.Items.AddRange(list.Cast<object>().ToArray());
+    }
+
+    private void OnVolumeChanged(object sender, EventArgs e)
+    {
+        // Maps the slider value to a fraction, e.g. 75 becomes 0.75.
+        float num = (float)volumeSlider.Value / 100f;
+        volumeLabel.Text = string.Format("{0}", num);
+        settings.Volume = num;
+    }
+
+    private void AppendLogItem(object sender, VoiceProfile profile)
+    {
+        if (InvokeRequired)
+        {
+            BeginInvoke(new Action(() => AppendLogItem(sender, profile)));
+            return;
+        }
+
+        voiceOptions.Add(new VoiceProfileSnapshot(profile));
+        VoiceListItem2 item = new VoiceListItem2(profile);
+        languageList.Items.Add(item);
+        // Clears the old selection so only the newest entry is selected and scrolled into view.
+        languageList.SelectedItems.Clear();
+        item.Selected = true;
+        item.EnsureVisible();
+    }
+
+    private void EnsureNotifierShown(object sender, EventArgs e)
+    {
+        if (notifier == null)
+        {
+            notifier = _e1mqrd6afohaDCLc29afxhJDCKSA._0IlIslubIfuEXvPohx6BkOTKeFS();
+            notifier.Disposed += OnNotifierClosed;
+        }
+        notifier.ShowAsChildOf(this);
+    }
+
+    private void OnNotifierClosed(object sender, EventArgs e)
+    {
+        // Unhooks and clears the reference so the next request creates a new window instead of
+        // reusing a disposed one.
+        notifier.Disposed -= OnNotifierClosed;
+        notifier = null;
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        if (disposing && components != null)
+        {
+            components.Dispose();
+        }
+        base.Dispose(disposing);
+    }
+}

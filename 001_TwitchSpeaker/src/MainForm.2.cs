@@ -1,0 +1,168 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using TwitchSpeaker.Enums;
+using System.Runtime.CompilerServices;
+
+public partial class MainForm : Form
+{
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void RefreshEventList(object b, TreeViewEventArgs x)
+	{
+		// Only event-type nodes carry texts; any other tree node leaves the list and fields as
+		// they were.
+		EventItem node = x.Node as EventItem;
+		if (node == null)
+		{
+			return;
+		}
+		EventString eventType = node._eZ3cxmDlgNLjuXEH1sMRZkHog4G;
+		foreach (DataListViewItem item in eventListView2.Items)
+		{
+			// Each item is released before the list is cleared, so no item stays attached to its
+			// entry once it leaves the view.
+			item.ReleaseItem();
+		}
+		eventListView2.Items.Clear();
+		// Items are gathered first and added in one AddRange call rather than one by one.
+		List<ListViewItem> list = new List<ListViewItem>();
+		foreach (EventEntry item2 in settings.events.EventStrings.Where((EventEntry y) => y.Type == eventType))
+		{
+			list.Add(new DataListViewItem(item2));
+		}
+		eventListView2.Items.AddRange(list.ToArray());
+		addButton4.Enabled = false;
+		stringTextBox.Text = string.Empty;
+		// These are the field defaults after switching type: empty text, 100%, disabled, and no
+		// selection, so edit and remove start off.
+		weightTextBox.Text = "100%";
+		enabledCheckBox.Checked = false;
+		removeButton.Enabled = false;
+		_eeUV81TNidm9mBR8TatDU9cT3DF.Enabled = false;
+	}
+
+	private void UpdateButtonStates(object b, EventArgs x)
+	{
+		float result;
+		addButton4.Enabled = !string.IsNullOrEmpty(stringTextBox.Text) && (!string.IsNullOrEmpty(weightTextBox.Text) || !float.TryParse(weightTextBox.Text, out result));
+		_eeUV81TNidm9mBR8TatDU9cT3DF.Enabled = eventListView2.SelectedItems.Count == 1 && addButton4.Enabled;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void AddEntry(object b, EventArgs x)
+	{
+		EventEntry listString;
+		EventItem node = eventTree.SelectedNode as EventItem;
+		if (node == null)
+		{
+			return;
+		}
+		EventString eventString = node._eZ3cxmDlgNLjuXEH1sMRZkHog4G;
+		float weight;
+		float.TryParse(weightTextBox.Text, out weight);
+		listString = new EventEntry(eventString, weight, stringTextBox.Text, enabledCheckBox.Checked);
+		settings.events._XV9SEdQOPoCS3iPoFNoD4UXi1El(listString);
+		eventListView2.Items.Add(new DataListViewItem(listString));
+		// Selection is cleared so the new entry's values do not get loaded back into the fields.
+		eventListView2.SelectedItems.Clear();
+		settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+		weightTextBox.Text = "100%";
+		stringTextBox.Text = string.Empty;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void LoadSelectedEntry(object b, EventArgs x)
+	{
+		if (eventListView2.SelectedIndices.Count != 1)
+		{
+			return;
+		}
+		DataListViewItem listViewItem = eventListView2.SelectedItems[0] as DataListViewItem;
+		if (listViewItem == null)
+		{
+			throw new Exception("Expected DataListViewItem");
+		}
+		// The selected entry is removed from the view and from the settings, then saved at once.
+		eventListView2.Items.RemoveAt(listViewItem.Index);
+		settings.events._xBFAy30wpsIvIaFM50n60PeQ7Rc(listViewItem.Item);
+		settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void HandleDeleteKey(object b, KeyEventArgs x)
+	{
+		if (x.KeyCode != Keys.Delete)
+		{
+			return;
+		}
+		if (eventListView2.SelectedIndices.Count != 1)
+		{
+			return;
+		}
+		DataListViewItem listViewItem = eventListView2.SelectedItems[0] as DataListViewItem;
+		if (listViewItem == null)
+		{
+			throw new Exception("Expected int");
+		}
+		// The index is kept before removal, since an item no longer in a list reports -1.
+		int num = listViewItem.Index;
+		eventListView2.Items.RemoveAt(num);
+		settings.events._xBFAy30wpsIvIaFM50n60PeQ7Rc(listViewItem.Item);
+		settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+		// Selection moves to the item that took the removed one's place, or to the new last item
+		// when the last was removed; an emptied list selects nothing.
+		if (num >= eventListView2.Items.Count)
+		{
+			num--;
+		}
+		if (num >= 0)
+		{
+			eventListView2.Items[num].Selected = true;
+		}
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void ApplyFieldsToEntry(object b, EventArgs x)
+	{
+		if (eventListView2.SelectedIndices.Count != 1)
+		{
+			return;
+		}
+		DataListViewItem listViewItem = eventListView2.SelectedItems[0] as DataListViewItem;
+		if (listViewItem == null)
+		{
+			throw new Exception("Expected DataListViewItem");
+		}
+		float result;
+		float.TryParse(weightTextBox.Text, out result);
+		listViewItem.Item.Weight = result;
+		listViewItem.Item.Enabled = enabledCheckBox.Checked;
+		listViewItem.Item.String = stringTextBox.Text;
+		// The entry was changed in place; its type is passed on before saving.
+		settings.events._Ncy2uKyf7hWP31HAtwi9O4FnfRH(listViewItem.Item.Type);
+		settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void ShowEntryFields(object b, EventArgs x)
+	{
+		if (eventListView2.SelectedIndices.Count != 1)
+		{
+			_eeUV81TNidm9mBR8TatDU9cT3DF.Enabled = false;
+			removeButton.Enabled = false;
+			return;
+		}
+		DataListViewItem listViewItem = eventListView2.SelectedItems[0] as DataListViewItem;
+		if (listViewItem == null)
+		{
+			throw new Exception("Expected DataListViewItem");
+		}
+		// The "0%" format multiplies by 100, so a weight of 1.5 shows as "150%".
+		weightTextBox.Text = listViewItem.Item.Weight.ToString("0%");
+		enabledCheckBox.Checked = listViewItem.Item.Enabled;
+		stringTextBox.Text = listViewItem.Item.String;
+		_eeUV81TNidm9mBR8TatDU9cT3DF.Enabled = true;
+		removeButton.Enabled = true;
+	}
+}

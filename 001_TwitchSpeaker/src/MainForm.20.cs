@@ -1,0 +1,188 @@
+using System;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Data;
+using System.Windows.Forms;
+using Serilog;
+
+public partial class MainForm : Form
+{
+    private sealed partial class ItemsHolder
+    {
+        internal void Run()
+        {
+            // Holds refreshLock for the whole loop so a refresh cannot interleave with binding;
+            // every item in Items is bound before the lock is released.
+            lock (Host.refreshLock)
+            {
+                foreach (ViewerInfo2 item in Items)
+                {
+                    Host.BindViewerRow(item);
+                }
+            }
+        }
+    }
+
+    private sealed class ListChangedContext
+    {
+        public ListChangedEventArgs Args;
+        public MainForm Host;
+
+        internal void Handle()
+        {
+            // Only in-place item changes matter here; adds, removes and resets never refresh the
+            // selected item.
+            if (Args.ListChangedType != ListChangedType.ItemChanged)
+                return;
+
+            int selectedIndex = Host.itemListBox.SelectedIndex;
+            // SelectedIndex is -1 when nothing is selected, so there is nothing to refresh.
+            if (selectedIndex == -1)
+                return;
+
+            if (Args.NewIndex == selectedIndex)
+                Host.RefreshSelectedItem();
+        }
+    }
+
+    private sealed class RowBinding
+    {
+        public MainForm Owner;
+        public DataRow Row;
+        public ViewerInfo2 Participant;
+
+        internal void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            // Property changes may arrive on a background thread; the handler re-posts itself to
+            // the UI thread before touching the DataRow.
+            if (Owner.InvokeRequired)
+            {
+                Owner.BeginInvoke(new Action(() => OnPropertyChanged(sender, e)));
+                return;
+            }
+
+            Console.WriteLine(e.PropertyName + " changed");
+            string propertyName = e.PropertyName;
+            if (propertyName == nameof(ViewerInfo2.LastActive))
+            {
+                Row["LastActive"] = Participant.LastActive;
+            }
+            else if (propertyName == nameof(ViewerInfo2.Present))
+            {
+                Row["SpokenLast30Minutes"] = Participant.Present;
+            }
+            else
+            {
+                // Other properties leave the row untouched, including MessageCount.
+                return;
+            }
+            // Every LastActive or Present change adds one to MessageCount, so a count of 3 becomes
+            // 4 after either change.
+            Row["MessageCount"] = Row.Field<int>("MessageCount") + 1;
+        }
+    }
+
+    private sealed class ViewerHolder
+    {
+        public ViewerInfo2 Participant;
+
+        internal bool IsSameVoice(VoiceProfileSnapshot snapshot)
+        {
+            Guid? voice = Participant.Voice;
+            Guid? device = snapshot.AudioDevice;
+            // Compares the viewer's Voice with the snapshot's AudioDevice; two nulls count as
+            // equal under Guid? comparison.
+            return voice == device;
+        }
+    }
+
+    private sealed class VoiceMatcher
+    {
+        public VoiceProfile Record;
+
+        internal bool MatchesSession(VoiceCommand command)
+        {
+            return command.Voice == Record.Id;
+        }
+
+        internal bool MatchesChannel(Character character)
+        {
+            return character.Voice == Record.Id;
+        }
+
+        internal bool MatchesParticipant(ViewerInfo2 participant)
+        {
+            return participant.Voice == Record.Id;
+        }
+    }
+
+    private sealed class SelectionState
+    {
+        public Guid Id;
+        public VoiceListItem2 Context;
+
+        internal bool MatchesCommandVoice(VoiceCommand command)
+        {
+            return command.Voice == Id;
+        }
+
+        internal bool MatchesChannelVoice(Character character)
+        {
+            return character.Voice == Id;
+        }
+
+        internal bool MatchesParticipantVoice(ViewerInfo2 participant)
+        {
+            return participant.Voice == Id;
+        }
+
+        internal bool MatchesDeviceVoice(AudioDevice device)
+        {
+            Guid? voice = device.GetVoice();
+            // Compares against the selected item's profile device rather than Id, unlike the other
+            // matchers here.
+            return voice == Context.Profile.AudioDevice;
+        }
+    }
+
+    private sealed class EventRelay
+    {
+        public MainForm Owner;
+        public bool IsCollapsed;
+        public UpdateForm Dialog;
+
+        internal void SetStatus(string text)
+        {
+            Owner.BeginInvoke(new Action(() =>
+            {
+                Owner.AddLogEntry("Updater", "Update available: " + text, null);
+                Log.Information("Update available: " + text);
+
+                // Removes the previous label first so repeated notices never stack more than one
+                // update label.
+                if (Owner.statusLabel2 != null)
+                    Owner.statusToolStrip.Items.Remove(Owner.statusLabel2);
+
+                Owner.statusLabel2 = new ToolStripLabel("Update " + text);
+                Owner.statusLabel2.Alignment = ToolStripItemAlignment.Right;
+                Owner.statusLabel2.Padding = new Padding(0, 0, 10, 0);
+                Owner.statusToolStrip.Items.Add(Owner.statusLabel2);
+
+                // ShowDialog blocks this UI callback until the dialog closes, so the poll timer
+                // starts only afterwards.
+                if (IsCollapsed)
+                    Dialog.ShowDialog();
+
+                // Start is guarded so an already running timer is not restarted.
+                if (!Owner.pollTimer2.Enabled)
+                    Owner.pollTimer2.Start();
+            }));
+        }
+    }
+
+    private sealed partial class CollectionChangeClosure
+    {
+        public NotifyCollectionChangedEventArgs Args;
+        public MainForm Owner;
+    }
+}

@@ -1,0 +1,168 @@
+using System.Windows.Forms;
+using Serilog;
+using Speaker.Enums;
+
+public partial class MainForm : Form
+{
+    /// <summary>
+    /// Fire-and-forget: async void returns to the caller at once, and an exception that escapes
+    /// ConnectAsync is raised on the UI synchronization context instead of being observed by a
+    /// caller.
+    /// </summary>
+    private async void ConnectInBackground()
+    {
+        await ConnectAsync(true);
+    }
+
+    /// <summary>
+    /// Validates the two Welderia fields, stores them, asks the service to accept them and, on
+    /// success, records Welderia as enabled; the other two Save methods follow the same steps.
+    /// </summary>
+    private async void SaveWelderiaCredentials()
+    {
+        // A service already in this collection has been accepted before, so a repeat click does
+        // nothing and saves nothing.
+        if (_4rqW9gydoP3iderPMAwEqekDlMo.Contains(VoiceType.Welderia))
+        {
+            return;
+        }
+
+        // The Welderia username is read from mideMexSecretBox and the password from
+        // ttsMonsterKeyBox; both must be non-empty before anything is stored.
+        if (string.IsNullOrEmpty(mideMexSecretBox.Text))
+        {
+            MessageBox.Show(Module.p<string>(1581254099), Module.q<string>(-1519543713), MessageBoxButtons.OK,
+                MessageBoxIcon.Hand);
+            return;
+        }
+
+        if (string.IsNullOrEmpty(ttsMonsterKeyBox.Text))
+        {
+            MessageBox.Show(Module.p<string>(1581254099), Module.q<string>(-1519543713), MessageBoxButtons.OK,
+                MessageBoxIcon.Hand);
+            return;
+        }
+
+        // Credentials are stored before the check so the awaited call can read them; they stay
+        // stored even if the check fails or throws.
+        settings._YkH9RXXct4cPGjFtazyS52LPd8h.WelderiaUsername = mideMexSecretBox.Text;
+        settings._YkH9RXXct4cPGjFtazyS52LPd8h.WelderiaPassword = ttsMonsterKeyBox.Text;
+
+        try
+        {
+            // A false result leaves the service disabled without any message; only
+            // ServiceException is caught, so other exceptions skip the save below.
+            if (await changeNotifier._PFOcrPTAPqD6W9LB1EESPEw0755())
+            {
+                // Recorded in both the settings and the in-memory collection so the guard at the
+                // top holds now and after a restart.
+                settings._YkH9RXXct4cPGjFtazyS52LPd8h._tGJYfPnbDtwBk1gRmxTVijavPGC.Add(VoiceType.Welderia);
+                _cbLrvMnkYXMeexLkXo5dTNaPVGA.Enabled = false;
+                _4rqW9gydoP3iderPMAwEqekDlMo.Add(VoiceType.Welderia);
+                speakButton2.Enabled = true;
+            }
+        }
+        catch (ServiceException ex)
+        {
+            MessageBox.Show(ex.Message, Module.s<string>(854394636), MessageBoxButtons.OK,
+                MessageBoxIcon.Exclamation);
+            AddLogEntry(Module.q<string>(1285788472), ex.Message, null);
+            Log.Error(Module.s<string>(721064476), ex);
+        }
+
+        // Runs whether the check succeeded, returned false or threw ServiceException.
+        settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+    }
+
+    private async void SaveAwsCredentials()
+    {
+        if (_4rqW9gydoP3iderPMAwEqekDlMo.Contains(VoiceType.Polly))
+        {
+            return;
+        }
+
+        // AWS keys come from welderiaPasswordBox and allaVelPasswordBox.
+        if (string.IsNullOrEmpty(welderiaPasswordBox.Text))
+        {
+            MessageBox.Show(Module.r<string>(1352878787), Module.s<string>(-919664492), MessageBoxButtons.OK,
+                MessageBoxIcon.Hand);
+            return;
+        }
+
+        if (string.IsNullOrEmpty(allaVelPasswordBox.Text))
+        {
+            MessageBox.Show(Module.r<string>(1352878787), Module.s<string>(-919664492), MessageBoxButtons.OK,
+                MessageBoxIcon.Hand);
+            return;
+        }
+
+        settings._YkH9RXXct4cPGjFtazyS52LPd8h.AwsAccessKeyId = welderiaPasswordBox.Text;
+        settings._YkH9RXXct4cPGjFtazyS52LPd8h.AwsSecretAccessKey = allaVelPasswordBox.Text;
+
+        try
+        {
+            if (await changeNotifier._sBKS2qwsValPTsWtTSK0i47amKk())
+            {
+                settings._YkH9RXXct4cPGjFtazyS52LPd8h._tGJYfPnbDtwBk1gRmxTVijavPGC.Add(VoiceType.Polly);
+                _HiaNOAxX31RyAxCo9SNTfDMAmlC.Enabled = false;
+                _4rqW9gydoP3iderPMAwEqekDlMo.Add(VoiceType.Polly);
+                speakButton2.Enabled = true;
+            }
+        }
+        catch (ServiceException ex)
+        {
+            MessageBox.Show(ex.Message, Module.t<string>(-446466805), MessageBoxButtons.OK,
+                MessageBoxIcon.Exclamation);
+            AddLogEntry(Module.p<string>(775208168), ex.Message, null);
+            Log.Error(Module.p<string>(-604404235), ex);
+        }
+
+        settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+    }
+
+    private async void SaveAllaVelCredentials()
+    {
+        if (_4rqW9gydoP3iderPMAwEqekDlMo.Contains(VoiceType.AllaVel))
+        {
+            return;
+        }
+
+        // The AllaVel password comes from welderiaUsernameBox.
+        if (string.IsNullOrEmpty(allaVelUsernameBox.Text))
+        {
+            MessageBox.Show(Module.s<string>(2090246117), Module.s<string>(-919664492), MessageBoxButtons.OK,
+                MessageBoxIcon.Hand);
+            return;
+        }
+
+        if (string.IsNullOrEmpty(welderiaUsernameBox.Text))
+        {
+            MessageBox.Show(Module.s<string>(2090246117), Module.s<string>(-919664492), MessageBoxButtons.OK,
+                MessageBoxIcon.Hand);
+            return;
+        }
+
+        settings._YkH9RXXct4cPGjFtazyS52LPd8h.AllaVelUsername = allaVelUsernameBox.Text;
+        settings._YkH9RXXct4cPGjFtazyS52LPd8h.AllaVelPassword = welderiaUsernameBox.Text;
+
+        try
+        {
+            if (await changeNotifier._rMxTeBaZRhrtWv7zdp6KFkz8SyK())
+            {
+                settings._YkH9RXXct4cPGjFtazyS52LPd8h._tGJYfPnbDtwBk1gRmxTVijavPGC.Add(VoiceType.AllaVel);
+                _xf4r5bwCNEKYsaP2uSv5ATshKoD.Enabled = false;
+                _4rqW9gydoP3iderPMAwEqekDlMo.Add(VoiceType.AllaVel);
+                speakButton2.Enabled = true;
+            }
+        }
+        catch (ServiceException ex)
+        {
+            MessageBox.Show(ex.Message, Module.t<string>(-1889735284), MessageBoxButtons.OK,
+                MessageBoxIcon.Exclamation);
+            AddLogEntry(Module.s<string>(-840426545), ex.Message, null);
+            Log.Error(Module.q<string>(-2068266761), ex);
+        }
+
+        settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+    }
+}

@@ -1,0 +1,96 @@
+using System;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Serilog;
+
+public partial class MainForm : Form
+{
+    /// <summary>
+    /// Asks for confirmation first; any result other than OK leaves the stored identity, status
+    /// label and title unchanged.
+    /// </summary>
+    private async void RegenerateInstanceId()
+    {
+        var sb = new StringBuilder();
+        sb.AppendLine("" + AppBootstrap.AppName + "");
+        sb.AppendLine("");
+        sb.AppendLine("");
+        if (new MessageBoxForm().ShowMessageDialog(this, "" + AppBootstrap.AppName + "", sb.ToString(), MessageBoxIcon.Question) != DialogResult.OK)
+            return;
+
+        // The new identity is saved before it is shown or announced, so what the user sees matches
+        // what is stored.
+        this.settings.InstanceId = Guid.NewGuid();
+        this.settings.Save();
+        this.notificationService.Notify(this.settings.InstanceId.ToString());
+        this.statusLabel.Text = this.settings.InstanceId.ToString();
+        this.Text = string.Format("", AppBootstrap.AppName, this.settings.InstanceName, AppBootstrap.CurrentVersion);
+    }
+
+    private async void ToggleSpeaking()
+    {
+        this.speakButton.Enabled = false;
+        this.stopButton.Enabled = false;
+
+        // Both buttons stay disabled on either path; this method never re-enables them.
+        if (this.speechQueue.IsPaused)
+        {
+            Log.Information("");
+            this.speechQueue.Resume(true);
+            return;
+        }
+
+        this.speakButton.Text = "";
+        Log.Information("");
+        // ConfigureAwait(false) means nothing after this await may touch controls, since it may
+        // resume off the UI thread.
+        await this.speechQueue.PauseAsync(false).ConfigureAwait(false);
+    }
+
+    private async void StartSession()
+    {
+        // A missing entry and an empty stored value are both treated as no credential, and nothing
+        // is started.
+        if (!this.sessionCache.TryGetSession(KnownGuids.ThirdKey, out CacheSession session) || string.IsNullOrEmpty(session.GetValue()))
+        {
+            this.AddLogEntry("", "", null);
+            return;
+        }
+
+        this.startButton.Enabled = false;
+        this.inputTextBox.ReadOnly = true;
+
+        // Once the bus is initialized, later starts only re-enable it instead of initializing
+        // again.
+        if (this.messageBus.IsInitialized)
+        {
+            this.messageBus.Enable(true);
+            return;
+        }
+
+        this.startButton.Text = "";
+        await this.messageBus.InitializeAsync();
+    }
+
+    private async void ToggleConnection()
+    {
+        this.cancelButton2.Enabled = false;
+
+        // When no speech is in progress, the button toggles the connection; otherwise it stops
+        // speech and clears the queue without disconnecting.
+        if (!this.isSpeaking)
+        {
+            if (!this.connectionManager.IsConnected)
+                await this.connectionManager.ConnectAsync();
+            else
+                await this.connectionManager.DisconnectAsync(true);
+            return;
+        }
+
+        this.StopSpeaking();
+        this.connectionManager.ClearQueue();
+        this.cancelButton2.Text = "";
+        this.cancelButton2.Enabled = this.connectionManager.CanCancel;
+    }
+}

@@ -1,0 +1,22 @@
+using System.Windows.Forms;
+using static ObfuscationMethods;
+
+/// <summary>
+/// Read-only row for a voice modifier; it does not follow later changes to the modifier.
+/// </summary>
+public class ScoreListViewItem : ListViewItem
+{
+	private readonly VoiceModifier _modifier;
+
+	public VoiceModifier Modifier => _modifier;
+
+	public ScoreListViewItem(VoiceModifier modifier)
+	{
+		_modifier = modifier;
+		base.Tag = modifier;
+		base.Text = modifier.Name;
+		base.SubItems.Add(modifier.Rate.ToString());
+		base.SubItems.Add(modifier.Pitch.ToString());
+		base.SubItems.Add(string.Format(GetString(433095169), modifier.Volume));
+	}
+}

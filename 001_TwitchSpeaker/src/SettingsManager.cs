@@ -1,0 +1,174 @@
+using LiteDB;
+using System;
+
+/// <summary>
+/// Stored token record; the collection key is one of the fixed identifiers in KnownGuids.
+/// </summary>
+public class AuthToken
+{
+    [BsonId]
+    public Guid Id { get; set; }
+
+    [BsonField("accessToken")]
+    public string AccessToken { get; set; }
+
+    [BsonField("refreshToken")]
+    public string RefreshToken { get; set; }
+
+
+    [BsonField("expiresIn")]
+    public long ExpiresIn { get; set; }
+}
+
+
+/// <summary>
+/// Fixed keys the tokens are stored under; changing one orphans the token already saved under the
+/// old value.
+/// </summary>
+public static class KnownGuids
+{
+    public static System.Guid FirstKey = Guid.Parse("6B3EF998-2205-492A-ADE4-0179C0F4A505");
+    public static Guid SecondKey = Guid.Parse("2FB74692-696D-437A-9B60-8A5A3B1CD114");
+    public static Guid ThirdKey = Guid.Parse("7413FB07-CCB5-4BC6-92F3-69D845BB90C6");
+    public static Guid FourthKey = Guid.Parse("95146BC9-551C-4A3F-8CD7-47E559538CAE");
+}
+
+
+public partial class TokenStore : IDisposable
+{
+    private LiteDatabase db = null;
+    public TokenStore()
+    {
+    }
+
+
+    public bool HasRefreshToken(Guid keyDescriptor)
+    {
+        // Unlike the other reads this does not check db, so it throws if the database was never
+        // opened.
+        ILiteCollection<AuthToken> val = db.GetCollection<AuthToken>("voice");
+        BsonValue id = new BsonValue(keyDescriptor);
+
+        AuthToken item = val.FindById(id);
+
+        if (item == null)
+        {
+            return false;
+        }
+
+
+        // A stored record with a null or empty refresh token counts as absent.
+        return !string.IsNullOrEmpty(item.RefreshToken);
+    }
+
+    public bool TryGetToken(Guid keyDescriptor, out CacheSession tokens)
+    {
+        AuthToken item = null;
+        tokens = null;
+        // With no open database this reports no token rather than throwing.
+        if (db != null)
+        {
+            item = db.GetCollection<AuthToken>("voice").FindById(new BsonValue(keyDescriptor));
+
+            if (item == null)
+            {
+                return false;
+            }
+            tokens = new CacheSession();
+            tokens.AccessToken = item.AccessToken;
+            tokens.RefreshToken = item.RefreshToken;
+            tokens.ExpiresIn = item.ExpiresIn;
+            return true;
+
+        }
+
+        return false;
+    }
+
+
+    /// <summary>
+    /// Upsert: updates the record under id if present, otherwise inserts one; silently does nothing
+    /// without a database.
+    /// </summary>
+    public void SaveToken(Guid id, CacheSession tokens)
+    {
+        AuthToken voiceTemp;
+
+        if (db == null)
+        {
+            return;
+        }
+
+        ILiteCollection<AuthToken> val = db.GetCollection<AuthToken>("voice");
+        AuthToken voiceSetting = val.FindById(new BsonValue(id));
+
+        // Every field is overwritten, so values left null or zero in tokens replace what was
+        // stored.
+        if (voiceSetting != null)
+        {
+            voiceSetting.AccessToken = tokens.AccessToken;
+            voiceSetting.RefreshToken = tokens.RefreshToken;
+            voiceSetting.ExpiresIn = tokens.ExpiresIn;
+            val.Update(voiceSetting);
+        }
+        else
+        {
+            voiceTemp = new AuthToken();
+            voiceTemp.Id = id;
+            voiceTemp.AccessToken = tokens.AccessToken;
+            voiceTemp.RefreshToken = tokens.RefreshToken;
+            voiceTemp.ExpiresIn = tokens.ExpiresIn;
+            val.Insert(voiceTemp);
+        }
+
+    }
+
+
+    public void SaveTokens(Guid id, string accessToken, string refreshToken, long expiresIn)
+    {
+        CacheSession session = new CacheSession();
+        session.AccessToken = accessToken;
+        session.RefreshToken = refreshToken;
+        session.ExpiresIn = expiresIn;
+        SaveToken(id, session);
+    }
+
+
+    /// <summary>
+    /// Only AccessToken is set here; SaveToken then writes null refresh token and zero ExpiresIn
+    /// over the stored record.
+    /// </summary>
+    public void UpdateRefreshToken(Guid id, string value)
+    {
+        CacheSession session = new CacheSession();
+        session.AccessToken = value;
+        SaveToken(id, session);
+    }
+
+
+    /// <summary>
+    /// Returns false when no record has this identifier; throws if the database is not open.
+    /// </summary>
+    public bool DeleteToken(Guid Identifier)
+    {
+        return db.GetCollection<AuthToken>("voice").Delete(new BsonValue(Identifier));
+    }
+
+
+    private static string DatabaseDirectory => ZipExporter.GetDataPath("data");
+
+    /// <summary>
+    /// Construction alone leaves db null; InternalLoad must run before the store is usable.
+    /// </summary>
+    public static TokenStore Open()
+    {
+        var backing = new TokenStore();
+        backing.InternalLoad();
+        return backing;
+    }
+
+    public void Dispose()
+    {
+        db?.Dispose();
+    }
+}

@@ -1,0 +1,87 @@
+using System;
+using System.Net.WebSockets;
+using System.Threading;
+
+public partial class TwitchSpeaker {
+    public event EventHandler<ElapsedArgs> Reconnecting {
+        add {
+            EventHandler<ElapsedArgs> current = closedHandler;
+            EventHandler<ElapsedArgs> previous;
+            // Lock-free update: if another thread swaps the handler list between the read and the
+            // exchange, the loop retries on the fresh value so no subscription is lost.
+            do {
+                previous = current;
+                EventHandler<ElapsedArgs> combined = (EventHandler<ElapsedArgs>)CombineHandlers(previous, value);
+                current = Interlocked.CompareExchange(ref closedHandler, combined, previous);
+            } while (current != previous);
+        }
+        remove {
+            EventHandler<ElapsedArgs> current = closedHandler;
+            EventHandler<ElapsedArgs> previous;
+            do {
+                previous = current;
+                EventHandler<ElapsedArgs> remaining = (EventHandler<ElapsedArgs>)RemoveHandler(previous, value);
+                current = Interlocked.CompareExchange(ref closedHandler, remaining, previous);
+            } while (current != previous);
+        }
+    }
+
+    public void StopPolling() {
+        if (IsTimerEnabled(reconnectTimer)) {
+            RemoveElapsedHandler(reconnectTimer, PollTickAsync);
+            StopTimer(reconnectTimer);
+        }
+    }
+
+    public void StartHeartbeat() {
+        if (IsTimerEnabled(pingTimer)) {
+            RemoveElapsedHandler(pingTimer, OnPingTimerElapsed);
+            StopTimer(pingTimer);
+        }
+    }
+
+    private void OnConnectionRestored(object sender, EventArgs e) {
+        LogInformation("Twitch: Chat connection restored");
+        // Resets the wait so the next drop reports 2 seconds.
+        SetInterval(pingTimer, TimeSpan.FromSeconds(2).TotalMilliseconds);
+        flushed?.Invoke(this, EventArgs.Empty);
+    }
+
+    private void RaiseReconnecting(object sender, WebSocketCloseStatus e) {
+        // Listeners hear of every drop, even when no retry follows. RetryCount is the ping timer
+        // interval in whole seconds, truncated: 2000 ms gives 2.
+        loaded?.Invoke(this, new ElapsedArgs() {
+            IsEnabled = !_eMeiiCRbBAWL0EwiICCMbeSkvPFA,
+            RetryCount = (int)TimeSpan.FromMilliseconds(GetTimerInterval(pingTimer)).TotalSeconds
+        });
+        LogInformation("Twitch: Chat disconnected, reconnecting...");
+
+        // Either flag set means no retry is scheduled.
+        if (_oOkseC8eH5noxwRa4W7W1QjCGzo || _eMeiiCRbBAWL0EwiICCMbeSkvPFA) {
+            return;
+        }
+
+        // Detaching before attaching keeps repeated drops from stacking the handler.
+        if (IsTimerEnabled(pingTimer)) {
+            RemoveElapsedHandler(pingTimer, OnPingTimerElapsed);
+            StopTimer(pingTimer);
+        }
+
+        AddElapsedHandler(pingTimer, OnPingTimerElapsed);
+        StartTimer(pingTimer);
+    }
+
+    private void OnOpened(object sender, EventArgs e) {
+        LogDebug("Twitch: Chat opened");
+        EmitSourceMessage(connection, GetViewerId(LastEnvelope));
+        EmitSourceNotice(connection, GetViewerId(LastEnvelope));
+        EmitSourceStatus(connection, GetMessageText(activeSession));
+    }
+
+    public void StartTimeout() {
+        if (IsTimerEnabled(retryTimer)) {
+            RemoveElapsedHandler(retryTimer, OnCheckTimerElapsedAsync);
+            StopTimer(retryTimer);
+        }
+    }
+}

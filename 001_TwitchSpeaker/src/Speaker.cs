@@ -1,0 +1,173 @@
+using System;
+using System.Threading;
+
+using Serilog;
+
+using Twitch.Common.Enums;
+
+using TwitchSpeaker.Enums;
+
+
+
+/// <summary>
+/// Announces channel events with the configured voice.
+/// </summary>
+public partial class Speaker
+{
+    #region Function Members
+
+    /// <summary>
+    /// Speaker follows announcer.
+    /// </summary>
+    /// <param name="viewer">
+    /// The user followed the channel.
+    /// </param>
+    private async void Follows(ViewerInfo viewer)
+    {
+        // Disabled speaker or disabled follow alerts drop the event before the follower is
+        // recorded, so a later follow can still be announced once alerts are on.
+        if (!settings.Enabled)
+            return;
+
+        if (!settings.Alerts.Follows)
+            return;
+
+        string viewerName = viewer.GetName();
+
+        // every follower is announced only once
+        if (ignoredEvents.Contains(viewerName))
+            return;
+
+        ignoredEvents.Add(viewerName);
+
+        // The name is recorded before the lookup awaits, so a second follow event for the same
+        // name arriving meanwhile is already skipped; if the lookup throws, the follower stays
+        // marked and is never announced.
+        ViewerInfo2 follower = await GetViewerAsync(viewerName,
+                                                    viewer.GetDisplayName(),
+                                                    viewer.GetLogin(),
+                                                    ViewerRole.Viewer,
+                                                    null).ConfigureAwait(false);
+
+        RaiseMessageReceived("", follower.Display + "");
+
+        // The notice is always raised; only the spoken announcement depends on this setting.
+        if (!settings.Alerts.Speak)
+            return;
+
+        string text = TemplateFormatter.Format(
+                            settings.Alerts.GetString(EventString.Follow),
+                            new object[] { new TemplateValue<string>(GetDisplayName(follower)) });
+
+        VoiceProfile voice = clock.FindVoice(settings.Alerts.Voice,
+                                             new Guid?[] { settings.DefaultVoice });
+        if (voice == null)
+            return;
+
+        var speaker = voice.GetSpeaker();
+        if (speaker == null)
+            return;
+
+        // The voice's own device wins; the configured output device is used only when the voice
+        // has none.
+        Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice,
+                                                               settings.AudioOutput.DeviceGuid);
+
+        try
+        {
+            heartbeat.Speak(text, speaker, device, null);
+        }
+        catch (SpeechException2)
+        {
+            Log.Debug(speaker.Name + "" + follower.Display);
+
+            RaiseMessageReceived("", speaker.Name + "" + follower.Display);
+        }
+    }
+
+
+
+    /// <summary>
+    /// Speaker hype train started announcer.
+    /// </summary>
+    /// <param name="data">
+    /// The hype train started info.
+    /// </param>
+    private async void HypeTrainStarted(AlertData data)
+    {
+        if (!settings.Enabled)
+            return;
+
+        if (!settings.Alerts.HypeTrain)
+            return;
+
+        ViewerProfile conductorProfile = data.GetProfile();
+
+        ViewerInfo2 conductor = await GetViewerAsync(conductorProfile.GetId(),
+                                                     conductorProfile.GetLogin(),
+                                                     conductorProfile.GetDisplayName(),
+                                                     ViewerRole.Viewer,
+                                                     null);
+
+        pendingRequests.TryAdd(conductor.Id, conductor);
+        pendingRequests.Clear();
+
+        // Fraction of the level already complete, e.g. duration 30 over source length 120 gives
+        // 0.25; a zero source length yields Infinity or NaN rather than an exception, because this
+        // is double division.
+        percentLevelComplete = (double)data.GetDuration() / (double)data.GetSourceLength();
+
+        // Interlocked keeps the level write atomic for readers on other threads.
+        Interlocked.Exchange(ref hypeTrainLevel, data.GetAmount());
+
+        RaiseMessageReceived("", string.Format("", (object)percentLevelComplete, (object)data.GetAmount()));
+
+        if (!settings.Alerts.Speak)
+            return;
+
+        var level = new IdMessage<int, string>(data.GetAmount(),
+                                               percentLevelComplete.ToString(""));
+
+        string text = TemplateFormatter.Format(
+                            settings.Alerts.GetString(EventString.HypeTrainStarted),
+                            new object[] { level });
+
+        VoiceProfile voice = clock.FindVoice(settings.Alerts.Voice,
+                                             new Guid?[] { settings.DefaultVoice });
+        if (voice == null)
+            return;
+
+        var speaker = voice.GetSpeaker();
+        if (speaker == null)
+            return;
+
+        Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice,
+                                                               settings.AudioOutput.DeviceGuid);
+
+        // An empty template yields nothing to speak, so the announcement is skipped after the
+        // notice has been raised.
+        if (string.IsNullOrEmpty(text))
+            return;
+
+        LogContext context = new LogContext
+        {
+            Source = "",
+            Alert = data,
+            Target = speaker,
+            Text = text
+        };
+
+        try
+        {
+            heartbeat.Speak(text, speaker, device, context);
+        }
+        catch (SpeechException2)
+        {
+            Log.Debug(speaker.Name + "");
+
+            RaiseMessageReceived("", speaker.Name + "");
+        }
+    }
+
+    #endregion
+}

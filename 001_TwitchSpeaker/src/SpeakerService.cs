@@ -1,0 +1,64 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using System.Timers;
+using Serilog;
+
+public partial class SpeakerService
+{
+	/// <summary>
+	/// Clears any earlier stop request, then reuses the session held under SecondKey or creates
+	/// one, applies endpoint and token, checks the login and announces the current item. When
+	/// skipValidation is true and no token is set, it returns before any service starts.
+	/// </summary>
+	private async Task RefreshAsync(bool skipValidation)
+	{
+		stopRequested = false;
+		if (!dispatcher.TryGet(KnownGuids.SecondKey, out activeSession))
+		{
+			activeSession = new CacheSession();
+		}
+		activeSession.SetEndpoint(credentials.Endpoint);
+		activeSession.SetToken(credentials.Token);
+		if (string.IsNullOrEmpty(activeSession.GetToken()))
+		{
+			if (skipValidation)
+			{
+				return;
+			}
+			if (!await ValidateAsync())
+			{
+				return;
+			}
+		}
+		else if (!await ProcessAsync(false))
+		{
+			return;
+		}
+		Log.Information("");
+		lastItem = await ExecuteAsync<CacheItemArgs>(FetchItemAsync).ConfigureAwait(false);
+		if (lastItem != null)
+		{
+			Log.Information("" + lastItem.GetDisplayName() + "");
+			IsBusy = true;
+			itemAdded?.Invoke(this, lastItem);
+		}
+		if (disconnectTask == null)
+		{
+			disconnectTask = Task.Run(DisconnectAsync);
+		}
+		// Awaited on every refresh, but created only once, so later refreshes await the already
+		// finished task.
+		await disconnectTask;
+		await Task.WhenAll(new List<Task>
+		{
+			StartFirstServiceAsync(),
+			StartSecondServiceAsync(),
+			StartThirdServiceAsync()
+		}).ConfigureAwait(false);
+		refreshTimer = new Timer();
+		// 5 minutes is 300000 ms.
+		refreshTimer.Interval = TimeSpan.FromMinutes(5.0).TotalMilliseconds;
+		refreshTimer.Elapsed += OnTimerElapsed;
+	}
+}

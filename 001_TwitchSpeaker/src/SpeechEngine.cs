@@ -1,0 +1,548 @@
+using Serilog;
+using Speaker.Enums;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+
+public class SpeechEngine : SocketClientBase
+{
+    private readonly BotSettings _settings;
+    private readonly ViewerCache _viewerCache;
+    private readonly VoiceHistoryStore _voiceHistoryStore;
+    private readonly SpeechBackend _backend;
+
+    public event EventHandler Initialized;
+    public event EventHandler VoiceOptionsChanged;
+    public event EventHandler<State> StateChanged;
+    public event EventHandler<DeviceEventArgs> SpeechStopped;
+    public event EventHandler<DeviceEventArgs> SpeechFinished;
+    public event EventHandler<DeviceEventArgs> SpeechPaused;
+    public event EventHandler<DeviceEventArgs> SpeechStarted;
+    public event EventHandler<string> ErrorOccurred;
+
+    public string CurrentStateName => _backend.CurrentState.ToString();
+    public int VoiceOptionCount => VoiceOptions.Count;
+    public bool IsAvailable => _backend.IsAvailable;
+    public int QueuedSpeechCount => _backend.QueuedSpeeches.Count;
+    public List<VoiceType> SupportedVoiceTypes => _backend.SupportedVoiceTypes;
+    public readonly List<DeviceItem> VoiceOptions = new List<DeviceItem>();
+
+    public SpeechEngine(BotSettings settings, ViewerCache viewerCache, VoiceHistoryStore voiceHistoryStore)
+    {
+        _settings = settings;
+        _viewerCache = viewerCache;
+        _voiceHistoryStore = voiceHistoryStore;
+        _backend = new SpeechBackend();
+
+        _backend.SpeechStarted += OnBackendSpeechStarted;
+        _backend.SpeechFinished += OnBackendSpeechFinished;
+        _backend.SpeechPaused += OnBackendSpeechPaused;
+        _backend.SpeechStopped += OnBackendSpeechStopped;
+        _backend.StateChanged += OnBackendStateChanged;
+    }
+
+    /// <summary>
+    /// Engines are brought up one at a time in this fixed order, each awaited before the next
+    /// starts. Initialized is raised only after every enabled engine has been tried and the voice
+    /// list has been rebuilt once more.
+    /// </summary>
+    public async void InitializeEngines()
+    {
+        if (_settings.Tts.EnabledVoiceTypes.Contains(VoiceType.Windows))
+        {
+            await ValidateVoiceAsync();
+        }
+
+        if (_settings.Tts.EnabledVoiceTypes.Contains(VoiceType.AWS))
+        {
+            await InitializeAwsAsync();
+        }
+
+        // Google is the only engine whose ServiceException is caught here and reported through
+        // ErrorOccurred with just its message.
+        if (_settings.Tts.EnabledVoiceTypes.Contains(VoiceType.Google))
+        {
+            try
+            {
+                await InitializeGoogleAsync();
+            }
+            catch (ServiceException e)
+            {
+                ErrorOccurred?.Invoke(this, e.Message);
+            }
+        }
+
+        if (_settings.Tts.EnabledVoiceTypes.Contains(VoiceType.Watson))
+        {
+            await InitializeWatsonAsync();
+        }
+
+        if (_settings.Tts.EnabledVoiceTypes.Contains(VoiceType.Azure))
+        {
+            await InitializeAzureAsync();
+        }
+
+        if (_settings.Tts.EnabledVoiceTypes.Contains(VoiceType.Welderia))
+        {
+            await InitializeWelderiaAsync();
+        }
+
+        if (_settings.Tts.EnabledVoiceTypes.Contains(VoiceType.AllaVel))
+        {
+            await InitializeAllaVelAsync();
+        }
+
+        if (_settings.Tts.EnabledVoiceTypes.Contains(VoiceType.MideMex))
+        {
+            await InitializeMideMexAsync();
+        }
+
+        if (_settings.Tts.EnabledVoiceTypes.Contains(VoiceType.TtsMonster))
+        {
+            await InitializeTtsMonsterAsync();
+        }
+
+        RefreshVoiceOptions();
+        Initialized?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>
+    /// The ignored-voice filter is applied to the backend before its voice list is copied, so
+    /// VoiceOptions always reflects the selected profile. If no profile matches the selected id,
+    /// the filter is cleared rather than left as it was.
+    /// </summary>
+    private void RefreshVoiceOptions()
+    {
+        var profile = _settings.ignoredVoicesProfiles.FirstOrDefault(IsSelectedIgnoredProfile);
+        if (profile != null)
+        {
+            _backend.SetIgnoredVoices(profile.IgnoredVoiceNames.ToList(), profile.IgnoredLanguages.ToList());
+        }
+        else
+        {
+            _backend.ClearIgnoredVoices();
+        }
+
+        // VoiceOptions is cleared and refilled in place, not replaced, because it is a readonly
+        // field that outside code may hold a reference to.
+        VoiceOptions.Clear();
+        VoiceOptions.AddRange(_backend.VoiceOptions);
+
+        VoiceOptionsChanged?.Invoke(this, EventArgs.Empty);
+    }
+
+    /// <summary>
+    /// Returns false without raising ErrorOccurred when AWS is not configured. A failed sign-in
+    /// throws a ServiceException naming the engine, while a SpeechException is reported through
+    /// ErrorOccurred and also returns false. Every other Initialize method follows this same
+    /// pattern.
+    /// </summary>
+    public async Task<bool> InitializeAwsAsync()
+    {
+        if (!_settings.Tts.IsAwsConfigured)
+        {
+            return false;
+        }
+
+        try
+        {
+            if (!await _backend.AuthenticateAwsAsync(_settings.Tts.AwsAccessKeyId, _settings.Tts.AwsSecretAccessKey))
+            {
+                throw new ServiceException(VoiceType.AWS, string.Format("Could not connect to {0}.", VoiceType.AWS));
+            }
+
+            // The voice list is rebuilt after each successful sign-in, so a single call shows the
+            // new engine's voices straight away.
+            RefreshVoiceOptions();
+            return true;
+        }
+        catch (SpeechException e)
+        {
+            ErrorOccurred?.Invoke(this, e.ToString());
+        }
+
+        return false;
+    }
+
+    public async Task<bool> InitializeAzureAsync()
+    {
+        if (!_settings.Tts.IsAzureConfigured)
+        {
+            return false;
+        }
+
+        try
+        {
+            if (!await _backend.AuthenticateAzureAsync(_settings.Tts.AzureSubscriptionKey, _settings.Tts.AzureServiceRegion))
+            {
+                throw new ServiceException(VoiceType.Azure, string.Format("Could not connect to {0}.", VoiceType.Azure));
+            }
+
+            RefreshVoiceOptions();
+            return true;
+        }
+        catch (SpeechException e)
+        {
+            ErrorOccurred?.Invoke(this, e.ToString());
+        }
+
+        return false;
+    }
+
+    public async Task<bool> InitializeWelderiaAsync()
+    {
+        if (!_settings.Tts.IsWelderiaConfigured)
+        {
+            return false;
+        }
+
+        try
+        {
+            if (!await _backend.AuthenticateWelderiaAsync(_settings.Tts.WelderiaUsername, _settings.Tts.WelderiaPassword))
+            {
+                throw new ServiceException(VoiceType.Welderia, string.Format("Could not load {0} voices.", VoiceType.Welderia));
+            }
+
+            RefreshVoiceOptions();
+            return true;
+        }
+        catch (SpeechException e)
+        {
+            ErrorOccurred?.Invoke(this, e.ToString());
+        }
+
+        return false;
+    }
+
+    public async Task<bool> InitializeAllaVelAsync()
+    {
+        if (!_settings.Tts.IsAllaVelConfigured)
+        {
+            return false;
+        }
+
+        try
+        {
+            if (!await _backend.AuthenticateAllaVelAsync(_settings.Tts.AllaVelUsername, _settings.Tts.AllaVelPassword))
+            {
+                throw new ServiceException(VoiceType.AllaVel, string.Format("Could not connect to {0}.", VoiceType.AllaVel));
+            }
+
+            RefreshVoiceOptions();
+            return true;
+        }
+        catch (SpeechException e)
+        {
+            ErrorOccurred?.Invoke(this, e.ToString());
+        }
+
+        return false;
+    }
+
+    public async Task<bool> InitializeMideMexAsync()
+    {
+        if (!_settings.Tts.IsMideMexConfigured)
+        {
+            return false;
+        }
+
+        try
+        {
+            if (!await _backend.AuthenticateMideMexAsync(
+                    _settings.Tts.MideMexClient, _settings.Tts.MideMexSecret, _settings.Tts.MideMexMinimumQuality))
+            {
+                throw new ServiceException(VoiceType.MideMex, string.Format("Could not sign in to {0}.", VoiceType.MideMex));
+            }
+
+            RefreshVoiceOptions();
+            return true;
+        }
+        catch (SpeechException e)
+        {
+            ErrorOccurred?.Invoke(this, e.ToString());
+        }
+
+        return false;
+    }
+
+    public async Task<bool> InitializeTtsMonsterAsync()
+    {
+        if (!_settings.Tts.IsTtsMonsterConfigured)
+        {
+            return false;
+        }
+
+        try
+        {
+            if (!await _backend.AuthenticateTtsMonsterAsync(_settings.Tts.TtsMonsterUserId, _settings.Tts.TtsMonsterApiKey))
+            {
+                throw new ServiceException(VoiceType.TtsMonster, string.Format("Could not sign in to {0}.", VoiceType.TtsMonster));
+            }
+
+            RefreshVoiceOptions();
+            return true;
+        }
+        catch (SpeechException e)
+        {
+            ErrorOccurred?.Invoke(this, e.ToString());
+        }
+
+        return false;
+    }
+
+    public async Task<bool> InitializeGoogleAsync()
+    {
+        if (!_settings.Tts.IsGoogleConfigured)
+        {
+            return false;
+        }
+
+        try
+        {
+            if (!await _backend.LoadGoogleConfigAsync(_settings.Tts.GoogleJsonConfig))
+            {
+                throw new ServiceException(VoiceType.Google, string.Format("Could not load {0} voices.", VoiceType.Google));
+            }
+
+            RefreshVoiceOptions();
+            return true;
+        }
+        catch (SpeechException e)
+        {
+            ErrorOccurred?.Invoke(this, e.ToString());
+        }
+
+        return false;
+    }
+
+    public async Task<bool> InitializeWatsonAsync()
+    {
+        if (!_settings.Tts.IsWatsonConfigured)
+        {
+            return false;
+        }
+
+        try
+        {
+            if (!await _backend.AuthenticateWatsonAsync(_settings.Tts.WatsonServiceFile))
+            {
+                throw new ServiceException(VoiceType.Watson, string.Format("Could not start {0}.", VoiceType.Watson));
+            }
+
+            RefreshVoiceOptions();
+            return true;
+        }
+        catch (SpeechException e)
+        {
+            ErrorOccurred?.Invoke(this, e.ToString());
+        }
+
+        return false;
+    }
+
+    /// <summary>
+    /// The Windows voices need no configuration check, so this step always runs when that engine is
+    /// enabled.
+    /// </summary>
+    public async Task<bool> ValidateVoiceAsync()
+    {
+        try
+        {
+            await _backend.CheckVoiceSupportAsync(VoiceType.Windows);
+
+            RefreshVoiceOptions();
+            return true;
+        }
+        catch (SpeechException e)
+        {
+            ErrorOccurred?.Invoke(this, e.ToString());
+        }
+
+        return false;
+    }
+
+    public async Task LoadVoiceAsync(VoiceType voice)
+    {
+        await _backend.LoadVoiceAsync(voice);
+        RefreshVoiceOptions();
+    }
+
+    public async void ShutdownBackendAsync()
+    {
+        await _backend.ShutdownAsync();
+    }
+
+    public void Start()
+    {
+        _backend.Start();
+    }
+
+    public void Pause()
+    {
+        _backend.Pause();
+    }
+
+    public void Resume()
+    {
+        _backend.Resume();
+    }
+
+    public void Stop()
+    {
+        _backend.Stop();
+    }
+
+    private void OnBackendStateChanged(object sender, State state)
+    {
+        StateChanged?.Invoke(this, state);
+    }
+
+    private void OnBackendSpeechStopped(object sender, DeviceEventArgs e)
+    {
+        SpeechStopped?.Invoke(this, e);
+    }
+
+    private void OnBackendSpeechPaused(object sender, DeviceEventArgs e)
+    {
+        var request = e.Request as SpeechRequest;
+        if (request != null)
+        {
+            request.Args = e;
+            _viewerCache.ReleaseUser(request.User);
+            e.Request = request;
+        }
+
+        SpeechFinished?.Invoke(this, e);
+    }
+
+    private void OnBackendSpeechFinished(object sender, DeviceEventArgs e)
+    {
+        SpeechPaused?.Invoke(this, e);
+    }
+
+    private void OnBackendSpeechStarted(object sender, DeviceEventArgs e)
+    {
+        // Only requests of type SpeechRequest are enriched here. For any other request the event
+        // is forwarded unchanged.
+        var request = e.Request as SpeechRequest;
+        if (request != null)
+        {
+            request.Args = e;
+
+            // The viewer's voice settings are saved to history and cached as the last used device
+            // only when the backend marks the event as done.
+            if (e.IsDone)
+            {
+                var settings = new VoiceSettings
+                {
+                    Name = e.VoiceName,
+                    Pitch = e.Pitch,
+                    Volume = e.Volume,
+                    Rate = e.Rate
+                };
+
+                _voiceHistoryStore.SaveVoiceSettings(request.User, settings);
+                _viewerCache.SetLastVoiceDevice(request.User, settings, e.VoiceId);
+            }
+
+            e.Request = request;
+        }
+
+        SpeechStarted?.Invoke(this, e);
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void SpeakText(string text, VoiceSettings settings, Guid? voiceId, object context = null)
+    {
+        // A null settings object drops the text silently, with nothing spoken and no error raised.
+        if (settings == null)
+        {
+            return;
+        }
+
+        // Enabled replacements run in list order, and each one sees the output of the one before
+        // it. For example, the rules "a"->"b" and then "b"->"c" turn "a" into "c".
+        foreach (var entry in _settings.replacements.Where(x => x.Enabled))
+        {
+            try
+            {
+                text = Regex.Replace(text, entry.Replace, entry.With);
+            }
+            catch (ArgumentException e)
+            {
+                Log.Error($"Could not load '{entry.Replace}' -> {e.Message}");
+            }
+        }
+
+        // A per-viewer volume of exactly 1 means the bot-wide volume is used instead. With a
+        // global volume of 0.6, a viewer at 1.0 is spoken at 0.6, while a viewer at 0.8 stays at
+        // 0.8.
+        var volume = settings.Volume == 1f ? _settings.Volume : settings.Volume;
+
+        _backend.Speak(text, settings.Name, settings.Pitch, volume, settings.Rate, voiceId, context);
+    }
+
+    public void EnqueueSpeech(DeviceEventArgs speech)
+    {
+        _backend.Enqueue(speech);
+    }
+
+    /// <summary>
+    /// Changes only the backend filter and leaves VoiceOptions and VoiceOptionsChanged untouched.
+    /// Call RefreshVoiceOptions, or an Initialize method, to update the published list.
+    /// </summary>
+    public void ApplyIgnoredVoices(VoiceProfile2 profile)
+    {
+        if (profile != null)
+        {
+            _backend.SetIgnoredVoices(profile.IgnoredVoiceNames.ToList(), profile.IgnoredLanguages.ToList());
+        }
+        else
+        {
+            _backend.ClearIgnoredVoices();
+        }
+    }
+
+    /// <summary>
+    /// Both the name and the language must match, ignoring case. Entries without a SpeechRequest
+    /// never match.
+    /// </summary>
+    public bool ContainsVoice(string voiceName, string language)
+    {
+        return _backend.AnyVoice(e =>
+        {
+            var request = e?.Request as SpeechRequest;
+            return request != null
+                   && string.Equals(request.Context.Name, voiceName, StringComparison.OrdinalIgnoreCase)
+                   && string.Equals(request.Context.Language, language, StringComparison.OrdinalIgnoreCase);
+        });
+    }
+
+    /// <summary>
+    /// ShortName is compared exactly and is case-sensitive. A null or empty language matches any
+    /// language, while a given language is compared ignoring case.
+    /// </summary>
+    public Viewer FindVoice(string voiceName, string language = null)
+    {
+        return _backend.FindVoice(e =>
+        {
+            var request = e?.Request as SpeechRequest;
+            return request != null
+                   && request.Context.ShortName == voiceName
+                   && (string.IsNullOrEmpty(language)
+                       || string.Equals(request.Context.Language, language, StringComparison.OrdinalIgnoreCase));
+        });
+    }
+
+    /// <summary>
+    /// Profiles are matched by Id against the selected profile id in the settings. The first
+    /// profile that matches wins.
+    /// </summary>
+    private bool IsSelectedIgnoredProfile(VoiceProfile2 profile)
+    {
+        return profile.Id == _settings.IgnoredVoicesProfile;
+    }
+}

@@ -1,0 +1,320 @@
+using System;
+using System.Linq;
+using System.Runtime.CompilerServices;
+
+using Twitch.Common.Enums;
+
+using TwitchSpeaker.Enums;
+
+public partial class TwitchBot
+{
+    private partial struct ConfiguredAwaitRunner : IAsyncStateMachine
+    {
+        /// <summary>
+        /// Hand-written async state machine. State -1 means running or not yet started, 0 means
+        /// suspended on the viewer lookup, 1 means suspended on the reward fetch, and -2 means
+        /// finished. Each resume re-enters here, so a field that must outlive an await has to be a
+        /// field, not a local.
+        /// </summary>
+        void IAsyncStateMachine.MoveNext()
+        {
+            int state = State;
+            TwitchBot owner = Owner;
+            try
+            {
+                var viewerAwaiter = default(ConfiguredTaskAwaitable<ViewerInfo2>.ConfiguredTaskAwaiter);
+                var fetchAwaiter = default(ConfiguredTaskAwaitable<ChannelResponse>.ConfiguredTaskAwaiter);
+                bool rewardFetched = false;
+                Character reward = null;
+
+                // Resuming after the viewer lookup: move the stored awaiter back into the local
+                // and clear the field so the completed task is not held, then fall through to
+                // GetResult.
+                if (state == 0)
+                {
+                    viewerAwaiter = channelAwaiter;
+                    channelAwaiter = default(ConfiguredTaskAwaitable<ViewerInfo2>.ConfiguredTaskAwaiter);
+                    State = state = -1;
+                }
+                else if (state == 1)
+                {
+                    // Resuming after the reward fetch: rewardFetched is set so the viewer block is
+                    // skipped and the code goes straight to building the new reward from the
+                    // response.
+                    fetchAwaiter = responseAwaiter;
+                    responseAwaiter = default(ConfiguredTaskAwaitable<ChannelResponse>.ConfiguredTaskAwaiter);
+                    State = state = -1;
+                    rewardFetched = true;
+                }
+                else
+                {
+                    // First entry. The redemption and owner are copied into a LoadStep because its
+                    // IsSameReward and FetchRewardAsync are passed as delegates and need that data
+                    // after the method has suspended.
+                    context = new LoadStep();
+                    context.owner = Owner;
+                    context.redemption = Input;
+
+                    string userId = GetUserId(context.redemption);
+                    viewerAwaiter = owner.GetViewerAsync(userId, FirstText(context.redemption), SecondText(context.redemption), default(ViewerRole), null)
+                        .ConfigureAwait(false)
+                        .GetAwaiter();
+                    // The state and awaiter must be stored before AwaitUnsafeOnCompleted, because
+                    // the continuation can run on another thread before this call returns.
+                    if (!viewerAwaiter.IsCompleted)
+                    {
+                        State = state = 0;
+                        channelAwaiter = viewerAwaiter;
+                        Builder.AwaitUnsafeOnCompleted(ref viewerAwaiter, ref this);
+                        return;
+                    }
+                }
+
+                if (!rewardFetched)
+                {
+                    // result and key are fields, not locals, because SpeakReward reads them after
+                    // a possible second suspension.
+                    result = viewerAwaiter.GetResult();
+                    key = owner.GetViewerName(result);
+
+                    owner.RaiseMessageReceived(Module.p<string>(1162081682),
+                        FormatText(Module.t<string>(-1247866747), result.Display,
+                            GetPayloadText(GetPayload(context.redemption)),
+                            GetPayloadCount(GetPayload(context.redemption))));
+
+                    // The message above is raised even when speech is off. Tracking and reward
+                    // lookup only happen when the bot, speech and channel-point events are all
+                    // enabled.
+                    if (owner.settings.Enabled && owner.settings.Events.Speak && owner.settings.Events.ChannelPoints)
+                    {
+                        reward = owner.settings.ChannelPoints.Rewards.FirstOrDefault(context.IsSameReward);
+                        owner.retryPolicy.Track(result,
+                            GetLabel(context.redemption),
+                            GetDetail(GetPayload(context.redemption)),
+                            GetPayloadText(GetPayload(context.redemption)),
+                            GetPayloadCount(GetPayload(context.redemption)));
+
+                        // An unknown reward is fetched and stored, even if it ends up silent. A
+                        // reward that is already known never causes a fetch.
+                        if (reward == null)
+                        {
+                            fetchAwaiter = owner.ExecuteAsync<ChannelResponse>(context.FetchRewardAsync)
+                                .ConfigureAwait(false)
+                                .GetAwaiter();
+                            if (!fetchAwaiter.IsCompleted)
+                            {
+                                State = state = 1;
+                                responseAwaiter = fetchAwaiter;
+                                Builder.AwaitUnsafeOnCompleted(ref fetchAwaiter, ref this);
+                                return;
+                            }
+                            rewardFetched = true;
+                        }
+                    }
+                }
+
+                // A newly fetched reward starts unignored, with no SayInput and an empty Voice. It
+                // is spoken only through the generic path, and only when SpeakGeneric is on.
+                if (rewardFetched)
+                {
+                    ChannelResponse response = fetchAwaiter.GetResult();
+                    reward = new Character
+                    {
+                        Id = GetTitle(response),
+                        Name = GetSubtitle(response),
+                        Cost = GetOrdinal(response),
+                        UserInput = IsActive(response),
+                        Ignored = false,
+                        SayInput = false,
+                        Voice = Guid.Empty
+                    };
+
+                    // The save and the RewardAdded event run on whatever thread finished the
+                    // fetch, because ConfigureAwait(false) is used. Handlers that touch the UI
+                    // must marshal the call themselves.
+                    owner.settings.ChannelPoints.Rewards.Add(reward);
+                    owner.settings.Save();
+                    owner.RewardAdded?.Invoke(owner, reward);
+                }
+
+                if (reward != null && !reward.Ignored)
+                {
+                    SpeakReward(owner, reward);
+                }
+            }
+            catch (Exception ex)
+            {
+                // Fields are cleared on both the failure and success paths so the finished machine
+                // does not keep the redemption or viewer alive. State -2 stops any further
+                // resumption.
+                State = -2;
+                context = null;
+                result = null;
+                key = null;
+                Builder.SetException(ex);
+                return;
+            }
+
+            State = -2;
+            context = null;
+            result = null;
+            key = null;
+            Builder.SetResult();
+        }
+
+        private void SpeakReward(TwitchBot owner, Character reward)
+        {
+            var redemption = context.redemption;
+
+            // Exactly one branch speaks, in this priority order: the generic template when the
+            // reward has no messages of its own, then the viewer's text, then a random configured
+            // line. The return statements prevent double speech.
+            if (!reward.HasMessages && owner.settings.ChannelPoints.SpeakGeneric)
+            {
+                var item = new PricedItem<int, string, string, string>(
+                    GetPayloadCount(GetPayload(redemption)),
+                    SecondText(redemption),
+                    GetPayloadText(GetPayload(redemption)),
+                    GetIdentifier(redemption));
+                string text = TemplateFormatter.Format(owner.settings.Events.GetTemplate(EventString.ChannelPoints), new object[] { item });
+
+                // The generic path prefers the event voice, then the default voice. A missing
+                // voice or engine silently skips speech.
+                VoiceProfile voice = owner.clock.ResolveVoice(owner.settings.Events.Voice, new Guid?[] { owner.settings.DefaultVoice });
+                if (voice == null)
+                {
+                    return;
+                }
+
+                VoiceEngine engine = voice.GetEngine();
+                if (engine == null)
+                {
+                    return;
+                }
+
+                // The audio device comes from the voice's own device first, then the global
+                // setting.
+                Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice, owner.settings.Audio.DeviceGuid);
+                var logContext = new LogContext
+                {
+                    Source = Module.r<string>(-437377933),
+                    Redemption = redemption,
+                    Engine = engine,
+                    Text = text
+                };
+
+                try
+                {
+                    owner.heartbeat.Speak(text, engine, device, logContext);
+                }
+                catch (SpeechException2)
+                {
+                    LogDebug(JoinStrings(new string[] { engine.Name, Module.q<string>(2032087659), reward.Name, Module.s<string>(-1393295213), result.Display }));
+                    owner.RaiseMessageReceived(Module.q<string>(1285788472),
+                        JoinStrings(new string[] { engine.Name, Module.p<string>(172655249), reward.Name, Module.t<string>(1176613332), result.Display }));
+                }
+                return;
+            }
+
+            if (reward.SayInput)
+            {
+                // An empty viewer input speaks nothing. It does not fall back to the configured
+                // messages.
+                if (IsEmpty(GetIdentifier(redemption)))
+                {
+                    return;
+                }
+
+                string input = GetIdentifier(redemption);
+                // The per-reward voice wins. After it come the event voice and then the default
+                // voice.
+                VoiceProfile voice = owner.clock.ResolveVoice(reward.Voice, new Guid?[] { owner.settings.Events.Voice, owner.settings.DefaultVoice });
+                if (voice == null)
+                {
+                    return;
+                }
+
+                VoiceEngine engine = voice.GetEngine();
+                if (engine == null)
+                {
+                    return;
+                }
+
+                Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice, owner.settings.Audio.DeviceGuid);
+                var logContext = new LogContext
+                {
+                    Source = Concatenate(Module.q<string>(934641563), reward.Name),
+                    Redemption = redemption,
+                    Engine = engine,
+                    Text = input
+                };
+
+                try
+                {
+                    owner.heartbeat.Speak(input, engine, device, logContext);
+                }
+                catch (SpeechException2)
+                {
+                    LogDebug(JoinStrings(new string[] { engine.Name, Module.r<string>(1644217949), reward.Name, Module.r<string>(-652535048), result.Display }));
+                    owner.RaiseMessageReceived(Module.r<string>(-1638714972),
+                        JoinStrings(new string[] { engine.Name, Module.s<string>(-1351232736), reward.Name, Module.q<string>(-333019268), result.Display }));
+                }
+                return;
+            }
+
+            if (reward.HasMessages)
+            {
+                // Unlike the generic path, which passes SecondText, this path passes key (the name
+                // from GetViewerName) to the template.
+                var item = new PricedItem<int, string, string, string>(
+                    GetPayloadCount(GetPayload(redemption)),
+                    key,
+                    GetPayloadText(GetPayload(redemption)),
+                    GetIdentifier(redemption));
+                string text = TemplateFormatter.Format(reward.PickLine(), new object[] { item });
+
+                VoiceProfile voice = owner.clock.ResolveVoice(reward.Voice, new Guid?[] { owner.settings.Events.Voice, owner.settings.DefaultVoice });
+                if (voice == null)
+                {
+                    return;
+                }
+
+                VoiceEngine engine = voice.GetEngine();
+                if (engine == null)
+                {
+                    return;
+                }
+
+                Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice, owner.settings.Audio.DeviceGuid);
+                var logContext = new LogContext
+                {
+                    Source = Concatenate(Module.p<string>(1896194849), reward.Name),
+                    Redemption = redemption,
+                    Engine = engine,
+                    Text = text
+                };
+
+                try
+                {
+                    owner.heartbeat.Speak(text, engine, device, logContext);
+                }
+                catch (SpeechException2)
+                {
+                    LogDebug(JoinStrings(new string[] { engine.Name, Module.p<string>(172655249), reward.Name, Module.q<string>(-333019268), result.Display }));
+                    owner.RaiseMessageReceived(Module.q<string>(1285788472),
+                        JoinStrings(new string[] { engine.Name, Module.s<string>(-1351232736), reward.Name, Module.r<string>(-652535048), result.Display }));
+                }
+            }
+        }
+
+        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+        {
+            Builder.SetStateMachine(stateMachine);
+        }
+
+        internal static string GetUserId(RedemptionContext redemption)
+        {
+            return redemption.GetUserId();
+        }
+    }
+}

@@ -1,0 +1,82 @@
+using System;
+using Serilog;
+using Twitch.Common.Enums;
+using TwitchSpeaker.Enums;
+
+public partial class TwitchBot
+{
+    private async void SpeakGiftSubscription(ChatEvent chatEvent)
+    {
+        // The recipient is added before any settings check, so it is recorded even when alerts are
+        // disabled or suppressed.
+        subscribedChannels.Add(chatEvent.GetRecipientLogin());
+
+        // The recipient lookup also runs before the settings checks, and recipient.Display is read
+        // below without a null check.
+        ViewerInfo2 recipient = await GetViewerAsync(chatEvent.GetRecipientLogin(), chatEvent.GetRecipientDisplayName(),
+            chatEvent.GetRecipientId(), default(ViewerRole), null).ConfigureAwait(false);
+
+        if (!settings.Enabled) return;
+        if (!settings.Events.Speak) return;
+        if (!settings.Events.Subscriptions) return;
+        if (chatEvent.IsSuppressed()) return;
+
+        string message = TextExtractor.GetText(chatEvent.GetChatLog());
+
+        ViewerInfo2 gifter = null;
+        string gifterName;
+        if (chatEvent.IsAnonymous())
+            gifterName = Module.r<string>(1063490561);
+        else
+        {
+            gifter = await GetViewerAsync(chatEvent.GetLogin(), chatEvent.GetDisplayName(), chatEvent.GetId(),
+                default(ViewerRole), null).ConfigureAwait(false);
+            gifterName = GetSpokenName(gifter);
+        }
+
+        string recipientName = GetSpokenName(recipient);
+        // The message fills both the second and third format slots, so a template may use either.
+        var arguments = new FormatArguments<string, string, string, string>(gifterName, message, message, recipientName);
+
+        string template = chatEvent.IsAnonymous()
+            ? settings.Events.GetEventString(EventString.GiftSubAnon)
+            : settings.Events.GetEventString(EventString.GiftSub);
+        string text = TemplateFormatter.Format(template, new object[] { arguments });
+
+        // When the gift is anonymous gifter stays null, so the gifter's display name is read only
+        // on the non-anonymous branch.
+        RaiseMessageReceived(Module.t<string>(-1944456162), string.Format(Module.p<string>(-14747755),
+            chatEvent.IsAnonymous() ? Module.q<string>(-694388257) : gifter.Display, message, recipient.Display, chatEvent.GetGiftCount()));
+
+        RaiseMessageReceived(Module.s<string>(-840426545), Module.s<string>(1631777949) + text + Module.t<string>(-493363171));
+        VoiceProfile profile = clock.GetVoiceProfile(settings.Events.Voice, new Guid?[] { settings.DefaultVoice });
+
+        if (profile == null) return;
+
+        var voice = profile.GetVoice();
+        if (voice == null) return;
+
+        // The voice profile's own audio device takes precedence, and the configured output device
+        // is used only when that one is empty.
+        Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.OutputDevice.DeviceGuid);
+
+        var context = new LogContext
+        {
+            Category = Module.p<string>(-303345189),
+            Event = chatEvent,
+            Voice = voice,
+            Text = text
+        };
+
+        try
+        {
+            heartbeat.Speak(text, voice, deviceGuid, context);
+        }
+        catch (SpeechException2)
+        {
+            Log.Debug(string.Concat(voice.Name, Module.s<string>(1849817793), gifterName, Module.p<string>(1203016748), recipientName));
+            RaiseMessageReceived(Module.p<string>(775208168),
+                string.Concat(voice.Name, Module.r<string>(1523561114), gifterName, Module.t<string>(-1573294836), recipientName));
+        }
+    }
+}

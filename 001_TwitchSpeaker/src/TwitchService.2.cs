@@ -1,0 +1,56 @@
+using System.Threading.Tasks;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Linq;
+
+public partial class TwitchService
+{
+    public async Task StartAsync()
+    {
+        SetActive(true);
+    }
+
+    private async Task RefreshPagesAsync()
+    {
+        var stopWatch = Stopwatch.StartNew();
+        // ToList runs the sequence once, so the count that is logged and the set that is merged
+        // come from the same items.
+        var list3 =
+            (await ExecuteAsync<IEnumerable<ConfigSource>>(GetPagesAsync).ConfigureAwait(false)).ToList();
+        Serilog.Log.Information(
+            $"{source.GetDisplayName()} - Retrieved total {list3.Count} messages.");
+        RaiseMessageReceived("Messages",
+            $"{source.GetDisplayName()} - Retrieved total {list3.Count} messages.");
+
+        // When the source is neither enabled nor stale, this stays empty and Merge gets only the
+        // first set.
+        var list = new List<ConfigSource>();
+        if (source.IsEnabled() || source.IsStale())
+        {
+            list.AddRange(await ExecuteAsync<IEnumerable<ConfigSource>>(GetUpdatedPagesAsync).ConfigureAwait(false));
+            Serilog.Log.Information(
+                $"{source.GetDisplayName()} - Retrieved total {list.Count} updated messages.");
+            RaiseMessageReceived("Messages",
+                $"{source.GetDisplayName()} - Retrieved total {list.Count} updated messages.");
+        }
+
+        cache.Merge(list3, list);
+        stopWatch.Stop();
+        Serilog.Log.Debug(
+            $"{source.GetDisplayName()} - Finished retrieving messages. Elapsed: {stopWatch.Elapsed.TotalMilliseconds}ms.");
+    }
+
+    public async Task CloseAsync()
+    {
+        Serilog.Log.Debug("Closing.");
+        var tasks = new List<Task>();
+        if (source.IsEnabled() || source.IsStale())
+        {
+            tasks.Add(FlushAsync());
+        }
+
+        // With no flush queued, WhenAll on the empty list completes at once.
+        await Task.WhenAll(tasks);
+    }
+}

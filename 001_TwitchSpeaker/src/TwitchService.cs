@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Twitch.Common.Enums;
+
+public partial class TwitchService
+{
+    /// <summary>
+    /// Each handler is detached before its source is stopped, so an event raised while stopping
+    /// does not reach this service.
+    /// </summary>
+    public void Shutdown()
+    {
+        SessionMessageReceived -= OnMessageReceived;
+        dispatcher2.MessageReceived -= OnDiscoveryMessageReceived;
+        dispatcher2.Stop();
+
+        #region timers
+
+        keepAliveTimer.Elapsed -= OnPollTimerAsync;
+        keepAliveTimer.Stop();
+
+        _QNeVOu0Eq7GrgQuieVoFF6zIAjF.Elapsed -= PurgeExpired;
+        _QNeVOu0Eq7GrgQuieVoFF6zIAjF.Stop();
+
+        #endregion
+    }
+
+    /// <summary>
+    /// Subscribers receive the record the cache returns, not the argument that was passed in.
+    /// </summary>
+    private ViewerInfo2 PublishViewer(ConfigSource user)
+    {
+        var userStateChange = cache.UpsertViewer(user);
+        statusChangedHandler?.Invoke(this, userStateChange);
+        return userStateChange;
+    }
+
+    /// <summary>
+    /// The handler gets the cache's returned record, and only after the cache has updated it.
+    /// </summary>
+    private ViewerInfo2 NotifyViewer(ViewerInfo2 userStateChange)
+    {
+        var p = cache.MarkViewerAbsent(userStateChange);
+        statusChangedHandler?.Invoke(this, p);
+        return p;
+    }
+
+    /// <summary>
+    /// Returns null and notifies no one when no cached viewer has this display name.
+    /// </summary>
+    private ViewerInfo2 SetViewerRole(string user, ViewerRole role)
+    {
+        var parti = cache.FindViewerByDisplayName(user);
+        
+        if (parti == default) return null;
+
+        // The role is written to the cached record first, so the record handed to NotifyViewer
+        // carries it.
+        parti.Role = role;
+        
+        return NotifyViewer(parti);
+    }
+
+    private Task<List<ConfigSource>> GetViewersAsync() => 
+        QueryItemsAsync(requestSink, LastEnvelope);
+
+    private Task<CacheItemArgs> GetChannelInfoAsync() => GetStatusAsync(requestSink);
+    
+    private Task<List<ConfigSource>> GetViewerListAsync() => 
+        FindItemsAsync(requestSink, LastEnvelope.UserLogin());
+
+    private void MarkViewerProcessed(ConfigSource user) => subscribedChannels.Add(ToText(user.UserLogin()));
+
+    private Task<IEnumerable<ConfigSource>> GetFollowersAsync() => 
+        FindItemsLazyAsync(requestSink, LastEnvelope.UserLogin());
+
+    private Task<IEnumerable<ConfigSource>> GetModeratorsAsync() => 
+        ListItemsAsync(requestSink, LastEnvelope.UserLogin());
+
+    private Task<List<ConfigSource>> QueryViewersAsync() =>
+        QueryItemsAsync(requestSink, LastEnvelope);
+
+    private Task<Dictionary<string, CachedValue>> GetViewerStatsAsync() =>
+        GetItemMapAsync(requestSink, LastEnvelope.UserLogin());
+
+    private Task<List<ChannelResponse>> GetSubscribersAsync() =>
+         FetchItemsAsync(requestSink, LastEnvelope.UserLogin(), true);
+
+    private bool IsIgnoredVoice(VoiceProfile2 b) =>
+        b.Id == settings.IgnoredVoicesProfile;
+
+    private bool IsNotBlocked(Emote a) =>
+        !settings.allowedEmotes.Contains(GetSpokenName(a));
+}

@@ -1,0 +1,974 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json.Serialization;
+using Serilog;
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using Twitch.Common.Enums;
+
+public class ViewerCache
+{
+    private int _version;
+    private readonly BotSettings _settings;
+    private readonly ProfileRepository _profiles;
+    public event EventHandler<ViewerInfo2> ViewerChanged;
+    public event EventHandler<System.Collections.Generic.IList<ViewerInfo2>> NewViewers;
+    private static readonly object _lock;
+    [JsonIgnore]
+    private static bool _loaded;
+    [JsonIgnore]
+    private static readonly JsonSerializerSettings _serializerSettings;
+    [JsonIgnore]
+    private static readonly JsonSerializer _serializer;
+
+    private readonly System.Collections.Generic.IDictionary<string, ViewerInfo2> _viewers = new System.Collections.Generic.Dictionary<string, ViewerInfo2>();
+    private readonly FuncEqualityComparer<ViewerInfo2> _comparer = new FuncEqualityComparer<ViewerInfo2>(AreSameViewer, x => x.Name == null ? 0 : x.Name.GetHashCode());
+
+    public ViewerCache(BotSettings settings, ProfileRepository profiles)
+    {
+        _settings = settings;
+        _profiles = profiles;
+    }
+
+    /// <summary>
+    /// Refreshes a viewer from a source, or adds them. ViewerChanged fires only when a viewer is
+    /// added.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public ViewerInfo2 UpsertViewer(ConfigSource source)
+    {
+        lock (_lock)
+        {
+            if (_viewers.TryGetValue(source._NIcL4yJju6GUwq3bQnftpUIFxhl().ToString(), out ViewerInfo2 e))
+            {
+                // The default role means no role given and keeps the stored one.
+                if (source._6PPJrqElSOQwOu5XPh73CqmcPQj() != default(ViewerRole))
+                    e.Role = source._6PPJrqElSOQwOu5XPh73CqmcPQj();
+                e.Present = true;
+                e._r4l5ScXXL2pX0OQhUC4zELUNuNh("<viewer-source>");
+                e.Name = source._VNEdoZf2bve4uSoF9DXnD1OD3TJ();
+                e.Display = source._8iNGxC88qC7QtTlQ9AjZNKwCgVI();
+                e.LastActive = DateTime.Now;
+                e.Subscribed = source._HVIHLegM9lA9zygEVwPoJgiXw0C();
+                e.Type = "<viewer-type>";
+                return e;
+            }
+
+            var l = new ViewerInfo2(source);
+            _viewers.Add(l.Id, l);
+            ViewerChanged?.Invoke(this, l);
+            return l;
+        }
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public ViewerInfo2 AddViewer(ViewerInfo2 viewer)
+    {
+        lock (_lock)
+        {
+            if (_viewers.TryGetValue(viewer.Id.ToString(), out ViewerInfo2 e))
+            {
+                e.Name = viewer.Name;
+                e.Display = viewer.Display;
+                e.Role = viewer.Role;
+                e._r4l5ScXXL2pX0OQhUC4zELUNuNh("<viewer-source>");
+                e.Type = e.Type;
+                e.Present = true;
+                e.LastActive = DateTime.Now;
+                return e;
+            }
+
+            _viewers.Add(viewer.Id, viewer);
+            ViewerChanged?.Invoke(this, viewer);
+            return viewer;
+        }
+    }
+
+    /// <summary>
+    /// Known viewers keep their state, except a non-default role. Unknown viewers are added as
+    /// absent and never active.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public ViewerInfo2 MarkViewerAbsent(ViewerInfo2 viewer)
+    {
+        lock (_lock)
+        {
+            if (_viewers.TryGetValue(viewer.Id.ToString(), out ViewerInfo2 e))
+            {
+                if (viewer.Role != default(ViewerRole))
+                {
+                    e.Role = viewer.Role;
+                    e._r4l5ScXXL2pX0OQhUC4zELUNuNh("<viewer-source>");
+                }
+
+                return e;
+            }
+
+            viewer.LastActive = default;
+            viewer.Present = false;
+
+            _viewers.Add(viewer.Id, viewer);
+            ViewerChanged?.Invoke(this, viewer);
+
+            return viewer;
+        }
+    }
+
+    /// <summary>
+    /// Equality for the diff methods. Viewers match by Id; when both Ids are null or empty, they
+    /// match by Name ignoring case. Null on the left never matches, even null on both sides.
+    /// </summary>
+    private static bool AreSameViewer(ViewerInfo2 viewer, ViewerInfo2 x)
+    {
+        if (viewer != null)
+        {
+            if (x == null)
+                return false;
+
+            if (ReferenceEquals(viewer, x))
+                return true;
+
+            if (viewer.GetType() != x.GetType())
+                return false;
+
+            if (string.IsNullOrEmpty(viewer.Id) && string.IsNullOrEmpty(x.Id))
+                return string.Equals(viewer.Name, x.Name, StringComparison.OrdinalIgnoreCase);
+
+            return viewer.Id == x.Id;
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Compares a full viewer list against the cache. Intersect returns the cached objects, so
+    /// "present" updates cache entries. "added" are new objects that are returned but not put into
+    /// the cache. Cached viewers not in the list are marked absent.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public (List<ViewerInfo2>, List<ViewerInfo2>) DiffViewers(List<ConfigSource> sources)
+    {
+        var stopwatch = Stopwatch.StartNew();
+        // Sources with an empty name are dropped before comparing.
+        var incoming = sources.Where(x => !string.IsNullOrEmpty(x._VNEdoZf2bve4uSoF9DXnD1OD3TJ())).Select(x => _OqswtjRVB1NaKXomaETYRYGOST._fkOOMSbm9GbhgcmCBajZGgV0O1B(x)).ToList();
+        var known = _viewers.Select(x => x.Value).ToList();
+
+        var present = known.Intersect(incoming, _comparer).ToList();
+        var added = incoming.Except(present, _comparer).ToList();
+        var removed = known.Except(incoming, _comparer).ToList();
+
+        foreach (var i in present)
+        {
+            i.LastActive = DateTime.Now;
+            i.Present = true;
+        }
+
+        foreach (var i in added)
+        {
+            i.LastActive = DateTime.Now;
+            i.Present = true;
+        }
+
+        foreach (var i in removed)
+        {
+            i.Present = false;
+        }
+
+        stopwatch.Stop();
+
+        Console.WriteLine(string.Format("Таймер: {0}", stopwatch.Elapsed.TotalMilliseconds));
+
+        return (present, added);
+    }
+
+    /// <summary>
+    /// Like DiffViewers, but absent viewers are left alone; matched and added viewers get the given
+    /// Present value.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public (List<ViewerInfo2>, List<ViewerInfo2>) DiffPresentViewers(List<ConfigSource> sources, bool present = true)
+    {
+        var stopwatch = Stopwatch.StartNew();
+        var incoming = sources.Where(x => !string.IsNullOrEmpty(x._VNEdoZf2bve4uSoF9DXnD1OD3TJ())).Select(x => _OqswtjRVB1NaKXomaETYRYGOST._fkOOMSbm9GbhgcmCBajZGgV0O1B(x)).ToList();
+
+        var matched = _viewers.Select(x => x.Value).ToList().Intersect(incoming, _comparer).ToList();
+        var added = incoming.Except(matched, _comparer).ToList();
+
+        foreach (var i in matched)
+        {
+            i.LastActive = DateTime.Now;
+            i.Present = present;
+        }
+
+        foreach (var i in added)
+        {
+            i.LastActive = DateTime.Now;
+            i.Present = present;
+        }
+
+        stopwatch.Stop();
+        Console.WriteLine(string.Format("Таймер: {0}", stopwatch.Elapsed.TotalMilliseconds));
+        return (matched, added);
+    }
+
+    /// <summary>
+    /// Returns viewers now subscribed (old and new) plus incoming viewers unknown to the cache.
+    /// Cached subscribers not in the list lose Subscribed.
+    /// </summary>
+    public (List<ViewerInfo2>, List<ViewerInfo2>) DiffSubscriptions(List<ConfigSource> sources)
+    {
+        var incoming = sources.Select(x => _OqswtjRVB1NaKXomaETYRYGOST._fkOOMSbm9GbhgcmCBajZGgV0O1B(x)).ToList();
+        var known = _viewers.Select(x => x.Value).ToList();
+        var subscribed = known.Where(x => x.Subscribed).Intersect(incoming, _comparer).ToList();
+        // This is computed before any flag changes, so it holds only viewers who were not
+        // subscribed before this call.
+        var newlySubscribed = known.Where(x => !x.Subscribed).Intersect(incoming, _comparer).ToList();
+        var unknown = incoming.Except(known, _comparer).ToList();
+        var unsubscribed = known.Where(x => x.Subscribed).Except(incoming, _comparer).ToList();
+
+        foreach (var i in newlySubscribed)
+        {
+            i.Subscribed = true;
+        }
+
+        subscribed.AddRange(newlySubscribed);
+
+        foreach (var i in unsubscribed)
+        {
+            i.Subscribed = false;
+        }
+
+        return (subscribed, unknown);
+    }
+
+    /// <summary>
+    /// Applies full moderator and VIP lists. Moderators go first, so a viewer in both lists ends up
+    /// a VIP. Moderators or VIPs in neither list drop to Viewer.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void ApplyViewerSnapshot(List<ConfigSource> moderatorSources, List<ConfigSource> vipSources)
+    {
+        var stopwatch = Stopwatch.StartNew();
+        var moderators = moderatorSources.Select(x => _OqswtjRVB1NaKXomaETYRYGOST._fkOOMSbm9GbhgcmCBajZGgV0O1B(x)).ToList();
+        int newModerators = 0;
+        int knownModerators = 0;
+
+        foreach (var moderator in moderators)
+        {
+            if (!_viewers.TryGetValue(moderator.Id, out ViewerInfo2 existing))
+            {
+                moderator.Role = ViewerRole.Moderator;
+                _viewers.Add(moderator.Id, moderator);
+                newModerators++;
+                continue;
+            }
+
+            knownModerators++;
+            if (existing.Role != ViewerRole.Moderator)
+                existing.Role = ViewerRole.Moderator;
+        }
+
+        // A null VIP list counts as empty, so all current VIPs are demoted.
+        var vips = vipSources?.Select(x => _OqswtjRVB1NaKXomaETYRYGOST._fkOOMSbm9GbhgcmCBajZGgV0O1B(x)).ToList() ?? new List<ViewerInfo2>();
+        int newVips = 0;
+        int knownVips = 0;
+
+        foreach (var vip in vips)
+        {
+            if (_viewers.TryGetValue(vip.Id, out ViewerInfo2 existing))
+            {
+                knownVips++;
+                if (existing.Role != ViewerRole.Vip)
+                    existing.Role = ViewerRole.Vip;
+                continue;
+            }
+
+            vip.Role = ViewerRole.Vip;
+            _viewers.Add(vip.Id, vip);
+            newVips++;
+        }
+
+        var demoted = _viewers.Select(x => x.Value)
+            .Where(x => x.Role == ViewerRole.Moderator || x.Role == ViewerRole.Vip)
+            .Except(moderators, _comparer)
+            .Except(vips, _comparer)
+            .ToList();
+
+        foreach (var i in demoted)
+        {
+            i.Role = ViewerRole.Viewer;
+        }
+
+        stopwatch.Stop();
+        Log.Debug(string.Format("Таймер Заполнения Пользователей: {0}; Прошло: {1}; Неизвестных: {2}; Вип: {3}; ДобавленныеВипы: {4}; Удалены: {5}",
+            stopwatch.Elapsed.TotalMilliseconds, newModerators, knownModerators, newVips, knownVips, demoted.Count));
+    }
+
+    public List<ViewerInfo2> ConvertViewers(List<ConfigSource> sources)
+    {
+        var incoming = sources.Select(x => _OqswtjRVB1NaKXomaETYRYGOST._fkOOMSbm9GbhgcmCBajZGgV0O1B(x)).ToList();
+
+        return MergeViewers(incoming);
+    }
+
+    /// <summary>
+    /// Refreshes known viewers; unknown ones are added and returned. NewViewers fires only when
+    /// something was added.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public List<ViewerInfo2> MergeViewers(List<ViewerInfo2> viewers)
+    {
+        var added = new List<ViewerInfo2>();
+
+        foreach (var j in viewers)
+        {
+            if (_viewers.TryGetValue(j.Id, out ViewerInfo2 i))
+            {
+                if (j.Role != default(ViewerRole))
+                    i.Role = j.Role;
+                i.LastActive = DateTime.Now;
+                i._r4l5ScXXL2pX0OQhUC4zELUNuNh("<merged-viewer-source>");
+                i.Name = j.Name;
+                i.Display = j.Display;
+                i.Present = true;
+                i.Type = i.Type;
+                continue;
+            }
+
+            _viewers.Add(j.Id, j);
+            added.Add(j);
+        }
+
+        if (added.Count > 0)
+            NewViewers?.Invoke(this, added);
+
+        return added;
+    }
+
+    /// <summary>
+    /// Syncs the cache with a full source list. Known ids are refreshed, new ids are added and
+    /// announced, and the rest are marked absent.
+    /// </summary>
+    public void RefreshViewers(List<ConfigSource> sources, Dictionary<string, CachedValue> timeouts = null)
+    {
+        if (timeouts == null)
+            timeouts = new Dictionary<string, CachedValue>();
+
+        lock (_lock)
+        {
+            var known = _viewers.Values.Where(v => sources.Any(s => string.Equals(v.Id, s._NIcL4yJju6GUwq3bQnftpUIFxhl().ToString()))).ToList();
+            // This is lazy and rechecks the dictionary per source, so a repeated new id is added
+            // once, not twice (which would throw).
+            var newcomers = sources.Where(s => _viewers.Values.All(v => !string.Equals(s._NIcL4yJju6GUwq3bQnftpUIFxhl().ToString(), v.Id)));
+            // ToList runs before newcomers are added, so new viewers are never marked absent here.
+            var missing = _viewers.Values.Where(v => sources.All(s => !string.Equals(v.Id, s._NIcL4yJju6GUwq3bQnftpUIFxhl().ToString()))).ToList();
+
+            foreach (var viewer in known)
+            {
+                if (_viewers.TryGetValue(viewer.Id, out ViewerInfo2 existing))
+                {
+                    var source = sources.First(s => s._NIcL4yJju6GUwq3bQnftpUIFxhl().ToString() == viewer.Id);
+                    existing.Role = source._6PPJrqElSOQwOu5XPh73CqmcPQj();
+                    existing.Display = viewer.Display;
+                    existing.LastActive = DateTime.Now;
+                    existing.Present = true;
+                    existing.Subscribed = viewer.Subscribed;
+                    // Timed out only when the id has a timeout entry and that entry's check
+                    // returns false.
+                    existing.TimedOut = timeouts.ContainsKey(source._NIcL4yJju6GUwq3bQnftpUIFxhl()) && !timeouts[source._NIcL4yJju6GUwq3bQnftpUIFxhl()]._xkRLduobBgUBlNWEEhD2sRrcVSaA();
+                }
+            }
+
+            var l = new List<ViewerInfo2>();
+
+            foreach (var i in newcomers)
+            {
+                var j = new ViewerInfo2(i);
+                _viewers.Add(j.Id, j);
+
+                l.Add(j);
+            }
+
+            if (l.Count > 0)
+                NewViewers?.Invoke(this, l);
+
+            foreach (var viewer in missing)
+            {
+                if (_viewers.TryGetValue(viewer.Id, out ViewerInfo2 existing))
+                {
+                    existing.Present = false;
+                }
+            }
+        }
+    }
+
+    public List<ViewerInfo2> GetViewers()
+    {
+        lock (_lock)
+        {
+            return _viewers.Values.ToList();
+        }
+    }
+
+    /// <summary>
+    /// Ordering by a fresh Guid shuffles the present viewers; null when no one is present.
+    /// </summary>
+    public ViewerInfo2 GetRandomPresentViewer(bool выбранный = false)
+    {
+        lock (_lock)
+        {
+            return _viewers.Values.Where(x => x.Present).OrderBy(x => Guid.NewGuid()).FirstOrDefault();
+        }
+    }
+
+    public ViewerInfo2 FindViewerById(string id)
+    {
+        lock (_lock)
+        {
+            return _viewers.TryGetValue(id, out ViewerInfo2 e) ? e : null;
+        }
+    }
+
+    public ViewerInfo2 FindViewerByDisplayName(string id)
+    {
+        lock (_lock)
+        {
+            return _viewers.Values.FirstOrDefault(x => string.Equals(x.Display, id, StringComparison.OrdinalIgnoreCase));
+        }
+    }
+
+    public ViewerInfo2 FindViewerByName(string id)
+    {
+        lock (_lock)
+        {
+            return _viewers.Values.FirstOrDefault(x => string.Equals(x.Name, id, StringComparison.OrdinalIgnoreCase));
+        }
+    }
+
+    /// <summary>
+    /// Returns false when the id is not cached.
+    /// </summary>
+    public bool TouchViewer(string id)
+    {
+        lock (_lock)
+        {
+            if (_viewers.TryGetValue(id, out ViewerInfo2 e))
+            {
+                e.LastActive = DateTime.Now;
+                return true;
+            }
+        }
+
+        return false;
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void ClearTimeout(string id)
+    {
+        lock (_lock)
+        {
+            if (_viewers.TryGetValue(id, out ViewerInfo2 e))
+            {
+                Console.WriteLine(e.Name + " Снят с ограничения в чате");
+                e.TimedOut = false;
+            }
+        }
+    }
+
+    public ViewerInfo2 TimeoutViewerByName(string b)
+    {
+        lock (_lock)
+        {
+            var q = _viewers.Values.FirstOrDefault(x => string.Equals(x.Name, b, StringComparison.OrdinalIgnoreCase));
+            if (q != null)
+            {
+                q.TimedOut = true;
+            }
+            return q;
+        }
+    }
+
+    public ViewerInfo2 TimeoutViewerById(string b)
+    {
+        lock (_lock)
+        {
+            if (_viewers.TryGetValue(b, out ViewerInfo2 q))
+            {
+                q.TimedOut = true;
+                return q;
+            }
+
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Checked in order: forced (if allowed), broadcaster, moderator, subscriber, VIP, regular.
+    /// Anyone else may speak only if the Viewer flag is set.
+    /// </summary>
+    public bool CanSpeak(ViewerInfo2 viewer)
+    {
+        if (_settings.AllowForced && viewer.Forced)
+            return true;
+
+        if (viewer.Role == ViewerRole.Broadcaster && _settings.Permissions.HasFlag(UserRole.Broadcaster))
+            return true;
+
+        if (viewer.Role == ViewerRole.Moderator && _settings.Permissions.HasFlag(UserRole.Moderator))
+            return true;
+
+        if (viewer.Subscribed && _settings.Permissions.HasFlag(UserRole.Subscriber))
+            return true;
+
+        if (viewer.Role == ViewerRole.Vip && _settings.Permissions.HasFlag(UserRole.Vip))
+            return true;
+
+        if (viewer.Regular && _settings.Permissions.HasFlag(UserRole.Regular))
+            return true;
+
+        return _settings.Permissions.HasFlag(UserRole.Viewer);
+    }
+
+    public void ClearLastVoice(ViewerInfo2 viewer)
+    {
+        lock (_lock)
+        {
+            viewer.LastVoice = null;
+        }
+    }
+
+    public void SetLastVoice(ViewerInfo2 viewer, _sowbd4He9wlC0mGYF4G4FGKS6U7 s)
+    {
+        lock (_lock)
+        {
+            viewer.LastVoice = s;
+        }
+    }
+
+    public void SetLastVoiceDevice(ViewerInfo2 viewer, _sowbd4He9wlC0mGYF4G4FGKS6U7 voice, Guid? guid)
+    {
+        lock (_lock)
+        {
+            viewer.LastVoice = voice;
+            viewer.LastVoiceDevice = guid;
+        }
+    }
+
+    public void ResetVoice(ViewerInfo2 viewer)
+    {
+        lock (_lock)
+        {
+            viewer.Voice = _settings.DefaultVoice;
+            viewer.LastVoice = null;
+        }
+    }
+
+    public void SyncPoint(ViewerInfo2 viewer)
+    {
+        lock (_lock) { }
+    }
+
+    public List<ViewerInfo2> GetIgnoredViewers()
+    {
+        lock (_lock)
+        {
+            return _viewers.Values.Where(x => x.Ignored).ToList();
+        }
+    }
+
+    public void ToggleIgnored(ViewerInfo2 viewer)
+    {
+        lock (_lock)
+        {
+            viewer.Ignored ^= true;
+        }
+    }
+
+    public void SetIgnored(ViewerInfo2 viewer, bool b)
+    {
+        lock (_lock)
+        {
+            viewer.Ignored = b;
+        }
+    }
+
+    /// <summary>
+    /// Returns whether the value changed; setting the same value returns false.
+    /// </summary>
+    public bool TrySetRegular(ViewerInfo2 viewer, bool n)
+    {
+        lock (_lock)
+        {
+            if (viewer.Regular == n)
+            {
+                return false;
+            }
+
+            viewer.Regular = n;
+            return true;
+        }
+    }
+
+    /// <summary>
+    /// Returns whether the value changed.
+    /// </summary>
+    public bool TrySetForced(ViewerInfo2 viewer, bool n)
+    {
+        lock (_lock)
+        {
+            if (viewer.Forced == n)
+                return false;
+
+            viewer.Forced = n;
+            return true;
+        }
+    }
+
+    public void SyncPointWithVoice(ViewerInfo2 viewer, _sowbd4He9wlC0mGYF4G4FGKS6U7 x)
+    {
+        lock (_lock) { }
+    }
+
+    public void SetNickname(ViewerInfo2 viewer, string b)
+    {
+        lock (_lock)
+        {
+            viewer.Nickname = b;
+        }
+    }
+
+    /// <summary>
+    /// The cache, temp and backup paths share one folder, so File.Replace in Save can swap the
+    /// files within it.
+    /// </summary>
+    private static string CacheFilePath { [MethodImpl(MethodImplOptions.NoInlining)] get => ZipExporter._qjMS73LMaURcc7ycyClODmUxbjz("/ТаблицаПользователей.сер"); }
+    private static string TempFilePath { [MethodImpl(MethodImplOptions.NoInlining)] get => ZipExporter._qjMS73LMaURcc7ycyClODmUxbjz("/База.сер"); }
+    private static string BackupFilePath { [MethodImpl(MethodImplOptions.NoInlining)] get => ZipExporter._qjMS73LMaURcc7ycyClODmUxbjz(@"/ТаблицаПользователей.bak"); }
+
+    /// <summary>
+    /// Loads the cache file and upgrades older formats step by step (legacy to 2, 2 to 3, 3 to 4)
+    /// before deserializing. Each step sets the next version, so one load can run several steps in
+    /// a row.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void LoadCache()
+    {
+        // A leftover temp file means an earlier Save wrote the temp file but never swapped it in.
+        // It is only logged; the main file is still the one loaded.
+        if (File.Exists(TempFilePath))
+            Log.Error("<unfinished-save-found>");
+
+        // With no cache file, the cache starts empty. _loaded is set first because Save does
+        // nothing until it is true, so this writes an empty file.
+        if (!File.Exists(CacheFilePath))
+        {
+            _loaded = true;
+            Save();
+            return;
+        }
+
+        TextReader tr = null;
+        JsonTextReader tw = null;
+        JObject v = null;
+        bool needsSave = false;
+
+        try
+        {
+            tr = new StreamReader(CacheFilePath);
+            tw = new JsonTextReader(tr);
+
+            v = (JObject)JToken.ReadFrom(tw);
+
+            v.TryGetValue("version", out JToken jsonVersion);
+            // A missing or non-integer "version" marks the legacy layout, where the root object
+            // holds the users directly.
+            bool isLegacy = jsonVersion == null || jsonVersion.Type != JTokenType.Integer;
+
+            // Legacy users each get a voice profile built from their stored voice, and are
+            // re-keyed by id under "users" in a version 2 wrapper.
+            if (isLegacy)
+            {
+                var users = new JObject();
+
+                foreach (var property in v.Properties())
+                {
+                    var value = property.Value;
+                    var voice = value["<voice>"].ToObject<_sowbd4He9wlC0mGYF4G4FGKS6U7>();
+                    value["<profile-id>"] = CreateProfile(string.Format("<profile-name>", value["<name>"]), voice);
+                    ((JObject)value).Remove("<obsolete-v1>");
+                    users.Add(value["<id>"].ToString(), value);
+                }
+
+                v = new JObject();
+                v["version"] = 2;
+                v["users"] = users;
+                _profiles._4BoPEVNeN771YnVcxeENGXJwapB();
+            }
+
+            // jsonVersion is still the legacy token here, so the || is needed: legacy data must
+            // also take the 2-to-3 step.
+            if (isLegacy || jsonVersion.Value<int>() == 2)
+            {
+                if (v.TryGetValue("users", out JToken jsonUsers) && jsonUsers.Type == JTokenType.Object)
+                {
+                    foreach (JProperty property in jsonUsers)
+                    {
+                        var user = (JObject)property.Value;
+                        var id = user.Value<string>("<user-id>");
+                        var name = user.Value<string>("<user-name>");
+                        var display = user.Value<string>("<user-display>");
+                        user.Remove("<obsolete-id>");
+                        user.Remove("<user-name>");
+                        user.Remove("<obsolete-display>");
+                        user["<new-id>"] = id;
+                        user["<new-name>"] = name;
+                        user["<new-display>"] = display;
+                        user["<type>"] = "<viewer-type>";
+                    }
+                }
+
+                v["version"] = 3;
+                // jsonVersion is read again so the version 3 check below sees the value just
+                // written.
+                v.TryGetValue("version", out jsonVersion);
+                needsSave = true;
+            }
+
+            // Version 3 moved voice history and redemptions out of the user records into their own
+            // stores; both lists are removed from each user.
+            if (jsonVersion.Value<int>() == 3)
+            {
+                if (v.TryGetValue("users", out JToken jsonUsers) && jsonUsers.Type == JTokenType.Object)
+                {
+                    var voiceRecords = new List<VoiceHistoryStore.VoiceRecord>();
+                    var redemptions = new List<RewardRedemptionStore.RewardRedemption>();
+
+                    foreach (JProperty property in jsonUsers)
+                    {
+                        var user = (JObject)property.Value;
+                        var userId = user.Value<string>("<user-id>");
+
+                        if (user.TryGetValue("<voice-history>", out JToken history) && history.Type == JTokenType.Array)
+                        {
+                            foreach (JObject entry in (JArray)history)
+                            {
+                                var record = new VoiceHistoryStore.VoiceRecord();
+                                record.UserId = userId;
+                                record.Timestamp = entry.Value<DateTime>("<timestamp>");
+                                var voice = entry["<history-voice>"].ToObject<_sowbd4He9wlC0mGYF4G4FGKS6U7>();
+                                record.VoiceName = voice.Name;
+                                record.VoiceRate = voice.Rate;
+                                record.VoicePitch = voice.Pitch;
+                                record.VoiceVolume = voice.Volume;
+                                voiceRecords.Add(record);
+                            }
+
+                            user.Remove("<voice-history>");
+                        }
+
+                        if (user.TryGetValue("<redemptions>", out JToken redeemed) && redeemed.Type == JTokenType.Array)
+                        {
+                            foreach (JObject entry in (JArray)redeemed)
+                            {
+                                var redemption = new RewardRedemptionStore.RewardRedemption();
+                                var redemptionId = entry.Value<string>("<new-id>");
+                                var rewardId = entry.Value<string>("<reward-id>");
+                                // An entry with no reward id uses its redemption id as the reward
+                                // id.
+                                redemption.RewardId = string.IsNullOrEmpty(rewardId) ? redemptionId : rewardId;
+                                redemption.RedemptionId = redemptionId;
+                                redemption.Name = entry.Value<string>("<reward-name>");
+                                redemption.RedeemedAt = entry.Value<DateTime>("<redeemed-at>");
+                                redemption.Cost = entry.Value<int>("<cost>");
+                                redemption.UserId = userId;
+                                redemptions.Add(redemption);
+                            }
+
+                            user.Remove("<redemptions>");
+                        }
+                    }
+
+                    // The records are written to the stores before the JSON is saved without them.
+                    // A failure before this point leaves the file still holding the history.
+                    var historyStore = new VoiceHistoryStore();
+                    historyStore.AddRange(voiceRecords);
+                    historyStore.Dispose();
+
+                    var redemptionStore = new RewardRedemptionStore();
+                    redemptionStore._DpWIQnuS1ddBtieqDvaSB94tRPp(redemptions);
+                    redemptionStore.Dispose();
+                }
+
+                v["version"] = 4;
+                v.TryGetValue("version", out jsonVersion);
+                needsSave = true;
+            }
+        }
+        finally
+        {
+            if (tw != null)
+                tw.Close();
+
+            if (tr != null)
+                tr.Close();
+        }
+
+        var w = v.ToObject<ViewerCacheFile>(ConfigStore._eE1safGPVh2SAocKVemtr5vsRpO);
+
+        // A null result is replaced with an empty file object and saved.
+        if (w == null)
+        {
+            w = new ViewerCacheFile();
+            needsSave = true;
+        }
+
+        // The dictionary is rebuilt under the lock, so readers never see it half filled.
+        // NewViewers reports every loaded user.
+        lock (_lock)
+        {
+            _version = w.Version;
+            _viewers.Clear();
+
+            foreach (var i in w.Users)
+            {
+                _viewers.Add(i.Key, i.Value);
+            }
+
+            NewViewers?.Invoke(this, w.Users.Values.ToList());
+        }
+
+        _loaded = true;
+
+        // Only an upgraded or replaced file is written back; a current file is left as it is.
+        if (needsSave)
+            Save();
+    }
+
+    /// <summary>
+    /// Does nothing until a load has finished, so an empty cache never overwrites a file that was
+    /// not read.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public void Save()
+    {
+        if (!_loaded)
+            return;
+
+        var sw = Stopwatch.StartNew();
+
+        // A named mutex serializes saves across processes on the same path. Slashes are removed
+        // from the path to form the name.
+        using (var mm = new Mutex(false, CacheFilePath.Replace("/", "")))
+        {
+            bool acquired = false;
+
+            try
+            {
+                acquired = mm.WaitOne();
+
+                // The dictionary is copied so serializing works on a snapshot.
+                var file = new ViewerCacheFile
+                {
+                    Version = _version,
+                    Users = new Dictionary<string, ViewerInfo2>(_viewers)
+                };
+
+                // Data goes to a temp file first, so the cache file is only swapped once a full
+                // write succeeds.
+                using (var writer = new StreamWriter(TempFilePath, false))
+                {
+                    ConfigStore._CFnAy9r2aR5KMDVC01DrEWo0qrX.Serialize(writer, file);
+                    writer.Flush();
+                }
+
+                // File.Replace swaps in the temp file and keeps the old cache as the .bak file;
+                // Move is used when there is no old file to replace.
+                if (File.Exists(CacheFilePath))
+                    File.Replace(TempFilePath, CacheFilePath, BackupFilePath);
+                else
+                    File.Move(TempFilePath, CacheFilePath);
+            }
+            catch (Exception e)
+            {
+                Log.Error("Невозможно заполнить файл таблицы пользоавателей " + e.Message);
+            }
+            finally
+            {
+                // ReleaseMutex only runs if WaitOne succeeded; releasing a mutex that is not held
+                // throws.
+                if (acquired)
+                    mm.ReleaseMutex();
+            }
+        }
+
+        sw.Stop();
+        Log.Debug($"Пользователи успешно сохранены; Время: {sw.Elapsed.TotalMilliseconds}");
+    }
+
+    static ViewerCache()
+    {
+        _lock = new object();
+        _loaded = false;
+        var settings = new JsonSerializerSettings();
+        settings.ContractResolver = new CamelCasePropertyNamesContractResolver();
+        // Replace makes collections read from JSON take the place of initializer defaults instead
+        // of being added to them.
+        settings.ObjectCreationHandling = ObjectCreationHandling.Replace;
+        _serializerSettings = settings;
+        var serializer = new JsonSerializer();
+        serializer.ContractResolver = new CamelCasePropertyNamesContractResolver();
+        serializer.ObjectCreationHandling = ObjectCreationHandling.Replace;
+        _serializer = serializer;
+    }
+
+    /// <summary>
+    /// A null voice creates no profile and yields null.
+    /// </summary>
+    private Guid? CreateProfile(string d, _sowbd4He9wlC0mGYF4G4FGKS6U7 p)
+    {
+        if (p == null)
+            return null;
+
+        var t = _profiles.AddProfile(d);
+        _profiles.AddVoice(t, p);
+        return t.Id;
+    }
+
+    public class FuncEqualityComparer<T> : IEqualityComparer<T>
+    {
+        private readonly Func<T, T, bool> _equals;
+        private readonly Func<T, int> _getHashCode;
+
+        public FuncEqualityComparer(Func<T, T, bool> equals, Func<T, int> getHashCode)
+        {
+            _equals = equals;
+            _getHashCode = getHashCode;
+        }
+
+        public bool Equals(T x, T y)
+        {
+            return _equals(x, y);
+        }
+
+        public int GetHashCode(T obj)
+        {
+            return _getHashCode(obj);
+        }
+    }
+
+    internal class ViewerCacheFile
+    {
+        [JsonProperty("version")]
+        public int Version { get; set; } = 2;
+
+        [JsonProperty("t")]
+        public DateTime Timestamp { get; set; } = DateTime.Now;
+
+        [JsonProperty("users")]
+        public Dictionary<string, ViewerInfo2> Users { get; set; } = new Dictionary<string, ViewerInfo2>();
+    }
+}

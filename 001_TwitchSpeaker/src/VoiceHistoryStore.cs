@@ -1,0 +1,123 @@
+using LiteDB;
+using System;
+using System.Collections.Generic;
+
+
+public partial class VoiceHistoryStore : IDisposable
+{
+    /// <summary>
+    /// One row per saved choice; a viewer may have many rows, ordered by Timestamp.
+    /// </summary>
+    public class VoiceRecord
+    {
+        [BsonId]
+        public ObjectId Id { get; set; }
+
+        [BsonField("userId")]
+        public string UserId { get; set; }
+
+        [BsonField("timestamp")]
+        public DateTime Timestamp { get; set; } = DateTime.Now;
+
+
+        [BsonField("voiceName")]
+        public string VoiceName { get; set; }
+
+
+        [BsonField("voiceRate")]
+        public double VoiceRate { get; set; }
+
+
+
+        [BsonField("voiceVolume")]
+        public float VoiceVolume { get; set; }
+
+
+        [BsonField("voicePitch")]
+        public double VoicePitch { get; set; }
+
+        public VoiceSetttingsUserDefaults ToSettings()
+        {
+            VoiceSetttingsUserDefaults val = new VoiceSetttingsUserDefaults();
+            val.Name = VoiceName;
+            val.Rate = VoiceRate;
+            val.Pitch = VoicePitch;
+            val.Volume = VoiceVolume;
+            return val;
+        }
+    }
+
+
+
+    private int _entryLimit;
+    private LiteDatabase _database;
+    private const string CollectionName = "pastVoices";
+    private static string DatabaseDirectory => ZipExporter.GetDataPath("data");
+
+    /// <summary>
+    /// The constructor opens the database, so a new instance is ready to use.
+    /// </summary>
+    public VoiceHistoryStore()
+    {
+        Load();
+    }
+
+
+    public void Add(VoiceRecord entry)
+    {
+        LiteDatabase liteDatabase = _database;
+        // Same collection as CollectionName; keep the two strings in step.
+        string name = "pastVoices";
+        var col = liteDatabase.GetCollection<VoiceRecord>(name);
+
+        col.Insert(entry);
+
+    }
+
+    public void SaveVoiceSettings(ViewerInfo2 user, VoiceSetttingsUserDefaults voiceSetting)
+    {
+        // A null viewer saves nothing; a null voiceSetting throws.
+        if (user == null)
+        {
+            return;
+        }
+        LiteDatabase liteDatabase = _database;
+        string name = "pastVoices";
+        ILiteCollection<VoiceRecord> val = liteDatabase.GetCollection<VoiceRecord>(name);
+
+
+        // Always inserts a new row, never updates, so history grows with each save.
+        var item = new VoiceRecord();
+
+        item.UserId = user.Id;
+        item.VoiceName = voiceSetting.Name;
+
+        item.VoiceRate = voiceSetting.Rate;
+        item.VoiceVolume = voiceSetting.Volume;
+        item.VoicePitch = voiceSetting.Pitch;
+
+        val.Insert(item);
+
+    }
+
+
+    public void AddRange(List<VoiceRecord> items)
+    {
+        // Empty list returns early; a null list throws.
+        if (items.Count == 0)
+        {
+            return;
+        }
+        LiteDatabase liteDatabase = _database;
+        string name = "pastVoices";
+        ILiteCollection<VoiceRecord> val = liteDatabase.GetCollection<VoiceRecord>(name);
+        // Inserts in batches of 5000 documents.
+        val.InsertBulk((IEnumerable<VoiceRecord>)items, 5000);
+    }
+
+
+    public void Dispose()
+    {
+        _database.Dispose();
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using System.ComponentModel;
+using System.Windows.Forms;
+
+public class VoiceListItem2 : ListViewItem
+{
+	private readonly VoiceProfile _profile;
+
+	public VoiceProfile Profile => _profile;
+
+	public VoiceListItem2(VoiceProfile profile)
+	{
+		ListViewItem.ListViewSubItemCollection subItems = SubItems;
+		int count = profile.Voices.Count;
+		// Sub-item 0 holds Text, so this count becomes sub-item 1, which the handler below
+		// rewrites.
+		subItems.Add(count.ToString());
+		Tag = profile;
+		Text = profile.Name;
+		profile.PropertyChanged += OnProfilePropertyChanged;
+		_profile = profile;
+	}
+
+	private void OnProfilePropertyChanged(object? sender, PropertyChangedEventArgs e)
+	{
+		if (base.ListView.InvokeRequired)
+		{
+			// Re-enters on the UI thread; this assumes the item is already in a ListView, since
+			// ListView is not checked for null.
+			base.ListView.BeginInvoke(new Action(() => OnProfilePropertyChanged(sender, e)));
+			return;
+		}
+		SubItems[0].Text = Profile.Name;
+		int count = Profile.Voices.Count;
+		SubItems[1].Text = count.ToString();
+	}
+}

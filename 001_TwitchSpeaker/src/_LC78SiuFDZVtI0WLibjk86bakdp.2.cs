@@ -1,0 +1,270 @@
+using System;
+using System.Runtime.CompilerServices;
+
+public partial class _LC78SiuFDZVtI0WLibjk86bakdp
+{
+	/// <summary>
+	/// These handlers only start a state machine with the async void builder, so the sender gets
+	/// back control at the first await and any exception inside goes to the captured context, not
+	/// to the caller.
+	/// </summary>
+	private void HandleRedemptionAsync(object sender, _ryuvlEscsAxHh22eS5PJh1t9g9F e)
+	{
+		RedemptionDispatchStateMachine stateMachine = default(RedemptionDispatchStateMachine);
+		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
+		stateMachine.Owner = this;
+		stateMachine.Redemption = e;
+		stateMachine.State = -1;
+		stateMachine.Builder.Start(ref stateMachine);
+	}
+
+	private void HandleSubscriptionAsync(object sender, RewardSelection e)
+	{
+		RewardLoadStateMachine stateMachine = default(RewardLoadStateMachine);
+		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
+		stateMachine.Owner = this;
+		stateMachine.Selection = e;
+		stateMachine.State = -1;
+		stateMachine.Builder.Start(ref stateMachine);
+	}
+
+	private void HandleRaidAsync(object sender, RaidEventArgs e)
+	{
+		ConfiguredAwaitRunner stateMachine = default(ConfiguredAwaitRunner);
+		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
+		stateMachine.Owner = this;
+		stateMachine.Input = e;
+		stateMachine.State = -1;
+		stateMachine.Builder.Start(ref stateMachine);
+	}
+
+	/// <summary>
+	/// Runs the checks in a fixed order (enabled, speak, cheers, ignored, amount) and returns at
+	/// the first one that fails. The amount is read again from alert each time it is needed.
+	/// </summary>
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void SpeakCheer(ViewerInfo2 viewer, AlertSink alert)
+	{
+		if (!settings.Enabled)
+		{
+			return;
+		}
+		if (!settings.events.Speak)
+		{
+			return;
+		}
+		if (!settings.events.Cheers)
+		{
+			return;
+		}
+		if (viewer.Ignored)
+		{
+			return;
+		}
+		// A positive minimum rejects a cheer whose amount is below it; zero or less turns the
+		// check off and an amount equal to the minimum passes.
+		if (settings.events.CheerMinAmount > 0 && settings.events.CheerMinAmount > bex(bew(alert)))
+		{
+			RaiseMessageReceived(Module.r<string>(-1638714972), bey(Module.s<string>(2132893324), viewer != null ? bbv(Module.t<string>(2082701102), viewer.Display) : string.Empty, bex(bew(alert)), settings.events.CheerMinAmount));
+			return;
+		}
+		// Each later filter runs only while the message is still non-empty, so one that clears the
+		// text skips the rest, yet the cheer is still announced with its amount.
+		string message = bfa(bez(bew(alert)));
+		// A bad-word hit drops the whole text instead of masking it.
+		if (TryFilterBadWords(ref message))
+		{
+			RaiseMessageReceived(Module.q<string>(1285788472), bfb(Module.s<string>(1432993768), viewer != null ? bbv(Module.q<string>(228282870), viewer.Display) : string.Empty, Module.p<string>(159286538)));
+			message = string.Empty;
+		}
+		if (!bfc(message))
+		{
+			ApplyEmoteFilters(bfd(bew(alert)), bfe(bew(alert)), ref message);
+		}
+		if (!bfc(message) && settings.UrlFilter != UrlFilterMode.None)
+		{
+			// Nothing is done when the search returns -1; any other index counts as a link.
+			int index = bff(message, Module.p<string>(872380096));
+			if (index > -1)
+			{
+				// Every mode other than None and Strip drops the whole text; Strip keeps only what
+				// comes before the link.
+				if (settings.UrlFilter != UrlFilterMode.Strip)
+				{
+					RaiseMessageReceived(Module.p<string>(775208168), bfb(Module.r<string>(1679861658), viewer != null ? bbv(Module.q<string>(228282870), viewer.Display) : string.Empty, Module.p<string>(-2126462074)));
+					message = string.Empty;
+				}
+				else
+				{
+					RaiseMessageReceived(Module.p<string>(775208168), bfb(Module.p<string>(444965622), viewer != null ? bbv(Module.s<string>(-792892331), viewer.Display) : string.Empty, Module.q<string>(172304664)));
+					// The link and all text after it are cut, so a link at index 0 leaves an empty
+					// message.
+					message = bfg(message, 0, index);
+				}
+			}
+		}
+		int wordCount;
+		// The text is dropped whole rather than cut to the limit; wordCount is only reported.
+		if (!bfc(message) && ExceedsWordLimit(message, out wordCount))
+		{
+			RaiseMessageReceived(Module.s<string>(-840426545), bey(Module.s<string>(-73820310), viewer != null ? bbv(Module.s<string>(-792892331), viewer.Display) : string.Empty, wordCount, message));
+			message = string.Empty;
+		}
+		RaiseMessageReceived(Module.r<string>(657381950), bey(Module.r<string>(-928836352), viewer == null ? Module.t<string>(1056796695) : (viewer.Display ?? ""), bex(bew(alert)), message));
+		// The anonymous branch never reads viewer, while the named branch reads viewer.Display
+		// unguarded, so it expects a non-null viewer.
+		if (bfh(bew(alert)))
+		{
+			_9mj7f36p6snrRFKE5voRbTeelZq<int, string> @is = new _9mj7f36p6snrRFKE5voRbTeelZq<int, string>(bex(bew(alert)), message);
+			message = TemplateFormatter.Format(settings.events._8tsbXLArmyDJm6ssGgLlIaDrOV5(TwitchSpeaker.Enums.EventString.CheerAnon), new object[]
+			{
+				@is
+			});
+		}
+		else
+		{
+			_mJ81SsnXLboxS3ra4vFx0abG5nH<string, int, string> lc = new _mJ81SsnXLboxS3ra4vFx0abG5nH<string, int, string>(viewer.Display, bex(bew(alert)), message);
+			message = TemplateFormatter.Format(settings.events._8tsbXLArmyDJm6ssGgLlIaDrOV5(TwitchSpeaker.Enums.EventString.Cheer), new object[]
+			{
+				lc
+			});
+		}
+		// Uses the events voice, falling back to the default voice; with neither profile nor voice
+		// the cheer is skipped silently after it has been logged above.
+		VoiceProfile audioDevice = clock.FindProfile(settings.events.Voice, new Guid?[]
+		{
+			settings.DefaultVoice
+		});
+		if (audioDevice == null)
+		{
+			return;
+		}
+		_sowbd4He9wlC0mGYF4G4FGKS6U7 voice = audioDevice._kYcWfoaSav2Bn6a3xAZ0G1OHtol();
+		if (voice == null)
+		{
+			return;
+		}
+		// The device comes from the profile first, then from the global device setting.
+		Guid? id = RandomTokenGenerator.FirstNonEmptyGuid(audioDevice.AudioDevice, settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid);
+		LogContext context = new LogContext
+		{
+			_UU1ewxWB7JjamRoWh058t9hOD1O = Module.r<string>(2110175888),
+			_gUBDLPL4s7nVpCpgo6wdzN7psQA = alert,
+			_HfHHqdXDj0rcg8e1pqtWPc6FWXJ = voice,
+			_nlKUI6vs7bjAUzRfGtu83j4gDtl = message
+		};
+		// Only SpeechException2 is caught and reported; any other exception leaves this method.
+		try
+		{
+			heartbeat.SpeakText(message, voice, id, context);
+		}
+		catch (SpeechException2)
+		{
+			// viewer.Display is read without a null check here.
+			bea(bfb(voice.Name, Module.t<string>(-1412376191), viewer.Display));
+			RaiseMessageReceived(Module.p<string>(775208168), bfb(voice.Name, Module.r<string>(-783654505), viewer.Display));
+		}
+	}
+
+	private void HandleBitsAsync(object sender, AlertData e)
+	{
+		HypeTrainAlertStateMachine stateMachine = default(HypeTrainAlertStateMachine);
+		stateMachine.builder = AsyncVoidMethodBuilder.Create();
+		stateMachine.owner = this;
+		stateMachine.data = e;
+		stateMachine.state = -1;
+		stateMachine.builder.Start(ref stateMachine);
+	}
+
+	private void HandleGiftAsync(object sender, ChatContext2 e)
+	{
+		HypeTrainLevelUpStateMachine stateMachine = default(HypeTrainLevelUpStateMachine);
+		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
+		stateMachine.Owner = this;
+		stateMachine.Chat = e;
+		stateMachine.State = -1;
+		stateMachine.Builder.Start(ref stateMachine);
+	}
+
+	private void HandleHostAsync(object sender, AlertRequest e)
+	{
+		AlertRequestStateMachine stateMachine = default(AlertRequestStateMachine);
+		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
+		stateMachine.Owner = this;
+		stateMachine.Voice = e;
+		stateMachine.State = -1;
+		stateMachine.Builder.Start(ref stateMachine);
+	}
+
+	private void HandleWhisperAsync(object sender, WhisperEventArgs e)
+	{
+		_ThZNkpQRvr7BRtveIE7O0tLI1hh stateMachine = default(_ThZNkpQRvr7BRtveIE7O0tLI1hh);
+		stateMachine._e16RRat0wnLMvjMJkoypruyqeiC = AsyncVoidMethodBuilder.Create();
+		stateMachine._XsmdWErAkZa0DYvpbHuaTBAFjrHb = this;
+		stateMachine._hn2DdcYidonX0YguKGSziQ6bxZbA = e;
+		stateMachine._aGiC4WhE0MdHxDFjBzVIrqFvHjR = -1;
+		stateMachine._e16RRat0wnLMvjMJkoypruyqeiC.Start(ref stateMachine);
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void SpeakGoalProgress(object sender, GoalEventArgs e)
+	{
+		// Only finished goals are spoken; any other GoalEventArgs is ignored before the settings
+		// are read.
+		GoalFinishedEvent finished = e as GoalFinishedEvent;
+		if (finished == null)
+		{
+			return;
+		}
+		if (!settings.Enabled)
+		{
+			return;
+		}
+		if (!settings.events.Speak)
+		{
+			return;
+		}
+		if (!settings.events.CommunityGoal)
+		{
+			return;
+		}
+		RaiseMessageReceived(Module.t<string>(-1944456162), bfk(Module.r<string>(-568497390), bfi(finished), bfj(finished)));
+		// Built from e, which is the same object as finished.
+		GoalProgress<string, string, int> progress = new GoalProgress<string, string, int>(bfi(e), bes(Module.q<string>(-1625419813), bfj(e)), bfl(e));
+		string text = TemplateFormatter.Format(settings.events._8tsbXLArmyDJm6ssGgLlIaDrOV5(TwitchSpeaker.Enums.EventString.GoalFinished), new object[]
+		{
+			progress
+		});
+		VoiceProfile audioDevice = clock.FindProfile(settings.events.Voice, new Guid?[]
+		{
+			settings.DefaultVoice
+		});
+		if (audioDevice == null)
+		{
+			return;
+		}
+		_sowbd4He9wlC0mGYF4G4FGKS6U7 voice = audioDevice._kYcWfoaSav2Bn6a3xAZ0G1OHtol();
+		if (voice == null)
+		{
+			return;
+		}
+		Guid? id = RandomTokenGenerator.FirstNonEmptyGuid(audioDevice.AudioDevice, settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid);
+		LogContext context = new LogContext
+		{
+			_UU1ewxWB7JjamRoWh058t9hOD1O = bbv(Module.p<string>(-858100356), bfi(e)),
+			_gUBDLPL4s7nVpCpgo6wdzN7psQA = e,
+			_HfHHqdXDj0rcg8e1pqtWPc6FWXJ = voice,
+			_nlKUI6vs7bjAUzRfGtu83j4gDtl = text
+		};
+		// As with cheers, a speech failure is logged and reported rather than thrown.
+		try
+		{
+			heartbeat.SpeakText(text, voice, id, context);
+		}
+		catch (SpeechException2)
+		{
+			bea(bbv(voice.Name, Module.s<string>(-219180206)));
+			RaiseMessageReceived(Module.r<string>(-1638714972), bbv(voice.Name, Module.t<string>(-398876819)));
+		}
+	}
+}

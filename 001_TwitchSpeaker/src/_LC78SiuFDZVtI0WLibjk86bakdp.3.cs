@@ -1,0 +1,140 @@
+using System;
+using System.Runtime.CompilerServices;
+using System.Text;
+
+public partial class _LC78SiuFDZVtI0WLibjk86bakdp {
+
+    /// <summary>
+    /// Turns one chat message into speech; any early return means the message is silently not
+    /// spoken, except an over-long message, which is reported instead.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private void SpeakChatMessage(ChatContext context, ViewerInfo2 viewer, string commandPrefix = null, _sowbd4He9wlC0mGYF4G4FGKS6U7 voiceOverride = null, bool skipUserName = true) {
+        string message = bfa(bez(context));
+
+        if (TryFilterBadWords(ref message))
+            return;
+
+        ApplyEmoteFilters(bfd(context), bfe(context), ref message);
+
+        if (!bfc(commandPrefix)) {
+            // The command prefix plus one following character is skipped; if nothing remains after
+            // that, the message is dropped.
+            int start = bgd(commandPrefix) + 1;
+            if (start >= bgd(message))
+                return;
+            message = bgg(message, start);
+        }
+
+        if (settings.UrlFilter != UrlFilterMode.None) {
+            int linkIndex = bff(message, Module.p<string>(872380096));
+            if (linkIndex > -1) {
+                // Any filter mode other than Strip drops the whole message; Strip keeps only the
+                // text before the first link.
+                if (settings.UrlFilter != UrlFilterMode.Strip)
+                    return;
+                message = bfg(message, 0, linkIndex);
+            }
+        }
+
+        if (ExceedsWordLimit(message, out int wordCount)) {
+            RaiseMessageReceived(Module.s<string>(-840426545), bey(Module.q<string>(-753406619), viewer.Display, wordCount, message));
+            return;
+        }
+
+        // Emote, prefix and link trimming can leave an empty string, which is not spoken.
+        if (bgd(message) == 0)
+            return;
+
+        if (!skipUserName && settings.SayUserName) {
+            string name = viewer.Display;
+            if (!bfc(viewer.Nickname))
+                name = viewer.Nickname;
+
+            // With a grace period, the name is prefixed only when this viewer has been silent at
+            // least that many seconds; an unseen viewer gets DateTime.MinValue, so the name is
+            // always said the first time.
+            if (settings.LastSpokeGraceSeconds > 0d) {
+                lastSpokeTimes.TryGetValue(viewer.Id, out DateTime lastSpoke);
+                if (DateTime.Now >= lastSpoke.AddSeconds(settings.LastSpokeGraceSeconds)) {
+                    StringBuilder builder = bgh();
+                    bgi(builder, bbv(name, Module.s<string>(1616406229)));
+                    if (!bgj(context) && !bfc(settings.UserSaidPostfix))
+                        bgi(builder, bbv(settings.UserSaidPostfix, Module.r<string>(-1063555577)));
+                    bgi(builder, message);
+                    message = bgk(builder);
+                }
+                // The timestamp is refreshed even when the name was skipped, so a viewer who keeps
+                // talking never hears the name again until they pause for the full grace period.
+                lastSpokeTimes[viewer.Id] = DateTime.Now;
+            }
+            else if (!settings.SayUsernameLastDifferent || bgl(lastSpokerId, viewer.Id)) {
+                StringBuilder builder = bgh();
+                bgi(builder, bbv(name, Module.r<string>(-1783577426)));
+                if (!bgj(context) && !bfc(settings.UserSaidPostfix))
+                    bgi(builder, bbv(settings.UserSaidPostfix, Module.r<string>(-1063555577)));
+                bgi(builder, message);
+                message = bgk(builder);
+                lastSpokerId = viewer.Id;
+            }
+        }
+
+        _sowbd4He9wlC0mGYF4G4FGKS6U7 voice = null;
+        Guid? device = null;
+
+        VoiceProfile viewerProfile = clock.FindProfile(viewer.Voice);
+        if (viewerProfile != null) {
+            voice = viewerProfile._kYcWfoaSav2Bn6a3xAZ0G1OHtol();
+            device = RandomTokenGenerator.FirstNonEmptyGuid(viewerProfile.AudioDevice, settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid);
+        }
+
+        // Voice choice runs in rising priority: viewer profile, then sticky last voice, then
+        // highlight, then default only when nothing was picked, and finally the explicit override
+        // wins over all.
+        if (settings.StickyRandomVoice && viewer.LastVoice != null) {
+            voice = viewer.LastVoice;
+            device = RandomTokenGenerator.FirstNonEmptyGuid(viewer.LastVoiceDevice, settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid);
+        }
+
+        if (settings.HighlightVoiceOverride && bgm(context)) {
+            VoiceProfile highlightProfile = clock.FindProfile(settings.HighlightVoice);
+            if (highlightProfile != null) {
+                voice = highlightProfile._kYcWfoaSav2Bn6a3xAZ0G1OHtol();
+                device = RandomTokenGenerator.FirstNonEmptyGuid(highlightProfile.AudioDevice, settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid);
+            }
+        }
+
+        if (voice == null) {
+            VoiceProfile defaultProfile = clock.FindProfile(settings.DefaultVoice);
+            if (defaultProfile != null) {
+                voice = defaultProfile._kYcWfoaSav2Bn6a3xAZ0G1OHtol();
+                device = RandomTokenGenerator.FirstNonEmptyGuid(defaultProfile.AudioDevice, settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid);
+            }
+        }
+
+        // An explicit override always uses the settings device, ignoring any device chosen by the
+        // profiles above.
+        if (voiceOverride != null) {
+            voice = voiceOverride;
+            device = settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid;
+        }
+
+        // No profile matched and no override was given, so there is nothing to speak with.
+        if (voice == null)
+            return;
+
+        _W3Uus3PJ3GSWyQPRi7F6IJwEmed request = new _W3Uus3PJ3GSWyQPRi7F6IJwEmed {
+            _QcxIng4AzDZfNQNxE6637Hhymhr = viewer,
+            _16YzeIQ5Mhyq5Fp03W0eaCd3WeG = context,
+            _HfHHqdXDj0rcg8e1pqtWPc6FWXJ = voice,
+            _nlKUI6vs7bjAUzRfGtu83j4gDtl = message
+        };
+        try {
+            heartbeat.SpeakText(message, voice, device, request);
+        }
+        catch (SpeechException2) {
+            bea(bfb(voice.Name, Module.t<string>(-215004853), viewer.Display));
+            RaiseMessageReceived(Module.p<string>(775208168), bfb(voice.Name, Module.r<string>(-369690283), viewer.Display));
+        }
+    }
+}

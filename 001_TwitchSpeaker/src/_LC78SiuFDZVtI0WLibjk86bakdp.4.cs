@@ -1,0 +1,162 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+public partial class _LC78SiuFDZVtI0WLibjk86bakdp
+{
+	/// <summary>
+	/// Handles one incoming chat message in a fixed order: subscription tracking, viewer lookup,
+	/// chat commands, voice commands, then reading aloud or a not-allowed reply.
+	/// </summary>
+	private async void ProcessCommand(AlertSink message)
+	{
+		ChatContext context = message._KmDedscD2d2MTIqRMMaWDLOdgGS();
+		if (context._LoeoDtXL6iyIT2BEIgM0a1hOlW7())
+		{
+			// Subscription membership is updated before any early return, so even skipped messages
+			// keep the set current.
+			this.subscribedChannels.Add(context._Qm3JcJqbaAlfNvwg2mgK0Ojy9WP().ToString());
+		}
+		else
+		{
+			this.subscribedChannels.Remove(context._Qm3JcJqbaAlfNvwg2mgK0Ojy9WP().ToString());
+		}
+		if (context._bQXUfkub1kc1QTJbTep89aazoOO())
+		{
+			return;
+		}
+		ViewerInfo2 viewer = null;
+		if (!context._suSLeid7dYuKUov3HFGxBQnKwjl())
+		{
+			// Viewer stays null when this lookup is skipped; every later branch that uses viewer
+			// returns earlier in that case.
+			viewer = await this._igBVVXnPNLbcGTc5U8JKptgFNed(context._Qm3JcJqbaAlfNvwg2mgK0Ojy9WP(), context._u0iHRACrvJ7RYkJCcfPK7tIqYMD(), context._f1h7SLPHQjWJquYXcbhy2Pgbc8(), context._Uasd3D9FaePSAJ2JI4zFzVy1Zir(), null).ConfigureAwait(continueOnCapturedContext: false);
+		}
+		if (context._K4AINzkblGJzZ9oCT1MA5Z7LyXAA())
+		{
+			this._dbIP2mBQ3FOhTT04LiOgwe0Jifb(viewer, message);
+			return;
+		}
+		// From here on viewer has been looked up, so the branches below may dereference it.
+		if (context._suSLeid7dYuKUov3HFGxBQnKwjl())
+		{
+			return;
+		}
+		string text = context._hD7BljPEX4hXcO3L7OVdnHRvfNq().Trim();
+		if (text.StartsWith(Module.q<string>(309000790)))
+		{
+			// Chat commands run even when reading aloud is disabled.
+			this.HandleCommand(viewer, text, !this.settings.SilenceCommandOutput);
+			return;
+		}
+		if (!this.settings.Enabled)
+		{
+			return;
+		}
+		if (this.settings._lgc4n9eASSjSqm746otmSt5Mdmh._cE23cKZE75qdIfHP21fjaGQTK7u.Count > 0 && text.StartsWith(Module.p<string>(1326453826)))
+		{
+			CommandMatcher matcher = new CommandMatcher();
+			matcher.Name = text.Split(new char[]
+			{
+				' '
+			})[0].ToLowerInvariant();
+			// A name of length 1 is only the prefix itself, so no command lookup is done.
+			if (matcher.Name.Length > 1)
+			{
+				VoiceCommand command = this.settings._lgc4n9eASSjSqm746otmSt5Mdmh._cE23cKZE75qdIfHP21fjaGQTK7u.FirstOrDefault(matcher.Matches);
+				if (command != null)
+				{
+					if (!this._7ypbt8zCOnGa1SA3FqaErpK8Ewvb(viewer))
+					{
+						return;
+					}
+					// The command's own voice is tried first, with the default voice as the
+					// fallback.
+					var voice = this.clock._ZKrIp6UwW4VR0V6ZqwnzfaAAyrj(command.Voice, new Guid?[]
+					{
+						this.settings.DefaultVoice
+					});
+					this._gpwgdMDWaVsiVTYgx2CcKjmOZCh(context, viewer, matcher.Name, voice, true);
+					return;
+				}
+			}
+		}
+		// Ignored viewers are skipped both in say-everything mode and in keyword mode.
+		if (viewer.Ignored)
+		{
+			return;
+		}
+		// In keyword mode only forced viewers, or messages whose first word is a listed keyword,
+		// are considered.
+		if (!this.settings.SayEverything)
+		{
+			if (viewer.Forced)
+			{
+				this._gpwgdMDWaVsiVTYgx2CcKjmOZCh(context, viewer, null, null, false);
+				return;
+			}
+			if (!text.StartsWith(Module.r<string>(1131834286)))
+			{
+				return;
+			}
+			string word = text.Split(new char[]
+			{
+				' '
+			})[0].ToLowerInvariant();
+			if (!this.settings._HETkgPLXgJ8z79zbBKsqzO6ZCIN.Contains(word))
+			{
+				return;
+			}
+			if (this.cache._02GLAZowyL9hUIhfqtA232k0tff(viewer))
+			{
+				this._gpwgdMDWaVsiVTYgx2CcKjmOZCh(context, viewer, word, null, false);
+				return;
+			}
+			if (string.IsNullOrEmpty(this.settings.NotAllowedText))
+			{
+				return;
+			}
+			await this.outgoingQueue._XX9wpaMQRSjyJm1BJVD9GU62Boh(this.settings.NotAllowedText).ConfigureAwait(continueOnCapturedContext: false);
+			return;
+		}
+		if (this.settings.IgnoreExclamation)
+		{
+			string firstChar = text.Substring(0, 1);
+			if (context._O5JDJ2pbJJ9C7cre9xZG439hzTO())
+			{
+				// Skips the leading name plus two separator characters; for a 5-character name,
+				// reading starts at index 7.
+				string rest = context._hD7BljPEX4hXcO3L7OVdnHRvfNq().Substring(context._jAmiNPIDzYLenoHfJzZRk1bcs3w().Length + 2);
+				if (string.IsNullOrEmpty(rest))
+				{
+					return;
+				}
+				firstChar = rest.Substring(0, 1);
+			}
+			if (this.settings._hICtOl6i5yQoIUOAKqRc3RDJ96X.Contains(firstChar))
+			{
+				return;
+			}
+		}
+		if (this.cache._02GLAZowyL9hUIhfqtA232k0tff(viewer))
+		{
+			this._gpwgdMDWaVsiVTYgx2CcKjmOZCh(context, viewer, null, null, false);
+			return;
+		}
+		if (string.IsNullOrEmpty(this.settings.NotAllowedText))
+		{
+			return;
+		}
+		await this.outgoingQueue._XX9wpaMQRSjyJm1BJVD9GU62Boh(this.settings.NotAllowedText).ConfigureAwait(continueOnCapturedContext: false);
+	}
+
+	private async void FlushQueue(List<ChannelMember> pending)
+	{
+		// An empty list returns without awaiting anything.
+		if (pending.Count == 0)
+		{
+			return;
+		}
+		await this._bZdiILtsDIXKefEG54Wmjn8lTby(pending, true);
+	}
+}

@@ -1,0 +1,279 @@
+using System;
+using System.Collections.Generic;
+using System.Net.WebSockets;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+
+public partial class _LC78SiuFDZVtI0WLibjk86bakdp
+{
+	[AsyncStateMachine(typeof(ConnectStateMachine))]
+	public Task ConnectAsync(bool reconnect = false)
+	{
+		ConnectStateMachine stateMachine = default(ConnectStateMachine);
+		stateMachine._GWXbzAyaqq4budxKOcoQki2QhybA = AsyncTaskMethodBuilder.Create();
+		stateMachine._2N3xPeLt4aYk7lgJKMzB8RJ6LHK = this;
+		stateMachine._J8akYRY4eZ7B22qO3Z7QqFcgw8A = reconnect;
+		stateMachine._ddWbqbPDeOtFMNr0mtLZtC6bNEn = -1;
+		stateMachine._GWXbzAyaqq4budxKOcoQki2QhybA.Start(ref stateMachine);
+		return stateMachine._GWXbzAyaqq4budxKOcoQki2QhybA.Task;
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void OnConnected(object sender, EventArgs e)
+	{
+		bec(Module.t<string>(-197672485));
+		// A successful connect resets the reconnect delay to 2 seconds, so the next drop starts
+		// its backoff from the short interval again.
+		retryTimer.Interval = TimeSpan.FromSeconds(2.0).TotalMilliseconds;
+		this.closing?.Invoke(this, EventArgs.Empty);
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void OnClosed(object sender, WebSocketCloseStatus status)
+	{
+		// The handler is copied to a local before the null check, so a listener removed on another
+		// thread cannot leave a null delegate to be invoked.
+		EventHandler<ElapsedArgs> obj = this.closedHandler;
+		if (obj != null)
+		{
+			// The first field is true only when the close was not requested here, and the second
+			// is the current retry interval in whole seconds, e.g. 2000 ms gives 2.
+			obj(this, new ElapsedArgs
+			{
+				_4nIad87sORguX1zWztZeATlF9qT = !isClosing,
+				_L8CpR1BVJMwm40lDjqHUIxaX0Wf = (int)TimeSpan.FromMilliseconds(retryTimer.Interval).TotalSeconds
+			});
+		}
+		bec(Module.s<string>(1777221043));
+		// Neither a deliberate close nor the flag tested here may schedule a reconnect; only an
+		// unexpected drop reaches the timer below.
+		if (_oOkseC8eH5noxwRa4W7W1QjCGzo || isClosing)
+		{
+			return;
+		}
+		if (retryTimer.Enabled)
+		{
+			// Detaching before reattaching keeps exactly one elapsed handler on the timer; without
+			// it, repeated drops would stack handlers and run several reconnect attempts per tick.
+			retryTimer.Elapsed -= OnCheckTimerElapsedAsync;
+			retryTimer.Stop();
+		}
+		retryTimer.Elapsed += OnCheckTimerElapsedAsync;
+		retryTimer.Start();
+	}
+
+	[AsyncStateMachine(typeof(BackoffWaitLoop))]
+	private void OnCheckTimerElapsedAsync(object sender, System.Timers.ElapsedEventArgs e)
+	{
+		BackoffWaitLoop stateMachine = default(BackoffWaitLoop);
+		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
+		stateMachine.Owner = this;
+		stateMachine._QER5mXbu94i96OSsejH98PqD4aM = -1;
+		stateMachine.Builder.Start(ref stateMachine);
+	}
+
+	[AsyncStateMachine(typeof(MessageListBuilder))]
+	private void OnStartedAsync(object sender, EventArgs e)
+	{
+		MessageListBuilder stateMachine = default(MessageListBuilder);
+		stateMachine._wxVcxgybdLjfgCtl8KB4FOfraveb = AsyncVoidMethodBuilder.Create();
+		stateMachine._nQZJn9322BYZktW2wF0MGPkbN1M = this;
+		stateMachine._Cbgsr3odc7tj6QP9wzOU7mXkQFG = -1;
+		stateMachine._wxVcxgybdLjfgCtl8KB4FOfraveb.Start(ref stateMachine);
+	}
+
+	public void Send(string text, bool queued)
+	{
+		// A queued text waits in the outgoing queue for the send loop; an unqueued text goes
+		// straight to the current connection.
+		if (queued)
+		{
+			bei(outgoingQueue, text);
+			return;
+		}
+		bej(connection, text);
+	}
+
+	[AsyncStateMachine(typeof(CancellableRunStateMachine))]
+	private Task DisconnectAsync()
+	{
+		CancellableRunStateMachine stateMachine = default(CancellableRunStateMachine);
+		stateMachine._ai6GbJnLPt46wXbakOWdadyHhxE = AsyncTaskMethodBuilder.Create();
+		stateMachine._E6Cqq6si9ul4mkE9lvAtFDMj1nA = this;
+		stateMachine._LNta3C67UYf5GllgdmKYEQgFALS = -1;
+		stateMachine._ai6GbJnLPt46wXbakOWdadyHhxE.Start(ref stateMachine);
+		return stateMachine._ai6GbJnLPt46wXbakOWdadyHhxE.Task;
+	}
+
+	[AsyncStateMachine(typeof(LoadPagesStateMachine))]
+	private Task ReceiveLoopAsync(CancellationToken token)
+	{
+		LoadPagesStateMachine stateMachine = default(LoadPagesStateMachine);
+		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+		stateMachine.Owner = this;
+		stateMachine.State = -1;
+		stateMachine.Builder.Start(ref stateMachine);
+		return stateMachine.Builder.Task;
+	}
+
+	[AsyncStateMachine(typeof(_QzAlAvdgIeO8jVhRVcec5tJAx5v))]
+	private Task SendLoopAsync(CancellationToken token)
+	{
+		_QzAlAvdgIeO8jVhRVcec5tJAx5v stateMachine = default(_QzAlAvdgIeO8jVhRVcec5tJAx5v);
+		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+		stateMachine.Owner = this;
+		stateMachine.State = -1;
+		stateMachine.Builder.Start(ref stateMachine);
+		return stateMachine.Builder.Task;
+	}
+
+	[AsyncStateMachine(typeof(KeepAliveStateMachine))]
+	private Task KeepAliveAsync(CancellationToken token)
+	{
+		KeepAliveStateMachine stateMachine = default(KeepAliveStateMachine);
+		stateMachine.detailBuilder = AsyncTaskMethodBuilder.Create();
+		stateMachine.cache = this;
+		stateMachine.detailStep = -1;
+		stateMachine.detailBuilder.Start(ref stateMachine);
+		return stateMachine.detailBuilder.Task;
+	}
+
+	[AsyncStateMachine(typeof(CloseStateMachine))]
+	private Task CloseAsync(CancellationToken token)
+	{
+		CloseStateMachine stateMachine = default(CloseStateMachine);
+		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+		stateMachine.Owner = this;
+		stateMachine.State = -1;
+		stateMachine.Builder.Start(ref stateMachine);
+		return stateMachine.Builder.Task;
+	}
+
+	[AsyncStateMachine(typeof(FetchPageStateMachine))]
+	private Task SendMessageAsync(CacheAction action, string key)
+	{
+		FetchPageStateMachine stateMachine = default(FetchPageStateMachine);
+		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+		stateMachine.Cache = this;
+		stateMachine.Operation = action;
+		stateMachine.Key = key;
+		stateMachine.State = -1;
+		stateMachine.Builder.Start(ref stateMachine);
+		return stateMachine.Builder.Task;
+	}
+
+	private void Enqueue(string text)
+	{
+		bel(bek(outgoingQueue, text), 1);
+	}
+
+	[AsyncStateMachine(typeof(SendTextStateMachine))]
+	private Task SendTextAsync(string text)
+	{
+		SendTextStateMachine stateMachine = default(SendTextStateMachine);
+		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+		stateMachine.Cache = this;
+		stateMachine.Key = text;
+		stateMachine.State = -1;
+		stateMachine.Builder.Start(ref stateMachine);
+		return stateMachine.Builder.Task;
+	}
+
+	[AsyncStateMachine(typeof(PublishStateMachine))]
+	private Task PublishAsync(string text)
+	{
+		PublishStateMachine stateMachine = default(PublishStateMachine);
+		stateMachine.builder = AsyncTaskMethodBuilder.Create();
+		stateMachine.owner = this;
+		stateMachine.text = text;
+		stateMachine.state = -1;
+		stateMachine.builder.Start(ref stateMachine);
+		return stateMachine.builder.Task;
+	}
+
+	[AsyncStateMachine(typeof(RefreshEntryStateMachine))]
+	internal Task RequestAsync(ViewerInfo2 request, int expirySeconds)
+	{
+		RefreshEntryStateMachine stateMachine = default(RefreshEntryStateMachine);
+		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+		stateMachine.Cache = this;
+		stateMachine.Request = request;
+		stateMachine.ExpirySeconds = expirySeconds;
+		stateMachine.State = -1;
+		stateMachine.Builder.Start(ref stateMachine);
+		return stateMachine.Builder.Task;
+	}
+
+	private void RaiseMessageReceived(string type, string text)
+	{
+		this.messageHandler?.Invoke(this, new Tuple<string, string>(type, text));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void HandleMessage(object sender, _J75Dww7L8mnm2koigCOJN2B7EAZ message)
+	{
+		Viewer viewer = default(Viewer);
+		// Deleted messages are ignored entirely unless the stop-and-skip setting is on; no viewer
+		// lookup happens in that case.
+		if (!settings.StopAndSkipOnMessageDeleted)
+		{
+			return;
+		}
+		viewer = heartbeat.FindVoice(message.Username, message.StreamerUsername);
+		// Only viewers holding a follower or subscriber voice command are reported, since only
+		// their speech can be stopped; the subscriber part of the text also carries the viewer's
+		// amount.
+		if (viewer.IsFOCmd || viewer.IsSubCmd)
+		{
+			RaiseMessageReceived(Module.p<string>(1162081682), message.Username + Module.t<string>(-1991179123) + (viewer.IsFOCmd ? Module.p<string>(1862003582) : string.Empty) + (viewer.IsSubCmd ? (Module.s<string>(-1733721743) + viewer.Amount) : string.Empty));
+		}
+	}
+
+	private void PurgeExpired(object sender, System.Timers.ElapsedEventArgs e)
+	{
+		// Returns early when there is nothing to expire, which skips reading the clock and walking
+		// the collection on every tick.
+		if (cooldowns.IsEmpty)
+		{
+			return;
+		}
+		// Entries are removed from the same dictionary while it is being enumerated; the
+		// enumeration does not throw on concurrent changes, so expired entries can be dropped
+		// inside the loop.
+		foreach (KeyValuePair<string, DateTime> item in cooldowns)
+		{
+			// An entry expires once the current local time reaches its stored time, so a cooldown
+			// stamped at 12:00:05 is cleared on the first tick at or after that moment.
+			if (DateTime.Now >= item.Value)
+			{
+				// The cache timeout is cleared before the entry is removed, so a viewer is never
+				// dropped from tracking while the cache still holds their timeout.
+				cache.ClearTimeout(item.Key);
+				cooldowns.TryRemove(item.Key, out var _);
+			}
+		}
+	}
+
+	[AsyncStateMachine(typeof(FollowAlertStateMachine))]
+	private void OnMessageAsync(object sender, ViewerInfo info)
+	{
+		FollowAlertStateMachine stateMachine = default(FollowAlertStateMachine);
+		stateMachine.builder = AsyncVoidMethodBuilder.Create();
+		stateMachine._v3pMUDdl6AswsRMg3Z21f9LQSfF = this;
+		stateMachine.viewer = info;
+		stateMachine._wmbUpUbaUtkOQoEenvabERGZsPE = -1;
+		stateMachine.builder.Start(ref stateMachine);
+	}
+
+	[AsyncStateMachine(typeof(DeletedStateMachine))]
+	private void OnDeletedAsync(object sender, RedemptionSource source)
+	{
+		DeletedStateMachine stateMachine = default(DeletedStateMachine);
+		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
+		stateMachine.Owner = this;
+		stateMachine._DWO1XfrDESI6uO9SSc77AcIOu3I = source;
+		stateMachine.State = -1;
+		stateMachine.Builder.Start(ref stateMachine);
+	}
+}

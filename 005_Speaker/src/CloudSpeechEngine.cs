@@ -1,0 +1,114 @@
+#region
+
+using Speaker.Enums;
+using System.Threading.Tasks;
+using NAudio.Wave;
+using System.Collections.Generic;
+using System.Linq;
+using System.IO;
+
+#endregion
+
+internal class CloudSpeechEngine : SpeechPlayer
+{
+    private readonly string _account;
+    private readonly string _password;
+    private readonly HttpSpeechClient _proxy;
+
+    public CloudSpeechEngine(string account, string password)
+    {
+        currentVoice = VoiceType.WelderiaCloud;
+        _account = account;
+        _password = password;
+
+        _proxy = CreateClient();
+    }
+    public async Task<bool> CheckAvailabilityAsync()
+    {
+        return await _proxy.ValidateAccountAsync(_account, _password);
+    }
+    public async Task InitializeAsync()
+    {
+        await _proxy.InitializeAsync();
+    }
+    public override async Task<List<VoiceDescriptor>> GetVoicesAsync()
+    {
+        List<CloudVoice> cloudVoices = await _proxy.GetVoicesAsync().ConfigureAwait(false);
+
+        List<VoiceDescriptor> voices = new List<VoiceDescriptor>();
+        voices.AddRange(cloudVoices.Select(v => new VoiceDescriptor(v)).OrderBy(v => v.DisplayName));
+
+        return voices;
+    }
+    public override void Synthesize(SpeechRequest request)
+    {
+        WaitForTask(SpeakAsync(request));
+    }
+    internal async Task SpeakAsync(SpeechRequest request)
+    {
+        CloudVoice voice = request.SourceVoice as CloudVoice;
+
+        // Pitch 1 maps to 100 and each unit moves it by 10, so Pitch 0 gives 90. The result is
+        // kept within 30–300, except that an exact 0 (Pitch -9) is passed through unchanged.
+        double pitch = (request.Pitch - 1) * 10 + 100;
+        if (pitch != 0)
+        {
+            if (pitch < 30)
+            {
+                pitch = 30;
+            }
+            else if (pitch > 300)
+            {
+                pitch = 300;
+            }
+        }
+
+        // Speaking rate 0 maps to 100 and each unit moves it by 5, so 4 gives 120. The result is
+        // kept within 50–150, except that an exact 0 (rate -20) is passed through unchanged.
+        double rate = request.SpeakingRate * 5 + 100;
+        if (rate != 0)
+        {
+            if (rate < 50)
+            {
+                rate = 50;
+            }
+            else if (rate > 150)
+            {
+                rate = 150;
+            }
+        }
+
+        request.Priority = request.Text.Length;
+
+        MemoryStream mp3Stream = await _proxy.SynthesizeAsync(voice, request.Text, (int)pitch, (int)rate);
+
+        // GetBuffer returns the whole backing array, which can be longer than the written data.
+        // Only mp3Stream.Length bytes are queued below.
+        byte[] buffer = mp3Stream.GetBuffer();
+        WaveFormat waveFormat = new WaveFormat(22050, 16, 1);
+
+        request.AudioData = buffer;
+        request.OutputFormat = waveFormat;
+
+        BufferedWaveProvider waveProvider = new BufferedWaveProvider(waveFormat);
+        // Sized to the backing array so that AddSamples can hold the full clip.
+        waveProvider.BufferLength = buffer.Length;
+        // With ReadFully false, reads stop when the buffer is drained instead of padding with
+        // silence, so playback ends with the clip.
+        waveProvider.ReadFully = false;
+        waveProvider.AddSamples(buffer, 0, (int)mp3Stream.Length);
+
+        WaveOut(waveProvider, VoiceType.WelderiaCloud, request.CorrelationId, request.Volume);
+
+        mp3Stream.Dispose();
+    }
+    internal static HttpSpeechClient CreateClient()
+    {
+        return new HttpSpeechClient();
+    }
+    internal static void WaitForTask(Task task)
+    {
+        // Blocks the caller until SpeakAsync completes.
+        task.Wait();
+    }
+}

@@ -1,0 +1,106 @@
+using NAudio.Wave;
+using Speaker.Enums;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using System.Threading.Tasks;
+
+internal class CloudSpeechSynthesizer : SpeechPlayer
+{
+    private readonly string _apiKey;
+    private readonly string _apiSecret;
+    private readonly CereVoiceCloudClient _cereVoiceClient;
+
+    public CloudSpeechSynthesizer(string apiKey, string apiSecret)
+    {
+        this._apiKey = apiKey;
+        this._apiSecret = apiSecret;
+        this.currentVoice = VoiceType.CereVoiceCloud;
+        this._cereVoiceClient = new CereVoiceCloudClient();
+    }
+
+    public async Task<bool> CheckVoiceAsync()
+    {
+        var b = await _cereVoiceClient.TestConnectionAsync(this._apiKey, this._apiSecret);
+        return b;
+    }
+
+    public async Task WaitForClientAsync()
+    {
+        await _cereVoiceClient.InitializeAsync();
+    }
+
+    public override async Task<List<VoiceDescriptor>> GetVoicesAsync()
+    {
+        var voices = await this._cereVoiceClient.GetVoicesAsync().ConfigureAwait(false);
+        var result = new List<VoiceDescriptor>();
+        result.AddRange(voices.Select(b => new VoiceDescriptor(b)).OrderBy(b => b.DisplayName));
+        return result;
+    }
+
+    public override void Synthesize(SpeechRequest request)
+    {
+        // This blocks the calling thread until the audio is fetched and handed to the player.
+        SynthesizeAsync(request).Wait();
+    }
+
+    internal async Task SynthesizeAsync(SpeechRequest request)
+    {
+        var voice = request.SourceVoice as CereVoice;
+        var message = StringExtensions.NormalizeWords(request.Text);
+        var prosody = new List<string>();
+        // Pitch centres on 100, with each request unit adding 5; for example, a Pitch of 4 gives
+        // 120, and at most 200 is sent.
+        var pitch = 100d + request.Pitch * 5d;
+        // A setting that works out to neutral is left out of the prosody list.
+        if (pitch != 100d)
+        {
+            if (pitch > 200d) pitch = 200d;
+            if (pitch < -190d) pitch = -190d;
+            prosody.Add(pitch.ToString());
+        }
+        // Rate is the offset of SpeakingRate from 1, times 5; for example, 1.4 gives 2 and 0.6
+        // gives -2, clamped to ±100.
+        var rate = (1d - request.SpeakingRate) * 5d * -1d;
+        if (rate != 0d)
+        {
+            if (rate > 100d) rate = 100d;
+            if (rate < -100d) rate = -100d;
+            prosody.Add(rate.ToString());
+        }
+        var sb = new StringBuilder();
+        void AddToStringbuilder(string text) => sb.Append(text);
+        AddToStringbuilder("voiced text chunks: ");
+        if (prosody.Count > 0)
+        {
+            AddToStringbuilder("all text chuncked text: " + string.Join(Environment.NewLine, prosody));
+            AddToStringbuilder(message);
+        }
+        else
+        {
+            AddToStringbuilder(message);
+        }
+        AddToStringbuilder("*****END SPEAK GIGANTIC TEXT CHUNK*****");
+        request.Tag = sb.ToString();
+        request.Priority = request.Text.Length;
+        request.Attempts = sb.Length;
+        var stream = await this._cereVoiceClient.GetAudioAsync(voice, request.Tag);
+        var m_buffer = stream.GetBuffer();
+        var format = new WaveFormat(voice.GetSampleRate(), 16, 1);
+        var wasabi = new BufferedWaveProvider(format);
+        request.AudioData = m_buffer;
+        request.OutputFormat = format;
+        // The buffer is sized to the whole clip so AddSamples can take all the audio in one call
+        // without overflowing.
+        wasabi.BufferLength = m_buffer.Length;
+        // GetBuffer can return an array longer than the stream, so only the first stream.Length
+        // bytes are queued as samples.
+        wasabi.AddSamples(stream.GetBuffer(), 0, (int)stream.Length);
+        // With ReadFully off, playback ends once the queued samples run out, rather than padding
+        // with silence.
+        wasabi.ReadFully = false;
+        this.PlayAudio(wasabi, VoiceType.CereVoiceCloud, request.CorrelationId, request.Volume);
+        stream.Dispose();
+    }
+}

@@ -1,0 +1,92 @@
+using NAudio.Wave;
+using Serilog;
+using Speaker.Enums;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Speech.AudioFormat;
+using System.Speech.Synthesis;
+using System.Text;
+using System.Threading.Tasks;
+
+internal class SapiSpeechProvider : SpeechPlayer
+{
+    private readonly SpeechSynthesizer _synth;
+    private readonly IReadOnlyCollection<InstalledVoice> _sapiVoices;
+    private readonly List<string> _gender = new List<string> { "-Male", "-Female", "-MaleLower", "-MaleRaise", "-FemaleLower" };
+    public SapiSpeechProvider()
+    {
+        _synth = new SpeechSynthesizer();
+        _synth.SetOutputToDefaultAudioDevice();
+        _sapiVoices = _synth.GetInstalledVoices();
+        currentVoice = VoiceType.SAPI5;
+    }
+
+    public async override Task<List<VoiceDescriptor>> GetVoicesAsync()
+    {
+        List<VoiceDescriptor> voices = new List<VoiceDescriptor>();
+        var sapiVoices = _sapiVoices.Where(x => x.Enabled && x.VoiceInfo.Culture != null).Where(voice => !voice.VoiceInfo.Name.StartsWith(Module.o<string>(-207271537))).Select(voice => new VoiceDescriptor(voice.VoiceInfo)).OrderBy(x => x.DisplayName);
+        voices.AddRange(sapiVoices);
+        return voices;
+    }
+
+    public override void Synthesize(SpeechRequest dto)
+    {
+        // First throws InvalidOperationException when no installed voice matches the requested
+        // name, before the catch below can run.
+        InstalledVoice selectedVoice = _sapiVoices.First(voice => string.Equals(voice.VoiceInfo.Name, dto.VoiceName, StringComparison.OrdinalIgnoreCase));
+        try
+        {
+            _synth.SelectVoice(selectedVoice.VoiceInfo.Name);
+        }
+        catch (Exception)
+        {
+            throw new ArgumentOutOfRangeException(Module.q<string>(-907106011) + dto.VoiceName);
+
+        }
+        // Rate accepts -10 to 10; the value comes from dto.Pitch.
+        _synth.Rate = (int)dto.Pitch;
+        _synth.Volume = 100;
+
+
+        StringBuilder builder = new StringBuilder();
+        string speakStatement = StringExtensions.NormalizeWords(dto.Statement);
+
+        builder.Append(string.Format(Module.p<string>(-702309690), selectedVoice.VoiceInfo.Culture));
+        // The gender suffix is picked by SpeakingRate + 2, so only SpeakingRate values from -2 to
+        // 2 map onto the five entries; anything outside that range throws
+        // ArgumentOutOfRangeException from the list indexer.
+        builder.Append(string.Concat(Module.p<string>(-664807488), _gender[(int)dto.SpeakingRate + 2], Module.q<string>(-308729381)));
+        builder.Append(speakStatement);
+        builder.Append(Module.s<string>(-642081199));
+        builder.Append(Module.s<string>(-1382486699));
+        dto.Tag = builder.ToString();
+        dto.Priority = dto.Statement.Length;
+        dto.Attempts = builder.Length;
+
+        using (MemoryStream memoryStream = new MemoryStream())
+        {
+            // This format must match the WaveFormat below (44.1 kHz, 16-bit, stereo) or the bytes
+            // are read at the wrong rate or channel count.
+            _synth.SetOutputToAudioStream(memoryStream, new SpeechAudioFormatInfo(44100, AudioBitsPerSample.Sixteen, AudioChannel.Stereo));
+            _synth.SpeakSsml(builder.ToString());
+            memoryStream.Seek(0L, SeekOrigin.Begin);
+            // GetBuffer returns the whole internal array, which can be longer than the written
+            // audio, so the trailing bytes beyond memoryStream.Length are zeros and get queued and
+            // stored as silence.
+            byte[] comparandArray = memoryStream.GetBuffer();
+
+            WaveFormat waveFormat = new WaveFormat(44100, 16, 2);
+            BufferedWaveProvider bufferedWaveProvider = new BufferedWaveProvider(waveFormat);
+            // BufferLength is set before AddSamples so the full rendered buffer fits; with the
+            // default length the excess samples would be dropped.
+            bufferedWaveProvider.BufferLength = comparandArray.Length;
+            bufferedWaveProvider.ReadFully = false;
+            bufferedWaveProvider.AddSamples(comparandArray, 0, comparandArray.Length);
+            dto.OutputFormat = waveFormat;
+            dto.AudioData = comparandArray;
+            outputAudioToDB(bufferedWaveProvider, VoiceType.SAPI5, dto.CorrelationId, dto.Volume);
+        }
+    }
+}

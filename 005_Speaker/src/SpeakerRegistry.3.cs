@@ -1,0 +1,151 @@
+using System.Collections.Generic;
+using System.Linq;
+using Speaker.Enums;
+
+public partial class SpeakerRegistry
+{
+    public void Speak(string text, string voiceName, double rate = 1, float volume = 1, double pitch = 1,
+        System.Guid? id = null, object state = null)
+    {
+        var request = default(SpeechRequest);
+        var isRandom = string.Equals(voiceName, Module.o<string>(532506103), System.StringComparison.OrdinalIgnoreCase);
+        var voice = FindVoice(voiceName, isRandom);
+        text = text.Replace(Module.s<string>(-1162057388), Module.q<string>(1857507016));
+        text = text.Replace(Module.s<string>(614710680), Module.o<string>(-1215669222));
+        RandomizeProsody(isRandom, voice.Provider, ref rate, ref pitch);
+        request = new SpeechRequest(text, isRandom, voice, rate, volume, pitch, id, state);
+        _95M1IATN9xmoTyEBbW8Kw1Vk1ZE(request);
+    }
+
+    public List<SpeechRequest> GetPendingRequests()
+    {
+        return pendingEvents.ToList();
+    }
+
+    public State GetState()
+    {
+        return _lago5Ami82ggseuV0BKOeAxaDhF;
+    }
+
+    public void ClearQueue()
+    {
+        var request = default(SpeechRequest);
+        // Dequeuing one item at a time empties the queue without swapping the instance that other
+        // code holds.
+        while (pendingEvents.TryDequeue(out request))
+        {
+        }
+    }
+
+    public void Pause()
+    {
+        pauseGate.Set();
+        if (!_xQUn2pdUG15jCGW1GK5eNIJsg0G) SetState(State.Paused);
+    }
+
+    public void Resume()
+    {
+        if (!pauseGate.IsSet) return;
+        pauseGate.Reset();
+        SetState(State.Waiting);
+    }
+
+    public void ResetProfiles()
+    {
+        foreach (var entry in profilesByType)
+        {
+            if (entry.Value._pgKkmCjCvJruysrTMSJNgTx9gGM) entry.Value.Disconnect();
+        }
+    }
+
+    public bool MatchesCurrent(System.Func<SpeechRequest, bool> predicate)
+    {
+        if (predicate(currentEventArgs))
+        {
+            ResetProfiles();
+            return true;
+        }
+
+        return false;
+    }
+
+    public PlaybackFlags FilterRequests(System.Func<SpeechRequest, bool> predicate)
+    {
+        var request = default(SpeechRequest);
+        var flags = new PlaybackFlags();
+        // Pausing only when not already paused, and resuming only in that case, leaves a pause set
+        // by the caller in place after filtering.
+        var wasPaused = pauseGate.IsSet;
+        if (!wasPaused) Pause();
+        using (var enumerator = pendingEvents.GetEnumerator())
+        {
+            while (enumerator.MoveNext())
+            {
+                request = enumerator.Current;
+                if (predicate(request))
+                {
+                    // Matching requests stay in the queue and are only flagged, since the queue is
+                    // walked with an enumerator rather than dequeued.
+                    request.IsBuffered = true;
+                    flags.IsPaused = true;
+                    ++flags._1KWLPU2fTlKO4K9MgitK1qGoY7d;
+                }
+            }
+        }
+
+        // The request being spoken is not in the queue, so it is tested on its own and stopped by
+        // disconnecting the engine sessions.
+        if (predicate(currentEventArgs))
+        {
+            ResetProfiles();
+            flags._El2XUbSMgS8Aw1tnjTYI4WaZjun = true;
+        }
+
+        if (!wasPaused) Resume();
+        return flags;
+    }
+
+    private VoiceDescriptor FindVoice(string name, bool isRandom)
+    {
+        var voice = default(VoiceDescriptor);
+        if (isRandom)
+        {
+            voice = FindEnabledVoice();
+        }
+        else
+        {
+            // Voice names match without regard to case; an unknown name throws instead of falling
+            // back to a random voice.
+            voice = utterances.FirstOrDefault(v =>
+                string.Equals(v.DisplayName, name, System.StringComparison.OrdinalIgnoreCase))
+                ?? throw new SpeechMessageException(name);
+        }
+
+        return voice;
+    }
+
+    private VoiceDescriptor FindEnabledVoice()
+    {
+        return CollectionExtensions.PickRandom(utterances.Where(v => !v._5fOHpSYXIT9f90zHhHOTEYdFlvE));
+    }
+
+    private void RandomizeProsody(bool isRandom, VoiceType provider, ref double rate, ref double pitch)
+    {
+        if (isRandom)
+        {
+            // For a random voice, a rate left at its default of 1 becomes a random whole number
+            // from -2 to 2; any other requested rate is replaced by 1.
+            if (rate == 1) rate = _sZEaDKaklaSIOVL18ILBpDb7J9Y.Next(-2, 3);
+            else rate = 1;
+            // For a random voice, a pitch left at its default of 1 becomes a random whole number
+            // from -10 to 10; any other requested pitch is replaced by 0.
+            if (pitch != 1) pitch = 0;
+            else pitch = _sZEaDKaklaSIOVL18ILBpDb7J9Y.Next(-10, 11);
+        }
+    }
+
+    private async void ProcessQueue()
+    {
+        await WaitForCancellationAsync(_rWcHDzBdWfJmasYfj6fmlKDsL19);
+    }
+}

@@ -1,0 +1,73 @@
+using System;
+using System.Threading.Tasks;
+using Amazon.Polly;
+using Serilog;
+using Speaker.Enums;
+
+/// <summary>
+/// Registry of the voice services that can speak messages.
+/// </summary>
+public partial class SpeakerRegistry {
+    /// <summary>
+    /// Registers the Welderia cloud voice service with the given key and region.
+    /// Returns false if the registry could not take the service.
+    /// </summary>
+    public async Task<bool> RegisterWelderiaCloudAsync(string apiKey, string region) {
+        // A second registration of the same voice type is refused with an exception rather than a
+        // false return, so callers must check or catch it separately.
+        if (profilesByType.ContainsKey(VoiceType.WelderiaCloud)) {
+            throw new InvalidVoiceException(VoiceType.WelderiaCloud);
+        }
+
+        CloudSpeechEngine cloudClient = new CloudSpeechEngine(apiKey, region);
+        // Availability is checked before any handler is attached or the registry changes, so a
+        // failure here leaves nothing to undo.
+        await cloudClient.CheckAvailabilityAsync();
+        cloudClient.SpeechStarted += OnSpeakingStarted;
+        cloudClient.SpeechFinished += OnSpeakingFinished;
+        // The service must be in the registry before ReleaseAsync runs, since that pending work is
+        // what the catch block rolls back.
+        profilesByType.Add(VoiceType.WelderiaCloud, (IVoiceProvider)cloudClient);
+
+        try {
+            await ReleaseAsync();
+        } catch (Exception e) {
+            Log.Error(e, "Failed to register the Welderia cloud voice service");
+            // Removal and unhooking together restore the state from before registration, so the
+            // same type can be registered again.
+            profilesByType.Remove(VoiceType.WelderiaCloud);
+            cloudClient.SpeechStarted -= OnSpeakingStarted;
+            cloudClient.SpeechFinished -= OnSpeakingFinished;
+            return false;
+        }
+
+        return true;
+    }
+
+    /// <summary>
+    /// Registers the Amazon Polly voice service with the given access and secret keys.
+    /// Returns false if Amazon Polly rejected the service.
+    /// </summary>
+    public async Task<bool> RegisterAmazonPollyAsync(string accessKey, string secretKey) {
+        if (profilesByType.ContainsKey(VoiceType.AmazonPolly)) {
+            throw new InvalidVoiceException(VoiceType.AmazonPolly);
+        }
+
+        PollySpeechEngine pollyClient = new PollySpeechEngine(accessKey, secretKey);
+        pollyClient.SpeechStarted += OnSpeakingStarted;
+        pollyClient.SpeechFinished += OnSpeakingFinished;
+        profilesByType.Add(VoiceType.AmazonPolly, (IVoiceProvider)pollyClient);
+
+        try {
+            await ReleaseAsync();
+        } catch (AmazonPollyException e) {
+            Log.Error(e, "Failed to register the Amazon Polly voice service");
+            profilesByType.Remove(VoiceType.AmazonPolly);
+            pollyClient.SpeechStarted -= OnSpeakingStarted;
+            pollyClient.SpeechFinished -= OnSpeakingFinished;
+            return false;
+        }
+
+        return true;
+    }
+}

@@ -1,0 +1,93 @@
+using System;
+using System.Threading.Tasks;
+using Grpc.Core;
+using Serilog;
+using Speaker.Enums;
+
+public partial class SpeakerRegistry
+{
+	/// <summary>
+	/// Registers the cloud voice once. Throws InvalidVoiceException if one is already registered,
+	/// and returns false with the registration undone if ReleaseAsync throws.
+	/// </summary>
+	public async Task<bool> InitializeCereVoiceAsync(string apiKey, string apiKey2)
+	{
+		if (profilesByType.ContainsKey(VoiceType.CereVoiceCloud))
+		{
+			throw new InvalidVoiceException(VoiceType.CereVoiceCloud);
+		}
+		CloudSpeechSynthesizer cloudClient = new CloudSpeechSynthesizer(apiKey, apiKey2);
+		// Checked before anything is hooked up or stored, so a voice that fails this check leaves
+		// no entry and no handlers behind.
+		await cloudClient.CheckVoiceAsync();
+		cloudClient.SpeechStarted += OnSpeakingStarted;
+		cloudClient.SpeechFinished += OnSpeakingFinished;
+		profilesByType.Add(VoiceType.CereVoiceCloud, cloudClient);
+		try
+		{
+			await ReleaseAsync();
+		}
+		catch (Exception ex)
+		{
+			Log.Error(ex, "");
+			// Removes the entry and unhooks both handlers, so the same voice type can be
+			// registered again later.
+			profilesByType.Remove(VoiceType.CereVoiceCloud);
+			cloudClient.SpeechStarted -= OnSpeakingStarted;
+			cloudClient.SpeechFinished -= OnSpeakingFinished;
+			return false;
+		}
+		return true;
+	}
+
+	public async Task<bool> InitializeGoogleAsync(string apiKey)
+	{
+		if (profilesByType.ContainsKey(VoiceType.Google))
+		{
+			throw new InvalidVoiceException(VoiceType.Google);
+		}
+		GoogleSpeechProvider googleClient = new GoogleSpeechProvider(apiKey);
+		googleClient.SpeechStarted += OnSpeakingStarted;
+		googleClient.SpeechFinished += OnSpeakingFinished;
+		profilesByType.Add(VoiceType.Google, googleClient);
+		try
+		{
+			await ReleaseAsync();
+		}
+		catch (RpcException ex)
+		{
+			Log.Error("");
+			var status = ex.Status;
+			Log.Error(status.ToString());
+			profilesByType.Remove(VoiceType.Google);
+			googleClient.SpeechStarted -= OnSpeakingStarted;
+			googleClient.SpeechFinished -= OnSpeakingFinished;
+			return false;
+		}
+		return true;
+	}
+
+	public async Task<bool> RegisterVoiceAsync(VoiceType voiceType)
+	{
+		if (profilesByType.ContainsKey(voiceType))
+		{
+			throw new InvalidVoiceException(voiceType);
+		}
+		SapiSpeechProvider provider;
+		switch (voiceType)
+		{
+			case VoiceType.Sapi:
+				provider = new SapiSpeechProvider();
+				break;
+			// Only Sapi is accepted. Other types throw before any state changes.
+			default:
+				throw new ArgumentOutOfRangeException(string.Format("", voiceType));
+		}
+		provider.SpeechStarted += OnSpeakingStarted;
+		provider.SpeechFinished += OnSpeakingFinished;
+		profilesByType.Add(voiceType, provider);
+		// There is no rollback here, so a failure leaves the provider registered and hooked up.
+		await ReleaseAsync();
+		return true;
+	}
+}

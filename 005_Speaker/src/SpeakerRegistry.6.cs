@@ -1,0 +1,99 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Speaker.Enums;
+using Serilog;
+
+public partial class SpeakerRegistry
+{
+	/// <summary>
+	/// Registers the Azure voice once; throws InvalidVoiceException if one is already registered,
+	/// and returns false if ReleaseAsync fails, leaving no entry or handlers behind.
+	/// </summary>
+	private async Task<bool> SetupAzureVoiceAsync(string apiKey, string token)
+	{
+		if (profilesByType.ContainsKey(VoiceType.MicrosoftAzure))
+		{
+			throw new InvalidVoiceException(VoiceType.MicrosoftAzure);
+		}
+		AzureSpeechProvider azureClient = new AzureSpeechProvider(apiKey, token);
+		azureClient.SpeechStarted += this.OnSpeakingStarted;
+		azureClient.SpeechFinished += this.OnSpeakingFinished;
+		// The entry must be in profilesByType before ReleaseAsync runs, so that the follow-up step
+		// sees the new client.
+		profilesByType.Add(VoiceType.MicrosoftAzure, azureClient);
+		try
+		{
+			await ReleaseAsync();
+		}
+		catch (Exception exception)
+		{
+			Log.Error(exception, "Failed to create Microsoft Azure Client, removing from service list.");
+			// Rollback undoes the registration and both handler hooks, so a later call can set up
+			// the same voice type again without hitting the duplicate check.
+			profilesByType.Remove(VoiceType.MicrosoftAzure);
+			azureClient.SpeechStarted -= this.OnSpeakingStarted;
+			azureClient.SpeechFinished -= this.OnSpeakingFinished;
+			return false;
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Same one-time rule and rollback as the Azure setup, for the TtsMonster type.
+	/// </summary>
+	private async Task<bool> SetupTtsMonsterVoiceAsync(string apiKey, string voiceName)
+	{
+		if (profilesByType.ContainsKey(VoiceType.TtsMonster))
+		{
+			throw new InvalidVoiceException(VoiceType.TtsMonster);
+		}
+		TtsMonsterSpeaker ttsMonsterClient = new TtsMonsterSpeaker(apiKey, voiceName);
+		ttsMonsterClient.SpeechStarted += this.OnSpeakingStarted;
+		ttsMonsterClient.SpeechFinished += this.OnSpeakingFinished;
+		profilesByType.Add(VoiceType.TtsMonster, ttsMonsterClient);
+		try
+		{
+			await ReleaseAsync();
+		}
+		catch (Exception exception)
+		{
+			Log.Error(exception, "Failed to create Tts Monster Client, removing from service list.");
+			profilesByType.Remove(VoiceType.TtsMonster);
+			ttsMonsterClient.SpeechStarted -= this.OnSpeakingStarted;
+			ttsMonsterClient.SpeechFinished -= this.OnSpeakingFinished;
+			return false;
+		}
+		return true;
+	}
+
+	/// <summary>
+	/// Same one-time rule and rollback, keyed by VoiceType.MideMex although the client built is a
+	/// WatsonSpeechSynthesizer.
+	/// </summary>
+	private async Task<bool> SetupMideMexVoiceAsync(string text, string language, int index)
+	{
+		if (profilesByType.ContainsKey(VoiceType.MideMex))
+		{
+			throw new InvalidVoiceException(VoiceType.MideMex);
+		}
+		WatsonSpeechSynthesizer mideMexClient = new WatsonSpeechSynthesizer(text, language, index);
+		mideMexClient.SpeechStarted += this.OnSpeakingStarted;
+		mideMexClient.SpeechFinished += this.OnSpeakingFinished;
+		profilesByType.Add(VoiceType.MideMex, mideMexClient);
+		try
+		{
+			await ReleaseAsync();
+		}
+		catch (Exception exception)
+		{
+			Log.Error(exception, "Failed to create MideMex Client, removing from service list.");
+			profilesByType.Remove(VoiceType.MideMex);
+			mideMexClient.SpeechStarted -= this.OnSpeakingStarted;
+			mideMexClient.SpeechFinished -= this.OnSpeakingFinished;
+			return false;
+		}
+		return true;
+	}
+}

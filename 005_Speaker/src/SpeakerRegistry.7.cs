@@ -1,0 +1,53 @@
+using System.Threading;
+using System.Threading.Tasks;
+
+public partial class SpeakerRegistry
+{
+    /// <summary>
+    /// Lets each cloud profile finish initializing or wait for its client before the worker is
+    /// cancelled, then blocks until the player thread exits.
+    /// </summary>
+    public async Task DrainAsync()
+    {
+        foreach (var profile in profilesByType)
+        {
+            var engine = profile.Value as CloudSpeechEngine;
+
+            if (engine != null)
+            {
+                await engine.InitializeAsync();
+                continue;
+            }
+
+            var synthesizer = profile.Value as CloudSpeechSynthesizer;
+
+            if (synthesizer != null)
+                await synthesizer.WaitForClientAsync();
+        }
+
+        _Cts.Cancel();
+
+        _AsyncPlayerThread.Join();
+    }
+
+    private async Task ProcessQueueAsync(CancellationTokenSource cancellation)
+    {
+        // Dequeues only while no voice is active and the pause gate is unset, so queued messages
+        // never overlap or play while paused.
+        while (true)
+        {
+            if (!AnyVoiceActive && !pauseGate.IsSet && !pendingEvents.IsEmpty && pendingEvents.TryDequeue(out var request))
+                await SpeakAsync(request);
+
+            // Checked after the dequeue attempt, so one ready request can still be spoken in the
+            // pass that sees cancellation.
+            if (cancellation.IsCancellationRequested)
+                break;
+
+            Task.Delay(100).Wait();
+        }
+
+        // Runs once, only after the loop ends.
+        ResetProfiles();
+    }
+}

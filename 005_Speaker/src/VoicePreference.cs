@@ -1,0 +1,19 @@
+using Amazon.Polly;
+using Amazon.Polly.Model;
+
+public class VoicePreference
+{
+    public Voice SelectedVoice;
+    public Engine SelectedEngine;
+
+    public VoicePreference(Voice type, string engine)
+    {
+        SelectedVoice = type;
+        SelectedEngine = ResolveEngine(engine);
+    }
+
+    /// <summary>
+    /// Maps the engine name onto the SDK's Engine constant used in Polly requests.
+    /// </summary>
+    internal static Engine ResolveEngine(string type) => Engine.FindValue(type);
+}

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+public class NamedRecord
+{
+    /// <summary>
+    /// Binds to the JSON "name" field; a reply without it leaves Name null.
+    /// </summary>
+    [JsonProperty("name")]
+    public string Name { get; set; } = null;
+}

@@ -1,0 +1,351 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Timers;
+using WebSocketSharp;
+
+public partial class ConnectionKeeper
+{
+	/// <summary>
+	/// Each event accessor below swaps its backing delegate with a compare-and-exchange loop rather
+	/// than a lock. Opened2 is backed by bannedHandler.
+	/// </summary>
+	public event EventHandler<ModerationEventVariantA> Opened2
+	{
+		add
+		{
+			EventHandler<ModerationEventVariantA> eventHandler = this.bannedHandler;
+			EventHandler<ModerationEventVariantA> eventHandler2;
+			do
+			{
+				eventHandler2 = eventHandler;
+				EventHandler<ModerationEventVariantA> value2 = (EventHandler<ModerationEventVariantA>)Delegate.Combine(eventHandler2, value);
+				// If another thread replaced the field after it was read, CompareExchange returns
+				// that newer value and the loop retries with it, so no concurrent add or remove is
+				// lost.
+				eventHandler = Interlocked.CompareExchange(ref this.bannedHandler, value2, eventHandler2);
+			}
+			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+		}
+		remove
+		{
+			EventHandler<ModerationEventVariantA> eventHandler = this.bannedHandler;
+			EventHandler<ModerationEventVariantA> eventHandler2;
+			do
+			{
+				eventHandler2 = eventHandler;
+				EventHandler<ModerationEventVariantA> value2 = (EventHandler<ModerationEventVariantA>)Delegate.Remove(eventHandler2, value);
+				// Delegate.Remove of a handler that is not in the list returns the list unchanged,
+				// so the exchange still succeeds and the loop ends.
+				eventHandler = Interlocked.CompareExchange(ref this.bannedHandler, value2, eventHandler2);
+			}
+			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+		}
+	}
+
+	/// <summary>
+	/// Same compare-and-exchange pattern as Opened2, backed by messageHandler.
+	/// </summary>
+	public event EventHandler<ModerationEventVariantB> MessageReceived3
+	{
+		add
+		{
+			EventHandler<ModerationEventVariantB> eventHandler = this.messageHandler;
+			EventHandler<ModerationEventVariantB> eventHandler2;
+			do
+			{
+				eventHandler2 = eventHandler;
+				EventHandler<ModerationEventVariantB> value2 = (EventHandler<ModerationEventVariantB>)Delegate.Combine(eventHandler2, value);
+				eventHandler = Interlocked.CompareExchange(ref this.messageHandler, value2, eventHandler2);
+			}
+			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+		}
+		remove
+		{
+			EventHandler<ModerationEventVariantB> eventHandler = this.messageHandler;
+			EventHandler<ModerationEventVariantB> eventHandler2;
+			do
+			{
+				eventHandler2 = eventHandler;
+				EventHandler<ModerationEventVariantB> value2 = (EventHandler<ModerationEventVariantB>)Delegate.Remove(eventHandler2, value);
+				eventHandler = Interlocked.CompareExchange(ref this.messageHandler, value2, eventHandler2);
+			}
+			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+		}
+	}
+
+	/// <summary>
+	/// Same pattern, backed by errorHandler.
+	/// </summary>
+	public event EventHandler<ModerationEventVariantC> Errored
+	{
+		add
+		{
+			EventHandler<ModerationEventVariantC> eventHandler = this.errorHandler;
+			EventHandler<ModerationEventVariantC> eventHandler2;
+			do
+			{
+				eventHandler2 = eventHandler;
+				EventHandler<ModerationEventVariantC> value2 = (EventHandler<ModerationEventVariantC>)Delegate.Combine(eventHandler2, value);
+				eventHandler = Interlocked.CompareExchange(ref this.errorHandler, value2, eventHandler2);
+			}
+			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+		}
+		remove
+		{
+			EventHandler<ModerationEventVariantC> eventHandler = this.errorHandler;
+			EventHandler<ModerationEventVariantC> eventHandler2;
+			do
+			{
+				eventHandler2 = eventHandler;
+				EventHandler<ModerationEventVariantC> value2 = (EventHandler<ModerationEventVariantC>)Delegate.Remove(eventHandler2, value);
+				eventHandler = Interlocked.CompareExchange(ref this.errorHandler, value2, eventHandler2);
+			}
+			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+		}
+	}
+
+	/// <summary>
+	/// Same pattern, backed by closedHandler3.
+	/// </summary>
+	public event EventHandler<ModerationEventVariantD> Closed2
+	{
+		add
+		{
+			EventHandler<ModerationEventVariantD> eventHandler = this.closedHandler3;
+			EventHandler<ModerationEventVariantD> eventHandler2;
+			do
+			{
+				eventHandler2 = eventHandler;
+				EventHandler<ModerationEventVariantD> value2 = (EventHandler<ModerationEventVariantD>)Delegate.Combine(eventHandler2, value);
+				eventHandler = Interlocked.CompareExchange(ref this.closedHandler3, value2, eventHandler2);
+			}
+			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+		}
+		remove
+		{
+			EventHandler<ModerationEventVariantD> eventHandler = this.closedHandler3;
+			EventHandler<ModerationEventVariantD> eventHandler2;
+			do
+			{
+				eventHandler2 = eventHandler;
+				EventHandler<ModerationEventVariantD> value2 = (EventHandler<ModerationEventVariantD>)Delegate.Remove(eventHandler2, value);
+				eventHandler = Interlocked.CompareExchange(ref this.closedHandler3, value2, eventHandler2);
+			}
+			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+		}
+	}
+
+	/// <summary>
+	/// Same pattern, backed by joinHandler.
+	/// </summary>
+	public event EventHandler<JoinArgs> Joined
+	{
+		add
+		{
+			EventHandler<JoinArgs> eventHandler = this.joinHandler;
+			EventHandler<JoinArgs> eventHandler2;
+			do
+			{
+				eventHandler2 = eventHandler;
+				EventHandler<JoinArgs> value2 = (EventHandler<JoinArgs>)Delegate.Combine(eventHandler2, value);
+				eventHandler = Interlocked.CompareExchange(ref this.joinHandler, value2, eventHandler2);
+			}
+			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+		}
+		remove
+		{
+			EventHandler<JoinArgs> eventHandler = this.joinHandler;
+			EventHandler<JoinArgs> eventHandler2;
+			do
+			{
+				eventHandler2 = eventHandler;
+				EventHandler<JoinArgs> value2 = (EventHandler<JoinArgs>)Delegate.Remove(eventHandler2, value);
+				eventHandler = Interlocked.CompareExchange(ref this.joinHandler, value2, eventHandler2);
+			}
+			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+		}
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	private void OnHeartbeatElapsed(object sender, ElapsedEventArgs e)
+	{
+		// This is the keep-alive ping. While disconnected, SendJson only logs an error, so that
+		// tick sends nothing.
+		JObject jObject = new JObject();
+		jObject.Add("type", "PING");
+		JObject payload = jObject;
+		SendJson(payload);
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void LogInfo(string id)
+	{
+		// Topics are only collected here and nothing goes out until SendStatusReport. With id
+		// "123" this adds "channel-bits-badge-unlocks.123".
+		pendingSends.Add(string.Format("{0}.{1}", "channel-bits-badge-unlocks", id));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void LogTrace(string id)
+	{
+		// One id adds two topics, one for channel points and one for community points.
+		pendingSends.Add(string.Format("{0}.{1}", "channel-points-channel-v1", id));
+		List<string> topics = pendingSends;
+		string format = "{0}.{1}";
+		object[] args = new string[2] { "community-points-user-v1", id };
+		topics.Add(string.Format(format, args));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void LogNotice(string id)
+	{
+		pendingSends.Add(string.Format("{0}.{1}", "chat_moderator_actions", id));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void LogDebug(string id)
+	{
+		pendingSends.Add(string.Format("{0}.{1}", "whispers", id));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void LogVerbose(string id)
+	{
+		pendingSends.Add(string.Format("{0}.{1}", "channel-bits-events-v1", id));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void LogSuccess(string id)
+	{
+		pendingSends.Add(string.Format("{0}.{1}", "channel-bits-events-v2", id));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void LogFailure(string id)
+	{
+		pendingSends.Add(string.Format("{0}.{1}", "following", id));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void LogProgress(string id)
+	{
+		pendingSends.Add(string.Format("{0}.{1}", "channel-subscribe-events-v1", id));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void LogWarning(string id)
+	{
+		pendingSends.Add(string.Format("{0}.{1}", "user-moderation-notifications", id));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void LogError(string channel)
+	{
+		pendingSends.Add(string.Format("{0}.{1}", "video-playback", channel));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void LogCritical(string channelId)
+	{
+		pendingSends.Add(string.Format("{0}.{1}", "raid", channelId));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void LogFatal(string channelId)
+	{
+		pendingSends.Add(string.Format("{0}.{1}", "predictions-channel-v1", channelId));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void LogStatus(string channelIdAndLeaderBoardEvent)
+	{
+		pendingSends.Add(string.Format("{0}.{1}", "leaderboard-events-v1", channelIdAndLeaderBoardEvent));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void LogPair(string extensionClientId)
+	{
+		// The id fills both slots, so "abc" gives "extension-control.abc.abc".
+		pendingSends.Add(string.Format("{0}.{1}.{1}", "extension-control", extensionClientId));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void LogConnection(string id)
+	{
+		pendingSends.Add(string.Format("{0}.{1}", "TOPIC_PLACEHOLDER", id));
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void SendStatusReport(string authTokenForAudienceRestrictedActions)
+	{
+		// pendingSends is never cleared, so a second call sends every earlier topic again. An
+		// empty list sends an empty topics array.
+		Logger.Debug(string.Format("Going to listen topics: {0}", (object)pendingSends.Count));
+		JObject jObject = new JObject();
+		// The nonce is the fixed string "topics" for every listen request.
+		jObject.Add("client_nonce", "topics");
+		JObject val = jObject;
+		val.Add("type", "LISTEN");
+		JObject val2 = new JObject();
+		val2.Add("topics", JArray.FromObject((object)pendingSends));
+		JObject val3 = val2;
+		val3.Add("auth_token", authTokenForAudienceRestrictedActions);
+		val.Add("data", (JToken)val3);
+		SendJson((JObject)val);
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void SendJson(JObject payload)
+	{
+		if (!isConnected)
+		{
+			Logger.Error("Can't send data on an unconnected client");
+			return;
+		}
+		try
+		{
+			// Formatting.None writes the JSON on a single line with no indentation.
+			webSocket.Send(payload.ToString(Formatting.None, Array.Empty<JsonConverter>()));
+		}
+		catch (WebSocketException val)
+		{
+			// Only WebSocketException is caught and logged at debug level. Other exceptions reach
+			// the caller after the finally block runs.
+			Logger.Debug("Send failed due to " + val.Message);
+		}
+		finally
+		{
+			// Raised for every payload that passed the connection check, whether or not the send
+			// succeeded.
+			RaiseDataReceived(payload);
+		}
+	}
+
+	[MethodImpl(MethodImplOptions.NoInlining)]
+	public void Disconnect()
+	{
+		// Nothing happens before a socket exists. The field is never reset, so repeat calls still
+		// reach Close.
+		if (webSocket == null)
+		{
+			return;
+		}
+		try
+		{
+			// If Close throws, the empty catch skips Dispose and hides the error.
+			webSocket.Close(CloseStatusCode.Normal, "Disconnecting manually");
+			WebSocket websocket = webSocket;
+			if (websocket != null)
+			{
+				((IDisposable)websocket).Dispose();
+			}
+		}
+		catch
+		{
+		}
+	}
+}

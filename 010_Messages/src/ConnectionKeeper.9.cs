@@ -1,0 +1,16 @@
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+
+public partial class ConnectionKeeper
+{
+    /// <summary>
+    /// Sends a one-field JSON object carrying auth_token through SendPayload.
+    /// </summary>
+    private async Task UploadPayloadAsync()
+    {
+        var jobject = new JObject();
+        jobject["auth_token"] = "<value>";
+
+        this.SendPayload(jobject);
+    }
+}

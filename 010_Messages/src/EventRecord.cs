@@ -1,0 +1,31 @@
+using System;
+
+using Newtonsoft.Json;
+
+// ReSharper disable once CheckNamespace
+public class EventRecord
+{
+  [JsonProperty("dateTime")]
+  public DateTime Timestamp
+  {
+    get;
+    set;
+  }
+
+  [JsonProperty("id")]
+  public string Id
+  {
+    get;
+    set;
+  }
+
+  public EventRecord() { }
+
+  public EventRecord( GoalEventPayload b )
+  {
+    // Local construction time, not a time from the payload, so it records when the message was
+    // handled.
+    Timestamp = DateTime.Now;
+    Id = b.Id;
+  }
+}
