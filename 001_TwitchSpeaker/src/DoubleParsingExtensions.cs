@@ -8,7 +8,7 @@ public static class DoubleParsingExtensions
     static DoubleParsingExtensions()
     {
         NumberFormatInfo format = new NumberFormatInfo();
-        format.NumberDecimalSeparator = "";
+        format.NumberDecimalSeparator = ".";
         numberFormat = format;
     }
 

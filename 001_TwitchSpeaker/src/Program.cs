@@ -1,0 +1,9 @@
+using System;
+
+internal static class Program
+{
+	[STAThread]
+	private static void Main(string[] args)
+	{
+	}
+}
