@@ -99,7 +99,7 @@ public partial class AppCore
       return;
     }
 
-    VoiceEntry voice = profile.GetVoice();
+    SpeechMarker voice = profile.GetVoice();
     if (voice == null)
     {
       return;

@@ -548,7 +548,7 @@ public class BotSettings : INotifyPropertyChanged
 
 		// A null entry yields a null profile id, so an unset voice stays unset. This relies on
 		// repository being opened, which only happens in the V2 step.
-		Guid? CreateVoiceProfile(string name, VoiceEntry voiceEntry)
+		Guid? CreateVoiceProfile(string name, SpeechMarker voiceEntry)
 		{
 			if (voiceEntry == null)
 				return null;
@@ -599,24 +599,24 @@ public class BotSettings : INotifyPropertyChanged
 			// Each stored voice object becomes a profile in the repository, and the JSON then
 			// holds only that profile's Guid, or null. The names, such as "Reward {name}", keep
 			// profiles from different sources apart.
-			var defaultVoice = settings["defaultVoice"].ToObject<VoiceEntry>();
+			var defaultVoice = settings["defaultVoice"].ToObject<SpeechMarker>();
 			settings["defaultVoice"] = CreateVoiceProfile("Default", defaultVoice);
-			var highlightVoice = settings["highlightVoice"].ToObject<VoiceEntry>();
+			var highlightVoice = settings["highlightVoice"].ToObject<SpeechMarker>();
 			settings["highlightVoice"] = CreateVoiceProfile("Highlight", highlightVoice);
 
 			foreach (var reward in settings["channelPoints"]["rewards"])
 			{
-				var rewardVoice = reward["voice"].ToObject<VoiceEntry>();
+				var rewardVoice = reward["voice"].ToObject<SpeechMarker>();
 				reward["voice"] = CreateVoiceProfile(string.Format("Reward {0}", reward["name"]), rewardVoice);
 			}
 
 			var eventSettings = settings["events"];
-			var eventVoice = eventSettings["voice"].ToObject<VoiceEntry>();
+			var eventVoice = eventSettings["voice"].ToObject<SpeechMarker>();
 			eventSettings["voice"] = CreateVoiceProfile("Events", eventVoice);
 
 			foreach (var command in settings["customCommands"]["commands"])
 			{
-				var commandVoice = command["voice"].ToObject<VoiceEntry>();
+				var commandVoice = command["voice"].ToObject<SpeechMarker>();
 				command["voice"] = CreateVoiceProfile(string.Format("Command {0}", command["name"]), commandVoice);
 			}
 

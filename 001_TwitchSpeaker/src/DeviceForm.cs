@@ -36,7 +36,7 @@ public class DeviceForm : Form
 		this.volumeValueLabel.Text = string.Format("{0:P0}", num);
 	}
 
-	public VoiceSettings CurrentSettings
+	public SpeechMarker CurrentSettings
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
@@ -44,7 +44,7 @@ public class DeviceForm : Form
 			// SelectedItem is a DeviceItem only for engine voices; the leading "(None)" string
 			// fails the cast, so Name falls back to "(None)".
 			DeviceItem deviceItem = this.soundComboBox.SelectedItem as DeviceItem;
-			return new VoiceSettings
+			return new SpeechMarker
 			{
 				Pitch = DoubleParsingExtensions.ParseDouble(this.startTextBox.Text),
 				Rate = DoubleParsingExtensions.ParseDouble(this.stopTextBox.Text),
@@ -136,14 +136,14 @@ public class DeviceForm : Form
 	private void SaveButton_Click(object sender, EventArgs e)
 	{
 		DeviceItem deviceItem = this.soundComboBox.SelectedItem as DeviceItem;
-		VoiceSettings item = new VoiceSettings
+		SpeechMarker item = new SpeechMarker
 		{
 			Pitch = DoubleParsingExtensions.ParseDouble(this.startTextBox.Text),
 			Rate = DoubleParsingExtensions.ParseDouble(this.stopTextBox.Text),
 			Name = ((deviceItem != null) ? deviceItem.GetName() : "(None)"),
 			Volume = (float)this.volumeTrackBar.Value / 100f
 		};
-		// The same VoiceSettings instance goes to the engine and into the request, so it is what a
+		// The same SpeechMarker instance goes to the engine and into the request, so it is what a
 		// later double-click reloads.
 		this.speechEngine.SpeakText(this.descriptionTextBox.Text, item, this.botSettings.OutputDevice.DeviceGuid, new DeviceRequest
 		{

@@ -240,13 +240,13 @@ public class ProfileRepository
         }
     }
 
-    public void AddVoice(VoiceProfile profile, Voice voice)
+    public void AddVoice(VoiceProfile profile, SpeechMarker voice)
     {
         // The profile must not be null here either.
         AddVoiceById(profile.Id, voice);
     }
 
-    public void AddVoiceById(Guid? profileId, Voice voice)
+    public void AddVoiceById(Guid? profileId, SpeechMarker voice)
     {
         if (profileId == null || profileId == Guid.Empty)
             return;
@@ -281,7 +281,7 @@ public class ProfileRepository
         }
     }
 
-    public void RemoveVoice(VoiceProfile profile, Voice voice)
+    public void RemoveVoice(VoiceProfile profile, SpeechMarker voice)
     {
         if (profile == null || voice == null)
             return;
@@ -289,7 +289,7 @@ public class ProfileRepository
         RemoveVoiceById(profile.Id, voice);
     }
 
-    public void RemoveVoiceById(Guid? profileId, Voice voice)
+    public void RemoveVoiceById(Guid? profileId, SpeechMarker voice)
     {
         if (profileId == null || profileId == Guid.Empty)
             return;
@@ -325,7 +325,7 @@ public class ProfileRepository
     /// Unlike FindProfile, a missing or empty primary id returns null even when fallbacks are
     /// given. The profile found chooses one voice with PickVoice.
     /// </summary>
-    public Voice FindVoice(Guid? profileId, params Guid?[] fallbackIds)
+    public SpeechMarker FindVoice(Guid? profileId, params Guid?[] fallbackIds)
     {
         var id = profileId;
         if (id == null || id == Guid.Empty)

@@ -6,11 +6,11 @@ using static ObfuscationMethods;
 /// </summary>
 public class ScoreListViewItem : ListViewItem
 {
-	private readonly VoiceModifier _modifier;
+	private readonly SpeechMarker _modifier;
 
-	public VoiceModifier Modifier => _modifier;
+	public SpeechMarker Modifier => _modifier;
 
-	public ScoreListViewItem(VoiceModifier modifier)
+	public ScoreListViewItem(SpeechMarker modifier)
 	{
 		_modifier = modifier;
 		base.Tag = modifier;

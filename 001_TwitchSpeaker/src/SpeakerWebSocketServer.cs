@@ -300,7 +300,7 @@ public class SpeakerWebSocketServer
             return builder.Error(Module.p<string>(-406944976));
         }
 
-        Voice voice = profile.GetVoice();
+        SpeechMarker voice = profile.GetVoice();
 
         if (voice == null)
         {

@@ -436,7 +436,7 @@ public class SpeechEngine : SocketClientBase
             // only when the backend marks the event as done.
             if (e.IsDone)
             {
-                var settings = new VoiceSettings
+                var settings = new SpeechMarker
                 {
                     Name = e.VoiceName,
                     Pitch = e.Pitch,
@@ -455,7 +455,7 @@ public class SpeechEngine : SocketClientBase
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void SpeakText(string text, VoiceSettings settings, Guid? voiceId, object context = null)
+    public void SpeakText(string text, SpeechMarker settings, Guid? voiceId, object context = null)
     {
         // A null settings object drops the text silently, with nothing spoken and no error raised.
         if (settings == null)

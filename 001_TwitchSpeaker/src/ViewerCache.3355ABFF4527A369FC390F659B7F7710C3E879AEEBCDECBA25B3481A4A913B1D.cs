@@ -541,7 +541,7 @@ public class ViewerCache
         }
     }
 
-    public void SetLastVoice(ViewerInfo2 viewer, _sowbd4He9wlC0mGYF4G4FGKS6U7 s)
+    public void SetLastVoice(ViewerInfo2 viewer, SpeechMarker s)
     {
         lock (_lock)
         {
@@ -549,7 +549,7 @@ public class ViewerCache
         }
     }
 
-    public void SetLastVoiceDevice(ViewerInfo2 viewer, _sowbd4He9wlC0mGYF4G4FGKS6U7 voice, Guid? guid)
+    public void SetLastVoiceDevice(ViewerInfo2 viewer, SpeechMarker voice, Guid? guid)
     {
         lock (_lock)
         {
@@ -628,7 +628,7 @@ public class ViewerCache
         }
     }
 
-    public void SyncPointWithVoice(ViewerInfo2 viewer, _sowbd4He9wlC0mGYF4G4FGKS6U7 x)
+    public void SyncPointWithVoice(ViewerInfo2 viewer, SpeechMarker x)
     {
         lock (_lock) { }
     }
@@ -697,7 +697,7 @@ public class ViewerCache
                 foreach (var property in v.Properties())
                 {
                     var value = property.Value;
-                    var voice = value["<voice>"].ToObject<_sowbd4He9wlC0mGYF4G4FGKS6U7>();
+                    var voice = value["<voice>"].ToObject<SpeechMarker>();
                     value["<profile-id>"] = CreateProfile(string.Format("<profile-name>", value["<name>"]), voice);
                     ((JObject)value).Remove("<obsolete-v1>");
                     users.Add(value["<id>"].ToString(), value);
@@ -759,7 +759,7 @@ public class ViewerCache
                                 var record = new VoiceHistoryStore.VoiceRecord();
                                 record.UserId = userId;
                                 record.Timestamp = entry.Value<DateTime>("<timestamp>");
-                                var voice = entry["<history-voice>"].ToObject<_sowbd4He9wlC0mGYF4G4FGKS6U7>();
+                                var voice = entry["<history-voice>"].ToObject<SpeechMarker>();
                                 record.VoiceName = voice.Name;
                                 record.VoiceRate = voice.Rate;
                                 record.VoicePitch = voice.Pitch;
@@ -928,7 +928,7 @@ public class ViewerCache
     /// <summary>
     /// A null voice creates no profile and yields null.
     /// </summary>
-    private Guid? CreateProfile(string d, _sowbd4He9wlC0mGYF4G4FGKS6U7 p)
+    private Guid? CreateProfile(string d, SpeechMarker p)
     {
         if (p == null)
             return null;

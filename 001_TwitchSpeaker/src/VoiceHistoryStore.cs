@@ -36,9 +36,9 @@ public partial class VoiceHistoryStore : IDisposable
         [BsonField("voicePitch")]
         public double VoicePitch { get; set; }
 
-        public VoiceSetttingsUserDefaults ToSettings()
+        public SpeechMarker ToSettings()
         {
-            VoiceSetttingsUserDefaults val = new VoiceSetttingsUserDefaults();
+            SpeechMarker val = new SpeechMarker();
             val.Name = VoiceName;
             val.Rate = VoiceRate;
             val.Pitch = VoicePitch;
@@ -74,7 +74,7 @@ public partial class VoiceHistoryStore : IDisposable
 
     }
 
-    public void SaveVoiceSettings(ViewerInfo2 user, VoiceSetttingsUserDefaults voiceSetting)
+    public void SaveVoiceSettings(ViewerInfo2 user, SpeechMarker voiceSetting)
     {
         // A null viewer saves nothing; a null voiceSetting throws.
         if (user == null)

@@ -10,7 +10,7 @@ using System.Runtime.CompilerServices;
 /// </summary>
 public class VoiceProfile : INotifyPropertyChanged
 {
-	private ObservableCollection<AvailableVoice> _voices = new ObservableCollection<AvailableVoice>();
+	private ObservableCollection<SpeechMarker> _voices = new ObservableCollection<SpeechMarker>();
 
 	private Guid _id;
 
@@ -56,7 +56,7 @@ public class VoiceProfile : INotifyPropertyChanged
 		}
 	}
 
-	public ObservableCollection<AvailableVoice> Voices
+	public ObservableCollection<SpeechMarker> Voices
 	{
 		get
 		{
@@ -86,15 +86,15 @@ public class VoiceProfile : INotifyPropertyChanged
 	}
 
 	/// <summary>
-	/// Returns AvailableVoice.Default when the profile has no voices, so callers always get a voice
+	/// Returns SpeechMarker.Default when the profile has no voices, so callers always get a voice
 	/// back; a single voice is returned directly.
 	/// </summary>
-	public AvailableVoice GetRandomVoice()
+	public SpeechMarker GetRandomVoice()
 	{
 		int count = Voices.Count;
 		if (count == 0)
 		{
-			return AvailableVoice.Default;
+			return SpeechMarker.Default;
 		}
 		if (count == 1)
 		{

@@ -32,12 +32,12 @@ public partial class VoiceSettingsForm : Form
 		labelVolumeValue.Text = string.Format("{0:0.0}x", volume);
 	}
 
-	public VoiceSettings CurrentSettings
+	public SpeechMarker CurrentSettings
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)] get
 		{
 			DeviceItem device = default(DeviceItem);
-			VoiceSettings settings = new VoiceSettings()
+			SpeechMarker settings = new SpeechMarker()
 			{
 				Pitch = DoubleParsingExtensions.ParseDouble(textBoxPitch.Text),
 				Rate = DoubleParsingExtensions.ParseDouble(textBoxRate.Text),
@@ -129,7 +129,7 @@ public partial class VoiceSettingsForm : Form
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void OnTestClick(object sender, EventArgs e)
 	{
-		VoiceSettings settings = new VoiceSettings()
+		SpeechMarker settings = new SpeechMarker()
 		{
 			Pitch = DoubleParsingExtensions.ParseDouble(textBoxPitch.Text),
 			Rate = DoubleParsingExtensions.ParseDouble(textBoxRate.Text),

@@ -139,7 +139,7 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 		{
 			return;
 		}
-		_sowbd4He9wlC0mGYF4G4FGKS6U7 voice = audioDevice._kYcWfoaSav2Bn6a3xAZ0G1OHtol();
+		SpeechMarker voice = audioDevice._kYcWfoaSav2Bn6a3xAZ0G1OHtol();
 		if (voice == null)
 		{
 			return;
@@ -243,7 +243,7 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 		{
 			return;
 		}
-		_sowbd4He9wlC0mGYF4G4FGKS6U7 voice = audioDevice._kYcWfoaSav2Bn6a3xAZ0G1OHtol();
+		SpeechMarker voice = audioDevice._kYcWfoaSav2Bn6a3xAZ0G1OHtol();
 		if (voice == null)
 		{
 			return;

@@ -9,7 +9,7 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp {
     /// spoken, except an over-long message, which is reported instead.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void SpeakChatMessage(ChatContext context, ViewerInfo2 viewer, string commandPrefix = null, _sowbd4He9wlC0mGYF4G4FGKS6U7 voiceOverride = null, bool skipUserName = true) {
+    private void SpeakChatMessage(ChatContext context, ViewerInfo2 viewer, string commandPrefix = null, SpeechMarker voiceOverride = null, bool skipUserName = true) {
         string message = bfa(bez(context));
 
         if (TryFilterBadWords(ref message))
@@ -79,7 +79,7 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp {
             }
         }
 
-        _sowbd4He9wlC0mGYF4G4FGKS6U7 voice = null;
+        SpeechMarker voice = null;
         Guid? device = null;
 
         VoiceProfile viewerProfile = clock.FindProfile(viewer.Voice);
