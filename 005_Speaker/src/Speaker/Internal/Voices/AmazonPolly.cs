@@ -92,11 +92,10 @@ namespace Speaker.Internal.Voices
                 sb.Append(String.Join("", tags));
             sb.Append(text);
 
-            // Only one closing prosody tag is written, matching a single opening tag.
-            if (tags.Count > 0)
-                sb.Append(@"</prosody></speak>");
-            else
-                sb.Append(@"</speak>");
+            // One closing prosody tag is written for each opening tag.
+            foreach (var tag in tags)
+                sb.Append(@"</prosody>");
+            sb.Append(@"</speak>");
 
             speechText.Tag = sb.ToString();
             speechText.Priority = speechText._IvCe5QuyptCM7Eu6io06mtuYNFd.Length;
