@@ -17,7 +17,7 @@ internal class AzureSpeechProvider : SpeechPlayer
 {
     private readonly string _subscriptionKey;
     private readonly string _region;
-    private List<VoiceInfo> _cachedVoices;
+    private List<Microsoft.CognitiveServices.Speech.VoiceInfo> _cachedVoices;
 
     public AzureSpeechProvider(string subscriptionKey, string region)
     {
@@ -58,7 +58,7 @@ internal class AzureSpeechProvider : SpeechPlayer
 
     internal async Task SynthesizeAsync(SpeechRequest ttsConfig)
     {
-        var selectedVoice = ttsConfig.SourceVoice as VoiceInfo;
+        var selectedVoice = ttsConfig.SourceVoice as Microsoft.CognitiveServices.Speech.VoiceInfo;
 
         // Configuration
         var config = SpeechConfig.FromSubscription(_subscriptionKey, _region);

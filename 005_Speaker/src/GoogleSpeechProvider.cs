@@ -32,7 +32,7 @@ internal class GoogleSpeechProvider : SpeechPlayer
     /// </summary>
     private readonly TextToSpeechClient _ttsClient;
 
-    List<Voice> _voices;
+    List<Google.Cloud.TextToSpeech.V1.Voice> _voices;
 
     readonly List<string> _ssmlElementsToConsider = new List<string>
     {  
@@ -58,8 +58,8 @@ internal class GoogleSpeechProvider : SpeechPlayer
         ListVoicesRequest requestVoice = new ListVoicesRequest();
         // Performs the list voices request
         ListVoicesResponse responseVoice = await _ttsClient.ListVoicesAsync(requestVoice).ConfigureAwait(false);
-        _voices = new List<Voice>();
-        foreach (Voice voice in responseVoice.Voices)
+        _voices = new List<Google.Cloud.TextToSpeech.V1.Voice>();
+        foreach (Google.Cloud.TextToSpeech.V1.Voice voice in responseVoice.Voices)
         {
             _voices.Add(voice);
         }
@@ -78,7 +78,7 @@ internal class GoogleSpeechProvider : SpeechPlayer
 
     internal async Task SpeakAsync(SpeechRequest p)
     {
-        Voice v = p.SourceVoice as Voice;
+        Google.Cloud.TextToSpeech.V1.Voice v = p.SourceVoice as Google.Cloud.TextToSpeech.V1.Voice;
         string text = StringExtensions.NormalizeWords(p.Text);
 
         StringBuilder builder = new StringBuilder();

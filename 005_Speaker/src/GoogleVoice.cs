@@ -5,9 +5,9 @@ public class GoogleVoice
     /// <summary>
     /// The Google Cloud voice this wrapper holds.
     /// </summary>
-    public Voice Voice;
+    public Google.Cloud.TextToSpeech.V1.Voice Voice;
 
-    public GoogleVoice(Voice voice)
+    public GoogleVoice(Google.Cloud.TextToSpeech.V1.Voice voice)
     {
         Voice = voice;
     }

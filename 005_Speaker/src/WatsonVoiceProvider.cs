@@ -13,7 +13,7 @@ using Speaker.Enums;
 class WatsonVoiceProvider : SpeechPlayer
 {
     private readonly TextToSpeechService _svcTextToSpeech;
-    private List<Voice> _voices;
+    private List<IBM.Watson.TextToSpeech.v1.Model.Voice> _voices;
     private readonly List<string> _formatFilters = new List<string>()
     {
         "audio/ogg;codecs=vorbis",
@@ -37,7 +37,7 @@ class WatsonVoiceProvider : SpeechPlayer
     public override async Task<List<VoiceDescriptor>> GetInstalledVoices()
     {
         DetailedResponse<Voices> apiReponse = _svcTextToSpeech.ListVoices();
-        _voices = new List<Voice>();
+        _voices = new List<IBM.Watson.TextToSpeech.v1.Model.Voice>();
 
         foreach (var voice in apiReponse.Result._Voices)
         {
@@ -60,7 +60,7 @@ class WatsonVoiceProvider : SpeechPlayer
 
     internal async Task SynthesizeAsync(SpeechRequest promptToPlay)
     {
-        var voice = promptToPlay.SourceVoice as Voice;
+        var voice = promptToPlay.SourceVoice as IBM.Watson.TextToSpeech.v1.Model.Voice;
 
         List<string> elements = new List<string>();
 
