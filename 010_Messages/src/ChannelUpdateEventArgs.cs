@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using GameInfo = Game;
 
 /// <summary>
 /// Event arguments for channel update related events.
@@ -61,13 +62,13 @@ public class ChannelUpdateEventArgs : System.EventArgs
         // and Game are never null after this constructor and hold null fields instead.
         GameInfo oldGame = CreateGame();
         SetGameIdentifier(oldGame, messageData.OldGameId);
-        SetGameTitle(oldGame, messageData.OldGameName);
+        SetGameTitle(oldGame, messageData.OldGame);
         this.OldGame = oldGame;
         // A separate instance is created for the current game so that later changes to Game never
         // show up in OldGame.
         GameInfo game = CreateGame();
         SetGameIdentifier(game, messageData.GameId);
-        SetGameTitle(game, messageData.GameName);
+        SetGameTitle(game, messageData.Game);
         this.Game = game;
     }
 

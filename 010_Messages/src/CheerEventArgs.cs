@@ -80,21 +80,21 @@ public class CheerEventArgs : EventArgs
         // Every field is read from BitsEvent alone, so a null envelope or a null BitsEvent throws
         // NullReferenceException before any property is set, and no partly filled instance is
         // returned.
-        CheerData bits = messageData.BitsEvent;
+        CheerData bits = messageData.Data;
         // Each property is a straight copy with no conversion, so Time keeps whatever Kind the
         // deserializer gave DataTime, and Bits and TotalBits are taken as given, with no check
         // that Bits is within TotalBits.
-        this.Time           = bits.DataTime;
+        this.Time           = bits.Time;
         this.UserId         = bits.UserId;
         this.UserName       = bits.UserName;
-        this.IsAnonymous    = bits.Anonymous;
+        this.IsAnonymous    = bits.IsAnonymous;
         this.ChannelId      = bits.ChannelId;
         this.ChannelName    = bits.ChannelName;
         this.Context        = bits.Context;
-        this.Bits           = bits.Bits;
-        this.TotalBits      = bits.TotalBits;
+        this.Bits           = bits.BitsUsed;
+        this.TotalBits      = bits.TotalBitsUsed;
         // Message is copied as is and may be null or empty, for example when the Bits were sent
         // with no text.
-        this.Message        = bits.Message;
+        this.Message        = bits.ChatMessage;
     }
 }

@@ -125,16 +125,16 @@ public class CommunityGoalArgs : EventArgs
 	public CommunityGoalArgs(GoalPayload b)
 	{
 		// The timestamp comes from the outer message object, not from the goal itself.
-		Timestamp = b._ZaydDYx7WelM1XaXSWlaIJkDXMQ._Z5ZqrLpi19zAUeb8Yn93821eivI;
-		ChannelId = b._ZaydDYx7WelM1XaXSWlaIJkDXMQ.CommunityGoal._HrtAFCnUkXzFY7bKQsIafUcJILM;
-		Id = b._ZaydDYx7WelM1XaXSWlaIJkDXMQ.CommunityGoal._zg2zlrwtWtbeK3iXH8t4kYZOMyd;
-		Title = b._ZaydDYx7WelM1XaXSWlaIJkDXMQ.CommunityGoal._V2tfMA8V5EX41M99dvgM4y4VLQA;
-		Description = b._ZaydDYx7WelM1XaXSWlaIJkDXMQ.CommunityGoal._OeEaECxwsRjLgf9WCSsJGvO5kBx;
-		InStock = b._ZaydDYx7WelM1XaXSWlaIJkDXMQ.CommunityGoal._5izqmJzmBMSkMSiIpMSV2U8ucKs;
+		Timestamp = b.Data.Timestamp;
+		ChannelId = b.Data.CommunityGoal._HrtAFCnUkXzFY7bKQsIafUcJILM;
+		Id = b.Data.CommunityGoal._zg2zlrwtWtbeK3iXH8t4kYZOMyd;
+		Title = b.Data.CommunityGoal._V2tfMA8V5EX41M99dvgM4y4VLQA;
+		Description = b.Data.CommunityGoal._OeEaECxwsRjLgf9WCSsJGvO5kBx;
+		InStock = b.Data.CommunityGoal._5izqmJzmBMSkMSiIpMSV2U8ucKs;
 		// The JSON name is "amount" but the property is TargetAmount; renaming either side changes
 		// the serialized shape.
-		TargetAmount = b._ZaydDYx7WelM1XaXSWlaIJkDXMQ.CommunityGoal._8pvDnoW2c1okaMJA2bbi48Q096K;
-		ContributedAmount = b._ZaydDYx7WelM1XaXSWlaIJkDXMQ.CommunityGoal._a6H4TZcZTMZDCHX9ou7vcP0Ou4o;
-		Duration = b._ZaydDYx7WelM1XaXSWlaIJkDXMQ.CommunityGoal._OqVBhAcp1qTFp6huDpfwnmRwRjz;
+		TargetAmount = b.Data.CommunityGoal._8pvDnoW2c1okaMJA2bbi48Q096K;
+		ContributedAmount = b.Data.CommunityGoal._a6H4TZcZTMZDCHX9ou7vcP0Ou4o;
+		Duration = b.Data.CommunityGoal._OqVBhAcp1qTFp6huDpfwnmRwRjz;
 	}
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using BitsArgs = BitsEventArgs;
 
 #nullable disable
 public partial class ConnectionKeeper

@@ -1,5 +1,7 @@
 using System;
 using System.Threading;
+using _RPEaezKgECueq9Vps0AbYuENfRL = ChatSentArgs;
+using _X2rh9Wq3oqPeclPhKisUF36aV5P = AuthFailedArgs;
 
 public partial class ConnectionKeeper
 {

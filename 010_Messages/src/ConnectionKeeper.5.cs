@@ -301,7 +301,7 @@ public partial class ConnectionKeeper
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void SendJson(JObject payload)
 	{
-		if (!isConnected)
+		if (!IsConnected)
 		{
 			Logger.Error("Can't send data on an unconnected client");
 			return;

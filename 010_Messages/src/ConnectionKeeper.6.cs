@@ -17,18 +17,12 @@ public partial class ConnectionKeeper
     /// </summary>
     private WebSocket webSocket;
 
-    private Channel<IEventEnvelope> messageChannel;
-
-    private DateTime openedAt;
-
-    private DateTime lastActivityAt;
-
     private void OnOpened(object sender, EventArgs e)
     {
         // Both stamps start at the open time, so activity is never earlier than the open.
         lastActivityAt = GetUtcNow();
         openedAt = GetUtcNow();
-        RunTask(new Func<Task>(StartRunAsync));
+        RunTask(new Func<Task>(KeepAliveAsync));
         // Raised on open by the shown code; subscribers receive it each time the socket opens.
         RaiseDisconnected();
     }
@@ -44,7 +38,7 @@ public partial class ConnectionKeeper
         UnsubscribeError(webSocket, OnErrored);
         UnsubscribeMessage(webSocket, OnMessageReceived);
         webSocket = null;
-        LogDebug(logger, Module.o<string>(-1318207839));
+        LogDebug(Logger, Module.o<string>(-1318207839));
         // Only a clean close maps to NormalClosure; every other close is reported as
         // InternalServerError.
         RaiseClosed(WasClean(e) ? WebSocketCloseStatus.NormalClosure : WebSocketCloseStatus.InternalServerError);
@@ -55,7 +49,7 @@ public partial class ConnectionKeeper
     {
         Exception error = GetErrorException(e);
         // Falls back to the event's text when there is no exception or its message is null.
-        LogErrorWithException(logger, GetErrorException(e), ConcatThree(Module.p<string>(1832991442), (error != null ? GetExceptionMessage(error) : null) ?? GetErrorText(e), Module.s<string>(974541973)));
+        LogErrorWithException(Logger, GetErrorException(e), ConcatThree(Module.p<string>(1832991442), (error != null ? GetExceptionMessage(error) : null) ?? GetErrorText(e), Module.s<string>(974541973)));
         RaiseErrorOccurred(GetErrorException(e));
     }
 

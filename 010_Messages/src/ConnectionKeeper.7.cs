@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Channels;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
+using Common;
 using Serilog;
 using WebSocketSharp;
 using CloseEventArgs = WebSocketSharp.CloseEventArgs;
@@ -29,7 +30,6 @@ public partial class ConnectionKeeper
         }
     }
 
-    private string statusText = string.Empty;
     private readonly List<string> pendingSends = new List<string>();
     private readonly SemaphoreSlim _semaphoreSlim = new(1);
 
@@ -50,7 +50,7 @@ public partial class ConnectionKeeper
     private void RaiseClosed(WebSocketCloseStatus why)
     {
         // Cleared before the handlers run, so they already see the flag as false.
-        IsBetaAccess = false;
+        IsRunning = false;
         Closed?.Invoke(this, why);
     }
 
@@ -79,25 +79,25 @@ public partial class ConnectionKeeper
     /// </summary>
     public async Task<bool> ConnectAsync()
     {
-        const string url = "wss://pubsub-edge.twitch.tv";
+        string url = Environment.GetEnvironmentVariable("PUBSUB_URL") ?? "wss://pubsub-edge.twitch.tv";
 
         // Only one connect attempt runs at a time. The finally block releases the lock on every
         // exit, including the early return.
         await _semaphoreSlim.WaitAsync();
         try
         {
-            if (_isConnected)
+            if (IsConnected)
             {
                 return true;
             }
 
-            _log.Debug($"Recreating connection and socket for {url}");
-            _log.Debug("Starting all the WaitFor Tasks.");
+            Logger.Debug($"Recreating connection and socket for {url}");
+            Logger.Debug("Starting all the WaitFor Tasks.");
 
             // Sends queued for an earlier connection are dropped, so they are not replayed on the
             // new socket.
             pendingSends.Clear();
-            _cancellationTokenSource = new CancellationTokenSource();
+            cancellation = new CancellationTokenSource();
 
             // SingleReader is set because RunAsync is the only reader of this channel.
             var channel = Channel.CreateUnbounded<IEventEnvelope>(
@@ -151,6 +151,7 @@ public partial class ConnectionKeeper
 
         // Reached only when a new socket was started. Sets 200 and clears the error text.
         _lastRetryInterval = 200;
+        IsRunning = true;
         _lastServerError = string.Empty;
 
         return true;

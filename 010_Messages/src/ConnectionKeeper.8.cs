@@ -12,7 +12,7 @@ public partial class ConnectionKeeper
     /// </summary>
     private async Task KeepAliveAsync()
     {
-        CancellationToken token = cancellationSource.Token;
+        CancellationToken token = cancellation.Token;
         while (webSocket != null && webSocket.IsAlive && !token.IsCancellationRequested)
         {
             // openedAt is reset after each three-minute ping, so it marks the last scheduled ping
@@ -49,13 +49,13 @@ public partial class ConnectionKeeper
     private async Task<bool> WaitForConnectionAsync()
     {
         // When not active there is nothing to confirm, so this counts as success.
-        if (!isActive)
+        if (!IsRunning)
         {
             return true;
         }
 
         connectionCompletion = new TaskCompletionSource<bool>();
-        await OpenSocketAsync();
+        await ConnectAsync();
 
         using (CancellationTokenSource timeoutSource = new CancellationTokenSource())
         {
@@ -82,7 +82,7 @@ public partial class ConnectionKeeper
         {
             while (messageChannel.Reader.TryRead(out IEventEnvelope envelope))
             {
-                RaiseMessageReceived(envelope.Payload);
+                RaiseMessageReceived(envelope.Msg);
                 ReleaseEnvelope(envelope);
             }
         }

@@ -11,6 +11,6 @@ public partial class ConnectionKeeper
         var jobject = new JObject();
         jobject["auth_token"] = "<value>";
 
-        this.SendPayload(jobject);
+        this.SendJson(jobject);
     }
 }

@@ -14,7 +14,6 @@ public partial class ConnectionKeeper
     private int retryCount;
     private EventHandler<object> MessageReceived;
     private EventHandler<object> DataReceived;
-    private WebSocket webSocket;
     private CancellationTokenSource cancellation;
     private Channel<IEventEnvelope> messageChannel;
     private EventHandler Opened;
@@ -71,7 +70,7 @@ public partial class ConnectionKeeper
     /// <summary>
     /// Holds the value exposed as AccessToken.
     /// </summary>
-    private string statusText;
+    private string statusText = string.Empty;
 
     /// <summary>Exposed logger</summary>
     protected static ILogger Logger => CreateLogContext("LOG_SOURCE_PROPERTY", "LOG_SOURCE", false);

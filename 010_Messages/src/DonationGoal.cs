@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 
 // ReSharper disable once CheckNamespace
-public class DonationGoal : EventRecord
+public class DonationGoal : GoalEventRecord
 {
   [JsonProperty("type")]  
   public DonationType Kind

@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 
 // ReSharper disable once CheckNamespace
-public class DonationSummary : EventRecord
+public class DonationSummary : GoalEventRecord
 {  
   [JsonProperty("campaign_currency")]  
   public string CampaignCurrency

@@ -3,7 +3,7 @@ using System;
 using Newtonsoft.Json;
 
 // ReSharper disable once CheckNamespace
-public class EventRecord
+public class GoalEventRecord
 {
   [JsonProperty("dateTime")]
   public DateTime Timestamp
@@ -19,9 +19,9 @@ public class EventRecord
     set;
   }
 
-  public EventRecord() { }
+  public GoalEventRecord() { }
 
-  public EventRecord( GoalEventPayload b )
+  public GoalEventRecord( GoalEventPayload b )
   {
     // Local construction time, not a time from the payload, so it records when the message was
     // handled.

@@ -1,0 +1,151 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading.Tasks;
+using Common;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Serilog;
+using WebSocketSharp;
+using ErrorEventArgs = WebSocketSharp.ErrorEventArgs;
+using WebSocket = WebSocketSharp.WebSocket;
+using WebSocketCloseStatus = System.Net.WebSockets.WebSocketCloseStatus;
+
+/// <summary>
+/// The keeper as the core's IWorker, the hand-on of MESSAGE frames to the typed events the core
+/// hooks, and the members the other parts call that no part declares.
+/// </summary>
+public partial class ConnectionKeeper : IWorker
+{
+	private int _lastRetryInterval;
+	private string _lastServerError;
+
+	public event EventHandler<WhisperEventArgs> WhisperReceived;
+	public event EventHandler<GoalEventArgs> GoalProgress;
+	public event EventHandler<BanRequest> BanRequested;
+	public event EventHandler<TimeoutRequest> TimeoutRequested;
+
+	// An open raises Reconnecting (OnOpened), a close CloseReceived, RaiseOpened Disconnected2.
+	event EventHandler IWorker.Connected { add { Reconnecting += value; } remove { Reconnecting -= value; } }
+	event EventHandler<WebSocketCloseStatus> IWorker.Closed { add { CloseReceived += value; } remove { CloseReceived -= value; } }
+	event EventHandler IWorker.Reconnected { add { Disconnected2 += value; } remove { Disconnected2 -= value; } }
+
+	bool IWorker.IsRunning() => IsRunning;
+	Task<bool> IWorker.ExecuteAsync() => ConnectAsync();
+	void IWorker.Halt() => Disconnect();
+
+	private Task<bool> SendPingAsync()
+	{
+		OnHeartbeatElapsed(this, null);
+		return Task.FromResult(IsConnected);
+	}
+
+	private void HandleConnectionLost() => Disconnect();
+
+	/// <summary>
+	/// Hands a MESSAGE frame, {"type":"MESSAGE","data":{"topic":"whispers.1","message":"{…}"}}, to
+	/// the event of its topic, built from its inner message. Other frames end here.
+	/// </summary>
+	private void ReleaseEnvelope(IEventEnvelope envelope)
+	{
+		JToken data = envelope.Msg["data"];
+		if ((string)envelope.Msg["type"] != "MESSAGE" || data == null)
+		{
+			return;
+		}
+		string topic = ((string)data["topic"]).Split('.')[0];
+		JObject message = JObject.Parse((string)data["message"]);
+		if (topic == "whispers")
+		{
+			WhisperReceived?.Invoke(this, message.ToObject<WhisperEventArgs>());
+		}
+		else if (topic == PubSubTopics.ChatModeratorActions)
+		{
+			ModerationPayload payload = message.ToObject<ModerationPayload>();
+			// The action names are hidden: ModerationEventData reads a duration for the timeout
+			// and only a reason for the ban.
+			string action = payload.DataObject.ModerationAction?.ToLowerInvariant();
+			if (action == Module.r<string>(1366287089))
+			{
+				BanRequested?.Invoke(this, new BanRequest(payload));
+			}
+			else if (action == Module.r<string>(-1559498566))
+			{
+				TimeoutRequested?.Invoke(this, new TimeoutRequest(payload));
+			}
+		}
+		else if (topic == PubSubTopics.CreatorGoalsEventsV1)
+		{
+			GoalEventArgs goal = message.ToObject<GoalEventArgs>();
+			GoalProgress?.Invoke(this, goal.ContributedAmount >= goal.TargetAmount ? message.ToObject<GoalFinishedEvent>() : goal);
+		}
+	}
+
+	[StructLayout(LayoutKind.Auto)]
+	private struct ChannelDrainer : IAsyncStateMachine
+	{
+		public int State;
+		public AsyncTaskMethodBuilder Builder;
+		public ConnectionKeeper Owner;
+		private TaskAwaiter awaiter;
+
+		void IAsyncStateMachine.MoveNext()
+		{
+			try
+			{
+				if (State != 0)
+				{
+					awaiter = Owner.DrainMessagesAsync().GetAwaiter();
+					if (!awaiter.IsCompleted)
+					{
+						State = 0;
+						Builder.AwaitUnsafeOnCompleted(ref awaiter, ref this);
+						return;
+					}
+				}
+				awaiter.GetResult();
+			}
+			catch (Exception exception)
+			{
+				State = -2;
+				Builder.SetException(exception);
+				return;
+			}
+			State = -2;
+			Builder.SetResult();
+		}
+
+		void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine) => Builder.SetStateMachine(stateMachine);
+	}
+
+	internal static ILogger CreateLogContext(string b, object x, bool y) => Log.ForContext(b, x, y);
+	internal static bool IsSocketAlive(WebSocket b) => b.IsAlive;
+	internal static Delegate CombineDelegates(Delegate b, Delegate x) => Delegate.Combine(b, x);
+	internal static Delegate RemoveDelegate(Delegate b, Delegate x) => Delegate.Remove(b, x);
+	internal static DateTime GetUtcNow() => Clock.UtcNow();
+	internal static Task RunTask(Func<Task> b) => Task.Run(b);
+	internal static void UnsubscribeOpen(WebSocket b, EventHandler x) => b.OnOpen -= x;
+	internal static void UnsubscribeClose(WebSocket b, EventHandler<CloseEventArgs> x) => b.OnClose -= x;
+	internal static void UnsubscribeError(WebSocket b, EventHandler<ErrorEventArgs> x) => b.OnError -= x;
+	internal static void UnsubscribeMessage(WebSocket b, EventHandler<MessageEventArgs> x) => b.OnMessage -= x;
+	internal static void LogDebug(ILogger b, string x) => b.Debug(x);
+	internal static bool WasClean(CloseEventArgs b) => b.WasClean;
+	internal static Exception GetErrorException(ErrorEventArgs b) => b.Exception;
+	internal static void LogErrorWithException(ILogger b, Exception x, string y) => b.Error(x, y);
+	internal static string ConcatThree(string b, string x, string y) => b + x + y;
+	internal static string GetExceptionMessage(Exception b) => b.Message;
+	internal static string GetErrorText(ErrorEventArgs b) => b.Message;
+	internal static bool IsTextMessage(MessageEventArgs b) => b.IsText;
+	internal static string GetMessageData(MessageEventArgs b) => b.Data;
+	internal static bool IsBinaryMessage(MessageEventArgs b) => b.IsBinary;
+	internal static string DecodeBytes(Encoding b, byte[] x) => b.GetString(x);
+	internal static Encoding GetUtf8Encoding() => Encoding.UTF8;
+	internal static byte[] GetRawData(MessageEventArgs b) => b.RawData;
+	internal static JToken ParseJToken(string b) => JToken.Parse(b);
+	internal static StringReader CreateStringReader(string b) => new StringReader(b);
+	internal static JsonTextReader CreateJsonTextReader(TextReader b) => new JsonTextReader(b);
+	internal static JToken ReadJToken(JsonReader b) => JToken.ReadFrom(b);
+	internal static void DisposeObject(IDisposable b) => b.Dispose();
+}
