@@ -112,6 +112,8 @@ public partial class ConnectionKeeper
             webSocket.OnClose += OnClosed;
             webSocket.OnError += OnErrored;
             webSocket.OnMessage += OnMessageReceived;
+            // Set before the connect starts, so a failed connect's close clears it after.
+            IsRunning = true;
             // This call does not wait for the handshake to finish. The open is reported later
             // through OnOpened.
             webSocket.ConnectAsync();
@@ -151,7 +153,6 @@ public partial class ConnectionKeeper
 
         // Reached only when a new socket was started. Sets 200 and clears the error text.
         _lastRetryInterval = 200;
-        IsRunning = true;
         _lastServerError = string.Empty;
 
         return true;

@@ -1,10 +1,8 @@
+// Stand-in for the Common library's Clock (not in the source), as the PubSub keeper calls it.
 using System;
 
 namespace Common
 {
-	/// <summary>
-	/// The time source the PubSub keeper stamps frames and keep-alive checks with.
-	/// </summary>
 	public static class Clock
 	{
 		public static DateTime UtcNow() => DateTime.UtcNow;
