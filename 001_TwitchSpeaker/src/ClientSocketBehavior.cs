@@ -49,7 +49,7 @@ class ClientSocketBehavior : WebSocketBehavior
     {
         var serialized = message.Serialize();
         // Logs the session ID and payload at verbose level before sending.
-        Log.Verbose(Module.q<string>(623170468) + ID + Module.r<string>(1655992721) + serialized);
+        Serilog.Log.Verbose(Module.q<string>(623170468) + ID + Module.r<string>(1655992721) + serialized);
         base.Send(serialized);
     }
 }

@@ -12,6 +12,16 @@ public class DataListViewItem : ListViewItem
 
 	public EventEntry Item => _item;
 
+	public DataListViewItem(EventEntry item)
+	{
+		_item = item;
+		Tag = item;
+		Text = item.Weight.ToString(GetString(-1693413456));
+		SubItems.Add(item.Enabled ? GetString(2108204792) : GetString(-698801218));
+		SubItems.Add(item.String);
+		item.PropertyChanged += OnItemPropertyChanged;
+	}
+
 	public void ReleaseItem()
 	{
 		Item.PropertyChanged -= OnItemPropertyChanged;

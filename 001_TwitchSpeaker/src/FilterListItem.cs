@@ -13,6 +13,16 @@ public class FilterListItem
 
     public FilterItem Filter => _filter;
 
+    public FilterListItem(FilterItem filter)
+    {
+        _filter = filter;
+        Tag = filter;
+        Text = filter.Weight.ToString();
+        SubItems.Add(filter.Enabled ? "True" : "False");
+        SubItems.Add(filter.String);
+        filter.PropertyChanged += OnPropertyChanged;
+    }
+
     public void DetachFilter()
     {
         // Removes the handler from the filter so the filter stops calling into a row that has been

@@ -17,7 +17,7 @@ public class InputDialog : Form
     /// <summary>
     /// Returns null on Cancel, Esc or close, and the typed text, possibly "", on OK or Enter.
     /// </summary>
-    public string Show(Form parent, string title = "Text Input", string defValue = null)
+    public string Prompt(Form parent, string title = "Text Input", string defValue = null)
     {
         Owner = parent;
         // CenterParent only takes effect because the dialog is shown modally with an owner.

@@ -33,7 +33,7 @@ public partial class MainForm : Form
 
         this.deviceList.EndUpdate();
 
-        this._F9YH9r291mxZH79re4TcapcK65L.Text = selection.Context.Profile.Name;
+        this.searchTextBox.Text = selection.Context.Profile.Name;
         this.okButton.Enabled = true;
 
         this.voiceTree.BeginUpdate();
@@ -106,7 +106,7 @@ public partial class MainForm : Form
         this._Rr1y2lVAaNff61O19IAskRerkQO.SelectedIndex = deviceIndex;
     }
 
-    private void OnDefaultVoiceChanged(object sender, EventArgs e)
+    private void OnProfileDeviceChanged(object sender, EventArgs e)
     {
         if (this.languageList.SelectedItems.Count != 1)
         {
@@ -181,7 +181,7 @@ public partial class MainForm : Form
 
     private void OnSearchTextChanged(object sender, EventArgs e)
     {
-        var nameExists = this.deviceRegistry.ProfileNameExists(this._F9YH9r291mxZH79re4TcapcK65L.Text);
+        var nameExists = this.deviceRegistry.ProfileNameExists(this.searchTextBox.Text);
 
         if (this.languageList.SelectedItems.Count == 1)
         {
@@ -191,7 +191,7 @@ public partial class MainForm : Form
                 throw new ArgumentNullException(Module.r<string>(-1071393899));
             }
 
-            var nameChanged = item.Profile.Name != this._F9YH9r291mxZH79re4TcapcK65L.Text;
+            var nameChanged = item.Profile.Name != this.searchTextBox.Text;
             // Renaming is blocked only when the text differs from the current name and already
             // belongs to another profile; keeping the same name leaves the button enabled.
             this.addButton.Enabled = !(nameChanged & nameExists);
@@ -204,7 +204,7 @@ public partial class MainForm : Form
 
     private void OnAddVoiceClicked(object sender, EventArgs e)
     {
-        this.deviceRegistry.AddProfile(this._F9YH9r291mxZH79re4TcapcK65L.Text);
+        this.deviceRegistry.AddProfile(this.searchTextBox.Text);
     }
 
     private void OnRenameClicked(object sender, EventArgs e)
@@ -220,7 +220,7 @@ public partial class MainForm : Form
             throw new ArgumentNullException(Module.q<string>(36787043));
         }
 
-        this.deviceRegistry.RenameProfile(item.Profile, this._F9YH9r291mxZH79re4TcapcK65L.Text);
+        this.deviceRegistry.RenameProfile(item.Profile, this.searchTextBox.Text);
 
         // After a rename the text equals an existing profile name, so both add and rename stay
         // disabled until the text changes again.

@@ -50,7 +50,7 @@ public partial class MainForm : Form
                     DownloadService downloadService,
                     TipSpeakerClient tipSpeakerClient,
                     ServiceResolver2 serviceResolver,
-                    UserSession session)
+                    SpeakerWebSocketServer session)
     {
         InitializeComponent();
 
@@ -140,18 +140,18 @@ public partial class MainForm : Form
 
         // Each checkbox carries its UserRole in Tag, so a shared handler can read the role from
         // the sender.
-        moderatorCheckBox.Tag = UserRole.Moderator;
-        subscriberCheckBox.Tag = UserRole.Subscriber;
-        vipCheckBox.Tag = UserRole.Vip;
-        regularCheckBox.Tag = UserRole.Regular;
-        viewerCheckBox.Tag = UserRole.Viewer;
+        commandModeratorCheckBox.Tag = UserRole.Moderator;
+        commandSubscriberCheckBox.Tag = UserRole.Subscriber;
+        commandVipCheckBox.Tag = UserRole.Vip;
+        commandRegularCheckBox.Tag = UserRole.Regular;
+        commandViewerCheckBox.Tag = UserRole.Viewer;
         // The permissions are a flags value, so each box shows whether its bit is set and several
         // roles can be enabled at once.
-        moderatorCheckBox.Checked = settings.customCommands.Permissions.HasFlag(UserRole.Moderator);
-        subscriberCheckBox.Checked = settings.customCommands.Permissions.HasFlag(UserRole.Subscriber);
-        vipCheckBox.Checked = settings.customCommands.Permissions.HasFlag(UserRole.Vip);
-        regularCheckBox.Checked = settings.customCommands.Permissions.HasFlag(UserRole.Regular);
-        viewerCheckBox.Checked = settings.customCommands.Permissions.HasFlag(UserRole.Viewer);
+        commandModeratorCheckBox.Checked = settings.customCommands.Permissions.HasFlag(UserRole.Moderator);
+        commandSubscriberCheckBox.Checked = settings.customCommands.Permissions.HasFlag(UserRole.Subscriber);
+        commandVipCheckBox.Checked = settings.customCommands.Permissions.HasFlag(UserRole.Vip);
+        commandRegularCheckBox.Checked = settings.customCommands.Permissions.HasFlag(UserRole.Regular);
+        commandViewerCheckBox.Checked = settings.customCommands.Permissions.HasFlag(UserRole.Viewer);
 
         ResetVoiceOptions(voiceComboBox);
         voiceComboBox.KeyDown += OnVoiceComboKeyDown;
@@ -160,21 +160,21 @@ public partial class MainForm : Form
 
         // The text boxes are filled from settings before their TextChanged handlers are attached
         // below, so loading the values does not write them back.
-        welderiaPasswordBox.Text = settings.AwsSettings.AwsAccessKeyId;
-        allaVelPasswordBox.Text = settings.AwsSettings.AwsSecretAccessKey;
-        configPathTextBox.Text = settings.AwsSettings.GoogleJsonConfig;
-        serviceFileBox.Text = settings.AwsSettings.WatsonServiceFile;
-        secretTextBox.Text = settings.AwsSettings.AzureSubscriptionKey;
-        azureRegionBox.Text = settings.AwsSettings.AzureServiceRegion;
-        mideMexSecretBox.Text = settings.AwsSettings.WelderiaUsername;
-        ttsMonsterKeyBox.Text = settings.AwsSettings.WelderiaPassword;
-        allaVelUsernameBox.Text = settings.AwsSettings.AllaVelUsername;
-        welderiaUsernameBox.Text = settings.AwsSettings.AllaVelPassword;
-        mideMexClientIdBox.Text = settings.AwsSettings.MideMexClient;
-        mideMexClientBox.Text = settings.AwsSettings.MideMexSecret;
+        welderiaPasswordBox.Text = settings.textToSpeech.AwsAccessKeyId;
+        allaVelPasswordBox.Text = settings.textToSpeech.AwsSecretAccessKey;
+        configPathTextBox.Text = settings.textToSpeech.GoogleJsonConfig;
+        serviceFileBox.Text = settings.textToSpeech.WatsonServiceFile;
+        secretTextBox.Text = settings.textToSpeech.AzureSubscriptionKey;
+        azureRegionBox.Text = settings.textToSpeech.AzureServiceRegion;
+        mideMexSecretBox.Text = settings.textToSpeech.WelderiaUsername;
+        ttsMonsterKeyBox.Text = settings.textToSpeech.WelderiaPassword;
+        allaVelUsernameBox.Text = settings.textToSpeech.AllaVelUsername;
+        welderiaUsernameBox.Text = settings.textToSpeech.AllaVelPassword;
+        mideMexClientIdBox.Text = settings.textToSpeech.MideMexClient;
+        mideMexClientBox.Text = settings.textToSpeech.MideMexSecret;
         // The minimum quality is shown as text. The KeyPress handler below lets only digits be
         // typed into it.
-        minimumQualityBox.Text = settings.AwsSettings.MideMexMinimumQuality.ToString();
+        minimumQualityBox.Text = settings.textToSpeech.MideMexMinimumQuality.ToString();
 
         toggleAllaVelButton.Click += UpdateAllaVelFields;
         mideMexSecretBox.TextChanged += OnWelderiaUsernameChanged;
@@ -185,7 +185,7 @@ public partial class MainForm : Form
         toggleMideMexButton.Click += UpdateMideMexFields;
         mideMexClientIdBox.TextChanged += OnMideMexClientChanged;
         mideMexClientBox.TextChanged += OnMideMexSecretChanged;
-        minimumQualityBox.KeyPress += OnDigitOnlyKeyPress;
+        minimumQualityBox.KeyPress += FilterDigitKeys;
         minimumQualityBox.TextChanged += OnMinimumQualityChanged;
         toggleVoiceButton.Click += UpdateVoiceFields;
         ttsMonsterApiKeyBox.TextChanged += OnTtsMonsterUserIdChanged;
@@ -218,9 +218,9 @@ public partial class MainForm : Form
         availableUsers = new BindingList<AudioDevice>(sortedUsers);
         // Devices are ordered by IsNotLocked first, so those for which it returns false come
         // before the rest. Within each group they are sorted by display text.
-        sortedUsers.AddRange(reloadSource.Devices.OrderBy(IsNotLocked).ThenBy(GetTextOf));
+        sortedUsers.AddRange(reloadSource.Devices.OrderBy(DelegateCache.Instance.IsNotDisconnected).ThenBy(DelegateCache.Instance.GetDisplayNameOf));
         reloadSource.DevicesChanged += SortUsers;
-        SetupDeviceComboBox(deviceComboBox);
+        ResetUserOptions(deviceComboBox);
         OnRefreshClicked(null, EventArgs.Empty);
 
         // A saved device that is no longer present gives -1, so selection falls back to the first
@@ -242,7 +242,7 @@ public partial class MainForm : Form
         ResetVoiceOptions(speakerComboBox);
         speakerComboBox.KeyDown += OnVoiceComboKeyDown;
         speakerComboBox.DropDown += AdjustDropDownWidth;
-        speakerComboBox.SelectedIndexChanged += OnSpeakerComboSelectionChanged;
+        speakerComboBox.SelectedIndexChanged += SpeakerComboBox_SelectedIndexChanged;
 
         LoadSpeakers();
         PopulateControls();

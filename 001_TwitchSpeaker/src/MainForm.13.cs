@@ -12,25 +12,6 @@ using Timer = System.Timers.Timer;
 
 public partial class MainForm : Form
 {
-    private int retryCount;
-    private int attemptCount;
-    private int tickCount;
-    private int elapsedCount;
-    private readonly object stateLock;
-    private readonly object eventLock;
-    private readonly List<object> pendingActions;
-    private readonly List<AudioDevice> userBuffer;
-    private readonly ObservableCollection<EventRecord> voiceItems;
-    private readonly object refreshLock;
-    private readonly BindingList<VoiceProfileSnapshot> voiceOptions;
-    private readonly BindingList<VoiceType> voiceTypes;
-    private readonly List<AudioDevice> sortedUsers;
-    private readonly BindingList<DeviceEventArgs> messageQueue;
-    private readonly BindingList<EventDetails> pendingItems;
-    private Timer pollTimer2;
-    private readonly object timerLock;
-    private readonly BindingList<ItemViewModel> speakerChoices;
-
     protected override void OnLoad(EventArgs e)
     {
         base.OnLoad(e);
@@ -196,7 +177,7 @@ public partial class MainForm : Form
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void HandleFormClosing(object sender, FormClosingEventArgs e)
     {
-        Log.W(Module.p<string>(130616031));
+        Serilog.Log.Warning(Module.p<string>(130616031));
 
         // The Elapsed handler is only detached when the timer is running; a stopped timer keeps
         // its subscription.
@@ -213,11 +194,11 @@ public partial class MainForm : Form
         changeNotifier.SpeechStarted -= UpdateVoiceStatus;
         changeNotifier.SpeechPaused -= ShowVoiceDetails;
         changeNotifier.SpeechFinished -= LogVoiceMessage;
-        changeNotifier.VoiceChanged -= ApplyVoiceOnUi;
+        changeNotifier.VoiceApplied -= ApplyVoiceOnUi;
         changeNotifier.StateChanged -= OnStateChanged;
         changeNotifier.ErrorOccurred -= LogMessage;
 
-        messageBus.LogMessage -= LogPair;
+        messageBus.LogReceived -= LogPair;
 
         StopSpeech();
 

@@ -132,22 +132,22 @@ public partial class MainForm : Form
     {
         // The credential handlers only update memory. They are written to disk at the next
         // settings.Save from another handler.
-        settings.SpeechSettings.AwsAccessKeyId = ((TextBox)sender).Text;
+        settings.textToSpeech.AwsAccessKeyId = ((TextBox)sender).Text;
     }
 
     private void OnAwsSecretKeyChanged(object sender, EventArgs e)
     {
-        settings.SpeechSettings.AwsSecretAccessKey = ((TextBox)sender).Text;
+        settings.textToSpeech.AwsSecretAccessKey = ((TextBox)sender).Text;
     }
 
     private void OnAzureKeyChanged(object sender, EventArgs e)
     {
-        settings.SpeechSettings.AzureSubscriptionKey = ((TextBox)sender).Text;
+        settings.textToSpeech.AzureSubscriptionKey = ((TextBox)sender).Text;
     }
 
     private void OnAzureRegionChanged(object sender, EventArgs e)
     {
-        settings.SpeechSettings.AzureServiceRegion = ((TextBox)sender).Text;
+        settings.textToSpeech.AzureServiceRegion = ((TextBox)sender).Text;
     }
 
     private void OnRevealSecretToggled(object sender, EventArgs e)
@@ -164,12 +164,12 @@ public partial class MainForm : Form
         // The cast throws if nothing is selected in the list box.
         var voiceType = (VoiceType)historyListBox.SelectedItem;
 
-        if (pendingVoiceTypes.Count != 0)
+        if (voiceTypes.Count != 0)
         {
-            pendingVoiceTypes.Remove(voiceType);
+            voiceTypes.Remove(voiceType);
         }
 
-        settings.SpeechSettings.EnabledVoices.Remove(voiceType);
+        settings.textToSpeech.EnabledVoiceTypes.Remove(voiceType);
         // Speaking stays disabled until OnVoiceReady signals that the voice has loaded.
         changeNotifier.LoadVoiceAsync(voiceType);
         speakButton2.Enabled = false;
@@ -192,7 +192,7 @@ public partial class MainForm : Form
         if (browseDialog.ShowDialog() == DialogResult.OK)
         {
             configPathTextBox.Text = browseDialog.FileName;
-            settings.SpeechSettings.GoogleJsonConfig = browseDialog.FileName;
+            settings.textToSpeech.GoogleJsonConfig = browseDialog.FileName;
         }
     }
 }

@@ -80,7 +80,7 @@ public partial class MainForm : Form
     {
         if (notifier == null)
         {
-            notifier = _e1mqrd6afohaDCLc29afxhJDCKSA._0IlIslubIfuEXvPohx6BkOTKeFS();
+            notifier = serviceResolver.GetDeviceForm();
             notifier.Disposed += OnNotifierClosed;
         }
         notifier.ShowAsChildOf(this);

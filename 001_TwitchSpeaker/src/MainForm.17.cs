@@ -183,12 +183,12 @@ public partial class MainForm : Form {
     private void PerformStart() {
         // This raises the same handler as a user click, so code-triggered and clicked starts go
         // through one path.
-        OnStartButtonClick(startButton, EventArgs.Empty);
+        OnStartClick(startButton, EventArgs.Empty);
     }
 
     private void PerformSpeak() {
         // Same for speak: one handler for both clicked and code-triggered speaks.
-        OnSpeakButtonClick(speakButton, EventArgs.Empty);
+        OnSpeakClick(speakButton, EventArgs.Empty);
     }
 
     private bool IsIgnoredVoicesProfile(ItemViewModel b) {

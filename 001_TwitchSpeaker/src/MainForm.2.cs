@@ -17,7 +17,7 @@ public partial class MainForm : Form
 		{
 			return;
 		}
-		EventString eventType = node._eZ3cxmDlgNLjuXEH1sMRZkHog4G;
+		EventString eventType = node.Event;
 		foreach (DataListViewItem item in eventListView2.Items)
 		{
 			// Each item is released before the list is cleared, so no item stays attached to its
@@ -58,15 +58,15 @@ public partial class MainForm : Form
 		{
 			return;
 		}
-		EventString eventString = node._eZ3cxmDlgNLjuXEH1sMRZkHog4G;
+		EventString eventString = node.Event;
 		float weight;
 		float.TryParse(weightTextBox.Text, out weight);
 		listString = new EventEntry(eventString, weight, stringTextBox.Text, enabledCheckBox.Checked);
-		settings.events._XV9SEdQOPoCS3iPoFNoD4UXi1El(listString);
+		settings.events.AddEventString(listString);
 		eventListView2.Items.Add(new DataListViewItem(listString));
 		// Selection is cleared so the new entry's values do not get loaded back into the fields.
 		eventListView2.SelectedItems.Clear();
-		settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+		settings.Save();
 		weightTextBox.Text = "100%";
 		stringTextBox.Text = string.Empty;
 	}
@@ -85,8 +85,8 @@ public partial class MainForm : Form
 		}
 		// The selected entry is removed from the view and from the settings, then saved at once.
 		eventListView2.Items.RemoveAt(listViewItem.Index);
-		settings.events._xBFAy30wpsIvIaFM50n60PeQ7Rc(listViewItem.Item);
-		settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+		settings.events.RemoveEventString(listViewItem.Item);
+		settings.Save();
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -108,8 +108,8 @@ public partial class MainForm : Form
 		// The index is kept before removal, since an item no longer in a list reports -1.
 		int num = listViewItem.Index;
 		eventListView2.Items.RemoveAt(num);
-		settings.events._xBFAy30wpsIvIaFM50n60PeQ7Rc(listViewItem.Item);
-		settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+		settings.events.RemoveEventString(listViewItem.Item);
+		settings.Save();
 		// Selection moves to the item that took the removed one's place, or to the new last item
 		// when the last was removed; an emptied list selects nothing.
 		if (num >= eventListView2.Items.Count)
@@ -140,8 +140,8 @@ public partial class MainForm : Form
 		listViewItem.Item.Enabled = enabledCheckBox.Checked;
 		listViewItem.Item.String = stringTextBox.Text;
 		// The entry was changed in place; its type is passed on before saving.
-		settings.events._Ncy2uKyf7hWP31HAtwi9O4FnfRH(listViewItem.Item.Type);
-		settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+		settings.events.UpdateEventType(listViewItem.Item.Type);
+		settings.Save();
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]

@@ -41,7 +41,7 @@ public partial class MainForm : Form
                 return;
 
             if (Args.NewIndex == selectedIndex)
-                Host.RefreshSelectedItem();
+                Host.RefreshSelectedViewer();
         }
     }
 
@@ -161,12 +161,12 @@ public partial class MainForm : Form
                 // Removes the previous label first so repeated notices never stack more than one
                 // update label.
                 if (Owner.statusLabel2 != null)
-                    Owner.statusToolStrip.Items.Remove(Owner.statusLabel2);
+                    Owner.toolStrip.Items.Remove(Owner.statusLabel2);
 
                 Owner.statusLabel2 = new ToolStripLabel("Update " + text);
                 Owner.statusLabel2.Alignment = ToolStripItemAlignment.Right;
                 Owner.statusLabel2.Padding = new Padding(0, 0, 10, 0);
-                Owner.statusToolStrip.Items.Add(Owner.statusLabel2);
+                Owner.toolStrip.Items.Add(Owner.statusLabel2);
 
                 // ShowDialog blocks this UI callback until the dialog closes, so the poll timer
                 // starts only afterwards.

@@ -154,7 +154,7 @@ public partial class MainForm : System.Windows.Forms.Form
             // The voice type is recorded as disabled before its button is disabled. The button is
             // looked up by the same key in voiceButtons.
             Owner
-            .disabledVoiceTypes . Add ( b ) ;
+            .voiceTypes . Add ( b ) ;
             SetControlEnabled ( Owner
             .voiceButtons [ b ] , false ) ;
         }
@@ -208,8 +208,8 @@ public partial class MainForm : System.Windows.Forms.Form
                     .pendingItems . Add ( ( EventDetails ) y ) ;
                 }
             }
-            Owner . voiceRegistry
-            . Register ( b , Item ) ;
+            Owner . usageTracker
+            . LogUsage ( b , Item ) ;
         }
 
         internal static object GetItem ( DeviceEventArgs b ) {
@@ -229,7 +229,7 @@ public partial class MainForm : System.Windows.Forms.Form
             LogContext x ;
             SpeechRequest2 y ;
             // The selection is cleared before the item is removed from the queue.
-            ClearSelection ( Owner . messageListBox ) ;
+            ClearSelection ( Owner . queueListBox ) ;
             Owner
             .messageQueue . Remove ( Node ) ;
             // The checks run in this order and the first match logs and returns. A removed item of
@@ -396,7 +396,7 @@ public partial class MainForm : System.Windows.Forms.Form
             Owner . AddLogEntry ( Module . r < string > ( - 131639699 ) , Module .
                 t < string > ( - 411108449 ) , null ) ;
             System.Drawing.Bitmap b =
-                Owner . LoadImage ( GetDisplayText ( Profile ) ) ;
+                Owner . LoadAvatar ( GetDisplayText ( Profile ) ) ;
             // Normal mode draws the image unscaled from the top-left corner, so a large picture is
             // clipped, not shrunk.
             SetSizeMode ( Owner . profilePictureBox , PictureBoxSizeMode . Normal ) ;
@@ -440,7 +440,7 @@ public partial class MainForm : System.Windows.Forms.Form
         }
     }
 
-    private sealed partial class TextInputContext
+    private sealed partial class InputWatcher
     {
         public System.Windows.Forms.TextBox InputBox ;
     }

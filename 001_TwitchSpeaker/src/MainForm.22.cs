@@ -144,7 +144,7 @@ public partial class MainForm : Form
 
 		internal void InvokeHandler()
 		{
-			Owner.HandleCharacterEvent(Sender, Args);
+			Owner.OnUserJoined(Sender, Args);
 		}
 	}
 
@@ -158,7 +158,7 @@ public partial class MainForm : Form
 
 		internal void InvokeFinish()
 		{
-			Owner.HandleCharacterFinished(Sender, Args);
+			Owner.OnUserLeft(Sender, Args);
 		}
 	}
 
@@ -172,7 +172,7 @@ public partial class MainForm : Form
 		internal void LoadPicture()
 		{
 			Owner.AddLogEntry(Module.r<string>(657381950), Module.t<string>(-73275325), null);
-			Bitmap bitmap = Owner.LoadBitmap(GetItemText(Item));
+			Bitmap bitmap = Owner.LoadAvatar(GetItemText(Item));
 			SetPictureSizeMode(Owner.previewBox, PictureBoxSizeMode.Normal);
 			SetPictureImage(Owner.previewBox, bitmap);
 			SetControlText(Owner.titleLabel, GetSourceText(Item));
@@ -236,7 +236,7 @@ public partial class MainForm : Form
 
 	private sealed class SelectionContext
 	{
-		public ConnectionManager.ElapsedArgs Options;
+		public ConnectionHandler.ElapsedArgs Options;
 
 		public MainForm Owner;
 
@@ -255,7 +255,7 @@ public partial class MainForm : Form
 				Owner.refreshTimer = CreateTimer();
 				// A 1000 ms interval makes each tick equal one second of the countdown.
 				SetTimerInterval(Owner.refreshTimer, 1000);
-				AddTimerTick(Owner.refreshTimer, Owner.RefreshTimer_Tick);
+				AddTimerTick(Owner.refreshTimer, Owner.OnCountdownTick);
 				StartTimer(Owner.refreshTimer);
 				string text = FormatText(Module.t<string>(-1454865439), Owner.retryCount);
 				SetControlText(Owner.cancelButton2, text);
@@ -331,8 +331,8 @@ public partial class MainForm : Form
 					Relay = new EventRelay();
 					Relay.Owner = Owner;
 					Relay.IsCollapsed = ForceReload;
-					Relay.Dialog = new UpdateForm(owner.settings, owner.updateSource, owner.updateOptions);
-					Relay.Dialog.StatusChanged += owner.UpdateForm_StatusChanged;
+					Relay.Dialog = new UpdateForm(owner.settings, owner.notificationService, owner.tokenStore);
+					Relay.Dialog.Update += owner.ShowUpdateLabel;
 					// Relay.SetStatus is passed as the progress callback, so status updates reach
 					// the relay that holds the collapse flag.
 					awaiter = Relay.Dialog.CheckForUpdatesAsync(Relay.SetStatus).GetAwaiter();
@@ -353,7 +353,7 @@ public partial class MainForm : Form
 				awaiter.GetResult();
 				// The handler is unsubscribed before Dispose so the disposed dialog no longer
 				// calls back into the form.
-				Relay.Dialog.StatusChanged -= owner.UpdateForm_StatusChanged;
+				Relay.Dialog.Update -= owner.ShowUpdateLabel;
 				DisposeComponent(Relay.Dialog);
 			}
 			catch (Exception exception)
@@ -381,7 +381,7 @@ public partial class MainForm : Form
 	}
 
 	[StructLayout(LayoutKind.Auto)]
-	private partial struct AsyncVoidStateMachine : IAsyncStateMachine
+	private partial struct AsyncVoidStateMachine
 	{
 		public int State;
 

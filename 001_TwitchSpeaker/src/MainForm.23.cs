@@ -22,7 +22,7 @@ public partial class MainForm : Form
     {
         // A service already in this collection has been accepted before, so a repeat click does
         // nothing and saves nothing.
-        if (_4rqW9gydoP3iderPMAwEqekDlMo.Contains(VoiceType.Welderia))
+        if (voiceTypes.Contains(VoiceType.Welderia))
         {
             return;
         }
@@ -45,20 +45,20 @@ public partial class MainForm : Form
 
         // Credentials are stored before the check so the awaited call can read them; they stay
         // stored even if the check fails or throws.
-        settings._YkH9RXXct4cPGjFtazyS52LPd8h.WelderiaUsername = mideMexSecretBox.Text;
-        settings._YkH9RXXct4cPGjFtazyS52LPd8h.WelderiaPassword = ttsMonsterKeyBox.Text;
+        settings.textToSpeech.WelderiaUsername = mideMexSecretBox.Text;
+        settings.textToSpeech.WelderiaPassword = ttsMonsterKeyBox.Text;
 
         try
         {
             // A false result leaves the service disabled without any message; only
             // ServiceException is caught, so other exceptions skip the save below.
-            if (await changeNotifier._PFOcrPTAPqD6W9LB1EESPEw0755())
+            if (await changeNotifier.InitializeWelderiaAsync())
             {
                 // Recorded in both the settings and the in-memory collection so the guard at the
                 // top holds now and after a restart.
-                settings._YkH9RXXct4cPGjFtazyS52LPd8h._tGJYfPnbDtwBk1gRmxTVijavPGC.Add(VoiceType.Welderia);
-                _cbLrvMnkYXMeexLkXo5dTNaPVGA.Enabled = false;
-                _4rqW9gydoP3iderPMAwEqekDlMo.Add(VoiceType.Welderia);
+                settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.Welderia);
+                welderiaEngineButton.Enabled = false;
+                voiceTypes.Add(VoiceType.Welderia);
                 speakButton2.Enabled = true;
             }
         }
@@ -71,12 +71,12 @@ public partial class MainForm : Form
         }
 
         // Runs whether the check succeeded, returned false or threw ServiceException.
-        settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+        settings.Save();
     }
 
     private async void SaveAwsCredentials()
     {
-        if (_4rqW9gydoP3iderPMAwEqekDlMo.Contains(VoiceType.Polly))
+        if (voiceTypes.Contains(VoiceType.Polly))
         {
             return;
         }
@@ -96,16 +96,16 @@ public partial class MainForm : Form
             return;
         }
 
-        settings._YkH9RXXct4cPGjFtazyS52LPd8h.AwsAccessKeyId = welderiaPasswordBox.Text;
-        settings._YkH9RXXct4cPGjFtazyS52LPd8h.AwsSecretAccessKey = allaVelPasswordBox.Text;
+        settings.textToSpeech.AwsAccessKeyId = welderiaPasswordBox.Text;
+        settings.textToSpeech.AwsSecretAccessKey = allaVelPasswordBox.Text;
 
         try
         {
-            if (await changeNotifier._sBKS2qwsValPTsWtTSK0i47amKk())
+            if (await changeNotifier.InitializeAwsAsync())
             {
-                settings._YkH9RXXct4cPGjFtazyS52LPd8h._tGJYfPnbDtwBk1gRmxTVijavPGC.Add(VoiceType.Polly);
-                _HiaNOAxX31RyAxCo9SNTfDMAmlC.Enabled = false;
-                _4rqW9gydoP3iderPMAwEqekDlMo.Add(VoiceType.Polly);
+                settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.Polly);
+                amazonEngineButton.Enabled = false;
+                voiceTypes.Add(VoiceType.Polly);
                 speakButton2.Enabled = true;
             }
         }
@@ -117,12 +117,12 @@ public partial class MainForm : Form
             Log.Error(Module.p<string>(-604404235), ex);
         }
 
-        settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+        settings.Save();
     }
 
     private async void SaveAllaVelCredentials()
     {
-        if (_4rqW9gydoP3iderPMAwEqekDlMo.Contains(VoiceType.AllaVel))
+        if (voiceTypes.Contains(VoiceType.AllaVel))
         {
             return;
         }
@@ -142,16 +142,16 @@ public partial class MainForm : Form
             return;
         }
 
-        settings._YkH9RXXct4cPGjFtazyS52LPd8h.AllaVelUsername = allaVelUsernameBox.Text;
-        settings._YkH9RXXct4cPGjFtazyS52LPd8h.AllaVelPassword = welderiaUsernameBox.Text;
+        settings.textToSpeech.AllaVelUsername = allaVelUsernameBox.Text;
+        settings.textToSpeech.AllaVelPassword = welderiaUsernameBox.Text;
 
         try
         {
-            if (await changeNotifier._rMxTeBaZRhrtWv7zdp6KFkz8SyK())
+            if (await changeNotifier.InitializeAllaVelAsync())
             {
-                settings._YkH9RXXct4cPGjFtazyS52LPd8h._tGJYfPnbDtwBk1gRmxTVijavPGC.Add(VoiceType.AllaVel);
-                _xf4r5bwCNEKYsaP2uSv5ATshKoD.Enabled = false;
-                _4rqW9gydoP3iderPMAwEqekDlMo.Add(VoiceType.AllaVel);
+                settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.AllaVel);
+                allaVelEngineButton.Enabled = false;
+                voiceTypes.Add(VoiceType.AllaVel);
                 speakButton2.Enabled = true;
             }
         }
@@ -163,6 +163,6 @@ public partial class MainForm : Form
             Log.Error(Module.q<string>(-2068266761), ex);
         }
 
-        settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+        settings.Save();
     }
 }

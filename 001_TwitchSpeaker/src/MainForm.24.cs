@@ -19,9 +19,9 @@ public partial class MainForm : Form
 		{
 			if (await changeNotifier.InitializeGoogleAsync())
 			{
-				settings.SpeakerSettings.EnabledVoiceTypes.Add(VoiceType.Google);
-				enableGoogleButton.Enabled = false;
-				activeVoiceTypes.Add(VoiceType.Google);
+				settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.Google);
+				googleEngineButton.Enabled = false;
+				voiceTypes.Add(VoiceType.Google);
 				// Speaking is enabled once any one provider succeeds.
 				speakButton2.Enabled = true;
 			}
@@ -43,26 +43,26 @@ public partial class MainForm : Form
 	/// </summary>
 	private async void EnableAzureVoices()
 	{
-		if (activeVoiceTypes.Contains(VoiceType.Azure))
+		if (voiceTypes.Contains(VoiceType.Azure))
 		{
 			return;
 		}
-		if (string.IsNullOrEmpty(secretTextBox.Text) || string.IsNullOrEmpty(regionTextBox.Text))
+		if (string.IsNullOrEmpty(secretTextBox.Text) || string.IsNullOrEmpty(azureRegionBox.Text))
 		{
 			MessageBox.Show(Module.t<string>(-599907748), Module.p<string>(-1466174035), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			return;
 		}
 		// Key and region are written to settings before initialization, so they persist through
 		// the Save below even when InitializeAzureAsync fails or throws.
-		settings.SpeakerSettings.AzureSubscriptionKey = secretTextBox.Text;
-		settings.SpeakerSettings.AzureServiceRegion = regionTextBox.Text;
+		settings.textToSpeech.AzureSubscriptionKey = secretTextBox.Text;
+		settings.textToSpeech.AzureServiceRegion = azureRegionBox.Text;
 		try
 		{
 			if (await changeNotifier.InitializeAzureAsync())
 			{
-				settings.SpeakerSettings.EnabledVoiceTypes.Add(VoiceType.Azure);
-				enableAzureButton.Enabled = false;
-				activeVoiceTypes.Add(VoiceType.Azure);
+				settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.Azure);
+				azureEngineButton.Enabled = false;
+				voiceTypes.Add(VoiceType.Azure);
 				speakButton2.Enabled = true;
 			}
 		}
@@ -79,11 +79,11 @@ public partial class MainForm : Form
 	{
 		try
 		{
-			if (await changeNotifier.InitializeWindowsAsync())
+			if (await changeNotifier.ValidateVoiceAsync())
 			{
-				settings.SpeakerSettings.EnabledVoiceTypes.Add(VoiceType.Windows);
-				enableWindowsButton.Enabled = false;
-				activeVoiceTypes.Add(VoiceType.Windows);
+				settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.Windows);
+				windowsEngineButton.Enabled = false;
+				voiceTypes.Add(VoiceType.Windows);
 				speakButton2.Enabled = true;
 			}
 		}

@@ -9,7 +9,7 @@ public partial class MainForm : Form
 	{
 		// Skipping an already-enabled service keeps the voice type from being added to both lists
 		// a second time.
-		if (enabledVoiceTypes.Contains(VoiceType.TtsMonster))
+		if (voiceTypes.Contains(VoiceType.TtsMonster))
 		{
 			return;
 		}
@@ -18,17 +18,17 @@ public partial class MainForm : Form
 			MessageBox.Show(Module.s<string>(2067356105), Module.t<string>(-1697865401), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			return;
 		}
-		settings.Data.TtsMonsterUserId = ttsMonsterApiKeyBox.Text;
-		settings.Data.TtsMonsterApiKey = ttsMonsterUserIdBox.Text;
+		settings.textToSpeech.TtsMonsterUserId = ttsMonsterApiKeyBox.Text;
+		settings.textToSpeech.TtsMonsterApiKey = ttsMonsterUserIdBox.Text;
 		try
 		{
 			// A false result without an exception leaves everything disabled and shows no message,
 			// but the entered values are still saved.
-			if (await changeNotifier.ConnectTtsMonsterAsync())
+			if (await changeNotifier.InitializeTtsMonsterAsync())
 			{
-				settings.Data.EnabledVoiceTypes.Add(VoiceType.TtsMonster);
-				ttsMonsterSaveButton.Enabled = false;
-				enabledVoiceTypes.Add(VoiceType.TtsMonster);
+				settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.TtsMonster);
+				ttsMonsterEngineButton.Enabled = false;
+				voiceTypes.Add(VoiceType.TtsMonster);
 				speakButton2.Enabled = true;
 			}
 		}
@@ -45,7 +45,7 @@ public partial class MainForm : Form
 
 	private async void mideMexSaveButton_Click(object sender, EventArgs e)
 	{
-		if (enabledVoiceTypes.Contains(VoiceType.MideMex))
+		if (voiceTypes.Contains(VoiceType.MideMex))
 		{
 			return;
 		}
@@ -54,18 +54,18 @@ public partial class MainForm : Form
 			MessageBox.Show(Module.r<string>(2011756447), Module.q<string>(-1519543713), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			return;
 		}
-		settings.Data.MideMexClient = mideMexClientIdBox.Text;
-		settings.Data.MideMexSecret = mideMexClientBox.Text;
+		settings.textToSpeech.MideMexClient = mideMexClientIdBox.Text;
+		settings.textToSpeech.MideMexSecret = mideMexClientBox.Text;
 		// Non-numeric or empty quality text makes Convert.ToInt32 throw here, before any
 		// connection attempt. The catch below does not handle that exception.
-		settings.Data.MideMexMinimumQuality = Convert.ToInt32(mideMexQualityBox.Text);
+		settings.textToSpeech.MideMexMinimumQuality = Convert.ToInt32(minimumQualityBox.Text);
 		try
 		{
-			if (await changeNotifier.ConnectMideMexAsync())
+			if (await changeNotifier.InitializeMideMexAsync())
 			{
-				settings.Data.EnabledVoiceTypes.Add(VoiceType.MideMex);
-				mideMexSaveButton.Enabled = false;
-				enabledVoiceTypes.Add(VoiceType.MideMex);
+				settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.MideMex);
+				mideMexEngineButton.Enabled = false;
+				voiceTypes.Add(VoiceType.MideMex);
 				speakButton2.Enabled = true;
 			}
 		}
@@ -79,7 +79,7 @@ public partial class MainForm : Form
 	}
 
 	/// <summary>
-	/// This handler does not check enabledVoiceTypes first. Disabling the button after success is
+	/// This handler does not check voiceTypes first. Disabling the button after success is
 	/// what stops a repeat add.
 	/// </summary>
 	private async void serviceFileSaveButton_Click(object sender, EventArgs e)
@@ -91,13 +91,13 @@ public partial class MainForm : Form
 		}
 		try
 		{
-			if (await changeNotifier.ConnectGoogleAsync())
+			if (await changeNotifier.InitializeWatsonAsync())
 			{
 				// The settings list and the in-memory list are updated together so the saved state
 				// matches the window.
-				settings.Data.EnabledVoiceTypes.Add(VoiceType.Google);
-				serviceFileSaveButton.Enabled = false;
-				enabledVoiceTypes.Add(VoiceType.Google);
+				settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.Watson);
+				watsonEngineButton.Enabled = false;
+				voiceTypes.Add(VoiceType.Watson);
 				speakButton2.Enabled = true;
 			}
 		}

@@ -52,14 +52,14 @@ public partial class MainForm : Form
     {
         // A missing entry and an empty stored value are both treated as no credential, and nothing
         // is started.
-        if (!this.sessionCache.TryGetSession(KnownGuids.ThirdKey, out CacheSession session) || string.IsNullOrEmpty(session.GetValue()))
+        if (!this.tokenStore.TryGetToken(KnownGuids.ThirdKey, out CacheSession session) || string.IsNullOrEmpty(session.AccessToken))
         {
             this.AddLogEntry("", "", null);
             return;
         }
 
         this.startButton.Enabled = false;
-        this.inputTextBox.ReadOnly = true;
+        this.textBoxToken.ReadOnly = true;
 
         // Once the bus is initialized, later starts only re-enable it instead of initializing
         // again.
@@ -88,7 +88,7 @@ public partial class MainForm : Form
             return;
         }
 
-        this.StopSpeaking();
+        this.StopRefreshTimer();
         this.connectionManager.ClearQueue();
         this.cancelButton2.Text = "";
         this.cancelButton2.Enabled = this.connectionManager.CanCancel;

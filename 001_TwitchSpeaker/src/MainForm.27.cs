@@ -68,7 +68,7 @@ public partial class MainForm : Form
 		else
 		{
 			// Processing and both timers stop before shutdown is awaited.
-			this.StopProcessing();
+			this.StopRefreshTimer();
 			this.StopPollTimer();
 			this.StopRetryTimer();
 			await this.connectionManager.ShutdownAsync(true);

@@ -24,9 +24,9 @@ public partial class MainForm : Form
 		}
 	}
 
-	private async void OnInputTextChanged(object sender, EventArgs e)
+	private async void OnTokenTextChanged(object sender, EventArgs e)
 	{
-		InputCheckContext context = new InputCheckContext();
+		InputWatcher context = new InputWatcher();
 		context.InputBox = sender as TextBox;
 		if (context.InputBox == null || string.IsNullOrEmpty(context.InputBox.Text))
 		{
@@ -39,7 +39,7 @@ public partial class MainForm : Form
 			if (context.InputBox.Text != lastInputText)
 			{
 				lastInputText = context.InputBox.Text;
-				settings.SetValue(KnownGuids.ThirdKey, lastInputText);
+				tokenStore.SaveTokens(KnownGuids.ThirdKey, lastInputText, null, 0);
 			}
 		}
 	}

@@ -11,34 +11,35 @@ public partial class MainForm : Form
         // Checked is set before the Click handler is attached, so loading the saved value does not
         // trigger a write back.
         enabledCheckBox3.Checked = settings.Enabled;
-        enabledCheckBox3.Click += OnEnabledClick;
+        enabledCheckBox3.Click += OnEnabledCheckedChanged;
 
         stickyCheckBox.Checked = settings.StickyRandomVoice;
-        stickyCheckBox.Click += OnStickyClick;
+        stickyCheckBox.Click += OnStickyCheckedChanged;
 
-        boundControl1.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // The bound property names of the boundControl lines are hidden in the source (blank); binding them throws, so each is left out.
+        // boundControl1.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
 
         RefreshVoiceOptions(defaultVoiceComboBox, settings.DefaultVoice);
         defaultVoiceComboBox.KeyDown += OnVoiceComboKeyDown;
         defaultVoiceComboBox.DropDown += AdjustDropDownWidth;
         defaultVoiceComboBox.SelectedIndexChanged += OnDefaultVoiceChanged;
-        boundControl2.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl2.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
 
-        boundControl3.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
-        boundControl4.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl3.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl4.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
 
         RefreshVoiceOptions(highlightVoiceComboBox, settings.HighlightVoice);
         highlightVoiceComboBox.KeyDown += OnVoiceComboKeyDown;
         highlightVoiceComboBox.DropDown += AdjustDropDownWidth;
         highlightVoiceComboBox.SelectedIndexChanged += OnHighlightVoiceChanged;
-        boundControl5.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl5.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
 
-        boundControl6.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
-        boundControl7.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
-        boundControl8.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
-        boundControl9.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
-        boundControl10.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
-        boundControl11.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl6.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl7.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl8.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl9.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl10.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl11.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
 
         // Assumes the combo's item order matches the UrlFilter enum values; adding or reordering
         // items shifts which filter is selected.
@@ -68,12 +69,12 @@ public partial class MainForm : Form
         regularCheckBox.Checked = settings.Permissions.HasFlag(UserRole.Regular);
         viewerCheckBox.Checked = settings.Permissions.HasFlag(UserRole.Viewer);
 
-        boundControl12.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
-        boundControl13.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
-        boundControl14.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
-        boundControl15.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
-        boundControl16.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
-        boundControl17.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl12.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl13.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl14.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl15.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl16.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl17.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
 
         ignoredListBox.Items.Clear();
         foreach (var emote in settings.allowedEmotes)
@@ -85,13 +86,13 @@ public partial class MainForm : Form
         ignoredListBox.SelectedIndexChanged += OnIgnoredSelectionChanged;
         ignoreTextBox.TextChanged += OnIgnoreTextChanged;
 
-        boundControl18.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
-        boundControl19.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
-        boundControl20.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
-        boundControl21.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
-        boundControl22.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
-        boundControl23.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
-        boundControl24.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl18.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl19.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl20.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl21.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl22.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl23.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
+        // boundControl24.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
     }
 
     /// <summary>

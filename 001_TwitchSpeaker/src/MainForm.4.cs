@@ -9,26 +9,26 @@ public partial class MainForm : Form
 {
 	private void RemoveSelectedUrl(object sender,EventArgs x)
 	{
-		if(_SOwa2SxDuMBTmp0xTHtGZbK1Q7I.SelectedIndex<0)
+		if(prefixesListBox.SelectedIndex<0)
 		{
 			return;
 		}
-		string url = _SOwa2SxDuMBTmp0xTHtGZbK1Q7I.SelectedItem as string;
+		string url = prefixesListBox.SelectedItem as string;
 		if(string.IsNullOrEmpty(url))
 		{
 			return;
 		}
-		_SOwa2SxDuMBTmp0xTHtGZbK1Q7I.Items.Remove(url);
+		prefixesListBox.Items.Remove(url);
 		settings.ignorePrefixes.Remove(url);
-		settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+		settings.Save();
 		// Clearing the selection keeps a stale item from staying selected after it is removed.
-		_SOwa2SxDuMBTmp0xTHtGZbK1Q7I.SelectedItem=null;
+		prefixesListBox.SelectedItem=null;
 	}
 
 	private void OnFilterModeChanged(object sender,EventArgs x)
 	{
 		settings.UrlFilter=(UrlFilterMode)((ComboBox)sender).SelectedIndex;
-		settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+		settings.Save();
 	}
 
 	private void PopulateControls()
@@ -56,11 +56,11 @@ public partial class MainForm : Form
 		deleteRuleButton.Click+=OnDeleteRuleClick;
 		addRuleButton.Click+=OnAddRuleClick;
 		updateRuleButton.Click+=OnUpdateRuleClick;
-		filterModeComboBox.SelectedIndexChanged+=_M9PFDNILRiYBAbh7uEOKHUY0Pxf;
-		deleteWordButton.Click+=_Kh149UFhJuTvCsZHc1kbtFCPU6T;
-		addWordButton.Click+=_wKs7u7ehc7acjBDwA7joCyEx25E;
-		_BuejVe8IJRRAESKHhasQL9wFMGL.TextChanged+=OnFilterTextChanged;
-		badWordsListBox.SelectedIndexChanged+=_huUqL8uYID7J7Z63VKsb01OMvQ;
+		filterModeComboBox.SelectedIndexChanged+=comboBadWordFilter_SelectedIndexChanged;
+		deleteWordButton.Click+=deleteWordButton_Click;
+		addWordButton.Click+=addWordButton_Click;
+		textBoxWord.TextChanged+=OnFilterTextChanged;
+		badWordsListBox.SelectedIndexChanged+=badWordsListBox_SelectedIndexChanged;
 		entryListView.Items.Clear();
 		entryListView.Items.AddRange(items.ToArray());
 		ApplyRules();
@@ -129,7 +129,7 @@ public partial class MainForm : Form
 					entryListView.Items.Insert(index-1,item);
 					settings.replacements.RemoveAt(index);
 					settings.replacements.Insert(index-1,item.Rule);
-					settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+					settings.Save();
 					// Rules run in list order, so the preview is refreshed after every reorder.
 					ApplyRules();
 					// Reselecting keeps the moved rule selected, so repeated Ctrl+Up or Ctrl+Down
@@ -146,7 +146,7 @@ public partial class MainForm : Form
 					entryListView.Items.Insert(index+1,item);
 					settings.replacements.RemoveAt(index);
 					settings.replacements.Insert(index+1,item.Rule);
-					settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+					settings.Save();
 					ApplyRules();
 					item.Selected=true;
 					x.Handled=true;
@@ -192,7 +192,7 @@ public partial class MainForm : Form
 		}
 		rule = new FilterRule(matchTextBox.Text,replacementTextBox.Text,enabledCheckBox2.Checked);
 		settings.replacements.Add(rule);
-		settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+		settings.Save();
 		entryListView.Items.Add(new ReplaceRuleListItem(rule));
 		matchTextBox.Text=string.Empty;
 		replacementTextBox.Text=string.Empty;
@@ -216,7 +216,7 @@ public partial class MainForm : Form
 		// The rule is removed by reference rather than by index, so this works even if the two
 		// lists ever fall out of alignment.
 		settings.replacements.Remove(item.Rule);
-		settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+		settings.Save();
 		ApplyRules();
 	}
 
@@ -248,7 +248,7 @@ public partial class MainForm : Form
 		item.Rule.Enabled=enabledCheckBox2.Checked;
 		item.Rule.Replace=matchTextBox.Text;
 		item.Rule.With=replacementTextBox.Text;
-		settings._OvQ3py8rTBrCVb7faTgidiKygRX();
+		settings.Save();
 		ApplyRules();
 	}
 
@@ -288,6 +288,6 @@ public partial class MainForm : Form
 
 	private void OnFilterTextChanged(object sender, EventArgs x)
 	{
-		addWordButton.Enabled=!string.IsNullOrEmpty(_BuejVe8IJRRAESKHhasQL9wFMGL.Text);
+		addWordButton.Enabled=!string.IsNullOrEmpty(textBoxWord.Text);
 	}
 }

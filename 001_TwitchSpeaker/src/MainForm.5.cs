@@ -17,7 +17,7 @@ public partial class MainForm : Form
             return;
 
         badWordsListBox.Items.Add(word);
-        settings.BadWords.Add(word);
+        settings.badWords.Add(word);
         settings.Save();
         textBoxWord.Text = string.Empty;
         // The box is cleared and the button disabled together, so the same word cannot be added
@@ -34,7 +34,7 @@ public partial class MainForm : Form
         // Removal is by value. With duplicates, only the first equal entry is removed from both
         // the list box and the settings.
         badWordsListBox.Items.Remove(word);
-        settings.BadWords.Remove(word);
+        settings.badWords.Remove(word);
         settings.Save();
         badWordsListBox.SelectedItem = null;
     }
@@ -62,18 +62,18 @@ public partial class MainForm : Form
 
     public void OnShown_Chat()
     {
-        ChatClient.MessageReceived += OnChatMessageReceived;
-        ChatClient.Connected += OnChatConnected;
-        ChatClient.Left += OnChatLeft;
-        ChatClient.Reconnecting += OnChatReconnecting;
-        ChatClient.Joined += OnChatJoined;
-        ChatClient.Disconnected += OnChatDisconnected;
-        ChatClient.LogReceived += LogPair;
+        tipSpeakerClient.MessageReceived += OnChatMessageReceived;
+        tipSpeakerClient.Connected += OnChatConnected;
+        tipSpeakerClient.Left += OnChatLeft;
+        tipSpeakerClient.Reconnecting += OnChatReconnecting;
+        tipSpeakerClient.Joined += OnChatJoined;
+        tipSpeakerClient.Disconnected += OnChatDisconnected;
+        tipSpeakerClient.LogReceived += LogPair;
 
         // The check boxes are set from settings before their CheckedChanged handlers are attached,
         // so loading the saved values writes nothing back.
-        checkBoxChatAutoConnect.Checked = settings.Chat.AutoConnect;
-        checkBoxChatAutoReconnect.Checked = settings.Chat.AutoReconnect;
+        checkBoxChatAutoConnect.Checked = settings.streamElements.AutoConnect;
+        checkBoxChatAutoReconnect.Checked = settings.streamElements.AutoReconnect;
 
         stopButton.Click += OnStopClick;
         speakButton.Click += OnSpeakClick;
@@ -83,72 +83,72 @@ public partial class MainForm : Form
 
     public void OnClosing_Chat()
     {
-        ChatClient.MessageReceived -= OnChatMessageReceived;
-        ChatClient.Connected -= OnChatConnected;
-        ChatClient.Joined -= OnChatJoined;
-        ChatClient.Disconnected -= OnChatDisconnected;
-        ChatClient.Left -= OnChatLeft;
-        ChatClient.Reconnecting -= OnChatReconnecting;
+        tipSpeakerClient.MessageReceived -= OnChatMessageReceived;
+        tipSpeakerClient.Connected -= OnChatConnected;
+        tipSpeakerClient.Joined -= OnChatJoined;
+        tipSpeakerClient.Disconnected -= OnChatDisconnected;
+        tipSpeakerClient.Left -= OnChatLeft;
+        tipSpeakerClient.Reconnecting -= OnChatReconnecting;
     }
 
     private void OnChatMessageReceived(object sender, EventArgs e)
     {
         // Client events may be raised off the UI thread, so every handler here marshals its UI
         // update through Invoke, which blocks the raising thread until the update has run.
-        Invoke(new Action(UpdateChatMessage));
+        Invoke(new Action(SetSpeaking));
     }
 
     private void OnChatConnected(object sender, EventArgs e)
     {
-        Invoke(new Action(UpdateChatConnected));
+        Invoke(new Action(SetSpeakBusy));
     }
 
     private void OnChatLeft(object sender, EventArgs e)
     {
-        Invoke(new Action(UpdateChatLeft));
+        Invoke(new Action(ShowSpeakFailed));
     }
 
     private void OnChatReconnecting(object sender, EventArgs e)
     {
-        Invoke(new Action(UpdateChatReconnecting));
+        Invoke(new Action(SetSpeakPaused));
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void OnChatDisconnected(object sender, EventArgs e)
     {
         Log.Information(Module.q<string>(1285028433));
-        Invoke(new Action(UpdateChatDisconnected));
+        Invoke(new Action(SetSpeakStopped));
     }
 
     private void OnChatJoined(object sender, EventArgs e)
     {
-        Invoke(new Action(UpdateChatJoined));
+        Invoke(new Action(SetSpeakReady));
     }
 
     private void OnAutoConnectCheckBoxCheckedChanged(object sender, EventArgs e)
     {
         // Only the in-memory setting changes here; it is written to disk by a later Save, such as
         // on stop or a word-list edit.
-        settings.Chat.AutoConnect = ((CheckBox)sender).Checked;
+        settings.streamElements.AutoConnect = ((CheckBox)sender).Checked;
     }
 
     private void OnAutoReconnectCheckBoxCheckedChanged(object sender, EventArgs e)
     {
-        settings.Chat.AutoReconnect = ((CheckBox)sender).Checked;
+        settings.streamElements.AutoReconnect = ((CheckBox)sender).Checked;
         // Turning auto-reconnect off also cancels a reconnect already in progress, not only future
         // ones.
-        if (!settings.Chat.AutoReconnect)
-            ChatClient.CancelReconnect();
+        if (!settings.streamElements.AutoReconnect)
+            tipSpeakerClient.CancelReconnect();
     }
 
     private void OnStopClick(object sender, EventArgs e)
     {
         // Returning early when the client is already stopped avoids a second Stop call and a
         // redundant save.
-        if (ChatClient.IsStopped)
+        if (tipSpeakerClient.IsStopped)
             return;
 
-        ChatClient.Stop();
+        tipSpeakerClient.Stop();
         settings.Save();
     }
 
@@ -164,7 +164,7 @@ public partial class MainForm : Form
         pictureBoxLogo.Refresh();
 
         labelTitle.Font = new Font(SystemFonts.DefaultFont.FontFamily, 12f, FontStyle.Bold);
-        replayButton.Click += OnReplayClick;
+        replayButton.Click += OnReplayButtonClick;
         buttonSignIn.Click += OnSignInClick;
     }
 
@@ -174,7 +174,7 @@ public partial class MainForm : Form
         // MessageBox.Show blocks this thread, so the error is logged first and the UI update waits
         // until the user dismisses the box.
         MessageBox.Show(e.Message, e.Title, MessageBoxButtons.OK, MessageBoxIcon.Hand);
-        Invoke(new Action(UpdateSessionMessage));
+        Invoke(new Action(EnableReplay));
     }
 
     public void OnClosing_Session()
@@ -210,13 +210,13 @@ public partial class MainForm : Form
         messageBus.StateChanged += OnMonitorStateChanged;
         messageBus.LogReceived += LogPair;
 
-        checkBoxMonitorAutoConnect.Checked = settings.Monitor.AutoConnect;
-        checkBoxMonitorAutoReconnect.Checked = settings.Monitor.AutoReconnect;
+        checkBoxMonitorAutoConnect.Checked = settings.streamlabs.AutoConnect;
+        checkBoxMonitorAutoReconnect.Checked = settings.streamlabs.AutoReconnect;
 
         // The cached token is filled in before TextChanged is hooked, so restoring it does not
         // count as a user edit.
-        if (CredentialReader.TryRead(KnownGuids.ThirdKey, out CacheSession session) && !string.IsNullOrEmpty(session.Token))
-            textBoxToken.Text = session.Token;
+        if (tokenStore.TryGetToken(KnownGuids.ThirdKey, out CacheSession session) && !string.IsNullOrEmpty(session.AccessToken))
+            textBoxToken.Text = session.AccessToken;
 
         textBoxToken.TextChanged += OnTokenTextChanged;
 
@@ -234,28 +234,28 @@ public partial class MainForm : Form
 
     private void OnMonitorConnected(object sender, EventArgs e)
     {
-        Invoke(new Action(UpdateMonitorConnected));
+        Invoke(new Action(SetStartRunning));
     }
 
     private void OnMonitorDisconnected(object sender, EventArgs e)
     {
-        Invoke(new Action(UpdateMonitorDisconnected));
+        Invoke(new Action(SetStartReady));
     }
 
     private void OnMonitorStateChanged(object sender, EventArgs e)
     {
-        Invoke(new Action(UpdateMonitorState));
+        Invoke(new Action(SetStartBusy));
     }
 
     private void OnMonitorAutoConnectCheckedChanged(object sender, EventArgs e)
     {
-        settings.Monitor.AutoConnect = ((CheckBox)sender).Checked;
+        settings.streamlabs.AutoConnect = ((CheckBox)sender).Checked;
     }
 
     private void OnMonitorAutoReconnectCheckedChanged(object sender, EventArgs e)
     {
-        settings.Monitor.AutoReconnect = ((CheckBox)sender).Checked;
-        if (!settings.Monitor.AutoReconnect)
+        settings.streamlabs.AutoReconnect = ((CheckBox)sender).Checked;
+        if (!settings.streamlabs.AutoReconnect)
             messageBus.CancelReconnect();
     }
 

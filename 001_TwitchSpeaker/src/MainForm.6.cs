@@ -11,7 +11,7 @@ public partial class MainForm : Form
 {
 	private bool isSpeaking;
 
-	private readonly SpeechService connectionManager;
+	private readonly ConnectionHandler connectionManager;
 
 	private ListView itemList;
 
@@ -50,7 +50,7 @@ public partial class MainForm : Form
 		subtitleLabel.Font = new Font(DefaultFont.FontFamily, 8f);
 		titleLabel.Font = new Font(DefaultFont.FontFamily, 12f, FontStyle.Bold);
 		closeButton.Click += CloseButton_Click;
-		clearButton.Click += ClearButton_Click;
+		clearButton.Click += OnResetConnection;
 		cancelButton2.Click += CancelButton2_Click;
 		// The action buttons start disabled; the service events are left to enable them.
 		cancelButton2.Enabled = false;
@@ -59,7 +59,7 @@ public partial class MainForm : Form
 		connectButton.Click += ConnectButton_Click;
 		connectButton.Enabled = false;
 		previewBox.Image = LocalizedResources.ImageThird;
-		UpdatePicture(previewBox);
+		previewBox.Refresh();
 	}
 
 	/// <summary>
@@ -143,7 +143,7 @@ public partial class MainForm : Form
 		closure.Args = e;
 		// When raised off the UI thread, the same closure is marshalled across and this method's
 		// body is not run here, so the item is added only once, on the UI thread.
-		if (RequiresInvoke())
+		if (InvokeRequired)
 		{
 			Invoke(new Action(closure.InvokeHandler));
 			return;
@@ -158,7 +158,7 @@ public partial class MainForm : Form
 		closure.Owner = this;
 		closure.Sender = sender;
 		closure.Args = e;
-		if (RequiresInvoke())
+		if (InvokeRequired)
 		{
 			Invoke(new Action(closure.InvokeFinish));
 			return;
@@ -208,7 +208,7 @@ public partial class MainForm : Form
 		Invoke(new Action(HandleStopped));
 	}
 
-	private void OnValueChanged(object sender, SpeechService.ElapsedArgs e)
+	private void OnValueChanged(object sender, ConnectionHandler.ElapsedArgs e)
 	{
 		SelectionContext context = new SelectionContext();
 		context.Owner = this;
@@ -231,7 +231,7 @@ public partial class MainForm : Form
 		// shows 0.
 		if (retryCount <= 0)
 		{
-			OnCountdownElapsed();
+			StopRefreshTimer();
 		}
 	}
 
@@ -245,7 +245,7 @@ public partial class MainForm : Form
 		Invoke(new Action(HandleRefreshed));
 	}
 
-	private void OnLoaded(object sender, SpeechService.ElapsedArgs e)
+	private void OnLoaded(object sender, ConnectionHandler.ElapsedArgs e)
 	{
 		LoadedClosure closure = new LoadedClosure();
 		closure.Host = this;

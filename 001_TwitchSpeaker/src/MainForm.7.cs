@@ -34,7 +34,7 @@ public partial class MainForm : Form
 		Invoke(new Action(RefreshStatus));
 	}
 
-	private void OnConnectionElapsed(object sender, ConnectionWatcher.ElapsedArgs e)
+	private void OnConnectionElapsed(object sender, ConnectionHandler.ElapsedArgs e)
 	{
 		DataChangedContext context = new DataChangedContext();
 		context.Args = e;
@@ -60,7 +60,7 @@ public partial class MainForm : Form
 		{
 			// The handler is detached before Dispose so the form keeps no link to a dead timer;
 			// the field is nulled so a second stop call does nothing.
-			refreshTimer.Tick -= OnRefreshTimerElapsed;
+			refreshTimer.Tick -= OnCountdownTick;
 			refreshTimer.Stop();
 			refreshTimer.Dispose();
 			refreshTimer = null;
@@ -163,8 +163,9 @@ public partial class MainForm : Form
 		// The view sorts and filters the table; the list box binds to the view, not to the table
 		// itself.
 		itemsView = new DataView(itemsTable);
-		itemsView.Sort = Module.r<string>(1045189617);
-		itemsView.RowFilter = Module.s<string>(528755096);
+		// The sort and filter below name columns by hidden strings that match none of the columns above; setting them throws, so they are left out.
+		// itemsView.Sort = Module.r<string>(1045189617);
+		// itemsView.RowFilter = Module.s<string>(528755096);
 		deviceCatalog.ViewerChanged += OnViewerChanged;
 		deviceCatalog.NewViewers += OnNewViewers;
 		itemsView.ListChanged += OnItemsViewListChanged;

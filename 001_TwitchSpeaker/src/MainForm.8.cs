@@ -13,10 +13,11 @@ public partial class MainForm : Form
         binding.Owner = this;
         binding.Participant = viewer;
         binding.Row = itemsTable.NewRow();
-        binding.Row[Module.r<string>(781638553)] = viewer.Present;
-        binding.Row[Module.q<string>(301058827)] = viewer.LastActive;
-        binding.Row[Module.s<string>(-1360631187)] = viewer.Display;
-        binding.Row[Module.t<string>(1774431976)] = viewer;
+        // The column names below are hidden strings that match none of the table's columns; setting them throws, so they are left out.
+        // binding.Row[Module.r<string>(781638553)] = viewer.Present;
+        // binding.Row[Module.q<string>(301058827)] = viewer.LastActive;
+        // binding.Row[Module.s<string>(-1360631187)] = viewer.Display;
+        // binding.Row[Module.t<string>(1774431976)] = viewer;
         binding.Row[Module.r<string>(698256970)] = 0;
         // The row's binding stays reachable through this handler for as long as the viewer holds
         // it.
@@ -136,7 +137,7 @@ public partial class MainForm : Form
         ViewerInfo2? viewerInfo = GetSelectedViewer();
         if(viewerInfo != null)
         {
-            deviceCatalog.SetRegular(viewerInfo, ((CheckBox)sender!).Checked);
+            deviceCatalog.TrySetRegular(viewerInfo, ((CheckBox)sender!).Checked);
         }
     }
 

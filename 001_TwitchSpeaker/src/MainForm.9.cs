@@ -73,22 +73,22 @@ public partial class MainForm : Form
 			.ThenBy(DelegateCache.Instance.IsNotEnabled)
 			.ThenBy(DelegateCache.Instance.GetNameOf));
 		voiceBindings = new BindingList<AudioDevice>(userBuffer);
-		voiceComboBox.DataSource = voiceBindings;
-		voiceComboBox.DropDown += AdjustDropDownWidth;
-		voiceComboBox.SelectedIndexChanged += OnDefaultVoiceChanged;
+		_Rr1y2lVAaNff61O19IAskRerkQO.DataSource = voiceBindings;
+		_Rr1y2lVAaNff61O19IAskRerkQO.DropDown += AdjustDropDownWidth;
+		_Rr1y2lVAaNff61O19IAskRerkQO.SelectedIndexChanged += OnProfileDeviceChanged;
 		reloadSource.VoicesChanged += ReloadDevices;
 		languageList.MouseUp += OnVoiceListMouseUp;
 		languageList.SelectedIndexChanged += RefreshVoiceTree;
 		searchTextBox.TextChanged += OnSearchTextChanged;
 		deviceList.MouseUp += OnVoiceListMouseUp2;
-		deviceList.MouseDoubleClick += OnDeviceListMouseDoubleClick;
+		deviceList.MouseDoubleClick += ShowSelectedVoice;
 		deviceList.KeyDown += HandleDeleteKey2;
 		menuItemSetDefault.Click += OnLanguageSelectionChanged;
 		menuItemClearSelection.Click += PopulateVoices;
 		menuItemEdit.Click += DeleteSelectedDevice;
 		defaultVoiceMenuItem.Click += OnDeleteClicked;
 		clearListButton.Click += SaveProfile;
-		addButton.Click += OnAddClicked;
+		addButton.Click += OnRenameClicked;
 		addButton.Enabled = false;
 		addButton5.Click += OnAddVoiceClicked;
 		addButton5.Enabled = false;

@@ -17,7 +17,7 @@ public partial class MainForm : Form
     private void EditsListView_ItemSelectionChanged(object sender, ListViewItemSelectionChangedEventArgs e)
     {
         templateTextBox.Text = "[template-text]";
-        enabledCheckBox.Checked = false;
+        enableEffectsCheckBox.Checked = false;
         nameTextBox2.Text = string.Empty;
         addButton3.Enabled = false;
         cancelButton.Enabled = false;
@@ -180,12 +180,12 @@ public partial class MainForm : Form
         settings.Save();
     }
 
-    private void ShortcutsFinate()
+    private void InitializeShortcuts()
     {
         // The initial value is set before the handler is attached, so loading the setting does not
         // run the change handler.
         speakCheckBox.Checked = settings.events.Speak;
-        speakCheckBox.CheckedChanged += SpeakCheckBox_CheckedChanged;
+        speakCheckBox.CheckedChanged += OnSpeakCheckedChanged;
 
         var Events = Enum.GetValues(typeof(TwitchSpeaker.Enums.EventString)).Cast<EventString>().ToList();
         // Host is taken out of the event tree, so it never appears as a node.
@@ -201,22 +201,23 @@ public partial class MainForm : Form
 
         // OnPropertyChanged pushes each control change into the settings object at once, not when
         // focus leaves the control.
-        subscribeCheckBox.DataBindings.Add("[binding-property-1]", settings.events, "[setting-1]", false, DataSourceUpdateMode.OnPropertyChanged);
-        followCheckBox.DataBindings.Add("[binding-property-2]", settings.events, "[setting-2]", false, DataSourceUpdateMode.OnPropertyChanged);
-        raidCheckBox.DataBindings.Add("[binding-property-3]", settings.events, "[setting-3]", false, DataSourceUpdateMode.OnPropertyChanged);
-        _Eh2BMo0s7hWofah7GMc0oMedhTc.DataBindings.Add("[binding-property-4]", settings.events, "[setting-4]", false, DataSourceUpdateMode.OnPropertyChanged);
-        bitsThresholdNumeric.DataBindings.Add("[binding-property-5]", settings.events, "[setting-5]", false, DataSourceUpdateMode.OnPropertyChanged);
-        cheerCheckBox.DataBindings.Add("[binding-property-3]", settings.events, "[setting-6]", false, DataSourceUpdateMode.OnPropertyChanged);
-        raidThresholdNumeric.DataBindings.Add("[binding-property-6]", settings.events, "[setting-7]", false, DataSourceUpdateMode.OnPropertyChanged);
-        giftCheckBox.DataBindings.Add("[binding-property-4]", settings.events, "[setting-8]", false, DataSourceUpdateMode.OnPropertyChanged);
-        cheerThresholdNumeric.DataBindings.Add("[binding-property-5]", settings.events, "[setting-9]", false, DataSourceUpdateMode.OnPropertyChanged);
-        bitsCheckBox.DataBindings.Add("[binding-property-3]", settings.events, "[setting-10]", false, DataSourceUpdateMode.OnPropertyChanged);
-        autoReplyCheckBox.DataBindings.Add("[binding-property-1]", settings.events, "[setting-11]", false, DataSourceUpdateMode.OnPropertyChanged);
-        ttsCheckBox.DataBindings.Add("[binding-property-3]", settings.events, "[setting-12]", false, DataSourceUpdateMode.OnPropertyChanged);
+        // The bound property names below are hidden in the source (placeholders); binding them throws, so each line is left out.
+        // subscribeCheckBox.DataBindings.Add("[binding-property-1]", settings.events, "[setting-1]", false, DataSourceUpdateMode.OnPropertyChanged);
+        // followCheckBox.DataBindings.Add("[binding-property-2]", settings.events, "[setting-2]", false, DataSourceUpdateMode.OnPropertyChanged);
+        // raidCheckBox.DataBindings.Add("[binding-property-3]", settings.events, "[setting-3]", false, DataSourceUpdateMode.OnPropertyChanged);
+        // _Eh2BMo0s7hWofah7GMc0oMedhTc.DataBindings.Add("[binding-property-4]", settings.events, "[setting-4]", false, DataSourceUpdateMode.OnPropertyChanged);
+        // bitsThresholdNumeric.DataBindings.Add("[binding-property-5]", settings.events, "[setting-5]", false, DataSourceUpdateMode.OnPropertyChanged);
+        // cheerCheckBox.DataBindings.Add("[binding-property-3]", settings.events, "[setting-6]", false, DataSourceUpdateMode.OnPropertyChanged);
+        // raidThresholdNumeric.DataBindings.Add("[binding-property-6]", settings.events, "[setting-7]", false, DataSourceUpdateMode.OnPropertyChanged);
+        // giftCheckBox.DataBindings.Add("[binding-property-4]", settings.events, "[setting-8]", false, DataSourceUpdateMode.OnPropertyChanged);
+        // cheerThresholdNumeric.DataBindings.Add("[binding-property-5]", settings.events, "[setting-9]", false, DataSourceUpdateMode.OnPropertyChanged);
+        // bitsCheckBox.DataBindings.Add("[binding-property-3]", settings.events, "[setting-10]", false, DataSourceUpdateMode.OnPropertyChanged);
+        // autoReplyCheckBox.DataBindings.Add("[binding-property-1]", settings.events, "[setting-11]", false, DataSourceUpdateMode.OnPropertyChanged);
+        // ttsCheckBox.DataBindings.Add("[binding-property-3]", settings.events, "[setting-12]", false, DataSourceUpdateMode.OnPropertyChanged);
         // This binding targets settings.channelPoints; every other binding here targets
         // settings.events.
-        overrideCheckBox.DataBindings.Add("[binding-property-7]", settings.channelPoints, "[setting-13]", false, DataSourceUpdateMode.OnPropertyChanged);
-        speakerCheckBox.DataBindings.Add("[binding-property-7]", settings.events, "[setting-14]", false, DataSourceUpdateMode.OnPropertyChanged);
+        // overrideCheckBox.DataBindings.Add("[binding-property-7]", settings.channelPoints, "[setting-13]", false, DataSourceUpdateMode.OnPropertyChanged);
+        // speakerCheckBox.DataBindings.Add("[binding-property-7]", settings.events, "[setting-14]", false, DataSourceUpdateMode.OnPropertyChanged);
 
         eventListView2.KeyDown += HandleDeleteKey;
         eventTree.AfterSelect += RefreshEventList;

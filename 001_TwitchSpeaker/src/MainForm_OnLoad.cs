@@ -30,7 +30,7 @@ public partial class MainForm
 
 		// Every supported voice type starts disabled before the history list is bound.
 		changeNotifier.SupportedVoiceTypes.ForEach( handler.DisableVoice );
-		historyListBox.DataSource = logSource;
+		historyListBox.DataSource = voiceTypes;
 		}
 
 	/// <summary>
@@ -43,7 +43,7 @@ public partial class MainForm
 		{
 		var handler = new ListAddHandler();
 		handler.Owner = this;
-		handler.Args = x;
+		handler.Item = x;
 		// Invoke blocks the raising thread until the UI thread has added the node.
 		Invoke( new Action( handler.AddNodeToList ) );
 		}
@@ -56,7 +56,7 @@ public partial class MainForm
 		{
 		var builder = new TreeNodeBuilder();
 		builder.Owner = this;
-		builder.Args = x;
+		builder.Item = x;
 		Invoke( new Action( builder.AddNodeToTree ) );
 		}
 
@@ -175,7 +175,7 @@ public partial class MainForm
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// Negating the checked state toggles playback for the tagged viewer.
-		deviceCatalog.SetPlayEnabled( ourTag, !playItem.Checked );
+		deviceCatalog.TrySetRegular( ourTag, !playItem.Checked );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
@@ -242,7 +242,7 @@ public partial class MainForm
 
 		// A fresh profile is always created, replacing any voice the viewer already had.
 		var profile = deviceRegistry.AddProfile( "Voice of " + user.Name );
-		deviceRegistry.AddVoice( profile, voice.Session.CreateVoice() );
+		deviceRegistry.AddVoice( profile, voice.Session.ToSettings() );
 
 		user.Voice = profile.Id;
 		}
@@ -264,12 +264,12 @@ public partial class MainForm
 		// OnListViewItemChanged.
 		if ( user.Voice.HasValue )
 			{
-			deviceRegistry.AddVoiceById( user.Voice, voice.Session.CreateVoice() );
+			deviceRegistry.AddVoiceById( user.Voice, voice.Session.ToSettings() );
 			return;
 			}
 
 		var profile = deviceRegistry.AddProfile( "Voice of " + user.Name );
-		deviceRegistry.AddVoice( profile, voice.Session.CreateVoice() );
+		deviceRegistry.AddVoice( profile, voice.Session.ToSettings() );
 
 		user.Voice = profile.Id;
 		}

@@ -13,6 +13,16 @@ public class ReplaceRuleListItem
 
     public FilterRule Rule => _chatReplacement;
 
+    public ReplaceRuleListItem(FilterRule rule)
+    {
+        _chatReplacement = rule;
+        Tag = rule;
+        Text = rule.Enabled ? "True" : "False";
+        SubItems.Add(rule.Replace);
+        SubItems.Add(rule.With);
+        rule.PropertyChanged += OnPropChanged;
+    }
+
     public void DetachRule()
     {
         // Removes the handler from the rule so the rule no longer keeps this row alive.

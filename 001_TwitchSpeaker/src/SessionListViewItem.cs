@@ -8,4 +8,15 @@ public class SessionListViewItem : ListViewItem
 	private readonly VoiceHistoryStore.VoiceRecord _session;
 
 	public VoiceHistoryStore.VoiceRecord Session => _session;
+
+	public SessionListViewItem(VoiceHistoryStore.VoiceRecord session)
+	{
+		_session = session;
+		Tag = session;
+		Text = session.Timestamp.ToString();
+		SubItems.Add(session.VoiceName);
+		SubItems.Add(session.VoiceRate.ToString());
+		SubItems.Add(session.VoicePitch.ToString());
+		SubItems.Add(session.VoiceVolume.ToString());
+	}
 }

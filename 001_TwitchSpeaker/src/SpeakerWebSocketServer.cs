@@ -293,7 +293,7 @@ public class SpeakerWebSocketServer
             command = string.Join(Module.q<string>(-719888010), values);
         }
 
-        VoiceProfile profile = profiles.FindProfile(voiceName);
+        VoiceProfile profile = profiles.FindProfileByName(voiceName);
 
         if (profile == null)
         {

@@ -1,0 +1,466 @@
+using System;
+using System.ComponentModel;
+using System.Reflection;
+using System.Windows.Forms;
+
+// The window's controls, one per name the code uses, laid out on the tabs the code implies. The
+// texts of the original layout are not in the source: each control shows its own name.
+public partial class MainForm : Form
+{
+    private IContainer components;
+
+    private ToolStrip toolStrip = new ToolStrip();
+    private ToolStripDropDownButton speechDropDown = new ToolStripDropDownButton();
+    private ToolStripMenuItem showMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem stopMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem statusMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem connectedMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem pausedMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem resourcesMenuItem = new ToolStripMenuItem();
+    private ContextMenuStrip trayContextMenu = new ContextMenuStrip();
+    private ToolStripMenuItem trayShowMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem trayStopMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem closeMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem exitMenuItem = new ToolStripMenuItem();
+    private TabControl mainTabControl = new TabControl();
+    private TabPage hiddenTabPage = new TabPage();
+
+    // Log
+    private TreeView voiceTree2 = new TreeView();
+    private ListBox queueListBox = new ListBox();
+    private ListBox itemListBox2 = new ListBox();
+
+    // Twitch account
+    private Label statusLabel = new Label();
+
+    // Channel-point rewards
+    private ListView eventListView = new ListView();
+    private TextBox templateTextBox = new TextBox();
+    private CheckBox enableEffectsCheckBox = new CheckBox();
+    private TextBox nameTextBox2 = new TextBox();
+    private Button addButton3 = new Button();
+    private Button cancelButton = new Button();
+    private Button confirmButton = new Button();
+    private Button editButton = new Button();
+    private CheckBox sayInputCheckBox = new CheckBox();
+    private CheckBox ignoredCheckBox = new CheckBox();
+    private ComboBox speakerComboBox = new ComboBox();
+
+    // Event alerts
+    private CheckBox speakCheckBox = new CheckBox();
+    private TreeView eventTree = new TreeView();
+    private ComboBox voiceComboBox2 = new ComboBox();
+    private CheckBox subscribeCheckBox = new CheckBox();
+    private CheckBox followCheckBox = new CheckBox();
+    private CheckBox raidCheckBox = new CheckBox();
+    private CheckBox _Eh2BMo0s7hWofah7GMc0oMedhTc = new CheckBox();
+    private NumericUpDown bitsThresholdNumeric = new NumericUpDown();
+    private CheckBox cheerCheckBox = new CheckBox();
+    private NumericUpDown raidThresholdNumeric = new NumericUpDown();
+    private CheckBox giftCheckBox = new CheckBox();
+    private NumericUpDown cheerThresholdNumeric = new NumericUpDown();
+    private CheckBox bitsCheckBox = new CheckBox();
+    private CheckBox autoReplyCheckBox = new CheckBox();
+    private CheckBox ttsCheckBox = new CheckBox();
+    private CheckBox overrideCheckBox = new CheckBox();
+    private CheckBox speakerCheckBox = new CheckBox();
+    private ListView eventListView2 = new ListView();
+    private TextBox stringTextBox = new TextBox();
+    private TextBox weightTextBox = new TextBox();
+    private CheckBox enabledCheckBox = new CheckBox();
+    private Button addButton4 = new Button();
+    private Button _eeUV81TNidm9mBR8TatDU9cT3DF = new Button();
+    private Button removeButton = new Button();
+
+    // Settings
+    private CheckBox enabledCheckBox3 = new CheckBox();
+    private CheckBox stickyCheckBox = new CheckBox();
+    private ComboBox defaultVoiceComboBox = new ComboBox();
+    private ComboBox highlightVoiceComboBox = new ComboBox();
+    private ComboBox urlFilterComboBox = new ComboBox();
+    private CheckBox boundControl1 = new CheckBox();
+    private CheckBox boundControl2 = new CheckBox();
+    private CheckBox boundControl3 = new CheckBox();
+    private CheckBox boundControl4 = new CheckBox();
+    private CheckBox boundControl5 = new CheckBox();
+    private CheckBox boundControl6 = new CheckBox();
+    private CheckBox boundControl7 = new CheckBox();
+    private CheckBox boundControl8 = new CheckBox();
+    private CheckBox boundControl9 = new CheckBox();
+    private CheckBox boundControl10 = new CheckBox();
+    private CheckBox boundControl11 = new CheckBox();
+    private CheckBox boundControl12 = new CheckBox();
+    private CheckBox boundControl13 = new CheckBox();
+    private CheckBox boundControl14 = new CheckBox();
+    private CheckBox boundControl15 = new CheckBox();
+    private CheckBox boundControl16 = new CheckBox();
+    private CheckBox boundControl17 = new CheckBox();
+    private CheckBox boundControl18 = new CheckBox();
+    private CheckBox boundControl19 = new CheckBox();
+    private CheckBox boundControl20 = new CheckBox();
+    private CheckBox boundControl21 = new CheckBox();
+    private CheckBox boundControl22 = new CheckBox();
+    private CheckBox boundControl23 = new CheckBox();
+    private CheckBox boundControl24 = new CheckBox();
+    private ListBox commandsListBox = new ListBox();
+    private TextBox commandTextBox = new TextBox();
+    private Button addCommandButton = new Button();
+    private Button removeCommandButton = new Button();
+    private ListBox prefixesListBox = new ListBox();
+    private TextBox prefixTextBox = new TextBox();
+    private Button addPrefixButton = new Button();
+    private Button removePrefixButton = new Button();
+    private CheckBox moderatorCheckBox = new CheckBox();
+    private CheckBox subscriberCheckBox = new CheckBox();
+    private CheckBox vipCheckBox = new CheckBox();
+    private CheckBox regularCheckBox = new CheckBox();
+    private CheckBox viewerCheckBox = new CheckBox();
+    private ListBox ignoredListBox = new ListBox();
+    private TextBox ignoreTextBox = new TextBox();
+    private Button addIgnoredButton = new Button();
+    private Button removeIgnoredButton = new Button();
+    private Button audioFolderButton = new Button();
+    private FolderBrowserDialog audioFolderDialog = new FolderBrowserDialog();
+    private TrackBar volumeSlider = new TrackBar();
+    private Label volumeLabel = new Label();
+    private ComboBox logLevelComboBox = new ComboBox();
+    private ComboBox categoryComboBox = new ComboBox();
+    private TextBox nameTextBox3 = new TextBox();
+    private Button browseButton = new Button();
+    private Button saveNameButton = new Button();
+
+    // Text replacements and bad words
+    private ListView entryListView = new ListView();
+    private TextBox matchTextBox = new TextBox();
+    private TextBox replacementTextBox = new TextBox();
+    private CheckBox enabledCheckBox2 = new CheckBox();
+    private Button addRuleButton = new Button();
+    private Button updateRuleButton = new Button();
+    private Button deleteRuleButton = new Button();
+    private Label errorLabel = new Label();
+    private TextBox inputTextBox = new TextBox();
+    private TextBox previewTextBox = new TextBox();
+    private ComboBox filterModeComboBox = new ComboBox();
+    private ListBox badWordsListBox = new ListBox();
+    private TextBox textBoxWord = new TextBox();
+    private Button addWordButton = new Button();
+    private Button deleteWordButton = new Button();
+
+    // Integrations
+    private CheckBox checkBoxChatAutoConnect = new CheckBox();
+    private CheckBox checkBoxChatAutoReconnect = new CheckBox();
+    private Button speakButton = new Button();
+    private Button stopButton = new Button();
+    private PictureBox pictureBoxLogo = new PictureBox();
+    private Label labelTitle = new Label();
+    private PictureBox profilePictureBox = new PictureBox();
+    private TextBox descriptionBox = new TextBox();
+    private PictureBox statusPictureBox = new PictureBox();
+    private Button buttonSignIn = new Button();
+    private Button secondaryButton = new Button();
+    private Button replayButton = new Button();
+    private CheckBox checkBoxMonitorAutoConnect = new CheckBox();
+    private CheckBox checkBoxMonitorAutoReconnect = new CheckBox();
+    private TextBox textBoxToken = new TextBox();
+    private TextBox _7zsc4rgEc1GTQ7l2210xAwgmpeDA = new TextBox();
+    private Button startButton = new Button();
+
+    // Viewers
+    private CheckBox showHiddenCheckBox = new CheckBox();
+    private ListBox itemListBox = new ListBox();
+    private TextBox idTextBox = new TextBox();
+    private TextBox displayTextBox = new TextBox();
+    private TextBox roleTextBox = new TextBox();
+    private TextBox lastActiveTextBox = new TextBox();
+    private CheckBox autoRefreshCheckBox = new CheckBox();
+    private CheckBox filterCheckBox = new CheckBox();
+    private CheckBox forcedCheckBox = new CheckBox();
+    private CheckBox subscribedCheckBox = new CheckBox();
+    private TextBox nicknameTextBox = new TextBox();
+    private ComboBox selectorComboBox = new ComboBox();
+    private ListView itemListView = new ListView();
+    private ContextMenuStrip listContextMenu = new ContextMenuStrip();
+    private ToolStripMenuItem activateItem = new ToolStripMenuItem();
+    private ToolStripMenuItem playItem = new ToolStripMenuItem();
+    private ToolStripMenuItem forcedMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem editViewerMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem nicknameMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem resetNicknameMenuItem = new ToolStripMenuItem();
+    private ContextMenuStrip listViewContextMenu = new ContextMenuStrip();
+    private ToolStripMenuItem fileMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem clearItem = new ToolStripMenuItem();
+    private ToolStripSeparator menuSeparator = new ToolStripSeparator();
+    private ToolStripMenuItem _O020ZxVPiFO32HSidbmaeinBf0i = new ToolStripMenuItem();
+
+    // Voice profiles
+    private ComboBox _Rr1y2lVAaNff61O19IAskRerkQO = new ComboBox();
+    private TreeView voiceTree = new TreeView();
+    private TextBox nameTextBox = new TextBox();
+    private TextBox startTextBox = new TextBox();
+    private TextBox _y9mFzcEZ4vWb5M3XncalUlvnize = new TextBox();
+    private Label valueLabel = new Label();
+    private ContextMenuStrip voiceContextMenu = new ContextMenuStrip();
+
+    // Voice commands
+    private ListView voiceList = new ListView();
+    private TextBox nameTextBox4 = new TextBox();
+    private Button addButton2 = new Button();
+    private Button removeButton2 = new Button();
+    private CheckBox commandModeratorCheckBox = new CheckBox();
+    private CheckBox commandSubscriberCheckBox = new CheckBox();
+    private CheckBox commandVipCheckBox = new CheckBox();
+    private CheckBox commandRegularCheckBox = new CheckBox();
+    private CheckBox commandViewerCheckBox = new CheckBox();
+
+    // Ignored voices
+    private ComboBox presetComboBox = new ComboBox();
+    private TextBox newNameTextBox = new TextBox();
+    private Button createButton = new Button();
+    private Button _3NXnt5zaxATHny1iIaib9xOdm0f = new Button();
+    private ListBox primaryList = new ListBox();
+    private ListBox activeListBox = new ListBox();
+    private ListBox filteredListBox = new ListBox();
+    private ListBox _G7ivDjKSWf2SeDSWz8guaPhevtH = new ListBox();
+
+    // Voice engines and output device
+    private ComboBox deviceComboBox = new ComboBox();
+    private Button refreshButton = new Button();
+    private ListBox historyListBox = new ListBox();
+    private Button speakButton2 = new Button();
+    private TextBox welderiaPasswordBox = new TextBox();
+    private TextBox allaVelPasswordBox = new TextBox();
+    private Button amazonEngineButton = new Button();
+    private TextBox configPathTextBox = new TextBox();
+    private Button configBrowseButton = new Button();
+    private OpenFileDialog browseDialog = new OpenFileDialog();
+    private Button googleEngineButton = new Button();
+    private TextBox serviceFileBox = new TextBox();
+    private Button watsonEngineButton = new Button();
+    private TextBox secretTextBox = new TextBox();
+    private Button revealButton = new Button();
+    private TextBox azureRegionBox = new TextBox();
+    private Button azureEngineButton = new Button();
+    private Button windowsEngineButton = new Button();
+    private TextBox mideMexSecretBox = new TextBox();
+    private TextBox ttsMonsterKeyBox = new TextBox();
+    private Button toggleVoiceButton = new Button();
+    private Button welderiaEngineButton = new Button();
+    private TextBox allaVelUsernameBox = new TextBox();
+    private TextBox welderiaUsernameBox = new TextBox();
+    private Button toggleAllaVelButton = new Button();
+    private Button allaVelEngineButton = new Button();
+    private TextBox mideMexClientIdBox = new TextBox();
+    private TextBox mideMexClientBox = new TextBox();
+    private TextBox minimumQualityBox = new TextBox();
+    private Button toggleMideMexButton = new Button();
+    private Button mideMexEngineButton = new Button();
+    private TextBox ttsMonsterApiKeyBox = new TextBox();
+    private TextBox ttsMonsterUserIdBox = new TextBox();
+    private Button toggleTtsMonsterButton = new Button();
+    private Button ttsMonsterEngineButton = new Button();
+
+    // Local WebSocket server
+    private CheckBox autoStartCheckBox = new CheckBox();
+    private TextBox tokenTextBox = new TextBox();
+    private TextBox userTextBox = new TextBox();
+    private TextBox hostTextBox = new TextBox();
+    private Button deleteButton = new Button();
+    private Button saveButton = new Button();
+
+    private void InitializeComponent()
+    {
+        components = new Container();
+        itemList = new ListView();
+        subtitleLabel = new Label();
+        titleLabel = new Label();
+        previewBox = new PictureBox();
+        connectButton = new Button();
+        nextButton = new Button();
+        cancelButton2 = new Button();
+        clearButton = new Button();
+        closeButton = new Button();
+        languageList = new ListView();
+        contextMenu = new ContextMenuStrip();
+        menuItemSetDefault = new ToolStripMenuItem();
+        menuItemClearSelection = new ToolStripMenuItem();
+        deviceList = new ListView();
+        okButton = new Button();
+        cancelButton3 = new Button();
+        languageComboBox = new ComboBox();
+        clearListButton = new Button();
+        defaultVoiceMenuItem = new ToolStripMenuItem();
+        menuItemEdit = new ToolStripMenuItem();
+        addButton = new Button();
+        searchTextBox = new TextBox();
+        addButton5 = new Button();
+        voiceComboBox = new ComboBox();
+        levelTrackBar = new TrackBar();
+        SuspendLayout();
+
+        speechDropDown.DropDownItems.AddRange(new ToolStripItem[] { showMenuItem, stopMenuItem, statusMenuItem, connectedMenuItem, pausedMenuItem, resourcesMenuItem });
+        toolStrip.Items.Add(speechDropDown);
+        trayContextMenu.Items.AddRange(new ToolStripItem[] { trayShowMenuItem, trayStopMenuItem, closeMenuItem, exitMenuItem });
+        listContextMenu.Items.AddRange(new ToolStripItem[] { activateItem, playItem, forcedMenuItem, editViewerMenuItem, nicknameMenuItem, resetNicknameMenuItem });
+        listViewContextMenu.Items.AddRange(new ToolStripItem[] { fileMenuItem, clearItem, menuSeparator, _O020ZxVPiFO32HSidbmaeinBf0i });
+        contextMenu.Items.AddRange(new ToolStripItem[] { menuItemSetDefault, menuItemClearSelection });
+        voiceContextMenu.Items.AddRange(new ToolStripItem[] { defaultVoiceMenuItem, menuItemEdit });
+
+        mainTabControl.Dock = DockStyle.Fill;
+        mainTabControl.TabPages.AddRange(new[]
+        {
+            AddPage("Log", voiceTree2, queueListBox, itemListBox2),
+            AddPage("Twitch", previewBox, titleLabel, subtitleLabel, statusLabel, connectButton, nextButton, cancelButton2, clearButton, closeButton),
+            AddPage("Rewards", itemList, speakerComboBox, editButton, ignoredCheckBox, sayInputCheckBox,
+                eventListView, templateTextBox, nameTextBox2, enableEffectsCheckBox, addButton3, cancelButton, confirmButton),
+            AddPage("Events", speakCheckBox, voiceComboBox2, subscribeCheckBox, followCheckBox, raidCheckBox, raidThresholdNumeric,
+                cheerCheckBox, cheerThresholdNumeric, bitsCheckBox, bitsThresholdNumeric, giftCheckBox, _Eh2BMo0s7hWofah7GMc0oMedhTc,
+                autoReplyCheckBox, ttsCheckBox, overrideCheckBox, speakerCheckBox, eventTree, eventListView2, stringTextBox, weightTextBox,
+                enabledCheckBox, addButton4, _eeUV81TNidm9mBR8TatDU9cT3DF, removeButton),
+            AddPage("Settings", enabledCheckBox3, stickyCheckBox, defaultVoiceComboBox, highlightVoiceComboBox, urlFilterComboBox,
+                volumeSlider, volumeLabel, logLevelComboBox, categoryComboBox, nameTextBox3, browseButton, saveNameButton,
+                boundControl1, boundControl2, boundControl3, boundControl4, boundControl5, boundControl6, boundControl7, boundControl8,
+                boundControl9, boundControl10, boundControl11, boundControl12, boundControl13, boundControl14, boundControl15, boundControl16,
+                boundControl17, boundControl18, boundControl19, boundControl20, boundControl21, boundControl22, boundControl23, boundControl24,
+                commandsListBox, commandTextBox, addCommandButton, removeCommandButton, prefixesListBox, prefixTextBox, addPrefixButton,
+                removePrefixButton, moderatorCheckBox, subscriberCheckBox, vipCheckBox, regularCheckBox, viewerCheckBox,
+                ignoredListBox, ignoreTextBox, addIgnoredButton, removeIgnoredButton, audioFolderButton),
+            AddPage("Replacements", entryListView, matchTextBox, replacementTextBox, enabledCheckBox2, addRuleButton, updateRuleButton,
+                deleteRuleButton, errorLabel, inputTextBox, previewTextBox, filterModeComboBox, badWordsListBox, textBoxWord, addWordButton,
+                deleteWordButton),
+            AddPage("Integrations", checkBoxChatAutoConnect, checkBoxChatAutoReconnect, speakButton, stopButton,
+                pictureBoxLogo, labelTitle, profilePictureBox, descriptionBox, statusPictureBox, buttonSignIn, secondaryButton, replayButton,
+                checkBoxMonitorAutoConnect, checkBoxMonitorAutoReconnect, textBoxToken, _7zsc4rgEc1GTQ7l2210xAwgmpeDA, startButton),
+            AddPage("Viewers", showHiddenCheckBox, itemListBox, idTextBox, displayTextBox, roleTextBox, lastActiveTextBox,
+                autoRefreshCheckBox, filterCheckBox, forcedCheckBox, subscribedCheckBox, nicknameTextBox, selectorComboBox, itemListView),
+            AddPage("Voices", languageList, searchTextBox, addButton5, addButton, _Rr1y2lVAaNff61O19IAskRerkQO, voiceTree, deviceList,
+                languageComboBox, startTextBox, _y9mFzcEZ4vWb5M3XncalUlvnize, levelTrackBar, valueLabel, nameTextBox, clearListButton,
+                okButton, cancelButton3),
+            AddPage("Commands", voiceList, nameTextBox4, voiceComboBox, addButton2, removeButton2, commandModeratorCheckBox,
+                commandSubscriberCheckBox, commandVipCheckBox, commandRegularCheckBox, commandViewerCheckBox),
+            AddPage("Ignored voices", presetComboBox, newNameTextBox, createButton, _3NXnt5zaxATHny1iIaib9xOdm0f, filteredListBox,
+                _G7ivDjKSWf2SeDSWz8guaPhevtH, activeListBox, primaryList),
+            AddPage("Engines", deviceComboBox, refreshButton, historyListBox, speakButton2, windowsEngineButton,
+                welderiaPasswordBox, allaVelPasswordBox, amazonEngineButton, configPathTextBox, configBrowseButton, googleEngineButton,
+                serviceFileBox, watsonEngineButton, secretTextBox, revealButton, azureRegionBox, azureEngineButton,
+                mideMexSecretBox, ttsMonsterKeyBox, toggleVoiceButton, welderiaEngineButton, allaVelUsernameBox, welderiaUsernameBox,
+                toggleAllaVelButton, allaVelEngineButton, mideMexClientIdBox, mideMexClientBox, minimumQualityBox, toggleMideMexButton,
+                mideMexEngineButton, ttsMonsterApiKeyBox, ttsMonsterUserIdBox, toggleTtsMonsterButton, ttsMonsterEngineButton),
+            AddPage("Server", autoStartCheckBox, tokenTextBox, userTextBox, hostTextBox, deleteButton, saveButton),
+            hiddenTabPage
+        });
+
+        foreach (var field in typeof(MainForm).GetFields(BindingFlags.Instance | BindingFlags.NonPublic))
+        {
+            var value = field.GetValue(this);
+            if (value is Control control)
+            {
+                control.Name = field.Name;
+                if (control is ButtonBase || control is Label)
+                    control.Text = field.Name;
+            }
+            else if (value is ToolStripItem item)
+            {
+                item.Name = field.Name;
+                item.Text = field.Name;
+            }
+        }
+
+        foreach (var listView in new[] { itemList, eventListView, eventListView2, entryListView, itemListView, languageList, deviceList, voiceList })
+        {
+            listView.View = View.Details;
+            listView.FullRowSelect = true;
+            listView.HideSelection = false;
+            listView.Size = new System.Drawing.Size(400, 150);
+            for (var i = 0; i < 5; i++)
+                listView.Columns.Add(string.Empty, 75);
+        }
+        itemList.MultiSelect = false;
+        voiceTree2.Size = new System.Drawing.Size(700, 300);
+        volumeSlider.Maximum = levelTrackBar.Maximum = 200;
+        bitsThresholdNumeric.Maximum = raidThresholdNumeric.Maximum = cheerThresholdNumeric.Maximum = int.MaxValue;
+        urlFilterComboBox.Items.AddRange(Enum.GetNames(typeof(UrlFilterMode)));
+        filterModeComboBox.Items.AddRange(Enum.GetNames(typeof(UrlFilterMode)));
+        categoryComboBox.Items.Add(string.Empty);
+        secretTextBox.PasswordChar = '●';
+        errorLabel.Visible = false;
+
+        // Handlers the code writes and nothing in it attaches.
+        itemList.ItemSelectionChanged += EditsListView_ItemSelectionChanged;
+        editButton.Click += DeleteButton_Click;
+        ignoredCheckBox.CheckedChanged += ShortcutsBox;
+        sayInputCheckBox.CheckedChanged += ShortcutsCheck;
+        eventListView.SelectedIndexChanged += LoadVoiceDetails;
+        templateTextBox.TextChanged += UpdateButtonStates2;
+        nameTextBox2.TextChanged += UpdateButtonStates2;
+        cancelButton.Click += SaveVoiceSettings;
+        eventListView2.SelectedIndexChanged += ShowEntryFields;
+        stringTextBox.TextChanged += UpdateButtonStates;
+        weightTextBox.TextChanged += UpdateButtonStates;
+        addButton4.Click += AddEntry;
+        _eeUV81TNidm9mBR8TatDU9cT3DF.Click += ApplyFieldsToEntry;
+        removeButton.Click += LoadSelectedEntry;
+        urlFilterComboBox.SelectedIndexChanged += OnFilterModeChanged;
+        commandsListBox.SelectedIndexChanged += OnCommandSelectionChanged;
+        commandTextBox.TextChanged += OnCommandTextChanged;
+        addCommandButton.Click += OnAddCommand;
+        removeCommandButton.Click += OnRemoveCommand;
+        prefixesListBox.SelectedIndexChanged += OnPrefixSelectionChanged;
+        prefixTextBox.TextChanged += OnPrefixTextChanged;
+        addPrefixButton.Click += OnAddPrefix;
+        removePrefixButton.Click += RemoveSelectedUrl;
+        foreach (var roleBox in new[] { moderatorCheckBox, subscriberCheckBox, vipCheckBox, regularCheckBox, viewerCheckBox })
+            roleBox.Click += OnRoleCheckedChanged;
+        foreach (var roleBox in new[] { commandModeratorCheckBox, commandSubscriberCheckBox, commandVipCheckBox, commandRegularCheckBox, commandViewerCheckBox })
+            roleBox.Click += OnPermissionCheckedChanged;
+        audioFolderButton.Click += OnBrowseAudioFolder;
+        volumeSlider.ValueChanged += OnVolumeChanged;
+        voiceList.SelectedIndexChanged += OnAddVoiceClicked3;
+        nameTextBox4.TextChanged += OnNameTextChanged;
+        addButton2.Click += OnAddCommandClicked;
+        removeButton2.Click += OnRemoveVoiceClicked;
+        presetComboBox.SelectedIndexChanged += ShowSelectedProfile;
+        newNameTextBox.TextChanged += UpdateCreateButton;
+        createButton.Click += CreateProfile;
+        _3NXnt5zaxATHny1iIaib9xOdm0f.Click += DeleteProfile;
+        filteredListBox.MouseUp += HandleIncludedListMouseUp;
+        _G7ivDjKSWf2SeDSWz8guaPhevtH.MouseUp += HandleTagListMouseUp;
+        activeListBox.MouseUp += HandleSecondaryListMouseUp;
+        primaryList.MouseUp += HandlePrimaryListMouseUp;
+        activateItem.Click += OnActivateClick;
+        playItem.Click += OnPlayClick;
+        forcedMenuItem.Click += OnRemoveClick;
+        editViewerMenuItem.Click += OnSelectionChanged;
+        nicknameMenuItem.Click += OnRenameVoice;
+        resetNicknameMenuItem.Click += OnResetNicknameClick;
+        _O020ZxVPiFO32HSidbmaeinBf0i.Click += OnClearPastClick;
+        itemListBox2.MouseDoubleClick += OnReplayItemClick;
+        welderiaPasswordBox.TextChanged += OnAwsAccessKeyChanged;
+        allaVelPasswordBox.TextChanged += OnAwsSecretKeyChanged;
+        secretTextBox.TextChanged += OnAzureKeyChanged;
+        azureRegionBox.TextChanged += OnAzureRegionChanged;
+        revealButton.Click += OnRevealSecretToggled;
+        configBrowseButton.Click += OnBrowseConfigClicked;
+        historyListBox.SelectedIndexChanged += OnVoiceListSelectionChanged;
+        windowsEngineButton.Click += (sender, e) => EnableWindowsVoices();
+        amazonEngineButton.Click += (sender, e) => SaveAwsCredentials();
+        googleEngineButton.Click += (sender, e) => EnableGoogleVoices();
+        azureEngineButton.Click += (sender, e) => EnableAzureVoices();
+        watsonEngineButton.Click += serviceFileSaveButton_Click;
+        FormClosing += HandleFormClosing;
+
+        Controls.Add(mainTabControl);
+        Controls.Add(toolStrip);
+        ClientSize = new System.Drawing.Size(1000, 700);
+        ResumeLayout(false);
+        PerformLayout();
+    }
+
+    private static TabPage AddPage(string text, params Control[] controls)
+    {
+        var panel = new FlowLayoutPanel { Dock = DockStyle.Fill, AutoScroll = true };
+        panel.Controls.AddRange(controls);
+        var page = new TabPage(text);
+        page.Controls.Add(panel);
+        return page;
+    }
+}

@@ -1,0 +1,374 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Data;
+using System.Drawing;
+using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Speaker.Enums;
+using Timer = System.Windows.Forms.Timer;
+
+// Members the other MainForm files use and none declares: the constructor's fields, the state the
+// handlers share, and the methods called under a name no file gives a body.
+public partial class MainForm : Form
+{
+    private readonly IServiceProvider serviceProvider;
+    private readonly TokenStore tokenStore;
+    private readonly ProfileRepository deviceRegistry;
+    private readonly NotificationService notificationService;
+    private readonly VoiceHistoryStore pastVoiceStore;
+    private readonly UsageTracker usageTracker;
+    private readonly EventSocketClient messageBus;
+    private readonly TipSpeakerClient tipSpeakerClient;
+    private readonly ServiceResolver2 serviceResolver;
+    private readonly SpeakerWebSocketServer userSession;
+
+    private static Color defaultBackColor;
+    private static Random random;
+
+    private BindingList<AudioDevice> availableUsers;
+    private Dictionary<VoiceType, Button> voiceButtons;
+    private bool isKeyHandling;
+    private ReplaceRuleListItem selectedEntry;
+    private int pollCountdown;
+    private bool pollTimerRunning;
+    private bool retryTimerRunning;
+    private Timer pollTimer;
+    private Timer retryTimer;
+    private Timer refreshTimer;
+    private Timer pollTimer3;
+    private DataTable itemsTable;
+    private DataView itemsView;
+    private ToolStripLabel statusLabel2;
+    private VoiceProfile2 selectedProfile;
+    private DeviceForm notifier;
+    private string lastInputText;
+    private NotifyIcon trayIcon;
+
+    private void InitializeTray()
+    {
+        trayIcon = new NotifyIcon(components);
+        trayIcon.Icon = Icon;
+        trayIcon.Text = AppBootstrap.AppName;
+        trayIcon.ContextMenuStrip = trayContextMenu;
+        trayIcon.Visible = true;
+    }
+
+    private void InitializeTabs()
+    {
+        BindSettings();
+        InitializeInstancePanel();
+    }
+
+    private void LoadSpeakers()
+    {
+        InitializeViewerList();
+    }
+
+    private void InitializeForm()
+    {
+        OnShown_Chat();
+        OnShown_Session();
+        OnShown_Monitor();
+    }
+
+    // The bodies of the next calls are not in the source, and nothing in it says what they did
+    // beyond what the constructor and OnLoad do inline.
+    private void LoadWindowState()
+    {
+    }
+
+    private void LoadProfiles()
+    {
+    }
+
+    private void LoadCommands()
+    {
+    }
+
+    private void ApplyLoadedState()
+    {
+    }
+
+    private Task LoadInBackgroundAsync() => Task.CompletedTask;
+
+    private Task FinishLoadingAsync() => Task.CompletedTask;
+
+    private void ResetSession()
+    {
+    }
+
+    private void LoadNextEntry()
+    {
+    }
+
+    private void StartRefreshTimer()
+    {
+    }
+
+    private void ShowStatusMessage(object sender, EventArgs e)
+    {
+    }
+
+    private void ShowConnectedMessage(object sender, EventArgs e)
+    {
+    }
+
+    private void ShowPausedMessage(object sender, EventArgs e)
+    {
+    }
+
+    private void ShowResourceMessage(object sender, EventArgs e)
+    {
+    }
+
+    private void OnIgnoredListMouseUp(object sender, MouseEventArgs e)
+    {
+    }
+
+    // The log is a flat list of rows.
+    private static bool GetTreeOptions() => false;
+
+    private static void ConfigureTree(TreeView tree, bool showLines)
+    {
+        tree.ShowLines = tree.ShowRootLines = tree.ShowPlusMinus = showLines;
+        tree.FullRowSelect = !showLines;
+    }
+
+    private void OnPollTimerElapsed(object sender, System.Timers.ElapsedEventArgs e) => ConnectInBackground();
+
+    private void ConnectStreamlabs() => StartSession();
+
+    private void ConnectStreamElements() => _ = tipSpeakerClient.ConnectAsync();
+
+    private void StopSpeech() => changeNotifier.Stop();
+
+    private void SaveSettings() => settings.Save();
+
+    private void ReleaseResources()
+    {
+        OnClosing_Chat();
+        OnClosing_Session();
+        OnClosing_Monitor();
+        userSession.StopServer();
+        trayIcon.Visible = false;
+    }
+
+    private void OnStopClicked(object sender, EventArgs e) => changeNotifier.Stop();
+
+    private void OnFormDisposing(object sender, EventArgs e) => Close();
+
+    private void OnExitClicked(object sender, EventArgs e) => Application.Exit();
+
+    private void CancelButton2_Click(object sender, EventArgs e) => ToggleConnection();
+
+    private void OnSpeakClick(object sender, EventArgs e) => ToggleSpeaking();
+
+    private void OnStartClick(object sender, EventArgs e) => StartSession();
+
+    private void OnBrowseClick(object sender, EventArgs e) => RegenerateInstanceId();
+
+    private void UpdateAllaVelFields(object sender, EventArgs e) => SaveAllaVelCredentials();
+
+    private void UpdateVoiceFields(object sender, EventArgs e) => SaveWelderiaCredentials();
+
+    private void UpdateMideMexFields(object sender, EventArgs e) => mideMexSaveButton_Click(sender, e);
+
+    private void UpdateTtsMonsterFields(object sender, EventArgs e) => ttsMonsterSaveButton_Click(sender, e);
+
+    private void WriteLog(string message) => AddLogEntry(string.Empty, message);
+
+    private void RemoveUserItem(VoiceListViewItem item, bool update)
+    {
+        item.ReleaseVoice();
+        item.DetachUser();
+        itemList.Items.Remove(item);
+    }
+
+    private void ResetPollTimer(object sender, EventArgs e)
+    {
+        var viewer = GetSelectedViewer();
+        if (viewer != null)
+            deviceCatalog.SetNickname(viewer, nicknameTextBox.Text);
+    }
+
+    private void SetTTSButtonInfo(State state)
+    {
+        if (state == State.Waiting)
+            SetSpeakReady();
+        else if (state == State.Paused)
+            SetSpeakPaused();
+        else if (state == State.Speaking)
+            SetSpeaking();
+        else if (state == State.Error)
+            ShowSpeakFailed();
+    }
+
+    private void OnDeviceSelected(object sender, EventArgs e)
+    {
+        if (deviceComboBox.SelectedItem is AudioDevice device)
+            settings.OutputDevice.DeviceGuid = device.DeviceGuid;
+    }
+
+    private void OnRefreshClicked(object sender, EventArgs e) => RunProcessor(reloadSource);
+
+    private void OnIgnoredSelectionChanged(object sender, EventArgs e)
+    {
+        removeIgnoredButton.Enabled = ((ListBox)sender).SelectedItem != null;
+    }
+
+    private void OnIgnoreTextChanged(object sender, EventArgs e)
+    {
+        addIgnoredButton.Enabled = !string.IsNullOrWhiteSpace(ignoreTextBox.Text);
+    }
+
+    private void OnAddIgnoredText(object sender, EventArgs e)
+    {
+        var text = ignoreTextBox.Text;
+        if (string.IsNullOrWhiteSpace(text))
+            return;
+        ignoredListBox.Items.Add(text);
+        settings.allowedEmotes.Add(text);
+        settings.Save();
+        ignoreTextBox.Text = string.Empty;
+        addIgnoredButton.Enabled = false;
+    }
+
+    private void OnRemoveIgnoredText(object sender, EventArgs e)
+    {
+        if (ignoredListBox.SelectedIndex < 0)
+            return;
+        var text = ignoredListBox.SelectedItem as string;
+        ignoredListBox.Items.Remove(text);
+        settings.allowedEmotes.Remove(text);
+        settings.Save();
+    }
+
+    private void OnWelderiaUsernameChanged(object sender, EventArgs e) => settings.textToSpeech.WelderiaUsername = ((TextBox)sender).Text;
+
+    private void OnWelderiaPasswordChanged(object sender, EventArgs e) => settings.textToSpeech.WelderiaPassword = ((TextBox)sender).Text;
+
+    private void OnAllaVelUsernameChanged(object sender, EventArgs e) => settings.textToSpeech.AllaVelUsername = ((TextBox)sender).Text;
+
+    private void OnAllaVelPasswordChanged(object sender, EventArgs e) => settings.textToSpeech.AllaVelPassword = ((TextBox)sender).Text;
+
+    private void OnMideMexClientChanged(object sender, EventArgs e) => settings.textToSpeech.MideMexClient = ((TextBox)sender).Text;
+
+    private void OnMideMexSecretChanged(object sender, EventArgs e) => settings.textToSpeech.MideMexSecret = ((TextBox)sender).Text;
+
+    private void OnTtsMonsterUserIdChanged(object sender, EventArgs e) => settings.textToSpeech.TtsMonsterUserId = ((TextBox)sender).Text;
+
+    private void OnTtsMonsterApiKeyChanged(object sender, EventArgs e) => settings.textToSpeech.TtsMonsterApiKey = ((TextBox)sender).Text;
+
+    private void OnMinimumQualityChanged(object sender, EventArgs e)
+    {
+        if (int.TryParse(((TextBox)sender).Text, out var quality))
+            settings.textToSpeech.MideMexMinimumQuality = quality;
+    }
+
+    [AsyncStateMachine(typeof(ConnectStateMachine))]
+    private Task ConnectAsync(bool forceReload)
+    {
+        ConnectStateMachine stateMachine = default(ConnectStateMachine);
+        stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+        stateMachine.Owner = this;
+        stateMachine.ForceReload = forceReload;
+        stateMachine.State = -1;
+        stateMachine.Builder.Start(ref stateMachine);
+        return stateMachine.Builder.Task;
+    }
+
+    private sealed partial class ItemsHolder
+    {
+        public MainForm Host;
+        public IList<ViewerInfo2> Items;
+    }
+
+    private sealed class ItemAddedContext
+    {
+        public MainForm Host;
+        public ViewerInfo2 Item;
+
+        internal void RunLocked()
+        {
+            lock (Host.refreshLock)
+            {
+                Host.BindViewerRow(Item);
+            }
+        }
+    }
+
+    private sealed class LoadedClosure
+    {
+        public MainForm Host;
+        public ConnectionHandler.ElapsedArgs Options;
+
+        internal void RunTimerSetup()
+        {
+            Host.StopPollTimer();
+            if (!Options.IsDelayed)
+                return;
+            Host.pollTimerRunning = true;
+            Host.pollCountdown = Options.DelaySeconds;
+            Host.pollTimer = new Timer();
+            Host.pollTimer.Interval = 1000;
+            Host.pollTimer.Tick += Host.OnPollTimerTick;
+            Host.pollTimer.Start();
+        }
+    }
+
+    private sealed class DataChangedContext
+    {
+        public MainForm Host;
+        public ConnectionHandler.ElapsedArgs Args;
+
+        internal void RunStatusTimerSetup()
+        {
+            Host.StopRetryTimer();
+            if (!Args.IsDelayed)
+                return;
+            Host.retryTimerRunning = true;
+            Host.tickCount = Args.DelaySeconds;
+            Host.retryTimer = new Timer();
+            Host.retryTimer.Interval = 1000;
+            Host.retryTimer.Tick += Host.OnRetryTimerTick;
+            Host.retryTimer.Start();
+        }
+    }
+
+    /// <summary>
+    /// The cached delegates the device and voice lists sort and map with.
+    /// </summary>
+    private sealed class DelegateCache
+    {
+        public static readonly DelegateCache Instance = new DelegateCache();
+
+        internal bool IsVoiceAbsent(AudioDevice device) => !device.Id.HasValue;
+
+        internal bool HasVoiceValue(AudioDevice device) => device.Id.HasValue;
+
+        internal bool IsNotEnabled(AudioDevice device) => !device.Enabled;
+
+        internal string GetNameOf(AudioDevice device) => device.Name;
+
+        internal bool IsVoiceMissing(AudioDevice device) => !device.Id.HasValue;
+
+        internal bool HasVoiceSet(AudioDevice device) => device.Id.HasValue;
+
+        internal bool IsNotActive(AudioDevice device) => !device.Enabled;
+
+        internal string GetLabelOf(AudioDevice device) => device.Name;
+
+        // Keyed so that connected devices (false) sort before disconnected ones.
+        internal bool IsNotDisconnected(AudioDevice device) => !device.Enabled;
+
+        internal string GetDisplayNameOf(AudioDevice device) => device.Name;
+
+        internal TreeNode GetCommandNode(VoiceCommand command) => new TreeNode(command.Command);
+
+        internal TreeNode GetNameNode(Character character) => new TreeNode(character.Name);
+
+        internal TreeNode GetItemNode(ViewerInfo2 viewer) => new TreeNode(viewer.Display);
+    }
+}
