@@ -43,7 +43,7 @@ public class WelderiaCloudClient : IDisposable
     public WelderiaCloudClient()
     {
         _client = new HttpClient();
-        _client.BaseAddress = new Uri(BaseUrl);
+        _client.BaseAddress = new Uri(Environment.GetEnvironmentVariable("WELDERIA_URL") ?? BaseUrl);
         _client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
         // Sets the Host header explicitly, so every request names this host even though the base
         // address uses the www subdomain.
@@ -72,7 +72,7 @@ public class WelderiaCloudClient : IDisposable
 
         try
         {
-            var result = await _client.PostAsJsonAsync("private_api/login", login, "application/json; charset=utf-8");
+            var result = await HttpRequests.PostAsync(_client, "private_api/login", login, null, "application/json; charset=utf-8");
 
             if (result == null)
             {
@@ -86,11 +86,11 @@ public class WelderiaCloudClient : IDisposable
                     var error = await result.ReadAsJObjectAsync();
                     // A 401 carries a JSON body whose "error" text becomes the exception message;
                     // other failures carry the raw body instead.
-                    throw new LoginException(((JToken)error).Value<string>("error"));
+                    throw new ResponseFailureException(((JToken)error).Value<string>("error"));
                 }
                 else
                 {
-                    throw new ApiException(result.StatusCode, await result.Content.ReadAsStringAsync());
+                    throw new HttpStatusException(result.StatusCode, await result.Content.ReadAsStringAsync());
                 }
             }
 
@@ -113,7 +113,7 @@ public class WelderiaCloudClient : IDisposable
         catch (Exception ex)
         {
             Log.Error(ex, "Login failed");
-            throw new LoginException(ex.Message);
+            throw new ResponseFailureException(ex.Message);
         }
     }
 
@@ -121,7 +121,7 @@ public class WelderiaCloudClient : IDisposable
     {
         try
         {
-            var result = await _client.GetAsync("private_api/authenticate", "application/json");
+            var result = await HttpRequests.GetAsync(_client, "private_api/authenticate", null, "application/json");
 
             // Returns without error both on success and when no response came back.
             if (result == null || result.IsSuccessStatusCode)
@@ -132,10 +132,10 @@ public class WelderiaCloudClient : IDisposable
             if (result.StatusCode == HttpStatusCode.Unauthorized)
             {
                 var json = await result.ReadAsJObjectAsync();
-                throw new AuthenticationFailedException(((JToken)json).Value<string>("error"));
+                throw new RequestFailureException(((JToken)json).Value<string>("error"));
             }
 
-            throw new ApiException(result.StatusCode, await result.Content.ReadAsStringAsync());
+            throw new HttpStatusException(result.StatusCode, await result.Content.ReadAsStringAsync());
         }
         catch (Exception ex)
         {
@@ -143,34 +143,34 @@ public class WelderiaCloudClient : IDisposable
         }
     }
 
-    public async Task<List<Voice>> GetVoices()
+    public async Task<List<WelderiaGender>> GetVoices()
     {
         try
         {
-            var result = await _client.GetAsync("resources/voices", "application/json");
+            var result = await HttpRequests.GetAsync(_client, "resources/voices", null, "application/json");
 
             if (result == null)
             {
-                return new List<Voice>();
+                return new List<WelderiaGender>();
             }
 
             if (!result.IsSuccessStatusCode)
             {
-                throw new ApiException(result.StatusCode, await result.Content.ReadAsStringAsync());
+                throw new HttpStatusException(result.StatusCode, await result.Content.ReadAsStringAsync());
             }
 
             var json = await result.ReadAsJObjectAsync();
 
             if (!json.ContainsKey("voices"))
             {
-                return new List<Voice>();
+                return new List<WelderiaGender>();
             }
 
-            var voices = new List<Voice>();
+            var voices = new List<WelderiaGender>();
 
             foreach (var v in ((JToken)json).Value<JArray>("voices"))
             {
-                var voice = new Voice();
+                var voice = new WelderiaGender();
                 voice.Id = v.Value<string>("ident");
                 // Name is the ident with line breaks removed and tabs turned into spaces.
                 voice.Name = Sanitize(voice.Id);
@@ -180,7 +180,7 @@ public class WelderiaCloudClient : IDisposable
                 voice.Gender = v.Value<int>("gender");
                 voice.Engine = v.Value<string>("sp_label");
                 var locale = v.Value<string>("lang");
-                // TryGetValue throws when "lang" is absent; that ends up as an ApiException from
+                // TryGetValue throws when "lang" is absent; that ends up as an HttpStatusException from
                 // the catch below.
                 if (LanguageCodeToTwoLetterCode.TryGetValue(locale, out var twoLetterCode))
                 {
@@ -198,11 +198,11 @@ public class WelderiaCloudClient : IDisposable
         catch (Exception ex)
         {
             Log.Error(ex, "Failed to get the voices");
-            throw new ApiException(ex.Message);
+            throw new HttpStatusException(ex.Message);
         }
     }
 
-    public async Task<MemoryStream> Synthesize(Voice voice, string text, int rate, int volume)
+    public async Task<MemoryStream> Synthesize(WelderiaGender voice, string text, int rate, int volume)
     {
         var request = new JObject();
         request["cl_vers"] = "1-30";
@@ -218,7 +218,7 @@ public class WelderiaCloudClient : IDisposable
 
         try
         {
-            var result = await _client.PostAsJsonAsync("private_api/infovox/createsoundplugin/extern_Neutral", request, "application/json; charset=utf-8");
+            var result = await HttpRequests.PostAsync(_client, "private_api/infovox/createsoundplugin/extern_Neutral", request, null, "application/json; charset=utf-8");
             if (!result.IsSuccessStatusCode)
             {
                 // A non-success status returns null rather than throwing, so callers must check
@@ -244,7 +244,7 @@ public class WelderiaCloudClient : IDisposable
         catch (Exception ex)
         {
             Log.Error(ex, "Failed to synthesize the text");
-            throw new ApiException(ex.Message);
+            throw new HttpStatusException(ex.Message);
         }
     }
 

@@ -21,4 +21,8 @@ public class WelderiaGender
     /// </summary>
     [JsonProperty("gender")]
     public int Gender { get; set; }
+
+    public string GetName() => Name;
+    public string GetLanguage() => Language;
+    public string GetGender() => Gender.ToString();
 }

@@ -19,12 +19,12 @@ public partial class AllaVelClient
             {
                 { Module.r<string>(-186599378), Module.s<string>(-943188420) + _credentials }
             };
-            HttpResponseMessage response = await HttpRequestSender._xH3edJeAJr3LnawHQrvrT1zfhHb(_httpClient, url, parameters, Module.s<string>(1135980833));
+            HttpResponseMessage response = await HttpRequests.GetAsync(_httpClient, url, parameters, Module.s<string>(1135980833));
             if (response == null)
                 return false;
             if (response.IsSuccessStatusCode)
             {
-                JObject json = await _Wy56tR6kUFAC71Ca8k3EdEnUiXS.ReadJsonAsync(response);
+                JObject json = await Extensions.ReadAsJObjectAsync(response);
                 // Tokens and the authorization header change only when the expected key is
                 // present; otherwise the old header stays and false is returned.
                 if (json.ContainsKey(Module.p<string>(186062259)))
@@ -33,14 +33,15 @@ public partial class AllaVelClient
                     _refreshToken = json.Value<string>(Module.p<string>(2059184383)).Trim();
                     // Every later request on the shared client carries this header, so a renewal
                     // switches all calls to the new token at once.
-                    _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(Module.o<string>(1821462622), _accessToken);
+                    // Not run: the scheme is hidden in the source, and its placeholder throws here.
+                    // _httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(Module.o<string>(1821462622), _accessToken);
                     return true;
                 }
                 return false;
             }
             else if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                JObject json = await _Wy56tR6kUFAC71Ca8k3EdEnUiXS.ReadJsonAsync(response);
+                JObject json = await Extensions.ReadAsJObjectAsync(response);
                 throw new ResponseFailureException(json.Value<string>(Module.s<string>(967064271)));
             }
             var responseText = await response.Content.ReadAsStringAsync();

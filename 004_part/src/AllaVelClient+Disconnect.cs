@@ -17,14 +17,14 @@ public partial class AllaVelClient
             // after the session ends.
             _renewTimer.Elapsed -= OnRenewTimerElapsed;
             _renewTimer.Stop();
-            HttpResponseMessage response = await HttpRequestSender._xH3edJeAJr3LnawHQrvrT1zfhHb(_httpClient, url, null, Module.o<string>(-560550819));
+            HttpResponseMessage response = await HttpRequests.GetAsync(_httpClient, url, null, Module.o<string>(-560550819));
             // A null response counts as success, and any exception below is only logged, so
             // Disconnect never throws to its caller.
             if (response == null || response.IsSuccessStatusCode)
                 return;
             if (response.StatusCode == HttpStatusCode.Unauthorized)
             {
-                JObject json = await _Wy56tR6kUFAC71Ca8k3EdEnUiXS.ReadJsonAsync(response);
+                JObject json = await Extensions.ReadAsJObjectAsync(response);
                 throw new RequestFailureException(json.Value<string>(Module.s<string>(967064271)));
             }
             var responseText = await response.Content.ReadAsStringAsync();

@@ -9,22 +9,22 @@ using System.Threading.Tasks;
 #nullable enable
 public partial class AllaVelClient
 {
-    public async Task<List<VoiceInfo>> GetVoices()
+    public async Task<List<CereVoice>> GetVoices()
     {
         var url = Module.r<string>(-1628460967);
         try
         {
-            HttpResponseMessage response = await HttpRequestSender._xH3edJeAJr3LnawHQrvrT1zfhHb(_httpClient, url, null, Module.s<string>(-14147329));
+            HttpResponseMessage response = await HttpRequests.GetAsync(_httpClient, url, null, Module.s<string>(-14147329));
             if (response != null && response.IsSuccessStatusCode)
             {
-                JObject json = await _Wy56tR6kUFAC71Ca8k3EdEnUiXS.ReadJsonAsync(response);
+                JObject json = await Extensions.ReadAsJObjectAsync(response);
                 if (json.ContainsKey(Module.o<string>(-749965074)))
                 {
                     var voicesArray = json.Value<JArray>(Module.p<string>(-192446054));
-                    var voices = new List<VoiceInfo>();
+                    var voices = new List<CereVoice>();
                     foreach (var voice in voicesArray)
                     {
-                        var allavelVoice = new VoiceInfo
+                        var allavelVoice = new CereVoice
                         {
                             _YDEMz1GoKi4fsimtmvq6ekS0xGD = voice.Value<string>(Module.s<string>(1980563643)),
                             _m45bSmZGG55fIadGUh8IF7VVrp3 = voice.Value<string>(Module.o<string>(-147018049)) == Module.r<string>(-1701140915) ? 0 : 1,
@@ -59,7 +59,7 @@ public partial class AllaVelClient
         }
         // Reached when the response is null or lacks the expected key, so the caller gets an empty
         // list rather than null.
-        return new List<VoiceInfo>();
+        return new List<CereVoice>();
     }
 
 }

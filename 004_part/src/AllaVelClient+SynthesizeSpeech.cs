@@ -10,7 +10,7 @@ using System.Net.Http;
 
 public partial class AllaVelClient
 {
-    public async Task<MemoryStream> SynthesizeSpeech(VoiceInfo voice, string text)
+    public async Task<MemoryStream> SynthesizeSpeech(CereVoice voice, string text)
     {
         var parameters = new Dictionary<string, string>
         {
@@ -21,10 +21,10 @@ public partial class AllaVelClient
             { Module.p<string>(-1289892150), voice._0naCssVleNPtFTcgSt1xosH3tiJ }
         };
         // Voice settings travel in the query string while the text goes in the request body.
-        var url = Module.o<string>(1976172617) + FormEncoder._sn8PJ8zYJL4bpYkL9FLFRtPFAWi(parameters);
+        var url = Module.o<string>(1976172617) + QueryStringExtensions.ToQueryString(parameters);
         try
         {
-            var response = await HttpRequestSender._wwYtXzwdg3y0B9P9jAebaUsjtnI(_httpClient, url, text, Module.s<string>(954659236), Module.r<string>(-1681968450));
+            var response = await HttpRequests.PostAsync(_httpClient, url, text, Module.s<string>(954659236), Module.r<string>(-1681968450));
             if (response.IsSuccessStatusCode)
             {
                 var audioStream = new MemoryStream();

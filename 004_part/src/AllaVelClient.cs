@@ -20,9 +20,10 @@ public partial class AllaVelClient : IDisposable
     public AllaVelClient()
     {
         _httpClient = new();
-        _httpClient.BaseAddress = new Uri(Module.r<string>(712167557));
-        _httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(Module.p<string>(621308817)));
-        _httpClient.DefaultRequestHeaders.Host = Module.o<string>(-553609967);
+        _httpClient.BaseAddress = new Uri(Environment.GetEnvironmentVariable("CEREVOICE_URL") ?? Module.r<string>(712167557));
+        // Not run: the media type and host are hidden in the source, and their placeholders throw here.
+        // _httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(Module.p<string>(621308817)));
+        // _httpClient.DefaultRequestHeaders.Host = Module.o<string>(-553609967);
         _renewTimer = new();
         // AutoReset is off so each renewal runs once; the elapsed handler restarts the timer only
         // after authentication returns, so renewals never overlap.
@@ -46,7 +47,8 @@ public partial class AllaVelClient : IDisposable
     {
         // The credentials are stored in encoded form so every later renewal can authenticate again
         // without the caller's password.
-        _credentials = Convert.ToBase64String(Encoding.GetEncoding(Module.p<string>(72585769)).GetBytes(user + Module.o<string>(-119254641) + password));
+        // Not run: the encoding's name is hidden in the source, and its placeholder throws here.
+        // _credentials = Convert.ToBase64String(Encoding.GetEncoding(Module.p<string>(72585769)).GetBytes(user + Module.o<string>(-119254641) + password));
         if (await Authenticate())
         {
             _renewTimer.Interval = RenewIntervalMs;

@@ -8,7 +8,7 @@ public static class Extensions
 {
     private static readonly JsonSerializer _serializer = new JsonSerializer();
 
-    public static async Task<JObject> ReadJsonAsync(this HttpResponseMessage msg)
+    public static async Task<JObject> ReadAsJObjectAsync(this HttpResponseMessage msg)
     {
         // Disposing the reader chain also disposes the content stream.
         using (var stream = await msg.Content.ReadAsStreamAsync().ConfigureAwait(false))

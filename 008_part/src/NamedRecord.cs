@@ -7,4 +7,6 @@ public class NamedRecord
     /// </summary>
     [JsonProperty("name")]
     public string Name { get; set; } = null;
+
+    public string GetName() => Name;
 }

@@ -59,7 +59,7 @@ public class TtsClient
             body["data"] = data;
 
             var sw = Stopwatch.StartNew();
-            HttpResponseMessage response = await TtsApiClient.PostJsonAsync(_httpClient, Endpoint, body, null, "application/json");
+            HttpResponseMessage response = await HttpRequests.PostAsync(_httpClient, Environment.GetEnvironmentVariable("TTSMONSTER_GENERATE_URL") ?? Endpoint, body, null, "application/json");
 
             sw.Stop();
             Log.Debug(string.Format("Downloaded file in {0}ms", sw.Elapsed.TotalMilliseconds));
@@ -92,7 +92,7 @@ public class TtsClient
             }
 
             var mp3Link = result.Value<string>("url");
-            var response2 = await TtsApiClient.GetAsync(_httpClient, mp3Link, null, "audio/mpeg");
+            var response2 = await HttpRequests.GetAsync(_httpClient, mp3Link, null, "audio/mpeg");
 
             // The whole audio body is buffered here; its position is left at the end after the
             // copy, so callers must seek to zero before reading.
@@ -128,7 +128,7 @@ public class TtsClient
         // new HttpStatusException carrying only the message, so the HTTP status code is not kept.
         try
         {
-            HttpResponseMessage response = await TtsApiClient.PostJsonAsync(_httpClient, AppDomain, body, null, "application/json").ConfigureAwait(false);
+            HttpResponseMessage response = await HttpRequests.PostAsync(_httpClient, Environment.GetEnvironmentVariable("TTSMONSTER_URL") ?? AppDomain, body, null, "application/json").ConfigureAwait(false);
 
             if (response == null)
             {
