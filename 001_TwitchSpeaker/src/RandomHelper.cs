@@ -1,0 +1,12 @@
+/// <summary>
+/// Random draws for template, reward-line and voice picks, on the per-thread generator.
+/// </summary>
+public static class RandomHelper
+{
+    public static double NextDouble() => ThreadRandomProvider.Instance.NextDouble();
+
+    /// <summary>
+    /// Both bounds are inclusive: VoiceProfile passes Count - 1 as the upper bound.
+    /// </summary>
+    public static int _KunlsSkbKh4HTqIJ8XPba3DjbWL(int min, int max) => ThreadRandomProvider.Instance.Next(min, max + 1);
+}

@@ -1,0 +1,4 @@
+public class StreamElementsSettings
+{
+    public bool AutoConnect { get; set; }
+}
