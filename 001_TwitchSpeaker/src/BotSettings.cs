@@ -437,15 +437,16 @@ public class BotSettings : INotifyPropertyChanged
 	}
 
 	// Read/write
-	public void SaveConfig()
+	public void Save()
 	{
 		// Saves are skipped until ReadConfig has finished loading and migrating. This keeps a
 		// half-loaded default object from overwriting the file.
 		if (!_initialized) return;
 		var sw = Stopwatch.StartNew();
-		// A backslash in a named mutex is read as a namespace separator, so all of them are
-		// stripped from the path. Every process saving the same file then shares one lock.
-		using (var fileMutex = new Mutex(false, DataFile.Replace("\\", "")))
+		// A backslash in a named mutex is read as a namespace separator, and a slash is refused on
+		// Linux, so both are stripped from the path. Every process saving the same file then shares
+		// one lock.
+		using (var fileMutex = new Mutex(false, DataFile.Replace("\\", "").Replace("/", "")))
 		{
 			var locked = false;
 			try
@@ -457,7 +458,7 @@ public class BotSettings : INotifyPropertyChanged
 				// truncates the real settings file.
 				using (var file = new StreamWriter(WorkingFile, false))
 				{
-					ConfigStore.Serializer.Serialize(file, this);
+					ConfigStore.SaveSerializer.Serialize(file, this);
 					file.Flush();
 				}
 				// On a first save there is nothing to replace, so the working file is simply moved
@@ -507,9 +508,9 @@ public class BotSettings : INotifyPropertyChanged
 		{
 			config.InstanceId = Guid.NewGuid();
 			config.InstanceName = "Default";
-			// This must be set before SaveConfig, or the first save would return without writing.
+			// This must be set before Save, or the first save would return without writing.
 			_initialized = true;
-			config.SaveConfig();
+			config.Save();
 		}
 		else
 		{
@@ -518,6 +519,8 @@ public class BotSettings : INotifyPropertyChanged
 			// now expected, are converted before typed deserialization.
 			var migrated = Migrate(ref settings);
 			config = settings.ToObject<BotSettings>(Serializer);
+			if (config == null)
+				throw new ArgumentNullException("config");
 			// A file that parsed but had no instance id gets one, and is marked changed so the new
 			// id is persisted.
 			if (config.InstanceId == Guid.Empty)
@@ -525,11 +528,9 @@ public class BotSettings : INotifyPropertyChanged
 				config.InstanceId = Guid.NewGuid();
 				migrated = true;
 			}
-			if (config == null)
-				throw new ArgumentNullException("config");
 			_initialized = true;
 			if (migrated)
-				config.SaveConfig();
+				config.Save();
 		}
 
 		// Events are hooked on the final object, after any migration save.
@@ -594,7 +595,7 @@ public class BotSettings : INotifyPropertyChanged
 		if (version.Value<int>() == 2)
 		{
 			repository = new ProfileRepository();
-			repository.Open();
+			repository.Load();
 
 			// Each stored voice object becomes a profile in the repository, and the JSON then
 			// holds only that profile's Guid, or null. The names, such as "Reward {name}", keep
@@ -620,8 +621,8 @@ public class BotSettings : INotifyPropertyChanged
 				command["voice"] = CreateVoiceProfile(string.Format("Command {0}", command["name"]), commandVoice);
 			}
 
-			// The repository is closed before the version is bumped.
-			repository.Close();
+			// The repository is saved before the version is bumped.
+			repository.Save();
 			settings["version"] = 3;
 			settings.TryGetValue("version", out version);
 			changed = true;

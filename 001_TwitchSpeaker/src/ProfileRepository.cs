@@ -58,19 +58,19 @@ public class ProfileRepository
     private static string ConfigFilePath
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        get => ZipExporter.ResolvePath("voiceprofiles.json");
+        get => ZipExporter.GetDataPath("voiceprofiles.json");
     }
 
     private static string TempFilePath
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        get => ZipExporter.ResolvePath("voiceprofiles.json.tmp");
+        get => ZipExporter.GetDataPath("voiceprofiles.json.tmp");
     }
 
     private static string BackupFilePath
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        get => ZipExporter.ResolvePath("voiceprofiles.json.bak");
+        get => ZipExporter.GetDataPath("voiceprofiles.json.bak");
     }
 
     public VoiceProfile AddProfile(string name)
@@ -346,7 +346,7 @@ public class ProfileRepository
                 }
             }
 
-            return profile?.PickVoice();
+            return profile?.GetRandomVoice();
         }
     }
 
@@ -429,10 +429,10 @@ public class ProfileRepository
 
         var stopwatch = Stopwatch.StartNew();
 
-        // The mutex name is the config path with backslashes removed, because a named kernel mutex
-        // treats backslash as a namespace separator. Every process saving the same file therefore
-        // contends for one lock.
-        using (var mutex = new Mutex(false, ConfigFilePath.Replace(@"\", "")))
+        // The mutex name is the config path with backslashes and slashes removed, because a named
+        // kernel mutex treats backslash as a namespace separator and Linux refuses a slash. Every
+        // process saving the same file therefore contends for one lock.
+        using (var mutex = new Mutex(false, ConfigFilePath.Replace(@"\", "").Replace("/", "")))
         {
             bool hasHandle = false;
             try

@@ -55,6 +55,15 @@ public partial class RewardRedemptionStore : IDisposable
         col.InsertBulk(redemptions);
     }
 
+    /// <summary>
+    /// Opens the database file in the data folder. Shared mode lets another store on the same file
+    /// (the viewer-file migration's) open it too.
+    /// </summary>
+    private void Load()
+    {
+        _liteDatabase = new LiteDatabase(new ConnectionString { Filename = DatabasePath, Connection = ConnectionType.Shared });
+    }
+
     public void Dispose()
     {
         // After this call the store must not be used again, as every method reaches the same
@@ -62,7 +71,7 @@ public partial class RewardRedemptionStore : IDisposable
         _liteDatabase.Dispose();
     }
 
-    private static string DatabasePath => ZipExporter.FolderPath("ChannelPointRedemptionDatabase");
+    private static string DatabasePath => ZipExporter.GetDataPath("ChannelPointRedemptionDatabase");
 
     public class RewardRedemption
     {

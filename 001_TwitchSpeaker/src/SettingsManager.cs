@@ -1,5 +1,6 @@
 using LiteDB;
 using System;
+using System.IO;
 
 /// <summary>
 /// Stored token record; the collection key is one of the fixed identifiers in KnownGuids.
@@ -135,13 +136,13 @@ public partial class TokenStore : IDisposable
 
 
     /// <summary>
-    /// Only AccessToken is set here; SaveToken then writes null refresh token and zero ExpiresIn
+    /// Only RefreshToken is set here; SaveToken then writes null access token and zero ExpiresIn
     /// over the stored record.
     /// </summary>
     public void UpdateRefreshToken(Guid id, string value)
     {
         CacheSession session = new CacheSession();
-        session.AccessToken = value;
+        session.RefreshToken = value;
         SaveToken(id, session);
     }
 
@@ -165,6 +166,16 @@ public partial class TokenStore : IDisposable
         var backing = new TokenStore();
         backing.InternalLoad();
         return backing;
+    }
+
+    /// <summary>
+    /// Opens the database in the data folder, creating the folder first. Shared mode lets another
+    /// store on the same file (the settings migration's) open it too.
+    /// </summary>
+    private void InternalLoad()
+    {
+        Directory.CreateDirectory(DatabaseDirectory);
+        db = new LiteDatabase(new ConnectionString { Filename = Path.Combine(DatabaseDirectory, "tokens.db"), Connection = ConnectionType.Shared });
     }
 
     public void Dispose()

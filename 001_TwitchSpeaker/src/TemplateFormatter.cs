@@ -83,7 +83,7 @@ public static class TemplateFormatter
 			},
 			{
 				"unix",
-				new FormatValue(now, "X")
+				new FormatValue(new DateTimeOffset(now).ToUnixTimeSeconds())
 			},
 			{
 				"newline",

@@ -8,15 +8,14 @@ using Speaker.Enums;
 public class UsageTracker
 {
     /// <summary>
-    /// Nothing in the constructor assigns this, so it must be opened elsewhere before SaveUsage or
-    /// CloseDatabase run.
+    /// The constructor opens this, in shared mode like the other stores.
     /// </summary>
     private LiteDatabase _liteDatabase;
     private const string Collection = "usage";
 
     public UsageTracker()
     {
-        
+        _liteDatabase = new LiteDatabase(new ConnectionString { Filename = TokenPath, Connection = ConnectionType.Shared });
     }
 
     public void LogUsage(string? userId, DeviceEventArgs args)
@@ -40,8 +39,8 @@ public class UsageTracker
         col.Insert(usage);
     }
     
-    private static string TokenPath => ZipExporter.FolderPath("TtsUsageDatabase");
-    private static string MigrationPath => ZipExporter.FolderPath("TtsUsage.json");
+    private static string TokenPath => ZipExporter.GetDataPath("TtsUsageDatabase");
+    private static string MigrationPath => ZipExporter.GetDataPath("TtsUsage.json");
 
     public void CloseDatabase()
     {

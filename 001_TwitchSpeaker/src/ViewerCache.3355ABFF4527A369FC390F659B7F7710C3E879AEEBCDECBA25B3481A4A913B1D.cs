@@ -44,17 +44,17 @@ public class ViewerCache
     {
         lock (_lock)
         {
-            if (_viewers.TryGetValue(source._NIcL4yJju6GUwq3bQnftpUIFxhl().ToString(), out ViewerInfo2 e))
+            if (_viewers.TryGetValue(source.UserId.ToString(), out ViewerInfo2 e))
             {
                 // The default role means no role given and keeps the stored one.
-                if (source._6PPJrqElSOQwOu5XPh73CqmcPQj() != default(ViewerRole))
-                    e.Role = source._6PPJrqElSOQwOu5XPh73CqmcPQj();
+                if (source.Role != default(ViewerRole))
+                    e.Role = source.Role;
                 e.Present = true;
                 e._r4l5ScXXL2pX0OQhUC4zELUNuNh("<viewer-source>");
-                e.Name = source._VNEdoZf2bve4uSoF9DXnD1OD3TJ();
-                e.Display = source._8iNGxC88qC7QtTlQ9AjZNKwCgVI();
+                e.Name = source.UserLogin();
+                e.Display = source.GetName();
                 e.LastActive = DateTime.Now;
-                e.Subscribed = source._HVIHLegM9lA9zygEVwPoJgiXw0C();
+                e.Subscribed = source.IsSubscribed;
                 e.Type = "<viewer-type>";
                 return e;
             }
@@ -154,7 +154,7 @@ public class ViewerCache
     {
         var stopwatch = Stopwatch.StartNew();
         // Sources with an empty name are dropped before comparing.
-        var incoming = sources.Where(x => !string.IsNullOrEmpty(x._VNEdoZf2bve4uSoF9DXnD1OD3TJ())).Select(x => _OqswtjRVB1NaKXomaETYRYGOST._fkOOMSbm9GbhgcmCBajZGgV0O1B(x)).ToList();
+        var incoming = sources.Where(x => !string.IsNullOrEmpty(x.UserLogin())).Select(x => new ViewerInfo2(x)).ToList();
         var known = _viewers.Select(x => x.Value).ToList();
 
         var present = known.Intersect(incoming, _comparer).ToList();
@@ -193,7 +193,7 @@ public class ViewerCache
     public (List<ViewerInfo2>, List<ViewerInfo2>) DiffPresentViewers(List<ConfigSource> sources, bool present = true)
     {
         var stopwatch = Stopwatch.StartNew();
-        var incoming = sources.Where(x => !string.IsNullOrEmpty(x._VNEdoZf2bve4uSoF9DXnD1OD3TJ())).Select(x => _OqswtjRVB1NaKXomaETYRYGOST._fkOOMSbm9GbhgcmCBajZGgV0O1B(x)).ToList();
+        var incoming = sources.Where(x => !string.IsNullOrEmpty(x.UserLogin())).Select(x => new ViewerInfo2(x)).ToList();
 
         var matched = _viewers.Select(x => x.Value).ToList().Intersect(incoming, _comparer).ToList();
         var added = incoming.Except(matched, _comparer).ToList();
@@ -221,7 +221,7 @@ public class ViewerCache
     /// </summary>
     public (List<ViewerInfo2>, List<ViewerInfo2>) DiffSubscriptions(List<ConfigSource> sources)
     {
-        var incoming = sources.Select(x => _OqswtjRVB1NaKXomaETYRYGOST._fkOOMSbm9GbhgcmCBajZGgV0O1B(x)).ToList();
+        var incoming = sources.Select(x => new ViewerInfo2(x)).ToList();
         var known = _viewers.Select(x => x.Value).ToList();
         var subscribed = known.Where(x => x.Subscribed).Intersect(incoming, _comparer).ToList();
         // This is computed before any flag changes, so it holds only viewers who were not
@@ -253,7 +253,7 @@ public class ViewerCache
     public void ApplyViewerSnapshot(List<ConfigSource> moderatorSources, List<ConfigSource> vipSources)
     {
         var stopwatch = Stopwatch.StartNew();
-        var moderators = moderatorSources.Select(x => _OqswtjRVB1NaKXomaETYRYGOST._fkOOMSbm9GbhgcmCBajZGgV0O1B(x)).ToList();
+        var moderators = moderatorSources.Select(x => new ViewerInfo2(x)).ToList();
         int newModerators = 0;
         int knownModerators = 0;
 
@@ -273,7 +273,7 @@ public class ViewerCache
         }
 
         // A null VIP list counts as empty, so all current VIPs are demoted.
-        var vips = vipSources?.Select(x => _OqswtjRVB1NaKXomaETYRYGOST._fkOOMSbm9GbhgcmCBajZGgV0O1B(x)).ToList() ?? new List<ViewerInfo2>();
+        var vips = vipSources?.Select(x => new ViewerInfo2(x)).ToList() ?? new List<ViewerInfo2>();
         int newVips = 0;
         int knownVips = 0;
 
@@ -310,7 +310,7 @@ public class ViewerCache
 
     public List<ViewerInfo2> ConvertViewers(List<ConfigSource> sources)
     {
-        var incoming = sources.Select(x => _OqswtjRVB1NaKXomaETYRYGOST._fkOOMSbm9GbhgcmCBajZGgV0O1B(x)).ToList();
+        var incoming = sources.Select(x => new ViewerInfo2(x)).ToList();
 
         return MergeViewers(incoming);
     }
@@ -360,26 +360,26 @@ public class ViewerCache
 
         lock (_lock)
         {
-            var known = _viewers.Values.Where(v => sources.Any(s => string.Equals(v.Id, s._NIcL4yJju6GUwq3bQnftpUIFxhl().ToString()))).ToList();
+            var known = _viewers.Values.Where(v => sources.Any(s => string.Equals(v.Id, s.UserId.ToString()))).ToList();
             // This is lazy and rechecks the dictionary per source, so a repeated new id is added
             // once, not twice (which would throw).
-            var newcomers = sources.Where(s => _viewers.Values.All(v => !string.Equals(s._NIcL4yJju6GUwq3bQnftpUIFxhl().ToString(), v.Id)));
+            var newcomers = sources.Where(s => _viewers.Values.All(v => !string.Equals(s.UserId.ToString(), v.Id)));
             // ToList runs before newcomers are added, so new viewers are never marked absent here.
-            var missing = _viewers.Values.Where(v => sources.All(s => !string.Equals(v.Id, s._NIcL4yJju6GUwq3bQnftpUIFxhl().ToString()))).ToList();
+            var missing = _viewers.Values.Where(v => sources.All(s => !string.Equals(v.Id, s.UserId.ToString()))).ToList();
 
             foreach (var viewer in known)
             {
                 if (_viewers.TryGetValue(viewer.Id, out ViewerInfo2 existing))
                 {
-                    var source = sources.First(s => s._NIcL4yJju6GUwq3bQnftpUIFxhl().ToString() == viewer.Id);
-                    existing.Role = source._6PPJrqElSOQwOu5XPh73CqmcPQj();
+                    var source = sources.First(s => s.UserId.ToString() == viewer.Id);
+                    existing.Role = source.Role;
                     existing.Display = viewer.Display;
                     existing.LastActive = DateTime.Now;
                     existing.Present = true;
                     existing.Subscribed = viewer.Subscribed;
                     // Timed out only when the id has a timeout entry and that entry's check
                     // returns false.
-                    existing.TimedOut = timeouts.ContainsKey(source._NIcL4yJju6GUwq3bQnftpUIFxhl()) && !timeouts[source._NIcL4yJju6GUwq3bQnftpUIFxhl()]._xkRLduobBgUBlNWEEhD2sRrcVSaA();
+                    existing.TimedOut = timeouts.ContainsKey(source.UserId) && !timeouts[source.UserId].HasExpired();
                 }
             }
 
@@ -645,9 +645,9 @@ public class ViewerCache
     /// The cache, temp and backup paths share one folder, so File.Replace in Save can swap the
     /// files within it.
     /// </summary>
-    private static string CacheFilePath { [MethodImpl(MethodImplOptions.NoInlining)] get => ZipExporter._qjMS73LMaURcc7ycyClODmUxbjz("/ТаблицаПользователей.сер"); }
-    private static string TempFilePath { [MethodImpl(MethodImplOptions.NoInlining)] get => ZipExporter._qjMS73LMaURcc7ycyClODmUxbjz("/База.сер"); }
-    private static string BackupFilePath { [MethodImpl(MethodImplOptions.NoInlining)] get => ZipExporter._qjMS73LMaURcc7ycyClODmUxbjz(@"/ТаблицаПользователей.bak"); }
+    private static string CacheFilePath { [MethodImpl(MethodImplOptions.NoInlining)] get => ZipExporter.GetDataPath("/ТаблицаПользователей.сер"); }
+    private static string TempFilePath { [MethodImpl(MethodImplOptions.NoInlining)] get => ZipExporter.GetDataPath("/База.сер"); }
+    private static string BackupFilePath { [MethodImpl(MethodImplOptions.NoInlining)] get => ZipExporter.GetDataPath(@"/ТаблицаПользователей.bak"); }
 
     /// <summary>
     /// Loads the cache file and upgrades older formats step by step (legacy to 2, 2 to 3, 3 to 4)
@@ -706,7 +706,7 @@ public class ViewerCache
                 v = new JObject();
                 v["version"] = 2;
                 v["users"] = users;
-                _profiles._4BoPEVNeN771YnVcxeENGXJwapB();
+                _profiles.Save();
             }
 
             // jsonVersion is still the legacy token here, so the || is needed: legacy data must
@@ -799,7 +799,7 @@ public class ViewerCache
                     historyStore.Dispose();
 
                     var redemptionStore = new RewardRedemptionStore();
-                    redemptionStore._DpWIQnuS1ddBtieqDvaSB94tRPp(redemptions);
+                    redemptionStore.InsertBulk(redemptions);
                     redemptionStore.Dispose();
                 }
 
@@ -817,7 +817,7 @@ public class ViewerCache
                 tr.Close();
         }
 
-        var w = v.ToObject<ViewerCacheFile>(ConfigStore._eE1safGPVh2SAocKVemtr5vsRpO);
+        var w = v.ToObject<ViewerCacheFile>(ConfigStore.LoadSerializer);
 
         // A null result is replaced with an empty file object and saved.
         if (w == null)
@@ -881,7 +881,7 @@ public class ViewerCache
                 // write succeeds.
                 using (var writer = new StreamWriter(TempFilePath, false))
                 {
-                    ConfigStore._CFnAy9r2aR5KMDVC01DrEWo0qrX.Serialize(writer, file);
+                    ConfigStore.SaveSerializer.Serialize(writer, file);
                     writer.Flush();
                 }
 

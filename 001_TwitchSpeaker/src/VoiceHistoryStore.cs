@@ -1,6 +1,8 @@
 using LiteDB;
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 
 
 public partial class VoiceHistoryStore : IDisposable
@@ -101,6 +103,18 @@ public partial class VoiceHistoryStore : IDisposable
     }
 
 
+    /// <summary>
+    /// A viewer's saved voices, newest first.
+    /// </summary>
+    public List<VoiceRecord> GetPastVoicesFor(ViewerInfo2 user)
+        => _database.GetCollection<VoiceRecord>(CollectionName).Find(x => x.UserId == user.Id).OrderByDescending(x => x.Timestamp).ToList();
+
+    public int GetPastVoicesCountFor(ViewerInfo2 user)
+        => _database.GetCollection<VoiceRecord>(CollectionName).Count(x => x.UserId == user.Id);
+
+    public void ClearPastVoicesFor(ViewerInfo2 user)
+        => _database.GetCollection<VoiceRecord>(CollectionName).DeleteMany(x => x.UserId == user.Id);
+
     public void AddRange(List<VoiceRecord> items)
     {
         // Empty list returns early; a null list throws.
@@ -115,6 +129,16 @@ public partial class VoiceHistoryStore : IDisposable
         val.InsertBulk((IEnumerable<VoiceRecord>)items, 5000);
     }
 
+
+    /// <summary>
+    /// Opens the database in the data folder, creating the folder first. Shared mode lets another
+    /// store on the same file (the viewer-file migration's) open it too.
+    /// </summary>
+    private void Load()
+    {
+        Directory.CreateDirectory(DatabaseDirectory);
+        _database = new LiteDatabase(new ConnectionString { Filename = Path.Combine(DatabaseDirectory, "pastVoices.db"), Connection = ConnectionType.Shared });
+    }
 
     public void Dispose()
     {
