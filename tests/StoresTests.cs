@@ -66,7 +66,6 @@ public class StoresTests
         Assert.NotEqual(Guid.Empty, settings.InstanceId);
 
         var profiles = new ProfileRepository();
-        profiles.Load();
         var defaultVoice = profiles.FindProfile(settings.DefaultVoice).Voices.Single();
         Assert.Equal("en", defaultVoice.Name);
         Assert.Equal(1.5, defaultVoice.Rate);
@@ -89,7 +88,6 @@ public class StoresTests
     public void VoiceProfilesSurviveARestart()
     {
         var profiles = new ProfileRepository();
-        profiles.Load();
         var profile = profiles.AddProfile("Narrator");
         var voice = new SpeechMarker { Name = "en-gb", Rate = 1.2, Pitch = 0.9, Volume = 0.8f };
         var device = Guid.NewGuid();
@@ -98,7 +96,6 @@ public class StoresTests
         profiles.Save();
 
         var reopened = new ProfileRepository();
-        reopened.Load();
         var back = reopened.FindProfile(profile.Id);
         Assert.Equal("Narrator", back.Name);
         Assert.Equal(device, back.AudioDevice);
@@ -110,7 +107,6 @@ public class StoresTests
     {
         var settings = new BotSettings();
         var profiles = new ProfileRepository();
-        profiles.Load();
         var cache = new ViewerCache(settings, profiles);
         cache.LoadCache();
         var voice = Guid.NewGuid();

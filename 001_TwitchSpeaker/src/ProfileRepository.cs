@@ -73,6 +73,14 @@ public class ProfileRepository
         get => ZipExporter.GetDataPath("voiceprofiles.json.bak");
     }
 
+    /// <summary>
+    /// A new repository loads the profile file at once, so the one the program builds is ready.
+    /// </summary>
+    public ProfileRepository()
+    {
+        Load();
+    }
+
     public VoiceProfile AddProfile(string name)
     {
         VoiceProfile profile = null;
