@@ -443,8 +443,8 @@ public class BotSettings : INotifyPropertyChanged
 		// half-loaded default object from overwriting the file.
 		if (!_initialized) return;
 		var sw = Stopwatch.StartNew();
-		// A backslash in a named mutex is read as a namespace separator, and a slash is refused on
-		// Linux, so both are stripped from the path. Every process saving the same file then shares
+		// A backslash in a named mutex is read as a namespace separator, and .NET on Linux refuses a
+		// slash, so both are stripped from the path. Every process saving the same file then shares
 		// one lock.
 		using (var fileMutex = new Mutex(false, DataFile.Replace("\\", "").Replace("/", "")))
 		{

@@ -438,7 +438,7 @@ public class ProfileRepository
         var stopwatch = Stopwatch.StartNew();
 
         // The mutex name is the config path with backslashes and slashes removed, because a named
-        // kernel mutex treats backslash as a namespace separator and Linux refuses a slash. Every
+        // kernel mutex treats backslash as a namespace separator and .NET on Linux refuses a slash. Every
         // process saving the same file therefore contends for one lock.
         using (var mutex = new Mutex(false, ConfigFilePath.Replace(@"\", "").Replace("/", "")))
         {
