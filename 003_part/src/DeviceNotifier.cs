@@ -9,35 +9,40 @@ using NAudio.CoreAudioApi.Interfaces;
 /// Keeps render and capture device lists, each headed by a "Default" entry, and keeps them in step
 /// with endpoint notifications from the Core Audio enumerator.
 /// </summary>
-public class DeviceNotifier : IMMNotificationClient
+public class DownloadService : IMMNotificationClient
 {
 	private readonly MMDeviceEnumerator _enumerator;
 
-	public event EventHandler? AnyDeviceChanged;
+	public event EventHandler? DevicesChanged;
 
 	public event EventHandler? EnumerationChanged;
 
-	public event EventHandler<LabelBuilder?>? RenderDeviceAdded;
+	public event EventHandler<AudioDevice?>? RenderDeviceAdded;
 
-	public event EventHandler<LabelBuilder?>? CaptureDeviceAdded;
+	public event EventHandler<AudioDevice?>? CaptureDeviceAdded;
 
-	public event EventHandler<LabelBuilder?>? RenderDeviceRemoved;
+	public event EventHandler<AudioDevice?>? RenderDeviceRemoved;
 
-	public event EventHandler<LabelBuilder?>? CaptureDeviceRemoved;
+	public event EventHandler<AudioDevice?>? CaptureDeviceRemoved;
 
-	public event EventHandler<LabelBuilder?>? RenderDeviceStateChanged;
+	public event EventHandler<AudioDevice?>? RenderDeviceStateChanged;
 
-	public event EventHandler<LabelBuilder?>? CaptureDeviceStateChanged;
+	public event EventHandler<AudioDevice?>? CaptureDeviceStateChanged;
 
-	private readonly ICollection<LabelBuilder> _renderDevices = new List<LabelBuilder>();
+	private readonly ICollection<AudioDevice> _renderDevices = new List<AudioDevice>();
 
-	public ICollection<LabelBuilder> RenderDevices => this._renderDevices;
+	public ICollection<AudioDevice> Devices => this._renderDevices;
 
-	private readonly ICollection<LabelBuilder> _captureDevices = new List<LabelBuilder>();
+	/// <summary>The profiles pick their output device from the same render list.</summary>
+	public ICollection<AudioDevice> GetVoices() => this._renderDevices;
 
-	public ICollection<LabelBuilder> CaptureDevices => this._captureDevices;
+	public event EventHandler? VoicesChanged { add => DevicesChanged += value; remove => DevicesChanged -= value; }
 
-	public DeviceNotifier()
+	private readonly ICollection<AudioDevice> _captureDevices = new List<AudioDevice>();
+
+	public ICollection<AudioDevice> CaptureDevices => this._captureDevices;
+
+	public DownloadService()
 	{
 		IMMNotificationClient iMMNotificationClient = this;
 		this._enumerator = new MMDeviceEnumerator();
@@ -59,7 +64,7 @@ public class DeviceNotifier : IMMNotificationClient
 		// Clearing first and re-adding the "Default" entry keeps it at index 0 on every reload;
 		// its Guid.Empty identifier keeps it from matching any parsed device Guid.
 		this._renderDevices.Clear();
-		this._renderDevices.Add(new LabelBuilder
+		this._renderDevices.Add(new AudioDevice
 		{
 			Prefix = "Default",
 			Identifier = Guid.Empty,
@@ -75,7 +80,7 @@ public class DeviceNotifier : IMMNotificationClient
 				// ID with fewer segments or a non-Guid segment throws, and the catch below drops
 				// that device from the list.
 				Guid item = Guid.Parse(device.ID.Split('.')[4]);
-				LabelBuilder item2 = new LabelBuilder
+				AudioDevice item2 = new AudioDevice
 				{
 					Prefix = device.FriendlyName,
 					Identifier = item,
@@ -93,7 +98,7 @@ public class DeviceNotifier : IMMNotificationClient
 	public void LoadCaptureDevices()
 	{
 		this._captureDevices.Clear();
-		this._captureDevices.Add(new LabelBuilder
+		this._captureDevices.Add(new AudioDevice
 		{
 			Prefix = "Default",
 			Identifier = Guid.Empty,
@@ -106,7 +111,7 @@ public class DeviceNotifier : IMMNotificationClient
 			try
 			{
 				Guid item = Guid.Parse(device.ID.Split('.')[4]);
-				LabelBuilder item2 = new LabelBuilder
+				AudioDevice item2 = new AudioDevice
 				{
 					Prefix = device.FriendlyName,
 					Identifier = item,
@@ -123,12 +128,12 @@ public class DeviceNotifier : IMMNotificationClient
 	public void OnDeviceAdded(string deviceId)
 	{
 		Guid item = default(Guid);
-		LabelBuilder labelBuilder = default(LabelBuilder);
+		AudioDevice labelBuilder = default(AudioDevice);
 		MMDevice device = _enumerator.GetDevice(deviceId);
 		// Unlike the load methods this parse is not guarded, so a malformed ID throws out of the
 		// callback and nothing is added or raised.
 		item = Guid.Parse(device.ID.Split('.')[4]);
-		labelBuilder = new LabelBuilder
+		labelBuilder = new AudioDevice
 		{
 			Prefix = device.FriendlyName,
 			Identifier = item,
@@ -144,11 +149,11 @@ public class DeviceNotifier : IMMNotificationClient
 			this._captureDevices.Add(labelBuilder);
 			this.CaptureDeviceAdded?.Invoke(this, labelBuilder);
 		}
-		// Render changes raise AnyDeviceChanged while capture changes raise EnumerationChanged;
+		// Render changes raise DevicesChanged while capture changes raise EnumerationChanged;
 		// the same pairing is kept in the removal and state-change handlers.
 		if (device.DataFlow == DataFlow.Render)
 		{
-			this.AnyDeviceChanged?.Invoke(this, EventArgs.Empty);
+			this.DevicesChanged?.Invoke(this, EventArgs.Empty);
 		}
 		else if (device.DataFlow == DataFlow.Capture)
 		{
@@ -158,7 +163,7 @@ public class DeviceNotifier : IMMNotificationClient
 
 	public void OnDeviceRemoved(string deviceId)
 	{
-		LabelBuilder labelBuilder = default(LabelBuilder);
+		AudioDevice labelBuilder = default(AudioDevice);
 		MMDevice device = _enumerator.GetDevice(deviceId);
 		DeviceRemovalFilter filter = new DeviceRemovalFilter
 		{
@@ -174,7 +179,7 @@ public class DeviceNotifier : IMMNotificationClient
 			{
 				_renderDevices.Remove(labelBuilder);
 				this.RenderDeviceRemoved?.Invoke(this, labelBuilder);
-				this.AnyDeviceChanged?.Invoke(this, EventArgs.Empty);
+				this.DevicesChanged?.Invoke(this, EventArgs.Empty);
 			}
 			else if (device.DataFlow == DataFlow.Capture)
 			{
@@ -198,7 +203,7 @@ public class DeviceNotifier : IMMNotificationClient
 		};
 		if (device.DataFlow == DataFlow.Render)
 		{
-			LabelBuilder labelBuilder = this._renderDevices.FirstOrDefault(filter.MatchesDeviceId);
+			AudioDevice labelBuilder = this._renderDevices.FirstOrDefault(filter.MatchesDeviceId);
 			if (labelBuilder != null)
 			{
 				// IsSuffixed follows newState here, while a newly built entry reads device.State.
@@ -207,7 +212,7 @@ public class DeviceNotifier : IMMNotificationClient
 			}
 			else
 			{
-				labelBuilder = new LabelBuilder
+				labelBuilder = new AudioDevice
 				{
 					Prefix = device.FriendlyName,
 					Identifier = filter.DeviceId,
@@ -216,11 +221,11 @@ public class DeviceNotifier : IMMNotificationClient
 				this._renderDevices.Add(labelBuilder);
 				this.RenderDeviceAdded?.Invoke(this, labelBuilder);
 			}
-			this.AnyDeviceChanged?.Invoke(this, EventArgs.Empty);
+			this.DevicesChanged?.Invoke(this, EventArgs.Empty);
 		}
 		else if (device.DataFlow == DataFlow.Capture)
 		{
-			LabelBuilder labelBuilder2 = this._captureDevices.FirstOrDefault(filter.MatchesUnsetOrId);
+			AudioDevice labelBuilder2 = this._captureDevices.FirstOrDefault(filter.MatchesUnsetOrId);
 			if (labelBuilder2 != null)
 			{
 				labelBuilder2.IsSuffixed = newState == DeviceState.Active;
@@ -228,7 +233,7 @@ public class DeviceNotifier : IMMNotificationClient
 			}
 			else
 			{
-				labelBuilder2 = new LabelBuilder
+				labelBuilder2 = new AudioDevice
 				{
 					Prefix = device.FriendlyName,
 					Identifier = filter.DeviceId,
@@ -257,7 +262,7 @@ public class DeviceNotifier : IMMNotificationClient
 	{
 		public Guid TargetId;
 
-		internal bool MatchesRemovedId(LabelBuilder labelBuilder)
+		internal bool MatchesRemovedId(AudioDevice labelBuilder)
 		{
 			return labelBuilder.Identifier == TargetId;
 		}
@@ -267,7 +272,7 @@ public class DeviceNotifier : IMMNotificationClient
 	{
 		public Guid DeviceId;
 
-		internal bool MatchesDeviceId(LabelBuilder labelBuilder)
+		internal bool MatchesDeviceId(AudioDevice labelBuilder)
 		{
 			return labelBuilder.Identifier == DeviceId;
 		}
@@ -275,7 +280,7 @@ public class DeviceNotifier : IMMNotificationClient
 		/// <summary>
 		/// Same comparison as MatchesDeviceId.
 		/// </summary>
-		internal bool MatchesUnsetOrId(LabelBuilder labelBuilder)
+		internal bool MatchesUnsetOrId(AudioDevice labelBuilder)
 		{
 			return labelBuilder.Identifier == DeviceId;
 		}

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 
-public class LabelBuilder
+public class AudioDevice
 {
 	private string prefix;
 

@@ -37,7 +37,7 @@ internal static class CollectionExtensions
         // Enumerates the sequence to count it, then again to reach the chosen item.
         var maxIndex = enumerable.Count() - 1;
 
-        if (maxIndex <= 0)
+        if (maxIndex < 0)
             throw new ArgumentException("Sequence does not contain enough elements to pick from.");
 
         var randomIndex = _Random.Next(maxIndex + 1);

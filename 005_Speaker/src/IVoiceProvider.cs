@@ -6,7 +6,9 @@ using System.Threading.Tasks;
 /// </summary>
 internal interface IVoiceProvider
 {
-    Task<List<VoiceDescriptor>> GetInstalledVoices();
+    Task<List<VoiceDescriptor>> GetVoicesAsync();
+
+    bool IsSpeaking { get; }
 
     void Disconnect();
 

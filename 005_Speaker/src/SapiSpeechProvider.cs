@@ -51,7 +51,7 @@ internal class SapiSpeechProvider : SpeechPlayer
 
 
         StringBuilder builder = new StringBuilder();
-        string speakStatement = StringExtensions.NormalizeWords(dto.Statement);
+        string speakStatement = StringExtensions.NormalizeWords(dto.Text);
 
         builder.Append(string.Format(Module.p<string>(-702309690), selectedVoice.VoiceInfo.Culture));
         // The gender suffix is picked by SpeakingRate + 2, so only SpeakingRate values from -2 to
@@ -62,7 +62,7 @@ internal class SapiSpeechProvider : SpeechPlayer
         builder.Append(Module.s<string>(-642081199));
         builder.Append(Module.s<string>(-1382486699));
         dto.Tag = builder.ToString();
-        dto.Priority = dto.Statement.Length;
+        dto.Priority = dto.Text.Length;
         dto.Attempts = builder.Length;
 
         using (MemoryStream memoryStream = new MemoryStream())
@@ -86,7 +86,7 @@ internal class SapiSpeechProvider : SpeechPlayer
             bufferedWaveProvider.AddSamples(comparandArray, 0, comparandArray.Length);
             dto.OutputFormat = waveFormat;
             dto.AudioData = comparandArray;
-            outputAudioToDB(bufferedWaveProvider, VoiceType.SAPI5, dto.CorrelationId, dto.Volume);
+            PlayAudio(bufferedWaveProvider, VoiceType.SAPI5, dto.CorrelationId, dto.Volume);
         }
     }
 }

@@ -8,62 +8,6 @@ using Speaker.Enums;
 
 public partial class SpeakerRegistry
 {
-	/// <summary>
-	/// Each of these public methods hand-builds its async state machine: state -1 means not yet
-	/// started, and Start runs it synchronously up to the first await before the task is returned.
-	/// </summary>
-	[AsyncStateMachine(typeof(CereVoiceInitializer))]
-	public Task<bool> InitializeCereVoiceAsync(string apiKey, string secondKey)
-	{
-		CereVoiceInitializer stateMachine = default(CereVoiceInitializer);
-		stateMachine.Builder = AsyncTaskMethodBuilder<bool>.Create();
-		stateMachine.Owner = this;
-		stateMachine.ApiKey = apiKey;
-		stateMachine.ApiKey2 = secondKey;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
-	}
-
-	[AsyncStateMachine(typeof(MideMexVoiceSetupStateMachine))]
-	public Task<bool> SpeakWithLimitAsync(string text, string language, int index)
-	{
-		MideMexVoiceSetupStateMachine stateMachine = default(MideMexVoiceSetupStateMachine);
-		stateMachine.Builder = AsyncTaskMethodBuilder<bool>.Create();
-		stateMachine.Parent = this;
-		stateMachine.Text = text;
-		stateMachine.Language = language;
-		stateMachine.Index = index;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
-	}
-
-	[AsyncStateMachine(typeof(TtsMonsterVoiceSetupStateMachine))]
-	public Task<bool> SpeakTextAsync(string apiKey, string voiceName)
-	{
-		TtsMonsterVoiceSetupStateMachine stateMachine = default(TtsMonsterVoiceSetupStateMachine);
-		stateMachine.Builder = AsyncTaskMethodBuilder<bool>.Create();
-		stateMachine.Parent = this;
-		stateMachine.ApiKey = apiKey;
-		stateMachine.VoiceName = voiceName;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
-		return stateMachine.Builder.Task;
-	}
-
-	[AsyncStateMachine(typeof(DeactivateVoiceStateMachine))]
-	public Task SetVoiceAsync(VoiceType voiceType)
-	{
-		DeactivateVoiceStateMachine stateMachine = default(DeactivateVoiceStateMachine);
-		stateMachine.builder = AsyncTaskMethodBuilder.Create();
-		stateMachine.parent = this;
-		stateMachine.voiceType = voiceType;
-		stateMachine.state = -1;
-		stateMachine.builder.Start(ref stateMachine);
-		return stateMachine.builder.Task;
-	}
-
 	private void SetState(State state)
 	{
 		// Assign before notifying so a handler that reads the current state sees the new value,
@@ -83,7 +27,7 @@ public partial class SpeakerRegistry
 		WriteConsoleLine(ConcatStrings(voiceType.ToString(), "Speak"));
 		SpeakingStarted?.Invoke(this, currentEventArgs);
 		SetState(State.Speaking);
-		SetPauseGate(pauseGate);
+		SetPauseGate(_idleEvent);
 	}
 
 	private void OnSpeakingFinished(object sender, VoiceType voiceType)
@@ -93,7 +37,7 @@ public partial class SpeakerRegistry
 		// After speech ends, the state returns to Paused rather than Ready when a pause is still
 		// requested, so ending an utterance never clears a pause.
 		SetState(IsPaused ? State.Paused : State.Ready);
-		ResetPauseGate(pauseGate);
+		ResetPauseGate(_idleEvent);
 	}
 
 	~SpeakerRegistry()
@@ -102,45 +46,11 @@ public partial class SpeakerRegistry
 
 	private bool AnyVoiceActive => profilesByType.Values.Any(PredicateCache.Instance.IsProfileEnabled);
 
-	[AsyncStateMachine(typeof(ProcessQueueStateMachine))]
-	private Task WaitForCancellationAsync(CancellationTokenSource cancellation)
-	{
-		ProcessQueueStateMachine stateMachine = default(ProcessQueueStateMachine);
-		stateMachine.builder = AsyncTaskMethodBuilder.Create();
-		stateMachine.owner = this;
-		stateMachine.cancellation = cancellation;
-		stateMachine.state = -1;
-		stateMachine.builder.Start(ref stateMachine);
-		return stateMachine.builder.Task;
-	}
-
-	[AsyncStateMachine(typeof(PersistEntriesStateMachine))]
-	public Task PersistEntriesAsync()
-	{
-		PersistEntriesStateMachine stateMachine = default(PersistEntriesStateMachine);
-		stateMachine.builder = AsyncTaskMethodBuilder.Create();
-		stateMachine.owner = this;
-		stateMachine.state = -1;
-		stateMachine.builder.Start(ref stateMachine);
-		return stateMachine.builder.Task;
-	}
-
-	[AsyncStateMachine(typeof(FlushEntriesStateMachine))]
-	public Task ReleaseAsync()
-	{
-		FlushEntriesStateMachine stateMachine = default(FlushEntriesStateMachine);
-		stateMachine.builder = AsyncTaskMethodBuilder.Create();
-		stateMachine.parent = this;
-		stateMachine.state = -1;
-		stateMachine.builder.Start(ref stateMachine);
-		return stateMachine.builder.Task;
-	}
-
 	public List<string> GetUtteranceTexts()
 	{
 		// These return new lists, so callers can change the result without touching the registry's
 		// own collection.
-		return utterances.Select((VoiceDescriptor x) => x.Name).ToList();
+		return utterances.Select((VoiceDescriptor x) => x.DisplayName).ToList();
 	}
 
 	public List<VoiceDescriptor> GetUtterances()
@@ -150,25 +60,25 @@ public partial class SpeakerRegistry
 
 	public bool ContainsUtterance(string name)
 	{
-		return utterances.FirstOrDefault((VoiceDescriptor p) => p.Name == name) != null;
+		return utterances.FirstOrDefault((VoiceDescriptor p) => p.DisplayName == name) != null;
 	}
 
 	public void ResetUtterances()
 	{
 		utterances.ForEach(delegate (VoiceDescriptor l)
 		{
-			l.Enabled = false;
+			l.IsEnabled = false;
 		});
 	}
 
 	public bool EnableUtterance(string name)
 	{
-		VoiceDescriptor voice = utterances.FirstOrDefault((VoiceDescriptor l) => l.Name == name);
+		VoiceDescriptor voice = utterances.FirstOrDefault((VoiceDescriptor l) => l.DisplayName == name);
 		if (voice == null)
 		{
 			return false;
 		}
-		voice.Enabled = true;
+		voice.IsEnabled = true;
 		return true;
 	}
 
@@ -182,9 +92,9 @@ public partial class SpeakerRegistry
 		// The match is a substring test in reverse: a voice is enabled when its Name occurs inside
 		// the culture string. For example, the name "en" matches the culture "en-US". The method
 		// returns true even when nothing matched.
-		foreach (VoiceDescriptor item in utterances.Where((VoiceDescriptor l) => culture.Contains(l.Name)))
+		foreach (VoiceDescriptor item in utterances.Where((VoiceDescriptor l) => culture.Contains(l.DisplayName)))
 		{
-			item.Enabled = true;
+			item.IsEnabled = true;
 		}
 		return true;
 	}
@@ -206,16 +116,16 @@ public partial class SpeakerRegistry
 		}
 		foreach (string id in extraNames)
 		{
-			foreach (VoiceDescriptor voice in utterances.Where((VoiceDescriptor l) => l.Name == id))
+			foreach (VoiceDescriptor voice in utterances.Where((VoiceDescriptor l) => l.DisplayName == id))
 			{
-				voice.Enabled = true;
+				voice.IsEnabled = true;
 			}
 		}
 	}
 
 	public List<VoiceDescriptor> GetEnabledUtterances()
 	{
-		return utterances.Where((VoiceDescriptor x) => x.Enabled).ToList();
+		return utterances.Where((VoiceDescriptor x) => x.IsEnabled).ToList();
 	}
 
 	public void QueueRequest(SpeechRequest request)
@@ -232,12 +142,35 @@ public partial class SpeakerRegistry
 		pendingEvents.Enqueue(request);
 	}
 
-	public VoiceProfile CreateRequest(double rate = 1.0, double pitch = 1.0)
+#if SPEECH_MARKER // SpeechMarker comes into the build with the settings and stores
+	public SpeechMarker CreateRequest(double rate = 1.0, double pitch = 1.0)
 	{
 		VoiceDescriptor voice = FindVoice(string.Empty, true);
 		// rate and pitch are passed by ref and may be changed according to the chosen voice's
 		// provider before the profile is built; volume is fixed at 1.0.
 		RandomizeProsody(true, voice.Provider, ref rate, ref pitch);
-		return new VoiceProfile(voice, rate, 1.0, pitch);
+		return new SpeechMarker { Name = voice.DisplayName, Rate = rate, Volume = 1f, Pitch = pitch };
+	}
+#endif
+
+	private static bool IsPauseSet(ManualResetEventSlim gate) => gate.IsSet;
+
+	private static void SetPauseGate(ManualResetEventSlim gate) => gate.Set();
+
+	private static void ResetPauseGate(ManualResetEventSlim gate) => gate.Reset();
+
+	private static void WriteConsoleLine(string text) => Console.WriteLine(text);
+
+	private static string ConcatStrings(string first, string second) => first + second;
+
+	private static bool IsNullOrEmptyText(string text) => string.IsNullOrEmpty(text);
+
+	private static string TrimText(string text) => text.Trim();
+
+	private sealed class PredicateCache
+	{
+		public static readonly PredicateCache Instance = new PredicateCache();
+
+		internal bool IsProfileEnabled(IVoiceProvider provider) => provider.IsSpeaking;
 	}
 }

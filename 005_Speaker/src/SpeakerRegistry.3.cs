@@ -14,7 +14,7 @@ public partial class SpeakerRegistry
         text = text.Replace(Module.s<string>(614710680), Module.o<string>(-1215669222));
         RandomizeProsody(isRandom, voice.Provider, ref rate, ref pitch);
         request = new SpeechRequest(text, isRandom, voice, rate, volume, pitch, id, state);
-        _95M1IATN9xmoTyEBbW8Kw1Vk1ZE(request);
+        QueueRequest(request);
     }
 
     public List<SpeechRequest> GetPendingRequests()
@@ -24,7 +24,7 @@ public partial class SpeakerRegistry
 
     public State GetState()
     {
-        return _lago5Ami82ggseuV0BKOeAxaDhF;
+        return currentState;
     }
 
     public void ClearQueue()
@@ -40,7 +40,7 @@ public partial class SpeakerRegistry
     public void Pause()
     {
         pauseGate.Set();
-        if (!_xQUn2pdUG15jCGW1GK5eNIJsg0G) SetState(State.Paused);
+        if (!IsIdle) SetState(State.Paused);
     }
 
     public void Resume()
@@ -54,7 +54,7 @@ public partial class SpeakerRegistry
     {
         foreach (var entry in profilesByType)
         {
-            if (entry.Value._pgKkmCjCvJruysrTMSJNgTx9gGM) entry.Value.Disconnect();
+            if (entry.Value.IsSpeaking) entry.Value.Disconnect();
         }
     }
 
@@ -88,7 +88,7 @@ public partial class SpeakerRegistry
                     // walked with an enumerator rather than dequeued.
                     request.IsBuffered = true;
                     flags.IsPaused = true;
-                    ++flags._1KWLPU2fTlKO4K9MgitK1qGoY7d;
+                    ++flags.LoopCount;
                 }
             }
         }
@@ -98,7 +98,7 @@ public partial class SpeakerRegistry
         if (predicate(currentEventArgs))
         {
             ResetProfiles();
-            flags._El2XUbSMgS8Aw1tnjTYI4WaZjun = true;
+            flags.IsPlaying = true;
         }
 
         if (!wasPaused) Resume();
@@ -126,7 +126,7 @@ public partial class SpeakerRegistry
 
     private VoiceDescriptor FindEnabledVoice()
     {
-        return CollectionExtensions.PickRandom(utterances.Where(v => !v._5fOHpSYXIT9f90zHhHOTEYdFlvE));
+        return CollectionExtensions.PickRandom(utterances.Where(v => !v.IsEnabled));
     }
 
     private void RandomizeProsody(bool isRandom, VoiceType provider, ref double rate, ref double pitch)
@@ -135,17 +135,17 @@ public partial class SpeakerRegistry
         {
             // For a random voice, a rate left at its default of 1 becomes a random whole number
             // from -2 to 2; any other requested rate is replaced by 1.
-            if (rate == 1) rate = _sZEaDKaklaSIOVL18ILBpDb7J9Y.Next(-2, 3);
+            if (rate == 1) rate = _random.Next(-2, 3);
             else rate = 1;
             // For a random voice, a pitch left at its default of 1 becomes a random whole number
             // from -10 to 10; any other requested pitch is replaced by 0.
             if (pitch != 1) pitch = 0;
-            else pitch = _sZEaDKaklaSIOVL18ILBpDb7J9Y.Next(-10, 11);
+            else pitch = _random.Next(-10, 11);
         }
     }
 
     private async void ProcessQueue()
     {
-        await WaitForCancellationAsync(_rWcHDzBdWfJmasYfj6fmlKDsL19);
+        await ProcessQueueAsync(_cancellationSource);
     }
 }

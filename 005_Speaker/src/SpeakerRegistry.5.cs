@@ -6,6 +6,7 @@ using Speaker.Enums;
 
 public partial class SpeakerRegistry
 {
+#if HTTP_VOICE_PROVIDERS // needs the HTTP voice providers, which come into the build next: then drop this line and its #endif
 	/// <summary>
 	/// Registers the cloud voice once. Throws InvalidVoiceException if one is already registered,
 	/// and returns false with the registration undone if ReleaseAsync throws.
@@ -39,7 +40,9 @@ public partial class SpeakerRegistry
 		}
 		return true;
 	}
+#endif
 
+#if CLOUD_VOICE_PROVIDERS // needs the cloud voice providers, which come into the build next: then drop this line and its #endif
 	public async Task<bool> InitializeGoogleAsync(string apiKey)
 	{
 		if (profilesByType.ContainsKey(VoiceType.Google))
@@ -66,6 +69,7 @@ public partial class SpeakerRegistry
 		}
 		return true;
 	}
+#endif
 
 	public async Task<bool> RegisterVoiceAsync(VoiceType voiceType)
 	{
@@ -76,7 +80,7 @@ public partial class SpeakerRegistry
 		SapiSpeechProvider provider;
 		switch (voiceType)
 		{
-			case VoiceType.Sapi:
+			case VoiceType.SAPI5:
 				provider = new SapiSpeechProvider();
 				break;
 			// Only Sapi is accepted. Other types throw before any state changes.

@@ -9,6 +9,7 @@ public partial class SpeakerRegistry
     /// </summary>
     public async Task DrainAsync()
     {
+#if HTTP_VOICE_PROVIDERS // needs the HTTP voice providers, which come into the build next: then drop this line and its #endif
         foreach (var profile in profilesByType)
         {
             var engine = profile.Value as CloudSpeechEngine;
@@ -24,10 +25,11 @@ public partial class SpeakerRegistry
             if (synthesizer != null)
                 await synthesizer.WaitForClientAsync();
         }
+#endif
 
-        _Cts.Cancel();
+        _cancellationSource.Cancel();
 
-        _AsyncPlayerThread.Join();
+        _workerThread.Join();
     }
 
     private async Task ProcessQueueAsync(CancellationTokenSource cancellation)
@@ -37,7 +39,7 @@ public partial class SpeakerRegistry
         while (true)
         {
             if (!AnyVoiceActive && !pauseGate.IsSet && !pendingEvents.IsEmpty && pendingEvents.TryDequeue(out var request))
-                await SpeakAsync(request);
+                await DispatchAsync(request);
 
             // Checked after the dequeue attempt, so one ready request can still be spoken in the
             // pass that sees cancellation.

@@ -17,33 +17,33 @@ using Serilog;
 public partial class SpeakerRegistry
 {
     private readonly Random _random;
-    private readonly List<VoiceDescriptor> _voices;
-    private readonly Dictionary<VoiceType, IVoiceProvider> _providers = new Dictionary<VoiceType, IVoiceProvider>();
-    private readonly ConcurrentQueue<SpeechRequest> _queue;
+    private readonly List<VoiceDescriptor> utterances;
+    private readonly Dictionary<VoiceType, IVoiceProvider> profilesByType = new Dictionary<VoiceType, IVoiceProvider>();
+    private readonly ConcurrentQueue<SpeechRequest> pendingEvents;
     private readonly Thread _workerThread;
     private readonly CancellationTokenSource _cancellationSource;
-    private SpeechRequest _currentRequest;
-    private State _state;
+    private SpeechRequest currentEventArgs;
+    private State currentState;
     private readonly ManualResetEventSlim _idleEvent;
-    private readonly ManualResetEventSlim _pauseEvent;
+    private readonly ManualResetEventSlim pauseGate;
 
     #region Events
-    public event EventHandler<SpeechRequest> ItemStarted;
-    public event EventHandler<SpeechRequest> ItemCompleted;
-    public event EventHandler<SpeechRequest> ItemFailed;
-    public event EventHandler<SpeechRequest> ItemCanceled;
-    public event EventHandler<SpeechRequest> ItemSkipped;
-    public event EventHandler<State> StateChanged2;
+    public event EventHandler<SpeechRequest> SpeakingStarted;
+    public event EventHandler<SpeechRequest> SpeakingFinished;
+    public event EventHandler<SpeechRequest> RequestFailed;
+    public event EventHandler<SpeechRequest> EventDispatched;
+    public event EventHandler<SpeechRequest> RequestBuffered;
+    public event EventHandler<State> StateChanged;
     #endregion
 
     #region Properties
     public bool IsIdle => IsPauseSet(_idleEvent);
-    public bool IsPaused => IsPauseSet(_pauseEvent);
+    public bool IsPaused => IsPauseSet(pauseGate);
 
     /// <summary>
-    /// ToList returns a snapshot, so changing it leaves _providers untouched.
+    /// ToList returns a snapshot, so changing it leaves profilesByType untouched.
     /// </summary>
-    public List<VoiceType> AvailableVoices => _providers.Keys.ToList();
+    public List<VoiceType> AvailableVoices => profilesByType.Keys.ToList();
     #endregion
 
     public SpeakerRegistry()
@@ -51,11 +51,11 @@ public partial class SpeakerRegistry
         // The seed ranges from 0 to 999, so registries built in the same millisecond draw
         // identical sequences.
         _random = new Random(DateTime.Now.Millisecond);
-        _voices = new List<VoiceDescriptor>();
-        _queue = new ConcurrentQueue<SpeechRequest>();
+        utterances = new List<VoiceDescriptor>();
+        pendingEvents = new ConcurrentQueue<SpeechRequest>();
         // Both events start unset.
         _idleEvent = new ManualResetEventSlim(false);
-        _pauseEvent = new ManualResetEventSlim(false);
+        pauseGate = new ManualResetEventSlim(false);
         _cancellationSource = new CancellationTokenSource();
         // Every field is assigned above this point, so ProcessQueue never sees one unset. The
         // thread is a foreground thread, so the process stays alive while it runs.

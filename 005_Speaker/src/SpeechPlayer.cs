@@ -148,7 +148,7 @@ internal class SpeechPlayer : IVoiceProvider
     ///  Get a list of voices.
     /// </summary>
     /// <returns>List of voices.</returns>
-    public virtual async Task<List<VoiceDescriptor>> ListVoices()
+    public virtual async Task<List<VoiceDescriptor>> GetVoicesAsync()
     {
         throw new NotSupportedException();
     }

@@ -5,7 +5,6 @@ using System.Runtime.CompilerServices;
 using System.Speech.Synthesis;
 using System.Runtime.Serialization.Json;
 
-namespace Speaker {
 	public class SpeechRequest {
 		/// <summary>
 		/// The private setter fixes the creation time once the request exists, so later retries
@@ -113,7 +112,7 @@ namespace Speaker {
 			Locale = GetAzureLocale(voice);
 		}
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public VoiceDescriptor(WelderiaVoice voice) {
+		public VoiceDescriptor(WelderiaGender voice) {
 			DisplayName = ConcatParts(Module.p<string>(-680111696), GetWelderiaName(voice), Module.p<string>(103574032), GetWelderiaLanguage(voice));
 			Provider = Speaker.Enums.VoiceType.WelderiaCloud;
 			Source = voice;
@@ -134,7 +133,7 @@ namespace Speaker {
 			Locale = GetMideMexLocale(voice);
 		}
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public VoiceDescriptor(SourceLine voice) {
+		public VoiceDescriptor(NamedRecord voice) {
 			DisplayName = AppendText(Module.o<string>(1301703246), GetTtsMonsterName(voice));
 			Provider = Speaker.Enums.VoiceType.TtsMonster;
 			Source = voice;
@@ -214,13 +213,13 @@ namespace Speaker {
 		internal static string GetAzureLocale(Microsoft.CognitiveServices.Speech.VoiceInfo voice) =>
 			voice.Locale;
 
-		internal static string GetWelderiaName(WelderiaVoice voice) =>
+		internal static string GetWelderiaName(WelderiaGender voice) =>
 			voice.GetName();
 
-		internal static string GetWelderiaLanguage(WelderiaVoice voice) =>
+		internal static string GetWelderiaLanguage(WelderiaGender voice) =>
 			voice.GetLanguage();
 
-		internal static string GetWelderiaGender(WelderiaVoice voice) =>
+		internal static string GetWelderiaGender(WelderiaGender voice) =>
 			voice.GetGender();
 
 		internal static string GetCereName(CereVoice voice) =>
@@ -247,7 +246,6 @@ namespace Speaker {
 		internal static string GetMideMexLocale(SpeechChunk voice) =>
 			voice.GetLocale();
 
-		internal static string GetTtsMonsterName(SourceLine voice) =>
+		internal static string GetTtsMonsterName(NamedRecord voice) =>
 			voice.GetName();
 	}
-}

@@ -9,5 +9,6 @@ namespace Speaker.Enums
         Paused = 1,
         Speaking = 2,
         Error = 3,
+        Ready = 4,
     }
 }
