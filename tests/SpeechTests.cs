@@ -24,7 +24,7 @@ public class SpeechTests : IAsyncLifetime
     public async Task DisposeAsync()
     {
         await _registry.DrainAsync();
-        Directory.Delete(_dir, true);
+        if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
     }
 
     private void Speak(string text, object state = null) => _registry.Speak(text, Voice, 0, 1, 0, _device, state);
@@ -140,5 +140,23 @@ public class SpeechTests : IAsyncLifetime
         var files = Played();
         Assert.Equal(2, files.Length);
         Assert.True(Audio(files[0]).seconds < 1.5);
+    }
+
+    [Fact]
+    public void ARandomVoiceIsPickedWhenOnlyOneIsLeft()
+    {
+        var finished = CountFinished(1);
+        _registry.LoadUtterances(_registry.GetUtteranceTexts().Where(n => n != Voice).ToList());
+        _registry.Speak("one", Module.o<string>(532506103), 1, 1, 1, _device);
+
+        Assert.True(finished.Wait(20000));
+        Assert.Single(Played());
+    }
+
+    [Fact]
+    public void AnUnknownVoiceIsRefused()
+    {
+        Assert.Throws<SpeechMessageException>(() => _registry.Speak("one", "No such voice"));
+        Assert.Empty(_registry.GetPendingRequests());
     }
 }
