@@ -142,7 +142,6 @@ public partial class SpeakerRegistry
 		pendingEvents.Enqueue(request);
 	}
 
-#if SPEECH_MARKER // SpeechMarker comes into the build with the settings and stores
 	public SpeechMarker CreateRequest(double rate = 1.0, double pitch = 1.0)
 	{
 		VoiceDescriptor voice = FindVoice(string.Empty, true);
@@ -151,7 +150,6 @@ public partial class SpeakerRegistry
 		RandomizeProsody(true, voice.Provider, ref rate, ref pitch);
 		return new SpeechMarker { Name = voice.DisplayName, Rate = rate, Volume = 1f, Pitch = pitch };
 	}
-#endif
 
 	private static bool IsPauseSet(ManualResetEventSlim gate) => gate.IsSet;
 
