@@ -72,10 +72,7 @@ internal class SapiSpeechProvider : SpeechPlayer
             _synth.SetOutputToAudioStream(memoryStream, new SpeechAudioFormatInfo(44100, AudioBitsPerSample.Sixteen, AudioChannel.Stereo));
             _synth.SpeakSsml(builder.ToString());
             memoryStream.Seek(0L, SeekOrigin.Begin);
-            // GetBuffer returns the whole internal array, which can be longer than the written
-            // audio, so the trailing bytes beyond memoryStream.Length are zeros and get queued and
-            // stored as silence.
-            byte[] comparandArray = memoryStream.GetBuffer();
+            byte[] comparandArray = memoryStream.ToArray();
 
             WaveFormat waveFormat = new WaveFormat(44100, 16, 2);
             BufferedWaveProvider bufferedWaveProvider = new BufferedWaveProvider(waveFormat);
