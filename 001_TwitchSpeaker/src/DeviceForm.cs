@@ -145,7 +145,7 @@ public class DeviceForm : Form
 		};
 		// The same SpeechMarker instance goes to the engine and into the request, so it is what a
 		// later double-click reloads.
-		this.speechEngine.SpeakText(this.descriptionTextBox.Text, item, this.botSettings.OutputDevice.DeviceGuid, new DeviceRequest
+		this.speechEngine.SpeakText(this.descriptionTextBox.Text, item, this.botSettings.textToSpeech.DeviceGuid, new DeviceRequest
 		{
 			Settings = item,
 			Text = this.descriptionTextBox.Text

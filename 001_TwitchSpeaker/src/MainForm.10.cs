@@ -121,7 +121,7 @@ public partial class MainForm : Form
 
         if (this._Rr1y2lVAaNff61O19IAskRerkQO.SelectedItem is AudioDevice device)
         {
-            this.deviceRegistry.SetAudioDevice(item.Profile, device.Id);
+            this.deviceRegistry.SetAudioDevice(item.Profile, device.Identifier);
         }
     }
 

@@ -92,7 +92,7 @@ public partial class MainForm : Form
             voice.Name = "Default";
 
         var request = new DeviceRequest { Voice = voice, Text = nameTextBox.Text };
-        changeNotifier.SpeakText(nameTextBox.Text, voice, settings.Output.DeviceGuid, request);
+        changeNotifier.SpeakText(nameTextBox.Text, voice, settings.textToSpeech.DeviceGuid, request);
     }
 
     void ResetFormFields(object sender, EventArgs x)

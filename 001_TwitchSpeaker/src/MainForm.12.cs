@@ -201,13 +201,13 @@ public partial class MainForm : Form
 
         voiceButtons = new Dictionary<VoiceType, Button>
         {
-            { VoiceType.Windows, windowsEngineButton },
-            { VoiceType.Amazon, amazonEngineButton },
+            { VoiceType.SAPI5, windowsEngineButton },
+            { VoiceType.AmazonPolly, amazonEngineButton },
             { VoiceType.Google, googleEngineButton },
             { VoiceType.Watson, watsonEngineButton },
-            { VoiceType.Azure, azureEngineButton },
-            { VoiceType.Welderia, welderiaEngineButton },
-            { VoiceType.AllaVel, allaVelEngineButton },
+            { VoiceType.MicrosoftAzure, azureEngineButton },
+            { VoiceType.WelderiaCloud, welderiaEngineButton },
+            { VoiceType.CereVoiceCloud, allaVelEngineButton },
             { VoiceType.MideMex, mideMexEngineButton },
             { VoiceType.TtsMonster, ttsMonsterEngineButton }
         };

@@ -167,7 +167,7 @@ public partial class MainForm : Form {
     private bool IsSelectedDevice(AudioDevice b) {
         // Devices are matched by DeviceGuid, so a device counts as the same one even if it is a
         // different object.
-        return settings.OutputDevice.DeviceGuid == b.DeviceGuid;
+        return settings.textToSpeech.DeviceGuid == b.Identifier;
     }
 
     private void RefreshViewers() {

@@ -138,7 +138,7 @@ public partial class MainForm : Form
 
         internal bool MatchesDeviceVoice(AudioDevice device)
         {
-            Guid? voice = device.GetVoice();
+            Guid? voice = device.Identifier;
             // Compares against the selected item's profile device rather than Id, unlike the other
             // matchers here.
             return voice == Context.Profile.AudioDevice;

@@ -22,7 +22,7 @@ public partial class MainForm : Form
     {
         // A service already in this collection has been accepted before, so a repeat click does
         // nothing and saves nothing.
-        if (voiceTypes.Contains(VoiceType.Welderia))
+        if (voiceTypes.Contains(VoiceType.WelderiaCloud))
         {
             return;
         }
@@ -56,9 +56,9 @@ public partial class MainForm : Form
             {
                 // Recorded in both the settings and the in-memory collection so the guard at the
                 // top holds now and after a restart.
-                settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.Welderia);
+                settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.WelderiaCloud);
                 welderiaEngineButton.Enabled = false;
-                voiceTypes.Add(VoiceType.Welderia);
+                voiceTypes.Add(VoiceType.WelderiaCloud);
                 speakButton2.Enabled = true;
             }
         }
@@ -76,7 +76,7 @@ public partial class MainForm : Form
 
     private async void SaveAwsCredentials()
     {
-        if (voiceTypes.Contains(VoiceType.Polly))
+        if (voiceTypes.Contains(VoiceType.AmazonPolly))
         {
             return;
         }
@@ -103,9 +103,9 @@ public partial class MainForm : Form
         {
             if (await changeNotifier.InitializeAwsAsync())
             {
-                settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.Polly);
+                settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.AmazonPolly);
                 amazonEngineButton.Enabled = false;
-                voiceTypes.Add(VoiceType.Polly);
+                voiceTypes.Add(VoiceType.AmazonPolly);
                 speakButton2.Enabled = true;
             }
         }
@@ -122,7 +122,7 @@ public partial class MainForm : Form
 
     private async void SaveAllaVelCredentials()
     {
-        if (voiceTypes.Contains(VoiceType.AllaVel))
+        if (voiceTypes.Contains(VoiceType.CereVoiceCloud))
         {
             return;
         }
@@ -149,9 +149,9 @@ public partial class MainForm : Form
         {
             if (await changeNotifier.InitializeAllaVelAsync())
             {
-                settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.AllaVel);
+                settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.CereVoiceCloud);
                 allaVelEngineButton.Enabled = false;
-                voiceTypes.Add(VoiceType.AllaVel);
+                voiceTypes.Add(VoiceType.CereVoiceCloud);
                 speakButton2.Enabled = true;
             }
         }

@@ -43,7 +43,7 @@ public partial class MainForm : Form
 	/// </summary>
 	private async void EnableAzureVoices()
 	{
-		if (voiceTypes.Contains(VoiceType.Azure))
+		if (voiceTypes.Contains(VoiceType.MicrosoftAzure))
 		{
 			return;
 		}
@@ -60,9 +60,9 @@ public partial class MainForm : Form
 		{
 			if (await changeNotifier.InitializeAzureAsync())
 			{
-				settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.Azure);
+				settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.MicrosoftAzure);
 				azureEngineButton.Enabled = false;
-				voiceTypes.Add(VoiceType.Azure);
+				voiceTypes.Add(VoiceType.MicrosoftAzure);
 				speakButton2.Enabled = true;
 			}
 		}
@@ -81,9 +81,9 @@ public partial class MainForm : Form
 		{
 			if (await changeNotifier.ValidateVoiceAsync())
 			{
-				settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.Windows);
+				settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.SAPI5);
 				windowsEngineButton.Enabled = false;
-				voiceTypes.Add(VoiceType.Windows);
+				voiceTypes.Add(VoiceType.SAPI5);
 				speakButton2.Enabled = true;
 			}
 		}

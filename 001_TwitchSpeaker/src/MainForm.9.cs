@@ -61,9 +61,9 @@ public partial class MainForm : Form
 		stringBindings = new BindingList<object>(pendingActions);
 		languageComboBox.DataSource = stringBindings;
 		AudioDevice defaultDevice = new AudioDevice();
-		defaultDevice.Name = "(default)";
-		defaultDevice.Id = null;
-		defaultDevice.Enabled = true;
+		defaultDevice.Prefix = "(default)";
+		defaultDevice.Identifier = null;
+		defaultDevice.IsSuffixed = true;
 		userBuffer.Add(defaultDevice);
 		// Sorting keys are applied in order, so the device name only breaks ties after the three
 		// flag keys; false sorts before true for each flag.
@@ -109,9 +109,9 @@ public partial class MainForm : Form
 		// binding list is not reset here.
 		userBuffer.Clear();
 		AudioDevice defaultDevice = new AudioDevice();
-		defaultDevice.Name = "(default)";
-		defaultDevice.Id = null;
-		defaultDevice.Enabled = true;
+		defaultDevice.Prefix = "(default)";
+		defaultDevice.Identifier = null;
+		defaultDevice.IsSuffixed = true;
 		userBuffer.Add(defaultDevice);
 		userBuffer.AddRange(reloadSource.GetVoices()
 			.OrderBy(DelegateCache.Instance.IsVoiceMissing)

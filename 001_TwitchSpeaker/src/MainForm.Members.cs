@@ -208,7 +208,7 @@ public partial class MainForm : Form
     private void OnDeviceSelected(object sender, EventArgs e)
     {
         if (deviceComboBox.SelectedItem is AudioDevice device)
-            settings.OutputDevice.DeviceGuid = device.DeviceGuid;
+            settings.textToSpeech.DeviceGuid = device.Identifier;
     }
 
     private void OnRefreshClicked(object sender, EventArgs e) => RunProcessor(reloadSource);
@@ -344,26 +344,26 @@ public partial class MainForm : Form
     {
         public static readonly DelegateCache Instance = new DelegateCache();
 
-        internal bool IsVoiceAbsent(AudioDevice device) => !device.Id.HasValue;
+        internal bool IsVoiceAbsent(AudioDevice device) => !device.Identifier.HasValue;
 
-        internal bool HasVoiceValue(AudioDevice device) => device.Id.HasValue;
+        internal bool HasVoiceValue(AudioDevice device) => device.Identifier.HasValue;
 
-        internal bool IsNotEnabled(AudioDevice device) => !device.Enabled;
+        internal bool IsNotEnabled(AudioDevice device) => !device.IsSuffixed;
 
-        internal string GetNameOf(AudioDevice device) => device.Name;
+        internal string GetNameOf(AudioDevice device) => device.Prefix;
 
-        internal bool IsVoiceMissing(AudioDevice device) => !device.Id.HasValue;
+        internal bool IsVoiceMissing(AudioDevice device) => !device.Identifier.HasValue;
 
-        internal bool HasVoiceSet(AudioDevice device) => device.Id.HasValue;
+        internal bool HasVoiceSet(AudioDevice device) => device.Identifier.HasValue;
 
-        internal bool IsNotActive(AudioDevice device) => !device.Enabled;
+        internal bool IsNotActive(AudioDevice device) => !device.IsSuffixed;
 
-        internal string GetLabelOf(AudioDevice device) => device.Name;
+        internal string GetLabelOf(AudioDevice device) => device.Prefix;
 
         // Keyed so that connected devices (false) sort before disconnected ones.
-        internal bool IsNotDisconnected(AudioDevice device) => !device.Enabled;
+        internal bool IsNotDisconnected(AudioDevice device) => !device.IsSuffixed;
 
-        internal string GetDisplayNameOf(AudioDevice device) => device.Name;
+        internal string GetDisplayNameOf(AudioDevice device) => device.Prefix;
 
         internal TreeNode GetCommandNode(VoiceCommand command) => new TreeNode(command.Command);
 

@@ -307,7 +307,7 @@ public class SpeakerWebSocketServer
             return builder.Error(Module.q<string>(-1874072351));
         }
 
-        Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.audioOutput.DeviceGuid);
+        Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 
         SpeechJob summary = new()
         {

@@ -145,7 +145,7 @@ public partial class VoiceSettingsForm : Form
 			Settings = settings,
 			Message = textBoxMessage.Text
 		};
-		_speechEngine.SpeakText(textBoxMessage.Text, settings, _botSettings.AudioDevice.DeviceGuid, request);
+		_speechEngine.SpeakText(textBoxMessage.Text, settings, _botSettings.textToSpeech.DeviceGuid, request);
 	}
 
 	protected override void Dispose(bool disposing)
