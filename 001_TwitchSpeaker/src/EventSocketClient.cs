@@ -19,7 +19,7 @@ public partial class EventSocketClient : SocketClientBase
 
     private readonly SpeechEngine _speechEngine;
 
-    private readonly WebsocketHandler WebsocketHandler;
+    private readonly SocketManager WebsocketHandler;
 
     private bool EndWebSocketConnection;
 
@@ -29,11 +29,16 @@ public partial class EventSocketClient : SocketClientBase
 
     #region Events
 
-    public event EventHandler Connected, Disconnected, Closed;
+    public event EventHandler Connected, Disconnected, StateChanged;
 
-    public bool IsConnected => WebsocketHandler?.IsConnected() ?? false;
+    public bool IsConnected => WebsocketHandler?.IsConnected ?? false;
 
     public event EventHandler<Tuple<string, string>> LogMessage;
+
+    // The main window's names for LogMessage, IsConnected, Disconnect and ConnectAsync.
+    public event EventHandler<Tuple<string, string>> LogReceived { add => LogMessage += value; remove => LogMessage -= value; }
+
+    public bool IsInitialized => IsConnected;
 
     #endregion
 
@@ -49,9 +54,9 @@ public partial class EventSocketClient : SocketClientBase
         _profileRepository = profileRepository;
         _speechEngine = speechEngine;
 
-        WebsocketHandler = new WebsocketHandler();
-        WebsocketHandler.Connected += WsHandlerOnConnected;
-        WebsocketHandler.OnErrorReceived += _websocketHandlerOnOnErrorReceived;
+        WebsocketHandler = new SocketManager();
+        WebsocketHandler.MessageReceived += WsHandlerOnConnected;
+        WebsocketHandler.Closed += _websocketHandlerOnOnErrorReceived;
         WebsocketHandler.DonationReceived += OnDonation;
         WebsocketHandler.MerchandiseReceived += OnMerch;
 
@@ -74,7 +79,7 @@ public partial class EventSocketClient : SocketClientBase
 
     private void _websocketHandlerOnOnErrorReceived(object sender, WebSocketCloseStatus e)
     {
-        Closed?.Invoke(this, EventArgs.Empty);
+        StateChanged?.Invoke(this, EventArgs.Empty);
 
         // A deliberate Disconnect(true) must not trigger a reconnect.
         if (EndWebSocketConnection)
@@ -116,7 +121,7 @@ public partial class EventSocketClient : SocketClientBase
     {
     }
 
-    public void StopReconnectTimer()
+    public void CancelReconnect()
     {
         // Unlike Disconnect, this stops the timer but leaves the Elapsed handler attached.
         if (_ReConnectWebsocketTimer.Enabled)
@@ -135,7 +140,7 @@ public partial class EventSocketClient : SocketClientBase
         EndWebSocketConnection = false;
         Disconnected?.Invoke(this, EventArgs.Empty);
 
-        WebsocketHandler.SetToken(token.Text);
+        WebsocketHandler.SetEndpointPath(token.Text);
         await WebsocketHandler.ConnectAsync();
     }
 
@@ -149,13 +154,17 @@ public partial class EventSocketClient : SocketClientBase
             _ReConnectWebsocketTimer.Stop();
         }
 
-        if (WebsocketHandler.IsConnected())
-            WebsocketHandler.Close();
+        if (WebsocketHandler.IsConnected)
+            WebsocketHandler.Disconnect();
     }
+
+    public void Enable(bool endConnection) => Disconnect(endConnection);
+
+    public Task InitializeAsync() => ConnectAsync();
 
     public void SendMessage(string message) 
     {
-        WebsocketHandler.SendMessage(message);
+        WebsocketHandler.SendMessageAsync(message);
     }
 
     #endregion

@@ -24,7 +24,7 @@ public class SocketManager
     private readonly object _writeLock = new object();
     
     private string _endpoint;
-    private string Endpoint => SocketIoUrl + _endpoint;
+    private string Endpoint => (Environment.GetEnvironmentVariable("STREAMLABS_URL") ?? SocketIoUrl) + _endpoint;
 
     private Timer _pingTimer;
 
@@ -45,6 +45,8 @@ public class SocketManager
     public event EventHandler<SocketEventArgs> EventReceived;
     public event EventHandler<BinaryEventArgs> BinaryEventReceived;
     public event EventHandler<AckEventArgs> AckReceived;
+    public event EventHandler<DonationEventArgs2> DonationReceived;
+    public event EventHandler<MerchandiseEventArgs> MerchandiseReceived;
 
     public void SetEndpointPath(string token)
     {
@@ -82,7 +84,7 @@ public class SocketManager
 
             if (!IsConnected)
             {
-                _socket?.Dispose();
+                ((IDisposable)_socket)?.Dispose();
                 _socket = null;
                 return false;
             }
@@ -98,7 +100,7 @@ public class SocketManager
             // rethrown.
             if (!(e.InnerException is WebException webException))
             {
-                _socket?.Dispose();
+                ((IDisposable)_socket)?.Dispose();
                 _socket = null;
 
                 if (_pingTimer != null)
@@ -139,7 +141,7 @@ public class SocketManager
             // Close raises OnClose, whose handler stops the ping timer, completes the channel and
             // clears _socket; exceptions from closing are swallowed.
             _socket.Close(CloseStatusCode.Normal, "Closing as desired.");
-            _socket?.Dispose();
+            ((IDisposable)_socket)?.Dispose();
         }
         catch
         {
@@ -324,6 +326,11 @@ public class SocketManager
             foreach (SocketEvent socketEvent in socketEvents)
             {
                 EventReceived?.Invoke(this, new SocketEventArgs(socketEvent));
+
+                if (socketEvent.Type == "donation")
+                    DonationReceived?.Invoke(this, new DonationEventArgs2 { User = socketEvent.User, Message = socketEvent.Message, Id = socketEvent.Id, Amount = socketEvent.Amount, Currency = socketEvent.Currency });
+                else if (socketEvent.Type == "merch")
+                    MerchandiseReceived?.Invoke(this, new MerchandiseEventArgs { User = socketEvent.User, Message = socketEvent.Message, Item = socketEvent.Item });
             }
         }
         else if (name == "binary_event")
