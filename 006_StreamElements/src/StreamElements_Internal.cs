@@ -1,4 +1,6 @@
 using Common;
+using Common.Serialization;
+using Common.Serialization.Json;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Serilog;
@@ -249,7 +251,7 @@ namespace StreamElements
                 // There is exactly one reader: the ReadMessagesAsync loop started below.
                 options.SingleReader = true;
                 writeBuffer = Channel.CreateUnbounded<string>(options);
-                _webSocket = new WebSocket(WS_URL);
+                _webSocket = new WebSocket(Environment.GetEnvironmentVariable("STREAMELEMENTS_URL") ?? WS_URL);
                 _webSocket.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
                 _webSocket.OnOpen += SessionOpenedHandler;
                 _webSocket.OnClose += WebSocketCloseHandler;
@@ -260,7 +262,7 @@ namespace StreamElements
                 _webSocket.Connect();
                 if (!IsWebSocketAlive)
                 {
-                    _webSocket?.Dispose();
+                    ((IDisposable)_webSocket)?.Dispose();
                     _webSocket = null;
                     return false;
                 }
@@ -271,7 +273,7 @@ namespace StreamElements
             }
             catch (WebSocketException)
             {
-                _webSocket?.Dispose();
+                ((IDisposable)_webSocket)?.Dispose();
                 _webSocket = null;
                 if (_timer != null)
                 {
@@ -301,7 +303,7 @@ namespace StreamElements
                     // Disconnect never throws.
                     _webSocket.Close(CloseStatusCode.Normal, "Closing Websocket");
                     WebSocket _c = _webSocket;
-                    _c?.Dispose();
+                    ((IDisposable)_c)?.Dispose();
                 }
                 catch
                 {
@@ -400,9 +402,9 @@ namespace StreamElements
                         // the connect failure path stop and detach it.
                         _timer = new System.Timers.Timer();
                         _timer.Elapsed += ResetTimer;
-                        // The interval in milliseconds comes from the handshake's "timeout" field,
-                        // or is 25000 when that field is absent.
-                        _timer.Interval = handshakeData?.SelectToken("timeout")?.Value<int>() ?? 25000;
+                        // The interval in milliseconds comes from the handshake's "pingInterval"
+                        // field, or is 25000 when that field is absent.
+                        _timer.Interval = handshakeData?.SelectToken("pingInterval")?.Value<int>() ?? 25000;
                         _timer.Start();
                         break;
                     }
@@ -410,18 +412,18 @@ namespace StreamElements
                     {
                         // The second character is the Socket.IO packet type. In "42[...]", 4 is
                         // the Engine.IO message and 2 is the Socket.IO event.
-                        SocketPacketType socketPacketType = (SocketPacketType)Convert.ToInt32(message.Substring(1, 1));
+                        PacketType socketPacketType = (PacketType)Convert.ToInt32(message.Substring(1, 1));
                         switch (socketPacketType)
                         {
-                            case SocketPacketType.Connected:
+                            case PacketType.Connected:
                                 OnRecieveInternalEvent?.Invoke(this, "connected");
                                 break;
-                            case SocketPacketType.Disconnected:
+                            case PacketType.Disconnected:
                                 // A server disconnect packet closes the socket locally. The
                                 // cleanup then happens in WebSocketCloseHandler.
                                 Disconnect();
                                 break;
-                            case SocketPacketType.Event:
+                            case PacketType.Event:
                                 {
                                     // Everything after the two type digits is a JSON array of the
                                     // event name followed by its payload, e.g. ["event",{...}].
@@ -431,8 +433,8 @@ namespace StreamElements
                                     JToken channelToken = jArray[0];
                                     JToken payload = jArray[1];
                                     // Frames with an empty name or payload, as judged by
-                                    // JsonExtensions.IsNullOrEmpty, are dropped without any event.
-                                    if (JsonExtensions.IsNullOrEmpty(payload) || JsonExtensions.IsNullOrEmpty(channelToken))
+                                    // JTokenExtensions.IsNullOrEmpty, are dropped without any event.
+                                    if (JTokenExtensions.IsNullOrEmpty(payload) || JTokenExtensions.IsNullOrEmpty(channelToken))
                                     {
                                         break;
                                     }
@@ -451,7 +453,7 @@ namespace StreamElements
                                     {
                                         JToken typeToken = payload["type"];
                                         JToken eventData = payload["data"];
-                                        if (JsonExtensions.IsNullOrEmpty(typeToken))
+                                        if (JTokenExtensions.IsNullOrEmpty(typeToken))
                                         {
                                             break;
                                         }
