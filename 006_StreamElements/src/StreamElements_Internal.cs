@@ -252,7 +252,9 @@ namespace StreamElements
                 options.SingleReader = true;
                 writeBuffer = Channel.CreateUnbounded<string>(options);
                 _webSocket = new WebSocket(Environment.GetEnvironmentVariable("STREAMELEMENTS_URL") ?? WS_URL);
-                _webSocket.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
+                // A plain ws:// address (a stand-in set through STREAMELEMENTS_URL) has no TLS to configure.
+                if (_webSocket.IsSecure)
+                    _webSocket.SslConfiguration.EnabledSslProtocols = SslProtocols.Tls12;
                 _webSocket.OnOpen += SessionOpenedHandler;
                 _webSocket.OnClose += WebSocketCloseHandler;
                 _webSocket.OnError += WebsocketErrorHandler;
