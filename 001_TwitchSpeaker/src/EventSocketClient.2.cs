@@ -25,19 +25,19 @@ public partial class EventSocketClient
             return;
 
         object[] ttsParameters = { new { User = e.User, Amount = e.Amount, Message = e.Message, Id = e.Id, Currency = e.Currency } };
-        var ttsString = TemplateFormatter.Format(_settings.events.GetTemplate(EventString.Donation), ttsParameters);
+        var ttsString = TemplateFormatter.Format(_settings.events.GetRandomEventString(EventString.Donation), ttsParameters);
 
         // Looks up the event voice, offering the default voice as the fallback candidate.
         var profile = _profileRepository.FindProfile(_settings.events.Voice, new Guid?[] { _settings.DefaultVoice });
         if (profile == null)
             return;
 
-        var ttsVoice = profile.GetVoice();
+        var ttsVoice = profile.GetRandomVoice();
         if (ttsVoice == null)
             return;
 
         // Plays on the profile's device if one is set, otherwise on the main audio device.
-        var audioDevice = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, _settings.AudioDeviceMain.DeviceGuid);
+        var audioDevice = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, _settings.textToSpeech.DeviceGuid);
 
         var messageInfo = new LogContext
         {
@@ -75,17 +75,17 @@ public partial class EventSocketClient
         // Merchandise templates get User, Message and Item. There are no amount or currency fields
         // here.
         object[] ttsParameters = { new { User = e.User, Message = e.Message, Item = e.Item } };
-        var ttsString = TemplateFormatter.Format(_settings.events.GetTemplate(EventString.Merchandise), ttsParameters);
+        var ttsString = TemplateFormatter.Format(_settings.events.GetRandomEventString(EventString.Merchandise), ttsParameters);
 
         var profile = _profileRepository.FindProfile(_settings.events.Voice, new Guid?[] { _settings.DefaultVoice });
         if (profile == null)
             return;
 
-        var ttsVoice = profile.GetVoice();
+        var ttsVoice = profile.GetRandomVoice();
         if (ttsVoice == null)
             return;
 
-        var audioDevice = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, _settings.AudioDeviceMain.DeviceGuid);
+        var audioDevice = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, _settings.textToSpeech.DeviceGuid);
 
         var messageInfo = new LogContext
         {

@@ -130,7 +130,7 @@ public partial class EventSocketClient : SocketClientBase
 
     public async Task ConnectAsync()
     {
-        if (!_tokenStore.TryGetToken(KnownGuids.ThirdKey, out var token) || string.IsNullOrEmpty(token.Text))
+        if (!_tokenStore.TryGetToken(KnownGuids.ThirdKey, out var token) || string.IsNullOrEmpty(token.AccessToken))
         {
             OnLogMessage("Connection", "No token available.");
             return;
@@ -140,7 +140,7 @@ public partial class EventSocketClient : SocketClientBase
         EndWebSocketConnection = false;
         Disconnected?.Invoke(this, EventArgs.Empty);
 
-        WebsocketHandler.SetEndpointPath(token.Text);
+        WebsocketHandler.SetEndpointPath(token.AccessToken);
         await WebsocketHandler.ConnectAsync();
     }
 

@@ -1,4 +1,5 @@
 public class StreamElementsSettings
 {
     public bool AutoConnect { get; set; }
+    public bool AutoReconnect { get; set; }
 }

@@ -88,14 +88,14 @@ public class TipSpeakerClient
             return;
 
         object[] ttsParameters = { new { User = tip.User, Amount = tip.Amount, Message = tip.Message, Currency = tip.Currency } };
-        var ttsString = TemplateFormatter.Format(_settings.events.GetTemplate(EventString.StreamElementsTip), ttsParameters);
+        var ttsString = TemplateFormatter.Format(_settings.events.GetRandomEventString(EventString.StreamElementsTip), ttsParameters);
 
         var profile = _profileRepository.FindProfile(_settings.events.Voice, new Guid?[] { _settings.DefaultVoice });
-        var ttsVoice = profile?.GetVoice();
+        var ttsVoice = profile?.GetRandomVoice();
         if (ttsVoice == null)
             return;
 
-        var audioDevice = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, _settings.AudioDeviceMain.DeviceGuid);
+        var audioDevice = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, _settings.textToSpeech.DeviceGuid);
         var messageInfo = new LogContext { Username = tip.User, Voice = ttsVoice, Message = ttsString, EventArgs = e };
 
         try
