@@ -198,7 +198,7 @@ public partial class MainForm : Form
         changeNotifier.StateChanged -= OnStateChanged;
         changeNotifier.ErrorOccurred -= LogMessage;
 
-        messageBus.LogReceived -= LogPair;
+        messageBus.LogMessage -= LogPair;
 
         StopSpeech();
 

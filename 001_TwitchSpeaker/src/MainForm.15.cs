@@ -23,7 +23,7 @@ public partial class MainForm : Form {
 			filterItem.Filter.Weight  = weight;
 			filterItem.Filter.Enabled = enableEffectsCheckBox.Checked;
 			filterItem.Filter.String  = nameTextBox2.Text;
-			voiceItem.User.Refresh();
+			voiceItem.User.Invalidate();
 			
 			settings.Save();
 		}
@@ -158,7 +158,7 @@ public partial class MainForm : Form {
 		_G7ivDjKSWf2SeDSWz8guaPhevtH.Items.Add(entry);
 		// The list boxes and the profile's Tags are changed together so the view matches what is
 		// saved and applied.
-		selectedProfile.Tags.Add(entry);
+		selectedProfile.Users.Add(entry);
 		filteredListBox.Items.Remove(entry);
 		
 		settings.Save();
@@ -173,7 +173,7 @@ public partial class MainForm : Form {
 		
 		filteredListBox.Items.Add(entry);
 		_G7ivDjKSWf2SeDSWz8guaPhevtH.Items.Remove(entry);
-		selectedProfile.Tags.Remove(entry);
+		selectedProfile.Users.Remove(entry);
 		
 		settings.Save();
 		changeNotifier.ApplyIgnoredVoices(selectedProfile);

@@ -25,13 +25,13 @@ public partial class MainForm : Form
             Guid profileId = ignoredVoicesProfile.HasValue ? ignoredVoicesProfile.GetValueOrDefault() : Guid.Empty;
             // A set ignored-voices profile id must match a stored profile; an id with no match
             // throws rather than falling back to empty lists.
-            VoiceProfile2 profile = settings.ignoredVoicesProfiles.FirstOrDefault(candidate => candidate._EGcfkSKJqURAj4Ar2CnepQWR077 == profileId);
+            VoiceProfile2 profile = settings.ignoredVoicesProfiles.FirstOrDefault(candidate => candidate.Id == profileId);
             if (profile == null)
             {
                 throw new InvalidOperationException();
             }
-            list = profile._Q6QCw69DH5j3UmQ8hjQTFtqQOwM.ToList();
-            list2 = profile._RvCwobf1zPCAiOtHtAutbPsFWMp.ToList();
+            list = profile.Voices.ToList();
+            list2 = profile.Users.ToList();
         }
 
         // Voices listed in the profile's second list are left out of the first box and shown

@@ -42,7 +42,7 @@ public partial class MainForm : System.Windows.Forms.Form
 
 	internal static void RunProcessor(DownloadService service)
 	{
-		service._e6coD5AGiYMhAcmACTGHdm3b8OD();
+		service.RefreshDevices();
 	}
 
 	/// <summary>

@@ -269,7 +269,7 @@ public class SpeakerWebSocketServer
         }
 
         if (envelope.Data.TryGetValue(Module.t<string>(1066651361), out JToken filterToken) && filterToken.Value<bool>()
-            && settings.BadWordFilter != UrlFilterMode.Disabled && settings.badWords.Count > 0)
+            && settings.BadWordFilter != UrlFilterMode.None && settings.badWords.Count > 0)
         {
             string[] args = command.Split(' ');
             List<string> values = new();
@@ -300,7 +300,7 @@ public class SpeakerWebSocketServer
             return builder.Error(Module.p<string>(-406944976));
         }
 
-        SpeechMarker voice = profile.GetVoice();
+        SpeechMarker voice = profile.GetRandomVoice();
 
         if (voice == null)
         {
