@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using TwitchSpeaker.Enums;
 using Twitch.Common.Enums;
 
-public partial class AppCore
+public partial class ConnectionHandler
 {
   /// <summary>
   /// Reports the reconnect interval and re-arms the reconnect timer while the connection is down

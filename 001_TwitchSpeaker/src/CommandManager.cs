@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Speaker.Enums;
 
-public partial class CommandManager
+public partial class ConnectionHandler
 {
     /// <summary>
     /// Handles one chat command that has already been split off from ordinary chat. args[0] is the

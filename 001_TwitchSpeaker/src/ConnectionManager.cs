@@ -2,7 +2,7 @@ using System;
 using System.Threading.Tasks;
 using Serilog;
 
-public partial class ConnectionManager
+public partial class ConnectionHandler
 {
 	private async Task<bool> OpenSessionAsync()
 	{

@@ -5,7 +5,7 @@ using System.Threading;
 using Twitch.Common.Enums;
 using TwitchSpeaker.Enums;
 
-public partial class Controller
+public partial class ConnectionHandler
 {
 	/// <summary>
 	/// Async void: exceptions thrown here cannot be awaited by the caller.

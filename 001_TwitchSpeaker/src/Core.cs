@@ -4,7 +4,7 @@ using TwitchSpeaker.Enums;
 using Log = Serilog.Log;
 #nullable enable
 
-public partial class Core
+public partial class ConnectionHandler
 {
     /// <summary>
     /// Handler is async void, so an exception not caught below cannot reach any caller; only

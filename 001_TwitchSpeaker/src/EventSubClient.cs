@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Serilog;
 using TwitchSpeaker.Enums;
 
-public partial class EventSubClient
+public partial class ConnectionHandler
 {
 	private async void OnSubscription(ChatEventSource source)
 	{

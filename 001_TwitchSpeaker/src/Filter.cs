@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-public partial class Filter
+public partial class ConnectionHandler
 {
-    private readonly BotSettings settings;
 
     private bool TryFilterBadWords(ref string message)
     {

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-public partial class TwitchService
+public partial class ConnectionHandler
 {
     internal static string FirstText(RedemptionContext context)
     {

@@ -2,7 +2,7 @@ using System;
 using System.Net.WebSockets;
 using System.Threading;
 
-public partial class TwitchSpeaker {
+public partial class ConnectionHandler {
     public event EventHandler<ElapsedArgs> Reconnecting {
         add {
             EventHandler<ElapsedArgs> current = closedHandler;

@@ -12,7 +12,7 @@ using TwitchSpeaker.Enums;
 /// <summary>
 /// Announces channel events with the configured voice.
 /// </summary>
-public partial class Speaker
+public partial class ConnectionHandler
 {
     #region Function Members
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Linq;
 
-public partial class SpeakerBot
+public partial class ConnectionHandler
 {
 	/// <summary>
 	/// Dispatches one control message from the companion tool by its type string; each branch

@@ -1,7 +1,7 @@
 using System;
 using System.Threading;
 
-public partial class SpeakerController
+public partial class ConnectionHandler
 {
     /// <summary>
     /// Custom accessors route every event through the thread-safe AddHandler/RemoveHandler instead

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Timers;
 using Serilog;
 
-public partial class SpeakerService
+public partial class ConnectionHandler
 {
 	/// <summary>
 	/// Clears any earlier stop request, then reuses the session held under SecondKey or creates

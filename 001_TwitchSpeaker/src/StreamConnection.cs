@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 using System.Timers;
 using Timer = System.Timers.Timer;
 
-public partial class StreamConnection
+public partial class ConnectionHandler
 {
 	/// <summary>
 	/// Async state machine for a teardown: stop and dispose the refresh timer, flush the outgoing
@@ -22,7 +22,7 @@ public partial class StreamConnection
 
 		public AsyncTaskMethodBuilder builder;
 
-		public StreamConnection owner;
+		public ConnectionHandler owner;
 
 		public bool isStopping;
 
@@ -31,7 +31,7 @@ public partial class StreamConnection
 		void IAsyncStateMachine.MoveNext()
 		{
 			int num = state;
-			StreamConnection obj = owner;
+			ConnectionHandler obj = owner;
 			try
 			{
 				TaskAwaiter taskAwaiter;
@@ -165,7 +165,7 @@ public partial class StreamConnection
 
 		public AsyncTaskMethodBuilder builder;
 
-		public StreamConnection owner;
+		public ConnectionHandler owner;
 
 		private ConfiguredTaskAwaitable<bool>.ConfiguredTaskAwaiter awaiter;
 
@@ -173,7 +173,7 @@ public partial class StreamConnection
 		void IAsyncStateMachine.MoveNext()
 		{
 			int num = state;
-			StreamConnection obj = owner;
+			ConnectionHandler obj = owner;
 			try
 			{
 				// The refresh notice and ExecuteAsync happen only when the connection is not
@@ -252,7 +252,7 @@ public partial class StreamConnection
 
 		public AsyncTaskMethodBuilder builder;
 
-		public StreamConnection owner;
+		public ConnectionHandler owner;
 
 		public bool stopping;
 
@@ -262,7 +262,7 @@ public partial class StreamConnection
 		/// </summary>
 		void IAsyncStateMachine.MoveNext()
 		{
-			StreamConnection obj = owner;
+			ConnectionHandler obj = owner;
 			try
 			{
 				// The ping timer is only unsubscribed and stopped, not disposed, so it can be
@@ -329,7 +329,7 @@ public partial class StreamConnection
 
 		public AsyncTaskMethodBuilder builder;
 
-		public StreamConnection owner;
+		public ConnectionHandler owner;
 
 		private TaskAwaiter awaiter;
 
@@ -340,7 +340,7 @@ public partial class StreamConnection
 		void IAsyncStateMachine.MoveNext()
 		{
 			int num = state;
-			StreamConnection obj = owner;
+			ConnectionHandler obj = owner;
 			try
 			{
 				TaskAwaiter taskAwaiter;

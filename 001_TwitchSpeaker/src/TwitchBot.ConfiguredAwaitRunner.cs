@@ -6,7 +6,7 @@ using Twitch.Common.Enums;
 
 using TwitchSpeaker.Enums;
 
-public partial class TwitchBot
+public partial class ConnectionHandler
 {
     private partial struct ConfiguredAwaitRunner : IAsyncStateMachine
     {
@@ -19,7 +19,7 @@ public partial class TwitchBot
         void IAsyncStateMachine.MoveNext()
         {
             int state = State;
-            TwitchBot owner = Owner;
+            ConnectionHandler owner = Owner;
             try
             {
                 var viewerAwaiter = default(ConfiguredTaskAwaitable<ViewerInfo2>.ConfiguredTaskAwaiter);
@@ -162,7 +162,7 @@ public partial class TwitchBot
             Builder.SetResult();
         }
 
-        private void SpeakReward(TwitchBot owner, Character reward)
+        private void SpeakReward(ConnectionHandler owner, Character reward)
         {
             var redemption = context.redemption;
 

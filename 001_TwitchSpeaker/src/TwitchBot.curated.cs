@@ -3,7 +3,7 @@ using Serilog;
 using Twitch.Common.Enums;
 using TwitchSpeaker.Enums;
 
-public partial class TwitchBot
+public partial class ConnectionHandler
 {
     private async void SpeakGiftSubscription(ChatEvent chatEvent)
     {

@@ -9,7 +9,7 @@ using System.Timers;
 /// <summary>
 /// Wires the chat, channel and alert connections to their handlers.
 /// </summary>
-public partial class TwitchChatHandler {
+public partial class ConnectionHandler {
     private readonly HashSet<string> subscribedChannels = new HashSet<string>();
     private readonly ConnectionSettings credentials = new ConnectionSettings() {
         Endpoint = Module.p<string>(-799655190),
@@ -109,7 +109,7 @@ public partial class TwitchChatHandler {
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public TwitchChatHandler(
+    public ConnectionHandler(
         BotSettings settings,
         TokenStore tokenStore,
         ViewerCache viewerCache,

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Twitch.Common.Enums;
 using TwitchSpeaker.Enums;
 
-public partial class TwitchClient
+public partial class ConnectionHandler
 {
     private async void DrainQueue(List<ChannelMember> queue)
     {

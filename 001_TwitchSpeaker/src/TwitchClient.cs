@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-public partial class TwitchClient
+public partial class ConnectionHandler
 {
     private readonly BotSettings settings;
     private readonly TokenStore dispatcher;

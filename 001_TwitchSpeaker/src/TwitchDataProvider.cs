@@ -1,4 +1,4 @@
-public partial class TwitchDataProvider
+public partial class ConnectionHandler
 {
     internal class ConnectionSettings
     {

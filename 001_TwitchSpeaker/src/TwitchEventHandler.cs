@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using Twitch.Common.Enums;
 
-public partial class TwitchEventHandler
+public partial class ConnectionHandler
 {
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void OnUserBanned(object sender, BanRequest request)
@@ -22,7 +22,7 @@ public partial class TwitchEventHandler
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void OnUserTimedOut(object sender, TimeoutRequest request)
 	{
-		TwitchEventHandler._QEz4kCuIpjLB2o0RHMpmdkYpumM closure = new TwitchEventHandler._QEz4kCuIpjLB2o0RHMpmdkYpumM();
+		ConnectionHandler._QEz4kCuIpjLB2o0RHMpmdkYpumM closure = new ConnectionHandler._QEz4kCuIpjLB2o0RHMpmdkYpumM();
 		closure._Pst9O3VshrhYwXq8wgTdvlqeeVo = request;
 		// The cooldown is recorded even when StopAndSkipOnTimeout is off; only the speech-stopping
 		// step below depends on that setting.

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-public partial class TwitchService
+public partial class ConnectionHandler
 {
     public async Task StartAsync()
     {

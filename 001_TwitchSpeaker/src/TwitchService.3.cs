@@ -9,7 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Serilog;
 
-public partial class TwitchService
+public partial class ConnectionHandler
 {
 	private partial struct KeepAliveStateMachine
 	{
@@ -41,7 +41,7 @@ public partial class TwitchService
 
 		public AsyncTaskMethodBuilder builder;
 
-		public TwitchService owner;
+		public ConnectionHandler owner;
 
 		private ConfiguredTaskAwaitable<List<ChannelResponse>>.ConfiguredTaskAwaiter awaiter;
 
@@ -52,7 +52,7 @@ public partial class TwitchService
 			IdMatcher id;
 			Character character;
 			int num = state;
-			TwitchService service = owner;
+			ConnectionHandler service = owner;
 			List<ChannelResponse>.Enumerator enumerator;
 			try
 			{
@@ -183,7 +183,7 @@ public partial class TwitchService
 
 		public AsyncTaskMethodBuilder<bool> builder;
 
-		public TwitchService owner;
+		public ConnectionHandler owner;
 
 		public bool result;
 
@@ -195,7 +195,7 @@ public partial class TwitchService
 			MessageProcessor2 processor;
 			TaskAwaiter<bool> continuationAwaiter;
 			int num = state;
-			TwitchService service = owner;
+			ConnectionHandler service = owner;
 			try
 			{
 				if (num != 0)
@@ -262,7 +262,7 @@ public partial class TwitchService
 
 		public AsyncTaskMethodBuilder builder;
 
-		public TwitchService owner;
+		public ConnectionHandler owner;
 
 		public string text;
 
@@ -273,7 +273,7 @@ public partial class TwitchService
 		{
 			ConfiguredTaskAwaitable.ConfiguredTaskAwaiter sendAwaiter;
 			int num = state;
-			TwitchService service = owner;
+			ConnectionHandler service = owner;
 			try
 			{
 				if (num != 0)
@@ -337,7 +337,7 @@ public partial class TwitchService
 
 		public CacheAction Operation;
 
-		public TwitchService Cache;
+		public ConnectionHandler Cache;
 
 		public string Key;
 

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Serilog;
 using Twitch.Common.Enums;
 
-public partial class TwitchService
+public partial class ConnectionHandler
 {
     private async Task UpdateViewersAsync(List<ChannelMember> members, bool includeAll)
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Twitch.Common.Enums;
 
-public partial class TwitchService
+public partial class ConnectionHandler
 {
     /// <summary>
     /// Each handler is detached before its source is stopped, so an event raised while stopping

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 
-public partial class _LC78SiuFDZVtI0WLibjk86bakdp
+public partial class ConnectionHandler
 {
 	/// <summary>
 	/// These handlers only start a state machine with the async void builder, so the sender gets

@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Text;
 
-public partial class _LC78SiuFDZVtI0WLibjk86bakdp {
+public partial class ConnectionHandler {
 
     /// <summary>
     /// Turns one chat message into speech; any early return means the message is silently not

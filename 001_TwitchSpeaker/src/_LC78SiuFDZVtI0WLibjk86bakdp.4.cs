@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-public partial class _LC78SiuFDZVtI0WLibjk86bakdp
+public partial class ConnectionHandler
 {
 	/// <summary>
 	/// Handles one incoming chat message in a fixed order: subscription tracking, viewer lookup,

@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 
-public partial class _LC78SiuFDZVtI0WLibjk86bakdp
+public partial class ConnectionHandler
 {
 	[AsyncStateMachine(typeof(ConnectStateMachine))]
 	public Task ConnectAsync(bool reconnect = false)
