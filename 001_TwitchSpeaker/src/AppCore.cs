@@ -12,8 +12,8 @@ public partial class ConnectionHandler
   {
     valueChanged?.Invoke(this, new ElapsedArgs
     {
-      IsReconnecting = !isConnected,
-      IntervalSeconds = (int)TimeSpan.FromMilliseconds(reconnectTimer.Interval).TotalSeconds
+      IsEnabled = !isConnected,
+      RetryCount = (int)TimeSpan.FromMilliseconds(reconnectTimer.Interval).TotalSeconds
     });
 
     Serilog.Log.Information(Module.p<string>(-1213700953));
@@ -65,12 +65,12 @@ public partial class ConnectionHandler
   /// </summary>
   private async void SpeakGoalContribution(SpeakerInfo contribution)
   {
-    if (!settings.Enabled || !settings.Alerts.CommunityGoal)
+    if (!settings.Enabled || !settings.events.CommunityGoal)
     {
       return;
     }
 
-    RequestInfo viewer = await GetViewerAsync(contribution.GetLogin(), contribution.GetUserId(), contribution.GetUserName(), ViewerRole.Viewer, null).ConfigureAwait(false);
+    ViewerInfo2 viewer = await GetViewerAsync(contribution.GetLogin(), contribution.GetUserId(), contribution.GetUserName(), ViewerRole.Viewer, null).ConfigureAwait(false);
 
     RaiseMessageReceived(Module.p<string>(1162081682), string.Format(Module.p<string>(509838647), contribution.GetDescription(), contribution.GetUserName(), contribution.GetAmount()));
 
@@ -84,22 +84,22 @@ public partial class ConnectionHandler
 
     // The message is raised and the text is formatted even when speaking is off; only playback is
     // skipped.
-    string text = TemplateFormatter.Format(settings.Alerts.GetTemplate(EventString.GoalContribution), new object[] { record });
+    string text = TemplateFormatter.Format(settings.events.GetRandomEventString(EventString.GoalContribution), new object[] { record });
 
-    if (!settings.Alerts.Speak)
+    if (!settings.events.Speak)
     {
       return;
     }
 
     // The default voice is passed as a fallback for the alert voice; with no profile or voice,
     // nothing is spoken.
-    VoiceProfile profile = clock.FindVoiceProfile(settings.Alerts.Voice, new Guid?[] { settings.DefaultVoice });
+    VoiceProfile profile = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
     if (profile == null)
     {
       return;
     }
 
-    SpeechMarker voice = profile.GetVoice();
+    SpeechMarker voice = profile.GetRandomVoice();
     if (voice == null)
     {
       return;
@@ -118,7 +118,7 @@ public partial class ConnectionHandler
     // A speech failure is logged and shown as a message rather than ending the async void method.
     try
     {
-      heartbeat.Speak(text, voice, deviceGuid, request);
+      heartbeat.SpeakText(text, voice, deviceGuid, request);
     }
     catch (SpeechException2)
     {

@@ -51,7 +51,7 @@ public partial class ConnectionHandler
 
                 var mode = args[2].Trim();
                 var name = args[3].Trim();
-                var target = cache.FindViewer(name);
+                var target = cache.FindViewerByName(name);
 
                 if (target == null)
                 {
@@ -160,7 +160,7 @@ public partial class ConnectionHandler
                 }
 
                 var device = heartbeat.DeviceName.Trim();
-                var count = heartbeat.QueueCount;
+                var count = heartbeat.QueuedSpeechCount;
                 // Builds the grammar for the status reply. A count of 1 gives "There is 1 message
                 // queued on X." and a count of 0 gives "There are 0 messages queued on X."
                 var verb = count == 1 ? "is" : "are";
@@ -244,7 +244,7 @@ public partial class ConnectionHandler
                 // interleave their changes to the same viewer.
                 lock (syncRoot)
                 {
-                    var target = cache.FindViewer(name);
+                    var target = cache.FindViewerByName(name);
 
                     if (target == null)
                     {
@@ -259,9 +259,9 @@ public partial class ConnectionHandler
                         return;
                     }
 
-                    var profile = clock.CreateVoiceProfile("Voice of " + target.Name);
+                    var profile = clock.AddProfile("Voice of " + target.Name);
 
-                    clock.ApplyVoice(profile, target.LastVoice);
+                    clock.AddVoice(profile, target.LastVoice);
                     // The viewer refers to the new profile by its Id, not by the voice object.
                     target.Voice = profile.Id;
 
@@ -282,7 +282,7 @@ public partial class ConnectionHandler
                     return;
                 }
 
-                var commands = string.Join(", ", settings.customCommands.Commands.Select(c => c.Name));
+                var commands = string.Join(", ", settings.customCommands.Commands.Select(c => c.Command));
 
                 Enqueue("Commands: " + commands);
                 return;
@@ -444,7 +444,7 @@ public partial class ConnectionHandler
                 // The nickname is every token from index 4 onward, rejoined with single spaces. It
                 // is empty when no such tokens exist.
                 var nickname = string.Join(" ", args.Skip(4));
-                var target = cache.FindViewer(name);
+                var target = cache.FindViewerByName(name);
 
                 if (target == null)
                 {
@@ -480,7 +480,7 @@ public partial class ConnectionHandler
 
                 var mode = args[2].Trim();
                 var name = args[3].Trim();
-                var target = cache.FindViewer(name);
+                var target = cache.FindViewerByName(name);
 
                 if (target == null)
                 {

@@ -17,12 +17,12 @@ public partial class ConnectionHandler
 			return;
 		}
 
-		if (settings.Alerts.Speak == false)
+		if (settings.events.Speak == false)
 		{
 			return;
 		}
 
-		if (settings.Alerts.HypeTrain == false)
+		if (settings.events.HypeTrain == false)
 		{
 			return;
 		}
@@ -32,18 +32,18 @@ public partial class ConnectionHandler
 		// The level, contributor count and fraction (for example 0.5) are captured before the
 		// reset below, so the end template sees final values.
 		var progress = new ProgressEvent<int, int, string>(_messagesPlaying, pendingRequests.Count, _queueTime.ToString("0.####"));
-		var speakMessage = TemplateFormatter.Format(settings.Alerts.GetTemplate(EventString.HypeTrainEnded), new object[] { progress });
+		var speakMessage = TemplateFormatter.Format(settings.events.GetRandomEventString(EventString.HypeTrainEnded), new object[] { progress });
 
 		if (!string.IsNullOrEmpty(speakMessage))
 		{
-			VoiceProfile speakMessageVoice = clock.FindVoice(settings.Alerts.Voice, new Guid?[] { settings.DefaultVoice });
+			VoiceProfile speakMessageVoice = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
 
 			if (speakMessageVoice is null)
 			{
 				return;
 			}
 
-			var speaker = speakMessageVoice.GetSpeaker();
+			var speaker = speakMessageVoice.GetRandomVoice();
 
 			if (speaker == null)
 			{
@@ -64,7 +64,7 @@ public partial class ConnectionHandler
 
 			try
 			{
-				heartbeat.AddToQueue(speakMessage, speaker, mixerEndpointDeviceGuid, id);
+				heartbeat.SpeakText(speakMessage, speaker, mixerEndpointDeviceGuid, id);
 			}
 			catch (SpeechException2)
 			{
@@ -87,12 +87,12 @@ public partial class ConnectionHandler
 			return;
 		}
 
-		if (settings.Alerts.Speak == false)
+		if (settings.events.Speak == false)
 		{
 			return;
 		}
 
-		if (settings.Alerts.HypeTrain == false)
+		if (settings.events.HypeTrain == false)
 		{
 			return;
 		}
@@ -117,7 +117,7 @@ public partial class ConnectionHandler
 			RaiseMessageReceived("", string.Format("", _queueTime, _messagesPlaying));
 
 			var level = new IdMessage<int, string>(_messagesPlaying, _queueTime.ToString("0.####"));
-			speakMessage = TemplateFormatter.Format(settings.Alerts.GetTemplate(EventString.HypeTrainLevelUp), new object[] { level });
+			speakMessage = TemplateFormatter.Format(settings.events.GetRandomEventString(EventString.HypeTrainLevelUp), new object[] { level });
 		}
 		else
 		{
@@ -129,14 +129,14 @@ public partial class ConnectionHandler
 			return;
 		}
 
-		VoiceProfile speakMessageVoice = clock.FindVoice(settings.Alerts.Voice, new Guid?[] { settings.DefaultVoice });
+		VoiceProfile speakMessageVoice = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
 
 		if (speakMessageVoice is null)
 		{
 			return;
 		}
 
-		var speaker = speakMessageVoice.GetSpeaker();
+		var speaker = speakMessageVoice.GetRandomVoice();
 
 		if (speaker == null)
 		{
@@ -155,7 +155,7 @@ public partial class ConnectionHandler
 
 		try
 		{
-			heartbeat.AddToQueue(speakMessage, speaker, mixerEndpointDeviceGuid, id);
+			heartbeat.SpeakText(speakMessage, speaker, mixerEndpointDeviceGuid, id);
 		}
 		catch (SpeechException2)
 		{
@@ -166,7 +166,7 @@ public partial class ConnectionHandler
 
 	private async void OnRewardAdded(RewardSelection e)
 	{
-		var xD = settings.ChannelPoints.Rewards.FirstOrDefault(x => x.Id == e.Id);
+		var xD = settings.channelPoints.Rewards.FirstOrDefault(x => x.Id == e.Id);
 
 		// Only unknown reward ids are added and saved, so a repeated event never duplicates an
 		// entry.
@@ -182,9 +182,9 @@ public partial class ConnectionHandler
 				SayInput = false,
 				Voice = Guid.Empty
 			};
-			settings.ChannelPoints.Rewards.Add(message);
+			settings.channelPoints.Rewards.Add(message);
 
-			settings.Save();
+			settings.SaveConfig();
 
 			RewardAdded?.Invoke(this, message);
 		}

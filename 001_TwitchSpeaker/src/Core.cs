@@ -15,23 +15,23 @@ public partial class ConnectionHandler
         // The viewer is looked up before the enable checks, so a raid is still recorded even when
         // raid alerts are switched off.
         var viewer = await GetViewerAsync(raid.GetUserId(), raid.GetUserLogin(), raid.GetUserName(), default(ViewerRole), null).ConfigureAwait(false);
-        if (!settings.Enabled || !settings.Alerts.Speak || !settings.Alerts.Raids)
+        if (!settings.Enabled || !settings.events.Speak || !settings.events.Raids)
             return;
         // A minimum of zero or less turns the size check off; otherwise a raid smaller than the
         // minimum stays silent, e.g. minimum 5 skips a raid of 3.
-        if (settings.Alerts.RaidMinRaiders > 0 && settings.Alerts.RaidMinRaiders > raid.GetViewerCount())
+        if (settings.events.RaidMinRaiders > 0 && settings.events.RaidMinRaiders > raid.GetViewerCount())
             return;
 
         var payload = new EventPayload<string, int>(GetViewerName(viewer), raid.GetViewerCount());
-        var raidMessage = TemplateFormatter.Format(settings.Alerts.GetTemplate(EventString.Raid), new object[] { payload });
+        var raidMessage = TemplateFormatter.Format(settings.events.GetRandomEventString(EventString.Raid), new object[] { payload });
         RaiseMessageReceived(Module.t<string>(-1944456162), string.Format(Module.p<string>(-1710523947), viewer.Display, raid.GetViewerCount()));
         RaiseMessageReceived(Module.r<string>(-1638714972), Module.q<string>(1670718670) + raidMessage + Module.t<string>(-493363171));
         // The alert voice is tried first and the default voice is the fallback; with neither found
         // the alert is reported but not spoken.
-        var profile = clock.FindProfile(settings.Alerts.Voice, new Guid?[] { settings.DefaultVoice });
+        var profile = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
         if (profile == null)
             return;
-        var voice = profile.GetVoice();
+        var voice = profile.GetRandomVoice();
         if (voice == null)
             return;
         // The profile's own audio device wins over the global output device when it is non-empty.
@@ -42,7 +42,7 @@ public partial class ConnectionHandler
         };
         try
         {
-            heartbeat.Speak(raidMessage, voice, device, args);
+            heartbeat.SpeakText(raidMessage, voice, device, args);
         }
         catch (SpeechException2)
         {
@@ -57,7 +57,7 @@ public partial class ConnectionHandler
         // Anonymous gifts skip the lookup, so viewer stays null and a fixed name is used instead.
         if (!gift.IsAnonymous())
             viewer = await GetViewerAsync(gift.GetUserId(), gift.GetUserLogin(), gift.GetUserName(), default(ViewerRole), null).ConfigureAwait(false);
-        if (!settings.Enabled || !settings.Alerts.Speak || !settings.Alerts.GiftBomb)
+        if (!settings.Enabled || !settings.events.Speak || !settings.events.GiftBomb)
             return;
 
         var subType = TextExtractor.GetText(gift.GetTier());
@@ -68,19 +68,19 @@ public partial class ConnectionHandler
         // less uses the plain template.
         if (gift.GetTotal() > 0)
         {
-            eventStr = settings.Alerts.GetTemplate(EventString.GiftBombWithTotal);
+            eventStr = settings.events.GetRandomEventString(EventString.GiftBombWithTotal);
         }
         else
         {
-            eventStr = settings.Alerts.GetTemplate(EventString.GiftBomb);
+            eventStr = settings.events.GetRandomEventString(EventString.GiftBomb);
         }
         var alert = TemplateFormatter.Format(eventStr, new object[] { payload });
         RaiseMessageReceived(Module.r<string>(657381950), string.Format(Module.t<string>(-547390429), gift.GetCount(), subType, name, gift.GetTotal()));
         RaiseMessageReceived(Module.s<string>(-840426545), Module.p<string>(-1920760758) + alert + Module.q<string>(358138645));
-        var profile = clock.FindProfile(settings.Alerts.Voice, new Guid?[] { settings.DefaultVoice });
+        var profile = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
         if (profile == null)
             return;
-        var voice = profile.GetVoice();
+        var voice = profile.GetRandomVoice();
         if (voice == null)
             return;
         var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.Output.DeviceGuid);
@@ -90,7 +90,7 @@ public partial class ConnectionHandler
         };
         try
         {
-            heartbeat.Speak(alert, voice, device, args);
+            heartbeat.SpeakText(alert, voice, device, args);
         }
         catch (SpeechException2)
         {

@@ -17,11 +17,11 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		if (!settings.SubEvents.Speak)
+		if (!settings.events.Speak)
 		{
 			return;
 		}
-		if (!settings.SubEvents.Subscriptions)
+		if (!settings.events.Subscriptions)
 		{
 			return;
 		}
@@ -72,11 +72,11 @@ public partial class ConnectionHandler
 		// was filtered down to nothing still uses the with-message template.
 		if (source.Message.Length > 0)
 		{
-			template = settings.SubEvents.GetMessage(EventString.SubWithMessage);
+			template = settings.events.GetRandomEventString(EventString.SubWithMessage);
 		}
 		else
 		{
-			template = settings.SubEvents.GetMessage(EventString.Sub);
+			template = settings.events.GetRandomEventString(EventString.Sub);
 		}
 		string text = TemplateFormatter.Format(template, new object[]
 		{
@@ -93,7 +93,7 @@ public partial class ConnectionHandler
 		}));
 		RaiseMessageReceived(Module.t<string>(-381717856), Module.s<string>(1631777949) + text + Module.q<string>(358138645));
 
-		VoiceProfile profile = clock.ResolveVoice(settings.SubEvents.Voice, new Guid?[]
+		VoiceProfile profile = clock.FindProfile(settings.events.Voice, new Guid?[]
 		{
 			settings.DefaultVoice
 		});
@@ -103,7 +103,7 @@ public partial class ConnectionHandler
 			// spoken.
 			return;
 		}
-		var voice = profile.GetVoice();
+		var voice = profile.GetRandomVoice();
 		if (voice == null)
 		{
 			return;
@@ -120,7 +120,7 @@ public partial class ConnectionHandler
 		};
 		try
 		{
-			heartbeat.Enqueue(text, voice, targetGuid, context);
+			heartbeat.SpeakText(text, voice, targetGuid, context);
 		}
 		catch (SpeechException2)
 		{

@@ -113,14 +113,14 @@ public partial class ConnectionHandler
         filter.redemption = removal;
         // FirstOrDefault takes only the first match, so if two stored rewards match, only one is
         // removed per notice.
-        Character reward = settings.Data.Rewards.FirstOrDefault(new Func<Character, bool>(filter.Matches));
+        Character reward = settings.channelPoints.Rewards.FirstOrDefault(new Func<Character, bool>(filter.Matches));
         // A removal for a reward that was never stored changes nothing: no save and no event.
         if (reward == null)
         {
             return;
         }
-        settings.Data.Rewards.Remove(reward);
-        settings.Save();
+        settings.channelPoints.Rewards.Remove(reward);
+        settings.SaveConfig();
         // The delegate is copied to a local first so that a handler unsubscribing between the null
         // check and the call cannot cause a null invocation.
         EventHandler<Character> eventHandler = RewardRemoved;
@@ -140,7 +140,7 @@ public partial class ConnectionHandler
         filter.source = source;
         // Only the first matching reward is refreshed; an unknown reward is ignored without
         // saving.
-        Character reward = settings.Data.Rewards.FirstOrDefault(new Func<Character, bool>(filter.Matches));
+        Character reward = settings.channelPoints.Rewards.FirstOrDefault(new Func<Character, bool>(filter.Matches));
         if (reward == null)
         {
             return;
@@ -150,7 +150,7 @@ public partial class ConnectionHandler
         reward.Cost = GetCost(filter.source);
         reward.Name = GetName(filter.source);
         reward.UserInput = HasUserInput(filter.source);
-        settings.Save();
+        settings.SaveConfig();
         // UserInputChanged is raised on every refresh, even when only the cost or name changed, so
         // listeners must allow for an unchanged input flag.
         EventHandler<Character> eventHandler = UserInputChanged;

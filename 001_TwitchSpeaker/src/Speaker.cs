@@ -29,7 +29,7 @@ public partial class ConnectionHandler
         if (!settings.Enabled)
             return;
 
-        if (!settings.Alerts.Follows)
+        if (!settings.events.Follows)
             return;
 
         string viewerName = viewer.GetName();
@@ -52,19 +52,19 @@ public partial class ConnectionHandler
         RaiseMessageReceived("", follower.Display + "");
 
         // The notice is always raised; only the spoken announcement depends on this setting.
-        if (!settings.Alerts.Speak)
+        if (!settings.events.Speak)
             return;
 
         string text = TemplateFormatter.Format(
-                            settings.Alerts.GetString(EventString.Follow),
+                            settings.events.GetRandomEventString(EventString.Follow),
                             new object[] { new TemplateValue<string>(GetDisplayName(follower)) });
 
-        VoiceProfile voice = clock.FindVoice(settings.Alerts.Voice,
+        VoiceProfile voice = clock.FindProfile(settings.events.Voice,
                                              new Guid?[] { settings.DefaultVoice });
         if (voice == null)
             return;
 
-        var speaker = voice.GetSpeaker();
+        var speaker = voice.GetRandomVoice();
         if (speaker == null)
             return;
 
@@ -75,7 +75,7 @@ public partial class ConnectionHandler
 
         try
         {
-            heartbeat.Speak(text, speaker, device, null);
+            heartbeat.SpeakText(text, speaker, device, null);
         }
         catch (SpeechException2)
         {
@@ -98,7 +98,7 @@ public partial class ConnectionHandler
         if (!settings.Enabled)
             return;
 
-        if (!settings.Alerts.HypeTrain)
+        if (!settings.events.HypeTrain)
             return;
 
         ViewerProfile conductorProfile = data.GetProfile();
@@ -122,22 +122,22 @@ public partial class ConnectionHandler
 
         RaiseMessageReceived("", string.Format("", (object)percentLevelComplete, (object)data.GetAmount()));
 
-        if (!settings.Alerts.Speak)
+        if (!settings.events.Speak)
             return;
 
         var level = new IdMessage<int, string>(data.GetAmount(),
                                                percentLevelComplete.ToString(""));
 
         string text = TemplateFormatter.Format(
-                            settings.Alerts.GetString(EventString.HypeTrainStarted),
+                            settings.events.GetRandomEventString(EventString.HypeTrainStarted),
                             new object[] { level });
 
-        VoiceProfile voice = clock.FindVoice(settings.Alerts.Voice,
+        VoiceProfile voice = clock.FindProfile(settings.events.Voice,
                                              new Guid?[] { settings.DefaultVoice });
         if (voice == null)
             return;
 
-        var speaker = voice.GetSpeaker();
+        var speaker = voice.GetRandomVoice();
         if (speaker == null)
             return;
 
@@ -159,7 +159,7 @@ public partial class ConnectionHandler
 
         try
         {
-            heartbeat.Speak(text, speaker, device, context);
+            heartbeat.SpeakText(text, speaker, device, context);
         }
         catch (SpeechException2)
         {

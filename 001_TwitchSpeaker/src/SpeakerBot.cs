@@ -120,11 +120,11 @@ public partial class ConnectionHandler
 			// message.
 			if (userId.HasValue)
 			{
-				viewer = cache.FindById(userId.ToString());
+				viewer = cache.FindViewerById(userId.ToString());
 			}
 			else if (!string.IsNullOrEmpty(name))
 			{
-				viewer = cache.FindByName(name);
+				viewer = cache.FindViewerByName(name);
 			}
 			if (viewer == null)
 			{
@@ -228,12 +228,12 @@ public partial class ConnectionHandler
 			{
 				return;
 			}
-			var profile = clock.FindVoiceProfile(voiceName);
+			var profile = clock.FindProfileByName(voiceName);
 			if (profile == null)
 			{
 				return;
 			}
-			var voice = profile.ResolveVoice();
+			var voice = profile.GetRandomVoice();
 			if (voice == null)
 			{
 				return;
@@ -249,7 +249,7 @@ public partial class ConnectionHandler
 			};
 			try
 			{
-				heartbeat.Speak(text, voice, device, request);
+				heartbeat.SpeakText(text, voice, device, request);
 			}
 			catch (SpeechException2)
 			{
@@ -282,7 +282,7 @@ public partial class ConnectionHandler
 			{
 				return;
 			}
-			var viewer = cache.FindByName(viewerName);
+			var viewer = cache.FindViewerByName(viewerName);
 			if (viewer == null)
 			{
 				return;
@@ -307,15 +307,15 @@ public partial class ConnectionHandler
 			// change this viewer between reading LastVoice and saving.
 			lock (syncRoot)
 			{
-				var viewer = cache.FindByName(viewerName);
+				var viewer = cache.FindViewerByName(viewerName);
 				// Viewers who have never been given a voice have no LastVoice to copy and are
 				// skipped silently.
 				if (viewer != null && viewer.LastVoice != null)
 				{
 					// The profile name is derived from the viewer's name, so repeating this for
 					// the same viewer reuses one profile instead of adding another.
-					var profile = clock.GetOrCreateProfile(string.Concat(Module.s<string>(505865084), viewer.Name));
-					clock.CopyVoice(profile, viewer.LastVoice);
+					var profile = clock.AddProfile(string.Concat(Module.s<string>(505865084), viewer.Name));
+					clock.AddVoice(profile, viewer.LastVoice);
 					viewer.Voice = profile.Id;
 					RaiseMessageReceived(Module.s<string>(-840426545), string.Concat(Module.p<string>(625427774), viewer.Name, Module.r<string>(2142219829), profile.Name));
 					cache.Save();

@@ -14,7 +14,7 @@ public partial class ConnectionHandler
 	private async Task RefreshAsync(bool skipValidation)
 	{
 		stopRequested = false;
-		if (!dispatcher.TryGet(KnownGuids.SecondKey, out activeSession))
+		if (!dispatcher.TryGetToken(KnownGuids.SecondKey, out activeSession))
 		{
 			activeSession = new CacheSession();
 		}

@@ -137,7 +137,7 @@ public partial class ConnectionHandler
 			b.Dispose();
 		}
 
-		internal static bool IsReady(IReadinessProbe b)
+		internal static bool IsReady(ChatClient2 b)
 		{
 			return b.IsReady();
 		}

@@ -85,10 +85,10 @@ public partial class ConnectionHandler
                     // The message above is raised even when speech is off. Tracking and reward
                     // lookup only happen when the bot, speech and channel-point events are all
                     // enabled.
-                    if (owner.settings.Enabled && owner.settings.Events.Speak && owner.settings.Events.ChannelPoints)
+                    if (owner.settings.Enabled && owner.settings.events.Speak && owner.settings.events.ChannelPoints)
                     {
-                        reward = owner.settings.ChannelPoints.Rewards.FirstOrDefault(context.IsSameReward);
-                        owner.retryPolicy.Track(result,
+                        reward = owner.settings.channelPoints.Rewards.FirstOrDefault(context.IsSameReward);
+                        owner.retryPolicy.Redeem(result,
                             GetLabel(context.redemption),
                             GetDetail(GetPayload(context.redemption)),
                             GetPayloadText(GetPayload(context.redemption)),
@@ -132,8 +132,8 @@ public partial class ConnectionHandler
                     // The save and the RewardAdded event run on whatever thread finished the
                     // fetch, because ConfigureAwait(false) is used. Handlers that touch the UI
                     // must marshal the call themselves.
-                    owner.settings.ChannelPoints.Rewards.Add(reward);
-                    owner.settings.Save();
+                    owner.settings.channelPoints.Rewards.Add(reward);
+                    owner.settings.SaveConfig();
                     owner.RewardAdded?.Invoke(owner, reward);
                 }
 
@@ -169,24 +169,24 @@ public partial class ConnectionHandler
             // Exactly one branch speaks, in this priority order: the generic template when the
             // reward has no messages of its own, then the viewer's text, then a random configured
             // line. The return statements prevent double speech.
-            if (!reward.HasMessages && owner.settings.ChannelPoints.SpeakGeneric)
+            if (!reward.HasMessages && owner.settings.channelPoints.SpeakGeneric)
             {
                 var item = new PricedItem<int, string, string, string>(
                     GetPayloadCount(GetPayload(redemption)),
                     SecondText(redemption),
                     GetPayloadText(GetPayload(redemption)),
                     GetIdentifier(redemption));
-                string text = TemplateFormatter.Format(owner.settings.Events.GetTemplate(EventString.ChannelPoints), new object[] { item });
+                string text = TemplateFormatter.Format(owner.settings.events.GetRandomEventString(EventString.ChannelPoints), new object[] { item });
 
                 // The generic path prefers the event voice, then the default voice. A missing
                 // voice or engine silently skips speech.
-                VoiceProfile voice = owner.clock.ResolveVoice(owner.settings.Events.Voice, new Guid?[] { owner.settings.DefaultVoice });
+                VoiceProfile voice = owner.clock.FindProfile(owner.settings.events.Voice, new Guid?[] { owner.settings.DefaultVoice });
                 if (voice == null)
                 {
                     return;
                 }
 
-                VoiceEngine engine = voice.GetEngine();
+                SpeechMarker engine = voice.GetRandomVoice();
                 if (engine == null)
                 {
                     return;
@@ -205,7 +205,7 @@ public partial class ConnectionHandler
 
                 try
                 {
-                    owner.heartbeat.Speak(text, engine, device, logContext);
+                    owner.heartbeat.SpeakText(text, engine, device, logContext);
                 }
                 catch (SpeechException2)
                 {
@@ -228,13 +228,13 @@ public partial class ConnectionHandler
                 string input = GetIdentifier(redemption);
                 // The per-reward voice wins. After it come the event voice and then the default
                 // voice.
-                VoiceProfile voice = owner.clock.ResolveVoice(reward.Voice, new Guid?[] { owner.settings.Events.Voice, owner.settings.DefaultVoice });
+                VoiceProfile voice = owner.clock.FindProfile(reward.Voice, new Guid?[] { owner.settings.events.Voice, owner.settings.DefaultVoice });
                 if (voice == null)
                 {
                     return;
                 }
 
-                VoiceEngine engine = voice.GetEngine();
+                SpeechMarker engine = voice.GetRandomVoice();
                 if (engine == null)
                 {
                     return;
@@ -251,7 +251,7 @@ public partial class ConnectionHandler
 
                 try
                 {
-                    owner.heartbeat.Speak(input, engine, device, logContext);
+                    owner.heartbeat.SpeakText(input, engine, device, logContext);
                 }
                 catch (SpeechException2)
                 {
@@ -273,13 +273,13 @@ public partial class ConnectionHandler
                     GetIdentifier(redemption));
                 string text = TemplateFormatter.Format(reward.PickLine(), new object[] { item });
 
-                VoiceProfile voice = owner.clock.ResolveVoice(reward.Voice, new Guid?[] { owner.settings.Events.Voice, owner.settings.DefaultVoice });
+                VoiceProfile voice = owner.clock.FindProfile(reward.Voice, new Guid?[] { owner.settings.events.Voice, owner.settings.DefaultVoice });
                 if (voice == null)
                 {
                     return;
                 }
 
-                VoiceEngine engine = voice.GetEngine();
+                SpeechMarker engine = voice.GetRandomVoice();
                 if (engine == null)
                 {
                     return;
@@ -296,7 +296,7 @@ public partial class ConnectionHandler
 
                 try
                 {
-                    owner.heartbeat.Speak(text, engine, device, logContext);
+                    owner.heartbeat.SpeakText(text, engine, device, logContext);
                 }
                 catch (SpeechException2)
                 {

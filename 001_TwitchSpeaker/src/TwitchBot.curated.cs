@@ -17,8 +17,8 @@ public partial class ConnectionHandler
             chatEvent.GetRecipientId(), default(ViewerRole), null).ConfigureAwait(false);
 
         if (!settings.Enabled) return;
-        if (!settings.Events.Speak) return;
-        if (!settings.Events.Subscriptions) return;
+        if (!settings.events.Speak) return;
+        if (!settings.events.Subscriptions) return;
         if (chatEvent.IsSuppressed()) return;
 
         string message = TextExtractor.GetText(chatEvent.GetChatLog());
@@ -39,8 +39,8 @@ public partial class ConnectionHandler
         var arguments = new FormatArguments<string, string, string, string>(gifterName, message, message, recipientName);
 
         string template = chatEvent.IsAnonymous()
-            ? settings.Events.GetEventString(EventString.GiftSubAnon)
-            : settings.Events.GetEventString(EventString.GiftSub);
+            ? settings.events.GetRandomEventString(EventString.GiftSubAnon)
+            : settings.events.GetRandomEventString(EventString.GiftSub);
         string text = TemplateFormatter.Format(template, new object[] { arguments });
 
         // When the gift is anonymous gifter stays null, so the gifter's display name is read only
@@ -49,11 +49,11 @@ public partial class ConnectionHandler
             chatEvent.IsAnonymous() ? Module.q<string>(-694388257) : gifter.Display, message, recipient.Display, chatEvent.GetGiftCount()));
 
         RaiseMessageReceived(Module.s<string>(-840426545), Module.s<string>(1631777949) + text + Module.t<string>(-493363171));
-        VoiceProfile profile = clock.GetVoiceProfile(settings.Events.Voice, new Guid?[] { settings.DefaultVoice });
+        VoiceProfile profile = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
 
         if (profile == null) return;
 
-        var voice = profile.GetVoice();
+        var voice = profile.GetRandomVoice();
         if (voice == null) return;
 
         // The voice profile's own audio device takes precedence, and the configured output device
@@ -70,7 +70,7 @@ public partial class ConnectionHandler
 
         try
         {
-            heartbeat.Speak(text, voice, deviceGuid, context);
+            heartbeat.SpeakText(text, voice, deviceGuid, context);
         }
         catch (SpeechException2)
         {

@@ -26,10 +26,10 @@ public partial class ConnectionHandler
         if (!settings.Enabled)
             return;
 
-        if (!settings.Alerts.Speak)
+        if (!settings.events.Speak)
             return;
 
-        if (!settings.Alerts.Subscriptions)
+        if (!settings.events.Subscriptions)
             return;
 
         var tier = TextExtractor.Extract(e.GetChatLog());
@@ -79,9 +79,9 @@ public partial class ConnectionHandler
         // The template is chosen from the raw message, so a message emptied by the filters still
         // gets the ResubWithMessage template, with an empty message slot.
         if (!string.IsNullOrEmpty(e.GetMessage()) && e.GetMessage().Length > 0)
-            template = settings.Alerts.GetTemplate(EventString.ResubWithMessage);
+            template = settings.events.GetRandomEventString(EventString.ResubWithMessage);
         else
-            template = settings.Alerts.GetTemplate(EventString.Resub);
+            template = settings.events.GetRandomEventString(EventString.Resub);
 
         var text = TemplateFormatter.Format(template, new object[] { payload });
 
@@ -90,11 +90,11 @@ public partial class ConnectionHandler
 
         // The alert voice is tried first, then the default voice. With neither resolved, nothing
         // is spoken.
-        var profile = clock.ResolveVoice(settings.Alerts.Voice, new Guid?[] { settings.DefaultVoice });
+        var profile = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
         if (profile == null)
             return;
 
-        var voice = profile.GetVoice();
+        var voice = profile.GetRandomVoice();
         if (voice == null)
             return;
 
@@ -113,7 +113,7 @@ public partial class ConnectionHandler
         // escaping an async void method cannot be caught by the caller.
         try
         {
-            heartbeat.Speak(text, voice, device, logContext);
+            heartbeat.SpeakText(text, voice, device, logContext);
         }
         catch (SpeechException2)
         {

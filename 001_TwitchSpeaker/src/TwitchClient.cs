@@ -11,7 +11,7 @@ public partial class ConnectionHandler
     private readonly ProfileRepository clock;
     private readonly SpeechEngine heartbeat;
     private readonly ChatClient2 outgoingQueue;
-    private readonly RequestSink requestSink;
+    private readonly ApiClient requestSink;
     private readonly IWorker connection;
     private readonly IPauseState channel;
     /// <summary>

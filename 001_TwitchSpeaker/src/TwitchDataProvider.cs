@@ -8,13 +8,13 @@ public partial class ConnectionHandler
         private string firstText;
         private string secondText;
 
-        public string FirstText
+        public string Endpoint
         {
             get { return firstText; }
             set { firstText = value; }
         }
 
-        public string SecondText
+        public string Token
         {
             get { return secondText; }
             set { secondText = value; }

@@ -35,7 +35,7 @@ public partial class ConnectionHandler
                 $"{source.GetDisplayName()} - Retrieved total {list.Count} updated messages.");
         }
 
-        cache.Merge(list3, list);
+        cache.ApplyViewerSnapshot(list3, list);
         stopWatch.Stop();
         Serilog.Log.Debug(
             $"{source.GetDisplayName()} - Finished retrieving messages. Elapsed: {stopWatch.Elapsed.TotalMilliseconds}ms.");

@@ -95,7 +95,7 @@ public partial class ConnectionHandler
 							// Matching is by IdMatcher against the fetched reward, so a saved
 							// reward whose Id is absent from the fetch is left in settings
 							// untouched, not removed.
-							character = service.settings.Config.Rewards.FirstOrDefault(new Func<Character, bool>(id.Matches));
+							character = service.settings.channelPoints.Rewards.FirstOrDefault(new Func<Character, bool>(id.Matches));
 							if (character != null)
 							{
 								// Only Cost, Name and UserInput are refreshed from the channel;
@@ -123,7 +123,7 @@ public partial class ConnectionHandler
 									SayInput = false,
 									Voice = Guid.Empty
 								};
-								service.settings.Config.Rewards.Add(character);
+								service.settings.channelPoints.Rewards.Add(character);
 								EventHandler<Character> eventHandler2 = service.RewardAdded;
 								eventHandler2?.Invoke(service, character);
 							}
@@ -136,7 +136,7 @@ public partial class ConnectionHandler
 					// Settings are saved once after the whole merge, not per reward; if any
 					// handler or lookup throws mid-loop, nothing is saved but the in-memory list
 					// keeps the rewards added so far.
-					service.settings.Save();
+					service.settings.SaveConfig();
 				}
 			}
 			catch (Exception exception)

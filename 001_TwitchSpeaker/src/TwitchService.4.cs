@@ -13,7 +13,7 @@ public partial class ConnectionHandler
             return;
 
         var viewers = members.Select(CreateViewer).ToList();
-        var (active, pending) = cache.Partition(viewers, includeAll);
+        var (active, pending) = cache.DiffPresentViewers(viewers, includeAll);
         Log.Debug(string.Format("Checking {0} viewers ({1}): {2} cached, {3} to fetch", viewers.Count, includeAll ? "all" : "filtered", active.Count, pending.Count));
 
         if (pending.Count <= 0)
@@ -45,7 +45,7 @@ public partial class ConnectionHandler
                 viewer.IsSubscribed = subscribedChannels.Contains(viewer.UserId.ToString());
         }
 
-        var stored = cache.Update(viewersToStore);
+        var stored = cache.ConvertViewers(viewersToStore);
         Log.Debug(string.Format("Stored {0} fetched viewers ({1})", stored.Count, includeAll ? "all" : "filtered"));
         active.AddRange(stored);
     }
@@ -60,7 +60,7 @@ public partial class ConnectionHandler
             if (viewers != null)
             {
                 Log.Debug("Loaded {Count} viewers", viewers.Count);
-                cache.Replace(viewers, null);
+                cache.RefreshViewers(viewers, null);
             }
             else
             {

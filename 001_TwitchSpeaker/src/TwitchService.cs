@@ -11,17 +11,17 @@ public partial class ConnectionHandler
     /// </summary>
     public void Shutdown()
     {
-        SessionMessageReceived -= OnMessageReceived;
-        dispatcher2.MessageReceived -= OnDiscoveryMessageReceived;
+        SessionReceived -= OnMessageReceived;
+        dispatcher2.MessageReceived -= OnDiscoveryMessage;
         dispatcher2.Stop();
 
         #region timers
 
-        keepAliveTimer.Elapsed -= OnPollTimerAsync;
+        keepAliveTimer.Elapsed -= OnKeepAliveElapsed;
         keepAliveTimer.Stop();
 
-        _QNeVOu0Eq7GrgQuieVoFF6zIAjF.Elapsed -= PurgeExpired;
-        _QNeVOu0Eq7GrgQuieVoFF6zIAjF.Stop();
+        purgeTimer.Elapsed -= PurgeExpired;
+        purgeTimer.Stop();
 
         #endregion
     }

@@ -116,7 +116,7 @@ public partial class ConnectionHandler
 		if (bfh(bew(alert)))
 		{
 			_9mj7f36p6snrRFKE5voRbTeelZq<int, string> @is = new _9mj7f36p6snrRFKE5voRbTeelZq<int, string>(bex(bew(alert)), message);
-			message = TemplateFormatter.Format(settings.events._8tsbXLArmyDJm6ssGgLlIaDrOV5(TwitchSpeaker.Enums.EventString.CheerAnon), new object[]
+			message = TemplateFormatter.Format(settings.events.GetRandomEventString(TwitchSpeaker.Enums.EventString.CheerAnon), new object[]
 			{
 				@is
 			});
@@ -124,7 +124,7 @@ public partial class ConnectionHandler
 		else
 		{
 			_mJ81SsnXLboxS3ra4vFx0abG5nH<string, int, string> lc = new _mJ81SsnXLboxS3ra4vFx0abG5nH<string, int, string>(viewer.Display, bex(bew(alert)), message);
-			message = TemplateFormatter.Format(settings.events._8tsbXLArmyDJm6ssGgLlIaDrOV5(TwitchSpeaker.Enums.EventString.Cheer), new object[]
+			message = TemplateFormatter.Format(settings.events.GetRandomEventString(TwitchSpeaker.Enums.EventString.Cheer), new object[]
 			{
 				lc
 			});
@@ -139,7 +139,7 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		SpeechMarker voice = audioDevice._kYcWfoaSav2Bn6a3xAZ0G1OHtol();
+		SpeechMarker voice = audioDevice.GetRandomVoice();
 		if (voice == null)
 		{
 			return;
@@ -231,7 +231,7 @@ public partial class ConnectionHandler
 		RaiseMessageReceived(Module.t<string>(-1944456162), bfk(Module.r<string>(-568497390), bfi(finished), bfj(finished)));
 		// Built from e, which is the same object as finished.
 		GoalProgress<string, string, int> progress = new GoalProgress<string, string, int>(bfi(e), bes(Module.q<string>(-1625419813), bfj(e)), bfl(e));
-		string text = TemplateFormatter.Format(settings.events._8tsbXLArmyDJm6ssGgLlIaDrOV5(TwitchSpeaker.Enums.EventString.GoalFinished), new object[]
+		string text = TemplateFormatter.Format(settings.events.GetRandomEventString(TwitchSpeaker.Enums.EventString.GoalFinished), new object[]
 		{
 			progress
 		});
@@ -243,7 +243,7 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		SpeechMarker voice = audioDevice._kYcWfoaSav2Bn6a3xAZ0G1OHtol();
+		SpeechMarker voice = audioDevice.GetRandomVoice();
 		if (voice == null)
 		{
 			return;

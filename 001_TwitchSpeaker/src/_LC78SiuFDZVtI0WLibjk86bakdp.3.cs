@@ -84,7 +84,7 @@ public partial class ConnectionHandler {
 
         VoiceProfile viewerProfile = clock.FindProfile(viewer.Voice);
         if (viewerProfile != null) {
-            voice = viewerProfile._kYcWfoaSav2Bn6a3xAZ0G1OHtol();
+            voice = viewerProfile.GetRandomVoice();
             device = RandomTokenGenerator.FirstNonEmptyGuid(viewerProfile.AudioDevice, settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid);
         }
 
@@ -99,7 +99,7 @@ public partial class ConnectionHandler {
         if (settings.HighlightVoiceOverride && bgm(context)) {
             VoiceProfile highlightProfile = clock.FindProfile(settings.HighlightVoice);
             if (highlightProfile != null) {
-                voice = highlightProfile._kYcWfoaSav2Bn6a3xAZ0G1OHtol();
+                voice = highlightProfile.GetRandomVoice();
                 device = RandomTokenGenerator.FirstNonEmptyGuid(highlightProfile.AudioDevice, settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid);
             }
         }
@@ -107,7 +107,7 @@ public partial class ConnectionHandler {
         if (voice == null) {
             VoiceProfile defaultProfile = clock.FindProfile(settings.DefaultVoice);
             if (defaultProfile != null) {
-                voice = defaultProfile._kYcWfoaSav2Bn6a3xAZ0G1OHtol();
+                voice = defaultProfile.GetRandomVoice();
                 device = RandomTokenGenerator.FirstNonEmptyGuid(defaultProfile.AudioDevice, settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid);
             }
         }

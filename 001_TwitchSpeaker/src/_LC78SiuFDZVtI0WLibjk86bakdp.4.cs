@@ -53,7 +53,7 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		if (this.settings._lgc4n9eASSjSqm746otmSt5Mdmh._cE23cKZE75qdIfHP21fjaGQTK7u.Count > 0 && text.StartsWith(Module.p<string>(1326453826)))
+		if (this.settings.customCommands.Commands.Count > 0 && text.StartsWith(Module.p<string>(1326453826)))
 		{
 			CommandMatcher matcher = new CommandMatcher();
 			matcher.Name = text.Split(new char[]
@@ -63,7 +63,7 @@ public partial class ConnectionHandler
 			// A name of length 1 is only the prefix itself, so no command lookup is done.
 			if (matcher.Name.Length > 1)
 			{
-				VoiceCommand command = this.settings._lgc4n9eASSjSqm746otmSt5Mdmh._cE23cKZE75qdIfHP21fjaGQTK7u.FirstOrDefault(matcher.Matches);
+				VoiceCommand command = this.settings.customCommands.Commands.FirstOrDefault(matcher.Matches);
 				if (command != null)
 				{
 					if (!this._7ypbt8zCOnGa1SA3FqaErpK8Ewvb(viewer))
@@ -72,7 +72,7 @@ public partial class ConnectionHandler
 					}
 					// The command's own voice is tried first, with the default voice as the
 					// fallback.
-					var voice = this.clock._ZKrIp6UwW4VR0V6ZqwnzfaAAyrj(command.Voice, new Guid?[]
+					var voice = this.clock.FindProfile(command.Voice, new Guid?[]
 					{
 						this.settings.DefaultVoice
 					});
@@ -103,11 +103,11 @@ public partial class ConnectionHandler
 			{
 				' '
 			})[0].ToLowerInvariant();
-			if (!this.settings._HETkgPLXgJ8z79zbBKsqzO6ZCIN.Contains(word))
+			if (!this.settings.speakingCommands.Contains(word))
 			{
 				return;
 			}
-			if (this.cache._02GLAZowyL9hUIhfqtA232k0tff(viewer))
+			if (this.cache.CanSpeak(viewer))
 			{
 				this._gpwgdMDWaVsiVTYgx2CcKjmOZCh(context, viewer, word, null, false);
 				return;
@@ -133,12 +133,12 @@ public partial class ConnectionHandler
 				}
 				firstChar = rest.Substring(0, 1);
 			}
-			if (this.settings._hICtOl6i5yQoIUOAKqRc3RDJ96X.Contains(firstChar))
+			if (this.settings.ignorePrefixes.Contains(firstChar))
 			{
 				return;
 			}
 		}
-		if (this.cache._02GLAZowyL9hUIhfqtA232k0tff(viewer))
+		if (this.cache.CanSpeak(viewer))
 		{
 			this._gpwgdMDWaVsiVTYgx2CcKjmOZCh(context, viewer, null, null, false);
 			return;

@@ -41,8 +41,8 @@ public partial class ConnectionHandler
 			// is the current retry interval in whole seconds, e.g. 2000 ms gives 2.
 			obj(this, new ElapsedArgs
 			{
-				_4nIad87sORguX1zWztZeATlF9qT = !isClosing,
-				_L8CpR1BVJMwm40lDjqHUIxaX0Wf = (int)TimeSpan.FromMilliseconds(retryTimer.Interval).TotalSeconds
+				IsEnabled = !isClosing,
+				RetryCount = (int)TimeSpan.FromMilliseconds(retryTimer.Interval).TotalSeconds
 			});
 		}
 		bec(Module.s<string>(1777221043));
