@@ -1,0 +1,182 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using WebSocketSharp;
+
+/// <summary>
+/// Twitch chat: IRC lines with tags over a WebSocket. Signs in with the account's token, joins the
+/// account's own channel, answers PING, and raises one event for each kind of line the core
+/// handles. The address is a hidden string; the TWITCH_CHAT_URL setting overrides it.
+/// </summary>
+public class ChatClient2
+{
+    private readonly string address;
+    private readonly RequestSink api;
+    /// <summary>Gifts still to come from a gifter's gift bomb: each is announced with the bomb.</summary>
+    private readonly Dictionary<string, int> bombGifts = new Dictionary<string, int>();
+    private WebSocket socket;
+    private TaskCompletionSource<bool> joining;
+    private string login;
+    private string channel;
+    private bool joined;
+
+    public event EventHandler Connected;
+    public event EventHandler Closed;
+    /// <summary>A chat message without bits.</summary>
+    public event EventHandler<AlertSink> AlertReceived;
+    /// <summary>A chat message with bits (a cheer).</summary>
+    public event EventHandler<AlertSink> GiftReceived;
+    public event EventHandler<List<ChannelMember>> MembersJoined;
+    public event EventHandler<List<ChannelMember>> MembersLeft;
+    /// <summary>A raid.</summary>
+    public event EventHandler<MessageEvent> MessageEventReceived;
+    /// <summary>A new subscription.</summary>
+    public event EventHandler<ChatEventSource> SourceChanged;
+    /// <summary>A resubscription.</summary>
+    public event EventHandler<HostEvent> HostReceived;
+    /// <summary>A gifted subscription.</summary>
+    public event EventHandler<ChatEvent> ChatEventReceived;
+    /// <summary>A gift bomb: several subscriptions gifted at once.</summary>
+    public event EventHandler<CheerEvent> CheerReceived;
+    /// <summary>A deleted message, or all of a viewer's messages cleared.</summary>
+    public event EventHandler<_J75Dww7L8mnm2koigCOJN2B7EAZ> ChatMessageReceived;
+
+    public ChatClient2(string address, RequestSink api)
+    {
+        this.address = address;
+        this.api = api;
+    }
+
+    public bool IsConnected()
+    {
+        return socket != null && socket.ReadyState == WebSocketState.Open;
+    }
+
+    public bool IsReady()
+    {
+        return IsConnected() && joined;
+    }
+
+    /// <summary>Connects, signs in and joins the account's channel; returns once joined or closed.</summary>
+    public async Task ConnectAsync(string clientId, string token)
+    {
+        login = (await api.GetUserAsync().ConfigureAwait(false)).Login.ToLowerInvariant();
+        channel = "#" + login;
+        joining = new TaskCompletionSource<bool>();
+        socket = new WebSocket(Environment.GetEnvironmentVariable("TWITCH_CHAT_URL") ?? address);
+        socket.OnMessage += OnMessage;
+        socket.OnClose += OnClose;
+        await Task.Run(() => socket.Connect()).ConfigureAwait(false);
+        if (!IsConnected())
+            return;
+        Send("CAP REQ :twitch.tv/tags twitch.tv/commands twitch.tv/membership");
+        Send("PASS oauth:" + token);
+        Send("NICK " + login);
+        Send("JOIN " + channel);
+        await joining.Task.ConfigureAwait(false);
+    }
+
+    public void Disconnect()
+    {
+        socket?.Close();
+    }
+
+    /// <summary>Says the text in the channel's chat.</summary>
+    public Task SendAsync(string text)
+    {
+        return Task.Run(() => Send("PRIVMSG " + channel + " :" + text));
+    }
+
+    private void Send(string line)
+    {
+        if (IsConnected())
+            socket.Send(line + "\r\n");
+    }
+
+    private void OnClose(object sender, CloseEventArgs e)
+    {
+        joined = false;
+        joining?.TrySetResult(false);
+        Closed?.Invoke(this, EventArgs.Empty);
+    }
+
+    private void OnMessage(object sender, MessageEventArgs e)
+    {
+        foreach (string line in e.Data.Split(new[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries))
+            Handle(new ChatLine(line));
+    }
+
+    private void Handle(ChatLine line)
+    {
+        switch (line.Command)
+        {
+            case "PING":
+                Send("PONG :" + line.Text);
+                break;
+            case "JOIN":
+                if (line.Nick != login)
+                    MembersJoined?.Invoke(this, new List<ChannelMember> { new ChannelMember(line.Nick) });
+                else
+                {
+                    joined = true;
+                    joining.TrySetResult(true);
+                    Connected?.Invoke(this, EventArgs.Empty);
+                }
+                break;
+            case "PART":
+                MembersLeft?.Invoke(this, new List<ChannelMember> { new ChannelMember(line.Nick) });
+                break;
+            case "353":
+                MembersJoined?.Invoke(this, line.Text.Split(' ').Select(name => new ChannelMember(name)).ToList());
+                break;
+            case "PRIVMSG":
+                var message = new AlertSink(new ChatContext(line));
+                if (line.Number("bits") > 0)
+                    GiftReceived?.Invoke(this, message);
+                else
+                    AlertReceived?.Invoke(this, message);
+                break;
+            case "CLEARMSG":
+                ChatMessageReceived?.Invoke(this, new _J75Dww7L8mnm2koigCOJN2B7EAZ { Username = line.Tag("login"), StreamerUsername = login });
+                break;
+            case "CLEARCHAT":
+                // Without a viewer named the whole chat was cleared: no one viewer's speech to stop.
+                if (line.Text != "")
+                    ChatMessageReceived?.Invoke(this, new _J75Dww7L8mnm2koigCOJN2B7EAZ { Username = line.Text, StreamerUsername = login });
+                break;
+            case "USERNOTICE":
+                HandleNotice(line);
+                break;
+        }
+    }
+
+    private void HandleNotice(ChatLine line)
+    {
+        string gifter = line.Tag("login");
+        switch (line.Tag("msg-id"))
+        {
+            case "sub":
+                SourceChanged?.Invoke(this, new ChatEventSource(line));
+                break;
+            case "resub":
+                HostReceived?.Invoke(this, new HostEvent(line));
+                break;
+            case "submysterygift":
+            case "anonsubmysterygift":
+                bombGifts[gifter] = line.Number("msg-param-mass-gift-count");
+                CheerReceived?.Invoke(this, new CheerEvent(line));
+                break;
+            case "subgift":
+            case "anonsubgift":
+                bool inBomb = bombGifts.TryGetValue(gifter, out int left) && left > 0;
+                if (inBomb)
+                    bombGifts[gifter] = left - 1;
+                ChatEventReceived?.Invoke(this, new ChatEvent(line, inBomb));
+                break;
+            case "raid":
+                MessageEventReceived?.Invoke(this, new MessageEvent(line));
+                break;
+        }
+    }
+}
