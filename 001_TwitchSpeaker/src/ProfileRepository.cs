@@ -58,19 +58,27 @@ public class ProfileRepository
     private static string ConfigFilePath
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        get => ZipExporter.ResolvePath("voiceprofiles.json");
+        get => ZipExporter.GetDataPath("voiceprofiles.json");
     }
 
     private static string TempFilePath
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        get => ZipExporter.ResolvePath("voiceprofiles.json.tmp");
+        get => ZipExporter.GetDataPath("voiceprofiles.json.tmp");
     }
 
     private static string BackupFilePath
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        get => ZipExporter.ResolvePath("voiceprofiles.json.bak");
+        get => ZipExporter.GetDataPath("voiceprofiles.json.bak");
+    }
+
+    /// <summary>
+    /// A new repository loads the profile file at once, so the one the program builds is ready.
+    /// </summary>
+    public ProfileRepository()
+    {
+        Load();
     }
 
     public VoiceProfile AddProfile(string name)
@@ -346,7 +354,7 @@ public class ProfileRepository
                 }
             }
 
-            return profile?.PickVoice();
+            return profile?.GetRandomVoice();
         }
     }
 
@@ -429,10 +437,10 @@ public class ProfileRepository
 
         var stopwatch = Stopwatch.StartNew();
 
-        // The mutex name is the config path with backslashes removed, because a named kernel mutex
-        // treats backslash as a namespace separator. Every process saving the same file therefore
-        // contends for one lock.
-        using (var mutex = new Mutex(false, ConfigFilePath.Replace(@"\", "")))
+        // The mutex name is the config path with backslashes and slashes removed, because a named
+        // kernel mutex treats backslash as a namespace separator and .NET on Linux refuses a slash. Every
+        // process saving the same file therefore contends for one lock.
+        using (var mutex = new Mutex(false, ConfigFilePath.Replace(@"\", "").Replace("/", "")))
         {
             bool hasHandle = false;
             try
