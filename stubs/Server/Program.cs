@@ -11,5 +11,7 @@ Welderia.Map(app);
 CereVoice.Map(app);
 MideMex.Map(app);
 TtsMonster.Map(app);
+TwitchAuth.Map(app);
+TwitchApi.Map(app);
 
 app.Run();
