@@ -13,5 +13,7 @@ CereVoice.Map(app);
 MideMex.Map(app);
 TtsMonster.Map(app);
 TwitchChat.Map(app);
+TwitchAuth.Map(app);
+TwitchApi.Map(app);
 
 app.Run();
