@@ -12,7 +12,7 @@ using WebSocketSharp;
 public class ChatClient2
 {
     private readonly string address;
-    private readonly RequestSink api;
+    private readonly ApiClient api;
     /// <summary>Gifts still to come from a gifter's gift bomb: each is announced with the bomb.</summary>
     private readonly Dictionary<string, int> bombGifts = new Dictionary<string, int>();
     private WebSocket socket;
@@ -42,7 +42,7 @@ public class ChatClient2
     /// <summary>A deleted message, or all of a viewer's messages cleared.</summary>
     public event EventHandler<_J75Dww7L8mnm2koigCOJN2B7EAZ> ChatMessageReceived;
 
-    public ChatClient2(string address, RequestSink api)
+    public ChatClient2(string address, ApiClient api)
     {
         this.address = address;
         this.api = api;
@@ -61,7 +61,7 @@ public class ChatClient2
     /// <summary>Connects, signs in and joins the account's channel; returns once joined or closed.</summary>
     public async Task ConnectAsync(string clientId, string token)
     {
-        login = (await api.GetUserAsync().ConfigureAwait(false)).Login.ToLowerInvariant();
+        login = (await api.GetAccountAsync().ConfigureAwait(false)).Login;
         channel = "#" + login;
         joining = new TaskCompletionSource<bool>();
         socket = new WebSocket(Environment.GetEnvironmentVariable("TWITCH_CHAT_URL") ?? address);

@@ -9,7 +9,7 @@ public partial class ConnectionHandler
     {
         // The recipient is added before any settings check, so it is recorded even when alerts are
         // disabled or suppressed.
-        subscribedChannels.Add(chatEvent.GetRecipientLogin());
+        subscribedChannels.Add(chatEvent.GetRecipientId());
 
         // The recipient lookup also runs before the settings checks, and recipient.Display is read
         // below without a null check.

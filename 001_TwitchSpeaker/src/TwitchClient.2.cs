@@ -19,7 +19,7 @@ public partial class ConnectionHandler
     {
         // The channel is recorded before the settings checks, so it is added even when alerts or
         // speech are turned off.
-        subscribedChannels.Add(e.GetLogin());
+        subscribedChannels.Add(e.GetUserId());
 
         var viewer = await GetViewerAsync(e.GetLogin(), e.GetDisplayName(), e.GetUserId(), default(ViewerRole), null).ConfigureAwait(false);
 

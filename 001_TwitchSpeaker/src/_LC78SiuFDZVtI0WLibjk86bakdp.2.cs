@@ -57,7 +57,7 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		if (viewer.Ignored)
+		if (viewer != null && viewer.Ignored)
 		{
 			return;
 		}
@@ -160,9 +160,8 @@ public partial class ConnectionHandler
 		}
 		catch (SpeechException2)
 		{
-			// viewer.Display is read without a null check here.
-			bea(bfb(voice.Name, Module.t<string>(-1412376191), viewer.Display));
-			RaiseMessageReceived(Module.p<string>(775208168), bfb(voice.Name, Module.r<string>(-783654505), viewer.Display));
+			bea(bfb(voice.Name, Module.t<string>(-1412376191), viewer?.Display));
+			RaiseMessageReceived(Module.p<string>(775208168), bfb(voice.Name, Module.r<string>(-783654505), viewer?.Display));
 		}
 	}
 

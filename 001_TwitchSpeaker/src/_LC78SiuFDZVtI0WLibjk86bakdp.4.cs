@@ -116,7 +116,7 @@ public partial class ConnectionHandler
 			{
 				return;
 			}
-			await this.outgoingQueue._XX9wpaMQRSjyJm1BJVD9GU62Boh(this.settings.NotAllowedText).ConfigureAwait(continueOnCapturedContext: false);
+			await this.outgoingQueue.SendAsync(this.settings.NotAllowedText).ConfigureAwait(continueOnCapturedContext: false);
 			return;
 		}
 		if (this.settings.IgnoreExclamation)
@@ -147,7 +147,7 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		await this.outgoingQueue._XX9wpaMQRSjyJm1BJVD9GU62Boh(this.settings.NotAllowedText).ConfigureAwait(continueOnCapturedContext: false);
+		await this.outgoingQueue.SendAsync(this.settings.NotAllowedText).ConfigureAwait(continueOnCapturedContext: false);
 	}
 
 	private async void FlushQueue(List<ChannelMember> pending)

@@ -74,9 +74,9 @@ public static class TwitchChat
                 client.Pass = arg;
                 break;
             case "NICK":
-                // Sign-in grants any token given as oauth:<token>, for the login the client names.
+                // A token the sign-in stand-in issued, as oauth:<token>, signs in the login the client names.
                 client.Nick = nick = arg.ToLowerInvariant();
-                if (client.Pass == null || !client.Pass.StartsWith("oauth:") || client.Pass.Length == 6)
+                if (client.Pass == null || !client.Pass.StartsWith("oauth:") || !TwitchAuth.Valid(client.Pass.Substring(6)))
                 {
                     await Send(client, ":tmi.twitch.tv NOTICE * :Login authentication failed");
                     await client.Socket.CloseAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
