@@ -13,5 +13,7 @@ MideMex.Map(app);
 TtsMonster.Map(app);
 TwitchAuth.Map(app);
 TwitchApi.Map(app);
+TwitchEventSub.Map(app);
+TwitchPubSub.Map(app);
 
 app.Run();

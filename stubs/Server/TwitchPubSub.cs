@@ -1,0 +1,90 @@
+// Stands in for Twitch PubSub (010 ConnectionKeeper) at PUBSUB_URL = ws://127.0.0.1:{port}/pubsub: LISTEN, PING, and the messages of the topics listened to.
+// POST /control/twitch-pubsub {"topic": "whispers.44", "message": {...}} sends a MESSAGE frame to each client listening to that topic; {"type": "RECONNECT"} goes to every client.
+using System.Collections.Concurrent;
+using System.Net.WebSockets;
+using System.Text;
+using System.Text.Json.Nodes;
+
+public static class TwitchPubSub
+{
+    private class Client
+    {
+        public WebSocket Socket;
+        public SemaphoreSlim Lock = new(1);
+        public HashSet<string> Topics = new();
+    }
+
+    private static readonly ConcurrentDictionary<Client, bool> Clients = new();
+
+    public static void Map(WebApplication app)
+    {
+        app.Map("/pubsub", async (HttpContext context) =>
+        {
+            if (!context.WebSockets.IsWebSocketRequest)
+                return Results.BadRequest();
+            var client = new Client { Socket = await context.WebSockets.AcceptWebSocketAsync() };
+            Clients[client] = true;
+            try { await Receive(client); }
+            catch (WebSocketException) { }
+            finally { Clients.TryRemove(client, out _); }
+            return Results.Empty;
+        });
+        _ = Task.Run(async () =>
+        {
+            await foreach (var posted in Control.Reader("twitch-pubsub").ReadAllAsync())
+            {
+                var frame = JsonNode.Parse(posted).AsObject();
+                string topic = (string)frame["topic"];
+                if (topic != null)
+                    frame = new JsonObject { ["type"] = "MESSAGE", ["data"] = new JsonObject { ["topic"] = topic, ["message"] = frame["message"]?.ToJsonString() } };
+                foreach (var client in Clients.Keys.Where(c => topic == null || c.Topics.Contains(topic)))
+                    await Send(client, frame);
+            }
+        });
+    }
+
+    private static async Task Receive(Client client)
+    {
+        var buffer = new byte[8192];
+        var text = new StringBuilder();
+        while (client.Socket.State == WebSocketState.Open)
+        {
+            var result = await client.Socket.ReceiveAsync(buffer, CancellationToken.None);
+            if (result.MessageType == WebSocketMessageType.Close)
+            {
+                await client.Socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
+                return;
+            }
+            text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
+            if (!result.EndOfMessage)
+                continue;
+            var frame = JsonNode.Parse(text.ToString()).AsObject();
+            text.Clear();
+            switch ((string)frame["type"])
+            {
+                case "PING":
+                    await Send(client, new JsonObject { ["type"] = "PONG" });
+                    break;
+                case "LISTEN":
+                    // A token the sign-in stand-in issued may listen; the answer carries the request's nonce.
+                    bool valid = TwitchAuth.Valid((string)frame["data"]?["auth_token"]);
+                    if (valid)
+                        foreach (var topic in frame["data"]["topics"].AsArray().Select(t => (string)t))
+                            client.Topics.Add(topic);
+                    await Send(client, new JsonObject { ["type"] = "RESPONSE", ["nonce"] = (string)(frame["nonce"] ?? frame["client_nonce"]), ["error"] = valid ? "" : "ERR_BADAUTH" });
+                    break;
+            }
+        }
+    }
+
+    private static async Task Send(Client client, JsonObject frame)
+    {
+        await client.Lock.WaitAsync();
+        try
+        {
+            if (client.Socket.State == WebSocketState.Open)
+                await client.Socket.SendAsync(Encoding.UTF8.GetBytes(frame.ToJsonString()), WebSocketMessageType.Text, true, CancellationToken.None);
+        }
+        finally { client.Lock.Release(); }
+    }
+}
