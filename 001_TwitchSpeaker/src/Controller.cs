@@ -98,7 +98,7 @@ public partial class ConnectionHandler
 		}
 
 		var user = chat.GetUser();
-		var viewer = await GetViewerAsync(user.GetName(), user.GetLogin(), user.GetId(), default(ViewerRole), null);
+		var viewer = await GetViewerAsync(user.GetId(), user.GetLogin(), user.GetName(), default(ViewerRole), null);
 
 		// TryAdd keeps the first entry per viewer id, so the count read elsewhere is distinct
 		// contributors, not events.

@@ -129,7 +129,7 @@ public partial class ConnectionHandler
 		}
 	}
 
-	private async void OnWhisper(GiftEvent whisperEvent)
+	private async void OnWhisper(WhisperEventArgs whisperEvent)
 	{
 		if (!settings.WhisperCommands)
 		{

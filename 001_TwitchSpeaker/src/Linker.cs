@@ -45,22 +45,22 @@ public partial class ConnectionHandler
 
     internal static string GetTitle(ChannelResponse response)
     {
-        return response.GetTitle();
+        return response.Id;
     }
 
     internal static string GetSubtitle(ChannelResponse response)
     {
-        return response.GetSubtitle();
+        return response.Name;
     }
 
     internal static int GetOrdinal(ChannelResponse response)
     {
-        return response.GetOrdinal();
+        return response.Cost;
     }
 
     internal static bool IsActive(ChannelResponse response)
     {
-        return response.IsActive();
+        return response.UserInput;
     }
 
     internal static string GetIdentifier(RedemptionContext context)
@@ -88,17 +88,17 @@ public partial class ConnectionHandler
         return first + second;
     }
 
-    internal static int GetCost(RewardRecord2 record)
+    internal static int GetCost(RedemptionSource record)
     {
         return record.GetCost();
     }
 
-    internal static string GetName(RewardRecord2 record)
+    internal static string GetName(RedemptionSource record)
     {
         return record.GetName();
     }
 
-    internal static bool HasUserInput(RewardRecord2 record)
+    internal static bool HasUserInput(RedemptionSource record)
     {
         return record.HasUserInput();
     }

@@ -43,9 +43,9 @@ public partial class ConnectionHandler
         // The name is recorded before the lookup awaits, so a second follow event for the same
         // name arriving meanwhile is already skipped; if the lookup throws, the follower stays
         // marked and is never announced.
-        ViewerInfo2 follower = await GetViewerAsync(viewerName,
-                                                    viewer.GetDisplayName(),
+        ViewerInfo2 follower = await GetViewerAsync(viewer.GetId(),
                                                     viewer.GetLogin(),
+                                                    viewer.GetDisplayName(),
                                                     ViewerRole.Viewer,
                                                     null).ConfigureAwait(false);
 
@@ -101,7 +101,7 @@ public partial class ConnectionHandler
         if (!settings.events.HypeTrain)
             return;
 
-        ViewerProfile conductorProfile = data.GetProfile();
+        ViewerInfo conductorProfile = data.GetProfile();
 
         ViewerInfo2 conductor = await GetViewerAsync(conductorProfile.GetId(),
                                                      conductorProfile.GetLogin(),
@@ -115,18 +115,18 @@ public partial class ConnectionHandler
         // Fraction of the level already complete, e.g. duration 30 over source length 120 gives
         // 0.25; a zero source length yields Infinity or NaN rather than an exception, because this
         // is double division.
-        percentLevelComplete = (double)data.GetDuration() / (double)data.GetSourceLength();
+        _queueTime = (double)data.GetDuration() / (double)data.GetSourceLength();
 
         // Interlocked keeps the level write atomic for readers on other threads.
-        Interlocked.Exchange(ref hypeTrainLevel, data.GetAmount());
+        Interlocked.Exchange(ref _messagesPlaying, data.GetAmount());
 
-        RaiseMessageReceived("", string.Format("", (object)percentLevelComplete, (object)data.GetAmount()));
+        RaiseMessageReceived("", string.Format("", (object)_queueTime, (object)data.GetAmount()));
 
         if (!settings.events.Speak)
             return;
 
         var level = new IdMessage<int, string>(data.GetAmount(),
-                                               percentLevelComplete.ToString(""));
+                                               _queueTime.ToString(""));
 
         string text = TemplateFormatter.Format(
                             settings.events.GetRandomEventString(EventString.HypeTrainStarted),

@@ -20,15 +20,10 @@ public partial class ConnectionHandler
 
 	private void HandleSubscriptionAsync(object sender, RewardSelection e)
 	{
-		RewardLoadStateMachine stateMachine = default(RewardLoadStateMachine);
-		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
-		stateMachine.Owner = this;
-		stateMachine.Selection = e;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
+		OnRewardAdded(e);
 	}
 
-	private void HandleRaidAsync(object sender, RaidEventArgs e)
+	private void HandleRaidAsync(object sender, RedemptionContext e)
 	{
 		ConfiguredAwaitRunner stateMachine = default(ConfiguredAwaitRunner);
 		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
@@ -168,42 +163,22 @@ public partial class ConnectionHandler
 
 	private void HandleBitsAsync(object sender, AlertData e)
 	{
-		HypeTrainAlertStateMachine stateMachine = default(HypeTrainAlertStateMachine);
-		stateMachine.builder = AsyncVoidMethodBuilder.Create();
-		stateMachine.owner = this;
-		stateMachine.data = e;
-		stateMachine.state = -1;
-		stateMachine.builder.Start(ref stateMachine);
+		HypeTrainStarted(e);
 	}
 
 	private void HandleGiftAsync(object sender, ChatContext2 e)
 	{
-		HypeTrainLevelUpStateMachine stateMachine = default(HypeTrainLevelUpStateMachine);
-		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
-		stateMachine.Owner = this;
-		stateMachine.Chat = e;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
+		OnHypeTrainProgress(e);
 	}
 
 	private void HandleHostAsync(object sender, AlertRequest e)
 	{
-		AlertRequestStateMachine stateMachine = default(AlertRequestStateMachine);
-		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
-		stateMachine.Owner = this;
-		stateMachine.Voice = e;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
+		OnHypeTrainEnded(e);
 	}
 
 	private void HandleWhisperAsync(object sender, WhisperEventArgs e)
 	{
-		_ThZNkpQRvr7BRtveIE7O0tLI1hh stateMachine = default(_ThZNkpQRvr7BRtveIE7O0tLI1hh);
-		stateMachine._e16RRat0wnLMvjMJkoypruyqeiC = AsyncVoidMethodBuilder.Create();
-		stateMachine._XsmdWErAkZa0DYvpbHuaTBAFjrHb = this;
-		stateMachine._hn2DdcYidonX0YguKGSziQ6bxZbA = e;
-		stateMachine._aGiC4WhE0MdHxDFjBzVIrqFvHjR = -1;
-		stateMachine._e16RRat0wnLMvjMJkoypruyqeiC.Start(ref stateMachine);
+		OnWhisper(e);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]

@@ -63,24 +63,16 @@ public partial class ConnectionHandler
 		retryTimer.Start();
 	}
 
-	[AsyncStateMachine(typeof(BackoffWaitLoop))]
-	private void OnCheckTimerElapsedAsync(object sender, System.Timers.ElapsedEventArgs e)
+	private async void OnCheckTimerElapsedAsync(object sender, System.Timers.ElapsedEventArgs e)
 	{
-		BackoffWaitLoop stateMachine = default(BackoffWaitLoop);
-		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
-		stateMachine.Owner = this;
-		stateMachine._QER5mXbu94i96OSsejH98PqD4aM = -1;
-		stateMachine.Builder.Start(ref stateMachine);
+		// Each retry waits twice as long as the one before, until a connect sets it back (OnConnected).
+		retryTimer.Interval *= 2;
+		await StartChannelAsync().ConfigureAwait(false);
 	}
 
-	[AsyncStateMachine(typeof(MessageListBuilder))]
 	private void OnStartedAsync(object sender, EventArgs e)
 	{
-		MessageListBuilder stateMachine = default(MessageListBuilder);
-		stateMachine._wxVcxgybdLjfgCtl8KB4FOfraveb = AsyncVoidMethodBuilder.Create();
-		stateMachine._nQZJn9322BYZktW2wF0MGPkbN1M = this;
-		stateMachine._Cbgsr3odc7tj6QP9wzOU7mXkQFG = -1;
-		stateMachine._wxVcxgybdLjfgCtl8KB4FOfraveb.Start(ref stateMachine);
+		LoadMessageItems();
 	}
 
 	public void Send(string text, bool queued)
@@ -255,25 +247,13 @@ public partial class ConnectionHandler
 		}
 	}
 
-	[AsyncStateMachine(typeof(FollowAlertStateMachine))]
 	private void OnMessageAsync(object sender, ViewerInfo info)
 	{
-		FollowAlertStateMachine stateMachine = default(FollowAlertStateMachine);
-		stateMachine.builder = AsyncVoidMethodBuilder.Create();
-		stateMachine._v3pMUDdl6AswsRMg3Z21f9LQSfF = this;
-		stateMachine.viewer = info;
-		stateMachine._wmbUpUbaUtkOQoEenvabERGZsPE = -1;
-		stateMachine.builder.Start(ref stateMachine);
+		Follows(info);
 	}
 
-	[AsyncStateMachine(typeof(DeletedStateMachine))]
 	private void OnDeletedAsync(object sender, RedemptionSource source)
 	{
-		DeletedStateMachine stateMachine = default(DeletedStateMachine);
-		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
-		stateMachine.Owner = this;
-		stateMachine._DWO1XfrDESI6uO9SSc77AcIOu3I = source;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
+		OnRewardUpdated(source);
 	}
 }
