@@ -15,5 +15,7 @@ TtsMonster.Map(app);
 TwitchChat.Map(app);
 TwitchAuth.Map(app);
 TwitchApi.Map(app);
+TwitchEventSub.Map(app);
+TwitchPubSub.Map(app);
 
 app.Run();
