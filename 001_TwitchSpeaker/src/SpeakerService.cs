@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Timers;
 using Serilog;
 
-public partial class SpeakerService
+public partial class ConnectionHandler
 {
 	/// <summary>
 	/// Clears any earlier stop request, then reuses the session held under SecondKey or creates
@@ -14,7 +14,7 @@ public partial class SpeakerService
 	private async Task RefreshAsync(bool skipValidation)
 	{
 		stopRequested = false;
-		if (!dispatcher.TryGet(KnownGuids.SecondKey, out activeSession))
+		if (!dispatcher.TryGetToken(KnownGuids.SecondKey, out activeSession))
 		{
 			activeSession = new CacheSession();
 		}

@@ -1,4 +1,4 @@
-public partial class TwitchDataProvider
+public partial class ConnectionHandler
 {
     internal class ConnectionSettings
     {
@@ -8,13 +8,13 @@ public partial class TwitchDataProvider
         private string firstText;
         private string secondText;
 
-        public string FirstText
+        public string Endpoint
         {
             get { return firstText; }
             set { firstText = value; }
         }
 
-        public string SecondText
+        public string Token
         {
             get { return secondText; }
             set { secondText = value; }

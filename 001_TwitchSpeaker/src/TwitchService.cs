@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Twitch.Common.Enums;
 
-public partial class TwitchService
+public partial class ConnectionHandler
 {
     /// <summary>
     /// Each handler is detached before its source is stopped, so an event raised while stopping
@@ -11,17 +11,17 @@ public partial class TwitchService
     /// </summary>
     public void Shutdown()
     {
-        SessionMessageReceived -= OnMessageReceived;
-        dispatcher2.MessageReceived -= OnDiscoveryMessageReceived;
+        SessionReceived -= OnMessageReceived;
+        dispatcher2.MessageReceived -= OnDiscoveryMessage;
         dispatcher2.Stop();
 
         #region timers
 
-        keepAliveTimer.Elapsed -= OnPollTimerAsync;
+        keepAliveTimer.Elapsed -= OnKeepAliveElapsed;
         keepAliveTimer.Stop();
 
-        _QNeVOu0Eq7GrgQuieVoFF6zIAjF.Elapsed -= PurgeExpired;
-        _QNeVOu0Eq7GrgQuieVoFF6zIAjF.Stop();
+        purgeTimer.Elapsed -= PurgeExpired;
+        purgeTimer.Stop();
 
         #endregion
     }
@@ -70,7 +70,7 @@ public partial class TwitchService
     private Task<List<ConfigSource>> GetViewerListAsync() => 
         FindItemsAsync(requestSink, LastEnvelope.UserLogin());
 
-    private void MarkViewerProcessed(ConfigSource user) => subscribedChannels.Add(ToText(user.UserLogin()));
+    private void MarkViewerProcessed(ConfigSource user) => subscribedChannels.Add(ToText(user.UserId));
 
     private Task<IEnumerable<ConfigSource>> GetFollowersAsync() => 
         FindItemsLazyAsync(requestSink, LastEnvelope.UserLogin());

@@ -14,5 +14,10 @@ MideMex.Map(app);
 TtsMonster.Map(app);
 Streamlabs.Map(app);
 StreamElements.Map(app);
+TwitchChat.Map(app);
+TwitchAuth.Map(app);
+TwitchApi.Map(app);
+TwitchEventSub.Map(app);
+TwitchPubSub.Map(app);
 
 app.Run();
