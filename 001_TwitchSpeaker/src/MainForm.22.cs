@@ -243,7 +243,7 @@ public partial class MainForm : Form
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void InitializeTimer()
 		{
-			if (Options.IsDelayed)
+			if (Options.IsEnabled)
 			{
 				// The old timer is stopped before a new one is created so that only one countdown
 				// ticks at a time.
@@ -251,7 +251,7 @@ public partial class MainForm : Form
 				Owner.isSpeaking = true;
 				// The countdown starts at the configured delay. For example, with DelaySeconds 5
 				// the button shows 5, and the tick handler counts down from there.
-				Owner.retryCount = Options.DelaySeconds;
+				Owner.retryCount = Options.RetryCount;
 				Owner.refreshTimer = CreateTimer();
 				// A 1000 ms interval makes each tick equal one second of the countdown.
 				SetTimerInterval(Owner.refreshTimer, 1000);

@@ -307,10 +307,10 @@ public partial class MainForm : Form
         internal void RunTimerSetup()
         {
             Host.StopPollTimer();
-            if (!Options.IsDelayed)
+            if (!Options.IsEnabled)
                 return;
             Host.pollTimerRunning = true;
-            Host.pollCountdown = Options.DelaySeconds;
+            Host.pollCountdown = Options.RetryCount;
             Host.pollTimer = new Timer();
             Host.pollTimer.Interval = 1000;
             Host.pollTimer.Tick += Host.OnPollTimerTick;
@@ -326,10 +326,10 @@ public partial class MainForm : Form
         internal void RunStatusTimerSetup()
         {
             Host.StopRetryTimer();
-            if (!Args.IsDelayed)
+            if (!Args.IsEnabled)
                 return;
             Host.retryTimerRunning = true;
-            Host.tickCount = Args.DelaySeconds;
+            Host.tickCount = Args.RetryCount;
             Host.retryTimer = new Timer();
             Host.retryTimer.Interval = 1000;
             Host.retryTimer.Tick += Host.OnRetryTimerTick;
