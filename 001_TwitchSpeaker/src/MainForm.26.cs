@@ -34,18 +34,16 @@ public partial class MainForm : Form
         this.stopButton.Enabled = false;
 
         // Both buttons stay disabled on either path; this method never re-enables them.
-        if (this.speechQueue.IsPaused)
+        if (this.changeNotifier.IsPaused)
         {
             Log.Information("");
-            this.speechQueue.Resume(true);
+            this.changeNotifier.Resume();
             return;
         }
 
         this.speakButton.Text = "";
         Log.Information("");
-        // ConfigureAwait(false) means nothing after this await may touch controls, since it may
-        // resume off the UI thread.
-        await this.speechQueue.PauseAsync(false).ConfigureAwait(false);
+        this.changeNotifier.Pause();
     }
 
     private async void StartSession()

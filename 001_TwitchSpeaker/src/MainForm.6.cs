@@ -33,17 +33,17 @@ public partial class MainForm : Form
 
 	private void WireEvents()
 	{
-		connectionManager.ErrorOccurred += OnError;
+		connectionManager.Failed += OnError;
 		connectionManager.ItemAdded += OnItemAdded;
 		connectionManager.StatusChanged += LogPair;
 		connectionManager.Closing += OnClosing;
-		connectionManager.Paused += OnPaused;
+		connectionManager.Paused += OnItemsRefreshRequested;
 		connectionManager.Started += OnStarted;
 		connectionManager.Flushed += OnFlushed;
-		connectionManager.Ticked += OnTicked;
+		connectionManager.Ticked += OnStatusRefreshRequested;
 		connectionManager.ValueChanged += OnValueChanged;
-		connectionManager.UserJoined += OnUserJoined;
-		connectionManager.UserLeft += OnUserLeft;
+		connectionManager.RewardAdded += OnUserJoined;
+		connectionManager.RewardRemoved += OnUserLeft;
 		connectionManager.Refreshed += OnRefreshed;
 		connectionManager.Loaded += OnLoaded;
 		connectionManager.Stopped += OnStopped;
@@ -73,15 +73,15 @@ public partial class MainForm : Form
 		connectionManager.Started -= OnStarted;
 		connectionManager.Flushed -= OnFlushed;
 		connectionManager.ValueChanged -= OnValueChanged;
-		connectionManager.UserJoined -= OnUserJoined;
-		connectionManager.UserLeft -= OnUserLeft;
+		connectionManager.RewardAdded -= OnUserJoined;
+		connectionManager.RewardRemoved -= OnUserLeft;
 		connectionManager.Refreshed -= OnRefreshed;
 		connectionManager.Loaded -= OnLoaded;
 		connectionManager.Stopped -= OnStopped;
 		connectionManager.Closing -= OnClosing;
-		connectionManager.Paused -= OnPaused;
-		connectionManager.Ticked -= OnTicked;
-		connectionManager.ErrorOccurred -= OnError;
+		connectionManager.Paused -= OnItemsRefreshRequested;
+		connectionManager.Ticked -= OnStatusRefreshRequested;
+		connectionManager.Failed -= OnError;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -195,17 +195,17 @@ public partial class MainForm : Form
 		// The dialog is shown on the raising thread before the UI is updated, so the UI work waits
 		// until the dialog is dismissed.
 		MessageBox.Show(e.Message, e.Caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
-		Invoke(new Action(HandleErrorShown));
+		Invoke(new Action(ResetCancelButton));
 	}
 
 	private void OnStarted(object sender, EventArgs e)
 	{
-		Invoke(new Action(HandleStarted));
+		Invoke(new Action(SetConnected));
 	}
 
 	private void OnStopped(object sender, EventArgs e)
 	{
-		Invoke(new Action(HandleStopped));
+		Invoke(new Action(SetDisconnected));
 	}
 
 	private void OnValueChanged(object sender, ConnectionHandler.ElapsedArgs e)
@@ -237,12 +237,12 @@ public partial class MainForm : Form
 
 	private void OnFlushed(object sender, EventArgs e)
 	{
-		Invoke(new Action(HandleFlushed));
+		Invoke(new Action(DisableNext));
 	}
 
 	private void OnRefreshed(object sender, EventArgs e)
 	{
-		Invoke(new Action(HandleRefreshed));
+		Invoke(new Action(EnableNext));
 	}
 
 	private void OnLoaded(object sender, ConnectionHandler.ElapsedArgs e)

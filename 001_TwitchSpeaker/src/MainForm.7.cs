@@ -26,12 +26,12 @@ public partial class MainForm : Form
 	{
 		// Raised off the UI thread; Invoke runs the refresh on the thread that owns the form's
 		// controls and blocks until it finishes.
-		Invoke(new Action(RefreshItems));
+		Invoke(new Action(SetConnecting));
 	}
 
 	private void OnStatusRefreshRequested(object sender, EventArgs e)
 	{
-		Invoke(new Action(RefreshStatus));
+		Invoke(new Action(ResetCancelButton));
 	}
 
 	private void OnConnectionElapsed(object sender, ConnectionHandler.ElapsedArgs e)

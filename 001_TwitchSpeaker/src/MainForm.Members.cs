@@ -155,6 +155,8 @@ public partial class MainForm : Form
         trayIcon.Visible = false;
     }
 
+    private void OnClosing(object sender, EventArgs e) => Invoke(new Action(EnableClose));
+
     private void OnStopClicked(object sender, EventArgs e) => changeNotifier.Stop();
 
     private void OnFormDisposing(object sender, EventArgs e) => Close();
