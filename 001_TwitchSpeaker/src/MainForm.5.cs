@@ -158,8 +158,8 @@ public partial class MainForm : Form
 
     public void OnShown_Session()
     {
-        SessionClient.ProfileLoaded += OnProfileLoaded;
-        SessionClient.MessageReceived += OnSessionMessageReceived;
+        connectionManager.ProfileLoaded += OnProfileLoaded;
+        connectionManager.MessageReceived += OnSessionMessageReceived;
         pictureBoxLogo.Image = LocalizedResources.ImageThird;
         pictureBoxLogo.Refresh();
 
@@ -179,8 +179,8 @@ public partial class MainForm : Form
 
     public void OnClosing_Session()
     {
-        SessionClient.ProfileLoaded -= OnProfileLoaded;
-        SessionClient.MessageReceived -= OnSessionMessageReceived;
+        connectionManager.ProfileLoaded -= OnProfileLoaded;
+        connectionManager.MessageReceived -= OnSessionMessageReceived;
     }
 
     private void OnProfileLoaded(object sender, ProfileDetails e)
@@ -195,8 +195,8 @@ public partial class MainForm : Form
 
     private void OnSignInClick(object sender, EventArgs e)
     {
-        if (!SessionClient.IsSignedIn)
-            SessionClient.SignIn();
+        if (!connectionManager.IsSignedIn)
+            connectionManager.SignIn();
     }
 
     #endregion
