@@ -151,7 +151,7 @@ public partial class MainForm : Form
         autoStartCheckBox.DataBindings.Add("Checked", settings.websockets, "AutoStart", false, DataSourceUpdateMode.OnPropertyChanged);
         tokenTextBox.DataBindings.Add("Text", settings.websockets, "Token", false, DataSourceUpdateMode.OnPropertyChanged);
         userTextBox.DataBindings.Add("Text", settings.websockets, "Port", false, DataSourceUpdateMode.OnPropertyChanged);
-        hostTextBox.DataBindings.Add("Text", settings.websockets, "Host", false, DataSourceUpdateMode.OnPropertyChanged);
+        hostTextBox.DataBindings.Add("Text", settings.websockets, "Address", false, DataSourceUpdateMode.OnPropertyChanged);
 
         // Stop stays disabled until a start succeeds.
         saveButton.Enabled = false;
