@@ -13,7 +13,7 @@ internal class CloudSpeechEngine : SpeechPlayer
 {
     private readonly string _account;
     private readonly string _password;
-    private readonly HttpSpeechClient _proxy;
+    private readonly WelderiaCloudClient _proxy;
 
     public CloudSpeechEngine(string account, string password)
     {
@@ -25,15 +25,15 @@ internal class CloudSpeechEngine : SpeechPlayer
     }
     public async Task<bool> CheckAvailabilityAsync()
     {
-        return await _proxy.ValidateAccountAsync(_account, _password);
+        return await _proxy.Login(_account, _password);
     }
     public async Task InitializeAsync()
     {
-        await _proxy.InitializeAsync();
+        await _proxy.Authenticate();
     }
     public override async Task<List<VoiceDescriptor>> GetVoicesAsync()
     {
-        List<CloudVoice> cloudVoices = await _proxy.GetVoicesAsync().ConfigureAwait(false);
+        List<WelderiaGender> cloudVoices = await _proxy.GetVoices().ConfigureAwait(false);
 
         List<VoiceDescriptor> voices = new List<VoiceDescriptor>();
         voices.AddRange(cloudVoices.Select(v => new VoiceDescriptor(v)).OrderBy(v => v.DisplayName));
@@ -46,7 +46,7 @@ internal class CloudSpeechEngine : SpeechPlayer
     }
     internal async Task SpeakAsync(SpeechRequest request)
     {
-        CloudVoice voice = request.SourceVoice as CloudVoice;
+        WelderiaGender voice = request.SourceVoice as WelderiaGender;
 
         // Pitch 1 maps to 100 and each unit moves it by 10, so Pitch 0 gives 90. The result is
         // kept within 30–300, except that an exact 0 (Pitch -9) is passed through unchanged.
@@ -80,7 +80,9 @@ internal class CloudSpeechEngine : SpeechPlayer
 
         request.Priority = request.Text.Length;
 
-        MemoryStream mp3Stream = await _proxy.SynthesizeAsync(voice, request.Text, (int)pitch, (int)rate);
+        // The client takes rate and volume, not pitch; the volume is applied at playback, so the
+        // service's stays at its normal 100.
+        MemoryStream mp3Stream = await _proxy.Synthesize(voice, request.Text, (int)rate, 100);
 
         // GetBuffer returns the whole backing array, which can be longer than the written data.
         // Only mp3Stream.Length bytes are queued below.
@@ -98,13 +100,13 @@ internal class CloudSpeechEngine : SpeechPlayer
         waveProvider.ReadFully = false;
         waveProvider.AddSamples(buffer, 0, (int)mp3Stream.Length);
 
-        WaveOut(waveProvider, VoiceType.WelderiaCloud, request.CorrelationId, request.Volume);
+        PlayAudio(waveProvider, VoiceType.WelderiaCloud, request.CorrelationId, request.Volume);
 
         mp3Stream.Dispose();
     }
-    internal static HttpSpeechClient CreateClient()
+    internal static WelderiaCloudClient CreateClient()
     {
-        return new HttpSpeechClient();
+        return new WelderiaCloudClient();
     }
     internal static void WaitForTask(Task task)
     {

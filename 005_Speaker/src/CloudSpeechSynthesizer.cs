@@ -10,30 +10,30 @@ internal class CloudSpeechSynthesizer : SpeechPlayer
 {
     private readonly string _apiKey;
     private readonly string _apiSecret;
-    private readonly CereVoiceCloudClient _cereVoiceClient;
+    private readonly AllaVelClient _cereVoiceClient;
 
     public CloudSpeechSynthesizer(string apiKey, string apiSecret)
     {
         this._apiKey = apiKey;
         this._apiSecret = apiSecret;
         this.currentVoice = VoiceType.CereVoiceCloud;
-        this._cereVoiceClient = new CereVoiceCloudClient();
+        this._cereVoiceClient = new AllaVelClient();
     }
 
     public async Task<bool> CheckVoiceAsync()
     {
-        var b = await _cereVoiceClient.TestConnectionAsync(this._apiKey, this._apiSecret);
+        var b = await _cereVoiceClient.Connect(this._apiKey, this._apiSecret);
         return b;
     }
 
     public async Task WaitForClientAsync()
     {
-        await _cereVoiceClient.InitializeAsync();
+        await _cereVoiceClient.Disconnect();
     }
 
     public override async Task<List<VoiceDescriptor>> GetVoicesAsync()
     {
-        var voices = await this._cereVoiceClient.GetVoicesAsync().ConfigureAwait(false);
+        var voices = await this._cereVoiceClient.GetVoices().ConfigureAwait(false);
         var result = new List<VoiceDescriptor>();
         result.AddRange(voices.Select(b => new VoiceDescriptor(b)).OrderBy(b => b.DisplayName));
         return result;
@@ -85,7 +85,7 @@ internal class CloudSpeechSynthesizer : SpeechPlayer
         request.Tag = sb.ToString();
         request.Priority = request.Text.Length;
         request.Attempts = sb.Length;
-        var stream = await this._cereVoiceClient.GetAudioAsync(voice, request.Tag);
+        var stream = await this._cereVoiceClient.SynthesizeSpeech(voice, request.Tag);
         var m_buffer = stream.GetBuffer();
         var format = new WaveFormat(voice.GetSampleRate(), 16, 1);
         var wasabi = new BufferedWaveProvider(format);

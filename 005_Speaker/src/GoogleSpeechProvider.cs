@@ -175,7 +175,7 @@ internal class GoogleSpeechProvider : SpeechPlayer
 
             outProvider.AddSamples(stream.GetBuffer(), 0, (int)stream.Length);
             // Play...
-            Play(outProvider, Speaker.Enums.VoiceType.Google, p.CorrelationId, p.Volume);
+            PlayAudio(outProvider, Speaker.Enums.VoiceType.Google, p.CorrelationId, p.Volume);
         }
     }
 }

@@ -9,7 +9,7 @@ internal class WatsonSpeechSynthesizer : SpeechPlayer
     private string _key;
     private string _secret;
 
-    private readonly MideMex _service;
+    private readonly MidemexClient _service;
     private List<SpeechChunk> _voices;
     private int _minQuality = 85;
     
@@ -21,7 +21,7 @@ internal class WatsonSpeechSynthesizer : SpeechPlayer
         this._key = key;
         this._secret = secret;
         this._minQuality = minQuality;
-        this._service = new MideMex(key, secret);
+        this._service = new MidemexClient(key, secret);
         currentVoice = VoiceType.MideMex;
     }
 
@@ -66,7 +66,7 @@ internal class WatsonSpeechSynthesizer : SpeechPlayer
         // Longer text gets a higher priority value, one per character.
         prompt.Priority = prompt.Text.Length;
 
-        var stream = await _service.GetAudioAsync(item, prompt.Text);
+        var stream = await _service.SynthesizeSpeechAsync(item, prompt.Text);
         // GetBuffer returns the whole backing array, which can be longer than the audio; only the
         // first stream.Length bytes are samples, so AudioData may carry trailing unused bytes.
         var bytes = stream.GetBuffer();
@@ -84,7 +84,7 @@ internal class WatsonSpeechSynthesizer : SpeechPlayer
         bufferedWaveProvider.ReadFully = false;
 
         prompt.AudioData = bytes;
-        EnqueuePlayback(bufferedWaveProvider, VoiceType.MideMex, prompt.CorrelationId, prompt.Volume);
+        PlayAudio(bufferedWaveProvider, VoiceType.MideMex, prompt.CorrelationId, prompt.Volume);
         
         // Disposed only after the bytes were copied into the provider; the array stays reachable
         // through AudioData.

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Amazon.Polly;
 using Serilog;
 using Speaker.Enums;
+using Speaker.Internal.Voices;
 
 /// <summary>
 /// Registry of the voice services that can speak messages.
@@ -53,7 +54,7 @@ public partial class SpeakerRegistry {
             throw new InvalidVoiceException(VoiceType.AmazonPolly);
         }
 
-        PollySpeechEngine pollyClient = new PollySpeechEngine(accessKey, secretKey);
+        AmazonPolly pollyClient = new AmazonPolly(accessKey, secretKey);
         pollyClient.SpeechStarted += OnSpeakingStarted;
         pollyClient.SpeechFinished += OnSpeakingFinished;
         profilesByType.Add(VoiceType.AmazonPolly, (IVoiceProvider)pollyClient);

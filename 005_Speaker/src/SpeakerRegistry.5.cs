@@ -6,7 +6,6 @@ using Speaker.Enums;
 
 public partial class SpeakerRegistry
 {
-#if HTTP_VOICE_PROVIDERS // needs the HTTP voice providers, which come into the build next: then drop this line and its #endif
 	/// <summary>
 	/// Registers the cloud voice once. Throws InvalidVoiceException if one is already registered,
 	/// and returns false with the registration undone if ReleaseAsync throws.
@@ -40,9 +39,7 @@ public partial class SpeakerRegistry
 		}
 		return true;
 	}
-#endif
 
-#if CLOUD_VOICE_PROVIDERS // needs the cloud voice providers, which come into the build next: then drop this line and its #endif
 	public async Task<bool> InitializeGoogleAsync(string apiKey)
 	{
 		if (profilesByType.ContainsKey(VoiceType.Google))
@@ -69,7 +66,6 @@ public partial class SpeakerRegistry
 		}
 		return true;
 	}
-#endif
 
 	public async Task<bool> RegisterVoiceAsync(VoiceType voiceType)
 	{

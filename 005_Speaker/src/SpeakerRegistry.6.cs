@@ -11,7 +11,7 @@ public partial class SpeakerRegistry
 	/// Registers the Azure voice once; throws InvalidVoiceException if one is already registered,
 	/// and returns false if ReleaseAsync fails, leaving no entry or handlers behind.
 	/// </summary>
-	private async Task<bool> SetupAzureVoiceAsync(string apiKey, string token)
+	public async Task<bool> SetupAzureVoiceAsync(string apiKey, string token)
 	{
 		if (profilesByType.ContainsKey(VoiceType.MicrosoftAzure))
 		{
@@ -43,7 +43,7 @@ public partial class SpeakerRegistry
 	/// <summary>
 	/// Same one-time rule and rollback as the Azure setup, for the TtsMonster type.
 	/// </summary>
-	private async Task<bool> SetupTtsMonsterVoiceAsync(string apiKey, string voiceName)
+	public async Task<bool> SetupTtsMonsterVoiceAsync(string apiKey, string voiceName)
 	{
 		if (profilesByType.ContainsKey(VoiceType.TtsMonster))
 		{
@@ -72,7 +72,7 @@ public partial class SpeakerRegistry
 	/// Same one-time rule and rollback, keyed by VoiceType.MideMex although the client built is a
 	/// WatsonSpeechSynthesizer.
 	/// </summary>
-	private async Task<bool> SetupMideMexVoiceAsync(string text, string language, int index)
+	public async Task<bool> SetupMideMexVoiceAsync(string text, string language, int index)
 	{
 		if (profilesByType.ContainsKey(VoiceType.MideMex))
 		{

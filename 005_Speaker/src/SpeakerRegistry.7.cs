@@ -9,7 +9,6 @@ public partial class SpeakerRegistry
     /// </summary>
     public async Task DrainAsync()
     {
-#if HTTP_VOICE_PROVIDERS // needs the HTTP voice providers, which come into the build next: then drop this line and its #endif
         foreach (var profile in profilesByType)
         {
             var engine = profile.Value as CloudSpeechEngine;
@@ -25,7 +24,6 @@ public partial class SpeakerRegistry
             if (synthesizer != null)
                 await synthesizer.WaitForClientAsync();
         }
-#endif
 
         _cancellationSource.Cancel();
 

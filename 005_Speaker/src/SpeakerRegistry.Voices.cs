@@ -5,8 +5,7 @@ using VoiceType = Speaker.Enums.VoiceType;
 
 public partial class SpeakerRegistry
 {
-#if CLOUD_VOICE_PROVIDERS // needs the cloud voice providers, which come into the build next: then drop this line and its #endif
-    private async Task<bool> ActivateWatsonVoiceAsync(string voiceName)
+    public async Task<bool> ActivateWatsonVoiceAsync(string voiceName)
     {
         // Only one Watson engine may be registered at a time.
         if (profilesByType.ContainsKey(VoiceType.Watson))
@@ -35,7 +34,6 @@ public partial class SpeakerRegistry
 
         return true;
     }
-#endif
 
     private async Task ReleaseAsync()
     {

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using NAudio.Wave;
+using NLayer;
 
 using Speaker.Enums;
 
@@ -10,8 +11,8 @@ internal class TtsMonsterSpeaker : SpeechPlayer
 {
     private string _apiToken;
     private string _voiceRef;
-    private readonly TtsMonsterClient _ttsMonster;
-    private List<SourceLine> _sourceLines;
+    private readonly TtsClient _ttsMonster;
+    private List<NamedRecord> _sourceLines;
 
     public TtsMonsterSpeaker(string key, string voiceRef)
     {
@@ -21,10 +22,10 @@ internal class TtsMonsterSpeaker : SpeechPlayer
         currentVoice = VoiceType.TtsMonster;
     }
 
-    public override async Task<List<VoiceDescriptor>> PopulateVoices()
+    public override async Task<List<VoiceDescriptor>> GetVoicesAsync()
     {
         // The raw list is kept so each VoiceDescriptor can refer back to its SourceLine.
-        _sourceLines = await _ttsMonster.GetVoicesListAsync().ConfigureAwait(false);
+        _sourceLines = await _ttsMonster.GetVoicesAsync().ConfigureAwait(false);
         var voices = new List<VoiceDescriptor>();
         voices.AddRange(_sourceLines
             .Select(b => new VoiceDescriptor(b))
@@ -40,14 +41,18 @@ internal class TtsMonsterSpeaker : SpeechPlayer
 
     internal async Task SpeakAsync(SpeechRequest b)
     {
-        var sourceLine = b.SourceVoice as SourceLine;
+        var sourceLine = b.SourceVoice as NamedRecord;
         // Priority is the text length, so longer messages get higher values.
         b.Priority = b.Text.Length;
 
-        var monsterResponse = await _ttsMonster.GenerateSpeechAsync(sourceLine, b.Text);
-        var audioData = monsterResponse.GetBuffer();
+        var monsterResponse = await _ttsMonster.SynthesizeAsync(sourceLine, b.Text);
+        // The service answers with MP3, decoded here to float samples at the file's own rate.
+        monsterResponse.Position = 0;
+        var mp3 = new MpegFile(monsterResponse);
+        var audioData = new byte[mp3.Length];
+        mp3.ReadSamples(audioData, 0, audioData.Length);
         b.AudioData = audioData;
-        var fmt = new WaveFormat(32000, 16, 1);
+        var fmt = WaveFormat.CreateIeeeFloatWaveFormat(mp3.SampleRate, mp3.Channels);
 
         var myWaveProvider = new BufferedWaveProvider(fmt);
         // Sizing the buffer to the whole response lets AddSamples take all the audio at once
@@ -56,19 +61,18 @@ internal class TtsMonsterSpeaker : SpeechPlayer
         // With ReadFully off, reads return only the buffered bytes, so playback ends when the
         // audio runs out instead of padding with silence.
         myWaveProvider.ReadFully = false;
-        myWaveProvider.AddSamples(monsterResponse.GetBuffer(), 0, (int)monsterResponse.Length);
+        myWaveProvider.AddSamples(audioData, 0, audioData.Length);
         b.OutputFormat = fmt;
 
-        AnalyseSpeechAndTransmitToVRChat(myWaveProvider, VoiceType.MideMex, b.CorrelationId, b.Volume);
+        PlayAudio(myWaveProvider, VoiceType.TtsMonster, b.CorrelationId, b.Volume);
 
-        // Dispose only after analysis, because the wave provider was filled from this response's
-        // buffer.
+        // Disposed once the decoded audio has played.
         monsterResponse.Dispose();
     }
 
-    internal static TtsMonsterClient CreateClient(string key, string voiceRef)
+    internal static TtsClient CreateClient(string key, string voiceRef)
     {
-        return new TtsMonsterClient(key, voiceRef);
+        return new TtsClient(key, voiceRef);
     }
 
     internal static void WaitForCompletion(Task task)

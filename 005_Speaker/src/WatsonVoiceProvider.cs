@@ -34,7 +34,7 @@ class WatsonVoiceProvider : SpeechPlayer
         currentVoice = VoiceType.Watson;
     }
 
-    public override async Task<List<VoiceDescriptor>> GetInstalledVoices()
+    public override async Task<List<VoiceDescriptor>> GetVoicesAsync()
     {
         DetailedResponse<Voices> apiReponse = _svcTextToSpeech.ListVoices();
         _voices = new List<IBM.Watson.TextToSpeech.v1.Model.Voice>();
@@ -132,6 +132,6 @@ class WatsonVoiceProvider : SpeechPlayer
         promptToPlay.AudioData = buffer;
 
         //Start the call
-        SetAudioOutput(waveProvider, VoiceType.Watson, promptToPlay.CorrelationId, promptToPlay.Volume);
+        PlayAudio(waveProvider, VoiceType.Watson, promptToPlay.CorrelationId, promptToPlay.Volume);
     }
 }

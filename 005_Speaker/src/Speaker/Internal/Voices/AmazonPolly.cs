@@ -25,7 +25,7 @@ namespace Speaker.Internal.Voices
             currentVoice = VoiceType.AmazonPolly;
         }
 
-        public async override Task<List<VoiceDescriptor>> _87pch6x6rexBcLAGiHlIegrE25AA()
+        public async override Task<List<VoiceDescriptor>> GetVoicesAsync()
         {
             var response = await _client.DescribeVoicesAsync(new DescribeVoicesRequest()).ConfigureAwait(false);
             _voices = response.Voices;
@@ -57,7 +57,7 @@ namespace Speaker.Internal.Voices
             request.OutputFormat = Amazon.Polly.OutputFormat.Pcm;
             request.SampleRate = "16000";
 
-            string text = speechText._IvCe5QuyptCM7Eu6io06mtuYNFd;
+            string text = speechText.Text;
             // Word normalization and the rate tag are applied to every engine except neural.
             if (!request.Engine.Equals(Amazon.Polly.Engine.Neural))
                 text = StringExtensions.NormalizeWords(text);
@@ -98,7 +98,7 @@ namespace Speaker.Internal.Voices
             sb.Append(@"</speak>");
 
             speechText.Tag = sb.ToString();
-            speechText.Priority = speechText._IvCe5QuyptCM7Eu6io06mtuYNFd.Length;
+            speechText.Priority = speechText.Text.Length;
             speechText.Attempts = sb.Length;
 
             request.Text = sb.ToString();
@@ -129,7 +129,7 @@ namespace Speaker.Internal.Voices
 
                 waveProvider.AddSamples(audioStream.GetBuffer(), 0, (int)audioStream.Length);
 
-                _okvXj47rZd9Ony3Hdfo34KdT5sF(waveProvider, VoiceType.AmazonPolly, speechText.CorrelationId, speechText.Volume);
+                PlayAudio(waveProvider, VoiceType.AmazonPolly, speechText.CorrelationId, speechText.Volume);
             }
         }
 
