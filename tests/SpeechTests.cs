@@ -7,99 +7,144 @@ using NAudio.Wave;
 using Speaker.Enums;
 using Xunit;
 
-/// <summary>Speech through SpeakerRegistry with the Windows voices, played on a stand-in device into AUDIO_OUT_DIR.</summary>
-public class SpeechTests : IAsyncLifetime
+/// <summary>Speech through SpeechEngine built as the program builds it, with the Windows voices, played on a stand-in device into AUDIO_OUT_DIR.</summary>
+public class SpeechTests : IDisposable
 {
     private const string Voice = "English_(America)";
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "speech-" + Guid.NewGuid().ToString("N"));
-    private readonly SpeakerRegistry _registry = new SpeakerRegistry();
-    private readonly Guid? _device = new DownloadService().Devices.First(d => d.Prefix.StartsWith("Headphones")).Identifier;
+    private readonly BotSettings _settings = new BotSettings();
+    private readonly VoiceHistoryStore _history;
+    private readonly SpeechEngine _engine;
 
-    public async Task InitializeAsync()
+    static SpeechTests()
     {
-        Environment.SetEnvironmentVariable("AUDIO_OUT_DIR", _dir);
-        await _registry.RegisterVoiceAsync(VoiceType.SAPI5);
+        // The stores keep their files in the data folder, which Mono builds from XDG_CONFIG_HOME.
+        if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "speech-tests-" + Guid.NewGuid()));
     }
 
-    public async Task DisposeAsync()
+    public SpeechTests()
     {
-        await _registry.DrainAsync();
+        Environment.SetEnvironmentVariable("AUDIO_OUT_DIR", _dir);
+        _settings.textToSpeech.DeviceGuid = new DownloadService().Devices.First(d => d.Prefix.StartsWith("Headphones")).Identifier;
+        _history = new VoiceHistoryStore();
+        _engine = new SpeechEngine(_settings, new ViewerCache(_settings, new ProfileRepository()), _history);
+    }
+
+    public void Dispose()
+    {
+        _engine.ShutdownBackendAsync();
+        _history.Dispose();
         if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
     }
 
-    private void Speak(string text, object state = null) => _registry.Speak(text, Voice, 0, 1, 0, _device, state);
-
-    /// <summary>Acts from another thread shortly after the speech has started, as a person would.</summary>
-    private void OnStarted(Func<SpeechRequest, bool> which, Action act)
+    private void Start()
     {
-        _registry.SpeakingStarted += (s, e) => { if (which(e)) Task.Run(async () => { await Task.Delay(300); act(); }); };
+        var initialized = new ManualResetEventSlim();
+        _engine.Initialized += (s, e) => initialized.Set();
+        _engine.InitializeEngines();
+        Assert.True(initialized.Wait(20000));
     }
 
-    private CountdownEvent CountFinished(int count)
+    private void Speak(string text, string voice = Voice, double rate = 0, float volume = 1) =>
+        _engine.SpeakText(text, new SpeechMarker { Name = voice, Rate = rate, Pitch = 0, Volume = volume }, _settings.textToSpeech.DeviceGuid, new DeviceRequest { Text = text });
+
+    /// <summary>Acts from another thread shortly after the speech has started, as a person would.</summary>
+    private void OnStarted(string text, Action act)
     {
-        var finished = new CountdownEvent(count);
-        _registry.SpeakingFinished += (s, e) => finished.Signal();
-        return finished;
+        _engine.SpeechStarted += (s, e) => { if (e.Text.StartsWith(text)) Task.Run(async () => { await Task.Delay(300); act(); }); };
+    }
+
+    /// <summary>Counts the speeches played to their end or cut: the main window and the dialogs list them on SpeechPaused.</summary>
+    private CountdownEvent CountPlayed(int count)
+    {
+        var played = new CountdownEvent(count);
+        _engine.SpeechPaused += (s, e) => played.Signal();
+        return played;
     }
 
     private string[] Played() => Directory.Exists(_dir) ? Directory.GetFiles(_dir).OrderBy(f => f).ToArray() : new string[0];
 
-    /// <summary>Seconds of sound in the file and whether any sample is well above silence.</summary>
-    private static (double seconds, bool loud) Audio(string file)
+    /// <summary>Seconds of sound in the file, whether any sample is well above silence, and the loudest sample.</summary>
+    private static (double seconds, bool loud, float peak) Audio(string file)
     {
         using (var reader = new WaveFileReader(file))
         {
             var sound = reader.ToSampleProvider();
             var samples = new float[reader.WaveFormat.SampleRate];
-            bool loud = false;
+            float peak = 0;
             int read;
             while ((read = sound.Read(samples, 0, samples.Length)) > 0)
-                loud |= samples.Take(read).Any(v => Math.Abs(v) > 0.05f);
-            return (reader.TotalTime.TotalSeconds, loud);
+                peak = Math.Max(peak, samples.Take(read).Max(v => Math.Abs(v)));
+            return (reader.TotalTime.TotalSeconds, peak > 0.05f, peak);
         }
     }
 
     [Fact]
     public void TwoTextsArePlayedInTurnOnTheChosenDevice()
     {
-        var finished = CountFinished(2);
-        Speak("one");
+        Start();
+        var played = CountPlayed(2);
+        var started = new System.Collections.Concurrent.ConcurrentQueue<SpeechRequest>();
+        _engine.SpeechStarted += (s, e) => started.Enqueue(e);
+        Speak("one", rate: 1);
         Speak("two");
 
-        Assert.True(finished.Wait(20000));
+        Assert.True(played.Wait(20000));
         var files = Played();
         Assert.Equal(2, files.Length);
-        Assert.All(files, f => Assert.Contains(_device.ToString(), Path.GetFileName(f)));
+        Assert.All(files, f => Assert.Contains(_settings.textToSpeech.DeviceGuid.ToString(), Path.GetFileName(f)));
         Assert.All(files, f => Assert.True(Audio(f).loud));
+        // The viewer's rate and pitch reach the request under their own names.
+        Assert.Equal(new[] { "one", "two" }, started.Select(e => e.Text));
+        Assert.Equal(1, started.First().SpeakingRate);
+        Assert.Equal(0, started.First().Pitch);
+    }
+
+    [Fact]
+    public void TheBotVolumeStandsInForAViewerVolumeLeftAtOne()
+    {
+        Start();
+        var played = CountPlayed(2);
+        _settings.Volume = 0.2f;
+        Speak("one", volume: 1);
+        Speak("one", volume: 0.9f);
+
+        Assert.True(played.Wait(20000));
+        var files = Played();
+        Assert.Equal(2, files.Length);
+        Assert.True(Audio(files[0]).peak < Audio(files[1]).peak * 0.5);
     }
 
     [Fact]
     public void APauseDuringSpeechHoldsTheQueueUntilResumed()
     {
-        var finished = CountFinished(2);
-        OnStarted(e => e.Text == "one", _registry.Pause);
+        Start();
+        var played = CountPlayed(2);
+        OnStarted("one", _engine.Pause);
         Speak("one");
         Speak("two");
 
-        Assert.False(finished.Wait(2500));
+        Assert.False(played.Wait(2500));
         Assert.Single(Played());
-        Assert.Single(_registry.GetPendingRequests());
-        Assert.Equal(State.Paused, _registry.GetState());
+        Assert.Equal(1, _engine.QueuedSpeechCount);
+        Assert.Equal(State.Paused.ToString(), _engine.CurrentStateName);
 
-        _registry.Resume();
-        Assert.True(finished.Wait(20000));
+        _engine.Resume();
+        Assert.True(played.Wait(20000));
         Assert.Equal(2, Played().Length);
     }
 
     [Fact]
-    public void SkippingStopsTheCurrentSpeechAndTheNextFollows()
+    public void SkippingCutsTheCurrentSpeechAndTheNextFollows()
     {
-        var finished = CountFinished(2);
-        OnStarted(e => e.Text.StartsWith("one"), _registry.ResetProfiles);
+        Start();
+        var played = CountPlayed(2);
+        OnStarted("one", () => { if (_engine.IsAvailable) _engine.Stop(); });
         Speak("one two three four five six seven eight nine ten");
         Speak("eleven");
 
-        Assert.True(finished.Wait(20000));
+        Assert.True(played.Wait(20000));
         var files = Played();
         Assert.Equal(2, files.Length);
         Assert.True(Audio(files[0]).seconds < 1.5);
@@ -109,54 +154,63 @@ public class SpeechTests : IAsyncLifetime
     [Fact]
     public void ClearingDropsWhatIsQueuedButNotWhatIsSpeaking()
     {
-        var finished = CountFinished(1);
-        OnStarted(e => e.Text == "one", _registry.ClearQueue);
+        Start();
+        var played = CountPlayed(1);
+        OnStarted("one", _engine.ClearQueue);
         Speak("one");
         Speak("two");
         Speak("three");
 
-        Assert.True(finished.Wait(20000));
+        Assert.True(played.Wait(20000));
         Thread.Sleep(1000);
         Assert.Single(Played());
-        Assert.Empty(_registry.GetPendingRequests());
+        Assert.True(Audio(Played()[0]).loud);
+        Assert.Equal(0, _engine.QueuedSpeechCount);
     }
 
     [Fact]
-    public void StoppingAViewersSpeechCutsItAndPassesOverTheirQueuedOnes()
+    public void StoppingCutsTheCurrentSpeechAndNothingQueuedFollows()
     {
-        var finished = CountFinished(2);
-        var buffered = new ManualResetEventSlim();
-        PlaybackFlags flags = null;
-        _registry.RequestBuffered += (s, e) => buffered.Set();
-        OnStarted(e => e.Metadata as string == "troll", () => flags = _registry.FilterRequests(r => r.Metadata as string == "troll"));
-        Speak("one two three four five six seven eight nine ten", "troll");
-        Speak("hello", "friend");
-        Speak("eleven twelve", "troll");
+        Start();
+        var played = CountPlayed(1);
+        OnStarted("one", () => { _engine.ClearQueue(); _engine.Stop(); });
+        Speak("one two three four five six seven eight nine ten");
+        Speak("eleven");
 
-        Assert.True(finished.Wait(20000));
-        Assert.True(buffered.Wait(5000));
-        Assert.True(flags.IsPlaying);
-        Assert.Equal(1, flags.LoopCount);
-        var files = Played();
-        Assert.Equal(2, files.Length);
-        Assert.True(Audio(files[0]).seconds < 1.5);
+        Assert.True(played.Wait(20000));
+        Thread.Sleep(1000);
+        Assert.Single(Played());
+        Assert.True(Audio(Played()[0]).seconds < 1.5);
     }
 
     [Fact]
-    public void ARandomVoiceIsPickedWhenOnlyOneIsLeft()
+    public void OnlyTheEnabledEnginesThatAreSetUpStart()
     {
-        var finished = CountFinished(1);
-        _registry.LoadUtterances(_registry.GetUtteranceTexts().Where(n => n != Voice).ToList());
-        _registry.Speak("one", Module.o<string>(532506103), 1, 1, 1, _device);
+        _settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.AmazonPolly);
+        Start();
 
-        Assert.True(finished.Wait(20000));
+        Assert.Equal(VoiceType.SAPI5, Assert.Single(_engine.SupportedVoiceTypes));
+        Assert.Contains(_engine.VoiceOptions, v => v.DisplayName == Voice);
+        Assert.All(_engine.VoiceOptions, v => Assert.Equal(VoiceType.SAPI5, v.Provider));
+    }
+
+    [Fact]
+    public void ARandomVoiceIsPickedWhenOnlyOneIsLeftByTheIgnoredVoices()
+    {
+        Start();
+        var played = CountPlayed(1);
+        _engine.ApplyIgnoredVoices(new VoiceProfile2 { Voices = new System.Collections.ObjectModel.ObservableCollection<string>(_engine.VoiceOptions.Select(v => v.DisplayName).Where(n => n != Voice)) });
+        Speak("one", Module.o<string>(532506103));
+
+        Assert.True(played.Wait(20000));
         Assert.Single(Played());
     }
 
     [Fact]
     public void AnUnknownVoiceIsRefused()
     {
-        Assert.Throws<SpeechMessageException>(() => _registry.Speak("one", "No such voice"));
-        Assert.Empty(_registry.GetPendingRequests());
+        Start();
+        Assert.Throws<SpeechMessageException>(() => Speak("one", "No such voice"));
+        Assert.Equal(0, _engine.QueuedSpeechCount);
     }
 }

@@ -12,35 +12,35 @@ public class SpeechEngine : SocketClientBase
     private readonly BotSettings _settings;
     private readonly ViewerCache _viewerCache;
     private readonly VoiceHistoryStore _voiceHistoryStore;
-    private readonly SpeechBackend _backend;
+    private readonly SpeakerRegistry _backend;
 
     public event EventHandler Initialized;
     public event EventHandler VoiceOptionsChanged;
     public event EventHandler<State> StateChanged;
-    public event EventHandler<DeviceEventArgs> SpeechStopped;
-    public event EventHandler<DeviceEventArgs> SpeechFinished;
-    public event EventHandler<DeviceEventArgs> SpeechPaused;
-    public event EventHandler<DeviceEventArgs> SpeechStarted;
+    public event EventHandler<SpeechRequest> SpeechStopped;
+    public event EventHandler<SpeechRequest> SpeechFinished;
+    public event EventHandler<SpeechRequest> SpeechPaused;
+    public event EventHandler<SpeechRequest> SpeechStarted;
     public event EventHandler<string> ErrorOccurred;
 
-    public string CurrentStateName => _backend.CurrentState.ToString();
+    public string CurrentStateName => _backend.GetState().ToString();
     public int VoiceOptionCount => VoiceOptions.Count;
-    public bool IsAvailable => _backend.IsAvailable;
-    public int QueuedSpeechCount => _backend.QueuedSpeeches.Count;
-    public List<VoiceType> SupportedVoiceTypes => _backend.SupportedVoiceTypes;
-    public readonly List<DeviceItem> VoiceOptions = new List<DeviceItem>();
+    public bool IsAvailable => _backend.IsIdle;
+    public int QueuedSpeechCount => _backend.GetPendingRequests().Count;
+    public List<VoiceType> SupportedVoiceTypes => _backend.AvailableVoices;
+    public readonly List<VoiceDescriptor> VoiceOptions = new List<VoiceDescriptor>();
 
     public SpeechEngine(BotSettings settings, ViewerCache viewerCache, VoiceHistoryStore voiceHistoryStore)
     {
         _settings = settings;
         _viewerCache = viewerCache;
         _voiceHistoryStore = voiceHistoryStore;
-        _backend = new SpeechBackend();
+        _backend = new SpeakerRegistry();
 
-        _backend.SpeechStarted += OnBackendSpeechStarted;
-        _backend.SpeechFinished += OnBackendSpeechFinished;
-        _backend.SpeechPaused += OnBackendSpeechPaused;
-        _backend.SpeechStopped += OnBackendSpeechStopped;
+        _backend.SpeakingStarted += OnBackendSpeechStarted;
+        _backend.SpeakingFinished += OnBackendSpeechFinished;
+        _backend.RequestFailed += OnBackendSpeechPaused;
+        _backend.EventDispatched += OnBackendSpeechStopped;
         _backend.StateChanged += OnBackendStateChanged;
     }
 
@@ -51,19 +51,19 @@ public class SpeechEngine : SocketClientBase
     /// </summary>
     public async void InitializeEngines()
     {
-        if (_settings.Tts.EnabledVoiceTypes.Contains(VoiceType.Windows))
+        if (_settings.textToSpeech.EnabledVoiceTypes.Contains(VoiceType.SAPI5))
         {
             await ValidateVoiceAsync();
         }
 
-        if (_settings.Tts.EnabledVoiceTypes.Contains(VoiceType.AWS))
+        if (_settings.textToSpeech.EnabledVoiceTypes.Contains(VoiceType.AmazonPolly))
         {
             await InitializeAwsAsync();
         }
 
         // Google is the only engine whose ServiceException is caught here and reported through
         // ErrorOccurred with just its message.
-        if (_settings.Tts.EnabledVoiceTypes.Contains(VoiceType.Google))
+        if (_settings.textToSpeech.EnabledVoiceTypes.Contains(VoiceType.Google))
         {
             try
             {
@@ -75,32 +75,32 @@ public class SpeechEngine : SocketClientBase
             }
         }
 
-        if (_settings.Tts.EnabledVoiceTypes.Contains(VoiceType.Watson))
+        if (_settings.textToSpeech.EnabledVoiceTypes.Contains(VoiceType.Watson))
         {
             await InitializeWatsonAsync();
         }
 
-        if (_settings.Tts.EnabledVoiceTypes.Contains(VoiceType.Azure))
+        if (_settings.textToSpeech.EnabledVoiceTypes.Contains(VoiceType.MicrosoftAzure))
         {
             await InitializeAzureAsync();
         }
 
-        if (_settings.Tts.EnabledVoiceTypes.Contains(VoiceType.Welderia))
+        if (_settings.textToSpeech.EnabledVoiceTypes.Contains(VoiceType.WelderiaCloud))
         {
             await InitializeWelderiaAsync();
         }
 
-        if (_settings.Tts.EnabledVoiceTypes.Contains(VoiceType.AllaVel))
+        if (_settings.textToSpeech.EnabledVoiceTypes.Contains(VoiceType.CereVoiceCloud))
         {
             await InitializeAllaVelAsync();
         }
 
-        if (_settings.Tts.EnabledVoiceTypes.Contains(VoiceType.MideMex))
+        if (_settings.textToSpeech.EnabledVoiceTypes.Contains(VoiceType.MideMex))
         {
             await InitializeMideMexAsync();
         }
 
-        if (_settings.Tts.EnabledVoiceTypes.Contains(VoiceType.TtsMonster))
+        if (_settings.textToSpeech.EnabledVoiceTypes.Contains(VoiceType.TtsMonster))
         {
             await InitializeTtsMonsterAsync();
         }
@@ -119,17 +119,17 @@ public class SpeechEngine : SocketClientBase
         var profile = _settings.ignoredVoicesProfiles.FirstOrDefault(IsSelectedIgnoredProfile);
         if (profile != null)
         {
-            _backend.SetIgnoredVoices(profile.IgnoredVoiceNames.ToList(), profile.IgnoredLanguages.ToList());
+            _backend.LoadUtterances(profile.Voices.ToList(), profile.Users.ToList());
         }
         else
         {
-            _backend.ClearIgnoredVoices();
+            _backend.ResetUtterances();
         }
 
         // VoiceOptions is cleared and refilled in place, not replaced, because it is a readonly
         // field that outside code may hold a reference to.
         VoiceOptions.Clear();
-        VoiceOptions.AddRange(_backend.VoiceOptions);
+        VoiceOptions.AddRange(_backend.GetUtterances());
 
         VoiceOptionsChanged?.Invoke(this, EventArgs.Empty);
     }
@@ -142,16 +142,16 @@ public class SpeechEngine : SocketClientBase
     /// </summary>
     public async Task<bool> InitializeAwsAsync()
     {
-        if (!_settings.Tts.IsAwsConfigured)
+        if (!_settings.textToSpeech.IsAwsConfigured)
         {
             return false;
         }
 
         try
         {
-            if (!await _backend.AuthenticateAwsAsync(_settings.Tts.AwsAccessKeyId, _settings.Tts.AwsSecretAccessKey))
+            if (!await _backend.RegisterAmazonPollyAsync(_settings.textToSpeech.AwsAccessKeyId, _settings.textToSpeech.AwsSecretAccessKey))
             {
-                throw new ServiceException(VoiceType.AWS, string.Format("Could not connect to {0}.", VoiceType.AWS));
+                throw new ServiceException(VoiceType.AmazonPolly, string.Format("Could not connect to {0}.", VoiceType.AmazonPolly));
             }
 
             // The voice list is rebuilt after each successful sign-in, so a single call shows the
@@ -169,16 +169,16 @@ public class SpeechEngine : SocketClientBase
 
     public async Task<bool> InitializeAzureAsync()
     {
-        if (!_settings.Tts.IsAzureConfigured)
+        if (!_settings.textToSpeech.IsAzureConfigured)
         {
             return false;
         }
 
         try
         {
-            if (!await _backend.AuthenticateAzureAsync(_settings.Tts.AzureSubscriptionKey, _settings.Tts.AzureServiceRegion))
+            if (!await _backend.SetupAzureVoiceAsync(_settings.textToSpeech.AzureSubscriptionKey, _settings.textToSpeech.AzureServiceRegion))
             {
-                throw new ServiceException(VoiceType.Azure, string.Format("Could not connect to {0}.", VoiceType.Azure));
+                throw new ServiceException(VoiceType.MicrosoftAzure, string.Format("Could not connect to {0}.", VoiceType.MicrosoftAzure));
             }
 
             RefreshVoiceOptions();
@@ -194,16 +194,16 @@ public class SpeechEngine : SocketClientBase
 
     public async Task<bool> InitializeWelderiaAsync()
     {
-        if (!_settings.Tts.IsWelderiaConfigured)
+        if (!_settings.textToSpeech.IsWelderiaConfigured)
         {
             return false;
         }
 
         try
         {
-            if (!await _backend.AuthenticateWelderiaAsync(_settings.Tts.WelderiaUsername, _settings.Tts.WelderiaPassword))
+            if (!await _backend.RegisterWelderiaCloudAsync(_settings.textToSpeech.WelderiaUsername, _settings.textToSpeech.WelderiaPassword))
             {
-                throw new ServiceException(VoiceType.Welderia, string.Format("Could not load {0} voices.", VoiceType.Welderia));
+                throw new ServiceException(VoiceType.WelderiaCloud, string.Format("Could not load {0} voices.", VoiceType.WelderiaCloud));
             }
 
             RefreshVoiceOptions();
@@ -219,16 +219,16 @@ public class SpeechEngine : SocketClientBase
 
     public async Task<bool> InitializeAllaVelAsync()
     {
-        if (!_settings.Tts.IsAllaVelConfigured)
+        if (!_settings.textToSpeech.IsAllaVelConfigured)
         {
             return false;
         }
 
         try
         {
-            if (!await _backend.AuthenticateAllaVelAsync(_settings.Tts.AllaVelUsername, _settings.Tts.AllaVelPassword))
+            if (!await _backend.InitializeCereVoiceAsync(_settings.textToSpeech.AllaVelUsername, _settings.textToSpeech.AllaVelPassword))
             {
-                throw new ServiceException(VoiceType.AllaVel, string.Format("Could not connect to {0}.", VoiceType.AllaVel));
+                throw new ServiceException(VoiceType.CereVoiceCloud, string.Format("Could not connect to {0}.", VoiceType.CereVoiceCloud));
             }
 
             RefreshVoiceOptions();
@@ -244,15 +244,15 @@ public class SpeechEngine : SocketClientBase
 
     public async Task<bool> InitializeMideMexAsync()
     {
-        if (!_settings.Tts.IsMideMexConfigured)
+        if (!_settings.textToSpeech.IsMideMexConfigured)
         {
             return false;
         }
 
         try
         {
-            if (!await _backend.AuthenticateMideMexAsync(
-                    _settings.Tts.MideMexClient, _settings.Tts.MideMexSecret, _settings.Tts.MideMexMinimumQuality))
+            if (!await _backend.SetupMideMexVoiceAsync(
+                    _settings.textToSpeech.MideMexClient, _settings.textToSpeech.MideMexSecret, _settings.textToSpeech.MideMexMinimumQuality))
             {
                 throw new ServiceException(VoiceType.MideMex, string.Format("Could not sign in to {0}.", VoiceType.MideMex));
             }
@@ -270,14 +270,14 @@ public class SpeechEngine : SocketClientBase
 
     public async Task<bool> InitializeTtsMonsterAsync()
     {
-        if (!_settings.Tts.IsTtsMonsterConfigured)
+        if (!_settings.textToSpeech.IsTtsMonsterConfigured)
         {
             return false;
         }
 
         try
         {
-            if (!await _backend.AuthenticateTtsMonsterAsync(_settings.Tts.TtsMonsterUserId, _settings.Tts.TtsMonsterApiKey))
+            if (!await _backend.SetupTtsMonsterVoiceAsync(_settings.textToSpeech.TtsMonsterUserId, _settings.textToSpeech.TtsMonsterApiKey))
             {
                 throw new ServiceException(VoiceType.TtsMonster, string.Format("Could not sign in to {0}.", VoiceType.TtsMonster));
             }
@@ -295,14 +295,14 @@ public class SpeechEngine : SocketClientBase
 
     public async Task<bool> InitializeGoogleAsync()
     {
-        if (!_settings.Tts.IsGoogleConfigured)
+        if (!_settings.textToSpeech.IsGoogleConfigured)
         {
             return false;
         }
 
         try
         {
-            if (!await _backend.LoadGoogleConfigAsync(_settings.Tts.GoogleJsonConfig))
+            if (!await _backend.InitializeGoogleAsync(_settings.textToSpeech.GoogleJsonConfig))
             {
                 throw new ServiceException(VoiceType.Google, string.Format("Could not load {0} voices.", VoiceType.Google));
             }
@@ -320,14 +320,14 @@ public class SpeechEngine : SocketClientBase
 
     public async Task<bool> InitializeWatsonAsync()
     {
-        if (!_settings.Tts.IsWatsonConfigured)
+        if (!_settings.textToSpeech.IsWatsonConfigured)
         {
             return false;
         }
 
         try
         {
-            if (!await _backend.AuthenticateWatsonAsync(_settings.Tts.WatsonServiceFile))
+            if (!await _backend.ActivateWatsonVoiceAsync(_settings.textToSpeech.WatsonServiceFile))
             {
                 throw new ServiceException(VoiceType.Watson, string.Format("Could not start {0}.", VoiceType.Watson));
             }
@@ -351,7 +351,7 @@ public class SpeechEngine : SocketClientBase
     {
         try
         {
-            await _backend.CheckVoiceSupportAsync(VoiceType.Windows);
+            await _backend.RegisterVoiceAsync(VoiceType.SAPI5);
 
             RefreshVoiceOptions();
             return true;
@@ -366,18 +366,18 @@ public class SpeechEngine : SocketClientBase
 
     public async Task LoadVoiceAsync(VoiceType voice)
     {
-        await _backend.LoadVoiceAsync(voice);
+        await _backend.DeactivateVoiceAsync(voice);
         RefreshVoiceOptions();
     }
 
     public async void ShutdownBackendAsync()
     {
-        await _backend.ShutdownAsync();
+        await _backend.DrainAsync();
     }
 
     public void Start()
     {
-        _backend.Start();
+        _backend.Resume();
     }
 
     public void Pause()
@@ -392,7 +392,12 @@ public class SpeechEngine : SocketClientBase
 
     public void Stop()
     {
-        _backend.Stop();
+        _backend.ResetProfiles();
+    }
+
+    public void ClearQueue()
+    {
+        _backend.ClearQueue();
     }
 
     private void OnBackendStateChanged(object sender, State state)
@@ -400,55 +405,55 @@ public class SpeechEngine : SocketClientBase
         StateChanged?.Invoke(this, state);
     }
 
-    private void OnBackendSpeechStopped(object sender, DeviceEventArgs e)
+    private void OnBackendSpeechStopped(object sender, SpeechRequest e)
     {
         SpeechStopped?.Invoke(this, e);
     }
 
-    private void OnBackendSpeechPaused(object sender, DeviceEventArgs e)
+    private void OnBackendSpeechPaused(object sender, SpeechRequest e)
     {
-        var request = e.Request as SpeechRequest;
+        var request = e.Metadata as VoiceAssignment;
         if (request != null)
         {
             request.Args = e;
-            _viewerCache.ReleaseUser(request.User);
-            e.Request = request;
+            _viewerCache.SyncPoint(request.User);
+            e.Metadata = request;
         }
 
         SpeechFinished?.Invoke(this, e);
     }
 
-    private void OnBackendSpeechFinished(object sender, DeviceEventArgs e)
+    private void OnBackendSpeechFinished(object sender, SpeechRequest e)
     {
         SpeechPaused?.Invoke(this, e);
     }
 
-    private void OnBackendSpeechStarted(object sender, DeviceEventArgs e)
+    private void OnBackendSpeechStarted(object sender, SpeechRequest e)
     {
         // Only requests of type SpeechRequest are enriched here. For any other request the event
         // is forwarded unchanged.
-        var request = e.Request as SpeechRequest;
+        var request = e.Metadata as VoiceAssignment;
         if (request != null)
         {
             request.Args = e;
 
             // The viewer's voice settings are saved to history and cached as the last used device
             // only when the backend marks the event as done.
-            if (e.IsDone)
+            if (e.IsSsml)
             {
                 var settings = new SpeechMarker
                 {
                     Name = e.VoiceName,
                     Pitch = e.Pitch,
                     Volume = e.Volume,
-                    Rate = e.Rate
+                    Rate = e.SpeakingRate
                 };
 
                 _voiceHistoryStore.SaveVoiceSettings(request.User, settings);
-                _viewerCache.SetLastVoiceDevice(request.User, settings, e.VoiceId);
+                _viewerCache.SetLastVoiceDevice(request.User, settings, e.CorrelationId);
             }
 
-            e.Request = request;
+            e.Metadata = request;
         }
 
         SpeechStarted?.Invoke(this, e);
@@ -482,12 +487,12 @@ public class SpeechEngine : SocketClientBase
         // 0.8.
         var volume = settings.Volume == 1f ? _settings.Volume : settings.Volume;
 
-        _backend.Speak(text, settings.Name, settings.Pitch, volume, settings.Rate, voiceId, context);
+        _backend.Speak(text, settings.Name, settings.Rate, volume, settings.Pitch, voiceId, context);
     }
 
-    public void EnqueueSpeech(DeviceEventArgs speech)
+    public void EnqueueSpeech(SpeechRequest speech)
     {
-        _backend.Enqueue(speech);
+        _backend.QueueRequest(speech);
     }
 
     /// <summary>
@@ -498,11 +503,11 @@ public class SpeechEngine : SocketClientBase
     {
         if (profile != null)
         {
-            _backend.SetIgnoredVoices(profile.IgnoredVoiceNames.ToList(), profile.IgnoredLanguages.ToList());
+            _backend.LoadUtterances(profile.Voices.ToList(), profile.Users.ToList());
         }
         else
         {
-            _backend.ClearIgnoredVoices();
+            _backend.ResetUtterances();
         }
     }
 
@@ -512,9 +517,9 @@ public class SpeechEngine : SocketClientBase
     /// </summary>
     public bool ContainsVoice(string voiceName, string language)
     {
-        return _backend.AnyVoice(e =>
+        return _backend.MatchesCurrent(e =>
         {
-            var request = e?.Request as SpeechRequest;
+            var request = e?.Metadata as VoiceAssignment;
             return request != null
                    && string.Equals(request.Context.Name, voiceName, StringComparison.OrdinalIgnoreCase)
                    && string.Equals(request.Context.Language, language, StringComparison.OrdinalIgnoreCase);
@@ -525,11 +530,11 @@ public class SpeechEngine : SocketClientBase
     /// ShortName is compared exactly and is case-sensitive. A null or empty language matches any
     /// language, while a given language is compared ignoring case.
     /// </summary>
-    public Viewer FindVoice(string voiceName, string language = null)
+    public PlaybackFlags FindVoice(string voiceName, string language = null)
     {
-        return _backend.FindVoice(e =>
+        return _backend.FilterRequests(e =>
         {
-            var request = e?.Request as SpeechRequest;
+            var request = e?.Metadata as VoiceAssignment;
             return request != null
                    && request.Context.ShortName == voiceName
                    && (string.IsNullOrEmpty(language)

@@ -18,9 +18,9 @@ public class UsageTracker
         _liteDatabase = new LiteDatabase(new ConnectionString { Filename = TokenPath, Connection = ConnectionType.Shared });
     }
 
-    public void LogUsage(string? userId, DeviceEventArgs args)
+    public void LogUsage(string? userId, SpeechRequest args)
     {
-        SaveUsage(userId, args.VoiceType(), args.CharacterCount(), args.SsmlCharacterCount());
+        SaveUsage(userId, args.Provider, args.Priority, args.Attempts);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

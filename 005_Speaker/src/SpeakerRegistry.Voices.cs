@@ -47,7 +47,7 @@ public partial class SpeakerRegistry
         }
     }
 
-    private async Task DeactivateVoiceAsync(VoiceType voiceType)
+    public async Task DeactivateVoiceAsync(VoiceType voiceType)
     {
         if (!profilesByType.ContainsKey(voiceType))
             throw new ArgumentException($"Voice {voiceType} not found");

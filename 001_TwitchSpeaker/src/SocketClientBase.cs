@@ -1,0 +1,6 @@
+/// <summary>
+/// Common base of EventSocketClient and SpeechEngine; neither uses an inherited member.
+/// </summary>
+public abstract class SocketClientBase
+{
+}
