@@ -46,8 +46,8 @@ public class SpeechTests : IDisposable
         Assert.True(initialized.Wait(20000));
     }
 
-    private void Speak(string text, string voice = Voice, double rate = 0, float volume = 1) =>
-        _engine.SpeakText(text, new SpeechMarker { Name = voice, Rate = rate, Pitch = 0, Volume = volume }, _settings.textToSpeech.DeviceGuid, new DeviceRequest { Text = text });
+    private void Speak(string text, string voice = Voice, double rate = 0, float volume = 1, object context = null) =>
+        _engine.SpeakText(text, new SpeechMarker { Name = voice, Rate = rate, Pitch = 0, Volume = volume }, _settings.textToSpeech.DeviceGuid, context ?? new DeviceRequest { Text = text });
 
     /// <summary>Acts from another thread shortly after the speech has started, as a person would.</summary>
     private void OnStarted(string text, Action act)
@@ -195,15 +195,19 @@ public class SpeechTests : IDisposable
     }
 
     [Fact]
-    public void ARandomVoiceIsPickedWhenOnlyOneIsLeftByTheIgnoredVoices()
+    public void ARandomVoiceLeftByTheIgnoredVoicesIsKeptForTheViewer()
     {
         Start();
         var played = CountPlayed(1);
+        var viewer = new ViewerInfo2 { Id = "speech-" + Guid.NewGuid(), Name = "viewer" };
         _engine.ApplyIgnoredVoices(new VoiceProfile2 { Voices = new System.Collections.ObjectModel.ObservableCollection<string>(_engine.VoiceOptions.Select(v => v.DisplayName).Where(n => n != Voice)) });
-        Speak("one", Module.o<string>(532506103));
+        Speak("one", Module.o<string>(532506103), context: new VoiceAssignment { User = viewer, Message = "one" });
 
         Assert.True(played.Wait(20000));
         Assert.Single(Played());
+        Assert.Equal(Voice, viewer.LastVoice.Name);
+        Assert.Equal(_settings.textToSpeech.DeviceGuid, viewer.LastVoiceDevice);
+        Assert.Equal(Voice, _history.GetPastVoicesFor(viewer).Single().ToSettings().Name);
     }
 
     [Fact]

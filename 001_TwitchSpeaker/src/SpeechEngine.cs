@@ -438,7 +438,7 @@ public class SpeechEngine : SocketClientBase
             request.Args = e;
 
             // The viewer's voice settings are saved to history and cached as the last used device
-            // only when the backend marks the event as done.
+            // only when the backend picked the voice at random (the request's IsSsml flag holds that).
             if (e.IsSsml)
             {
                 var settings = new SpeechMarker
