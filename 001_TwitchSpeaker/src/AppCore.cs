@@ -106,8 +106,8 @@ public partial class ConnectionHandler
     }
 
     // The profile's own device takes precedence over the output device setting.
-    Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.Output.DeviceGuid);
-    PlaybackRequest request = new PlaybackRequest
+    Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
+    LogContext request = new LogContext
     {
       Source = Module.t<string>(-1565817134) + contribution.GetDescription(),
       Payload = contribution,
@@ -120,7 +120,7 @@ public partial class ConnectionHandler
     {
       heartbeat.SpeakText(text, voice, deviceGuid, request);
     }
-    catch (SpeechException2)
+    catch (SpeechMessageException)
     {
       Serilog.Log.Debug(voice.Name + Module.p<string>(865833350) + viewer.Display);
       RaiseMessageReceived(Module.t<string>(-381717856), voice.Name + Module.q<string>(-1733576030) + viewer.Display);

@@ -16,25 +16,25 @@ public partial class ConnectionHandler
 			if (activeSession == null)
 			{
 				Reset();
-				StatusChanged2?.Invoke(this, new ChatMessageArgs(Module.s<string>(-58365392), Module.s<string>(924526497), true));
+				failedHandler?.Invoke(this, new ChatMessageArgs(Module.s<string>(-58365392), Module.s<string>(924526497), true));
 				return false;
 			}
 			if (!sessionInfo.ValidateSession(activeSession, ref error, eventNames))
 			{
 				Reset();
-				StatusChanged2?.Invoke(this, new ChatMessageArgs(Module.q<string>(1517643259), error, true));
+				failedHandler?.Invoke(this, new ChatMessageArgs(Module.q<string>(1517643259), error, true));
 				return false;
 			}
-			ResultReady?.Invoke(this, activeSession);
+			bbd?.Invoke(this, activeSession);
 			return true;
 		}
 		catch (FetchException2 ex)
 		{
-			StatusChanged2?.Invoke(this, new ChatMessageArgs(Module.r<string>(1676917965), ex.Message, true));
+			failedHandler?.Invoke(this, new ChatMessageArgs(Module.r<string>(1676917965), ex.Message, true));
 		}
 		catch (TimeoutException ex)
 		{
-			StatusChanged2?.Invoke(this, new ChatMessageArgs(Module.t<string>(1312721907), ex.Message, true));
+			failedHandler?.Invoke(this, new ChatMessageArgs(Module.t<string>(1312721907), ex.Message, true));
 		}
 		// Reached only after a fetch or timeout failure; other exceptions propagate without Reset.
 		Reset();

@@ -52,7 +52,7 @@ public partial class ConnectionHandler
 
 			// The voice's own audio device wins; the global device is used only when that one is
 			// empty.
-			Guid? mixerEndpointDeviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(speakMessageVoice.AudioDevice, settings.AudioDevice.DeviceGuid);
+			Guid? mixerEndpointDeviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(speakMessageVoice.AudioDevice, settings.textToSpeech.DeviceGuid);
 
 			var id = new LogContext()
 			{
@@ -66,7 +66,7 @@ public partial class ConnectionHandler
 			{
 				heartbeat.SpeakText(speakMessage, speaker, mixerEndpointDeviceGuid, id);
 			}
-			catch (SpeechException2)
+			catch (SpeechMessageException)
 			{
 				Log.Debug(speaker.Name + "");
 				RaiseMessageReceived("", speaker.Name + "");
@@ -143,7 +143,7 @@ public partial class ConnectionHandler
 			return;
 		}
 
-		Guid? mixerEndpointDeviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(speakMessageVoice.AudioDevice, settings.AudioDevice.DeviceGuid);
+		Guid? mixerEndpointDeviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(speakMessageVoice.AudioDevice, settings.textToSpeech.DeviceGuid);
 
 		var id = new LogContext()
 		{
@@ -157,7 +157,7 @@ public partial class ConnectionHandler
 		{
 			heartbeat.SpeakText(speakMessage, speaker, mixerEndpointDeviceGuid, id);
 		}
-		catch (SpeechException2)
+		catch (SpeechMessageException)
 		{
 			Log.Debug(speaker.Name + "");
 			RaiseMessageReceived("", speaker.Name + "");
@@ -184,7 +184,7 @@ public partial class ConnectionHandler
 			};
 			settings.channelPoints.Rewards.Add(message);
 
-			settings.SaveConfig();
+			settings.Save();
 
 			RewardAdded?.Invoke(this, message);
 		}

@@ -8,7 +8,7 @@ public partial class ConnectionHandler
 {
     /// <summary>
     /// Handler is async void, so an exception not caught below cannot reach any caller; only
-    /// SpeechException2 around Speak is handled here.
+    /// SpeechMessageException around Speak is handled here.
     /// </summary>
     private async void OnRaid(MessageEvent raid)
     {
@@ -22,7 +22,7 @@ public partial class ConnectionHandler
         if (settings.events.RaidMinRaiders > 0 && settings.events.RaidMinRaiders > raid.GetViewerCount())
             return;
 
-        var payload = new EventPayload<string, int>(GetViewerName(viewer), raid.GetViewerCount());
+        var payload = new EventPayload<string, int>(GetDisplayName(viewer), raid.GetViewerCount());
         var raidMessage = TemplateFormatter.Format(settings.events.GetRandomEventString(EventString.Raid), new object[] { payload });
         RaiseMessageReceived(Module.t<string>(-1944456162), string.Format(Module.p<string>(-1710523947), viewer.Display, raid.GetViewerCount()));
         RaiseMessageReceived(Module.r<string>(-1638714972), Module.q<string>(1670718670) + raidMessage + Module.t<string>(-493363171));
@@ -35,7 +35,7 @@ public partial class ConnectionHandler
         if (voice == null)
             return;
         // The profile's own audio device wins over the global output device when it is non-empty.
-        var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.Output.DeviceGuid);
+        var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
         var args = new LogContext()
         {
             Type = Module.q<string>(-2018787333), Source = raid, Voice = voice, Text = raidMessage
@@ -44,7 +44,7 @@ public partial class ConnectionHandler
         {
             heartbeat.SpeakText(raidMessage, voice, device, args);
         }
-        catch (SpeechException2)
+        catch (SpeechMessageException)
         {
             Log.Debug(voice.Name + Module.q<string>(-1356587795) + viewer.Display);
             RaiseMessageReceived(Module.s<string>(-840426545), voice.Name + Module.q<string>(-1356587795) + viewer.Display);
@@ -61,7 +61,7 @@ public partial class ConnectionHandler
             return;
 
         var subType = TextExtractor.GetText(gift.GetTier());
-        var name = gift.IsAnonymous() ? Module.r<string>(1063490561) : GetViewerName(viewer);
+        var name = gift.IsAnonymous() ? Module.r<string>(1063490561) : GetDisplayName(viewer);
         var payload = new GiftBombPayload<string, int, int, string>(name, gift.GetCount(), gift.GetTotal(), subType);
         string eventStr;
         // A positive total selects the template that includes the gifter's running total; zero or
@@ -83,7 +83,7 @@ public partial class ConnectionHandler
         var voice = profile.GetRandomVoice();
         if (voice == null)
             return;
-        var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.Output.DeviceGuid);
+        var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
         var args = new LogContext()
         {
             Type = Module.r<string>(-1711970615), Source = gift, Voice = voice, Text = alert
@@ -92,7 +92,7 @@ public partial class ConnectionHandler
         {
             heartbeat.SpeakText(alert, voice, device, args);
         }
-        catch (SpeechException2)
+        catch (SpeechMessageException)
         {
             Log.Debug(string.Format(Module.t<string>(-852935781), voice.Name, gift.GetCount(), name));
             RaiseMessageReceived(Module.s<string>(-840426545), string.Format(Module.q<string>(-467435277), voice.Name, gift.GetCount(), name));

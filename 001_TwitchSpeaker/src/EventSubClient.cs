@@ -27,7 +27,7 @@ public partial class ConnectionHandler
 		}
 
 		string tier = TextExtractor.Extract(source.Log);
-		string viewerName = GetViewerName(viewer);
+		string viewerName = GetDisplayName(viewer);
 		string message = source.Message.Trim();
 		if (TryFilterBadWords(ref message))
 		{
@@ -109,7 +109,7 @@ public partial class ConnectionHandler
 			return;
 		}
 		// The profile's own audio device takes precedence over the global output device.
-		Guid? targetGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.AudioOutput.DeviceGuid);
+		Guid? targetGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 
 		LogContext context = new LogContext
 		{
@@ -122,7 +122,7 @@ public partial class ConnectionHandler
 		{
 			heartbeat.SpeakText(text, voice, targetGuid, context);
 		}
-		catch (SpeechException2)
+		catch (SpeechMessageException)
 		{
 			Log.Debug(voice.Name + Module.r<string>(746314237) + viewer.Display);
 			RaiseMessageReceived(Module.r<string>(-1638714972), voice.Name + Module.p<string>(117128433) + viewer.Display);

@@ -7,7 +7,7 @@ public partial class ConnectionHandler
 
     private bool TryFilterBadWords(ref string message)
     {
-        if (settings.BadWordFilter != UrlFilterMode.Off)
+        if (settings.BadWordFilter != UrlFilterMode.None)
         {
             List<string> messageWords = new List<string>();
 

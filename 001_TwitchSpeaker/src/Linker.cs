@@ -120,7 +120,7 @@ public partial class ConnectionHandler
             return;
         }
         settings.channelPoints.Rewards.Remove(reward);
-        settings.SaveConfig();
+        settings.Save();
         // The delegate is copied to a local first so that a handler unsubscribing between the null
         // check and the call cannot cause a null invocation.
         EventHandler<Character> eventHandler = RewardRemoved;
@@ -150,7 +150,7 @@ public partial class ConnectionHandler
         reward.Cost = GetCost(filter.source);
         reward.Name = GetName(filter.source);
         reward.UserInput = HasUserInput(filter.source);
-        settings.SaveConfig();
+        settings.Save();
         // UserInputChanged is raised on every refresh, even when only the cost or name changed, so
         // listeners must allow for an unchanged input flag.
         EventHandler<Character> eventHandler = UserInputChanged;

@@ -28,7 +28,7 @@ public partial class ConnectionHandler {
 
     public void StopPolling() {
         if (IsTimerEnabled(reconnectTimer)) {
-            RemoveElapsedHandler(reconnectTimer, PollTickAsync);
+            RemoveElapsedHandler(reconnectTimer, OnReconnectTimerElapsed);
             StopTimer(reconnectTimer);
         }
     }
@@ -51,13 +51,13 @@ public partial class ConnectionHandler {
         // Listeners hear of every drop, even when no retry follows. RetryCount is the ping timer
         // interval in whole seconds, truncated: 2000 ms gives 2.
         loaded?.Invoke(this, new ElapsedArgs() {
-            IsEnabled = !_eMeiiCRbBAWL0EwiICCMbeSkvPFA,
+            IsEnabled = !pingStopRequested,
             RetryCount = (int)TimeSpan.FromMilliseconds(GetTimerInterval(pingTimer)).TotalSeconds
         });
         LogInformation("Twitch: Chat disconnected, reconnecting...");
 
         // Either flag set means no retry is scheduled.
-        if (_oOkseC8eH5noxwRa4W7W1QjCGzo || _eMeiiCRbBAWL0EwiICCMbeSkvPFA) {
+        if (stopRequested || pingStopRequested) {
             return;
         }
 

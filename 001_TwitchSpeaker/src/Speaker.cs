@@ -71,13 +71,13 @@ public partial class ConnectionHandler
         // The voice's own device wins; the configured output device is used only when the voice
         // has none.
         Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice,
-                                                               settings.AudioOutput.DeviceGuid);
+                                                               settings.textToSpeech.DeviceGuid);
 
         try
         {
             heartbeat.SpeakText(text, speaker, device, null);
         }
-        catch (SpeechException2)
+        catch (SpeechMessageException)
         {
             Log.Debug(speaker.Name + "" + follower.Display);
 
@@ -142,7 +142,7 @@ public partial class ConnectionHandler
             return;
 
         Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice,
-                                                               settings.AudioOutput.DeviceGuid);
+                                                               settings.textToSpeech.DeviceGuid);
 
         // An empty template yields nothing to speak, so the announcement is skipped after the
         // notice has been raised.
@@ -161,7 +161,7 @@ public partial class ConnectionHandler
         {
             heartbeat.SpeakText(text, speaker, device, context);
         }
-        catch (SpeechException2)
+        catch (SpeechMessageException)
         {
             Log.Debug(speaker.Name + "");
 

@@ -240,7 +240,7 @@ public partial class ConnectionHandler
 			}
 			// The profile's own audio device wins; the global output device is the fallback when
 			// the profile's is empty.
-			var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.OutputDevice.DeviceGuid);
+			var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 			var request = new SpeechRequest2
 			{
 				Voice = voice,
@@ -251,7 +251,7 @@ public partial class ConnectionHandler
 			{
 				heartbeat.SpeakText(text, voice, device, request);
 			}
-			catch (SpeechException2)
+			catch (SpeechMessageException)
 			{
 				bea(string.Concat(voice.Name, Module.q<string>(-33708797), user));
 				RaiseMessageReceived(Module.t<string>(-381717856), string.Concat(voice.Name, Module.r<string>(684513973), user));

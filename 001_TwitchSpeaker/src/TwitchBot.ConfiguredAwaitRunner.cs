@@ -75,7 +75,7 @@ public partial class ConnectionHandler
                     // result and key are fields, not locals, because SpeakReward reads them after
                     // a possible second suspension.
                     result = viewerAwaiter.GetResult();
-                    key = owner.GetViewerName(result);
+                    key = owner.GetDisplayName(result);
 
                     owner.RaiseMessageReceived(Module.p<string>(1162081682),
                         FormatText(Module.t<string>(-1247866747), result.Display,
@@ -133,7 +133,7 @@ public partial class ConnectionHandler
                     // fetch, because ConfigureAwait(false) is used. Handlers that touch the UI
                     // must marshal the call themselves.
                     owner.settings.channelPoints.Rewards.Add(reward);
-                    owner.settings.SaveConfig();
+                    owner.settings.Save();
                     owner.RewardAdded?.Invoke(owner, reward);
                 }
 
@@ -194,7 +194,7 @@ public partial class ConnectionHandler
 
                 // The audio device comes from the voice's own device first, then the global
                 // setting.
-                Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice, owner.settings.Audio.DeviceGuid);
+                Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice, owner.settings.textToSpeech.DeviceGuid);
                 var logContext = new LogContext
                 {
                     Source = Module.r<string>(-437377933),
@@ -207,7 +207,7 @@ public partial class ConnectionHandler
                 {
                     owner.heartbeat.SpeakText(text, engine, device, logContext);
                 }
-                catch (SpeechException2)
+                catch (SpeechMessageException)
                 {
                     LogDebug(JoinStrings(new string[] { engine.Name, Module.q<string>(2032087659), reward.Name, Module.s<string>(-1393295213), result.Display }));
                     owner.RaiseMessageReceived(Module.q<string>(1285788472),
@@ -240,7 +240,7 @@ public partial class ConnectionHandler
                     return;
                 }
 
-                Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice, owner.settings.Audio.DeviceGuid);
+                Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice, owner.settings.textToSpeech.DeviceGuid);
                 var logContext = new LogContext
                 {
                     Source = Concatenate(Module.q<string>(934641563), reward.Name),
@@ -253,7 +253,7 @@ public partial class ConnectionHandler
                 {
                     owner.heartbeat.SpeakText(input, engine, device, logContext);
                 }
-                catch (SpeechException2)
+                catch (SpeechMessageException)
                 {
                     LogDebug(JoinStrings(new string[] { engine.Name, Module.r<string>(1644217949), reward.Name, Module.r<string>(-652535048), result.Display }));
                     owner.RaiseMessageReceived(Module.r<string>(-1638714972),
@@ -285,7 +285,7 @@ public partial class ConnectionHandler
                     return;
                 }
 
-                Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice, owner.settings.Audio.DeviceGuid);
+                Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice, owner.settings.textToSpeech.DeviceGuid);
                 var logContext = new LogContext
                 {
                     Source = Concatenate(Module.p<string>(1896194849), reward.Name),
@@ -298,7 +298,7 @@ public partial class ConnectionHandler
                 {
                     owner.heartbeat.SpeakText(text, engine, device, logContext);
                 }
-                catch (SpeechException2)
+                catch (SpeechMessageException)
                 {
                     LogDebug(JoinStrings(new string[] { engine.Name, Module.p<string>(172655249), reward.Name, Module.q<string>(-333019268), result.Display }));
                     owner.RaiseMessageReceived(Module.q<string>(1285788472),

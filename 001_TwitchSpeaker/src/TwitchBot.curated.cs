@@ -31,10 +31,10 @@ public partial class ConnectionHandler
         {
             gifter = await GetViewerAsync(chatEvent.GetLogin(), chatEvent.GetDisplayName(), chatEvent.GetId(),
                 default(ViewerRole), null).ConfigureAwait(false);
-            gifterName = GetSpokenName(gifter);
+            gifterName = GetDisplayName(gifter);
         }
 
-        string recipientName = GetSpokenName(recipient);
+        string recipientName = GetDisplayName(recipient);
         // The message fills both the second and third format slots, so a template may use either.
         var arguments = new FormatArguments<string, string, string, string>(gifterName, message, message, recipientName);
 
@@ -58,7 +58,7 @@ public partial class ConnectionHandler
 
         // The voice profile's own audio device takes precedence, and the configured output device
         // is used only when that one is empty.
-        Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.OutputDevice.DeviceGuid);
+        Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 
         var context = new LogContext
         {
@@ -72,7 +72,7 @@ public partial class ConnectionHandler
         {
             heartbeat.SpeakText(text, voice, deviceGuid, context);
         }
-        catch (SpeechException2)
+        catch (SpeechMessageException)
         {
             Log.Debug(string.Concat(voice.Name, Module.s<string>(1849817793), gifterName, Module.p<string>(1203016748), recipientName));
             RaiseMessageReceived(Module.p<string>(775208168),

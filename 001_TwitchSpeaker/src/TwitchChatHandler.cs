@@ -158,9 +158,9 @@ public partial class ConnectionHandler {
         outgoingQueue.ChatMessageReceived += HandleMessage;
 
         connection = new IWorker();
-        connection.Connected += OnConnectionOpened;
-        connection.Closed += OnConnectionClosed;
-        connection.Reconnected += OnConnectionReconnected;
+        connection.Connected += OnOpened;
+        connection.Closed += RaiseReconnecting;
+        connection.Reconnected += OnConnectionRestored;
         connection.WhisperReceived += HandleWhisperAsync;
         connection.GoalProgress += SpeakGoalProgress;
         connection.BanRequested += OnBanRequested;

@@ -12,7 +12,7 @@ public partial class ConnectionHandler
         if (queue.Count == 0)
             return;
 
-        await ProcessQueueAsync(queue, false);
+        await UpdateViewersAsync(queue, false);
     }
 
     private async void OnResubscribe(HostEvent e)
@@ -33,7 +33,7 @@ public partial class ConnectionHandler
             return;
 
         var tier = TextExtractor.Extract(e.GetChatLog());
-        string spokenName = GetSpokenName(viewer);
+        string spokenName = GetDisplayName(viewer);
         var message = e.GetMessage().Trim();
 
         // A banned-word match empties the whole message, and every later filter is skipped once
@@ -99,7 +99,7 @@ public partial class ConnectionHandler
             return;
 
         // The profile's own audio device takes precedence over the global device setting.
-        var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.Audio.DeviceGuid);
+        var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 
         var logContext = new LogContext
         {
@@ -115,7 +115,7 @@ public partial class ConnectionHandler
         {
             heartbeat.SpeakText(text, voice, device, logContext);
         }
-        catch (SpeechException2)
+        catch (SpeechMessageException)
         {
             Log.Debug(voice.Name + Module.t<string>(-137504059) + viewer.Display);
             RaiseMessageReceived(Module.r<string>(-1638714972), voice.Name + Module.p<string>(-282522633) + viewer.Display);

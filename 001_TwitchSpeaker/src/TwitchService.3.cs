@@ -136,7 +136,7 @@ public partial class ConnectionHandler
 					// Settings are saved once after the whole merge, not per reward; if any
 					// handler or lookup throws mid-loop, nothing is saved but the in-memory list
 					// keeps the rewards added so far.
-					service.settings.SaveConfig();
+					service.settings.Save();
 				}
 			}
 			catch (Exception exception)

@@ -90,6 +90,6 @@ public partial class ConnectionHandler
     private bool IsIgnoredVoice(VoiceProfile2 b) =>
         b.Id == settings.IgnoredVoicesProfile;
 
-    private bool IsNotBlocked(Emote a) =>
-        !settings.allowedEmotes.Contains(GetSpokenName(a));
+    private bool IsNotAllowedEmote(Emote a) =>
+        !settings.allowedEmotes.Contains(a.Name);
 }

@@ -140,20 +140,20 @@ public partial class ConnectionHandler
 			return;
 		}
 		// The device comes from the profile first, then from the global device setting.
-		Guid? id = RandomTokenGenerator.FirstNonEmptyGuid(audioDevice.AudioDevice, settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid);
+		Guid? id = RandomTokenGenerator.FirstNonEmptyGuid(audioDevice.AudioDevice, settings.textToSpeech.DeviceGuid);
 		LogContext context = new LogContext
 		{
-			_UU1ewxWB7JjamRoWh058t9hOD1O = Module.r<string>(2110175888),
-			_gUBDLPL4s7nVpCpgo6wdzN7psQA = alert,
-			_HfHHqdXDj0rcg8e1pqtWPc6FWXJ = voice,
-			_nlKUI6vs7bjAUzRfGtu83j4gDtl = message
+			Type = Module.r<string>(2110175888),
+			Source = alert,
+			Voice = voice,
+			Text = message
 		};
-		// Only SpeechException2 is caught and reported; any other exception leaves this method.
+		// Only SpeechMessageException is caught and reported; any other exception leaves this method.
 		try
 		{
 			heartbeat.SpeakText(message, voice, id, context);
 		}
-		catch (SpeechException2)
+		catch (SpeechMessageException)
 		{
 			bea(bfb(voice.Name, Module.t<string>(-1412376191), viewer?.Display));
 			RaiseMessageReceived(Module.p<string>(775208168), bfb(voice.Name, Module.r<string>(-783654505), viewer?.Display));
@@ -222,20 +222,20 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		Guid? id = RandomTokenGenerator.FirstNonEmptyGuid(audioDevice.AudioDevice, settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid);
+		Guid? id = RandomTokenGenerator.FirstNonEmptyGuid(audioDevice.AudioDevice, settings.textToSpeech.DeviceGuid);
 		LogContext context = new LogContext
 		{
-			_UU1ewxWB7JjamRoWh058t9hOD1O = bbv(Module.p<string>(-858100356), bfi(e)),
-			_gUBDLPL4s7nVpCpgo6wdzN7psQA = e,
-			_HfHHqdXDj0rcg8e1pqtWPc6FWXJ = voice,
-			_nlKUI6vs7bjAUzRfGtu83j4gDtl = text
+			Type = bbv(Module.p<string>(-858100356), bfi(e)),
+			Source = e,
+			Voice = voice,
+			Text = text
 		};
 		// As with cheers, a speech failure is logged and reported rather than thrown.
 		try
 		{
 			heartbeat.SpeakText(text, voice, id, context);
 		}
-		catch (SpeechException2)
+		catch (SpeechMessageException)
 		{
 			bea(bbv(voice.Name, Module.s<string>(-219180206)));
 			RaiseMessageReceived(Module.r<string>(-1638714972), bbv(voice.Name, Module.t<string>(-398876819)));

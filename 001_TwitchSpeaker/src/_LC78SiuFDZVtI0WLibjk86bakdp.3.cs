@@ -85,7 +85,7 @@ public partial class ConnectionHandler {
         VoiceProfile viewerProfile = clock.FindProfile(viewer.Voice);
         if (viewerProfile != null) {
             voice = viewerProfile.GetRandomVoice();
-            device = RandomTokenGenerator.FirstNonEmptyGuid(viewerProfile.AudioDevice, settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid);
+            device = RandomTokenGenerator.FirstNonEmptyGuid(viewerProfile.AudioDevice, settings.textToSpeech.DeviceGuid);
         }
 
         // Voice choice runs in rising priority: viewer profile, then sticky last voice, then
@@ -93,14 +93,14 @@ public partial class ConnectionHandler {
         // wins over all.
         if (settings.StickyRandomVoice && viewer.LastVoice != null) {
             voice = viewer.LastVoice;
-            device = RandomTokenGenerator.FirstNonEmptyGuid(viewer.LastVoiceDevice, settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid);
+            device = RandomTokenGenerator.FirstNonEmptyGuid(viewer.LastVoiceDevice, settings.textToSpeech.DeviceGuid);
         }
 
         if (settings.HighlightVoiceOverride && bgm(context)) {
             VoiceProfile highlightProfile = clock.FindProfile(settings.HighlightVoice);
             if (highlightProfile != null) {
                 voice = highlightProfile.GetRandomVoice();
-                device = RandomTokenGenerator.FirstNonEmptyGuid(highlightProfile.AudioDevice, settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid);
+                device = RandomTokenGenerator.FirstNonEmptyGuid(highlightProfile.AudioDevice, settings.textToSpeech.DeviceGuid);
             }
         }
 
@@ -108,7 +108,7 @@ public partial class ConnectionHandler {
             VoiceProfile defaultProfile = clock.FindProfile(settings.DefaultVoice);
             if (defaultProfile != null) {
                 voice = defaultProfile.GetRandomVoice();
-                device = RandomTokenGenerator.FirstNonEmptyGuid(defaultProfile.AudioDevice, settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid);
+                device = RandomTokenGenerator.FirstNonEmptyGuid(defaultProfile.AudioDevice, settings.textToSpeech.DeviceGuid);
             }
         }
 
@@ -116,7 +116,7 @@ public partial class ConnectionHandler {
         // profiles above.
         if (voiceOverride != null) {
             voice = voiceOverride;
-            device = settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid;
+            device = settings.textToSpeech.DeviceGuid;
         }
 
         // No profile matched and no override was given, so there is nothing to speak with.
@@ -132,7 +132,7 @@ public partial class ConnectionHandler {
         try {
             heartbeat.SpeakText(message, voice, device, request);
         }
-        catch (SpeechException2) {
+        catch (SpeechMessageException) {
             bea(bfb(voice.Name, Module.t<string>(-215004853), viewer.Display));
             RaiseMessageReceived(Module.p<string>(775208168), bfb(voice.Name, Module.r<string>(-369690283), viewer.Display));
         }

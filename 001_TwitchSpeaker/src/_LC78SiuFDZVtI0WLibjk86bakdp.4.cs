@@ -30,11 +30,11 @@ public partial class ConnectionHandler
 		{
 			// Viewer stays null when this lookup is skipped; every later branch that uses viewer
 			// returns earlier in that case.
-			viewer = await this._igBVVXnPNLbcGTc5U8JKptgFNed(context._Qm3JcJqbaAlfNvwg2mgK0Ojy9WP(), context._u0iHRACrvJ7RYkJCcfPK7tIqYMD(), context._f1h7SLPHQjWJquYXcbhy2Pgbc8(), context._Uasd3D9FaePSAJ2JI4zFzVy1Zir(), null).ConfigureAwait(continueOnCapturedContext: false);
+			viewer = await this.GetViewerAsync(context._Qm3JcJqbaAlfNvwg2mgK0Ojy9WP(), context._u0iHRACrvJ7RYkJCcfPK7tIqYMD(), context._f1h7SLPHQjWJquYXcbhy2Pgbc8(), context._Uasd3D9FaePSAJ2JI4zFzVy1Zir(), null).ConfigureAwait(continueOnCapturedContext: false);
 		}
 		if (context._K4AINzkblGJzZ9oCT1MA5Z7LyXAA())
 		{
-			this._dbIP2mBQ3FOhTT04LiOgwe0Jifb(viewer, message);
+			this.SpeakCheer(viewer, message);
 			return;
 		}
 		// From here on viewer has been looked up, so the branches below may dereference it.
@@ -66,17 +66,17 @@ public partial class ConnectionHandler
 				VoiceCommand command = this.settings.customCommands.Commands.FirstOrDefault(matcher.Matches);
 				if (command != null)
 				{
-					if (!this._7ypbt8zCOnGa1SA3FqaErpK8Ewvb(viewer))
+					if (!this.HasPermission(viewer))
 					{
 						return;
 					}
 					// The command's own voice is tried first, with the default voice as the
 					// fallback.
-					var voice = this.clock.FindProfile(command.Voice, new Guid?[]
+					var voice = this.clock.FindVoice(command.Voice, new Guid?[]
 					{
 						this.settings.DefaultVoice
 					});
-					this._gpwgdMDWaVsiVTYgx2CcKjmOZCh(context, viewer, matcher.Name, voice, true);
+					this.SpeakChatMessage(context, viewer, matcher.Name, voice, true);
 					return;
 				}
 			}
@@ -92,7 +92,7 @@ public partial class ConnectionHandler
 		{
 			if (viewer.Forced)
 			{
-				this._gpwgdMDWaVsiVTYgx2CcKjmOZCh(context, viewer, null, null, false);
+				this.SpeakChatMessage(context, viewer, null, null, false);
 				return;
 			}
 			if (!text.StartsWith(Module.r<string>(1131834286)))
@@ -109,7 +109,7 @@ public partial class ConnectionHandler
 			}
 			if (this.cache.CanSpeak(viewer))
 			{
-				this._gpwgdMDWaVsiVTYgx2CcKjmOZCh(context, viewer, word, null, false);
+				this.SpeakChatMessage(context, viewer, word, null, false);
 				return;
 			}
 			if (string.IsNullOrEmpty(this.settings.NotAllowedText))
@@ -140,7 +140,7 @@ public partial class ConnectionHandler
 		}
 		if (this.cache.CanSpeak(viewer))
 		{
-			this._gpwgdMDWaVsiVTYgx2CcKjmOZCh(context, viewer, null, null, false);
+			this.SpeakChatMessage(context, viewer, null, null, false);
 			return;
 		}
 		if (string.IsNullOrEmpty(this.settings.NotAllowedText))
@@ -157,6 +157,6 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		await this._bZdiILtsDIXKefEG54Wmjn8lTby(pending, true);
+		await this.UpdateViewersAsync(pending, true);
 	}
 }

@@ -48,7 +48,7 @@ public partial class ConnectionHandler
 		bec(Module.s<string>(1777221043));
 		// Neither a deliberate close nor the flag tested here may schedule a reconnect; only an
 		// unexpected drop reaches the timer below.
-		if (_oOkseC8eH5noxwRa4W7W1QjCGzo || isClosing)
+		if (stopRequested || isClosing)
 		{
 			return;
 		}
@@ -91,11 +91,11 @@ public partial class ConnectionHandler
 	private Task DisconnectAsync()
 	{
 		CancellableRunStateMachine stateMachine = default(CancellableRunStateMachine);
-		stateMachine._ai6GbJnLPt46wXbakOWdadyHhxE = AsyncTaskMethodBuilder.Create();
-		stateMachine._E6Cqq6si9ul4mkE9lvAtFDMj1nA = this;
-		stateMachine._LNta3C67UYf5GllgdmKYEQgFALS = -1;
-		stateMachine._ai6GbJnLPt46wXbakOWdadyHhxE.Start(ref stateMachine);
-		return stateMachine._ai6GbJnLPt46wXbakOWdadyHhxE.Task;
+		stateMachine.builder = AsyncTaskMethodBuilder.Create();
+		stateMachine.owner = this;
+		stateMachine.state = -1;
+		stateMachine.builder.Start(ref stateMachine);
+		return stateMachine.builder.Task;
 	}
 
 	[AsyncStateMachine(typeof(LoadPagesStateMachine))]
