@@ -21,6 +21,9 @@ public partial class ConnectionHandler
     private Timer refreshTimer;
     private Task disconnectTask;
     private Task<bool> processingTask;
+    private bool disposed;
+    /// <summary>The query part of GatewayUrl; its text is the encoded name=value pairs.</summary>
+    private readonly System.Collections.Specialized.NameValueCollection gatewayQuery = System.Web.HttpUtility.ParseQueryString(string.Empty);
 
     /// <summary>
     /// The viewer as the cache holds them, added or refreshed from what the event carries; the
@@ -29,6 +32,16 @@ public partial class ConnectionHandler
     private Task<ViewerInfo2> GetViewerAsync(string id, string login, string name, ViewerRole role = default(ViewerRole), object state = null)
     {
         return Task.FromResult(cache.UpsertViewer(new ConfigSource { UserId = id, Login = login, DisplayName = name, Role = role, IsSubscribed = subscribedChannels.Contains(id) }));
+    }
+
+    /// <summary>A dropped PubSub connection is retried when the ping timer fires (RaiseReconnecting).</summary>
+    private void OnPingTimerElapsed(object sender, ElapsedEventArgs e)
+    {
+        NotifyStateMachine stateMachine = default(NotifyStateMachine);
+        stateMachine.builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
+        stateMachine.owner = this;
+        stateMachine.state = -1;
+        stateMachine.builder.Start(ref stateMachine);
     }
 
     private static void bea(string text) => Serilog.Log.Debug(text);
@@ -66,6 +79,13 @@ public partial class ConnectionHandler
     private static void SetInterval(Timer timer, double interval) => timer.Interval = interval;
     private static double GetTimerInterval(Timer timer) => timer.Interval;
     private static void LogInformation(string text) => Serilog.Log.Information(text);
+
+    private static void EmitSourceMessage(IWorker pubSub, string id) => pubSub.LogDebug(id);
+    private static void EmitSourceNotice(IWorker pubSub, string id) => pubSub.LogNotice(id);
+    private static void EmitSourceStatus(IWorker pubSub, string token) => pubSub.SendStatusReport(token);
+    private static string GetViewerId(CacheItemArgs account) => account.UserId;
+    private static string GetViewerId(ViewerInfo2 viewer) => viewer.Id;
+    private static string GetMessageText(CacheSession session) => session.AccessToken;
 
     private static bool IsConnected(ChatClient2 chat) => chat.IsConnected();
     private static bool IsEventSourceOpen(IWorker pubSub) => pubSub.IsConnected;

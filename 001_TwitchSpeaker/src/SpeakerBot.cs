@@ -114,7 +114,7 @@ public partial class ConnectionHandler
 		{
 			var state = bgp(payload[Module.r<string>(-1901946643)]);
 			var name = bgk(payload[Module.p<string>(1866026084)]);
-			var userId = payload[Module.r<string>(596557154)].Value<int?>();
+			var userId = payload[Module.r<string>(596557154)]?.Value<int?>();
 			ViewerInfo2 viewer = null;
 			// An id takes precedence over a name; the name is only used when no id came with the
 			// message.
@@ -132,7 +132,7 @@ public partial class ConnectionHandler
 			}
 			// Any state other than the matching value, including a missing one, is stored as
 			// false.
-			cache.SetViewerState(viewer, string.Equals(state, Module.t<string>(-1196216453), StringComparison.OrdinalIgnoreCase));
+			cache.TrySetForced(viewer, string.Equals(state, Module.t<string>(-1196216453), StringComparison.OrdinalIgnoreCase));
 			return;
 		}
 
@@ -287,7 +287,7 @@ public partial class ConnectionHandler
 			{
 				return;
 			}
-			cache.AssignVoice(viewer, voiceName);
+			viewer.Voice = clock.FindProfileByName(voiceName)?.Id;
 			return;
 		}
 
@@ -314,7 +314,7 @@ public partial class ConnectionHandler
 				{
 					// The profile name is derived from the viewer's name, so repeating this for
 					// the same viewer reuses one profile instead of adding another.
-					var profile = clock.AddProfile(string.Concat(Module.s<string>(505865084), viewer.Name));
+					var profile = clock.FindProfileByName(string.Concat(Module.s<string>(505865084), viewer.Name)) ?? clock.AddProfile(string.Concat(Module.s<string>(505865084), viewer.Name));
 					clock.AddVoice(profile, viewer.LastVoice);
 					viewer.Voice = profile.Id;
 					RaiseMessageReceived(Module.s<string>(-840426545), string.Concat(Module.p<string>(625427774), viewer.Name, Module.r<string>(2142219829), profile.Name));

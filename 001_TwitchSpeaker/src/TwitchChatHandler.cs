@@ -157,7 +157,7 @@ public partial class ConnectionHandler {
         outgoingQueue.CheerReceived += OnCheerEvent;
         outgoingQueue.ChatMessageReceived += HandleMessage;
 
-        connection = new IWorker();
+        connection = new ConnectionKeeper();
         connection.Connected += OnOpened;
         connection.Closed += RaiseReconnecting;
         connection.Reconnected += OnConnectionRestored;
