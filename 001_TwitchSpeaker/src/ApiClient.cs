@@ -1,0 +1,109 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+
+/// <summary>
+/// The Twitch API (Helix) calls the program makes, with the application's client id and the
+/// signed-in account's token. The address is TWITCH_API_URL when set. A refused call throws
+/// HttpStatusException with the status Twitch answered.
+/// </summary>
+public class ApiClient
+{
+    private static readonly HttpClient http = new HttpClient();
+    private readonly string clientId;
+    private string accessToken;
+
+    public ApiClient(string clientId)
+    {
+        this.clientId = clientId;
+    }
+
+    public void SetAccessToken(string token)
+    {
+        accessToken = token;
+    }
+
+    /// <summary>The signed-in account.</summary>
+    public async Task<CacheItemArgs> GetAccountAsync()
+    {
+        return (await GetAsync("users", "").ConfigureAwait(false)).Select(u => new CacheItemArgs(u)).FirstOrDefault();
+    }
+
+    /// <summary>Users by login.</summary>
+    public async Task<List<ConfigSource>> FindUsersAsync(string login)
+    {
+        return (await GetAsync("users", "login=" + WebUtility.UrlEncode(login)).ConfigureAwait(false)).Select(u => new ConfigSource(u)).ToList();
+    }
+
+    /// <summary>Users by id, at most 100 at a time.</summary>
+    public async Task<List<ConfigSource>> GetUsersAsync(IEnumerable<string> ids)
+    {
+        return (await GetAsync("users", string.Join("&", ids.Select(id => "id=" + WebUtility.UrlEncode(id)))).ConfigureAwait(false)).Select(u => new ConfigSource(u)).ToList();
+    }
+
+    /// <summary>Who is in the broadcaster's chat.</summary>
+    public async Task<List<ConfigSource>> GetChattersAsync(ConfigSource broadcaster)
+    {
+        return (await GetAsync("chat/chatters", "broadcaster_id=" + broadcaster.UserId + "&moderator_id=" + broadcaster.UserId + "&first=1000").ConfigureAwait(false)).Select(u => new ConfigSource(u)).ToList();
+    }
+
+    public async Task<IEnumerable<ConfigSource>> GetModeratorsAsync(string login)
+    {
+        return (await GetAsync("moderation/moderators", "broadcaster_id=" + await IdOfAsync(login).ConfigureAwait(false) + "&first=100").ConfigureAwait(false)).Select(u => new ConfigSource(u));
+    }
+
+    public async Task<IEnumerable<ConfigSource>> GetVipsAsync(string login)
+    {
+        return (await GetAsync("channels/vips", "broadcaster_id=" + await IdOfAsync(login).ConfigureAwait(false) + "&first=100").ConfigureAwait(false)).Select(u => new ConfigSource(u));
+    }
+
+    /// <summary>Banned and timed-out users by user id.</summary>
+    public async Task<Dictionary<string, CachedValue>> GetBannedAsync(string login)
+    {
+        return (await GetAsync("moderation/banned", "broadcaster_id=" + await IdOfAsync(login).ConfigureAwait(false) + "&first=100").ConfigureAwait(false)).ToDictionary(u => (string)u["user_id"], u => new CachedValue(u));
+    }
+
+    /// <summary>The channel's custom rewards; with rewardId only that one.</summary>
+    public async Task<List<ChannelResponse>> GetRewardsAsync(string login, bool onlyManageable, string rewardId = null)
+    {
+        string query = "broadcaster_id=" + await IdOfAsync(login).ConfigureAwait(false) + "&only_manageable_rewards=" + (onlyManageable ? "true" : "false")
+            + (rewardId == null ? "" : "&id=" + WebUtility.UrlEncode(rewardId));
+        return (await GetAsync("channel_points/custom_rewards", query).ConfigureAwait(false)).Select(r => new ChannelResponse(r)).ToList();
+    }
+
+    private async Task<string> IdOfAsync(string login)
+    {
+        return (await FindUsersAsync(login).ConfigureAwait(false)).FirstOrDefault()?.UserId;
+    }
+
+    /// <summary>
+    /// The data of every page of a GET, following the pagination cursor.
+    /// </summary>
+    private async Task<List<JToken>> GetAsync(string route, string query)
+    {
+        var data = new List<JToken>();
+        string cursor = null;
+        do
+        {
+            var request = new HttpRequestMessage(HttpMethod.Get, (Environment.GetEnvironmentVariable("TWITCH_API_URL") ?? "https://api.twitch.tv/helix/")
+                + route + "?" + query + (cursor == null ? "" : "&after=" + WebUtility.UrlEncode(cursor)));
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+            request.Headers.Add("Client-Id", clientId);
+            using (var response = await http.SendAsync(request).ConfigureAwait(false))
+            {
+                var json = await response.ReadJsonAsync().ConfigureAwait(false);
+                if (!response.IsSuccessStatusCode)
+                    throw new HttpStatusException(response.StatusCode, (string)json["message"]);
+                data.AddRange(json["data"]);
+                cursor = (string)json["pagination"]?["cursor"];
+            }
+        }
+        while (cursor != null);
+        return data;
+    }
+}

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+/// <summary>
+/// A Twitch session: the OAuth tokens, the seconds the access token has left and the scopes granted.
+/// TokenStore keeps it as AuthToken.
+/// </summary>
+public class CacheSession
+{
+    public string AccessToken { get; set; }
+    public string RefreshToken { get; set; }
+    public long ExpiresIn { get; set; }
+    public List<string> Scopes { get; set; } = new List<string>();
+}
