@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Serilog;
 using TwitchSpeaker.Enums;
 
-public partial class EventSubClient
+public partial class ConnectionHandler
 {
 	private async void OnSubscription(ChatEventSource source)
 	{
@@ -17,11 +17,11 @@ public partial class EventSubClient
 		{
 			return;
 		}
-		if (!settings.SubEvents.Speak)
+		if (!settings.events.Speak)
 		{
 			return;
 		}
-		if (!settings.SubEvents.Subscriptions)
+		if (!settings.events.Subscriptions)
 		{
 			return;
 		}
@@ -72,11 +72,11 @@ public partial class EventSubClient
 		// was filtered down to nothing still uses the with-message template.
 		if (source.Message.Length > 0)
 		{
-			template = settings.SubEvents.GetMessage(EventString.SubWithMessage);
+			template = settings.events.GetRandomEventString(EventString.SubWithMessage);
 		}
 		else
 		{
-			template = settings.SubEvents.GetMessage(EventString.Sub);
+			template = settings.events.GetRandomEventString(EventString.Sub);
 		}
 		string text = TemplateFormatter.Format(template, new object[]
 		{
@@ -93,7 +93,7 @@ public partial class EventSubClient
 		}));
 		RaiseMessageReceived(Module.t<string>(-381717856), Module.s<string>(1631777949) + text + Module.q<string>(358138645));
 
-		VoiceProfile profile = clock.ResolveVoice(settings.SubEvents.Voice, new Guid?[]
+		VoiceProfile profile = clock.FindProfile(settings.events.Voice, new Guid?[]
 		{
 			settings.DefaultVoice
 		});
@@ -103,7 +103,7 @@ public partial class EventSubClient
 			// spoken.
 			return;
 		}
-		var voice = profile.GetVoice();
+		var voice = profile.GetRandomVoice();
 		if (voice == null)
 		{
 			return;
@@ -120,7 +120,7 @@ public partial class EventSubClient
 		};
 		try
 		{
-			heartbeat.Enqueue(text, voice, targetGuid, context);
+			heartbeat.SpeakText(text, voice, targetGuid, context);
 		}
 		catch (SpeechException2)
 		{
@@ -129,7 +129,7 @@ public partial class EventSubClient
 		}
 	}
 
-	private async void OnWhisper(GiftEvent whisperEvent)
+	private async void OnWhisper(WhisperEventArgs whisperEvent)
 	{
 		if (!settings.WhisperCommands)
 		{

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-public partial class TwitchService
+public partial class ConnectionHandler
 {
     internal static string FirstText(RedemptionContext context)
     {
@@ -45,22 +45,22 @@ public partial class TwitchService
 
     internal static string GetTitle(ChannelResponse response)
     {
-        return response.GetTitle();
+        return response.Id;
     }
 
     internal static string GetSubtitle(ChannelResponse response)
     {
-        return response.GetSubtitle();
+        return response.Name;
     }
 
     internal static int GetOrdinal(ChannelResponse response)
     {
-        return response.GetOrdinal();
+        return response.Cost;
     }
 
     internal static bool IsActive(ChannelResponse response)
     {
-        return response.IsActive();
+        return response.UserInput;
     }
 
     internal static string GetIdentifier(RedemptionContext context)
@@ -88,17 +88,17 @@ public partial class TwitchService
         return first + second;
     }
 
-    internal static int GetCost(RewardRecord2 record)
+    internal static int GetCost(RedemptionSource record)
     {
         return record.GetCost();
     }
 
-    internal static string GetName(RewardRecord2 record)
+    internal static string GetName(RedemptionSource record)
     {
         return record.GetName();
     }
 
-    internal static bool HasUserInput(RewardRecord2 record)
+    internal static bool HasUserInput(RedemptionSource record)
     {
         return record.HasUserInput();
     }
@@ -113,14 +113,14 @@ public partial class TwitchService
         filter.redemption = removal;
         // FirstOrDefault takes only the first match, so if two stored rewards match, only one is
         // removed per notice.
-        Character reward = settings.Data.Rewards.FirstOrDefault(new Func<Character, bool>(filter.Matches));
+        Character reward = settings.channelPoints.Rewards.FirstOrDefault(new Func<Character, bool>(filter.Matches));
         // A removal for a reward that was never stored changes nothing: no save and no event.
         if (reward == null)
         {
             return;
         }
-        settings.Data.Rewards.Remove(reward);
-        settings.Save();
+        settings.channelPoints.Rewards.Remove(reward);
+        settings.SaveConfig();
         // The delegate is copied to a local first so that a handler unsubscribing between the null
         // check and the call cannot cause a null invocation.
         EventHandler<Character> eventHandler = RewardRemoved;
@@ -140,7 +140,7 @@ public partial class TwitchService
         filter.source = source;
         // Only the first matching reward is refreshed; an unknown reward is ignored without
         // saving.
-        Character reward = settings.Data.Rewards.FirstOrDefault(new Func<Character, bool>(filter.Matches));
+        Character reward = settings.channelPoints.Rewards.FirstOrDefault(new Func<Character, bool>(filter.Matches));
         if (reward == null)
         {
             return;
@@ -150,7 +150,7 @@ public partial class TwitchService
         reward.Cost = GetCost(filter.source);
         reward.Name = GetName(filter.source);
         reward.UserInput = HasUserInput(filter.source);
-        settings.Save();
+        settings.SaveConfig();
         // UserInputChanged is raised on every refresh, even when only the cost or name changed, so
         // listeners must allow for an unchanged input flag.
         EventHandler<Character> eventHandler = UserInputChanged;

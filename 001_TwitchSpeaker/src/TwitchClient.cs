@@ -2,7 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 
-public partial class TwitchClient
+public partial class ConnectionHandler
 {
     private readonly BotSettings settings;
     private readonly TokenStore dispatcher;
@@ -11,7 +11,7 @@ public partial class TwitchClient
     private readonly ProfileRepository clock;
     private readonly SpeechEngine heartbeat;
     private readonly ChatClient2 outgoingQueue;
-    private readonly RequestSink requestSink;
+    private readonly ApiClient requestSink;
     private readonly IWorker connection;
     private readonly IPauseState channel;
     /// <summary>

@@ -9,7 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Serilog;
 
-public partial class TwitchService
+public partial class ConnectionHandler
 {
 	private partial struct KeepAliveStateMachine
 	{
@@ -41,7 +41,7 @@ public partial class TwitchService
 
 		public AsyncTaskMethodBuilder builder;
 
-		public TwitchService owner;
+		public ConnectionHandler owner;
 
 		private ConfiguredTaskAwaitable<List<ChannelResponse>>.ConfiguredTaskAwaiter awaiter;
 
@@ -52,7 +52,7 @@ public partial class TwitchService
 			IdMatcher id;
 			Character character;
 			int num = state;
-			TwitchService service = owner;
+			ConnectionHandler service = owner;
 			List<ChannelResponse>.Enumerator enumerator;
 			try
 			{
@@ -95,7 +95,7 @@ public partial class TwitchService
 							// Matching is by IdMatcher against the fetched reward, so a saved
 							// reward whose Id is absent from the fetch is left in settings
 							// untouched, not removed.
-							character = service.settings.Config.Rewards.FirstOrDefault(new Func<Character, bool>(id.Matches));
+							character = service.settings.channelPoints.Rewards.FirstOrDefault(new Func<Character, bool>(id.Matches));
 							if (character != null)
 							{
 								// Only Cost, Name and UserInput are refreshed from the channel;
@@ -123,7 +123,7 @@ public partial class TwitchService
 									SayInput = false,
 									Voice = Guid.Empty
 								};
-								service.settings.Config.Rewards.Add(character);
+								service.settings.channelPoints.Rewards.Add(character);
 								EventHandler<Character> eventHandler2 = service.RewardAdded;
 								eventHandler2?.Invoke(service, character);
 							}
@@ -136,7 +136,7 @@ public partial class TwitchService
 					// Settings are saved once after the whole merge, not per reward; if any
 					// handler or lookup throws mid-loop, nothing is saved but the in-memory list
 					// keeps the rewards added so far.
-					service.settings.Save();
+					service.settings.SaveConfig();
 				}
 			}
 			catch (Exception exception)
@@ -183,7 +183,7 @@ public partial class TwitchService
 
 		public AsyncTaskMethodBuilder<bool> builder;
 
-		public TwitchService owner;
+		public ConnectionHandler owner;
 
 		public bool result;
 
@@ -195,7 +195,7 @@ public partial class TwitchService
 			MessageProcessor2 processor;
 			TaskAwaiter<bool> continuationAwaiter;
 			int num = state;
-			TwitchService service = owner;
+			ConnectionHandler service = owner;
 			try
 			{
 				if (num != 0)
@@ -262,7 +262,7 @@ public partial class TwitchService
 
 		public AsyncTaskMethodBuilder builder;
 
-		public TwitchService owner;
+		public ConnectionHandler owner;
 
 		public string text;
 
@@ -273,7 +273,7 @@ public partial class TwitchService
 		{
 			ConfiguredTaskAwaitable.ConfiguredTaskAwaiter sendAwaiter;
 			int num = state;
-			TwitchService service = owner;
+			ConnectionHandler service = owner;
 			try
 			{
 				if (num != 0)
@@ -337,7 +337,7 @@ public partial class TwitchService
 
 		public CacheAction Operation;
 
-		public TwitchService Cache;
+		public ConnectionHandler Cache;
 
 		public string Key;
 
