@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 
@@ -65,7 +66,9 @@ public class ApiClient
     /// <summary>Banned and timed-out users by user id.</summary>
     public async Task<Dictionary<string, CachedValue>> GetBannedAsync(string login)
     {
-        return (await GetAsync("moderation/banned", "broadcaster_id=" + await IdOfAsync(login).ConfigureAwait(false) + "&first=100").ConfigureAwait(false)).ToDictionary(u => (string)u["user_id"], u => new CachedValue(u));
+        return (await GetAsync("moderation/banned", "broadcaster_id=" + await IdOfAsync(login).ConfigureAwait(false) + "&first=100").ConfigureAwait(false)).ToDictionary(u => (string)u["user_id"],
+            // A timeout ends at expires_at; a ban's is empty and never ends.
+            u => new CachedValue { Timestamp = u["expires_at"].Type == JTokenType.Date ? ((DateTime)u["expires_at"]).ToLocalTime() : DateTime.MaxValue });
     }
 
     /// <summary>The channel's custom rewards; with rewardId only that one.</summary>
@@ -81,6 +84,14 @@ public class ApiClient
         return (await FindUsersAsync(login).ConfigureAwait(false)).FirstOrDefault()?.UserId;
     }
 
+    /// <summary>Subscribes to a channel event (its type, version, condition and transport).</summary>
+    public Task SubscribeAsync(JObject subscription)
+    {
+        return SendAsync(new HttpRequestMessage(HttpMethod.Post, Address("eventsub/subscriptions")) { Content = new StringContent(subscription.ToString(), Encoding.UTF8, "application/json") });
+    }
+
+    private static string Address(string route) => (Environment.GetEnvironmentVariable("TWITCH_API_URL") ?? "https://api.twitch.tv/helix/") + route;
+
     /// <summary>
     /// The data of every page of a GET, following the pagination cursor.
     /// </summary>
@@ -90,20 +101,24 @@ public class ApiClient
         string cursor = null;
         do
         {
-            var request = new HttpRequestMessage(HttpMethod.Get, (Environment.GetEnvironmentVariable("TWITCH_API_URL") ?? "https://api.twitch.tv/helix/")
-                + route + "?" + query + (cursor == null ? "" : "&after=" + WebUtility.UrlEncode(cursor)));
-            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
-            request.Headers.Add("Client-Id", clientId);
-            using (var response = await http.SendAsync(request).ConfigureAwait(false))
-            {
-                var json = await response.ReadJsonAsync().ConfigureAwait(false);
-                if (!response.IsSuccessStatusCode)
-                    throw new HttpStatusException(response.StatusCode, (string)json["message"]);
-                data.AddRange(json["data"]);
-                cursor = (string)json["pagination"]?["cursor"];
-            }
+            var json = await SendAsync(new HttpRequestMessage(HttpMethod.Get, Address(route) + "?" + query + (cursor == null ? "" : "&after=" + WebUtility.UrlEncode(cursor)))).ConfigureAwait(false);
+            data.AddRange(json["data"]);
+            cursor = (string)json["pagination"]?["cursor"];
         }
         while (cursor != null);
         return data;
+    }
+
+    private async Task<JToken> SendAsync(HttpRequestMessage request)
+    {
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+        request.Headers.Add("Client-Id", clientId);
+        using (var response = await http.SendAsync(request).ConfigureAwait(false))
+        {
+            var json = await response.ReadJsonAsync().ConfigureAwait(false);
+            if (!response.IsSuccessStatusCode)
+                throw new HttpStatusException(response.StatusCode, (string)json["message"]);
+            return json;
+        }
     }
 }

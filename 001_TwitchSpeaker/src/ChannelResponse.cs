@@ -1,4 +1,3 @@
-using System;
 using Newtonsoft.Json.Linq;
 
 /// <summary>
@@ -20,19 +19,3 @@ public class ChannelResponse
     }
 }
 
-/// <summary>
-/// A banned or timed-out user: when the timeout ends (Timestamp); a ban never ends.
-/// </summary>
-public class CachedValue
-{
-    public DateTime Timestamp { get; set; }
-
-    public bool IsPermanent => Timestamp == default(DateTime);
-
-    internal CachedValue(JToken banned)
-    {
-        // A ban's expires_at is empty, a timeout's a date.
-        JToken expires = banned["expires_at"];
-        Timestamp = expires.Type == JTokenType.Date ? (DateTime)expires : default(DateTime);
-    }
-}
