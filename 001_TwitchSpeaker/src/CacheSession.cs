@@ -10,4 +10,12 @@ public class CacheSession
     public string RefreshToken { get; set; }
     public long ExpiresIn { get; set; }
     public List<string> Scopes { get; set; } = new List<string>();
+
+    /// <summary>The application's client id and secret, kept with the tokens granted to it.</summary>
+    private string clientId;
+    private string clientSecret;
+
+    public void SetEndpoint(string endpoint) => clientId = endpoint;
+
+    public void SetToken(string token) => clientSecret = token;
 }
