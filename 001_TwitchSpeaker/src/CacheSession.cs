@@ -1,9 +1,21 @@
+using System.Collections.Generic;
+
 /// <summary>
-/// A sign-in token as TokenStore hands it out and takes it in.
+/// A Twitch session: the OAuth tokens, the seconds the access token has left and the scopes granted.
+/// TokenStore keeps it as AuthToken.
 /// </summary>
 public class CacheSession
 {
     public string AccessToken { get; set; }
     public string RefreshToken { get; set; }
     public long ExpiresIn { get; set; }
+    public List<string> Scopes { get; set; } = new List<string>();
+
+    /// <summary>The application's client id and secret, kept with the tokens granted to it.</summary>
+    private string clientId;
+    private string clientSecret;
+
+    public void SetEndpoint(string endpoint) => clientId = endpoint;
+
+    public void SetToken(string token) => clientSecret = token;
 }
