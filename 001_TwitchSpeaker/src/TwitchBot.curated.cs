@@ -13,8 +13,8 @@ public partial class ConnectionHandler
 
         // The recipient lookup also runs before the settings checks, and recipient.Display is read
         // below without a null check.
-        ViewerInfo2 recipient = await GetViewerAsync(chatEvent.GetRecipientLogin(), chatEvent.GetRecipientDisplayName(),
-            chatEvent.GetRecipientId(), default(ViewerRole), null).ConfigureAwait(false);
+        ViewerInfo2 recipient = await GetViewerAsync(chatEvent.GetRecipientId(), chatEvent.GetRecipientLogin(),
+            chatEvent.GetRecipientDisplayName(), default(ViewerRole), null).ConfigureAwait(false);
 
         if (!settings.Enabled) return;
         if (!settings.events.Speak) return;
@@ -29,7 +29,7 @@ public partial class ConnectionHandler
             gifterName = Module.r<string>(1063490561);
         else
         {
-            gifter = await GetViewerAsync(chatEvent.GetLogin(), chatEvent.GetDisplayName(), chatEvent.GetId(),
+            gifter = await GetViewerAsync(chatEvent.GetId(), chatEvent.GetLogin(), chatEvent.GetDisplayName(),
                 default(ViewerRole), null).ConfigureAwait(false);
             gifterName = GetSpokenName(gifter);
         }

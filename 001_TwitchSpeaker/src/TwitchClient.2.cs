@@ -21,7 +21,7 @@ public partial class ConnectionHandler
         // speech are turned off.
         subscribedChannels.Add(e.GetUserId());
 
-        var viewer = await GetViewerAsync(e.GetLogin(), e.GetDisplayName(), e.GetUserId(), default(ViewerRole), null).ConfigureAwait(false);
+        var viewer = await GetViewerAsync(e.GetUserId(), e.GetLogin(), e.GetDisplayName(), default(ViewerRole), null).ConfigureAwait(false);
 
         if (!settings.Enabled)
             return;
