@@ -5,6 +5,7 @@ var builder = WebApplication.CreateSlimBuilder();
 builder.WebHost.UseUrls("http://127.0.0.1:" + port);
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
 var app = builder.Build();
+app.UseWebSockets();
 
 Control.Map(app);
 Welderia.Map(app);
