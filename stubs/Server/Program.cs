@@ -12,6 +12,7 @@ Welderia.Map(app);
 CereVoice.Map(app);
 MideMex.Map(app);
 TtsMonster.Map(app);
+TwitchChat.Map(app);
 TwitchAuth.Map(app);
 TwitchApi.Map(app);
 TwitchEventSub.Map(app);
