@@ -138,12 +138,12 @@ public class ChatClient2
                     AlertReceived?.Invoke(this, message);
                 break;
             case "CLEARMSG":
-                ChatMessageReceived?.Invoke(this, new _J75Dww7L8mnm2koigCOJN2B7EAZ { Username = line.Tag("login"), StreamerUsername = login });
+                ChatMessageReceived?.Invoke(this, new _J75Dww7L8mnm2koigCOJN2B7EAZ { Username = line.Tag("login"), StreamerUsername = line.Channel });
                 break;
             case "CLEARCHAT":
                 // Without a viewer named the whole chat was cleared: no one viewer's speech to stop.
                 if (line.Text != "")
-                    ChatMessageReceived?.Invoke(this, new _J75Dww7L8mnm2koigCOJN2B7EAZ { Username = line.Text, StreamerUsername = login });
+                    ChatMessageReceived?.Invoke(this, new _J75Dww7L8mnm2koigCOJN2B7EAZ { Username = line.Text, StreamerUsername = line.Channel });
                 break;
             case "USERNOTICE":
                 HandleNotice(line);

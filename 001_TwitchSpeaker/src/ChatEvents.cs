@@ -15,6 +15,8 @@ public class ChatLine
     public readonly string Raw;
     public readonly string Nick = "";
     public readonly string Command = "";
+    /// <summary>The channel the line is about, without its '#'.</summary>
+    public readonly string Channel = "";
     public readonly string Text = "";
 
     public ChatLine(string line)
@@ -43,7 +45,10 @@ public class ChatLine
             Text = line.Substring(colon + 2);
             line = line.Substring(0, colon);
         }
-        Command = line.Split(' ')[0];
+        string[] words = line.Split(' ');
+        Command = words[0];
+        if (words.Length > 1 && words[1].StartsWith("#"))
+            Channel = words[1].Substring(1);
     }
 
     public string Tag(string name)
@@ -132,6 +137,10 @@ public class ChatContext : ChatLine
         IsAction = action.Success;
         Message = IsAction ? action.Groups[1].Value : Text;
     }
+
+    /// <summary>The sender's login and the channel, as speech finds a viewer's messages (SpeechEngine.FindVoice).</summary>
+    public string ShortName => Nick;
+    public string Language => Channel;
 
     public int Bits => Number("bits");
     public bool IsHighlighted => Tag("msg-id") == "highlighted-message";

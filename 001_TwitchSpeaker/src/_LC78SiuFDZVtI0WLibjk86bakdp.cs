@@ -205,7 +205,7 @@ public partial class ConnectionHandler
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void HandleMessage(object sender, _J75Dww7L8mnm2koigCOJN2B7EAZ message)
 	{
-		Viewer viewer = default(Viewer);
+		PlaybackFlags viewer = default(PlaybackFlags);
 		// Deleted messages are ignored entirely unless the stop-and-skip setting is on; no viewer
 		// lookup happens in that case.
 		if (!settings.StopAndSkipOnMessageDeleted)
@@ -213,12 +213,11 @@ public partial class ConnectionHandler
 			return;
 		}
 		viewer = heartbeat.FindVoice(message.Username, message.StreamerUsername);
-		// Only viewers holding a follower or subscriber voice command are reported, since only
-		// their speech can be stopped; the subscriber part of the text also carries the viewer's
-		// amount.
-		if (viewer.IsFOCmd || viewer.IsSubCmd)
+		// Reported only when speech was stopped: the message being spoken, and the queued ones with
+		// their count.
+		if (viewer.IsPlaying || viewer.IsPaused)
 		{
-			RaiseMessageReceived(Module.p<string>(1162081682), message.Username + Module.t<string>(-1991179123) + (viewer.IsFOCmd ? Module.p<string>(1862003582) : string.Empty) + (viewer.IsSubCmd ? (Module.s<string>(-1733721743) + viewer.Amount) : string.Empty));
+			RaiseMessageReceived(Module.p<string>(1162081682), message.Username + Module.t<string>(-1991179123) + (viewer.IsPlaying ? Module.p<string>(1862003582) : string.Empty) + (viewer.IsPaused ? (Module.s<string>(-1733721743) + viewer.LoopCount) : string.Empty));
 		}
 	}
 
