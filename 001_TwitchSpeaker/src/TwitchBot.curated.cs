@@ -13,8 +13,8 @@ public partial class ConnectionHandler
 
         // The recipient lookup also runs before the settings checks, and recipient.Display is read
         // below without a null check.
-        ViewerInfo2 recipient = await GetViewerAsync(chatEvent.GetRecipientLogin(), chatEvent.GetRecipientDisplayName(),
-            chatEvent.GetRecipientId(), default(ViewerRole), null).ConfigureAwait(false);
+        ViewerInfo2 recipient = await GetViewerAsync(chatEvent.GetRecipientId(), chatEvent.GetRecipientLogin(),
+            chatEvent.GetRecipientDisplayName(), default(ViewerRole), null).ConfigureAwait(false);
 
         if (!settings.Enabled) return;
         if (!settings.events.Speak) return;
@@ -29,12 +29,12 @@ public partial class ConnectionHandler
             gifterName = Module.r<string>(1063490561);
         else
         {
-            gifter = await GetViewerAsync(chatEvent.GetLogin(), chatEvent.GetDisplayName(), chatEvent.GetId(),
+            gifter = await GetViewerAsync(chatEvent.GetId(), chatEvent.GetLogin(), chatEvent.GetDisplayName(),
                 default(ViewerRole), null).ConfigureAwait(false);
-            gifterName = GetSpokenName(gifter);
+            gifterName = GetDisplayName(gifter);
         }
 
-        string recipientName = GetSpokenName(recipient);
+        string recipientName = GetDisplayName(recipient);
         // The message fills both the second and third format slots, so a template may use either.
         var arguments = new FormatArguments<string, string, string, string>(gifterName, message, message, recipientName);
 
@@ -58,7 +58,7 @@ public partial class ConnectionHandler
 
         // The voice profile's own audio device takes precedence, and the configured output device
         // is used only when that one is empty.
-        Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.OutputDevice.DeviceGuid);
+        Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 
         var context = new LogContext
         {
@@ -72,7 +72,7 @@ public partial class ConnectionHandler
         {
             heartbeat.SpeakText(text, voice, deviceGuid, context);
         }
-        catch (SpeechException2)
+        catch (SpeechMessageException)
         {
             Log.Debug(string.Concat(voice.Name, Module.s<string>(1849817793), gifterName, Module.p<string>(1203016748), recipientName));
             RaiseMessageReceived(Module.p<string>(775208168),

@@ -157,10 +157,10 @@ public partial class ConnectionHandler {
         outgoingQueue.CheerReceived += OnCheerEvent;
         outgoingQueue.ChatMessageReceived += HandleMessage;
 
-        connection = new IWorker();
-        connection.Connected += OnConnectionOpened;
-        connection.Closed += OnConnectionClosed;
-        connection.Reconnected += OnConnectionReconnected;
+        connection = new ConnectionKeeper();
+        connection.Connected += OnOpened;
+        connection.Closed += RaiseReconnecting;
+        connection.Reconnected += OnConnectionRestored;
         connection.WhisperReceived += HandleWhisperAsync;
         connection.GoalProgress += SpeakGoalProgress;
         connection.BanRequested += OnBanRequested;
