@@ -43,7 +43,7 @@ public partial class ConnectionHandler
   private async void LoadMessageItems()
   {
     List<MessageItem> items = new List<MessageItem>();
-    string sourceText = itemSource.GetText().ToString();
+    string sourceText = lastEnvelope.UserId.ToString();
 
     // Every item type is built from the same source text, which is read only once.
     items.Add(new KeywordItem(sourceText));
