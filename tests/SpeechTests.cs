@@ -7,7 +7,12 @@ using NAudio.Wave;
 using Speaker.Enums;
 using Xunit;
 
+/// <summary>Runs alone, since every playback writes into whatever AUDIO_OUT_DIR is set at the time.</summary>
+[CollectionDefinition("Speech", DisableParallelization = true)]
+public class SpeechCollection { }
+
 /// <summary>Speech through SpeechEngine built as the program builds it, with the Windows voices, played on a stand-in device into AUDIO_OUT_DIR.</summary>
+[Collection("Speech")]
 public class SpeechTests : IDisposable
 {
     private const string Voice = "English_(America)";
