@@ -11,40 +11,57 @@ using Xunit;
 [CollectionDefinition("VoiceEngines", DisableParallelization = true)]
 public class VoiceEnginesCollection : ICollectionFixture<HttpVoicesServer> { }
 
-/// <summary>Each engine enabled with its credentials, its voices listed and a text spoken on a stand-in device into AUDIO_OUT_DIR.</summary>
+/// <summary>
+/// Each engine enabled through SpeechEngine with the credentials the main window stores, its voices
+/// listed and a text spoken on a stand-in device into AUDIO_OUT_DIR.
+/// </summary>
 [Collection("VoiceEngines")]
-public class VoiceEnginesTests : IAsyncLifetime
+public class VoiceEnginesTests : IDisposable
 {
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "engines-" + Guid.NewGuid().ToString("N"));
-    private readonly SpeakerRegistry _registry = new SpeakerRegistry();
+    private readonly BotSettings _settings = new BotSettings();
+    private readonly VoiceHistoryStore _history;
+    private readonly SpeechEngine _engine;
 
-    public Task InitializeAsync()
+    static VoiceEnginesTests()
+    {
+        // The stores keep their files in the data folder, which Mono builds from XDG_CONFIG_HOME.
+        if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "engines-tests-" + Guid.NewGuid()));
+    }
+
+    public VoiceEnginesTests()
     {
         Environment.SetEnvironmentVariable("AUDIO_OUT_DIR", _dir);
-        return Task.CompletedTask;
+        _history = new VoiceHistoryStore();
+        _engine = new SpeechEngine(_settings, new ViewerCache(_settings, new ProfileRepository()), _history);
     }
 
-    public async Task DisposeAsync()
+    public void Dispose()
     {
-        await _registry.DrainAsync();
+        _engine.ShutdownBackendAsync();
+        _history.Dispose();
         if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
     }
+
+    private TextToSpeechSettings Tts => _settings.textToSpeech;
 
     /// <summary>Speaks with the engine's first voice and checks the one file played holds sound.</summary>
     private void SpeaksAloud(bool enabled, VoiceType type)
     {
         Assert.True(enabled);
-        var voice = _registry.GetUtterances().First(v => v.Provider == type);
-        var finished = new ManualResetEventSlim();
+        Assert.Contains(type, _engine.SupportedVoiceTypes);
+        var voice = _engine.VoiceOptions.First(v => v.Provider == type);
+        var played = new ManualResetEventSlim();
         string failure = null;
-        _registry.SpeakingFinished += (s, e) => finished.Set();
-        _registry.RequestFailed += (s, e) => { failure = e.Style; finished.Set(); };
-        _registry.Speak("Hello from the cloud", voice.DisplayName, 1, 1, 0);
+        _engine.SpeechPaused += (s, e) => played.Set();
+        _engine.SpeechFinished += (s, e) => { failure = e.Style; played.Set(); };
+        _engine.SpeakText("Hello from the cloud", new SpeechMarker { Name = voice.DisplayName, Rate = 1, Pitch = 0, Volume = 1 }, null);
 
         // Markup made of hidden strings is spoken as its placeholders (Azure's runs half a
         // minute): what is still speaking after a while is cut, as a person would skip it.
-        if (!finished.Wait(8000)) _registry.ResetProfiles();
-        Assert.True(finished.Wait(10000));
+        if (!played.Wait(8000)) _engine.Stop();
+        Assert.True(played.Wait(10000));
         Assert.Null(failure);
         using (var reader = new WaveFileReader(Assert.Single(Directory.GetFiles(_dir))))
         {
@@ -55,47 +72,87 @@ public class VoiceEnginesTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task AmazonPollySpeaks() => SpeaksAloud(await _registry.RegisterAmazonPollyAsync("key id", "secret"), VoiceType.AmazonPolly);
+    public async Task AmazonPollySpeaks()
+    {
+        Tts.AwsAccessKeyId = "key id";
+        Tts.AwsSecretAccessKey = "secret";
+        SpeaksAloud(await _engine.InitializeAwsAsync(), VoiceType.AmazonPolly);
+    }
 
     [Fact]
     public async Task GoogleSpeaks()
     {
-        string config = Path.GetTempFileName();
-        File.WriteAllText(config, "{}");
-        SpeaksAloud(await _registry.InitializeGoogleAsync(config), VoiceType.Google);
-        File.Delete(config);
+        Tts.GoogleJsonConfig = Path.GetTempFileName();
+        File.WriteAllText(Tts.GoogleJsonConfig, "{}");
+        SpeaksAloud(await _engine.InitializeGoogleAsync(), VoiceType.Google);
+        File.Delete(Tts.GoogleJsonConfig);
     }
 
     [Fact]
-    public async Task AzureSpeaks() => SpeaksAloud(await _registry.SetupAzureVoiceAsync("key", "westeurope"), VoiceType.MicrosoftAzure);
+    public async Task AzureSpeaks()
+    {
+        Tts.AzureSubscriptionKey = "key";
+        Tts.AzureServiceRegion = "westeurope";
+        SpeaksAloud(await _engine.InitializeAzureAsync(), VoiceType.MicrosoftAzure);
+    }
 
     [Fact]
-    public async Task WatsonSpeaks() => SpeaksAloud(await _registry.ActivateWatsonVoiceAsync("http://127.0.0.1/watson"), VoiceType.Watson);
+    public async Task WatsonSpeaks()
+    {
+        Tts.WatsonServiceFile = "http://127.0.0.1/watson";
+        SpeaksAloud(await _engine.InitializeWatsonAsync(), VoiceType.Watson);
+    }
 
     [Fact]
-    public async Task WelderiaSpeaks() => SpeaksAloud(await _registry.RegisterWelderiaCloudAsync("user", "secret"), VoiceType.WelderiaCloud);
+    public async Task WelderiaSpeaks()
+    {
+        Tts.WelderiaUsername = "user";
+        Tts.WelderiaPassword = "secret";
+        SpeaksAloud(await _engine.InitializeWelderiaAsync(), VoiceType.WelderiaCloud);
+    }
 
     [Fact]
-    public async Task CereVoiceSpeaks() => SpeaksAloud(await _registry.InitializeCereVoiceAsync("user", "secret"), VoiceType.CereVoiceCloud);
+    public async Task CereVoiceSpeaks()
+    {
+        Tts.AllaVelUsername = "user";
+        Tts.AllaVelPassword = "secret";
+        SpeaksAloud(await _engine.InitializeAllaVelAsync(), VoiceType.CereVoiceCloud);
+    }
+
+    /// <summary>The stand-in's voices score 50 (their votes are blank keys), below the default minimum of 85.</summary>
+    [Fact]
+    public async Task MideMexSpeaks()
+    {
+        Tts.MideMexClient = "client";
+        Tts.MideMexSecret = "secret";
+        Tts.MideMexMinimumQuality = 50;
+        SpeaksAloud(await _engine.InitializeMideMexAsync(), VoiceType.MideMex);
+    }
 
     [Fact]
-    public async Task MideMexSpeaks() => SpeaksAloud(await _registry.SetupMideMexVoiceAsync("client", "secret", 50), VoiceType.MideMex);
-
-    [Fact]
-    public async Task TtsMonsterSpeaks() => SpeaksAloud(await _registry.SetupTtsMonsterVoiceAsync("user", "key"), VoiceType.TtsMonster);
+    public async Task TtsMonsterSpeaks()
+    {
+        Tts.TtsMonsterUserId = "user";
+        Tts.TtsMonsterApiKey = "key";
+        SpeaksAloud(await _engine.InitializeTtsMonsterAsync(), VoiceType.TtsMonster);
+    }
 
     [Fact]
     public async Task AMissingGoogleConfigIsRefused()
     {
-        Assert.False(await _registry.InitializeGoogleAsync(Path.Combine(_dir, "missing.json")));
-        Assert.DoesNotContain(VoiceType.Google, _registry.AvailableVoices);
+        Tts.GoogleJsonConfig = Path.Combine(_dir, "missing.json");
+        await Assert.ThrowsAsync<ServiceException>(() => _engine.InitializeGoogleAsync());
+        Assert.DoesNotContain(VoiceType.Google, _engine.SupportedVoiceTypes);
     }
 
+    /// <summary>The settings hold back an empty password, so the service's refusal is met in the registry the engine drives.</summary>
     [Fact]
     public async Task ARefusedWelderiaLoginThrows()
     {
-        var error = await Assert.ThrowsAsync<ResponseFailureException>(() => _registry.RegisterWelderiaCloudAsync("user", ""));
+        var registry = new SpeakerRegistry();
+        var error = await Assert.ThrowsAsync<ResponseFailureException>(() => registry.RegisterWelderiaCloudAsync("user", ""));
         Assert.Equal("login and password are required", error.Message);
-        Assert.Empty(_registry.AvailableVoices);
+        Assert.Empty(registry.AvailableVoices);
+        await registry.DrainAsync();
     }
 }
