@@ -101,6 +101,7 @@ public class SpeechTests : IDisposable
         Assert.All(files, f => Assert.Contains(_settings.textToSpeech.DeviceGuid.ToString(), Path.GetFileName(f)));
         Assert.All(files, f => Assert.True(Audio(f).loud));
         // The viewer's rate and pitch reach the request under their own names.
+        Assert.True(SpinWait.SpinUntil(() => started.Count == 2, 20000));
         Assert.Equal(new[] { "one", "two" }, started.Select(e => e.Text));
         Assert.Equal(1, started.First().SpeakingRate);
         Assert.Equal(0, started.First().Pitch);
@@ -127,8 +128,8 @@ public class SpeechTests : IDisposable
         Start();
         var played = CountPlayed(2);
         OnStarted("one", _engine.Pause);
-        Speak("one");
-        Speak("two");
+        Speak("one two three four five");
+        Speak("six");
 
         Assert.False(played.Wait(2500));
         Assert.Single(Played());
@@ -162,9 +163,9 @@ public class SpeechTests : IDisposable
         Start();
         var played = CountPlayed(1);
         OnStarted("one", _engine.ClearQueue);
-        Speak("one");
-        Speak("two");
-        Speak("three");
+        Speak("one two three four five");
+        Speak("six");
+        Speak("seven");
 
         Assert.True(played.Wait(20000));
         Thread.Sleep(1000);
@@ -206,9 +207,13 @@ public class SpeechTests : IDisposable
         var played = CountPlayed(1);
         var viewer = new ViewerInfo2 { Id = "speech-" + Guid.NewGuid(), Name = "viewer" };
         _engine.ApplyIgnoredVoices(new VoiceProfile2 { Voices = new System.Collections.ObjectModel.ObservableCollection<string>(_engine.VoiceOptions.Select(v => v.DisplayName).Where(n => n != Voice)) });
+        // The engine keeps the voice before it passes the start on; playback runs on meanwhile.
+        var started = new ManualResetEventSlim();
+        _engine.SpeechStarted += (s, e) => started.Set();
         Speak("one", Module.o<string>(532506103), context: new VoiceAssignment { User = viewer, Message = "one" });
 
         Assert.True(played.Wait(20000));
+        Assert.True(started.Wait(20000));
         Assert.Single(Played());
         Assert.Equal(Voice, viewer.LastVoice.Name);
         Assert.Equal(_settings.textToSpeech.DeviceGuid, viewer.LastVoiceDevice);
