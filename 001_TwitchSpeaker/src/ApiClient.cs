@@ -35,16 +35,10 @@ public class ApiClient
         return (await GetAsync("users", "").ConfigureAwait(false)).Select(u => new CacheItemArgs(u)).FirstOrDefault();
     }
 
-    /// <summary>Users by login.</summary>
-    public async Task<List<ConfigSource>> FindUsersAsync(string login)
+    /// <summary>Users by login, at most 100 at a time.</summary>
+    public async Task<List<ConfigSource>> FindUsersAsync(IEnumerable<string> logins)
     {
-        return (await GetAsync("users", "login=" + WebUtility.UrlEncode(login)).ConfigureAwait(false)).Select(u => new ConfigSource(u)).ToList();
-    }
-
-    /// <summary>Users by id, at most 100 at a time.</summary>
-    public async Task<List<ConfigSource>> GetUsersAsync(IEnumerable<string> ids)
-    {
-        return (await GetAsync("users", string.Join("&", ids.Select(id => "id=" + WebUtility.UrlEncode(id)))).ConfigureAwait(false)).Select(u => new ConfigSource(u)).ToList();
+        return (await GetAsync("users", string.Join("&", logins.Select(login => "login=" + WebUtility.UrlEncode(login)))).ConfigureAwait(false)).Select(u => new ConfigSource(u)).ToList();
     }
 
     /// <summary>Who is in the broadcaster's chat.</summary>
@@ -81,7 +75,7 @@ public class ApiClient
 
     private async Task<string> IdOfAsync(string login)
     {
-        return (await FindUsersAsync(login).ConfigureAwait(false)).FirstOrDefault()?.UserId;
+        return (await FindUsersAsync(new[] { login }).ConfigureAwait(false)).FirstOrDefault()?.UserId;
     }
 
     /// <summary>Subscribes to a channel event (its type, version, condition and transport).</summary>

@@ -84,7 +84,8 @@ public partial class ConnectionHandler
     private static void EmitSourceNotice(IWorker pubSub, string id) => pubSub.LogNotice(id);
     private static void EmitSourceStatus(IWorker pubSub, string token) => pubSub.SendStatusReport(token);
     private static string GetViewerId(CacheItemArgs account) => account.UserId;
-    private static string GetViewerId(ViewerInfo2 viewer) => viewer.Id;
+    /// <summary>A chat member not yet known has only a login: Twitch is asked by that.</summary>
+    private static string GetViewerId(ViewerInfo2 viewer) => viewer.Name;
     private static string GetMessageText(CacheSession session) => session.AccessToken;
 
     private static void bei(ChatClient2 chat, string text) => chat.SendAsync(text);

@@ -1,5 +1,11 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
+using System.Timers;
+using Twitch.Common.Enums;
 
 /// <summary>
 /// The sign-in session and the Twitch API calls of the connection: each API call handed to the
@@ -9,9 +15,18 @@ public partial class ConnectionHandler
 {
     private static Task<CacheItemArgs> GetStatusAsync(ApiClient api) => api.GetAccountAsync();
 
-    private static Task<List<ConfigSource>> QueryItemsAsync(ApiClient api, ConfigSource broadcaster) => api.GetChattersAsync(broadcaster);
+    /// <summary>Who is in the broadcaster's chat, each with their role in the channel.</summary>
+    private static async Task<List<ConfigSource>> QueryItemsAsync(ApiClient api, CacheItemArgs broadcaster)
+    {
+        var moderators = (await api.GetModeratorsAsync(broadcaster.Login).ConfigureAwait(false)).Select(m => m.UserId).ToList();
+        var vips = broadcaster.IsReady() || broadcaster.IsVisible() ? (await api.GetVipsAsync(broadcaster.Login).ConfigureAwait(false)).Select(v => v.UserId).ToList() : new List<string>();
+        var chatters = await api.GetChattersAsync(broadcaster).ConfigureAwait(false);
+        foreach (var chatter in chatters)
+            chatter.Role = chatter.UserId == broadcaster.UserId ? ViewerRole.Broadcaster : moderators.Contains(chatter.UserId) ? ViewerRole.Moderator : vips.Contains(chatter.UserId) ? ViewerRole.Vip : ViewerRole.Viewer;
+        return chatters;
+    }
 
-    private static Task<List<ConfigSource>> FindItemsAsync(ApiClient api, string login) => api.FindUsersAsync(login);
+    private static Task<List<ConfigSource>> FindItemsAsync(ApiClient api, string login) => api.FindUsersAsync(new[] { login });
 
     private static Task<IEnumerable<ConfigSource>> ListItemsAsync(ApiClient api, string login) => api.GetModeratorsAsync(login);
 
@@ -20,4 +35,150 @@ public partial class ConnectionHandler
     private static Task<Dictionary<string, CachedValue>> GetItemMapAsync(ApiClient api, string login) => api.GetBannedAsync(login);
 
     private static Task<List<ChannelResponse>> FetchItemsAsync(ApiClient api, string login, bool onlyManageable) => api.GetRewardsAsync(login, onlyManageable);
+
+    /// <summary>Chat members not yet known, looked up by login, at most 100 at a time.</summary>
+    private Task<List<ConfigSource>> FetchViewersAsync(IEnumerable<string> logins) => requestSink.FindUsersAsync(logins);
+
+    private static ConfigSource CreateViewer(ChannelMember member) => new ConfigSource { Login = member.Login };
+
+    private static bool IsValidViewer(ConfigSource viewer) => viewer.IsTracked;
+
+    private static bool IsSameViewer(ViewerInfo2 pending, ConfigSource viewer) => pending.Name == viewer.Login;
+
+    private static void WriteLog(string text) => Serilog.Log.Information(text);
+
+    /// <summary>
+    /// An API call; when Twitch refuses the token, the session is renewed once and the call made
+    /// again. A call that fails is logged and gives the default (null).
+    /// </summary>
+    private async Task<T> ExecuteAsync<T>(Func<Task<T>> call)
+    {
+        for (int attempt = 0; ; attempt++)
+        {
+            try
+            {
+                return await call().ConfigureAwait(false);
+            }
+            catch (HttpStatusException ex) when (attempt == 0 && KeepAliveStateMachine.GetStatusCode(ex) == HttpStatusCode.Unauthorized)
+            {
+                if (!await ProcessAsync(true).ConfigureAwait(false))
+                    return default(T);
+            }
+            catch (Exception ex)
+            {
+                KeepAliveStateMachine.LogError(ex, KeepAliveStateMachine.GetMessage(ex));
+                return default(T);
+            }
+        }
+    }
+
+    /// <summary>After sign-in: the channel's rewards, its moderators and VIPs, and who is in chat.</summary>
+    private Task StartFirstServiceAsync()
+    {
+        LoadRewardsStateMachine stateMachine = default(LoadRewardsStateMachine);
+        stateMachine.builder = AsyncTaskMethodBuilder.Create();
+        stateMachine.owner = this;
+        stateMachine.state = -1;
+        stateMachine.builder.Start(ref stateMachine);
+        return stateMachine.builder.Task;
+    }
+
+    private Task StartSecondServiceAsync() => RefreshPagesAsync();
+
+    private Task StartThirdServiceAsync() => Task.Run(RefreshViewers);
+
+    /// <summary>Every five minutes: who is in chat.</summary>
+    private void OnTimerElapsed(object sender, ElapsedEventArgs e) => RefreshViewers();
+
+    /// <summary>Renews the token before it expires, while signed in.</summary>
+    private async void OnKeepAliveElapsed(object sender, ElapsedEventArgs e)
+    {
+        if (activeSession != null)
+            await ProcessAsync(true).ConfigureAwait(false);
+    }
+
+    /// <summary>
+    /// A kept session checked with Twitch (renew false) and, when refused or when renewing,
+    /// refreshed; the session then goes out on SessionReceived. A refused refresh ends it (Reset).
+    /// </summary>
+    private Task<bool> ProcessAsync(bool renew)
+    {
+        ProcessStateMachine stateMachine = default(ProcessStateMachine);
+        stateMachine.builder = AsyncTaskMethodBuilder<bool>.Create();
+        stateMachine.owner = this;
+        stateMachine.result = renew;
+        stateMachine.state = -1;
+        stateMachine.builder.Start(ref stateMachine);
+        return stateMachine.builder.Task;
+    }
+
+    private sealed class MessageProcessor2
+    {
+        public ConnectionHandler Owner;
+        /// <summary>Refresh the token without first asking whether it still holds.</summary>
+        public bool StopOnError;
+
+        public async Task<bool> ProcessAsync()
+        {
+            CacheSession session = Owner.activeSession;
+            if (StopOnError || !await Owner.sessionInfo.CheckSessionAsync(session).ConfigureAwait(false))
+            {
+                try
+                {
+                    session = await Owner.sessionInfo.RefreshSessionAsync(session).ConfigureAwait(false);
+                }
+                catch (FetchException2 ex)
+                {
+                    Owner.Reset();
+                    Owner.failedHandler?.Invoke(Owner, new ChatMessageArgs("Twitch", ex.Message, false));
+                    return false;
+                }
+                Owner.activeSession = session;
+            }
+            Owner.bbd?.Invoke(Owner, session);
+            return true;
+        }
+    }
+
+    private sealed class EmoteSortCache
+    {
+        public static readonly EmoteSortCache Instance = new EmoteSortCache();
+
+        public Task<bool> ContinueProcessing(Task<bool> processing) => processing;
+    }
+
+    /// <summary>
+    /// Closes chat and PubSub, stops the refresh timer and ends the session in the window (the kept
+    /// token stays until Reset).
+    /// </summary>
+    public Task ShutdownAsync(bool isStopping)
+    {
+        DelayStateMachine stateMachine = default(DelayStateMachine);
+        stateMachine.builder = AsyncTaskMethodBuilder.Create();
+        stateMachine.owner = this;
+        stateMachine.isStopping = isStopping;
+        stateMachine.state = -1;
+        stateMachine.builder.Start(ref stateMachine);
+        return stateMachine.builder.Task;
+    }
+
+    private Task CloseConnectionAsync(bool stopping)
+    {
+        TimerStopStateMachine stateMachine = default(TimerStopStateMachine);
+        stateMachine.builder = AsyncTaskMethodBuilder.Create();
+        stateMachine.owner = this;
+        stateMachine.stopping = stopping;
+        stateMachine.state = -1;
+        stateMachine.builder.Start(ref stateMachine);
+        return stateMachine.builder.Task;
+    }
+}
+
+/// <summary>Splits a sequence into groups of at most size items.</summary>
+public static class StringBatcher
+{
+    public static IEnumerable<IEnumerable<string>> Batch(IEnumerable<string> items, int size)
+    {
+        return items.Select((item, index) => new { item, index }).GroupBy(x => x.index / size, x => x.item);
+    }
 }

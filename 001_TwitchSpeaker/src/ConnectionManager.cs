@@ -49,7 +49,7 @@ public partial class ConnectionHandler
 			isQueueClosing = false;
 			Log.Information(Module.q<string>(-1055757246));
 			stopped?.Invoke(this, EventArgs.Empty);
-			await outgoingQueue.ConnectAsync(credentials.Endpoint, activeSession.GetSessionId()).ConfigureAwait(false);
+			await outgoingQueue.ConnectAsync(credentials.Endpoint, activeSession.AccessToken).ConfigureAwait(false);
 		}
 	}
 

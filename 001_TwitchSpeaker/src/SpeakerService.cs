@@ -11,7 +11,7 @@ public partial class ConnectionHandler
 	/// one, applies endpoint and token, checks the login and announces the current item. When
 	/// skipValidation is true and no token is set, it returns before any service starts.
 	/// </summary>
-	private async Task RefreshAsync(bool skipValidation)
+	public async Task ResetAsync(bool skipValidation)
 	{
 		stopRequested = false;
 		if (!dispatcher.TryGetToken(KnownGuids.SecondKey, out activeSession))
@@ -20,13 +20,13 @@ public partial class ConnectionHandler
 		}
 		activeSession.SetEndpoint(credentials.Endpoint);
 		activeSession.SetToken(credentials.Token);
-		if (string.IsNullOrEmpty(activeSession.GetToken()))
+		if (string.IsNullOrEmpty(activeSession.AccessToken))
 		{
 			if (skipValidation)
 			{
 				return;
 			}
-			if (!await ValidateAsync())
+			if (!await OpenSessionAsync())
 			{
 				return;
 			}
@@ -36,12 +36,12 @@ public partial class ConnectionHandler
 			return;
 		}
 		Log.Information("");
-		lastItem = await ExecuteAsync<CacheItemArgs>(FetchItemAsync).ConfigureAwait(false);
-		if (lastItem != null)
+		LastEnvelope = await ExecuteAsync<CacheItemArgs>(GetChannelInfoAsync).ConfigureAwait(false);
+		if (LastEnvelope != null)
 		{
-			Log.Information("" + lastItem.GetDisplayName() + "");
+			Log.Information("" + LastEnvelope.GetDisplayName() + "");
 			IsBusy = true;
-			itemAdded?.Invoke(this, lastItem);
+			itemAdded?.Invoke(this, LastEnvelope);
 		}
 		if (disconnectTask == null)
 		{
@@ -60,5 +60,6 @@ public partial class ConnectionHandler
 		// 5 minutes is 300000 ms.
 		refreshTimer.Interval = TimeSpan.FromMinutes(5.0).TotalMilliseconds;
 		refreshTimer.Elapsed += OnTimerElapsed;
+		refreshTimer.Start();
 	}
 }

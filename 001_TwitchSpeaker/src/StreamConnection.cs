@@ -62,7 +62,7 @@ public partial class ConnectionHandler
 					}
 					if (IsReady(obj.outgoingQueue))
 					{
-						taskAwaiter = GetTaskAwaiter(obj.FlushQueueAsync(isStopping));
+						taskAwaiter = GetTaskAwaiter(obj.StopQueueAsync(isStopping));
 						if (!taskAwaiter.IsCompleted)
 						{
 							state = 0;

@@ -217,9 +217,8 @@ public partial class ConnectionHandler {
         keepAliveTimer.Stop();
         // Interval is the token lifetime minus ten minutes, in milliseconds, so renewal fires
         // before expiry. Example: ExpiresIn 14400 s gives (14400 - 600) * 1000 = 13,800,000 ms,
-        // about 3 h 50 min. An ExpiresIn of 600 or less gives zero or a negative value, which
-        // System.Timers.Timer rejects with an exception.
-        keepAliveTimer.Interval = (session.ExpiresIn - TimeSpan.FromMinutes(10d).TotalSeconds) * 1000d;
+        // about 3 h 50 min. A lifetime of ten minutes or less is renewed at half of it.
+        keepAliveTimer.Interval = Math.Max(session.ExpiresIn - TimeSpan.FromMinutes(10d).TotalSeconds, session.ExpiresIn / 2d) * 1000d;
         keepAliveTimer.Elapsed += OnKeepAliveElapsed;
         keepAliveTimer.Start();
     }

@@ -17,35 +17,35 @@ public partial class ConnectionHandler
         // ToList runs the sequence once, so the count that is logged and the set that is merged
         // come from the same items.
         var list3 =
-            (await ExecuteAsync<IEnumerable<ConfigSource>>(GetPagesAsync).ConfigureAwait(false)).ToList();
+            (await ExecuteAsync<IEnumerable<ConfigSource>>(GetModeratorsAsync).ConfigureAwait(false)).ToList();
         Serilog.Log.Information(
-            $"{source.GetDisplayName()} - Retrieved total {list3.Count} messages.");
+            $"{LastEnvelope.GetDisplayName()} - Retrieved total {list3.Count} messages.");
         RaiseMessageReceived("Messages",
-            $"{source.GetDisplayName()} - Retrieved total {list3.Count} messages.");
+            $"{LastEnvelope.GetDisplayName()} - Retrieved total {list3.Count} messages.");
 
         // When the source is neither enabled nor stale, this stays empty and Merge gets only the
         // first set.
         var list = new List<ConfigSource>();
-        if (source.IsEnabled() || source.IsStale())
+        if (LastEnvelope.IsReady() || LastEnvelope.IsVisible())
         {
-            list.AddRange(await ExecuteAsync<IEnumerable<ConfigSource>>(GetUpdatedPagesAsync).ConfigureAwait(false));
+            list.AddRange(await ExecuteAsync<IEnumerable<ConfigSource>>(GetFollowersAsync).ConfigureAwait(false));
             Serilog.Log.Information(
-                $"{source.GetDisplayName()} - Retrieved total {list.Count} updated messages.");
+                $"{LastEnvelope.GetDisplayName()} - Retrieved total {list.Count} updated messages.");
             RaiseMessageReceived("Messages",
-                $"{source.GetDisplayName()} - Retrieved total {list.Count} updated messages.");
+                $"{LastEnvelope.GetDisplayName()} - Retrieved total {list.Count} updated messages.");
         }
 
         cache.ApplyViewerSnapshot(list3, list);
         stopWatch.Stop();
         Serilog.Log.Debug(
-            $"{source.GetDisplayName()} - Finished retrieving messages. Elapsed: {stopWatch.Elapsed.TotalMilliseconds}ms.");
+            $"{LastEnvelope.GetDisplayName()} - Finished retrieving messages. Elapsed: {stopWatch.Elapsed.TotalMilliseconds}ms.");
     }
 
     public async Task CloseAsync()
     {
         Serilog.Log.Debug("Closing.");
         var tasks = new List<Task>();
-        if (source.IsEnabled() || source.IsStale())
+        if (LastEnvelope.IsReady() || LastEnvelope.IsVisible())
         {
             tasks.Add(FlushAsync());
         }

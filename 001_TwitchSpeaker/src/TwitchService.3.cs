@@ -18,7 +18,7 @@ public partial class ConnectionHandler
 			return value.Timestamp;
 		}
 
-		internal static HttpStatusCode GetStatusCode(CacheLoadException exception)
+		internal static HttpStatusCode GetStatusCode(HttpStatusException exception)
 		{
 			return exception.StatusCode;
 		}
@@ -61,7 +61,7 @@ public partial class ConnectionHandler
 					// The fetch goes through ExecuteAsync and ConfigureAwait(false), so the rest
 					// of the merge and the event handlers may run off the UI thread; UI
 					// subscribers must marshal themselves.
-					ConfiguredTaskAwaitable<List<ChannelResponse>> rewardsTask = service.ExecuteAsync<List<ChannelResponse>>(new Func<Task<List<ChannelResponse>>>(service.FetchRewardsAsync)).ConfigureAwait(continueOnCapturedContext: false);
+					ConfiguredTaskAwaitable<List<ChannelResponse>> rewardsTask = service.ExecuteAsync<List<ChannelResponse>>(new Func<Task<List<ChannelResponse>>>(service.GetSubscribersAsync)).ConfigureAwait(continueOnCapturedContext: false);
 					rewardsAwaiter = rewardsTask.GetAwaiter();
 					if (!rewardsAwaiter.IsCompleted)
 					{
@@ -80,10 +80,8 @@ public partial class ConnectionHandler
 					num = (state = -1);
 				}
 				rewards = rewardsAwaiter.GetResult();
-				// The list is never null-checked, so a null from the fetch surfaces as a
-				// NullReferenceException through the builder; an empty list skips both the merge
-				// and the Save.
-				if (rewards.Count > 0)
+				// A failed fetch (null) and an empty list both skip the merge and the Save.
+				if (rewards?.Count > 0)
 				{
 					enumerator = rewards.GetEnumerator();
 					try

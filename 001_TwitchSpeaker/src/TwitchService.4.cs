@@ -56,7 +56,7 @@ public partial class ConnectionHandler
         {
             // async void: callers cannot await this, so CacheLoadException is caught here; a null
             // load logs an error and leaves the cache unchanged.
-            var viewers = await ExecuteAsync<List<ConfigSource>>(LoadViewersAsync).ConfigureAwait(false);
+            var viewers = await ExecuteAsync<List<ConfigSource>>(GetViewersAsync).ConfigureAwait(false);
             if (viewers != null)
             {
                 Log.Debug("Loaded {Count} viewers", viewers.Count);
@@ -67,7 +67,7 @@ public partial class ConnectionHandler
                 Log.Error("Failed to load viewers");
             }
         }
-        catch (CacheLoadException)
+        catch (HttpStatusException)
         {
         }
     }
