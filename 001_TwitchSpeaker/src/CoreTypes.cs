@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// What an alert was spoken for, handed to the speech engine with its text and kept with the
 /// played item; each alert fills the members it has.
 /// </summary>
-public class LogContext
+public class LogContext : EventDetails
 {
     public Guid Id { get; } = Guid.NewGuid();
     public string Type { get; set; }
@@ -32,6 +32,7 @@ public class SpeechRequest2 : EventDetails
     public SpeechMarker Voice { get; set; }
     public string User { get; set; }
     public string Text { get; set; }
+    public SpeechRequest Source { get; set; }
 }
 
 /// <summary>An error or notice for the main window; a fatal one is also shown in a dialog.</summary>

@@ -20,7 +20,7 @@ public class DeviceForm : Form
 		this.InitializeComponent();
 		this.speechEngine.SpeechStarted += this.OnSpeechStarted;
 		this.speechEngine.SpeechPaused += this.OnSpeechPaused;
-		this.speechEngine.VoicesChanged += this.RefreshVoices;
+		this.speechEngine.VoiceOptionsChanged += this.RefreshVoices;
 		this.soundComboBox.DataSource = this.voiceBinding;
 		// Fills the list once at startup, since VoicesChanged only fires on later changes.
 		this.RefreshVoices(null, EventArgs.Empty);
@@ -41,14 +41,14 @@ public class DeviceForm : Form
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
 		{
-			// SelectedItem is a DeviceItem only for engine voices; the leading "(None)" string
+			// SelectedItem is a VoiceDescriptor only for engine voices; the leading "(None)" string
 			// fails the cast, so Name falls back to "(None)".
-			DeviceItem deviceItem = this.soundComboBox.SelectedItem as DeviceItem;
+			VoiceDescriptor deviceItem = this.soundComboBox.SelectedItem as VoiceDescriptor;
 			return new SpeechMarker
 			{
 				Pitch = DoubleParsingExtensions.ParseDouble(this.startTextBox.Text),
 				Rate = DoubleParsingExtensions.ParseDouble(this.stopTextBox.Text),
-				Name = ((deviceItem != null) ? deviceItem.GetName() : "(None)"),
+				Name = ((deviceItem != null) ? deviceItem.DisplayName : "(None)"),
 				Volume = (float)this.volumeTrackBar.Value / 100f
 			};
 		}
@@ -76,7 +76,7 @@ public class DeviceForm : Form
 		this.saveButton.Enabled = (this.voiceItems.Count > 1);
 	}
 
-	private void OnSpeechPaused(object sender, DeviceEventArgs e)
+	private void OnSpeechPaused(object sender, SpeechRequest e)
 	{
 		// Engine events may arrive off the UI thread; BeginInvoke marshals them, and the handle
 		// check avoids invoking before the window exists or after disposal.
@@ -87,7 +87,7 @@ public class DeviceForm : Form
 				this.playingLabel.Text = "-";
 				// Only requests saved from this dialog carry a DeviceRequest payload, so only
 				// those are listed for reloading by double-click.
-				if (e.GetPayload() is DeviceRequest)
+				if (e.Metadata is DeviceRequest)
 				{
 					this.playingListBox.Items.Add(e);
 				}
@@ -95,7 +95,7 @@ public class DeviceForm : Form
 		}
 	}
 
-	private void OnSpeechStarted(object sender, DeviceEventArgs e)
+	private void OnSpeechStarted(object sender, SpeechRequest e)
 	{
 		if (this.IsHandleCreated && !this.IsDisposed)
 		{
@@ -108,17 +108,17 @@ public class DeviceForm : Form
 
 	private void PlayingListBox_MouseDoubleClick(object sender, MouseEventArgs e)
 	{
-		DeviceEventArgs deviceEventArgs = this.playingListBox.SelectedItem as DeviceEventArgs;
+		SpeechRequest deviceEventArgs = this.playingListBox.SelectedItem as SpeechRequest;
 		if (deviceEventArgs == null)
 		{
 			return;
 		}
-		this.descriptionTextBox.Text = deviceEventArgs.GetText().Trim();
-		this.startTextBox.Text = deviceEventArgs.GetStart().ToString();
-		this.stopTextBox.Text = deviceEventArgs.GetRatio().ToString();
+		this.descriptionTextBox.Text = deviceEventArgs.Text.Trim();
+		this.startTextBox.Text = deviceEventArgs.Pitch.ToString();
+		this.stopTextBox.Text = deviceEventArgs.SpeakingRate.ToString();
 		// FindString returns -1 when no item starts with the id, which clears the selection rather
 		// than throwing.
-		int num = this.soundComboBox.FindString(deviceEventArgs.GetDeviceId());
+		int num = this.soundComboBox.FindString(deviceEventArgs.VoiceName);
 		this.soundComboBox.SelectedIndex = num;
 	}
 
@@ -135,12 +135,12 @@ public class DeviceForm : Form
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void SaveButton_Click(object sender, EventArgs e)
 	{
-		DeviceItem deviceItem = this.soundComboBox.SelectedItem as DeviceItem;
+		VoiceDescriptor deviceItem = this.soundComboBox.SelectedItem as VoiceDescriptor;
 		SpeechMarker item = new SpeechMarker
 		{
 			Pitch = DoubleParsingExtensions.ParseDouble(this.startTextBox.Text),
 			Rate = DoubleParsingExtensions.ParseDouble(this.stopTextBox.Text),
-			Name = ((deviceItem != null) ? deviceItem.GetName() : "(None)"),
+			Name = ((deviceItem != null) ? deviceItem.DisplayName : "(None)"),
 			Volume = (float)this.volumeTrackBar.Value / 100f
 		};
 		// The same SpeechMarker instance goes to the engine and into the request, so it is what a

@@ -85,13 +85,13 @@ public partial class MainForm : Form
         };
 
         // Without a chosen voice the name falls back to "Default".
-        var selectedVoice = languageComboBox.SelectedItem as DeviceItem;
+        var selectedVoice = languageComboBox.SelectedItem as VoiceDescriptor;
         if (selectedVoice != null)
             voice.Name = selectedVoice.ToString();
         else
             voice.Name = "Default";
 
-        var request = new DeviceRequest { Voice = voice, Text = nameTextBox.Text };
+        var request = new DeviceRequest { Settings = voice, Text = nameTextBox.Text };
         changeNotifier.SpeakText(nameTextBox.Text, voice, settings.textToSpeech.DeviceGuid, request);
     }
 
@@ -121,7 +121,7 @@ public partial class MainForm : Form
             Volume = levelTrackBar.Value / 100f
         };
 
-        var selectedVoice = languageComboBox.SelectedItem as DeviceItem;
+        var selectedVoice = languageComboBox.SelectedItem as VoiceDescriptor;
         if (selectedVoice != null)
             voice.Name = selectedVoice.ToString();
         else

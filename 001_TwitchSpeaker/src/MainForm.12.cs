@@ -25,7 +25,7 @@ public partial class MainForm : Form
     private BindingList<VoiceProfileSnapshot> voiceOptions = new BindingList<VoiceProfileSnapshot>();
     private BindingList<VoiceType> voiceTypes = new BindingList<VoiceType>();
     private List<AudioDevice> sortedUsers = new List<AudioDevice>();
-    private BindingList<DeviceEventArgs> messageQueue = new BindingList<DeviceEventArgs>();
+    private BindingList<SpeechRequest> messageQueue = new BindingList<SpeechRequest>();
     private BindingList<EventDetails> pendingItems = new BindingList<EventDetails>();
     private Timer pollTimer2 = new Timer();
     private object timerLock = new object();
@@ -92,14 +92,14 @@ public partial class MainForm : Form
         changeNotifier.SpeechStarted += UpdateVoiceStatus;
         changeNotifier.SpeechPaused += ShowVoiceDetails;
         changeNotifier.SpeechFinished += LogVoiceMessage;
-        changeNotifier.VoiceApplied += ApplyVoiceOnUi;
+        changeNotifier.SpeechStopped += ApplyVoiceOnUi;
 
         changeNotifier.StateChanged += OnStateChanged;
         changeNotifier.ErrorOccurred += LogMessage;
 
         // The speech event handlers are attached before Initialize so that state changes and
         // errors raised while it starts up are not lost.
-        changeNotifier.Initialize();
+        changeNotifier.InitializeEngines();
         LoadWindowState();
 
         WireEvents();
@@ -193,7 +193,7 @@ public partial class MainForm : Form
 
         // These subscriptions follow Initialize() above, so an Initialized or Stopped event raised
         // during that call does not reach these handlers.
-        changeNotifier.Stopped += HandleStopClicked;
+        changeNotifier.VoiceOptionsChanged += HandleStopClicked;
         changeNotifier.Initialized += InitializeVoices;
         // Calling the stop handler directly puts the controls into their stopped state before the
         // engine has raised any event.

@@ -194,7 +194,7 @@ public partial class MainForm : Form
         changeNotifier.SpeechStarted -= UpdateVoiceStatus;
         changeNotifier.SpeechPaused -= ShowVoiceDetails;
         changeNotifier.SpeechFinished -= LogVoiceMessage;
-        changeNotifier.VoiceApplied -= ApplyVoiceOnUi;
+        changeNotifier.SpeechStopped -= ApplyVoiceOnUi;
         changeNotifier.StateChanged -= OnStateChanged;
         changeNotifier.ErrorOccurred -= LogMessage;
 

@@ -37,14 +37,14 @@ public partial class MainForm : Form
         // Voices listed in the profile's second list are left out of the first box and shown
         // sorted in the second, so each voice appears in only one of the pair. With no profile
         // both lists are empty and every voice lands in the first box.
-        IEnumerable<string> available = changeNotifier.VoiceOptions.Select(voice => voice.Name).Except(list2);
+        IEnumerable<string> available = changeNotifier.VoiceOptions.Select(voice => voice.DisplayName).Except(list2);
         filteredListBox.Items.Clear();
         filteredListBox.Items.AddRange(available.OrderBy(name => name).Cast<object>().ToArray());
         _G7ivDjKSWf2SeDSWz8guaPhevtH.Items.Clear();
         _G7ivDjKSWf2SeDSWz8guaPhevtH.Items.AddRange(list2.OrderBy(name => name).Cast<object>().ToArray());
         // This pair keeps the order of the voice options and of the profile's first list, unlike
         // the sorted pair above.
-        IEnumerable<string> remaining = changeNotifier.VoiceOptions.Select(voice => voice.Name).Except(list);
+        IEnumerable<string> remaining = changeNotifier.VoiceOptions.Select(voice => voice.DisplayName).Except(list);
         activeListBox.Items.Clear();
         activeListBox.Items.AddRange(remaining.Cast<object>().ToArray());
         primaryList.Items.Clear();

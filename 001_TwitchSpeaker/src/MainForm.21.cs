@@ -168,7 +168,7 @@ public partial class MainForm : System.Windows.Forms.Form
     {
         public MainForm Owner ;
 
-        public DeviceEventArgs Item ;
+        public SpeechRequest Item ;
 
         internal void AddNodeToList ( ) {
             Owner
@@ -180,7 +180,7 @@ public partial class MainForm : System.Windows.Forms.Form
     {
         public MainForm Owner ;
 
-        public DeviceEventArgs Item ;
+        public SpeechRequest Item ;
 
         internal void AddNodeToTree ( ) {
             SpeechRequest2 y ;
@@ -193,10 +193,10 @@ public partial class MainForm : System.Windows.Forms.Form
             string b = string.Empty ;
             VoiceAssignment x = GetItem ( Item ) as VoiceAssignment ;
             if ( x != null ) {
-                b = x . Voice . Id ;
-                // Source is set before the entry joins pendingItems, so a pending entry never
+                b = x . User . Id ;
+                // Args is set before the entry joins pendingItems, so a pending entry never
                 // lacks its originating event.
-                x . Source = Item ;
+                x . Args = Item ;
                 Owner
                 .pendingItems . Add ( ( EventDetails ) x ) ;
             }
@@ -212,8 +212,8 @@ public partial class MainForm : System.Windows.Forms.Form
             . LogUsage ( b , Item ) ;
         }
 
-        internal static object GetItem ( DeviceEventArgs b ) {
-            return b.GetItem ( ) ;
+        internal static object GetItem ( SpeechRequest b ) {
+            return b.Metadata ;
         }
     }
 
@@ -221,7 +221,7 @@ public partial class MainForm : System.Windows.Forms.Form
     {
         public MainForm Owner ;
 
-        public DeviceEventArgs Node ;
+        public SpeechRequest Node ;
 
         [ MethodImpl ( MethodImplOptions . NoInlining ) ]
         internal void RemoveNode ( ) {
@@ -247,7 +247,7 @@ public partial class MainForm : System.Windows.Forms.Form
                     ( object ) GetVolume ( Node ) ,
                     ( object ) GetPitch ( Node ) ,
                     IsActive ( Node ) ? Module . t < string > ( 1881670173 ) : string . Empty ,
-                    b . Voice . Display ,
+                    b . User . Display ,
                     b . Message
                 } ) ,
                 b ) ;
@@ -278,8 +278,8 @@ public partial class MainForm : System.Windows.Forms.Form
                     ( object ) GetVolume ( Node ) ,
                     ( object ) GetPitch ( Node ) ,
                     IsActive ( Node ) ? Module . p < string > ( - 2011582993 ) : string . Empty ,
-                    y . VoiceName ,
-                    y . Message
+                    y . Voice . Name ,
+                    y . Text
                 } ) ,
                 y ) ;
             }
@@ -289,28 +289,28 @@ public partial class MainForm : System.Windows.Forms.Form
             b.ClearSelected ( ) ;
         }
 
-        internal static object GetNodeItem ( DeviceEventArgs b ) {
-            return b.GetItem ( ) ;
+        internal static object GetNodeItem ( SpeechRequest b ) {
+            return b.Metadata ;
         }
 
-        internal static string GetKey ( DeviceEventArgs b ) {
-            return b.GetKey ( ) ;
+        internal static string GetKey ( SpeechRequest b ) {
+            return b.VoiceName ;
         }
 
-        internal static double GetRate ( DeviceEventArgs b ) {
-            return b.GetRate ( ) ;
+        internal static double GetRate ( SpeechRequest b ) {
+            return b.SpeakingRate ;
         }
 
-        internal static double GetVolume ( DeviceEventArgs b ) {
-            return b.GetVolume ( ) ;
+        internal static double GetVolume ( SpeechRequest b ) {
+            return b.Volume ;
         }
 
-        internal static float GetPitch ( DeviceEventArgs b ) {
-            return b.GetPitch ( ) ;
+        internal static float GetPitch ( SpeechRequest b ) {
+            return ( float ) b.Pitch ;
         }
 
-        internal static bool IsActive ( DeviceEventArgs b ) {
-            return b.IsActive ( ) ;
+        internal static bool IsActive ( SpeechRequest b ) {
+            return b.IsSsml ;
         }
 
         internal static string FormatMessage ( string b , object [ ] x ) {

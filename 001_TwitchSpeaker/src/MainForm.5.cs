@@ -173,7 +173,7 @@ public partial class MainForm : Form
         Log.Error(e.Message);
         // MessageBox.Show blocks this thread, so the error is logged first and the UI update waits
         // until the user dismisses the box.
-        MessageBox.Show(e.Message, e.Title, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+        MessageBox.Show(e.Message, e.Caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         Invoke(new Action(EnableReplay));
     }
 

@@ -39,7 +39,7 @@ public partial class MainForm
 	/// </summary>
 	private void OnStateChanged ( object b, State x ) => SetTTSButtonInfo( x );
 
-	private void ApplyVoiceOnUi ( object b, DeviceEventArgs x )
+	private void ApplyVoiceOnUi ( object b, SpeechRequest x )
 		{
 		var handler = new ListAddHandler();
 		handler.Owner = this;
@@ -49,10 +49,10 @@ public partial class MainForm
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void LogVoiceMessage ( object b, DeviceEventArgs x ) =>
+	private void LogVoiceMessage ( object b, SpeechRequest x ) =>
 		AddLogEntry( "Voice", "Speaking: " + x.ToString() );
 
-	private void ShowVoiceDetails ( object b, DeviceEventArgs x )
+	private void ShowVoiceDetails ( object b, SpeechRequest x )
 		{
 		var builder = new TreeNodeBuilder();
 		builder.Owner = this;
@@ -64,7 +64,7 @@ public partial class MainForm
 	private void LogMessage ( object b, string x ) => AddLogEntry( "ShowMessageBox", x );
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void SaveVoiceAudio ( DeviceEventArgs x )
+	private void SaveVoiceAudio ( SpeechRequest x )
 		{
 		// Save audio to local directory if 'AppConfig.SaveAudio' is enabled
 		if ( !settings.SaveAudio )
@@ -80,19 +80,19 @@ public partial class MainForm
 
 		// Sender type name with "Event" removed and lower-cased; a null sender gives null here and
 		// falls back to "Anonymous".
-		var name = x.Sender?.GetType().Name.Replace( "Event", "" ).ToLower();
+		var name = x.Metadata?.GetType().Name.Replace( "Event", "" ).ToLower();
 		if ( name == null )
 			name = "Anonymous";
 
 		// e.g  `20211231_#Sender_@Receiver_Message~Variant`
 		var fileName = Path.Combine( settings.AudioFolder, string.Format( "{0}_#{1}_@{2}_{3}~{4}",
-			DateTime.Now.ToString( "yyyyMMdd" ), name, x.Receiver, x.ReceiverMessageId, x.Variant ) );
+			DateTime.Now.ToString( "yyyyMMdd" ), name, x.VoiceName, x.RequestId, x.Provider ) );
 
 		// These replacements only match when the lower-cased type name equals the searched text,
 		// so the type part is swapped for the user name or context id.
-		var sender = x.Sender;
-		if ( sender is ChatMessageSource chatSource )
-			fileName = fileName.Replace( "chatmessagesource", chatSource.User.Name );
+		var sender = x.Metadata;
+		if ( sender is VoiceAssignment chatSource )
+			fileName = fileName.Replace( "voiceassignment", chatSource.User.Name );
 		else if ( sender is LogContext context )
 			fileName = fileName.Replace( "logcontext", context.Id.ToString() );
 
@@ -112,25 +112,25 @@ public partial class MainForm
 			}
 
 		// 1) Buffer
-		var provider = new BufferedWaveProvider( x.WaveFormat );
+		var provider = new BufferedWaveProvider( x.OutputFormat );
 		// The buffer is sized to exactly one message, so all samples fit and AddSamples never
 		// drops data.
-		provider.BufferLength = x.Buffer.Length;
+		provider.BufferLength = x.AudioData.Length;
 		// With ReadFully off, reads stop once the buffer is drained, which lets CreateWaveFile
 		// finish instead of writing silence forever.
 		provider.ReadFully = false;
-		provider.AddSamples( x.Buffer, 0, x.Buffer.Length );
+		provider.AddSamples( x.AudioData, 0, x.AudioData.Length );
 
 		// Save .wav file
 		WaveFileWriter.CreateWaveFile( fileName + ".wav", provider );
 
 		// Clearing the audio after saving frees the buffer; later code that reads Buffer or
 		// WaveFormat on this same args object will see null.
-		x.Buffer = null;
-		x.WaveFormat = null;
+		x.AudioData = null;
+		x.OutputFormat = null;
 		}
 
-	private void UpdateVoiceStatus ( object b, DeviceEventArgs x )
+	private void UpdateVoiceStatus ( object b, SpeechRequest x )
 		{
 		var remover = new NodeRemover();
 		remover.Owner = this;
@@ -342,7 +342,7 @@ public partial class MainForm
 
 	private void OnReplayItemClick ( object sender, MouseEventArgs e )
 		{
-		if ( !( itemListBox2.SelectedItem is DeviceEventArgs item ) )
+		if ( !( itemListBox2.SelectedItem is SpeechRequest item ) )
 			return;
 
 		changeNotifier.EnqueueSpeech( item );

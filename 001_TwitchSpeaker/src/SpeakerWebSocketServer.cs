@@ -318,7 +318,7 @@ public class SpeakerWebSocketServer
         {
             speechEngine.SpeakText(command, voice, deviceGuid, summary);
         }
-        catch (SpeechException2)
+        catch (SpeechMessageException)
         {
             Log.Debug(voice.Name + Module.t<string>(1320026204) + envelope.Id);
 

@@ -24,6 +24,7 @@ public class SpeechEngine : SocketClientBase
     public event EventHandler<string> ErrorOccurred;
 
     public string CurrentStateName => _backend.GetState().ToString();
+    public bool IsPaused => _backend.IsPaused;
     public int VoiceOptionCount => VoiceOptions.Count;
     public bool IsAvailable => _backend.IsIdle;
     public int QueuedSpeechCount => _backend.GetPendingRequests().Count;

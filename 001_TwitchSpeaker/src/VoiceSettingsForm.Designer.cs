@@ -17,9 +17,9 @@ public partial class VoiceSettingsForm : Form
 		_speechEngine = speechEngine;
 		_botSettings = botSettings;
 		_profileRepository = profileRepository;
-		_speechEngine.DevicesChanged += OnDevicesChanged;
+		_speechEngine.VoiceOptionsChanged += OnDevicesChanged;
 		_speechEngine.SpeechPaused += OnSpeechPaused;
-		_speechEngine.SpeechStateChanged += OnSpeechStateChanged;
+		_speechEngine.SpeechStarted += OnSpeechStateChanged;
 		_deviceBinding = new BindingList<object>(_devices);
 		comboBoxDevice.DataSource = _deviceBinding;
 		OnDevicesChanged(null, EventArgs.Empty);
@@ -36,7 +36,7 @@ public partial class VoiceSettingsForm : Form
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)] get
 		{
-			DeviceItem device = default(DeviceItem);
+			VoiceDescriptor device = default(VoiceDescriptor);
 			SpeechMarker settings = new SpeechMarker()
 			{
 				Pitch = DoubleParsingExtensions.ParseDouble(textBoxPitch.Text),
@@ -44,9 +44,9 @@ public partial class VoiceSettingsForm : Form
 				Volume = trackBarVolume.Value / 100f
 			};
 
-			device = comboBoxDevice.SelectedItem as DeviceItem;
+			device = comboBoxDevice.SelectedItem as VoiceDescriptor;
 
-			settings.Name = device == null ?"" : device.GetName();
+			settings.Name = device == null ?"" : device.DisplayName;
 
 			return settings;
 		}
@@ -85,19 +85,19 @@ public partial class VoiceSettingsForm : Form
 		buttonTest.Enabled=(_devices.Count > 1);
 	}
 
-	private void OnSpeechPaused(object sender, DeviceEventArgs e)
+	private void OnSpeechPaused(object sender, SpeechRequest e)
 	{
 		if(!IsHandleCreated|| IsDisposed)return;
 
 		BeginInvoke(new Action(()=>
 		{
 			labelStatus.Text="Received resume confirmation from device ";
-			if (e.GetState() is DeviceRequest)
+			if (e.Metadata is DeviceRequest)
 				listBoxHistory.Items.Add(e);
 		}));
 	}
 
-	private void OnSpeechStateChanged(object sender, DeviceEventArgs e)
+	private void OnSpeechStateChanged(object sender, SpeechRequest e)
 	{
 		if(!IsHandleCreated|| IsDisposed)return;
 
@@ -107,13 +107,13 @@ public partial class VoiceSettingsForm : Form
 
 	private void OnHistoryDoubleClick(object sender, MouseEventArgs e)
 	{
-		DeviceEventArgs item = listBoxHistory.SelectedItem as DeviceEventArgs;
+		SpeechRequest item = listBoxHistory.SelectedItem as SpeechRequest;
 		if (item == null) return;
 
-		textBoxMessage.Text = item.GetText().Trim();
-		textBoxPitch.Text = item.GetPitch().ToString();
-		textBoxRate.Text = item.GetRate().ToString();
-		comboBoxDevice.SelectedIndex = comboBoxDevice.FindString(item.GetDeviceName());
+		textBoxMessage.Text = item.Text.Trim();
+		textBoxPitch.Text = item.Pitch.ToString();
+		textBoxRate.Text = item.SpeakingRate.ToString();
+		comboBoxDevice.SelectedIndex = comboBoxDevice.FindString(item.VoiceName);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -136,14 +136,14 @@ public partial class VoiceSettingsForm : Form
 			Volume = trackBarVolume.Value / 100f
 		};
 
-		DeviceItem device = comboBoxDevice.SelectedItem as DeviceItem;
+		VoiceDescriptor device = comboBoxDevice.SelectedItem as VoiceDescriptor;
 
-		settings.Name = device == null ? "" : device.GetName();
+		settings.Name = device == null ? "" : device.DisplayName;
 
 		DeviceRequest request = new DeviceRequest()
 		{
 			Settings = settings,
-			Message = textBoxMessage.Text
+			Text = textBoxMessage.Text
 		};
 		_speechEngine.SpeakText(textBoxMessage.Text, settings, _botSettings.textToSpeech.DeviceGuid, request);
 	}
