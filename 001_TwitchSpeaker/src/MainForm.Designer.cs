@@ -356,7 +356,10 @@ public partial class MainForm : Form
             {
                 control.Name = field.Name;
                 if (control is ButtonBase || control is Label)
+                {
                     control.Text = field.Name;
+                    control.AutoSize = true;
+                }
             }
             else if (value is ToolStripItem item)
             {
