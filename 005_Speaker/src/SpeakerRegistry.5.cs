@@ -76,7 +76,7 @@ public partial class SpeakerRegistry
 		SapiSpeechProvider provider;
 		switch (voiceType)
 		{
-			case VoiceType.Sapi:
+			case VoiceType.SAPI5:
 				provider = new SapiSpeechProvider();
 				break;
 			// Only Sapi is accepted. Other types throw before any state changes.

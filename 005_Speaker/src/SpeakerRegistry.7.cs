@@ -25,9 +25,9 @@ public partial class SpeakerRegistry
                 await synthesizer.WaitForClientAsync();
         }
 
-        _Cts.Cancel();
+        _cancellationSource.Cancel();
 
-        _AsyncPlayerThread.Join();
+        _workerThread.Join();
     }
 
     private async Task ProcessQueueAsync(CancellationTokenSource cancellation)
@@ -37,7 +37,7 @@ public partial class SpeakerRegistry
         while (true)
         {
             if (!AnyVoiceActive && !pauseGate.IsSet && !pendingEvents.IsEmpty && pendingEvents.TryDequeue(out var request))
-                await SpeakAsync(request);
+                await DispatchAsync(request);
 
             // Checked after the dequeue attempt, so one ready request can still be spoken in the
             // pass that sees cancellation.

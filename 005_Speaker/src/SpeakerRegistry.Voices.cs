@@ -5,7 +5,7 @@ using VoiceType = Speaker.Enums.VoiceType;
 
 public partial class SpeakerRegistry
 {
-    private async Task<bool> ActivateWatsonVoiceAsync(string voiceName)
+    public async Task<bool> ActivateWatsonVoiceAsync(string voiceName)
     {
         // Only one Watson engine may be registered at a time.
         if (profilesByType.ContainsKey(VoiceType.Watson))
@@ -47,7 +47,7 @@ public partial class SpeakerRegistry
         }
     }
 
-    private async Task DeactivateVoiceAsync(VoiceType voiceType)
+    public async Task DeactivateVoiceAsync(VoiceType voiceType)
     {
         if (!profilesByType.ContainsKey(voiceType))
             throw new ArgumentException($"Voice {voiceType} not found");

@@ -1,0 +1,220 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using NAudio.Wave;
+using Speaker.Enums;
+using Xunit;
+
+/// <summary>Speech through SpeechEngine built as the program builds it, with the Windows voices, played on a stand-in device into AUDIO_OUT_DIR.</summary>
+public class SpeechTests : IDisposable
+{
+    private const string Voice = "English_(America)";
+    private readonly string _dir = Path.Combine(Path.GetTempPath(), "speech-" + Guid.NewGuid().ToString("N"));
+    private readonly BotSettings _settings = new BotSettings();
+    private readonly VoiceHistoryStore _history;
+    private readonly SpeechEngine _engine;
+
+    static SpeechTests()
+    {
+        // The stores keep their files in the data folder, which Mono builds from XDG_CONFIG_HOME.
+        if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "speech-tests-" + Guid.NewGuid()));
+    }
+
+    public SpeechTests()
+    {
+        Environment.SetEnvironmentVariable("AUDIO_OUT_DIR", _dir);
+        _settings.textToSpeech.DeviceGuid = new DownloadService().Devices.First(d => d.Prefix.StartsWith("Headphones")).Identifier;
+        _history = new VoiceHistoryStore();
+        _engine = new SpeechEngine(_settings, new ViewerCache(_settings, new ProfileRepository()), _history);
+    }
+
+    public void Dispose()
+    {
+        _engine.ShutdownBackendAsync();
+        _history.Dispose();
+        if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
+    }
+
+    private void Start()
+    {
+        var initialized = new ManualResetEventSlim();
+        _engine.Initialized += (s, e) => initialized.Set();
+        _engine.InitializeEngines();
+        Assert.True(initialized.Wait(20000));
+    }
+
+    private void Speak(string text, string voice = Voice, double rate = 0, float volume = 1, object context = null) =>
+        _engine.SpeakText(text, new SpeechMarker { Name = voice, Rate = rate, Pitch = 0, Volume = volume }, _settings.textToSpeech.DeviceGuid, context ?? new DeviceRequest { Text = text });
+
+    /// <summary>Acts from another thread shortly after the speech has started, as a person would.</summary>
+    private void OnStarted(string text, Action act)
+    {
+        _engine.SpeechStarted += (s, e) => { if (e.Text.StartsWith(text)) Task.Run(async () => { await Task.Delay(300); act(); }); };
+    }
+
+    /// <summary>Counts the speeches played to their end or cut: the main window and the dialogs list them on SpeechPaused.</summary>
+    private CountdownEvent CountPlayed(int count)
+    {
+        var played = new CountdownEvent(count);
+        _engine.SpeechPaused += (s, e) => played.Signal();
+        return played;
+    }
+
+    private string[] Played() => Directory.Exists(_dir) ? Directory.GetFiles(_dir).OrderBy(f => f).ToArray() : new string[0];
+
+    /// <summary>Seconds of sound in the file, whether any sample is well above silence, and the loudest sample.</summary>
+    private static (double seconds, bool loud, float peak) Audio(string file)
+    {
+        using (var reader = new WaveFileReader(file))
+        {
+            var sound = reader.ToSampleProvider();
+            var samples = new float[reader.WaveFormat.SampleRate];
+            float peak = 0;
+            int read;
+            while ((read = sound.Read(samples, 0, samples.Length)) > 0)
+                peak = Math.Max(peak, samples.Take(read).Max(v => Math.Abs(v)));
+            return (reader.TotalTime.TotalSeconds, peak > 0.05f, peak);
+        }
+    }
+
+    [Fact]
+    public void TwoTextsArePlayedInTurnOnTheChosenDevice()
+    {
+        Start();
+        var played = CountPlayed(2);
+        var started = new System.Collections.Concurrent.ConcurrentQueue<SpeechRequest>();
+        _engine.SpeechStarted += (s, e) => started.Enqueue(e);
+        Speak("one", rate: 1);
+        Speak("two");
+
+        Assert.True(played.Wait(20000));
+        var files = Played();
+        Assert.Equal(2, files.Length);
+        Assert.All(files, f => Assert.Contains(_settings.textToSpeech.DeviceGuid.ToString(), Path.GetFileName(f)));
+        Assert.All(files, f => Assert.True(Audio(f).loud));
+        // The viewer's rate and pitch reach the request under their own names.
+        Assert.Equal(new[] { "one", "two" }, started.Select(e => e.Text));
+        Assert.Equal(1, started.First().SpeakingRate);
+        Assert.Equal(0, started.First().Pitch);
+    }
+
+    [Fact]
+    public void TheBotVolumeStandsInForAViewerVolumeLeftAtOne()
+    {
+        Start();
+        var played = CountPlayed(2);
+        _settings.Volume = 0.2f;
+        Speak("one", volume: 1);
+        Speak("one", volume: 0.9f);
+
+        Assert.True(played.Wait(20000));
+        var files = Played();
+        Assert.Equal(2, files.Length);
+        Assert.True(Audio(files[0]).peak < Audio(files[1]).peak * 0.5);
+    }
+
+    [Fact]
+    public void APauseDuringSpeechHoldsTheQueueUntilResumed()
+    {
+        Start();
+        var played = CountPlayed(2);
+        OnStarted("one", _engine.Pause);
+        Speak("one");
+        Speak("two");
+
+        Assert.False(played.Wait(2500));
+        Assert.Single(Played());
+        Assert.Equal(1, _engine.QueuedSpeechCount);
+        Assert.Equal(State.Paused.ToString(), _engine.CurrentStateName);
+
+        _engine.Resume();
+        Assert.True(played.Wait(20000));
+        Assert.Equal(2, Played().Length);
+    }
+
+    [Fact]
+    public void SkippingCutsTheCurrentSpeechAndTheNextFollows()
+    {
+        Start();
+        var played = CountPlayed(2);
+        OnStarted("one", () => { if (_engine.IsAvailable) _engine.Stop(); });
+        Speak("one two three four five six seven eight nine ten");
+        Speak("eleven");
+
+        Assert.True(played.Wait(20000));
+        var files = Played();
+        Assert.Equal(2, files.Length);
+        Assert.True(Audio(files[0]).seconds < 1.5);
+        Assert.True(Audio(files[1]).loud);
+    }
+
+    [Fact]
+    public void ClearingDropsWhatIsQueuedButNotWhatIsSpeaking()
+    {
+        Start();
+        var played = CountPlayed(1);
+        OnStarted("one", _engine.ClearQueue);
+        Speak("one");
+        Speak("two");
+        Speak("three");
+
+        Assert.True(played.Wait(20000));
+        Thread.Sleep(1000);
+        Assert.Single(Played());
+        Assert.True(Audio(Played()[0]).loud);
+        Assert.Equal(0, _engine.QueuedSpeechCount);
+    }
+
+    [Fact]
+    public void StoppingCutsTheCurrentSpeechAndNothingQueuedFollows()
+    {
+        Start();
+        var played = CountPlayed(1);
+        OnStarted("one", () => { _engine.ClearQueue(); _engine.Stop(); });
+        Speak("one two three four five six seven eight nine ten");
+        Speak("eleven");
+
+        Assert.True(played.Wait(20000));
+        Thread.Sleep(1000);
+        Assert.Single(Played());
+        Assert.True(Audio(Played()[0]).seconds < 1.5);
+    }
+
+    [Fact]
+    public void OnlyTheEnabledEnginesThatAreSetUpStart()
+    {
+        _settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.AmazonPolly);
+        Start();
+
+        Assert.Equal(VoiceType.SAPI5, Assert.Single(_engine.SupportedVoiceTypes));
+        Assert.Contains(_engine.VoiceOptions, v => v.DisplayName == Voice);
+        Assert.All(_engine.VoiceOptions, v => Assert.Equal(VoiceType.SAPI5, v.Provider));
+    }
+
+    [Fact]
+    public void ARandomVoiceLeftByTheIgnoredVoicesIsKeptForTheViewer()
+    {
+        Start();
+        var played = CountPlayed(1);
+        var viewer = new ViewerInfo2 { Id = "speech-" + Guid.NewGuid(), Name = "viewer" };
+        _engine.ApplyIgnoredVoices(new VoiceProfile2 { Voices = new System.Collections.ObjectModel.ObservableCollection<string>(_engine.VoiceOptions.Select(v => v.DisplayName).Where(n => n != Voice)) });
+        Speak("one", Module.o<string>(532506103), context: new VoiceAssignment { User = viewer, Message = "one" });
+
+        Assert.True(played.Wait(20000));
+        Assert.Single(Played());
+        Assert.Equal(Voice, viewer.LastVoice.Name);
+        Assert.Equal(_settings.textToSpeech.DeviceGuid, viewer.LastVoiceDevice);
+        Assert.Equal(Voice, _history.GetPastVoicesFor(viewer).Single().ToSettings().Name);
+    }
+
+    [Fact]
+    public void AnUnknownVoiceIsRefused()
+    {
+        Start();
+        Assert.Throws<SpeechMessageException>(() => Speak("one", "No such voice"));
+        Assert.Equal(0, _engine.QueuedSpeechCount);
+    }
+}
