@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Serilog;
 using TwitchSpeaker.Enums;
 
-public partial class EventSubClient
+public partial class ConnectionHandler
 {
 	private async void OnSubscription(ChatEventSource source)
 	{
@@ -17,17 +17,17 @@ public partial class EventSubClient
 		{
 			return;
 		}
-		if (!settings.SubEvents.Speak)
+		if (!settings.events.Speak)
 		{
 			return;
 		}
-		if (!settings.SubEvents.Subscriptions)
+		if (!settings.events.Subscriptions)
 		{
 			return;
 		}
 
 		string tier = TextExtractor.Extract(source.Log);
-		string viewerName = GetViewerName(viewer);
+		string viewerName = GetDisplayName(viewer);
 		string message = source.Message.Trim();
 		if (TryFilterBadWords(ref message))
 		{
@@ -72,11 +72,11 @@ public partial class EventSubClient
 		// was filtered down to nothing still uses the with-message template.
 		if (source.Message.Length > 0)
 		{
-			template = settings.SubEvents.GetMessage(EventString.SubWithMessage);
+			template = settings.events.GetRandomEventString(EventString.SubWithMessage);
 		}
 		else
 		{
-			template = settings.SubEvents.GetMessage(EventString.Sub);
+			template = settings.events.GetRandomEventString(EventString.Sub);
 		}
 		string text = TemplateFormatter.Format(template, new object[]
 		{
@@ -93,7 +93,7 @@ public partial class EventSubClient
 		}));
 		RaiseMessageReceived(Module.t<string>(-381717856), Module.s<string>(1631777949) + text + Module.q<string>(358138645));
 
-		VoiceProfile profile = clock.ResolveVoice(settings.SubEvents.Voice, new Guid?[]
+		VoiceProfile profile = clock.FindProfile(settings.events.Voice, new Guid?[]
 		{
 			settings.DefaultVoice
 		});
@@ -103,13 +103,13 @@ public partial class EventSubClient
 			// spoken.
 			return;
 		}
-		var voice = profile.GetVoice();
+		var voice = profile.GetRandomVoice();
 		if (voice == null)
 		{
 			return;
 		}
 		// The profile's own audio device takes precedence over the global output device.
-		Guid? targetGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.AudioOutput.DeviceGuid);
+		Guid? targetGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 
 		LogContext context = new LogContext
 		{
@@ -120,16 +120,16 @@ public partial class EventSubClient
 		};
 		try
 		{
-			heartbeat.Enqueue(text, voice, targetGuid, context);
+			heartbeat.SpeakText(text, voice, targetGuid, context);
 		}
-		catch (SpeechException2)
+		catch (SpeechMessageException)
 		{
 			Log.Debug(voice.Name + Module.r<string>(746314237) + viewer.Display);
 			RaiseMessageReceived(Module.r<string>(-1638714972), voice.Name + Module.p<string>(117128433) + viewer.Display);
 		}
 	}
 
-	private async void OnWhisper(GiftEvent whisperEvent)
+	private async void OnWhisper(WhisperEventArgs whisperEvent)
 	{
 		if (!settings.WhisperCommands)
 		{

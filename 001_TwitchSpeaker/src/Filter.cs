@@ -2,13 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-public partial class Filter
+public partial class ConnectionHandler
 {
-    private readonly BotSettings settings;
 
     private bool TryFilterBadWords(ref string message)
     {
-        if (settings.BadWordFilter != UrlFilterMode.Off)
+        if (settings.BadWordFilter != UrlFilterMode.None)
         {
             List<string> messageWords = new List<string>();
 

@@ -12,7 +12,7 @@ using TwitchSpeaker.Enums;
 /// <summary>
 /// Announces channel events with the configured voice.
 /// </summary>
-public partial class Speaker
+public partial class ConnectionHandler
 {
     #region Function Members
 
@@ -29,7 +29,7 @@ public partial class Speaker
         if (!settings.Enabled)
             return;
 
-        if (!settings.Alerts.Follows)
+        if (!settings.events.Follows)
             return;
 
         string viewerName = viewer.GetName();
@@ -43,41 +43,41 @@ public partial class Speaker
         // The name is recorded before the lookup awaits, so a second follow event for the same
         // name arriving meanwhile is already skipped; if the lookup throws, the follower stays
         // marked and is never announced.
-        ViewerInfo2 follower = await GetViewerAsync(viewerName,
-                                                    viewer.GetDisplayName(),
+        ViewerInfo2 follower = await GetViewerAsync(viewer.GetId(),
                                                     viewer.GetLogin(),
+                                                    viewer.GetDisplayName(),
                                                     ViewerRole.Viewer,
                                                     null).ConfigureAwait(false);
 
         RaiseMessageReceived("", follower.Display + "");
 
         // The notice is always raised; only the spoken announcement depends on this setting.
-        if (!settings.Alerts.Speak)
+        if (!settings.events.Speak)
             return;
 
         string text = TemplateFormatter.Format(
-                            settings.Alerts.GetString(EventString.Follow),
+                            settings.events.GetRandomEventString(EventString.Follow),
                             new object[] { new TemplateValue<string>(GetDisplayName(follower)) });
 
-        VoiceProfile voice = clock.FindVoice(settings.Alerts.Voice,
+        VoiceProfile voice = clock.FindProfile(settings.events.Voice,
                                              new Guid?[] { settings.DefaultVoice });
         if (voice == null)
             return;
 
-        var speaker = voice.GetSpeaker();
+        var speaker = voice.GetRandomVoice();
         if (speaker == null)
             return;
 
         // The voice's own device wins; the configured output device is used only when the voice
         // has none.
         Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice,
-                                                               settings.AudioOutput.DeviceGuid);
+                                                               settings.textToSpeech.DeviceGuid);
 
         try
         {
-            heartbeat.Speak(text, speaker, device, null);
+            heartbeat.SpeakText(text, speaker, device, null);
         }
-        catch (SpeechException2)
+        catch (SpeechMessageException)
         {
             Log.Debug(speaker.Name + "" + follower.Display);
 
@@ -98,10 +98,10 @@ public partial class Speaker
         if (!settings.Enabled)
             return;
 
-        if (!settings.Alerts.HypeTrain)
+        if (!settings.events.HypeTrain)
             return;
 
-        ViewerProfile conductorProfile = data.GetProfile();
+        ViewerInfo conductorProfile = data.GetProfile();
 
         ViewerInfo2 conductor = await GetViewerAsync(conductorProfile.GetId(),
                                                      conductorProfile.GetLogin(),
@@ -115,34 +115,34 @@ public partial class Speaker
         // Fraction of the level already complete, e.g. duration 30 over source length 120 gives
         // 0.25; a zero source length yields Infinity or NaN rather than an exception, because this
         // is double division.
-        percentLevelComplete = (double)data.GetDuration() / (double)data.GetSourceLength();
+        _queueTime = (double)data.GetDuration() / (double)data.GetSourceLength();
 
         // Interlocked keeps the level write atomic for readers on other threads.
-        Interlocked.Exchange(ref hypeTrainLevel, data.GetAmount());
+        Interlocked.Exchange(ref _messagesPlaying, data.GetAmount());
 
-        RaiseMessageReceived("", string.Format("", (object)percentLevelComplete, (object)data.GetAmount()));
+        RaiseMessageReceived("", string.Format("", (object)_queueTime, (object)data.GetAmount()));
 
-        if (!settings.Alerts.Speak)
+        if (!settings.events.Speak)
             return;
 
         var level = new IdMessage<int, string>(data.GetAmount(),
-                                               percentLevelComplete.ToString(""));
+                                               _queueTime.ToString(""));
 
         string text = TemplateFormatter.Format(
-                            settings.Alerts.GetString(EventString.HypeTrainStarted),
+                            settings.events.GetRandomEventString(EventString.HypeTrainStarted),
                             new object[] { level });
 
-        VoiceProfile voice = clock.FindVoice(settings.Alerts.Voice,
+        VoiceProfile voice = clock.FindProfile(settings.events.Voice,
                                              new Guid?[] { settings.DefaultVoice });
         if (voice == null)
             return;
 
-        var speaker = voice.GetSpeaker();
+        var speaker = voice.GetRandomVoice();
         if (speaker == null)
             return;
 
         Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice,
-                                                               settings.AudioOutput.DeviceGuid);
+                                                               settings.textToSpeech.DeviceGuid);
 
         // An empty template yields nothing to speak, so the announcement is skipped after the
         // notice has been raised.
@@ -159,9 +159,9 @@ public partial class Speaker
 
         try
         {
-            heartbeat.Speak(text, speaker, device, context);
+            heartbeat.SpeakText(text, speaker, device, context);
         }
-        catch (SpeechException2)
+        catch (SpeechMessageException)
         {
             Log.Debug(speaker.Name + "");
 

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json.Linq;
 
-public partial class SpeakerBot
+public partial class ConnectionHandler
 {
 	/// <summary>
 	/// Dispatches one control message from the companion tool by its type string; each branch
@@ -114,17 +114,17 @@ public partial class SpeakerBot
 		{
 			var state = bgp(payload[Module.r<string>(-1901946643)]);
 			var name = bgk(payload[Module.p<string>(1866026084)]);
-			var userId = payload[Module.r<string>(596557154)].Value<int?>();
+			var userId = payload[Module.r<string>(596557154)]?.Value<int?>();
 			ViewerInfo2 viewer = null;
 			// An id takes precedence over a name; the name is only used when no id came with the
 			// message.
 			if (userId.HasValue)
 			{
-				viewer = cache.FindById(userId.ToString());
+				viewer = cache.FindViewerById(userId.ToString());
 			}
 			else if (!string.IsNullOrEmpty(name))
 			{
-				viewer = cache.FindByName(name);
+				viewer = cache.FindViewerByName(name);
 			}
 			if (viewer == null)
 			{
@@ -132,7 +132,7 @@ public partial class SpeakerBot
 			}
 			// Any state other than the matching value, including a missing one, is stored as
 			// false.
-			cache.SetViewerState(viewer, string.Equals(state, Module.t<string>(-1196216453), StringComparison.OrdinalIgnoreCase));
+			cache.TrySetForced(viewer, string.Equals(state, Module.t<string>(-1196216453), StringComparison.OrdinalIgnoreCase));
 			return;
 		}
 
@@ -228,19 +228,19 @@ public partial class SpeakerBot
 			{
 				return;
 			}
-			var profile = clock.FindVoiceProfile(voiceName);
+			var profile = clock.FindProfileByName(voiceName);
 			if (profile == null)
 			{
 				return;
 			}
-			var voice = profile.ResolveVoice();
+			var voice = profile.GetRandomVoice();
 			if (voice == null)
 			{
 				return;
 			}
 			// The profile's own audio device wins; the global output device is the fallback when
 			// the profile's is empty.
-			var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.OutputDevice.DeviceGuid);
+			var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 			var request = new SpeechRequest2
 			{
 				Voice = voice,
@@ -249,9 +249,9 @@ public partial class SpeakerBot
 			};
 			try
 			{
-				heartbeat.Speak(text, voice, device, request);
+				heartbeat.SpeakText(text, voice, device, request);
 			}
-			catch (SpeechException2)
+			catch (SpeechMessageException)
 			{
 				bea(string.Concat(voice.Name, Module.q<string>(-33708797), user));
 				RaiseMessageReceived(Module.t<string>(-381717856), string.Concat(voice.Name, Module.r<string>(684513973), user));
@@ -282,12 +282,12 @@ public partial class SpeakerBot
 			{
 				return;
 			}
-			var viewer = cache.FindByName(viewerName);
+			var viewer = cache.FindViewerByName(viewerName);
 			if (viewer == null)
 			{
 				return;
 			}
-			cache.AssignVoice(viewer, voiceName);
+			viewer.Voice = clock.FindProfileByName(voiceName)?.Id;
 			return;
 		}
 
@@ -307,15 +307,15 @@ public partial class SpeakerBot
 			// change this viewer between reading LastVoice and saving.
 			lock (syncRoot)
 			{
-				var viewer = cache.FindByName(viewerName);
+				var viewer = cache.FindViewerByName(viewerName);
 				// Viewers who have never been given a voice have no LastVoice to copy and are
 				// skipped silently.
 				if (viewer != null && viewer.LastVoice != null)
 				{
 					// The profile name is derived from the viewer's name, so repeating this for
 					// the same viewer reuses one profile instead of adding another.
-					var profile = clock.GetOrCreateProfile(string.Concat(Module.s<string>(505865084), viewer.Name));
-					clock.CopyVoice(profile, viewer.LastVoice);
+					var profile = clock.FindProfileByName(string.Concat(Module.s<string>(505865084), viewer.Name)) ?? clock.AddProfile(string.Concat(Module.s<string>(505865084), viewer.Name));
+					clock.AddVoice(profile, viewer.LastVoice);
 					viewer.Voice = profile.Id;
 					RaiseMessageReceived(Module.s<string>(-840426545), string.Concat(Module.p<string>(625427774), viewer.Name, Module.r<string>(2142219829), profile.Name));
 					cache.Save();

@@ -3,22 +3,22 @@ using Serilog;
 using Twitch.Common.Enums;
 using TwitchSpeaker.Enums;
 
-public partial class TwitchBot
+public partial class ConnectionHandler
 {
     private async void SpeakGiftSubscription(ChatEvent chatEvent)
     {
         // The recipient is added before any settings check, so it is recorded even when alerts are
         // disabled or suppressed.
-        subscribedChannels.Add(chatEvent.GetRecipientLogin());
+        subscribedChannels.Add(chatEvent.GetRecipientId());
 
         // The recipient lookup also runs before the settings checks, and recipient.Display is read
         // below without a null check.
-        ViewerInfo2 recipient = await GetViewerAsync(chatEvent.GetRecipientLogin(), chatEvent.GetRecipientDisplayName(),
-            chatEvent.GetRecipientId(), default(ViewerRole), null).ConfigureAwait(false);
+        ViewerInfo2 recipient = await GetViewerAsync(chatEvent.GetRecipientId(), chatEvent.GetRecipientLogin(),
+            chatEvent.GetRecipientDisplayName(), default(ViewerRole), null).ConfigureAwait(false);
 
         if (!settings.Enabled) return;
-        if (!settings.Events.Speak) return;
-        if (!settings.Events.Subscriptions) return;
+        if (!settings.events.Speak) return;
+        if (!settings.events.Subscriptions) return;
         if (chatEvent.IsSuppressed()) return;
 
         string message = TextExtractor.GetText(chatEvent.GetChatLog());
@@ -29,18 +29,18 @@ public partial class TwitchBot
             gifterName = Module.r<string>(1063490561);
         else
         {
-            gifter = await GetViewerAsync(chatEvent.GetLogin(), chatEvent.GetDisplayName(), chatEvent.GetId(),
+            gifter = await GetViewerAsync(chatEvent.GetId(), chatEvent.GetLogin(), chatEvent.GetDisplayName(),
                 default(ViewerRole), null).ConfigureAwait(false);
-            gifterName = GetSpokenName(gifter);
+            gifterName = GetDisplayName(gifter);
         }
 
-        string recipientName = GetSpokenName(recipient);
+        string recipientName = GetDisplayName(recipient);
         // The message fills both the second and third format slots, so a template may use either.
         var arguments = new FormatArguments<string, string, string, string>(gifterName, message, message, recipientName);
 
         string template = chatEvent.IsAnonymous()
-            ? settings.Events.GetEventString(EventString.GiftSubAnon)
-            : settings.Events.GetEventString(EventString.GiftSub);
+            ? settings.events.GetRandomEventString(EventString.GiftSubAnon)
+            : settings.events.GetRandomEventString(EventString.GiftSub);
         string text = TemplateFormatter.Format(template, new object[] { arguments });
 
         // When the gift is anonymous gifter stays null, so the gifter's display name is read only
@@ -49,16 +49,16 @@ public partial class TwitchBot
             chatEvent.IsAnonymous() ? Module.q<string>(-694388257) : gifter.Display, message, recipient.Display, chatEvent.GetGiftCount()));
 
         RaiseMessageReceived(Module.s<string>(-840426545), Module.s<string>(1631777949) + text + Module.t<string>(-493363171));
-        VoiceProfile profile = clock.GetVoiceProfile(settings.Events.Voice, new Guid?[] { settings.DefaultVoice });
+        VoiceProfile profile = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
 
         if (profile == null) return;
 
-        var voice = profile.GetVoice();
+        var voice = profile.GetRandomVoice();
         if (voice == null) return;
 
         // The voice profile's own audio device takes precedence, and the configured output device
         // is used only when that one is empty.
-        Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.OutputDevice.DeviceGuid);
+        Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 
         var context = new LogContext
         {
@@ -70,9 +70,9 @@ public partial class TwitchBot
 
         try
         {
-            heartbeat.Speak(text, voice, deviceGuid, context);
+            heartbeat.SpeakText(text, voice, deviceGuid, context);
         }
-        catch (SpeechException2)
+        catch (SpeechMessageException)
         {
             Log.Debug(string.Concat(voice.Name, Module.s<string>(1849817793), gifterName, Module.p<string>(1203016748), recipientName));
             RaiseMessageReceived(Module.p<string>(775208168),

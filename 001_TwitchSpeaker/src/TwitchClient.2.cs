@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using Twitch.Common.Enums;
 using TwitchSpeaker.Enums;
 
-public partial class TwitchClient
+public partial class ConnectionHandler
 {
     private async void DrainQueue(List<ChannelMember> queue)
     {
@@ -12,28 +12,28 @@ public partial class TwitchClient
         if (queue.Count == 0)
             return;
 
-        await ProcessQueueAsync(queue, false);
+        await UpdateViewersAsync(queue, false);
     }
 
     private async void OnResubscribe(HostEvent e)
     {
         // The channel is recorded before the settings checks, so it is added even when alerts or
         // speech are turned off.
-        subscribedChannels.Add(e.GetLogin());
+        subscribedChannels.Add(e.GetUserId());
 
-        var viewer = await GetViewerAsync(e.GetLogin(), e.GetDisplayName(), e.GetUserId(), default(ViewerRole), null).ConfigureAwait(false);
+        var viewer = await GetViewerAsync(e.GetUserId(), e.GetLogin(), e.GetDisplayName(), default(ViewerRole), null).ConfigureAwait(false);
 
         if (!settings.Enabled)
             return;
 
-        if (!settings.Alerts.Speak)
+        if (!settings.events.Speak)
             return;
 
-        if (!settings.Alerts.Subscriptions)
+        if (!settings.events.Subscriptions)
             return;
 
         var tier = TextExtractor.Extract(e.GetChatLog());
-        string spokenName = GetSpokenName(viewer);
+        string spokenName = GetDisplayName(viewer);
         var message = e.GetMessage().Trim();
 
         // A banned-word match empties the whole message, and every later filter is skipped once
@@ -79,9 +79,9 @@ public partial class TwitchClient
         // The template is chosen from the raw message, so a message emptied by the filters still
         // gets the ResubWithMessage template, with an empty message slot.
         if (!string.IsNullOrEmpty(e.GetMessage()) && e.GetMessage().Length > 0)
-            template = settings.Alerts.GetTemplate(EventString.ResubWithMessage);
+            template = settings.events.GetRandomEventString(EventString.ResubWithMessage);
         else
-            template = settings.Alerts.GetTemplate(EventString.Resub);
+            template = settings.events.GetRandomEventString(EventString.Resub);
 
         var text = TemplateFormatter.Format(template, new object[] { payload });
 
@@ -90,16 +90,16 @@ public partial class TwitchClient
 
         // The alert voice is tried first, then the default voice. With neither resolved, nothing
         // is spoken.
-        var profile = clock.ResolveVoice(settings.Alerts.Voice, new Guid?[] { settings.DefaultVoice });
+        var profile = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
         if (profile == null)
             return;
 
-        var voice = profile.GetVoice();
+        var voice = profile.GetRandomVoice();
         if (voice == null)
             return;
 
         // The profile's own audio device takes precedence over the global device setting.
-        var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.Audio.DeviceGuid);
+        var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 
         var logContext = new LogContext
         {
@@ -113,9 +113,9 @@ public partial class TwitchClient
         // escaping an async void method cannot be caught by the caller.
         try
         {
-            heartbeat.Speak(text, voice, device, logContext);
+            heartbeat.SpeakText(text, voice, device, logContext);
         }
-        catch (SpeechException2)
+        catch (SpeechMessageException)
         {
             Log.Debug(voice.Name + Module.t<string>(-137504059) + viewer.Display);
             RaiseMessageReceived(Module.r<string>(-1638714972), voice.Name + Module.p<string>(-282522633) + viewer.Display);

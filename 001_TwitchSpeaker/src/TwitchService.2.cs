@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 
-public partial class TwitchService
+public partial class ConnectionHandler
 {
     public async Task StartAsync()
     {
@@ -35,7 +35,7 @@ public partial class TwitchService
                 $"{source.GetDisplayName()} - Retrieved total {list.Count} updated messages.");
         }
 
-        cache.Merge(list3, list);
+        cache.ApplyViewerSnapshot(list3, list);
         stopWatch.Stop();
         Serilog.Log.Debug(
             $"{source.GetDisplayName()} - Finished retrieving messages. Elapsed: {stopWatch.Elapsed.TotalMilliseconds}ms.");

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 
-public partial class _LC78SiuFDZVtI0WLibjk86bakdp
+public partial class ConnectionHandler
 {
 	/// <summary>
 	/// These handlers only start a state machine with the async void builder, so the sender gets
@@ -20,15 +20,10 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 
 	private void HandleSubscriptionAsync(object sender, RewardSelection e)
 	{
-		RewardLoadStateMachine stateMachine = default(RewardLoadStateMachine);
-		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
-		stateMachine.Owner = this;
-		stateMachine.Selection = e;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
+		OnRewardAdded(e);
 	}
 
-	private void HandleRaidAsync(object sender, RaidEventArgs e)
+	private void HandleRaidAsync(object sender, RedemptionContext e)
 	{
 		ConfiguredAwaitRunner stateMachine = default(ConfiguredAwaitRunner);
 		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
@@ -57,7 +52,7 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 		{
 			return;
 		}
-		if (viewer.Ignored)
+		if (viewer != null && viewer.Ignored)
 		{
 			return;
 		}
@@ -116,7 +111,7 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 		if (bfh(bew(alert)))
 		{
 			_9mj7f36p6snrRFKE5voRbTeelZq<int, string> @is = new _9mj7f36p6snrRFKE5voRbTeelZq<int, string>(bex(bew(alert)), message);
-			message = TemplateFormatter.Format(settings.events._8tsbXLArmyDJm6ssGgLlIaDrOV5(TwitchSpeaker.Enums.EventString.CheerAnon), new object[]
+			message = TemplateFormatter.Format(settings.events.GetRandomEventString(TwitchSpeaker.Enums.EventString.CheerAnon), new object[]
 			{
 				@is
 			});
@@ -124,7 +119,7 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 		else
 		{
 			_mJ81SsnXLboxS3ra4vFx0abG5nH<string, int, string> lc = new _mJ81SsnXLboxS3ra4vFx0abG5nH<string, int, string>(viewer.Display, bex(bew(alert)), message);
-			message = TemplateFormatter.Format(settings.events._8tsbXLArmyDJm6ssGgLlIaDrOV5(TwitchSpeaker.Enums.EventString.Cheer), new object[]
+			message = TemplateFormatter.Format(settings.events.GetRandomEventString(TwitchSpeaker.Enums.EventString.Cheer), new object[]
 			{
 				lc
 			});
@@ -139,71 +134,50 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 		{
 			return;
 		}
-		SpeechMarker voice = audioDevice._kYcWfoaSav2Bn6a3xAZ0G1OHtol();
+		SpeechMarker voice = audioDevice.GetRandomVoice();
 		if (voice == null)
 		{
 			return;
 		}
 		// The device comes from the profile first, then from the global device setting.
-		Guid? id = RandomTokenGenerator.FirstNonEmptyGuid(audioDevice.AudioDevice, settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid);
+		Guid? id = RandomTokenGenerator.FirstNonEmptyGuid(audioDevice.AudioDevice, settings.textToSpeech.DeviceGuid);
 		LogContext context = new LogContext
 		{
-			_UU1ewxWB7JjamRoWh058t9hOD1O = Module.r<string>(2110175888),
-			_gUBDLPL4s7nVpCpgo6wdzN7psQA = alert,
-			_HfHHqdXDj0rcg8e1pqtWPc6FWXJ = voice,
-			_nlKUI6vs7bjAUzRfGtu83j4gDtl = message
+			Type = Module.r<string>(2110175888),
+			Source = alert,
+			Voice = voice,
+			Text = message
 		};
-		// Only SpeechException2 is caught and reported; any other exception leaves this method.
+		// Only SpeechMessageException is caught and reported; any other exception leaves this method.
 		try
 		{
 			heartbeat.SpeakText(message, voice, id, context);
 		}
-		catch (SpeechException2)
+		catch (SpeechMessageException)
 		{
-			// viewer.Display is read without a null check here.
-			bea(bfb(voice.Name, Module.t<string>(-1412376191), viewer.Display));
-			RaiseMessageReceived(Module.p<string>(775208168), bfb(voice.Name, Module.r<string>(-783654505), viewer.Display));
+			bea(bfb(voice.Name, Module.t<string>(-1412376191), viewer?.Display));
+			RaiseMessageReceived(Module.p<string>(775208168), bfb(voice.Name, Module.r<string>(-783654505), viewer?.Display));
 		}
 	}
 
 	private void HandleBitsAsync(object sender, AlertData e)
 	{
-		HypeTrainAlertStateMachine stateMachine = default(HypeTrainAlertStateMachine);
-		stateMachine.builder = AsyncVoidMethodBuilder.Create();
-		stateMachine.owner = this;
-		stateMachine.data = e;
-		stateMachine.state = -1;
-		stateMachine.builder.Start(ref stateMachine);
+		HypeTrainStarted(e);
 	}
 
 	private void HandleGiftAsync(object sender, ChatContext2 e)
 	{
-		HypeTrainLevelUpStateMachine stateMachine = default(HypeTrainLevelUpStateMachine);
-		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
-		stateMachine.Owner = this;
-		stateMachine.Chat = e;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
+		OnHypeTrainProgress(e);
 	}
 
 	private void HandleHostAsync(object sender, AlertRequest e)
 	{
-		AlertRequestStateMachine stateMachine = default(AlertRequestStateMachine);
-		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
-		stateMachine.Owner = this;
-		stateMachine.Voice = e;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
+		OnHypeTrainEnded(e);
 	}
 
 	private void HandleWhisperAsync(object sender, WhisperEventArgs e)
 	{
-		_ThZNkpQRvr7BRtveIE7O0tLI1hh stateMachine = default(_ThZNkpQRvr7BRtveIE7O0tLI1hh);
-		stateMachine._e16RRat0wnLMvjMJkoypruyqeiC = AsyncVoidMethodBuilder.Create();
-		stateMachine._XsmdWErAkZa0DYvpbHuaTBAFjrHb = this;
-		stateMachine._hn2DdcYidonX0YguKGSziQ6bxZbA = e;
-		stateMachine._aGiC4WhE0MdHxDFjBzVIrqFvHjR = -1;
-		stateMachine._e16RRat0wnLMvjMJkoypruyqeiC.Start(ref stateMachine);
+		OnWhisper(e);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -231,7 +205,7 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 		RaiseMessageReceived(Module.t<string>(-1944456162), bfk(Module.r<string>(-568497390), bfi(finished), bfj(finished)));
 		// Built from e, which is the same object as finished.
 		GoalProgress<string, string, int> progress = new GoalProgress<string, string, int>(bfi(e), bes(Module.q<string>(-1625419813), bfj(e)), bfl(e));
-		string text = TemplateFormatter.Format(settings.events._8tsbXLArmyDJm6ssGgLlIaDrOV5(TwitchSpeaker.Enums.EventString.GoalFinished), new object[]
+		string text = TemplateFormatter.Format(settings.events.GetRandomEventString(TwitchSpeaker.Enums.EventString.GoalFinished), new object[]
 		{
 			progress
 		});
@@ -243,25 +217,25 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 		{
 			return;
 		}
-		SpeechMarker voice = audioDevice._kYcWfoaSav2Bn6a3xAZ0G1OHtol();
+		SpeechMarker voice = audioDevice.GetRandomVoice();
 		if (voice == null)
 		{
 			return;
 		}
-		Guid? id = RandomTokenGenerator.FirstNonEmptyGuid(audioDevice.AudioDevice, settings._YkH9RXXct4cPGjFtazyS52LPd8h.DeviceGuid);
+		Guid? id = RandomTokenGenerator.FirstNonEmptyGuid(audioDevice.AudioDevice, settings.textToSpeech.DeviceGuid);
 		LogContext context = new LogContext
 		{
-			_UU1ewxWB7JjamRoWh058t9hOD1O = bbv(Module.p<string>(-858100356), bfi(e)),
-			_gUBDLPL4s7nVpCpgo6wdzN7psQA = e,
-			_HfHHqdXDj0rcg8e1pqtWPc6FWXJ = voice,
-			_nlKUI6vs7bjAUzRfGtu83j4gDtl = text
+			Type = bbv(Module.p<string>(-858100356), bfi(e)),
+			Source = e,
+			Voice = voice,
+			Text = text
 		};
 		// As with cheers, a speech failure is logged and reported rather than thrown.
 		try
 		{
 			heartbeat.SpeakText(text, voice, id, context);
 		}
-		catch (SpeechException2)
+		catch (SpeechMessageException)
 		{
 			bea(bbv(voice.Name, Module.s<string>(-219180206)));
 			RaiseMessageReceived(Module.r<string>(-1638714972), bbv(voice.Name, Module.t<string>(-398876819)));

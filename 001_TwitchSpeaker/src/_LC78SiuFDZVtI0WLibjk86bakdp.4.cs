@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-public partial class _LC78SiuFDZVtI0WLibjk86bakdp
+public partial class ConnectionHandler
 {
 	/// <summary>
 	/// Handles one incoming chat message in a fixed order: subscription tracking, viewer lookup,
@@ -30,11 +30,11 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 		{
 			// Viewer stays null when this lookup is skipped; every later branch that uses viewer
 			// returns earlier in that case.
-			viewer = await this._igBVVXnPNLbcGTc5U8JKptgFNed(context._Qm3JcJqbaAlfNvwg2mgK0Ojy9WP(), context._u0iHRACrvJ7RYkJCcfPK7tIqYMD(), context._f1h7SLPHQjWJquYXcbhy2Pgbc8(), context._Uasd3D9FaePSAJ2JI4zFzVy1Zir(), null).ConfigureAwait(continueOnCapturedContext: false);
+			viewer = await this.GetViewerAsync(context._Qm3JcJqbaAlfNvwg2mgK0Ojy9WP(), context._u0iHRACrvJ7RYkJCcfPK7tIqYMD(), context._f1h7SLPHQjWJquYXcbhy2Pgbc8(), context._Uasd3D9FaePSAJ2JI4zFzVy1Zir(), null).ConfigureAwait(continueOnCapturedContext: false);
 		}
 		if (context._K4AINzkblGJzZ9oCT1MA5Z7LyXAA())
 		{
-			this._dbIP2mBQ3FOhTT04LiOgwe0Jifb(viewer, message);
+			this.SpeakCheer(viewer, message);
 			return;
 		}
 		// From here on viewer has been looked up, so the branches below may dereference it.
@@ -53,7 +53,7 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 		{
 			return;
 		}
-		if (this.settings._lgc4n9eASSjSqm746otmSt5Mdmh._cE23cKZE75qdIfHP21fjaGQTK7u.Count > 0 && text.StartsWith(Module.p<string>(1326453826)))
+		if (this.settings.customCommands.Commands.Count > 0 && text.StartsWith(Module.p<string>(1326453826)))
 		{
 			CommandMatcher matcher = new CommandMatcher();
 			matcher.Name = text.Split(new char[]
@@ -63,20 +63,20 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 			// A name of length 1 is only the prefix itself, so no command lookup is done.
 			if (matcher.Name.Length > 1)
 			{
-				VoiceCommand command = this.settings._lgc4n9eASSjSqm746otmSt5Mdmh._cE23cKZE75qdIfHP21fjaGQTK7u.FirstOrDefault(matcher.Matches);
+				VoiceCommand command = this.settings.customCommands.Commands.FirstOrDefault(matcher.Matches);
 				if (command != null)
 				{
-					if (!this._7ypbt8zCOnGa1SA3FqaErpK8Ewvb(viewer))
+					if (!this.HasPermission(viewer))
 					{
 						return;
 					}
 					// The command's own voice is tried first, with the default voice as the
 					// fallback.
-					var voice = this.clock._ZKrIp6UwW4VR0V6ZqwnzfaAAyrj(command.Voice, new Guid?[]
+					var voice = this.clock.FindVoice(command.Voice, new Guid?[]
 					{
 						this.settings.DefaultVoice
 					});
-					this._gpwgdMDWaVsiVTYgx2CcKjmOZCh(context, viewer, matcher.Name, voice, true);
+					this.SpeakChatMessage(context, viewer, matcher.Name, voice, true);
 					return;
 				}
 			}
@@ -92,7 +92,7 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 		{
 			if (viewer.Forced)
 			{
-				this._gpwgdMDWaVsiVTYgx2CcKjmOZCh(context, viewer, null, null, false);
+				this.SpeakChatMessage(context, viewer, null, null, false);
 				return;
 			}
 			if (!text.StartsWith(Module.r<string>(1131834286)))
@@ -103,20 +103,20 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 			{
 				' '
 			})[0].ToLowerInvariant();
-			if (!this.settings._HETkgPLXgJ8z79zbBKsqzO6ZCIN.Contains(word))
+			if (!this.settings.speakingCommands.Contains(word))
 			{
 				return;
 			}
-			if (this.cache._02GLAZowyL9hUIhfqtA232k0tff(viewer))
+			if (this.cache.CanSpeak(viewer))
 			{
-				this._gpwgdMDWaVsiVTYgx2CcKjmOZCh(context, viewer, word, null, false);
+				this.SpeakChatMessage(context, viewer, word, null, false);
 				return;
 			}
 			if (string.IsNullOrEmpty(this.settings.NotAllowedText))
 			{
 				return;
 			}
-			await this.outgoingQueue._XX9wpaMQRSjyJm1BJVD9GU62Boh(this.settings.NotAllowedText).ConfigureAwait(continueOnCapturedContext: false);
+			await this.outgoingQueue.SendAsync(this.settings.NotAllowedText).ConfigureAwait(continueOnCapturedContext: false);
 			return;
 		}
 		if (this.settings.IgnoreExclamation)
@@ -133,21 +133,21 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 				}
 				firstChar = rest.Substring(0, 1);
 			}
-			if (this.settings._hICtOl6i5yQoIUOAKqRc3RDJ96X.Contains(firstChar))
+			if (this.settings.ignorePrefixes.Contains(firstChar))
 			{
 				return;
 			}
 		}
-		if (this.cache._02GLAZowyL9hUIhfqtA232k0tff(viewer))
+		if (this.cache.CanSpeak(viewer))
 		{
-			this._gpwgdMDWaVsiVTYgx2CcKjmOZCh(context, viewer, null, null, false);
+			this.SpeakChatMessage(context, viewer, null, null, false);
 			return;
 		}
 		if (string.IsNullOrEmpty(this.settings.NotAllowedText))
 		{
 			return;
 		}
-		await this.outgoingQueue._XX9wpaMQRSjyJm1BJVD9GU62Boh(this.settings.NotAllowedText).ConfigureAwait(continueOnCapturedContext: false);
+		await this.outgoingQueue.SendAsync(this.settings.NotAllowedText).ConfigureAwait(continueOnCapturedContext: false);
 	}
 
 	private async void FlushQueue(List<ChannelMember> pending)
@@ -157,6 +157,6 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 		{
 			return;
 		}
-		await this._bZdiILtsDIXKefEG54Wmjn8lTby(pending, true);
+		await this.UpdateViewersAsync(pending, true);
 	}
 }

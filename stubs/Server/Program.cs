@@ -12,6 +12,11 @@ Welderia.Map(app);
 CereVoice.Map(app);
 MideMex.Map(app);
 TtsMonster.Map(app);
+TwitchChat.Map(app);
+TwitchAuth.Map(app);
+TwitchApi.Map(app);
+TwitchEventSub.Map(app);
+TwitchPubSub.Map(app);
 Streamlabs.Map(app);
 StreamElements.Map(app);
 
