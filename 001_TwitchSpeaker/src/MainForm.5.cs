@@ -158,8 +158,8 @@ public partial class MainForm : Form
 
     public void OnShown_Session()
     {
-        connectionManager.ProfileLoaded += OnProfileLoaded;
-        connectionManager.MessageReceived += OnSessionMessageReceived;
+        SessionClient.ProfileLoaded += OnProfileLoaded;
+        SessionClient.MessageReceived += OnSessionMessageReceived;
         pictureBoxLogo.Image = LocalizedResources.ImageThird;
         pictureBoxLogo.Refresh();
 
@@ -179,8 +179,8 @@ public partial class MainForm : Form
 
     public void OnClosing_Session()
     {
-        connectionManager.ProfileLoaded -= OnProfileLoaded;
-        connectionManager.MessageReceived -= OnSessionMessageReceived;
+        SessionClient.ProfileLoaded -= OnProfileLoaded;
+        SessionClient.MessageReceived -= OnSessionMessageReceived;
     }
 
     private void OnProfileLoaded(object sender, ProfileDetails e)
@@ -195,8 +195,8 @@ public partial class MainForm : Form
 
     private void OnSignInClick(object sender, EventArgs e)
     {
-        if (!connectionManager.IsSignedIn)
-            connectionManager.SignIn();
+        if (!SessionClient.IsSignedIn)
+            SessionClient.SignIn();
     }
 
     #endregion
