@@ -1,0 +1,131 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+public class MainWindowTests
+{
+    static MainWindowTests()
+    {
+        // The program's data folder is built from the application-data folder, which Mono reads
+        // from XDG_CONFIG_HOME: the window's settings and databases land in a temporary folder.
+        if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "mainwindow-tests-" + Guid.NewGuid()));
+    }
+
+    [Fact]
+    public void TheMainWindowOpensWithTheSettingsAndSavesThemWhenClosed()
+    {
+        var instanceName = "window-" + Guid.NewGuid().ToString("N");
+        Exception failure = null;
+        var thread = new Thread(() =>
+        {
+            try
+            {
+                var settings = BotSettings.ReadConfig();
+                settings.InstanceName = instanceName;
+                using (var services = AppBootstrap.CreateServices(settings))
+                {
+                    AppBootstrap.Services = services;
+                    var form = services.GetRequiredService<MainForm>();
+                    AppBootstrap.MainForm = form;
+                    form.Show();
+                    Application.DoEvents();
+
+                    var tabs = form.Controls.OfType<TabControl>().Single();
+                    Assert.Equal(13, tabs.TabPages.Count);
+                    Assert.Equal(instanceName, form.Controls.Find("nameTextBox3", true).Single().Text);
+
+                    // The tray menu shows the voice tester, and its close item closes the window,
+                    // which keeps a change made in it.
+                    MainWindowTrayItem(form, "trayShowMenuItem").PerformClick();
+                    Application.DoEvents();
+                    Assert.Contains(Application.OpenForms.Cast<Form>(), f => f is DeviceForm && f.Visible);
+                    ((TrackBar)form.Controls.Find("volumeSlider", true).Single()).Value = 35;
+                    MainWindowTrayItem(form, "closeMenuItem").PerformClick();
+                    Application.DoEvents();
+                    Assert.True(form.IsDisposed);
+                }
+            }
+            catch (Exception e)
+            {
+                failure = e;
+            }
+        });
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        thread.Join();
+        Assert.Null(failure);
+
+        var saved = BotSettings.ReadConfig();
+        Assert.Equal(instanceName, saved.InstanceName);
+        Assert.Equal(0.35f, saved.Volume);
+    }
+
+    private static ToolStripMenuItem MainWindowTrayItem(MainForm form, string name)
+    {
+        return (ToolStripMenuItem)typeof(MainForm).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form);
+    }
+
+    [Fact]
+    public void TheLauncherStartsTheProgramWithItsArguments()
+    {
+        var bin = Path.Combine(MainWindowTestPaths.RepositoryRoot(), "bin", "Debug");
+        var marker = Guid.NewGuid().ToString("N");
+        var start = new ProcessStartInfo("mono", "TwitchSpeaker.exe --launched-by-test " + marker)
+        {
+            WorkingDirectory = bin,
+            UseShellExecute = false
+        };
+        start.EnvironmentVariables["XDG_CONFIG_HOME"] = Path.Combine(Path.GetTempPath(), "mainwindow-launcher-" + marker);
+        start.EnvironmentVariables["AUDIO_OUT_DIR"] = Path.Combine(Path.GetTempPath(), "mainwindow-launcher-" + marker);
+        using (var launcher = Process.Start(start))
+        {
+            launcher.WaitForExit(20000);
+        }
+
+        // The launcher exits at once; the program it started is found by its command line.
+        string[] found = null;
+        int pid = 0;
+        for (var i = 0; i < 400 && found == null; i++)
+        {
+            foreach (var dir in Directory.GetDirectories("/proc").Where(d => int.TryParse(Path.GetFileName(d), out _)))
+            {
+                string[] args;
+                try { args = File.ReadAllText(Path.Combine(dir, "cmdline")).Split('\0'); }
+                catch (IOException) { continue; }
+                catch (UnauthorizedAccessException) { continue; }
+                if (args.Contains(marker) && args.Any(a => a.EndsWith("Speaker.bot.exe")))
+                {
+                    found = args;
+                    pid = int.Parse(Path.GetFileName(dir));
+                }
+            }
+            if (found == null)
+                Thread.Sleep(50);
+        }
+        if (found != null)
+        {
+            try { Process.GetProcessById(pid).Kill(); } catch (ArgumentException) { }
+        }
+
+        Assert.NotNull(found);
+        var program = Array.FindIndex(found, a => a.EndsWith("Speaker.bot.exe"));
+        Assert.Equal(new[] { "--launched-by-test", marker }, found.Skip(program + 1).Where(a => a.Length > 0));
+    }
+}
+
+static class MainWindowTestPaths
+{
+    public static string RepositoryRoot()
+    {
+        var dir = AppDomain.CurrentDomain.BaseDirectory;
+        while (!File.Exists(Path.Combine(dir, "TwitchSpeaker.slnx")))
+            dir = Path.GetDirectoryName(dir);
+        return dir;
+    }
+}
