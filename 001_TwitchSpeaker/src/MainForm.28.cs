@@ -8,9 +8,9 @@ public partial class MainForm : Form
 		// Disabled first so a second click cannot act while the awaited call runs; only the stop
 		// branch re-enables it here.
 		replayButton.Enabled = false;
-		if (playbackController.IsActive)
+		if (connectionManager.IsActive)
 		{
-			await playbackController.StopAsync(true);
+			await connectionManager.StopAsync(true);
 			replayButton.Text = Module.p<string>(-1457931978);
 			replayButton.Enabled = true;
 			secondaryButton.Enabled = true;
@@ -20,13 +20,13 @@ public partial class MainForm : Form
 		}
 		else
 		{
-			await playbackController.StartAsync(false);
+			await connectionManager.StartAsync(false);
 		}
 	}
 
-	private async void OnInputTextChanged(object sender, EventArgs e)
+	private async void OnTokenTextChanged(object sender, EventArgs e)
 	{
-		InputCheckContext context = new InputCheckContext();
+		InputWatcher context = new InputWatcher();
 		context.InputBox = sender as TextBox;
 		if (context.InputBox == null || string.IsNullOrEmpty(context.InputBox.Text))
 		{
@@ -39,7 +39,7 @@ public partial class MainForm : Form
 			if (context.InputBox.Text != lastInputText)
 			{
 				lastInputText = context.InputBox.Text;
-				settings.SetValue(KnownGuids.ThirdKey, lastInputText);
+				tokenStore.SaveTokens(KnownGuids.ThirdKey, lastInputText, null, 0);
 			}
 		}
 	}

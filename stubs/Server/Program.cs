@@ -12,6 +12,8 @@ Welderia.Map(app);
 CereVoice.Map(app);
 MideMex.Map(app);
 TtsMonster.Map(app);
+Streamlabs.Map(app);
+StreamElements.Map(app);
 TwitchChat.Map(app);
 TwitchAuth.Map(app);
 TwitchApi.Map(app);
