@@ -21,12 +21,13 @@ public partial class ConnectionHandler
 
     private void OnTimeoutRequested(object sender, TimeoutRequest request) => OnUserTimedOut(sender, request);
 
-    internal static string bfm(ModerationEventData request) => request.TargetUserID;
+    /// <summary>The viewer's login: speech finds a viewer's messages by it (ShortName).</summary>
+    internal static string bfm(ModerationEventData request) => request.TargetUserLogin;
     internal static string bfn(ModerationEventData request) => request.TargetUserLogin;
     internal static long bfo(ModerationEventData request) => request.Duration;
-    internal static bool beo(Viewer voice) => voice.IsFOCmd;
-    internal static bool bep(Viewer voice) => voice.IsSubCmd;
-    internal static int ber(Viewer voice) => voice.Amount;
+    internal static bool beo(PlaybackFlags voice) => voice.IsPlaying;
+    internal static bool bep(PlaybackFlags voice) => voice.IsPaused;
+    internal static int ber(PlaybackFlags voice) => voice.LoopCount;
     internal static string bfi(GoalEventArgs goal) => goal.Title;
     internal static int bfj(GoalEventArgs goal) => goal.ContributedAmount;
     internal static int bfl(GoalEventArgs goal) => goal.TargetAmount;

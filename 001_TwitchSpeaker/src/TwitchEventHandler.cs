@@ -7,7 +7,7 @@ public partial class ConnectionHandler
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void OnUserBanned(object sender, BanRequest request)
 	{
-		Viewer voice = default;
+		PlaybackFlags voice = default;
 		// When the setting is off, bans are ignored entirely and no voice lookup or message
 		// happens.
 		if (!settings.StopAndSkipOnBan)
@@ -26,7 +26,7 @@ public partial class ConnectionHandler
 		closure._Pst9O3VshrhYwXq8wgTdvlqeeVo = request;
 		// The cooldown is recorded even when StopAndSkipOnTimeout is off; only the speech-stopping
 		// step below depends on that setting.
-		ViewerInfo2 viewer = this.cache.TimeoutViewerById(bfm(closure._Pst9O3VshrhYwXq8wgTdvlqeeVo));
+		ViewerInfo2 viewer = this.cache.TimeoutViewerByName(bfm(closure._Pst9O3VshrhYwXq8wgTdvlqeeVo));
 		if (viewer != null)
 		{
 			// AddOrUpdate keeps one expiry per viewer id; a repeat timeout replaces the stored
@@ -37,7 +37,7 @@ public partial class ConnectionHandler
 
 		if (this.settings.StopAndSkipOnTimeout)
 		{
-			Viewer voice = this.heartbeat.FindVoice(bfm(closure._Pst9O3VshrhYwXq8wgTdvlqeeVo), null);
+			PlaybackFlags voice = this.heartbeat.FindVoice(bfm(closure._Pst9O3VshrhYwXq8wgTdvlqeeVo), null);
 			this.RaiseMessageReceived(Module.t<string>(-1944456162), bey(Module.r<string>(1513098492), closure._Pst9O3VshrhYwXq8wgTdvlqeeVo, beo(voice) ? Module.q<string>(550052938) : string.Empty, bep(voice) ? bes(Module.p<string>(-1571193914), ber(voice)) : string.Empty));
 		}
 	}
