@@ -1,45 +1,19 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Collections.Specialized;
-using System.Net;
-using System.Net.WebSockets;
-using System.Text;
-using System.Text.RegularExpressions;
 using System.Threading;
-using Newtonsoft.Json.Linq;
 using Xunit;
 
 /// <summary>
-/// The stand-in server with the Twitch channel-event, PubSub and API addresses pointed at it, and
-/// a token its sign-in granted.
+/// The stand-in server with Twitch chat, channel events and PubSub pointed at it, and the account
+/// "streamer" (id 1) signed in.
 /// </summary>
-public class EventSubServer : HttpVoicesServer
+public class EventSubServer : ChatServer
 {
-    public readonly string Url;
-    public readonly string Token;
-
     public EventSubServer()
     {
-        Url = Environment.GetEnvironmentVariable("WELDERIA_URL").Replace("welderia/", "");
-        Environment.SetEnvironmentVariable("TWITCH_API_URL", Url + "helix/");
         Environment.SetEnvironmentVariable("TWITCH_EVENTSUB_URL", Url.Replace("http:", "ws:") + "eventsub");
         Environment.SetEnvironmentVariable("PUBSUB_URL", Url.Replace("http:", "ws:") + "pubsub");
-        var authorize = (HttpWebRequest)WebRequest.Create(Url + "oauth2/authorize?redirect_uri=http://127.0.0.1/&scope=channel:read:redemptions");
-        authorize.AllowAutoRedirect = false;
-        string code;
-        using (var response = authorize.GetResponse())
-            code = Regex.Match(response.Headers["Location"], "code=([^&]+)").Groups[1].Value;
-        using (var web = new WebClient())
-            Token = (string)JObject.Parse(Encoding.UTF8.GetString(web.UploadValues(Url + "oauth2/token",
-                new NameValueCollection { { "grant_type", "authorization_code" }, { "code", code } })))["access_token"];
-    }
-
-    /// <summary>Posts an event to the stand-in's control route for a service.</summary>
-    public void Post(string service, string json)
-    {
-        using (var web = new WebClient())
-            web.UploadString(Url + "control/" + service, json);
     }
 }
 
@@ -53,12 +27,12 @@ public class EventSubTests : IClassFixture<EventSubServer>, IDisposable
     {
         this.server = server;
         var api = new ApiClient("client");
-        api.SetAccessToken(server.Token);
+        api.SetAccessToken(server.Session.AccessToken);
         channel = new IPauseState(api);
         // What the core does once the session is open: subscribe it, then watch its keepalives.
         channel.Started += async (s, e) =>
         {
-            await channel.ProcessItemsAsync(new List<MessageItem> { new KeywordItem("44"), new EmoteItem("44") });
+            await channel.ProcessItemsAsync(new List<MessageItem> { new KeywordItem("1"), new EmoteItem("1") });
             await channel.StartProcessing();
             started.Set();
         };
