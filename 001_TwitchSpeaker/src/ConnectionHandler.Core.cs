@@ -64,6 +64,7 @@ public partial class ConnectionHandler
     private static void bgi(StringBuilder builder, string text) => builder.Append(text);
     private static string bgk(StringBuilder builder) => builder.ToString();
     private static bool bfp(UserRole roles, UserRole role) => roles.HasFlag(role);
+    private static string ToText(object value) => value.ToString();
 
     private static bool bgn(JObject json, string key) => json.ContainsKey(key);
     private static string bgp(JToken token) => (string)token;

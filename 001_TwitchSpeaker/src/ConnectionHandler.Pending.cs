@@ -1,4 +1,5 @@
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 
 /// <summary>
 /// State machines the fragments start whose bodies are not in the first commit. Each has the
@@ -6,6 +7,9 @@ using System.Runtime.CompilerServices;
 /// </summary>
 public partial class ConnectionHandler
 {
+    /// <summary>The receive loop DisconnectAsync starts beside its other loops; no body either.</summary>
+    private Task ProcessIncomingAsync() => Task.CompletedTask;
+
     private struct ConnectStateMachine : IAsyncStateMachine
     {
         public AsyncTaskMethodBuilder _GWXbzAyaqq4budxKOcoQki2QhybA;
