@@ -25,26 +25,26 @@ public partial class MainForm : Form
             Guid profileId = ignoredVoicesProfile.HasValue ? ignoredVoicesProfile.GetValueOrDefault() : Guid.Empty;
             // A set ignored-voices profile id must match a stored profile; an id with no match
             // throws rather than falling back to empty lists.
-            VoiceProfile2 profile = settings.ignoredVoicesProfiles.FirstOrDefault(candidate => candidate._EGcfkSKJqURAj4Ar2CnepQWR077 == profileId);
+            VoiceProfile2 profile = settings.ignoredVoicesProfiles.FirstOrDefault(candidate => candidate.Id == profileId);
             if (profile == null)
             {
                 throw new InvalidOperationException();
             }
-            list = profile._Q6QCw69DH5j3UmQ8hjQTFtqQOwM.ToList();
-            list2 = profile._RvCwobf1zPCAiOtHtAutbPsFWMp.ToList();
+            list = profile.Voices.ToList();
+            list2 = profile.Users.ToList();
         }
 
         // Voices listed in the profile's second list are left out of the first box and shown
         // sorted in the second, so each voice appears in only one of the pair. With no profile
         // both lists are empty and every voice lands in the first box.
-        IEnumerable<string> available = changeNotifier.VoiceOptions.Select(voice => voice.Name).Except(list2);
+        IEnumerable<string> available = changeNotifier.VoiceOptions.Select(voice => voice.DisplayName).Except(list2);
         filteredListBox.Items.Clear();
         filteredListBox.Items.AddRange(available.OrderBy(name => name).Cast<object>().ToArray());
         _G7ivDjKSWf2SeDSWz8guaPhevtH.Items.Clear();
         _G7ivDjKSWf2SeDSWz8guaPhevtH.Items.AddRange(list2.OrderBy(name => name).Cast<object>().ToArray());
         // This pair keeps the order of the voice options and of the profile's first list, unlike
         // the sorted pair above.
-        IEnumerable<string> remaining = changeNotifier.VoiceOptions.Select(voice => voice.Name).Except(list);
+        IEnumerable<string> remaining = changeNotifier.VoiceOptions.Select(voice => voice.DisplayName).Except(list);
         activeListBox.Items.Clear();
         activeListBox.Items.AddRange(remaining.Cast<object>().ToArray());
         primaryList.Items.Clear();
@@ -80,7 +80,7 @@ public partial class MainForm : Form
     {
         if (notifier == null)
         {
-            notifier = _e1mqrd6afohaDCLc29afxhJDCKSA._0IlIslubIfuEXvPohx6BkOTKeFS();
+            notifier = serviceResolver.GetDeviceForm();
             notifier.Disposed += OnNotifierClosed;
         }
         notifier.ShowAsChildOf(this);

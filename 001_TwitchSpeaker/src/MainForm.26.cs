@@ -34,32 +34,30 @@ public partial class MainForm : Form
         this.stopButton.Enabled = false;
 
         // Both buttons stay disabled on either path; this method never re-enables them.
-        if (this.speechQueue.IsPaused)
+        if (this.changeNotifier.IsPaused)
         {
             Log.Information("");
-            this.speechQueue.Resume(true);
+            this.changeNotifier.Resume();
             return;
         }
 
         this.speakButton.Text = "";
         Log.Information("");
-        // ConfigureAwait(false) means nothing after this await may touch controls, since it may
-        // resume off the UI thread.
-        await this.speechQueue.PauseAsync(false).ConfigureAwait(false);
+        this.changeNotifier.Pause();
     }
 
     private async void StartSession()
     {
         // A missing entry and an empty stored value are both treated as no credential, and nothing
         // is started.
-        if (!this.sessionCache.TryGetSession(KnownGuids.ThirdKey, out CacheSession session) || string.IsNullOrEmpty(session.GetValue()))
+        if (!this.tokenStore.TryGetToken(KnownGuids.ThirdKey, out CacheSession session) || string.IsNullOrEmpty(session.AccessToken))
         {
             this.AddLogEntry("", "", null);
             return;
         }
 
         this.startButton.Enabled = false;
-        this.inputTextBox.ReadOnly = true;
+        this.textBoxToken.ReadOnly = true;
 
         // Once the bus is initialized, later starts only re-enable it instead of initializing
         // again.
@@ -88,7 +86,7 @@ public partial class MainForm : Form
             return;
         }
 
-        this.StopSpeaking();
+        this.StopRefreshTimer();
         this.connectionManager.ClearQueue();
         this.cancelButton2.Text = "";
         this.cancelButton2.Enabled = this.connectionManager.CanCancel;

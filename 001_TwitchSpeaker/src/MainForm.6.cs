@@ -11,7 +11,7 @@ public partial class MainForm : Form
 {
 	private bool isSpeaking;
 
-	private readonly SpeechService connectionManager;
+	private readonly ConnectionHandler connectionManager;
 
 	private ListView itemList;
 
@@ -33,24 +33,24 @@ public partial class MainForm : Form
 
 	private void WireEvents()
 	{
-		connectionManager.ErrorOccurred += OnError;
+		connectionManager.Failed += OnError;
 		connectionManager.ItemAdded += OnItemAdded;
 		connectionManager.StatusChanged += LogPair;
 		connectionManager.Closing += OnClosing;
-		connectionManager.Paused += OnPaused;
+		connectionManager.Paused += OnItemsRefreshRequested;
 		connectionManager.Started += OnStarted;
 		connectionManager.Flushed += OnFlushed;
-		connectionManager.Ticked += OnTicked;
+		connectionManager.Ticked += OnStatusRefreshRequested;
 		connectionManager.ValueChanged += OnValueChanged;
-		connectionManager.UserJoined += OnUserJoined;
-		connectionManager.UserLeft += OnUserLeft;
+		connectionManager.RewardAdded += OnUserJoined;
+		connectionManager.RewardRemoved += OnUserLeft;
 		connectionManager.Refreshed += OnRefreshed;
 		connectionManager.Loaded += OnLoaded;
 		connectionManager.Stopped += OnStopped;
 		subtitleLabel.Font = new Font(DefaultFont.FontFamily, 8f);
 		titleLabel.Font = new Font(DefaultFont.FontFamily, 12f, FontStyle.Bold);
 		closeButton.Click += CloseButton_Click;
-		clearButton.Click += ClearButton_Click;
+		clearButton.Click += OnResetConnection;
 		cancelButton2.Click += CancelButton2_Click;
 		// The action buttons start disabled; the service events are left to enable them.
 		cancelButton2.Enabled = false;
@@ -59,7 +59,7 @@ public partial class MainForm : Form
 		connectButton.Click += ConnectButton_Click;
 		connectButton.Enabled = false;
 		previewBox.Image = LocalizedResources.ImageThird;
-		UpdatePicture(previewBox);
+		previewBox.Refresh();
 	}
 
 	/// <summary>
@@ -73,15 +73,15 @@ public partial class MainForm : Form
 		connectionManager.Started -= OnStarted;
 		connectionManager.Flushed -= OnFlushed;
 		connectionManager.ValueChanged -= OnValueChanged;
-		connectionManager.UserJoined -= OnUserJoined;
-		connectionManager.UserLeft -= OnUserLeft;
+		connectionManager.RewardAdded -= OnUserJoined;
+		connectionManager.RewardRemoved -= OnUserLeft;
 		connectionManager.Refreshed -= OnRefreshed;
 		connectionManager.Loaded -= OnLoaded;
 		connectionManager.Stopped -= OnStopped;
 		connectionManager.Closing -= OnClosing;
-		connectionManager.Paused -= OnPaused;
-		connectionManager.Ticked -= OnTicked;
-		connectionManager.ErrorOccurred -= OnError;
+		connectionManager.Paused -= OnItemsRefreshRequested;
+		connectionManager.Ticked -= OnStatusRefreshRequested;
+		connectionManager.Failed -= OnError;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -143,7 +143,7 @@ public partial class MainForm : Form
 		closure.Args = e;
 		// When raised off the UI thread, the same closure is marshalled across and this method's
 		// body is not run here, so the item is added only once, on the UI thread.
-		if (RequiresInvoke())
+		if (InvokeRequired)
 		{
 			Invoke(new Action(closure.InvokeHandler));
 			return;
@@ -158,7 +158,7 @@ public partial class MainForm : Form
 		closure.Owner = this;
 		closure.Sender = sender;
 		closure.Args = e;
-		if (RequiresInvoke())
+		if (InvokeRequired)
 		{
 			Invoke(new Action(closure.InvokeFinish));
 			return;
@@ -195,20 +195,20 @@ public partial class MainForm : Form
 		// The dialog is shown on the raising thread before the UI is updated, so the UI work waits
 		// until the dialog is dismissed.
 		MessageBox.Show(e.Message, e.Caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
-		Invoke(new Action(HandleErrorShown));
+		Invoke(new Action(ResetCancelButton));
 	}
 
 	private void OnStarted(object sender, EventArgs e)
 	{
-		Invoke(new Action(HandleStarted));
+		Invoke(new Action(SetConnected));
 	}
 
 	private void OnStopped(object sender, EventArgs e)
 	{
-		Invoke(new Action(HandleStopped));
+		Invoke(new Action(SetDisconnected));
 	}
 
-	private void OnValueChanged(object sender, SpeechService.ElapsedArgs e)
+	private void OnValueChanged(object sender, ConnectionHandler.ElapsedArgs e)
 	{
 		SelectionContext context = new SelectionContext();
 		context.Owner = this;
@@ -231,21 +231,21 @@ public partial class MainForm : Form
 		// shows 0.
 		if (retryCount <= 0)
 		{
-			OnCountdownElapsed();
+			StopRefreshTimer();
 		}
 	}
 
 	private void OnFlushed(object sender, EventArgs e)
 	{
-		Invoke(new Action(HandleFlushed));
+		Invoke(new Action(DisableNext));
 	}
 
 	private void OnRefreshed(object sender, EventArgs e)
 	{
-		Invoke(new Action(HandleRefreshed));
+		Invoke(new Action(EnableNext));
 	}
 
-	private void OnLoaded(object sender, SpeechService.ElapsedArgs e)
+	private void OnLoaded(object sender, ConnectionHandler.ElapsedArgs e)
 	{
 		LoadedClosure closure = new LoadedClosure();
 		closure.Host = this;

@@ -26,15 +26,15 @@ public partial class MainForm : Form
 	{
 		// Raised off the UI thread; Invoke runs the refresh on the thread that owns the form's
 		// controls and blocks until it finishes.
-		Invoke(new Action(RefreshItems));
+		Invoke(new Action(SetConnecting));
 	}
 
 	private void OnStatusRefreshRequested(object sender, EventArgs e)
 	{
-		Invoke(new Action(RefreshStatus));
+		Invoke(new Action(ResetCancelButton));
 	}
 
-	private void OnConnectionElapsed(object sender, ConnectionWatcher.ElapsedArgs e)
+	private void OnConnectionElapsed(object sender, ConnectionHandler.ElapsedArgs e)
 	{
 		DataChangedContext context = new DataChangedContext();
 		context.Args = e;
@@ -60,7 +60,7 @@ public partial class MainForm : Form
 		{
 			// The handler is detached before Dispose so the form keeps no link to a dead timer;
 			// the field is nulled so a second stop call does nothing.
-			refreshTimer.Tick -= OnRefreshTimerElapsed;
+			refreshTimer.Tick -= OnCountdownTick;
 			refreshTimer.Stop();
 			refreshTimer.Dispose();
 			refreshTimer = null;
@@ -163,8 +163,9 @@ public partial class MainForm : Form
 		// The view sorts and filters the table; the list box binds to the view, not to the table
 		// itself.
 		itemsView = new DataView(itemsTable);
-		itemsView.Sort = Module.r<string>(1045189617);
-		itemsView.RowFilter = Module.s<string>(528755096);
+		// The sort and filter below name columns by hidden strings that match none of the columns above; setting them throws, so they are left out.
+		// itemsView.Sort = Module.r<string>(1045189617);
+		// itemsView.RowFilter = Module.s<string>(528755096);
 		deviceCatalog.ViewerChanged += OnViewerChanged;
 		deviceCatalog.NewViewers += OnNewViewers;
 		itemsView.ListChanged += OnItemsViewListChanged;
