@@ -149,6 +149,26 @@ public class DonationsTests : IDisposable
     }
 
     [Fact]
+    public void StreamlabsReconnectsAfterAnUnendedCloseWhenSetTo()
+    {
+        _settings.streamlabs.AutoReconnect = true;
+        using (var tokens = TokenStore.Open())
+        {
+            tokens.SaveTokens(KnownGuids.ThirdKey, "socket-token", null, 0);
+            var client = ConnectStreamlabs(tokens);
+            var reconnected = new ManualResetEventSlim();
+            client.Connected += (s, e) => reconnected.Set();
+
+            client.Disconnect();
+
+            Assert.True(reconnected.Wait(10000));
+            _server.Post("streamlabs", @"{""type"":""event"",""message"":[{""type"":""donation"",""user"":""Dee"",""amount"":2,""currency"":""GBP"",""message"":""back""}]}");
+            Assert.Equal("Dee donated 2 GBP: back", NextSpoken());
+            client.Disconnect(true);
+        }
+    }
+
+    [Fact]
     public void StreamlabsWithoutATokenDoesNotConnect()
     {
         using (var tokens = TokenStore.Open())
