@@ -14,14 +14,14 @@ public partial class MainForm : Form
         if (item == null)
             return;
 
-        startTextBox.Text = item.Voice.Pitch.ToString();
-        _y9mFzcEZ4vWb5M3XncalUlvnize.Text = item.Voice.Rate.ToString();
+        startTextBox.Text = item.Modifier.Pitch.ToString();
+        _y9mFzcEZ4vWb5M3XncalUlvnize.Text = item.Modifier.Rate.ToString();
         // Volume is stored as a fraction and the track bar as a whole percent, so 0.75 shows as
         // 75; the cast truncates any remainder.
-        levelTrackBar.Value = (int)(item.Voice.Volume * 100f);
+        levelTrackBar.Value = (int)(item.Modifier.Volume * 100f);
         // FindStringExact returns -1 when the saved name is not listed, which leaves the combo box
         // with no selection.
-        languageComboBox.SelectedIndex = languageComboBox.FindStringExact(item.Voice.Name);
+        languageComboBox.SelectedIndex = languageComboBox.FindStringExact(item.Modifier.Name);
     }
 
     void HandleDeleteKey2(object sender, KeyEventArgs e)
@@ -53,7 +53,7 @@ public partial class MainForm : Form
 
         // The voice is removed from the registry before the row, since the row's item is what
         // identifies it; both lists must have exactly one selection or nothing happens.
-        deviceRegistry.RemoveVoice(profileItem.Profile, item.Voice);
+        deviceRegistry.RemoveVoice(profileItem.Profile, item.Modifier);
 
         deviceList.Items.Remove(item);
     }
@@ -85,14 +85,14 @@ public partial class MainForm : Form
         };
 
         // Without a chosen voice the name falls back to "Default".
-        var selectedVoice = languageComboBox.SelectedItem as DeviceItem;
+        var selectedVoice = languageComboBox.SelectedItem as VoiceDescriptor;
         if (selectedVoice != null)
             voice.Name = selectedVoice.ToString();
         else
             voice.Name = "Default";
 
-        var request = new DeviceRequest { Voice = voice, Text = nameTextBox.Text };
-        changeNotifier.SpeakText(nameTextBox.Text, voice, settings.Output.DeviceGuid, request);
+        var request = new DeviceRequest { Settings = voice, Text = nameTextBox.Text };
+        changeNotifier.SpeakText(nameTextBox.Text, voice, settings.textToSpeech.DeviceGuid, request);
     }
 
     void ResetFormFields(object sender, EventArgs x)
@@ -121,7 +121,7 @@ public partial class MainForm : Form
             Volume = levelTrackBar.Value / 100f
         };
 
-        var selectedVoice = languageComboBox.SelectedItem as DeviceItem;
+        var selectedVoice = languageComboBox.SelectedItem as VoiceDescriptor;
         if (selectedVoice != null)
             voice.Name = selectedVoice.ToString();
         else
@@ -151,7 +151,7 @@ public partial class MainForm : Form
         autoStartCheckBox.DataBindings.Add("Checked", settings.websockets, "AutoStart", false, DataSourceUpdateMode.OnPropertyChanged);
         tokenTextBox.DataBindings.Add("Text", settings.websockets, "Token", false, DataSourceUpdateMode.OnPropertyChanged);
         userTextBox.DataBindings.Add("Text", settings.websockets, "Port", false, DataSourceUpdateMode.OnPropertyChanged);
-        hostTextBox.DataBindings.Add("Text", settings.websockets, "Host", false, DataSourceUpdateMode.OnPropertyChanged);
+        hostTextBox.DataBindings.Add("Text", settings.websockets, "Address", false, DataSourceUpdateMode.OnPropertyChanged);
 
         // Stop stays disabled until a start succeeds.
         saveButton.Enabled = false;

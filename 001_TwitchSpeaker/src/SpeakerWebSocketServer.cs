@@ -269,7 +269,7 @@ public class SpeakerWebSocketServer
         }
 
         if (envelope.Data.TryGetValue(Module.t<string>(1066651361), out JToken filterToken) && filterToken.Value<bool>()
-            && settings.BadWordFilter != UrlFilterMode.Disabled && settings.badWords.Count > 0)
+            && settings.BadWordFilter != UrlFilterMode.None && settings.badWords.Count > 0)
         {
             string[] args = command.Split(' ');
             List<string> values = new();
@@ -293,21 +293,21 @@ public class SpeakerWebSocketServer
             command = string.Join(Module.q<string>(-719888010), values);
         }
 
-        VoiceProfile profile = profiles.FindProfile(voiceName);
+        VoiceProfile profile = profiles.FindProfileByName(voiceName);
 
         if (profile == null)
         {
             return builder.Error(Module.p<string>(-406944976));
         }
 
-        SpeechMarker voice = profile.GetVoice();
+        SpeechMarker voice = profile.GetRandomVoice();
 
         if (voice == null)
         {
             return builder.Error(Module.q<string>(-1874072351));
         }
 
-        Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.audioOutput.DeviceGuid);
+        Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 
         SpeechJob summary = new()
         {
@@ -318,7 +318,7 @@ public class SpeakerWebSocketServer
         {
             speechEngine.SpeakText(command, voice, deviceGuid, summary);
         }
-        catch (SpeechException2)
+        catch (SpeechMessageException)
         {
             Log.Debug(voice.Name + Module.t<string>(1320026204) + envelope.Id);
 

@@ -9,7 +9,7 @@ using System.Timers;
 /// <summary>
 /// Wires the chat, channel and alert connections to their handlers.
 /// </summary>
-public partial class TwitchChatHandler {
+public partial class ConnectionHandler {
     private readonly HashSet<string> subscribedChannels = new HashSet<string>();
     private readonly ConnectionSettings credentials = new ConnectionSettings() {
         Endpoint = Module.p<string>(-799655190),
@@ -109,7 +109,7 @@ public partial class TwitchChatHandler {
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public TwitchChatHandler(
+    public ConnectionHandler(
         BotSettings settings,
         TokenStore tokenStore,
         ViewerCache viewerCache,
@@ -157,10 +157,10 @@ public partial class TwitchChatHandler {
         outgoingQueue.CheerReceived += OnCheerEvent;
         outgoingQueue.ChatMessageReceived += HandleMessage;
 
-        connection = new IWorker();
-        connection.Connected += OnConnectionOpened;
-        connection.Closed += OnConnectionClosed;
-        connection.Reconnected += OnConnectionReconnected;
+        connection = new ConnectionKeeper();
+        connection.Connected += OnOpened;
+        connection.Closed += RaiseReconnecting;
+        connection.Reconnected += OnConnectionRestored;
         connection.WhisperReceived += HandleWhisperAsync;
         connection.GoalProgress += SpeakGoalProgress;
         connection.BanRequested += OnBanRequested;
@@ -217,9 +217,8 @@ public partial class TwitchChatHandler {
         keepAliveTimer.Stop();
         // Interval is the token lifetime minus ten minutes, in milliseconds, so renewal fires
         // before expiry. Example: ExpiresIn 14400 s gives (14400 - 600) * 1000 = 13,800,000 ms,
-        // about 3 h 50 min. An ExpiresIn of 600 or less gives zero or a negative value, which
-        // System.Timers.Timer rejects with an exception.
-        keepAliveTimer.Interval = (session.ExpiresIn - TimeSpan.FromMinutes(10d).TotalSeconds) * 1000d;
+        // about 3 h 50 min. A lifetime of ten minutes or less is renewed at half of it.
+        keepAliveTimer.Interval = Math.Max(session.ExpiresIn - TimeSpan.FromMinutes(10d).TotalSeconds, session.ExpiresIn / 2d) * 1000d;
         keepAliveTimer.Elapsed += OnKeepAliveElapsed;
         keepAliveTimer.Start();
     }

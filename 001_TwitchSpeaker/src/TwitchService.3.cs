@@ -9,7 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Serilog;
 
-public partial class TwitchService
+public partial class ConnectionHandler
 {
 	private partial struct KeepAliveStateMachine
 	{
@@ -18,7 +18,7 @@ public partial class TwitchService
 			return value.Timestamp;
 		}
 
-		internal static HttpStatusCode GetStatusCode(CacheLoadException exception)
+		internal static HttpStatusCode GetStatusCode(HttpStatusException exception)
 		{
 			return exception.StatusCode;
 		}
@@ -41,7 +41,7 @@ public partial class TwitchService
 
 		public AsyncTaskMethodBuilder builder;
 
-		public TwitchService owner;
+		public ConnectionHandler owner;
 
 		private ConfiguredTaskAwaitable<List<ChannelResponse>>.ConfiguredTaskAwaiter awaiter;
 
@@ -52,7 +52,7 @@ public partial class TwitchService
 			IdMatcher id;
 			Character character;
 			int num = state;
-			TwitchService service = owner;
+			ConnectionHandler service = owner;
 			List<ChannelResponse>.Enumerator enumerator;
 			try
 			{
@@ -61,7 +61,7 @@ public partial class TwitchService
 					// The fetch goes through ExecuteAsync and ConfigureAwait(false), so the rest
 					// of the merge and the event handlers may run off the UI thread; UI
 					// subscribers must marshal themselves.
-					ConfiguredTaskAwaitable<List<ChannelResponse>> rewardsTask = service.ExecuteAsync<List<ChannelResponse>>(new Func<Task<List<ChannelResponse>>>(service.FetchRewardsAsync)).ConfigureAwait(continueOnCapturedContext: false);
+					ConfiguredTaskAwaitable<List<ChannelResponse>> rewardsTask = service.ExecuteAsync<List<ChannelResponse>>(new Func<Task<List<ChannelResponse>>>(service.GetSubscribersAsync)).ConfigureAwait(continueOnCapturedContext: false);
 					rewardsAwaiter = rewardsTask.GetAwaiter();
 					if (!rewardsAwaiter.IsCompleted)
 					{
@@ -80,10 +80,8 @@ public partial class TwitchService
 					num = (state = -1);
 				}
 				rewards = rewardsAwaiter.GetResult();
-				// The list is never null-checked, so a null from the fetch surfaces as a
-				// NullReferenceException through the builder; an empty list skips both the merge
-				// and the Save.
-				if (rewards.Count > 0)
+				// A failed fetch (null) and an empty list both skip the merge and the Save.
+				if (rewards?.Count > 0)
 				{
 					enumerator = rewards.GetEnumerator();
 					try
@@ -95,7 +93,7 @@ public partial class TwitchService
 							// Matching is by IdMatcher against the fetched reward, so a saved
 							// reward whose Id is absent from the fetch is left in settings
 							// untouched, not removed.
-							character = service.settings.Config.Rewards.FirstOrDefault(new Func<Character, bool>(id.Matches));
+							character = service.settings.channelPoints.Rewards.FirstOrDefault(new Func<Character, bool>(id.Matches));
 							if (character != null)
 							{
 								// Only Cost, Name and UserInput are refreshed from the channel;
@@ -123,7 +121,7 @@ public partial class TwitchService
 									SayInput = false,
 									Voice = Guid.Empty
 								};
-								service.settings.Config.Rewards.Add(character);
+								service.settings.channelPoints.Rewards.Add(character);
 								EventHandler<Character> eventHandler2 = service.RewardAdded;
 								eventHandler2?.Invoke(service, character);
 							}
@@ -183,7 +181,7 @@ public partial class TwitchService
 
 		public AsyncTaskMethodBuilder<bool> builder;
 
-		public TwitchService owner;
+		public ConnectionHandler owner;
 
 		public bool result;
 
@@ -195,7 +193,7 @@ public partial class TwitchService
 			MessageProcessor2 processor;
 			TaskAwaiter<bool> continuationAwaiter;
 			int num = state;
-			TwitchService service = owner;
+			ConnectionHandler service = owner;
 			try
 			{
 				if (num != 0)
@@ -262,7 +260,7 @@ public partial class TwitchService
 
 		public AsyncTaskMethodBuilder builder;
 
-		public TwitchService owner;
+		public ConnectionHandler owner;
 
 		public string text;
 
@@ -273,7 +271,7 @@ public partial class TwitchService
 		{
 			ConfiguredTaskAwaitable.ConfiguredTaskAwaiter sendAwaiter;
 			int num = state;
-			TwitchService service = owner;
+			ConnectionHandler service = owner;
 			try
 			{
 				if (num != 0)
@@ -337,7 +335,7 @@ public partial class TwitchService
 
 		public CacheAction Operation;
 
-		public TwitchService Cache;
+		public ConnectionHandler Cache;
 
 		public string Key;
 

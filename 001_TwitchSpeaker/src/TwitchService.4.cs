@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Serilog;
 using Twitch.Common.Enums;
 
-public partial class TwitchService
+public partial class ConnectionHandler
 {
     private async Task UpdateViewersAsync(List<ChannelMember> members, bool includeAll)
     {
@@ -13,7 +13,7 @@ public partial class TwitchService
             return;
 
         var viewers = members.Select(CreateViewer).ToList();
-        var (active, pending) = cache.Partition(viewers, includeAll);
+        var (active, pending) = cache.DiffPresentViewers(viewers, includeAll);
         Log.Debug(string.Format("Checking {0} viewers ({1}): {2} cached, {3} to fetch", viewers.Count, includeAll ? "all" : "filtered", active.Count, pending.Count));
 
         if (pending.Count <= 0)
@@ -45,7 +45,7 @@ public partial class TwitchService
                 viewer.IsSubscribed = subscribedChannels.Contains(viewer.UserId.ToString());
         }
 
-        var stored = cache.Update(viewersToStore);
+        var stored = cache.ConvertViewers(viewersToStore);
         Log.Debug(string.Format("Stored {0} fetched viewers ({1})", stored.Count, includeAll ? "all" : "filtered"));
         active.AddRange(stored);
     }
@@ -56,18 +56,18 @@ public partial class TwitchService
         {
             // async void: callers cannot await this, so CacheLoadException is caught here; a null
             // load logs an error and leaves the cache unchanged.
-            var viewers = await ExecuteAsync<List<ConfigSource>>(LoadViewersAsync).ConfigureAwait(false);
+            var viewers = await ExecuteAsync<List<ConfigSource>>(GetViewersAsync).ConfigureAwait(false);
             if (viewers != null)
             {
                 Log.Debug("Loaded {Count} viewers", viewers.Count);
-                cache.Replace(viewers, null);
+                cache.RefreshViewers(viewers, null);
             }
             else
             {
                 Log.Error("Failed to load viewers");
             }
         }
-        catch (CacheLoadException)
+        catch (HttpStatusException)
         {
         }
     }

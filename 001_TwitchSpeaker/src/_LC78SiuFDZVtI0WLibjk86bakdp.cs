@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Threading.Tasks;
 
-public partial class _LC78SiuFDZVtI0WLibjk86bakdp
+public partial class ConnectionHandler
 {
 	[AsyncStateMachine(typeof(ConnectStateMachine))]
 	public Task ConnectAsync(bool reconnect = false)
@@ -41,14 +41,14 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 			// is the current retry interval in whole seconds, e.g. 2000 ms gives 2.
 			obj(this, new ElapsedArgs
 			{
-				_4nIad87sORguX1zWztZeATlF9qT = !isClosing,
-				_L8CpR1BVJMwm40lDjqHUIxaX0Wf = (int)TimeSpan.FromMilliseconds(retryTimer.Interval).TotalSeconds
+				IsEnabled = !isClosing,
+				RetryCount = (int)TimeSpan.FromMilliseconds(retryTimer.Interval).TotalSeconds
 			});
 		}
 		bec(Module.s<string>(1777221043));
 		// Neither a deliberate close nor the flag tested here may schedule a reconnect; only an
 		// unexpected drop reaches the timer below.
-		if (_oOkseC8eH5noxwRa4W7W1QjCGzo || isClosing)
+		if (stopRequested || isClosing)
 		{
 			return;
 		}
@@ -63,24 +63,16 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 		retryTimer.Start();
 	}
 
-	[AsyncStateMachine(typeof(BackoffWaitLoop))]
-	private void OnCheckTimerElapsedAsync(object sender, System.Timers.ElapsedEventArgs e)
+	private async void OnCheckTimerElapsedAsync(object sender, System.Timers.ElapsedEventArgs e)
 	{
-		BackoffWaitLoop stateMachine = default(BackoffWaitLoop);
-		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
-		stateMachine.Owner = this;
-		stateMachine._QER5mXbu94i96OSsejH98PqD4aM = -1;
-		stateMachine.Builder.Start(ref stateMachine);
+		// Each retry waits twice as long as the one before, until a connect sets it back (OnConnected).
+		retryTimer.Interval *= 2;
+		await StartChannelAsync().ConfigureAwait(false);
 	}
 
-	[AsyncStateMachine(typeof(MessageListBuilder))]
 	private void OnStartedAsync(object sender, EventArgs e)
 	{
-		MessageListBuilder stateMachine = default(MessageListBuilder);
-		stateMachine._wxVcxgybdLjfgCtl8KB4FOfraveb = AsyncVoidMethodBuilder.Create();
-		stateMachine._nQZJn9322BYZktW2wF0MGPkbN1M = this;
-		stateMachine._Cbgsr3odc7tj6QP9wzOU7mXkQFG = -1;
-		stateMachine._wxVcxgybdLjfgCtl8KB4FOfraveb.Start(ref stateMachine);
+		LoadMessageItems();
 	}
 
 	public void Send(string text, bool queued)
@@ -99,11 +91,11 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 	private Task DisconnectAsync()
 	{
 		CancellableRunStateMachine stateMachine = default(CancellableRunStateMachine);
-		stateMachine._ai6GbJnLPt46wXbakOWdadyHhxE = AsyncTaskMethodBuilder.Create();
-		stateMachine._E6Cqq6si9ul4mkE9lvAtFDMj1nA = this;
-		stateMachine._LNta3C67UYf5GllgdmKYEQgFALS = -1;
-		stateMachine._ai6GbJnLPt46wXbakOWdadyHhxE.Start(ref stateMachine);
-		return stateMachine._ai6GbJnLPt46wXbakOWdadyHhxE.Task;
+		stateMachine.builder = AsyncTaskMethodBuilder.Create();
+		stateMachine.owner = this;
+		stateMachine.state = -1;
+		stateMachine.builder.Start(ref stateMachine);
+		return stateMachine.builder.Task;
 	}
 
 	[AsyncStateMachine(typeof(LoadPagesStateMachine))]
@@ -213,7 +205,7 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void HandleMessage(object sender, _J75Dww7L8mnm2koigCOJN2B7EAZ message)
 	{
-		Viewer viewer = default(Viewer);
+		PlaybackFlags viewer = default(PlaybackFlags);
 		// Deleted messages are ignored entirely unless the stop-and-skip setting is on; no viewer
 		// lookup happens in that case.
 		if (!settings.StopAndSkipOnMessageDeleted)
@@ -221,12 +213,11 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 			return;
 		}
 		viewer = heartbeat.FindVoice(message.Username, message.StreamerUsername);
-		// Only viewers holding a follower or subscriber voice command are reported, since only
-		// their speech can be stopped; the subscriber part of the text also carries the viewer's
-		// amount.
-		if (viewer.IsFOCmd || viewer.IsSubCmd)
+		// Reported only when speech was stopped: the message being spoken, and the queued ones with
+		// their count.
+		if (viewer.IsPlaying || viewer.IsPaused)
 		{
-			RaiseMessageReceived(Module.p<string>(1162081682), message.Username + Module.t<string>(-1991179123) + (viewer.IsFOCmd ? Module.p<string>(1862003582) : string.Empty) + (viewer.IsSubCmd ? (Module.s<string>(-1733721743) + viewer.Amount) : string.Empty));
+			RaiseMessageReceived(Module.p<string>(1162081682), message.Username + Module.t<string>(-1991179123) + (viewer.IsPlaying ? Module.p<string>(1862003582) : string.Empty) + (viewer.IsPaused ? (Module.s<string>(-1733721743) + viewer.LoopCount) : string.Empty));
 		}
 	}
 
@@ -255,25 +246,13 @@ public partial class _LC78SiuFDZVtI0WLibjk86bakdp
 		}
 	}
 
-	[AsyncStateMachine(typeof(FollowAlertStateMachine))]
 	private void OnMessageAsync(object sender, ViewerInfo info)
 	{
-		FollowAlertStateMachine stateMachine = default(FollowAlertStateMachine);
-		stateMachine.builder = AsyncVoidMethodBuilder.Create();
-		stateMachine._v3pMUDdl6AswsRMg3Z21f9LQSfF = this;
-		stateMachine.viewer = info;
-		stateMachine._wmbUpUbaUtkOQoEenvabERGZsPE = -1;
-		stateMachine.builder.Start(ref stateMachine);
+		Follows(info);
 	}
 
-	[AsyncStateMachine(typeof(DeletedStateMachine))]
 	private void OnDeletedAsync(object sender, RedemptionSource source)
 	{
-		DeletedStateMachine stateMachine = default(DeletedStateMachine);
-		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
-		stateMachine.Owner = this;
-		stateMachine._DWO1XfrDESI6uO9SSc77AcIOu3I = source;
-		stateMachine.State = -1;
-		stateMachine.Builder.Start(ref stateMachine);
+		OnRewardUpdated(source);
 	}
 }
