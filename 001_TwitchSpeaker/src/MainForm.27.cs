@@ -16,7 +16,7 @@ public partial class MainForm : Form
 			this.StopRetryTimer();
 			this.connectionManager.CancelReconnect();
 			this.connectButton.Text = Module.s<string>(-751999314);
-			this.connectButton.Enabled = this.connectionManager.IsReady;
+			this.connectButton.Enabled = this.connectionManager.IsBusy;
 			return;
 		}
 		if (!this.connectionManager.IsConnected)
@@ -41,7 +41,7 @@ public partial class MainForm : Form
 			this.StopPollTimer();
 			this.connectionManager.CancelStart();
 			this.nextButton.Text = Module.s<string>(-751999314);
-			this.nextButton.Enabled = this.connectionManager.IsReady;
+			this.nextButton.Enabled = this.connectionManager.IsBusy;
 			return;
 		}
 		if (!this.connectionManager.IsRunning)
@@ -61,7 +61,7 @@ public partial class MainForm : Form
 		this.cancelButton2.Enabled = false;
 		this.closeButton.Enabled = false;
 		// When not ready, only a reset runs and every button stays disabled.
-		if (!this.connectionManager.IsReady)
+		if (!this.connectionManager.IsBusy)
 		{
 			await this.connectionManager.ResetAsync(false);
 		}
