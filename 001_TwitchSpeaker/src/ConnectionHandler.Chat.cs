@@ -43,4 +43,124 @@ public partial class ConnectionHandler
     private void OnChatEvent(object sender, ChatEvent gift) => SpeakGiftSubscription(gift);
 
     private void OnCheerEvent(object sender, CheerEvent bomb) => OnGiftBomb(bomb);
+
+    private static ChatContext bew(AlertSink alert) => alert._KmDedscD2d2MTIqRMMaWDLOdgGS();
+    private static int bex(ChatContext message) => message.Bits;
+    private static string bez(ChatContext message) => message.Message;
+    private static List<Emote> bfd(ChatContext message) => message.Emotes;
+    private static List<BannedWord> bfe(ChatContext message) => message.CheerEmotes;
+    private static bool bfh(ChatContext message) => message._suSLeid7dYuKUov3HFGxBQnKwjl();
+    private static bool bgj(ChatContext message) => message.IsAction;
+    private static bool bgm(ChatContext message) => message.IsHighlighted;
+}
+
+/// <summary>A subscription plan as it is spoken: Prime, or Tier 1 to 3 for 1000, 2000 and 3000.</summary>
+public static class TextExtractor
+{
+    public static string Extract(string plan) => plan == "Prime" ? plan : "Tier " + plan.TrimEnd('0');
+
+    public static string GetText(string plan) => Extract(plan);
+}
+
+/// <summary>Alert template values: each property is a %name% of the alert texts.</summary>
+public class _9mj7f36p6snrRFKE5voRbTeelZq<TBits, TMessage>
+{
+    public TBits Bits { get; }
+    public TMessage Message { get; }
+
+    public _9mj7f36p6snrRFKE5voRbTeelZq(TBits bits, TMessage message)
+    {
+        Bits = bits;
+        Message = message;
+    }
+}
+
+public class _mJ81SsnXLboxS3ra4vFx0abG5nH<TUser, TBits, TMessage>
+{
+    public TUser User { get; }
+    public TBits Bits { get; }
+    public TMessage Message { get; }
+
+    public _mJ81SsnXLboxS3ra4vFx0abG5nH(TUser user, TBits bits, TMessage message)
+    {
+        User = user;
+        Bits = bits;
+        Message = message;
+    }
+}
+
+public class EventPayload<TUser, TViewers>
+{
+    public TUser User { get; }
+    public TViewers Viewers { get; }
+
+    public EventPayload(TUser user, TViewers viewers)
+    {
+        User = user;
+        Viewers = viewers;
+    }
+}
+
+public class GiftBombPayload<TUser, TCount, TTotal, TTier>
+{
+    public TUser User { get; }
+    public TCount Count { get; }
+    public TTotal Total { get; }
+    public TTier Tier { get; }
+
+    public GiftBombPayload(TUser user, TCount count, TTotal total, TTier tier)
+    {
+        User = user;
+        Count = count;
+        Total = total;
+        Tier = tier;
+    }
+}
+
+public class EventPayload2<TUser, TMonths, TStreak, TTier, TMessage>
+{
+    public TUser User { get; }
+    public TMonths Months { get; }
+    public TStreak Streak { get; }
+    public TTier Tier { get; }
+    public TMessage Message { get; }
+
+    public EventPayload2(TUser user, TMonths months, TStreak streak, TTier tier, TMessage message)
+    {
+        User = user;
+        Months = months;
+        Streak = streak;
+        Tier = tier;
+        Message = message;
+    }
+}
+
+public class FormatArguments<TUser, TTier, TPlan, TRecipient>
+{
+    public TUser User { get; }
+    public TTier Tier { get; }
+    public TPlan Plan { get; }
+    public TRecipient Recipient { get; }
+
+    public FormatArguments(TUser user, TTier tier, TPlan plan, TRecipient recipient)
+    {
+        User = user;
+        Tier = tier;
+        Plan = plan;
+        Recipient = recipient;
+    }
+}
+
+public class SpeechRequest<TUser, TTier, TMessage>
+{
+    public TUser User { get; }
+    public TTier Tier { get; }
+    public TMessage Message { get; }
+
+    public SpeechRequest(TUser user, TTier tier, TMessage message)
+    {
+        User = user;
+        Tier = tier;
+        Message = message;
+    }
 }

@@ -70,7 +70,7 @@ public partial class ConnectionHandler
     private Task<List<ConfigSource>> GetViewerListAsync() => 
         FindItemsAsync(requestSink, LastEnvelope.UserLogin());
 
-    private void MarkViewerProcessed(ConfigSource user) => subscribedChannels.Add(ToText(user.UserId));
+    private void MarkViewerProcessed(ConfigSource user) => subscribedChannels.Add(user.UserId);
 
     private Task<IEnumerable<ConfigSource>> GetFollowersAsync() => 
         FindItemsLazyAsync(requestSink, LastEnvelope.UserLogin());

@@ -9,6 +9,8 @@ public class VoiceAssignment : EventDetails
     /// <summary>The chat message; its type comes with the chat client.</summary>
     public dynamic Context { get; set; }
 
+    public SpeechMarker Voice { get; set; }
+
     public string Message { get; set; }
 
     public SpeechRequest Args { get; set; }

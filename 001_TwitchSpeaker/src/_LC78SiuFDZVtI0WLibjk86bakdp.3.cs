@@ -123,11 +123,11 @@ public partial class ConnectionHandler {
         if (voice == null)
             return;
 
-        _W3Uus3PJ3GSWyQPRi7F6IJwEmed request = new _W3Uus3PJ3GSWyQPRi7F6IJwEmed {
-            _QcxIng4AzDZfNQNxE6637Hhymhr = viewer,
-            _16YzeIQ5Mhyq5Fp03W0eaCd3WeG = context,
-            _HfHHqdXDj0rcg8e1pqtWPc6FWXJ = voice,
-            _nlKUI6vs7bjAUzRfGtu83j4gDtl = message
+        VoiceAssignment request = new VoiceAssignment {
+            User = viewer,
+            Context = context,
+            Voice = voice,
+            Message = message
         };
         try {
             heartbeat.SpeakText(message, voice, device, request);
