@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading.Tasks;
 using System.Timers;
 
 /// <summary>
@@ -20,6 +21,9 @@ public partial class ConnectionHandler
         if (!isQueueClosing)
             RestartReconnectTimer();
     }
+
+    /// <summary>The main window's connect button: its chat is closed, asked for or not.</summary>
+    public Task DisconnectAsync(bool closing) => StopQueueAsync(closing);
 
     private async void OnReconnectTimerElapsed(object sender, ElapsedEventArgs e)
     {

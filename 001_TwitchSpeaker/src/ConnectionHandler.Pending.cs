@@ -6,16 +6,6 @@ using System.Runtime.CompilerServices;
 /// </summary>
 public partial class ConnectionHandler
 {
-    private struct ConnectStateMachine : IAsyncStateMachine
-    {
-        public AsyncTaskMethodBuilder _GWXbzAyaqq4budxKOcoQki2QhybA;
-        public ConnectionHandler _2N3xPeLt4aYk7lgJKMzB8RJ6LHK;
-        public bool _J8akYRY4eZ7B22qO3Z7QqFcgw8A;
-        public int _ddWbqbPDeOtFMNr0mtLZtC6bNEn;
-        void IAsyncStateMachine.MoveNext() => _GWXbzAyaqq4budxKOcoQki2QhybA.SetResult();
-        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine machine) => _GWXbzAyaqq4budxKOcoQki2QhybA.SetStateMachine(machine);
-    }
-
     private struct LoadPagesStateMachine : IAsyncStateMachine
     {
         public AsyncTaskMethodBuilder Builder;

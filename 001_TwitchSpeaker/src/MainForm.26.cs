@@ -79,7 +79,7 @@ public partial class MainForm : Form
         // speech and clears the queue without disconnecting.
         if (!this.isSpeaking)
         {
-            if (!this.connectionManager.IsConnected)
+            if (!this.connectionManager.IsRequestActive)
                 await this.connectionManager.ConnectAsync();
             else
                 await this.connectionManager.DisconnectAsync(true);

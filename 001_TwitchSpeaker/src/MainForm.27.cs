@@ -19,7 +19,7 @@ public partial class MainForm : Form
 			this.connectButton.Enabled = this.connectionManager.IsBusy;
 			return;
 		}
-		if (!this.connectionManager.IsConnected)
+		if (!this.connectionManager.IsRequestActive)
 		{
 			await this.connectionManager.ConnectAsync();
 		}

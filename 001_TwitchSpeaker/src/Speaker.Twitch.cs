@@ -26,7 +26,7 @@ public partial class ConnectionHandler {
         }
     }
 
-    public void StopPolling() {
+    public void CancelReconnect() {
         if (IsTimerEnabled(reconnectTimer)) {
             RemoveElapsedHandler(reconnectTimer, OnReconnectTimerElapsed);
             StopTimer(reconnectTimer);

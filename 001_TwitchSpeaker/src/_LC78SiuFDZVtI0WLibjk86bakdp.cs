@@ -7,16 +7,9 @@ using System.Threading.Tasks;
 
 public partial class ConnectionHandler
 {
-	[AsyncStateMachine(typeof(ConnectStateMachine))]
-	public Task ConnectAsync(bool reconnect = false)
+	public async Task ConnectAsync(bool reconnect = false)
 	{
-		ConnectStateMachine stateMachine = default(ConnectStateMachine);
-		stateMachine._GWXbzAyaqq4budxKOcoQki2QhybA = AsyncTaskMethodBuilder.Create();
-		stateMachine._2N3xPeLt4aYk7lgJKMzB8RJ6LHK = this;
-		stateMachine._J8akYRY4eZ7B22qO3Z7QqFcgw8A = reconnect;
-		stateMachine._ddWbqbPDeOtFMNr0mtLZtC6bNEn = -1;
-		stateMachine._GWXbzAyaqq4budxKOcoQki2QhybA.Start(ref stateMachine);
-		return stateMachine._GWXbzAyaqq4budxKOcoQki2QhybA.Task;
+		await StartQueueAsync().ConfigureAwait(false);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
