@@ -158,8 +158,8 @@ public partial class MainForm : Form
 
     public void OnShown_Session()
     {
-        connectionManager.ProfileLoaded += OnProfileLoaded;
-        connectionManager.MessageReceived += OnSessionMessageReceived;
+        SessionClient.ProfileLoaded += OnProfileLoaded;
+        SessionClient.MessageReceived += OnSessionMessageReceived;
         pictureBoxLogo.Image = LocalizedResources.ImageThird;
         pictureBoxLogo.Refresh();
 
@@ -173,14 +173,14 @@ public partial class MainForm : Form
         Log.Error(e.Message);
         // MessageBox.Show blocks this thread, so the error is logged first and the UI update waits
         // until the user dismisses the box.
-        MessageBox.Show(e.Message, e.Title, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+        MessageBox.Show(e.Message, e.Caption, MessageBoxButtons.OK, MessageBoxIcon.Hand);
         Invoke(new Action(EnableReplay));
     }
 
     public void OnClosing_Session()
     {
-        connectionManager.ProfileLoaded -= OnProfileLoaded;
-        connectionManager.MessageReceived -= OnSessionMessageReceived;
+        SessionClient.ProfileLoaded -= OnProfileLoaded;
+        SessionClient.MessageReceived -= OnSessionMessageReceived;
     }
 
     private void OnProfileLoaded(object sender, ProfileDetails e)
@@ -195,8 +195,8 @@ public partial class MainForm : Form
 
     private void OnSignInClick(object sender, EventArgs e)
     {
-        if (!connectionManager.IsSignedIn)
-            connectionManager.SignIn();
+        if (!SessionClient.IsSignedIn)
+            SessionClient.SignIn();
     }
 
     #endregion
