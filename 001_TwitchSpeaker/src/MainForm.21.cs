@@ -387,7 +387,7 @@ public partial class MainForm : System.Windows.Forms.Form
     private sealed class PreviewUpdater
     {
         public MainForm Owner ;
-        public ProfileDetails Profile ;
+        public CacheItemArgs Profile ;
         [ MethodImpl ( MethodImplOptions . NoInlining ) ]
         internal void UpdatePreview ( )
         {
@@ -409,9 +409,9 @@ public partial class MainForm : System.Windows.Forms.Form
             SetEnabledState ( Owner . stopButton , false ) ;
         }
 
-        internal static string GetDisplayText ( ProfileDetails b )
+        internal static string GetDisplayText ( CacheItemArgs b )
         {
-            return b . GetDisplayText ( ) ;
+            return b . GetFilePath ( ) ;
         }
 
         internal static void SetSizeMode ( System.Windows.Forms.PictureBox b , System.Windows.Forms.PictureBoxSizeMode x )
@@ -424,9 +424,9 @@ public partial class MainForm : System.Windows.Forms.Form
             b . Image = x ;
         }
 
-        internal static string GetDescription ( ProfileDetails b )
+        internal static string GetDescription ( CacheItemArgs b )
         {
-            return b . GetDescription ( ) ;
+            return b . GetDisplayName ( ) ;
         }
 
         internal static void SetText ( System.Windows.Forms.Control b , string x )

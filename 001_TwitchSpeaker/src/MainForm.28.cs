@@ -8,9 +8,9 @@ public partial class MainForm : Form
 		// Disabled first so a second click cannot act while the awaited call runs; only the stop
 		// branch re-enables it here.
 		replayButton.Enabled = false;
-		if (playbackController.IsActive)
+		if (connectionManager.IsRunning)
 		{
-			await playbackController.StopAsync(true);
+			await connectionManager.StopAsync(true);
 			replayButton.Text = Module.p<string>(-1457931978);
 			replayButton.Enabled = true;
 			secondaryButton.Enabled = true;
@@ -20,7 +20,7 @@ public partial class MainForm : Form
 		}
 		else
 		{
-			await playbackController.StartAsync(false);
+			await connectionManager.StartAsync();
 		}
 	}
 

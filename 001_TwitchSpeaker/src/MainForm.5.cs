@@ -158,8 +158,8 @@ public partial class MainForm : Form
 
     public void OnShown_Session()
     {
-        SessionClient.ProfileLoaded += OnProfileLoaded;
-        SessionClient.MessageReceived += OnSessionMessageReceived;
+        connectionManager.ItemAdded += OnProfileLoaded;
+        connectionManager.Failed += OnSessionMessageReceived;
         pictureBoxLogo.Image = LocalizedResources.ImageThird;
         pictureBoxLogo.Refresh();
 
@@ -179,11 +179,11 @@ public partial class MainForm : Form
 
     public void OnClosing_Session()
     {
-        SessionClient.ProfileLoaded -= OnProfileLoaded;
-        SessionClient.MessageReceived -= OnSessionMessageReceived;
+        connectionManager.ItemAdded -= OnProfileLoaded;
+        connectionManager.Failed -= OnSessionMessageReceived;
     }
 
-    private void OnProfileLoaded(object sender, ProfileDetails e)
+    private void OnProfileLoaded(object sender, CacheItemArgs e)
     {
         // A new updater is created for each loaded profile and carries the form and profile into
         // the UI-thread call.
@@ -195,8 +195,8 @@ public partial class MainForm : Form
 
     private void OnSignInClick(object sender, EventArgs e)
     {
-        if (!SessionClient.IsSignedIn)
-            SessionClient.SignIn();
+        if (!connectionManager.IsBusy)
+            connectionManager.ResetAsync(false);
     }
 
     #endregion

@@ -69,7 +69,6 @@ public partial class MainForm : Form
     private void InitializeForm()
     {
         OnShown_Chat();
-        OnShown_Session();
         OnShown_Monitor();
     }
 
@@ -149,7 +148,6 @@ public partial class MainForm : Form
     private void ReleaseResources()
     {
         OnClosing_Chat();
-        OnClosing_Session();
         OnClosing_Monitor();
         userSession.StopServer();
         trayIcon.Visible = false;
