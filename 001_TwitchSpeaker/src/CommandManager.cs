@@ -83,7 +83,7 @@ public partial class ConnectionHandler
                 // The queue is emptied before the current message is stopped, so stopping has no
                 // queued message to move on to.
                 heartbeat.ClearQueue();
-                heartbeat.StopCurrent();
+                heartbeat.Stop();
                 settings.Enabled = false;
 
                 if (reply)
@@ -310,7 +310,7 @@ public partial class ConnectionHandler
 
                 // Voices are counted per type. For example, 3 of one type and 2 of another give "5
                 // voices: 3 A, 2 B". With no voices at all the text reads "0 voice: ".
-                var groups = heartbeat.Voices.GroupBy(v => v.Type, v => v, (type, voices) => new VoiceCount<VoiceType, int>(type, voices.Count()));
+                var groups = heartbeat.VoiceOptions.GroupBy(v => v.Provider, v => v, (type, voices) => new VoiceCount<VoiceType, int>(type, voices.Count()));
                 var summary = string.Join(", ", groups.Select(g => g.Value + " " + g.Key));
                 var total = groups.Sum(g => g.Value);
 
@@ -579,7 +579,7 @@ public partial class ConnectionHandler
             {
                 // Skip only acts while something is being spoken. It only stops the current
                 // message and leaves the queue as it is.
-                if (!heartbeat.IsSpeaking)
+                if (!heartbeat.IsAvailable)
                 {
                     if (reply)
                     {
@@ -589,7 +589,7 @@ public partial class ConnectionHandler
                     return;
                 }
 
-                heartbeat.StopCurrent();
+                heartbeat.Stop();
                 return;
             }
 

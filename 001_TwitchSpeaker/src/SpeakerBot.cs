@@ -98,7 +98,7 @@ public partial class ConnectionHandler
 			// The queue is cleared before the current item stops, so nothing queued starts playing
 			// in the gap before Enabled turns false.
 			heartbeat.ClearQueue();
-			heartbeat.StopCurrent();
+			heartbeat.Stop();
 			settings.Enabled = false;
 			return;
 		}
@@ -138,10 +138,10 @@ public partial class ConnectionHandler
 
 		if (messageType == Module.q<string>(-1454445039))
 		{
-			if (heartbeat.IsSpeaking)
+			if (heartbeat.IsAvailable)
 			{
 				RaiseMessageReceived(Module.t<string>(-299463134), Module.r<string>(-1054724498));
-				heartbeat.StopCurrent();
+				heartbeat.Stop();
 			}
 			return;
 		}
