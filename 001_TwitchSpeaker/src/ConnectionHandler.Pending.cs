@@ -10,6 +10,10 @@ public partial class ConnectionHandler
     /// <summary>The receive loop DisconnectAsync starts beside its other loops; no body either.</summary>
     private Task ProcessIncomingAsync() => Task.CompletedTask;
 
+    /// <summary>StartAsync's step and CloseAsync's flush; no bodies either.</summary>
+    private void SetActive(bool active) { }
+    private Task FlushAsync() => Task.CompletedTask;
+
     private struct LoadPagesStateMachine : IAsyncStateMachine
     {
         public AsyncTaskMethodBuilder Builder;

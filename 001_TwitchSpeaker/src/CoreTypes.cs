@@ -80,3 +80,64 @@ public partial class ConnectionHandler
     public event EventHandler<Character> RewardRemoved;
     public event EventHandler<Character> UserInputChanged;
 }
+
+/// <summary>
+/// A viewer's contribution to a creator goal (AppCore.SpeakGoalContribution, which nothing raises
+/// in the first commit).
+/// </summary>
+public class SpeakerInfo
+{
+    public string Login { get; set; }
+    public string UserId { get; set; }
+    public string UserName { get; set; }
+    public string Description { get; set; }
+    public int Amount { get; set; }
+    public int CurrentAmount { get; set; }
+    public int TargetAmount { get; set; }
+    public int Progress { get; set; }
+    public int ProgressTotal { get; set; }
+
+    public string GetLogin() => Login;
+    public string GetUserId() => UserId;
+    public string GetUserName() => UserName;
+    public string GetDescription() => Description;
+    public int GetAmount() => Amount;
+    public int GetCurrentAmount() => CurrentAmount;
+    public int GetTargetAmount() => TargetAmount;
+    public int GetProgress() => Progress;
+    public int GetProgressTotal() => ProgressTotal;
+}
+
+/// <summary>Template values of a goal contribution: each property is a %name% of the alert text.</summary>
+public class LogRecord<TUser, TAmount, TGoal, TCurrent, TTarget, TPercent>
+{
+    public TUser User { get; }
+    public TAmount Amount { get; }
+    public TGoal Goal { get; }
+    public TCurrent Current { get; }
+    public TTarget Target { get; }
+    public TPercent Percent { get; }
+
+    public LogRecord(TUser user, TAmount amount, TGoal goal, TCurrent current, TTarget target, TPercent percent)
+    {
+        User = user;
+        Amount = amount;
+        Goal = goal;
+        Current = current;
+        Target = target;
+        Percent = percent;
+    }
+}
+
+/// <summary>How many voices one voice type has (the chat command "voices").</summary>
+public class VoiceCount<TKey, TValue>
+{
+    public TKey Key { get; }
+    public TValue Value { get; }
+
+    public VoiceCount(TKey key, TValue value)
+    {
+        Key = key;
+        Value = value;
+    }
+}

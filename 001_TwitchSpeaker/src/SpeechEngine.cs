@@ -26,6 +26,9 @@ public class SpeechEngine : SocketClientBase
     public string CurrentStateName => _backend.GetState().ToString();
     public bool IsPaused => _backend.IsPaused;
     public int VoiceOptionCount => VoiceOptions.Count;
+    /// <summary>The name of the output device chosen for speech, "Default" when none is chosen.</summary>
+    public string DeviceName => new NAudio.CoreAudioApi.MMDeviceEnumerator().EnumerateAudioEndPoints(NAudio.CoreAudioApi.DataFlow.Render, NAudio.CoreAudioApi.DeviceState.Active)
+        .FirstOrDefault(d => _settings.textToSpeech.DeviceGuid != null && d.ID.Contains(_settings.textToSpeech.DeviceGuid.ToString()))?.FriendlyName ?? "Default";
     public bool IsAvailable => _backend.IsIdle;
     public int QueuedSpeechCount => _backend.GetPendingRequests().Count;
     public List<VoiceType> SupportedVoiceTypes => _backend.AvailableVoices;

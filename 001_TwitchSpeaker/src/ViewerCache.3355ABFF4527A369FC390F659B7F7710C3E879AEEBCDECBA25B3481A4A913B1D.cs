@@ -633,6 +633,34 @@ public class ViewerCache
         lock (_lock) { }
     }
 
+    /// <summary>
+    /// Drops a viewer from the cache (the chat command "user delete"); no viewer changes nothing.
+    /// </summary>
+    public void RemoveViewer(ViewerInfo2 viewer)
+    {
+        lock (_lock)
+        {
+            if (viewer != null)
+                _viewers.Remove(viewer.Id);
+        }
+    }
+
+    /// <summary>
+    /// Mutes or unmutes a viewer, whose messages are then not read (the chat command "mute");
+    /// returns whether the value changed.
+    /// </summary>
+    public bool SetMuted(ViewerInfo2 viewer, bool muted)
+    {
+        lock (_lock)
+        {
+            if (viewer.Ignored == muted)
+                return false;
+
+            viewer.Ignored = muted;
+            return true;
+        }
+    }
+
     public void SetNickname(ViewerInfo2 viewer, string b)
     {
         lock (_lock)
