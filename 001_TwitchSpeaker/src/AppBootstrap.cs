@@ -36,6 +36,7 @@ public static class AppBootstrap
 			.AddSingleton<RewardRedemptionStore>()
 			.AddSingleton<UsageTracker>()
 			.AddSingleton<SpeechEngine>()
+			.AddSingleton<UdpDiscoveryListener>()
 			.AddSingleton<ConnectionHandler>()
 			.AddSingleton<EventSocketClient>()
 			.AddSingleton<DownloadService>()
