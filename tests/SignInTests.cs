@@ -1,14 +1,21 @@
 using System;
-using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Microsoft.Extensions.DependencyInjection;
+using Twitch.Common.Enums;
 using Xunit;
 
 /// <summary>
-/// The stand-in server with the Twitch addresses pointed at it, and a browser: the program opens
-/// pages through xdg-open, which here only notes the address for Visit to request.
+/// The stand-in server with the Twitch addresses pointed at it, its account posted (the first
+/// user), and a browser: the program opens pages through xdg-open, which here only notes the
+/// address for Visit to request.
 /// </summary>
 public class SignInServer : HttpVoicesServer
 {
@@ -17,6 +24,8 @@ public class SignInServer : HttpVoicesServer
 
     public SignInServer()
     {
+        if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", opened);
         Url = Environment.GetEnvironmentVariable("WELDERIA_URL").Replace("welderia/", "");
         Environment.SetEnvironmentVariable("TWITCH_AUTH_URL", Url + "oauth2/");
         Environment.SetEnvironmentVariable("TWITCH_API_URL", Url + "helix/");
@@ -26,8 +35,12 @@ public class SignInServer : HttpVoicesServer
         listener.Stop();
         Directory.CreateDirectory(opened);
         File.WriteAllText(Path.Combine(opened, "xdg-open"), "#!/bin/sh\necho \"$1\" > " + opened + "/page.tmp && mv " + opened + "/page.tmp " + opened + "/page\n");
+        Process.Start("chmod", "+x " + opened + "/xdg-open").WaitForExit();
         Environment.SetEnvironmentVariable("PATH", opened + ":" + Environment.GetEnvironmentVariable("PATH"));
-        System.Diagnostics.Process.Start("chmod", "+x " + opened + "/xdg-open").WaitForExit();
+        string avatar = Path.Combine(opened, "avatar.png");
+        using (var picture = new Bitmap(8, 8))
+            picture.Save(avatar);
+        Post("twitch-api", "{\"users\": [{\"id\": \"1\", \"login\": \"streamer\", \"display_name\": \"Streamer\", \"broadcaster_type\": \"affiliate\", \"profile_image_url\": \"" + new Uri(avatar) + "\"}]}");
     }
 
     /// <summary>Posts data to the stand-in's control route for a service.</summary>
@@ -48,8 +61,25 @@ public class SignInServer : HttpVoicesServer
         using (var web = new WebClient())
             return web.DownloadString(address);
     }
+
+    /// <summary>Waits up to ten seconds for a condition, running the window's messages meanwhile.</summary>
+    public static bool Eventually(Func<bool> condition)
+    {
+        var clock = Stopwatch.StartNew();
+        while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(10))
+        {
+            Application.DoEvents();
+            Thread.Sleep(20);
+        }
+        return condition();
+    }
 }
 
+/// <summary>Runs alone: the Twitch addresses and the browser are settings of the whole process.</summary>
+[CollectionDefinition("SignIn", DisableParallelization = true)]
+public class SignInCollection { }
+
+[Collection("SignIn")]
 public class SignInTests : IClassFixture<SignInServer>
 {
     private readonly SignInServer server;
@@ -59,19 +89,139 @@ public class SignInTests : IClassFixture<SignInServer>
         this.server = server;
     }
 
-    [Fact]
-    public void SignsInThroughTheBrowserAndRefreshes()
+    /// <summary>The core's part of the program's services (AppBootstrap.CreateServices), with no Twitch token kept.</summary>
+    private static SignInProgram Program()
     {
-        var scopes = new List<string> { "chat:read", "channel:read:redemptions" };
-        var fetcher = new Fetcher(new SocketOptions { Endpoint = "client", Token = "secret", ResponseType = "code" });
-        var signIn = fetcher.FetchSessionAsync(scopes, true, null);
-        Assert.StartsWith("Signed in", server.Visit());
-        var session = signIn.Result;
-        string error = null;
-        Assert.True(fetcher.ValidateSession(session, ref error, scopes));
-        Assert.False(fetcher.ValidateSession(session, ref error, new List<string> { "chat:edit" }));
-        Assert.Contains("chat:edit", error);
-        var renewed = fetcher.RefreshSessionAsync(session).Result;
-        Assert.True(fetcher.CheckSessionAsync(renewed).Result);
+        return new SignInProgram(new ServiceCollection()
+            .AddSingleton(new BotSettings())
+            .AddSingleton(provider => TokenStore.Open())
+            .AddSingleton<ViewerCache>()
+            .AddSingleton<ProfileRepository>()
+            .AddSingleton<VoiceHistoryStore>()
+            .AddSingleton<RewardRedemptionStore>()
+            .AddSingleton<SpeechEngine>()
+            .AddSingleton<UdpDiscoveryListener>()
+            .AddSingleton<ConnectionHandler>()
+            .BuildServiceProvider());
+    }
+
+    [Fact]
+    public void SignsInShowingTheAccountAndSignsOut()
+    {
+        using (var program = Program())
+        {
+            var core = program.Services.GetRequiredService<ConnectionHandler>();
+            var tokens = program.Services.GetRequiredService<TokenStore>();
+            CacheItemArgs shown = null;
+            core.ItemAdded += (sender, account) => shown = account;
+
+            var signIn = core.ResetAsync(false);
+            Assert.StartsWith("Signed in", server.Visit());
+            signIn.Wait();
+            Assert.Equal("Streamer", shown.GetName());
+            Assert.True(core.IsBusy);
+            Assert.True(tokens.TryGetToken(KnownGuids.SecondKey, out CacheSession kept) && !string.IsNullOrEmpty(kept.AccessToken));
+
+            core.ShutdownAsync(true).Wait();
+            Assert.False(core.IsBusy);
+            core.Reset();
+            Assert.False(tokens.TryGetToken(KnownGuids.SecondKey, out _));
+        }
+    }
+
+    [Fact]
+    public void AfterSignInTheViewersWithTheirRolesAndTheChannelsRewardsAreFetched()
+    {
+        server.Post("twitch-api", @"{
+            ""chat/chatters"": [{""user_id"": ""1"", ""user_login"": ""streamer"", ""user_name"": ""Streamer""}, {""user_id"": ""2"", ""user_login"": ""mod"", ""user_name"": ""Mod""},
+                               {""user_id"": ""3"", ""user_login"": ""vip"", ""user_name"": ""Vip""}, {""user_id"": ""4"", ""user_login"": ""viewer"", ""user_name"": ""Viewer""}],
+            ""moderation/moderators"": [{""user_id"": ""2"", ""user_login"": ""mod"", ""user_name"": ""Mod""}],
+            ""channels/vips"": [{""user_id"": ""3"", ""user_login"": ""vip"", ""user_name"": ""Vip""}],
+            ""channel_points/custom_rewards"": [{""id"": ""r-hydrate"", ""title"": ""Hydrate"", ""cost"": 300, ""is_user_input_required"": true}]
+        }");
+        using (var program = Program())
+        {
+            var core = program.Services.GetRequiredService<ConnectionHandler>();
+            var settings = program.Services.GetRequiredService<BotSettings>();
+            var cache = program.Services.GetRequiredService<ViewerCache>();
+            Character added = null;
+            core.RewardAdded += (sender, reward) => added = reward;
+
+            var signIn = core.ResetAsync(false);
+            server.Visit();
+            signIn.Wait();
+
+            Assert.True(SignInServer.Eventually(() => cache.FindViewerById("4") != null));
+            Assert.Equal(ViewerRole.Broadcaster, cache.FindViewerById("1").Role);
+            Assert.Equal(ViewerRole.Moderator, cache.FindViewerById("2").Role);
+            Assert.Equal(ViewerRole.Vip, cache.FindViewerById("3").Role);
+            Assert.Equal(ViewerRole.Viewer, cache.FindViewerById("4").Role);
+            var reward = settings.channelPoints.Rewards.Single(r => r.Id == "r-hydrate");
+            Assert.Equal(("Hydrate", 300, true), (reward.Name, reward.Cost, reward.UserInput));
+            Assert.Same(reward, added);
+            core.ShutdownAsync(true).Wait();
+        }
+    }
+
+    [Fact]
+    public void ATokenLivingUnderTenMinutesIsRenewedBeforeItExpires()
+    {
+        using (var program = Program())
+        {
+            var core = program.Services.GetRequiredService<ConnectionHandler>();
+            var tokens = program.Services.GetRequiredService<TokenStore>();
+            server.Post("twitch-auth", "{\"expires_in\": 2}");
+            CacheSession first;
+            try
+            {
+                var signIn = core.ResetAsync(false);
+                server.Visit();
+                signIn.Wait();
+                Assert.True(tokens.TryGetToken(KnownGuids.SecondKey, out first));
+            }
+            finally
+            {
+                server.Post("twitch-auth", "{\"expires_in\": 14400}");
+            }
+            Assert.True(SignInServer.Eventually(() => tokens.TryGetToken(KnownGuids.SecondKey, out CacheSession now) && now.AccessToken != first.AccessToken));
+            core.ShutdownAsync(true).Wait();
+        }
+    }
+
+    [Fact]
+    public void AKeptTokenTwitchRefusesEndsTheSession()
+    {
+        using (var program = Program())
+        {
+            var core = program.Services.GetRequiredService<ConnectionHandler>();
+            var tokens = program.Services.GetRequiredService<TokenStore>();
+            tokens.SaveTokens(KnownGuids.SecondKey, "unknown", "unknown", 14400);
+            ChatMessageArgs error = null;
+            core.Failed += (sender, e) => error = e;
+
+            core.ResetAsync(true).Wait();
+
+            Assert.NotNull(error);
+            Assert.False(core.IsBusy);
+            Assert.False(tokens.TryGetToken(KnownGuids.SecondKey, out _));
+        }
+    }
+}
+
+/// <summary>The program's services; closing it shuts the core down as the program does.</summary>
+public sealed class SignInProgram : IDisposable
+{
+    public readonly ServiceProvider Services;
+
+    public SignInProgram(ServiceProvider services)
+    {
+        Services = services;
+        services.GetRequiredService<TokenStore>().DeleteToken(KnownGuids.SecondKey);
+    }
+
+    public void Dispose()
+    {
+        Services.GetRequiredService<ConnectionHandler>().Shutdown();
+        Services.Dispose();
     }
 }

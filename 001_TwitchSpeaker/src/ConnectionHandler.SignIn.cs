@@ -72,7 +72,7 @@ public partial class ConnectionHandler
         }
     }
 
-    /// <summary>After sign-in: the channel's rewards, its moderators and VIPs, and who is in chat.</summary>
+    /// <summary>After sign-in: the channel's rewards, then its moderators and VIPs and who is in chat.</summary>
     private Task StartFirstServiceAsync()
     {
         LoadRewardsStateMachine stateMachine = default(LoadRewardsStateMachine);
@@ -83,9 +83,18 @@ public partial class ConnectionHandler
         return stateMachine.builder.Task;
     }
 
-    private Task StartSecondServiceAsync() => RefreshPagesAsync();
+    /// <summary>
+    /// Who is in chat is asked only once the moderators and VIPs are in the cache, which takes no
+    /// two writers at once.
+    /// </summary>
+    private async Task StartSecondServiceAsync()
+    {
+        await RefreshPagesAsync().ConfigureAwait(false);
+        RefreshViewers();
+    }
 
-    private Task StartThirdServiceAsync() => Task.Run(RefreshViewers);
+    /// <summary>A third step has no body in the first commit.</summary>
+    private Task StartThirdServiceAsync() => Task.CompletedTask;
 
     /// <summary>Every five minutes: who is in chat.</summary>
     private void OnTimerElapsed(object sender, ElapsedEventArgs e) => RefreshViewers();
