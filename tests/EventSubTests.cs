@@ -1,7 +1,15 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Net;
 using System.Threading;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json.Linq;
+using Twitch.Common.Enums;
+using TwitchSpeaker.Enums;
 using Xunit;
 
 /// <summary>
@@ -74,5 +82,170 @@ public class EventSubTests : IClassFixture<EventSubServer>, IDisposable
         Assert.False(redemptions.TryTake(out _, 500));
         Assert.False(started.IsSet);
         Assert.True(channel.IsConnected());
+    }
+}
+
+/// <summary>
+/// The Twitch core built from the services the program registers for it, signed in with the kept
+/// token, its chat connected and its channel events and PubSub started, speaking with the Windows
+/// voices on a stand-in device.
+/// </summary>
+public class EventSubCore : EventSubServer, IDisposable
+{
+    public readonly BotSettings Settings = new BotSettings();
+    public readonly ServiceProvider Services;
+    public readonly ConnectionHandler Core;
+    public readonly SpeechEngine Engine;
+    public readonly ViewerCache Viewers;
+
+    static EventSubCore()
+    {
+        // The stores keep their files in the data folder, which Mono builds from XDG_CONFIG_HOME.
+        if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "eventsub-tests-" + Guid.NewGuid()));
+    }
+
+    public EventSubCore()
+    {
+        Environment.SetEnvironmentVariable("AUDIO_OUT_DIR", Path.Combine(Path.GetTempPath(), "eventsub-audio-" + Guid.NewGuid().ToString("N")));
+        Settings.textToSpeech.DeviceGuid = new DownloadService().Devices.First(d => d.Prefix.StartsWith("Headphones")).Identifier;
+        Settings.Enabled = Settings.SayEverything = true;
+        Settings.Permissions = UserRole.Viewer;
+        Settings.events.Speak = Settings.events.Follows = Settings.events.ChannelPoints = true;
+        Settings.StopAndSkipOnBan = Settings.WhisperCommands = true;
+        Settings.events.EventStrings = new ObservableCollection<EventEntry> { new EventEntry(EventString.Follow, 1f, "%user% followed", true) };
+        Settings.channelPoints.Rewards.Add(new Character { Id = "w1", Name = "Say it", Cost = 50, UserInput = true, SayInput = true });
+        // The core's part of AppBootstrap.CreateServices.
+        Services = new ServiceCollection()
+            .AddSingleton(Settings)
+            .AddSingleton(provider => TokenStore.Open())
+            .AddSingleton<ViewerCache>()
+            .AddSingleton<ProfileRepository>()
+            .AddSingleton<VoiceHistoryStore>()
+            .AddSingleton<RewardRedemptionStore>()
+            .AddSingleton<SpeechEngine>()
+            .AddSingleton<UdpDiscoveryListener>()
+            .AddSingleton<ConnectionHandler>()
+            .BuildServiceProvider();
+        Core = Services.GetRequiredService<ConnectionHandler>();
+        Engine = Services.GetRequiredService<SpeechEngine>();
+        Viewers = Services.GetRequiredService<ViewerCache>();
+        var initialized = new ManualResetEventSlim();
+        Engine.Initialized += (s, e) => initialized.Set();
+        Engine.InitializeEngines();
+        Assert.True(initialized.Wait(20000));
+        var profiles = Services.GetRequiredService<ProfileRepository>();
+        var profile = profiles.AddProfile("eventsub-" + Guid.NewGuid().ToString("N"));
+        profiles.AddVoice(profile, new SpeechMarker { Name = "English_(America)", Volume = 1 });
+        Settings.DefaultVoice = profile.Id;
+
+        Services.GetRequiredService<TokenStore>().SaveToken(KnownGuids.SecondKey, Session);
+        Core.ResetAsync(false).Wait();
+        Core.ConnectAsync().Wait();
+        Core.StartAsync().Wait();
+        // Started: the session subscribed to its eight events, PubSub listening to whispers and moderation.
+        using (var web = new WebClient())
+            for (int i = 0; i < 100; i++, Thread.Sleep(100))
+                if ((int)JObject.Parse(web.DownloadString(Url + "helix/eventsub/subscriptions"))["total"] == 8
+                    && web.DownloadString(Url + "pubsub/topics").Split('\n').Length == 2)
+                    break;
+    }
+
+    void IDisposable.Dispose()
+    {
+        Core.Shutdown();
+        Engine.ShutdownBackendAsync();
+        Services.Dispose();
+        Dispose();
+    }
+
+    /// <summary>A chat message from a viewer: "@tags :login!login@login.tmi.twitch.tv PRIVMSG #streamer :text".</summary>
+    public static string Message(string login, string id, string text) =>
+        $"@display-name={char.ToUpper(login[0]) + login.Substring(1)};user-id={id} :{login}!{login}@{login}.tmi.twitch.tv PRIVMSG #streamer :{text}";
+}
+
+/// <summary>Runs alone: the stand-in's addresses are process settings, and playback goes to the one device.</summary>
+[CollectionDefinition("EventSubJobs", DisableParallelization = true)]
+public class EventSubJobsCollection : ICollectionFixture<EventSubCore> { }
+
+[Collection("EventSubJobs")]
+public class EventSubJobTests : IDisposable
+{
+    private readonly EventSubCore core;
+    private readonly BlockingCollection<string> spoken = new BlockingCollection<string>();
+    private readonly EventHandler<SpeechRequest> onStarted;
+
+    public EventSubJobTests(EventSubCore core)
+    {
+        this.core = core;
+        onStarted = (s, e) => spoken.Add(e.Text);
+        core.Engine.SpeechStarted += onStarted;
+    }
+
+    public void Dispose()
+    {
+        core.Engine.SpeechStarted -= onStarted;
+    }
+
+    private string NextSpoken()
+    {
+        Assert.True(spoken.TryTake(out var text, 20000), "nothing was spoken");
+        return text;
+    }
+
+    private void Notify(string type, string json) => core.Post("twitch-eventsub", "{\"type\":\"" + type + "\",\"event\":" + json.Replace('\'', '"') + "}");
+
+    private void PubSub(string topic, string json) => core.Post("twitch-pubsub", "{\"topic\":\"" + topic + "\",\"message\":" + json.Replace('\'', '"') + "}");
+
+    [Fact]
+    public void AFollowIsSpokenOnce()
+    {
+        Notify("channel.follow", "{'user_id':'7','user_login':'ann','user_name':'Ann'}");
+        Notify("channel.follow", "{'user_id':'7','user_login':'ann','user_name':'Ann'}");
+
+        Assert.Equal("Ann followed", NextSpoken());
+        Assert.False(spoken.TryTake(out _, 1000));
+    }
+
+    [Fact]
+    public void ARedemptionIsSpokenWithTheViewersInput()
+    {
+        Notify("channel.channel_points_custom_reward_redemption.add", "{'id':'r1','user_id':'8','user_login':'cid','user_name':'Cid',"
+            + "'user_input':'hello from the chat','reward':{'id':'w1','title':'Say it','cost':50}}");
+
+        Assert.Equal("hello from the chat", NextSpoken());
+    }
+
+    [Fact]
+    public void ABanStopsAndSkipsTheViewersSpeech()
+    {
+        var ended = new ManualResetEventSlim();
+        core.Engine.SpeechPaused += (s, e) => { if (e.Text.Contains("long story")) ended.Set(); };
+        core.Say(EventSubCore.Message("dan", "9", "this is a long story that goes on and on about nothing at all for quite a while") + "\r\n"
+            + EventSubCore.Message("dan", "9", "and the sequel") + "\r\n" + EventSubCore.Message("eve", "10", "unrelated"));
+        Assert.Contains("long story", NextSpoken());
+
+        PubSub("chat_moderator_actions.1", "{'data':{'moderation_action':'" + Module.r<string>(1366287089) + "','target_user_id':'9','target_user_login':'dan','args':['dan','spam']}}");
+
+        // Spoken to its end it would take several seconds; the sequel, queued next, is skipped.
+        Assert.True(ended.Wait(3000));
+        Assert.Contains("unrelated", NextSpoken());
+    }
+
+    [Fact]
+    public void AModeratorsWhisperRunsAsAChatCommand()
+    {
+        core.Viewers.UpsertViewer(new ConfigSource { UserId = "11", Login = "mo", DisplayName = "Mo", Role = ViewerRole.Moderator });
+        try
+        {
+            PubSub("whispers.1", "{'message':{'userId':'11','userLogin':'mo','userName':'Mo','text':'" + Module.p<string>(775602274) + " off'}}");
+            for (int i = 0; i < 50 && core.Settings.Enabled; i++)
+                Thread.Sleep(100);
+            Assert.False(core.Settings.Enabled);
+        }
+        finally
+        {
+            core.Settings.Enabled = true;
+        }
     }
 }

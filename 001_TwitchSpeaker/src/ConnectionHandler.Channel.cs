@@ -13,6 +13,16 @@ public partial class ConnectionHandler
     private int _messagesPlaying;
     private double _queueTime;
 
+    /// <summary>
+    /// StartAsync's step (its one call passes true): the channel's events and PubSub are started,
+    /// PubSub as its retry starts it (NotifyStateMachine).
+    /// </summary>
+    private async void SetActive(bool active)
+    {
+        OnPingTimerElapsed(this, null);
+        await StartChannelAsync().ConfigureAwait(false);
+    }
+
     private void OnChannelConnected(object sender, EventArgs e) => OnConnected(sender, e);
 
     private void OnChannelUpdated(object sender, RewardRemoval removal) => OnRewardRemoved(removal);

@@ -10,8 +10,7 @@ public partial class ConnectionHandler
     /// <summary>The receive loop DisconnectAsync starts beside its other loops; no body either.</summary>
     private Task ProcessIncomingAsync() => Task.CompletedTask;
 
-    /// <summary>StartAsync's step and CloseAsync's flush; no bodies either.</summary>
-    private void SetActive(bool active) { }
+    /// <summary>CloseAsync's flush; no body either.</summary>
     private Task FlushAsync() => Task.CompletedTask;
 
     private struct LoadPagesStateMachine : IAsyncStateMachine

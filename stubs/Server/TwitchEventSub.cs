@@ -1,5 +1,6 @@
 // Stands in for Twitch EventSub over a WebSocket (001 IPauseState) at TWITCH_EVENTSUB_URL = ws://127.0.0.1:{port}/eventsub, with its subscription call POST /helix/eventsub/subscriptions.
 // POST /control/twitch-eventsub {"type": "channel.follow", "event": {...}} (Twitch's field names) notifies each session subscribed to that type; {"type": "session_reconnect"} moves every session to a new connection.
+// GET /helix/eventsub/subscriptions lists the subscriptions of the sessions connected.
 using System.Collections.Concurrent;
 using System.Net.WebSockets;
 using System.Text;
@@ -60,6 +61,11 @@ public static class TwitchEventSub
             lock (session.Subscriptions)
                 session.Subscriptions.Add(subscription);
             return Results.Json(new JsonObject { ["data"] = new JsonArray(subscription.DeepClone()), ["total"] = 1, ["total_cost"] = 0, ["max_total_cost"] = 10 }, statusCode: 202);
+        });
+        app.MapGet("/helix/eventsub/subscriptions", () =>
+        {
+            var data = Sessions.Values.SelectMany(s => { lock (s.Subscriptions) return s.Subscriptions.Select(r => (JsonNode)r.DeepClone()).ToList(); }).ToArray();
+            return Results.Json(new JsonObject { ["data"] = new JsonArray(data), ["total"] = data.Length, ["total_cost"] = 0, ["max_total_cost"] = 10 });
         });
         _ = Task.Run(async () =>
         {

@@ -1,5 +1,6 @@
 // Stands in for Twitch PubSub (010 ConnectionKeeper) at PUBSUB_URL = ws://127.0.0.1:{port}/pubsub: LISTEN, PING, and the messages of the topics listened to.
 // POST /control/twitch-pubsub {"topic": "whispers.44", "message": {...}} sends a MESSAGE frame to each client listening to that topic; {"type": "RECONNECT"} goes to every client.
+// GET /pubsub/topics reads back the topics the connected clients listen to.
 using System.Collections.Concurrent;
 using System.Net.WebSockets;
 using System.Text;
@@ -11,7 +12,7 @@ public static class TwitchPubSub
     {
         public WebSocket Socket;
         public SemaphoreSlim Lock = new(1);
-        public HashSet<string> Topics = new();
+        public ConcurrentDictionary<string, bool> Topics = new();
     }
 
     private static readonly ConcurrentDictionary<Client, bool> Clients = new();
@@ -29,6 +30,7 @@ public static class TwitchPubSub
             finally { Clients.TryRemove(client, out _); }
             return Results.Empty;
         });
+        app.MapGet("/pubsub/topics", () => string.Join("\n", Clients.Keys.SelectMany(c => c.Topics.Keys)));
         _ = Task.Run(async () =>
         {
             await foreach (var posted in Control.Reader("twitch-pubsub").ReadAllAsync())
@@ -37,7 +39,7 @@ public static class TwitchPubSub
                 string topic = (string)frame["topic"];
                 if (topic != null)
                     frame = new JsonObject { ["type"] = "MESSAGE", ["data"] = new JsonObject { ["topic"] = topic, ["message"] = frame["message"]?.ToJsonString() } };
-                foreach (var client in Clients.Keys.Where(c => topic == null || c.Topics.Contains(topic)))
+                foreach (var client in Clients.Keys.Where(c => topic == null || c.Topics.ContainsKey(topic)))
                     await Send(client, frame);
             }
         });
@@ -70,7 +72,7 @@ public static class TwitchPubSub
                     bool valid = TwitchAuth.Valid((string)frame["data"]?["auth_token"]);
                     if (valid)
                         foreach (var topic in frame["data"]["topics"].AsArray().Select(t => (string)t))
-                            client.Topics.Add(topic);
+                            client.Topics[topic] = true;
                     await Send(client, new JsonObject { ["type"] = "RESPONSE", ["nonce"] = (string)(frame["nonce"] ?? frame["client_nonce"]), ["error"] = valid ? "" : "ERR_BADAUTH" });
                     break;
             }
