@@ -25,7 +25,12 @@ public class EventSubServer : ChatServer
     }
 }
 
-public class EventSubTests : IClassFixture<EventSubServer>, IDisposable
+/// <summary>Runs alone: the stand-in's addresses are process settings.</summary>
+[CollectionDefinition("EventSub", DisableParallelization = true)]
+public class EventSubCollection : ICollectionFixture<EventSubServer> { }
+
+[Collection("EventSub")]
+public class EventSubTests : IDisposable
 {
     private readonly EventSubServer server;
     private readonly IPauseState channel;
