@@ -19,10 +19,13 @@ public partial class ConnectionHandler
     private static async Task<List<ConfigSource>> QueryItemsAsync(ApiClient api, CacheItemArgs broadcaster)
     {
         var moderators = (await api.GetModeratorsAsync(broadcaster.Login).ConfigureAwait(false)).Select(m => m.UserId).ToList();
-        var vips = broadcaster.IsReady() || broadcaster.IsVisible() ? (await api.GetVipsAsync(broadcaster.Login).ConfigureAwait(false)).Select(v => v.UserId).ToList() : new List<string>();
+        // Only affiliates and partners have VIPs.
+        var vips = broadcaster.IsReady() || broadcaster.IsVisible()
+            ? (await api.GetVipsAsync(broadcaster.Login).ConfigureAwait(false)).Select(v => v.UserId).ToList() : new List<string>();
         var chatters = await api.GetChattersAsync(broadcaster).ConfigureAwait(false);
         foreach (var chatter in chatters)
-            chatter.Role = chatter.UserId == broadcaster.UserId ? ViewerRole.Broadcaster : moderators.Contains(chatter.UserId) ? ViewerRole.Moderator : vips.Contains(chatter.UserId) ? ViewerRole.Vip : ViewerRole.Viewer;
+            chatter.Role = chatter.UserId == broadcaster.UserId ? ViewerRole.Broadcaster : moderators.Contains(chatter.UserId) ? ViewerRole.Moderator
+                : vips.Contains(chatter.UserId) ? ViewerRole.Vip : ViewerRole.Viewer;
         return chatters;
     }
 
@@ -83,10 +86,7 @@ public partial class ConnectionHandler
         return stateMachine.builder.Task;
     }
 
-    /// <summary>
-    /// Who is in chat is asked only once the moderators and VIPs are in the cache, which takes no
-    /// two writers at once.
-    /// </summary>
+    /// <summary>The moderators and VIPs, then who is in chat: the viewer cache takes one writer at a time.</summary>
     private async Task StartSecondServiceAsync()
     {
         await RefreshPagesAsync().ConfigureAwait(false);

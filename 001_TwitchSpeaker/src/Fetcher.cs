@@ -153,8 +153,15 @@ public class Fetcher
         }
         catch (Win32Exception)
         {
-            // Mono on Linux opens no address by itself: the desktop's opener does.
-            Process.Start("xdg-open", "\"" + url + "\"");
+            // Mono on Linux opens no address by itself: the desktop's opener does, where there is one.
+            try
+            {
+                Process.Start("xdg-open", "\"" + url + "\"");
+            }
+            catch (Win32Exception)
+            {
+                Serilog.Log.Warning("Open this address in a browser to sign in to Twitch: " + url);
+            }
         }
     }
 }
