@@ -116,9 +116,16 @@ public class EventSubCore : EventSubServer, IDisposable
         Settings.textToSpeech.DeviceGuid = new DownloadService().Devices.First(d => d.Prefix.StartsWith("Headphones")).Identifier;
         Settings.Enabled = Settings.SayEverything = true;
         Settings.Permissions = UserRole.Viewer;
-        Settings.events.Speak = Settings.events.Follows = Settings.events.ChannelPoints = true;
+        Settings.events.Speak = Settings.events.Follows = Settings.events.ChannelPoints = Settings.events.HypeTrain = Settings.events.CommunityGoal = true;
         Settings.StopAndSkipOnBan = Settings.WhisperCommands = true;
-        Settings.events.EventStrings = new ObservableCollection<EventEntry> { new EventEntry(EventString.Follow, 1f, "%user% followed", true) };
+        Settings.events.EventStrings = new ObservableCollection<EventEntry>
+        {
+            new EventEntry(EventString.Follow, 1f, "%user% followed", true),
+            new EventEntry(EventString.HypeTrainStarted, 1f, "hype train at level %level%", true),
+            new EventEntry(EventString.HypeTrainLevelUp, 1f, "hype train up to level %level%", true),
+            new EventEntry(EventString.HypeTrainEnded, 1f, "hype train ended at level %level% with %contributors% contributors", true),
+            new EventEntry(EventString.GoalFinished, 1f, "%title% is complete", true),
+        };
         Settings.channelPoints.Rewards.Add(new Character { Id = "w1", Name = "Say it", Cost = 50, UserInput = true, SayInput = true });
         // The core's part of AppBootstrap.CreateServices.
         Services = new ServiceCollection()
@@ -148,11 +155,11 @@ public class EventSubCore : EventSubServer, IDisposable
         Core.ResetAsync(false).Wait();
         Core.ConnectAsync().Wait();
         Core.StartAsync().Wait();
-        // Started: the session subscribed to its eight events, PubSub listening to whispers and moderation.
+        // Started: the session subscribed to its eight events, PubSub listening to whispers, moderation and goals.
         using (var web = new WebClient())
             for (int i = 0; i < 100; i++, Thread.Sleep(100))
                 if ((int)JObject.Parse(web.DownloadString(Url + "helix/eventsub/subscriptions"))["total"] == 8
-                    && web.DownloadString(Url + "pubsub/topics").Split('\n').Length == 2)
+                    && web.DownloadString(Url + "pubsub/topics").Split('\n').Length == 3)
                     break;
     }
 
@@ -252,5 +259,60 @@ public class EventSubJobTests : IDisposable
         {
             core.Settings.Enabled = true;
         }
+    }
+
+    [Fact]
+    public void AHypeTrainIsSpokenAsItBeginsLevelsUpAndEnds()
+    {
+        Notify("channel.hype_train.begin", "{'level':1,'progress':30,'goal':100,'last_contribution':{'user_id':'12','user_login':'gil','user_name':'Gil'}}");
+        Assert.Equal("hype train at level 1", NextSpoken());
+        Notify("channel.hype_train.progress", "{'level':2,'progress':10,'goal':200,'last_contribution':{'user_id':'13','user_login':'hal','user_name':'Hal'}}");
+        Assert.Equal("hype train up to level 2", NextSpoken());
+        Notify("channel.hype_train.end", "{'level':2}");
+        Assert.Equal("hype train ended at level 2 with 2 contributors", NextSpoken());
+    }
+
+    [Fact]
+    public void AFinishedCreatorGoalIsSpoken()
+    {
+        PubSub("creator-goals-events-v1.1", "{'title':'New camera','amount':100,'contributed':120}");
+
+        Assert.Equal("New camera is complete", NextSpoken());
+    }
+
+    [Fact]
+    public void TheChannelsRewardsAreAddedUpdatedAndRemoved()
+    {
+        var rewards = core.Settings.channelPoints.Rewards;
+        Character Reward() { for (int i = 0; i < 50 && !rewards.Any(r => r.Id == "w2"); i++) Thread.Sleep(100); return rewards.FirstOrDefault(r => r.Id == "w2"); }
+
+        Notify("channel.channel_points_custom_reward.add", "{'id':'w2','title':'Hydrate','cost':100,'is_user_input_required':false}");
+        Assert.Equal(new object[] { "Hydrate", 100, false }, new object[] { Reward().Name, Reward().Cost, Reward().UserInput });
+
+        Notify("channel.channel_points_custom_reward.update", "{'id':'w2','title':'Drink water','cost':150,'is_user_input_required':true}");
+        for (int i = 0; i < 50 && Reward().Cost != 150; i++)
+            Thread.Sleep(100);
+        Assert.Equal(new object[] { "Drink water", 150, true }, new object[] { Reward().Name, Reward().Cost, Reward().UserInput });
+
+        Notify("channel.channel_points_custom_reward.remove", "{'id':'w2','title':'Drink water','cost':150,'is_user_input_required':true}");
+        for (int i = 0; i < 50 && rewards.Any(r => r.Id == "w2"); i++)
+            Thread.Sleep(100);
+        Assert.DoesNotContain(rewards, r => r.Id == "w2");
+    }
+
+    [Fact]
+    public void ATimeoutHoldsTheViewerUntilItEnds()
+    {
+        var viewer = core.Viewers.UpsertViewer(new ConfigSource { UserId = "14", Login = "fay", DisplayName = "Fay" });
+
+        PubSub("chat_moderator_actions.1", "{'data':{'moderation_action':'" + Module.r<string>(-1559498566) + "','target_user_id':'14','target_user_login':'fay','args':['fay','1','spam']}}");
+        for (int i = 0; i < 50 && !viewer.TimedOut; i++)
+            Thread.Sleep(50);
+        Assert.True(viewer.TimedOut);
+
+        // The cooldown is purged once its second has passed.
+        for (int i = 0; i < 50 && viewer.TimedOut; i++)
+            Thread.Sleep(100);
+        Assert.False(viewer.TimedOut);
     }
 }

@@ -109,8 +109,9 @@ public partial class ConnectionHandler
                                                      ViewerRole.Viewer,
                                                      null);
 
-        pendingRequests.TryAdd(conductor.Id, conductor);
+        // A new train counts its contributors afresh, its conductor first.
         pendingRequests.Clear();
+        pendingRequests.TryAdd(conductor.Id, conductor);
 
         // Fraction of the level already complete, e.g. duration 30 over source length 120 gives
         // 0.25; a zero source length yields Infinity or NaN rather than an exception, because this

@@ -22,6 +22,7 @@ public interface IWorker
 	void Halt();
 	void LogDebug(string id);
 	void LogNotice(string id);
+	void LogGoals(string id);
 	void SendStatusReport(string authTokenForAudienceRestrictedActions);
 }
 
