@@ -262,6 +262,20 @@ public class EventSubJobTests : IDisposable
     }
 
     [Fact]
+    public void ARedeemedRewardNotYetKnownIsFetchedAndStored()
+    {
+        core.Post("twitch-api", "{'channel_points/custom_rewards':[{'id':'w3','title':'Dance off','cost':300,'is_user_input_required':false}]}".Replace('\'', '"'));
+
+        Notify("channel.channel_points_custom_reward_redemption.add", "{'id':'r2','user_id':'8','user_login':'cid','user_name':'Cid',"
+            + "'user_input':'','reward':{'id':'w3','title':'Dance','cost':1}}");
+        var rewards = core.Settings.channelPoints.Rewards;
+        for (int i = 0; i < 50 && !rewards.Any(r => r.Id == "w3"); i++)
+            Thread.Sleep(100);
+        var reward = rewards.First(r => r.Id == "w3");
+        Assert.Equal(new object[] { "Dance off", 300, false }, new object[] { reward.Name, reward.Cost, reward.SayInput });
+    }
+
+    [Fact]
     public void AHypeTrainIsSpokenAsItBeginsLevelsUpAndEnds()
     {
         Notify("channel.hype_train.begin", "{'level':1,'progress':30,'goal':100,'last_contribution':{'user_id':'12','user_login':'gil','user_name':'Gil'}}");
