@@ -1,8 +1,14 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Threading;
+using Microsoft.Extensions.DependencyInjection;
 using Twitch.Common.Enums;
+using TwitchSpeaker.Enums;
 using Xunit;
 
 /// <summary>The stand-in server with Twitch chat pointed at it, and the account "streamer" signed in.</summary>
@@ -34,46 +40,213 @@ public class ChatServer : SignInServer
     }
 }
 
-public class ChatTests : IClassFixture<ChatServer>
+/// <summary>
+/// The Twitch core built from the services the program registers for it, signed in with the kept
+/// token and its chat connected, speaking with the Windows voices on a stand-in device.
+/// </summary>
+public class ChatCore : ChatServer, IDisposable
 {
-    private readonly ChatServer server;
+    public readonly BotSettings Settings = new BotSettings();
+    public readonly ServiceProvider Services;
+    public readonly ConnectionHandler Core;
+    public readonly SpeechEngine Engine;
+    public readonly ViewerCache Viewers;
+    public readonly Guid Voice;
 
-    public ChatTests(ChatServer server)
+    static ChatCore()
     {
-        this.server = server;
+        // The stores keep their files in the data folder, which Mono builds from XDG_CONFIG_HOME.
+        if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "chat-tests-" + Guid.NewGuid()));
+    }
+
+    public ChatCore()
+    {
+        Environment.SetEnvironmentVariable("AUDIO_OUT_DIR", Path.Combine(Path.GetTempPath(), "chat-audio-" + Guid.NewGuid().ToString("N")));
+        Settings.textToSpeech.DeviceGuid = new DownloadService().Devices.First(d => d.Prefix.StartsWith("Headphones")).Identifier;
+        Settings.Enabled = Settings.SayEverything = Settings.SayUserName = true;
+        Settings.StopAndSkipOnMessageDeleted = Settings.IgnoreCheerEmotes = true;
+        Settings.Permissions = UserRole.Viewer;
+        Settings.MaxWords = 0;
+        Settings.events.Speak = Settings.events.Subscriptions = Settings.events.Cheers = Settings.events.GiftBomb = Settings.events.Raids = true;
+        Settings.events.EventStrings = new ObservableCollection<EventEntry>
+        {
+            new EventEntry(EventString.Sub, 1f, "%user% subscribed at %tier%", true),
+            new EventEntry(EventString.Cheer, 1f, "%user% cheered %bits%: %message%", true),
+        };
+        // The core's part of AppBootstrap.CreateServices.
+        Services = new ServiceCollection()
+            .AddSingleton(Settings)
+            .AddSingleton(provider => TokenStore.Open())
+            .AddSingleton<ViewerCache>()
+            .AddSingleton<ProfileRepository>()
+            .AddSingleton<VoiceHistoryStore>()
+            .AddSingleton<RewardRedemptionStore>()
+            .AddSingleton<SpeechEngine>()
+            .AddSingleton<UdpDiscoveryListener>()
+            .AddSingleton<ConnectionHandler>()
+            .BuildServiceProvider();
+        Core = Services.GetRequiredService<ConnectionHandler>();
+        Engine = Services.GetRequiredService<SpeechEngine>();
+        Viewers = Services.GetRequiredService<ViewerCache>();
+        var initialized = new ManualResetEventSlim();
+        Engine.Initialized += (s, e) => initialized.Set();
+        Engine.InitializeEngines();
+        Assert.True(initialized.Wait(20000));
+        var profiles = Services.GetRequiredService<ProfileRepository>();
+        var profile = profiles.AddProfile("chat-" + Guid.NewGuid().ToString("N"));
+        profiles.AddVoice(profile, new SpeechMarker { Name = "English_(America)", Volume = 1 });
+        Settings.DefaultVoice = Voice = profile.Id;
+
+        Services.GetRequiredService<TokenStore>().SaveToken(KnownGuids.SecondKey, Session);
+        Core.ResetAsync(false).Wait();
+        Core.ConnectAsync().Wait();
+        Assert.True(Core.IsRequestActive);
+    }
+
+    void IDisposable.Dispose()
+    {
+        Core.DisconnectAsync(true).Wait();
+        Core.Shutdown();
+        Engine.ShutdownBackendAsync();
+        Services.Dispose();
+        Dispose();
+    }
+
+    /// <summary>A chat message from a viewer: "@tags :login!login@login.tmi.twitch.tv PRIVMSG #streamer :text".</summary>
+    public static string Message(string login, string id, string text, string tags = "") =>
+        $"@display-name={char.ToUpper(login[0]) + login.Substring(1)};user-id={id}{tags} :{login}!{login}@{login}.tmi.twitch.tv PRIVMSG #streamer :{text}";
+}
+
+/// <summary>Runs alone: the stand-in's addresses are process settings, and playback goes to the one device.</summary>
+[CollectionDefinition("Chat", DisableParallelization = true)]
+public class ChatCollection : ICollectionFixture<ChatCore> { }
+
+[Collection("Chat")]
+public class ChatTests : IDisposable
+{
+    private readonly ChatCore chat;
+    private readonly BlockingCollection<string> spoken = new BlockingCollection<string>();
+    private readonly EventHandler<SpeechRequest> onStarted;
+
+    public ChatTests(ChatCore chat)
+    {
+        this.chat = chat;
+        onStarted = (s, e) => spoken.Add(e.Text);
+        chat.Engine.SpeechStarted += onStarted;
+    }
+
+    public void Dispose()
+    {
+        chat.Engine.SpeechStarted -= onStarted;
+    }
+
+    private string NextSpoken()
+    {
+        Assert.True(spoken.TryTake(out var text, 20000), "nothing was spoken");
+        return text;
     }
 
     [Fact]
-    public void ClientJoinsReadsTaggedLinesAndReplies()
+    public void ChatIsSpokenWithTheNameButNotForAnIgnoredViewer()
+    {
+        chat.Viewers.SetIgnored(chat.Viewers.UpsertViewer(new ConfigSource { UserId = "5", Login = "eve", DisplayName = "Eve" }), true);
+
+        chat.Say(ChatCore.Message("eve", "5", "do not read me") + "\r\n" + ChatCore.Message("bob", "42", "hello there"));
+
+        string text = NextSpoken();
+        Assert.StartsWith("Bob", text);
+        Assert.EndsWith("hello there", text);
+    }
+
+    [Fact]
+    public void AModeratorCommandIsAnsweredInChatAndAVoiceCommandSpoken()
+    {
+        chat.Viewers.UpsertViewer(new ConfigSource { UserId = "6", Login = "fay", DisplayName = "Fay" });
+        chat.Settings.customCommands.Permissions = UserRole.Moderator;
+        chat.Settings.customCommands.Commands.Add(new VoiceCommand { Command = "[1326453826]robot", Voice = chat.Voice });
+
+        chat.Say(ChatCore.Message("mo", "7", "[309000790] ignore add fay", ";mod=1"));
+        Assert.True(chat.Sent("PRIVMSG #streamer :Now ignoring fay."));
+        Assert.True(chat.Viewers.FindViewerByName("fay").Ignored);
+
+        chat.Say(ChatCore.Message("mo", "7", "[1326453826]robot beep boop", ";mod=1"));
+        Assert.Equal("beep boop", NextSpoken());
+    }
+
+    [Fact]
+    public void ChatAlertsAreSpokenWithTheirTexts()
+    {
+        chat.Say("@display-name=Bob;login=bob;msg-id=sub;msg-param-sub-plan=1000;user-id=42 :tmi.twitch.tv USERNOTICE #streamer\r\n"
+            + ChatCore.Message("bob", "42", "Cheer100 great stream", ";bits=100"));
+
+        Assert.Equal("Bob subscribed at Tier 1", NextSpoken());
+        Assert.Equal("Bob cheered 100: great stream", NextSpoken());
+    }
+
+    [Fact]
+    public void ADeletedMessageStopsItsSpeech()
+    {
+        var reports = new BlockingCollection<string>();
+        chat.Core.StatusChanged += (s, e) => reports.Add(e.Item2);
+        var spoke = new System.Diagnostics.Stopwatch();
+        var ended = new ManualResetEventSlim();
+        chat.Engine.SpeechPaused += (s, e) => { if (e.Text.Contains("long story")) ended.Set(); };
+        chat.Engine.SpeechStarted += (s, e) =>
+        {
+            if (!e.Text.Contains("long story"))
+                return;
+            spoke.Start();
+            chat.Say("@login=dan;target-msg-id=d1 :tmi.twitch.tv CLEARMSG #streamer :x");
+        };
+
+        chat.Say(ChatCore.Message("dan", "8", "this is a long story that goes on and on about nothing at all for quite a while, "
+            + "and then it goes on some more, for as long as anyone would care to listen, which is not very long at all"));
+
+        // Spoken to its end it would take more than ten seconds.
+        Assert.True(ended.Wait(20000));
+        Assert.InRange(spoke.ElapsedMilliseconds, 0, 6000);
+        Assert.True(reports.TryTake(out var report, 2000));
+        Assert.StartsWith("dan", report);
+    }
+
+    [Fact]
+    public void TheViewerListFollowsWhoJoinsAndLeaves()
+    {
+        chat.Post("twitch-api", "{\"users\": [{\"id\": \"9\", \"login\": \"gus\", \"display_name\": \"Gus\"}]}");
+
+        chat.Say(":gus!gus@gus.tmi.twitch.tv JOIN #streamer");
+        for (int i = 0; i < 50 && chat.Viewers.FindViewerByName("gus")?.Present != true; i++)
+            Thread.Sleep(100);
+        Assert.True(chat.Viewers.FindViewerByName("gus").Present);
+
+        chat.Say(":gus!gus@gus.tmi.twitch.tv PART #streamer");
+        for (int i = 0; i < 50 && chat.Viewers.FindViewerByName("gus").Present; i++)
+            Thread.Sleep(100);
+        Assert.False(chat.Viewers.FindViewerByName("gus").Present);
+    }
+
+    [Fact]
+    public void TheClientReadsTaggedLinesAndAnswersPing()
     {
         var api = new ApiClient("client");
-        api.SetAccessToken(server.Session.AccessToken);
-        var chat = new ChatClient2("[316186989]", api);
-        var messages = new List<ChatContext>();
-        var subs = new List<ChatEventSource>();
-        var deleted = new List<_J75Dww7L8mnm2koigCOJN2B7EAZ>();
-        var seen = new CountdownEvent(3);
-        chat.AlertReceived += (s, e) => { messages.Add(e._KmDedscD2d2MTIqRMMaWDLOdgGS()); seen.Signal(); };
-        chat.SourceChanged += (s, e) => { subs.Add(e); seen.Signal(); };
-        chat.ChatMessageReceived += (s, e) => { deleted.Add(e); seen.Signal(); };
-        chat.ConnectAsync("client", server.Session.AccessToken).Wait();
-        Assert.True(chat.IsReady());
-
-        server.Say("@badges=vip/1;display-name=Bob;emotes=25:0-4;subscriber=1;user-id=42 :bob!bob@bob.tmi.twitch.tv PRIVMSG #streamer :\u0001ACTION Kappa waves\u0001\r\n"
-            + "@display-name=Bob;login=bob;msg-id=sub;msg-param-sub-plan=1000;user-id=42 :tmi.twitch.tv USERNOTICE #streamer :hi all\r\n"
-            + "@login=bob;target-msg-id=a1 :tmi.twitch.tv CLEARMSG #streamer :hello\r\nPING :tmi.twitch.tv");
-        Assert.True(seen.Wait(5000));
-        var message = messages[0];
-        Assert.Equal(new object[] { "42", "bob", "Bob", ViewerRole.Vip, true, true, "Kappa waves" },
-            new object[] { message._Qm3JcJqbaAlfNvwg2mgK0Ojy9WP(), message._u0iHRACrvJ7RYkJCcfPK7tIqYMD(), message._f1h7SLPHQjWJquYXcbhy2Pgbc8(),
-                message._Uasd3D9FaePSAJ2JI4zFzVy1Zir(), message._LoeoDtXL6iyIT2BEIgM0a1hOlW7(), message.IsAction, message._hD7BljPEX4hXcO3L7OVdnHRvfNq() });
-        Assert.Equal(0, message.Emotes[0].Start);
-        Assert.Equal(new[] { "bob", "1000", "hi all" }, new[] { subs[0].UserLogin, subs[0].Log, subs[0].Message });
-        Assert.Equal(new[] { "bob", "streamer" }, new[] { deleted[0].Username, deleted[0].StreamerUsername });
-        Assert.True(server.Sent("PONG :tmi.twitch.tv"));
-
-        chat.SendAsync("thanks").Wait();
-        Assert.True(server.Sent("PRIVMSG #streamer :thanks"));
-        chat.Disconnect();
+        api.SetAccessToken(chat.Session.AccessToken);
+        var client = new ChatClient2("[316186989]", api);
+        var messages = new BlockingCollection<ChatContext>();
+        client.AlertReceived += (s, e) => messages.Add(e._KmDedscD2d2MTIqRMMaWDLOdgGS());
+        client.ConnectAsync("client", chat.Session.AccessToken).Wait();
+        try
+        {
+            chat.Say("@badges=vip/1;display-name=Bob;emotes=25:0-4;subscriber=1;user-id=42 :bob!bob@bob.tmi.twitch.tv PRIVMSG #streamer :\u0001ACTION Kappa waves\u0001\r\nPING :tmi.twitch.tv");
+            Assert.True(messages.TryTake(out var message, 5000));
+            Assert.Equal(new object[] { "42", "bob", "Bob", ViewerRole.Vip, true, true, "Kappa waves", 0 },
+                new object[] { message._Qm3JcJqbaAlfNvwg2mgK0Ojy9WP(), message._u0iHRACrvJ7RYkJCcfPK7tIqYMD(), message._f1h7SLPHQjWJquYXcbhy2Pgbc8(),
+                    message._Uasd3D9FaePSAJ2JI4zFzVy1Zir(), message._LoeoDtXL6iyIT2BEIgM0a1hOlW7(), message.IsAction, message._hD7BljPEX4hXcO3L7OVdnHRvfNq(), message.Emotes[0].Start });
+            Assert.True(chat.Sent("PONG :tmi.twitch.tv"));
+        }
+        finally
+        {
+            client.Disconnect();
+        }
     }
 }

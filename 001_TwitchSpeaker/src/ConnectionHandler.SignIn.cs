@@ -39,7 +39,8 @@ public partial class ConnectionHandler
     /// <summary>Chat members not yet known, looked up by login, at most 100 at a time.</summary>
     private Task<List<ConfigSource>> FetchViewersAsync(IEnumerable<string> logins) => requestSink.FindUsersAsync(logins);
 
-    private static ConfigSource CreateViewer(ChannelMember member) => new ConfigSource { Login = member.Login };
+    /// <summary>A chat member: JOIN and PART name only the login, so a viewer already known keeps its id.</summary>
+    private ConfigSource CreateViewer(ChannelMember member) => new ConfigSource { UserId = cache.FindViewerByName(member.Login)?.Id, Login = member.Login };
 
     private static bool IsValidViewer(ConfigSource viewer) => viewer.IsTracked;
 
