@@ -304,7 +304,7 @@ public class EventSubJobTests : IDisposable
         Assert.Equal(new object[] { "Hydrate", 100, false }, new object[] { Reward().Name, Reward().Cost, Reward().UserInput });
 
         Notify("channel.channel_points_custom_reward.update", "{'id':'w2','title':'Drink water','cost':150,'is_user_input_required':true}");
-        for (int i = 0; i < 50 && Reward().Cost != 150; i++)
+        for (int i = 0; i < 50 && !Reward().UserInput; i++)
             Thread.Sleep(100);
         Assert.Equal(new object[] { "Drink water", 150, true }, new object[] { Reward().Name, Reward().Cost, Reward().UserInput });
 
