@@ -4,9 +4,9 @@ using System.Runtime.CompilerServices;
 public partial class ConnectionHandler
 {
 	/// <summary>
-	/// These handlers only start a state machine with the async void builder, so the sender gets
-	/// back control at the first await and any exception inside goes to the captured context, not
-	/// to the caller.
+	/// These handlers only start a state machine with the async void builder, or an async void
+	/// body, so the sender gets back control at the first await and any exception inside goes to
+	/// the captured context, not to the caller.
 	/// </summary>
 	private void HandleRedemptionAsync(object sender, _ryuvlEscsAxHh22eS5PJh1t9g9F e)
 	{
