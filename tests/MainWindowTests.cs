@@ -7,6 +7,8 @@ using System.Windows.Forms;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
+/// <summary>Runs with the core's tests, one at a time: the window's core listens on the one companion port.</summary>
+[Collection("Core")]
 public class MainWindowTests
 {
     static MainWindowTests()
@@ -110,12 +112,18 @@ public class MainWindowTests
         }
         if (found != null)
         {
-            try { Process.GetProcessById(pid).Kill(); } catch (ArgumentException) { }
+            try
+            {
+                var program = Process.GetProcessById(pid);
+                program.Kill();
+                program.WaitForExit(10000);
+            }
+            catch (ArgumentException) { }
         }
 
         Assert.NotNull(found);
-        var program = Array.FindIndex(found, a => a.EndsWith("Speaker.bot.exe"));
-        Assert.Equal(new[] { "--launched-by-test", marker }, found.Skip(program + 1).Where(a => a.Length > 0));
+        var exe = Array.FindIndex(found, a => a.EndsWith("Speaker.bot.exe"));
+        Assert.Equal(new[] { "--launched-by-test", marker }, found.Skip(exe + 1).Where(a => a.Length > 0));
     }
 }
 

@@ -149,6 +149,8 @@ public partial class MainForm : Form
     {
         OnClosing_Chat();
         OnClosing_Monitor();
+        connectionManager.Shutdown();
+        changeNotifier.ShutdownBackendAsync();
         userSession.StopServer();
         trayIcon.Visible = false;
     }
