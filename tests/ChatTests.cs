@@ -73,6 +73,10 @@ public class ChatCore : ChatServer, IDisposable
         {
             new EventEntry(EventString.Sub, 1f, "%user% subscribed at %tier%", true),
             new EventEntry(EventString.Cheer, 1f, "%user% cheered %bits%: %message%", true),
+            new EventEntry(EventString.Resub, 1f, "%user% resubscribed for %months% months", true),
+            new EventEntry(EventString.GiftSub, 1f, "%user% gifted %recipient% a sub", true),
+            new EventEntry(EventString.GiftBombWithTotal, 1f, "%user% gifted %count% subs, %total% in all", true),
+            new EventEntry(EventString.Raid, 1f, "%user% raided with %viewers%", true),
         };
         // The core's part of AppBootstrap.CreateServices.
         Services = new ServiceCollection()
@@ -177,18 +181,26 @@ public class ChatTests : IDisposable
     [Fact]
     public void ChatAlertsAreSpokenWithTheirTexts()
     {
-        chat.Say("@display-name=Bob;login=bob;msg-id=sub;msg-param-sub-plan=1000;user-id=42 :tmi.twitch.tv USERNOTICE #streamer\r\n"
-            + ChatCore.Message("bob", "42", "Cheer100 great stream", ";bits=100"));
+        string notice = "@display-name={0};login={1};msg-id={2};user-id={3}{4} :tmi.twitch.tv USERNOTICE #streamer\r\n";
+        chat.Say(string.Format(notice, "Bob", "bob", "sub", "42", ";msg-param-sub-plan=1000")
+            + ChatCore.Message("bob", "42", "Cheer100 great stream", ";bits=100") + "\r\n"
+            + string.Format(notice, "Cy", "cy", "resub", "43", ";msg-param-sub-plan=2000;msg-param-cumulative-months=7")
+            // A gift bomb of two, announced once: its two gifts are not spoken one by one.
+            + string.Format(notice, "Di", "di", "submysterygift", "44", ";msg-param-sub-plan=1000;msg-param-mass-gift-count=2;msg-param-sender-count=12")
+            + string.Format(notice, "Di", "di", "subgift", "44", ";msg-param-recipient-user-name=ed;msg-param-recipient-display-name=Ed;msg-param-recipient-id=45")
+            + string.Format(notice, "Di", "di", "subgift", "44", ";msg-param-recipient-user-name=flo;msg-param-recipient-display-name=Flo;msg-param-recipient-id=46")
+            + string.Format(notice, "Di", "di", "subgift", "44", ";msg-param-recipient-user-name=gil;msg-param-recipient-display-name=Gil;msg-param-recipient-id=47")
+            + string.Format(notice, "Raider", "raider", "raid", "48", ";msg-param-viewerCount=12"));
 
-        Assert.Equal("Bob subscribed at Tier 1", NextSpoken());
-        Assert.Equal("Bob cheered 100: great stream", NextSpoken());
+        Assert.Equal(new[] { "Bob subscribed at Tier 1", "Bob cheered 100: great stream", "Cy resubscribed for 7 months", "Di gifted 2 subs, 12 in all", "Di gifted Gil a sub", "Raider raided with 12" },
+            Enumerable.Range(0, 6).Select(i => NextSpoken()).ToArray());
     }
 
     [Fact]
     public void ADeletedMessageStopsItsSpeech()
     {
-        var reports = new BlockingCollection<string>();
-        chat.Core.StatusChanged += (s, e) => reports.Add(e.Item2);
+        var reported = new ManualResetEventSlim();
+        chat.Core.StatusChanged += (s, e) => { if (e.Item2.StartsWith("dan")) reported.Set(); };
         var spoke = new System.Diagnostics.Stopwatch();
         var ended = new ManualResetEventSlim();
         chat.Engine.SpeechPaused += (s, e) => { if (e.Text.Contains("long story")) ended.Set(); };
@@ -206,8 +218,7 @@ public class ChatTests : IDisposable
         // Spoken to its end it would take more than ten seconds.
         Assert.True(ended.Wait(20000));
         Assert.InRange(spoke.ElapsedMilliseconds, 0, 6000);
-        Assert.True(reports.TryTake(out var report, 2000));
-        Assert.StartsWith("dan", report);
+        Assert.True(reported.Wait(2000));
     }
 
     [Fact]
