@@ -19,5 +19,6 @@ TwitchEventSub.Map(app);
 TwitchPubSub.Map(app);
 Streamlabs.Map(app);
 StreamElements.Map(app);
+Updates.Map(app);
 
 app.Run();
