@@ -153,7 +153,7 @@ public partial class MainForm : Form
 
         internal void SetStatus(string text)
         {
-            Owner.BeginInvoke(new Action(() =>
+            Owner.Invoke(new Action(() =>
             {
                 Owner.AddLogEntry("Updater", "Update available: " + text, null);
                 Log.Information("Update available: " + text);
@@ -168,8 +168,8 @@ public partial class MainForm : Form
                 Owner.statusLabel2.Padding = new Padding(0, 0, 10, 0);
                 Owner.toolStrip.Items.Add(Owner.statusLabel2);
 
-                // ShowDialog blocks this UI callback until the dialog closes, so the poll timer
-                // starts only afterwards.
+                // ShowDialog blocks this UI callback, and through Invoke the check that disposes
+                // the dialog, until the dialog closes, so the poll timer starts only afterwards.
                 if (IsCollapsed)
                     Dialog.ShowDialog();
 
