@@ -100,6 +100,22 @@ public class UpdateTests : IClassFixture<UpdateServer>
     }
 
     [Fact]
+    public void UnreachableFeedEndsTheCheckQuietly()
+    {
+        string address = Environment.GetEnvironmentVariable("UPDATE_URL");
+        Environment.SetEnvironmentVariable("UPDATE_URL", "http://127.0.0.1:1/");
+        try
+        {
+            using (var form = new UpdateForm(new BotSettings(), new NotificationService(), null))
+                Assert.False(form.CheckForUpdatesAsync().Result);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("UPDATE_URL", address);
+        }
+    }
+
+    [Fact]
     public void DownloadLandsInTheDownloadFolder()
     {
         string path = ZipExporter.GetDownloadPath("update-next.zip");
