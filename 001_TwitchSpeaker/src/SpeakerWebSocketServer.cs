@@ -74,6 +74,7 @@ public class SpeakerWebSocketServer
         catch (Exception)
         {
             channel?.Writer.Complete();
+            server = null;
             return false;
         }
 
@@ -163,45 +164,53 @@ public class SpeakerWebSocketServer
                 JObject response = new();
                 string request = envelope.Request;
 
-                if (request == Module.q<string>(1248051202) || request == Module.r<string>(-360859204))
+                try
                 {
-                    response = HandleDisable(envelope);
+                    if (request == Module.q<string>(1248051202) || request == Module.r<string>(-360859204))
+                    {
+                        response = HandleDisable(envelope);
+                    }
+                    else if (request == Module.t<string>(-1941558983) || request == Module.t<string>(1203280151))
+                    {
+                        response = HandleEnable(envelope);
+                    }
+                    else if (request == Module.p<string>(1305828323))
+                    {
+                        response = HandleResume(envelope);
+                    }
+                    else if (request == Module.t<string>(-401600593))
+                    {
+                        response = HandleGetRequests(envelope);
+                    }
+                    else if (request == Module.t<string>(2015575189))
+                    {
+                        response = HandlePause(envelope);
+                    }
+                    else if (request == Module.r<string>(-624410268))
+                    {
+                        response = HandleStart(envelope);
+                    }
+                    else if (request == Module.t<string>(1118821870))
+                    {
+                        response = HandleStop(envelope);
+                    }
+                    else if (request == Module.p<string>(-603300083))
+                    {
+                        response = HandleSpeak(envelope);
+                    }
+                    else if (request == Module.s<string>(48357209))
+                    {
+                        response = HandleSayEverything(envelope);
+                    }
+                    else if (request == Module.q<string>(-18431124))
+                    {
+                        response = HandleEvents(envelope);
+                    }
                 }
-                else if (request == Module.t<string>(-1941558983) || request == Module.t<string>(1203280151))
+                catch (Exception ex)
                 {
-                    response = HandleEnable(envelope);
-                }
-                else if (request == Module.p<string>(1305828323))
-                {
-                    response = HandleResume(envelope);
-                }
-                else if (request == Module.t<string>(-401600593))
-                {
-                    response = HandleGetRequests(envelope);
-                }
-                else if (request == Module.t<string>(2015575189))
-                {
-                    response = HandlePause(envelope);
-                }
-                else if (request == Module.r<string>(-624410268))
-                {
-                    response = HandleStart(envelope);
-                }
-                else if (request == Module.t<string>(1118821870))
-                {
-                    response = HandleStop(envelope);
-                }
-                else if (request == Module.p<string>(-603300083))
-                {
-                    response = HandleSpeak(envelope);
-                }
-                else if (request == Module.s<string>(48357209))
-                {
-                    response = HandleSayEverything(envelope);
-                }
-                else if (request == Module.q<string>(-18431124))
-                {
-                    response = HandleEvents(envelope);
+                    Log.Error(ex, request);
+                    response = new ResponseBuilder(envelope).Error(ex.Message);
                 }
 
                 response[Module.r<string>(596557154)] = envelope.Id;
