@@ -160,6 +160,7 @@ public partial class MainForm : Form
         saveButton.Click += OnSessionChanged;
         userTextBox.TextChanged += ValidateTextInput;
         userTextBox.KeyPress += FilterDigitKeys;
+        userSession.Notification += LogPair;
 
         // Auto-start runs the start handler directly, with no sender, once the bindings are in
         // place.
