@@ -66,7 +66,8 @@ public class SpeakerWebSocketServer
             }
 
             channel = Channel.CreateUnbounded<ClientMessage>(new UnboundedChannelOptions { SingleReader = true });
-            Task.Factory.StartNew<Task>(ProcessMessagesAsync, TaskCreationOptions.LongRunning);
+            Channel<ClientMessage> messages = channel;
+            Task.Factory.StartNew<Task>(() => ProcessMessagesAsync(messages), TaskCreationOptions.LongRunning);
 
             server.AddWebSocketService<ClientSocketBehavior>(settings.websockets.Endpoint, CreateBehavior);
             server.Start();
@@ -153,7 +154,8 @@ public class SpeakerWebSocketServer
         }
     }
 
-    private async Task ProcessMessagesAsync()
+    // Reads the channel it was started with, so a loop ending after a restart leaves the new one alone.
+    private async Task ProcessMessagesAsync(Channel<ClientMessage> channel)
     {
         Log.Debug(Module.q<string>(1986408426));
 
@@ -218,7 +220,6 @@ public class SpeakerWebSocketServer
             }
         }
 
-        channel = null;
         Log.Debug(Module.r<string>(956896116));
     }
 
