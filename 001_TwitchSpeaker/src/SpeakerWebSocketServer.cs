@@ -66,7 +66,8 @@ public class SpeakerWebSocketServer
             }
 
             channel = Channel.CreateUnbounded<ClientMessage>(new UnboundedChannelOptions { SingleReader = true });
-            Task.Factory.StartNew<Task>(ProcessMessagesAsync, TaskCreationOptions.LongRunning);
+            Channel<ClientMessage> messages = channel;
+            Task.Factory.StartNew<Task>(() => ProcessMessagesAsync(messages), TaskCreationOptions.LongRunning);
 
             server.AddWebSocketService<ClientSocketBehavior>(settings.websockets.Endpoint, CreateBehavior);
             server.Start();
@@ -74,6 +75,7 @@ public class SpeakerWebSocketServer
         catch (Exception)
         {
             channel?.Writer.Complete();
+            server = null;
             return false;
         }
 
@@ -152,7 +154,8 @@ public class SpeakerWebSocketServer
         }
     }
 
-    private async Task ProcessMessagesAsync()
+    // Reads the channel it was started with, so a loop ending after a restart leaves the new one alone.
+    private async Task ProcessMessagesAsync(Channel<ClientMessage> channel)
     {
         Log.Debug(Module.q<string>(1986408426));
 
@@ -163,45 +166,53 @@ public class SpeakerWebSocketServer
                 JObject response = new();
                 string request = envelope.Request;
 
-                if (request == Module.q<string>(1248051202) || request == Module.r<string>(-360859204))
+                try
                 {
-                    response = HandleDisable(envelope);
+                    if (request == Module.q<string>(1248051202) || request == Module.r<string>(-360859204))
+                    {
+                        response = HandleDisable(envelope);
+                    }
+                    else if (request == Module.t<string>(-1941558983) || request == Module.t<string>(1203280151))
+                    {
+                        response = HandleEnable(envelope);
+                    }
+                    else if (request == Module.p<string>(1305828323))
+                    {
+                        response = HandleResume(envelope);
+                    }
+                    else if (request == Module.t<string>(-401600593))
+                    {
+                        response = HandleGetRequests(envelope);
+                    }
+                    else if (request == Module.t<string>(2015575189))
+                    {
+                        response = HandlePause(envelope);
+                    }
+                    else if (request == Module.r<string>(-624410268))
+                    {
+                        response = HandleStart(envelope);
+                    }
+                    else if (request == Module.t<string>(1118821870))
+                    {
+                        response = HandleStop(envelope);
+                    }
+                    else if (request == Module.p<string>(-603300083))
+                    {
+                        response = HandleSpeak(envelope);
+                    }
+                    else if (request == Module.s<string>(48357209))
+                    {
+                        response = HandleSayEverything(envelope);
+                    }
+                    else if (request == Module.q<string>(-18431124))
+                    {
+                        response = HandleEvents(envelope);
+                    }
                 }
-                else if (request == Module.t<string>(-1941558983) || request == Module.t<string>(1203280151))
+                catch (Exception ex)
                 {
-                    response = HandleEnable(envelope);
-                }
-                else if (request == Module.p<string>(1305828323))
-                {
-                    response = HandleResume(envelope);
-                }
-                else if (request == Module.t<string>(-401600593))
-                {
-                    response = HandleGetRequests(envelope);
-                }
-                else if (request == Module.t<string>(2015575189))
-                {
-                    response = HandlePause(envelope);
-                }
-                else if (request == Module.r<string>(-624410268))
-                {
-                    response = HandleStart(envelope);
-                }
-                else if (request == Module.t<string>(1118821870))
-                {
-                    response = HandleStop(envelope);
-                }
-                else if (request == Module.p<string>(-603300083))
-                {
-                    response = HandleSpeak(envelope);
-                }
-                else if (request == Module.s<string>(48357209))
-                {
-                    response = HandleSayEverything(envelope);
-                }
-                else if (request == Module.q<string>(-18431124))
-                {
-                    response = HandleEvents(envelope);
+                    Log.Error(ex, request);
+                    response = new ResponseBuilder(envelope).Error(ex.Message);
                 }
 
                 response[Module.r<string>(596557154)] = envelope.Id;
@@ -209,7 +220,6 @@ public class SpeakerWebSocketServer
             }
         }
 
-        channel = null;
         Log.Debug(Module.r<string>(956896116));
     }
 
