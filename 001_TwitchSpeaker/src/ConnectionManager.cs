@@ -81,7 +81,7 @@ public partial class ConnectionHandler
 		}
 	}
 
-	private async Task StopChannelAsync(bool closing)
+	public async Task StopChannelAsync(bool closing)
 	{
 		if (retryTimer.Enabled)
 		{

@@ -87,8 +87,8 @@ public partial class MainForm : Form
         }
 
         this.StopRefreshTimer();
-        this.connectionManager.ClearQueue();
+        this.connectionManager.CancelReconnect();
         this.cancelButton2.Text = "";
-        this.cancelButton2.Enabled = this.connectionManager.CanCancel;
+        this.cancelButton2.Enabled = this.connectionManager.IsBusy;
     }
 }

@@ -39,18 +39,18 @@ public partial class MainForm : Form
 		if (this.pollTimerRunning)
 		{
 			this.StopPollTimer();
-			this.connectionManager.CancelStart();
+			this.connectionManager.StartTimeout();
 			this.nextButton.Text = Module.s<string>(-751999314);
 			this.nextButton.Enabled = this.connectionManager.IsBusy;
 			return;
 		}
-		if (!this.connectionManager.IsRunning)
+		if (!this.connectionManager.IsHeartbeatAlive)
 		{
 			await this.connectionManager.StartAsync();
 		}
 		else
 		{
-			await this.connectionManager.StopAsync(true);
+			await this.connectionManager.StopChannelAsync(true);
 		}
 	}
 

@@ -8,9 +8,9 @@ public partial class MainForm : Form
 		// Disabled first so a second click cannot act while the awaited call runs; only the stop
 		// branch re-enables it here.
 		replayButton.Enabled = false;
-		if (connectionManager.IsRunning)
+		if (connectionManager.IsHeartbeatAlive)
 		{
-			await connectionManager.StopAsync(true);
+			await connectionManager.StopChannelAsync(true);
 			replayButton.Text = Module.p<string>(-1457931978);
 			replayButton.Enabled = true;
 			secondaryButton.Enabled = true;

@@ -37,10 +37,10 @@ public partial class MainForm : Form
 		connectionManager.ItemAdded += OnItemAdded;
 		connectionManager.StatusChanged += LogPair;
 		connectionManager.Closing += OnClosing;
-		connectionManager.Paused += OnItemsRefreshRequested;
+		connectionManager.Saved += OnItemsRefreshRequested;
 		connectionManager.Started += OnStarted;
 		connectionManager.Flushed += OnFlushed;
-		connectionManager.Ticked += OnStatusRefreshRequested;
+		connectionManager.Connected2 += OnStatusRefreshRequested;
 		connectionManager.ValueChanged += OnValueChanged;
 		connectionManager.RewardAdded += OnUserJoined;
 		connectionManager.RewardRemoved += OnUserLeft;
@@ -79,8 +79,8 @@ public partial class MainForm : Form
 		connectionManager.Loaded -= OnLoaded;
 		connectionManager.Stopped -= OnStopped;
 		connectionManager.Closing -= OnClosing;
-		connectionManager.Paused -= OnItemsRefreshRequested;
-		connectionManager.Ticked -= OnStatusRefreshRequested;
+		connectionManager.Saved -= OnItemsRefreshRequested;
+		connectionManager.Connected2 -= OnStatusRefreshRequested;
 		connectionManager.Failed -= OnError;
 	}
 

@@ -90,7 +90,7 @@ public partial class MainForm : Form
     {
     }
 
-    private Task LoadInBackgroundAsync() => Task.CompletedTask;
+    private Task LoadInBackgroundAsync() => ConnectAsync(true);
 
     private Task FinishLoadingAsync() => Task.CompletedTask;
 
