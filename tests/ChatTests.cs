@@ -102,8 +102,13 @@ public class ChatCore : ChatServer, IDisposable
         profiles.AddVoice(profile, new SpeechMarker { Name = "English_(America)", Volume = 1 });
         Settings.DefaultVoice = Voice = profile.Id;
 
+        // Signed in, the core loads who is in chat: zed. Chat joins and parts are tested once that is done.
+        Post("twitch-api", "{\"chat/chatters\": [{\"user_id\": \"2\", \"user_login\": \"zed\", \"user_name\": \"Zed\"}]}");
         Services.GetRequiredService<TokenStore>().SaveToken(KnownGuids.SecondKey, Session);
         Core.ResetAsync(false).Wait();
+        for (int i = 0; i < 100 && Viewers.FindViewerByName("zed") == null; i++)
+            Thread.Sleep(100);
+        Assert.NotNull(Viewers.FindViewerByName("zed"));
         Core.ConnectAsync().Wait();
         Assert.True(Core.IsRequestActive);
     }
