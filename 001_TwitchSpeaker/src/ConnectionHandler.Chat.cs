@@ -22,7 +22,7 @@ public partial class ConnectionHandler
             RestartReconnectTimer();
     }
 
-    /// <summary>The main window's connect button: its chat is closed, asked for or not.</summary>
+    /// <summary>The main window's connect button closes the chat; closing tells whether the close was asked for.</summary>
     public Task DisconnectAsync(bool closing) => StopQueueAsync(closing);
 
     private async void OnReconnectTimerElapsed(object sender, ElapsedEventArgs e)
