@@ -19,10 +19,13 @@ public partial class ConnectionHandler
     private static async Task<List<ConfigSource>> QueryItemsAsync(ApiClient api, CacheItemArgs broadcaster)
     {
         var moderators = (await api.GetModeratorsAsync(broadcaster.Login).ConfigureAwait(false)).Select(m => m.UserId).ToList();
-        var vips = broadcaster.IsReady() || broadcaster.IsVisible() ? (await api.GetVipsAsync(broadcaster.Login).ConfigureAwait(false)).Select(v => v.UserId).ToList() : new List<string>();
+        // Only affiliates and partners have VIPs.
+        var vips = broadcaster.IsReady() || broadcaster.IsVisible()
+            ? (await api.GetVipsAsync(broadcaster.Login).ConfigureAwait(false)).Select(v => v.UserId).ToList() : new List<string>();
         var chatters = await api.GetChattersAsync(broadcaster).ConfigureAwait(false);
         foreach (var chatter in chatters)
-            chatter.Role = chatter.UserId == broadcaster.UserId ? ViewerRole.Broadcaster : moderators.Contains(chatter.UserId) ? ViewerRole.Moderator : vips.Contains(chatter.UserId) ? ViewerRole.Vip : ViewerRole.Viewer;
+            chatter.Role = chatter.UserId == broadcaster.UserId ? ViewerRole.Broadcaster : moderators.Contains(chatter.UserId) ? ViewerRole.Moderator
+                : vips.Contains(chatter.UserId) ? ViewerRole.Vip : ViewerRole.Viewer;
         return chatters;
     }
 
@@ -73,7 +76,7 @@ public partial class ConnectionHandler
         }
     }
 
-    /// <summary>After sign-in: the channel's rewards, its moderators and VIPs, and who is in chat.</summary>
+    /// <summary>After sign-in: the channel's rewards, then its moderators and VIPs and who is in chat.</summary>
     private Task StartFirstServiceAsync()
     {
         LoadRewardsStateMachine stateMachine = default(LoadRewardsStateMachine);
@@ -84,9 +87,15 @@ public partial class ConnectionHandler
         return stateMachine.builder.Task;
     }
 
-    private Task StartSecondServiceAsync() => RefreshPagesAsync();
+    /// <summary>The moderators and VIPs, then who is in chat: the viewer cache takes one writer at a time.</summary>
+    private async Task StartSecondServiceAsync()
+    {
+        await RefreshPagesAsync().ConfigureAwait(false);
+        RefreshViewers();
+    }
 
-    private Task StartThirdServiceAsync() => Task.Run(RefreshViewers);
+    /// <summary>A third step has no body in the first commit.</summary>
+    private Task StartThirdServiceAsync() => Task.CompletedTask;
 
     /// <summary>Every five minutes: who is in chat.</summary>
     private void OnTimerElapsed(object sender, ElapsedEventArgs e) => RefreshViewers();
