@@ -1,5 +1,8 @@
 using Xunit;
 
+// Tests share the process-wide service addresses, the audio folder and the companion port: one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 public class SettingsTests
 {
     [Fact]

@@ -20,7 +20,8 @@ using Xunit;
 public class SignInServer : HttpVoicesServer
 {
     public readonly string Url;
-    private readonly string opened = Path.Combine(Path.GetTempPath(), "signin-" + Guid.NewGuid().ToString("N"));
+    // One folder for every fixture: Mono looks up the browser opener once per process.
+    private static readonly string opened = Path.Combine(Path.GetTempPath(), "signin-" + Guid.NewGuid().ToString("N"));
 
     public SignInServer()
     {

@@ -49,6 +49,8 @@ public class UpdateTests : IClassFixture<UpdateServer>
 
     public UpdateTests(UpdateServer server)
     {
+        // The update window takes the main window as its owner; one a window test closed can't be.
+        AppBootstrap.MainForm = null;
         server.Publish();
     }
 
