@@ -15,7 +15,7 @@ export WELDERIA_URL="http://$stub/welderia/" CEREVOICE_URL="http://$stub/cerevoi
 export TTSMONSTER_URL="http://$stub/ttsmonster/" TTSMONSTER_GENERATE_URL="http://$stub/ttsmonster/generateTTS"
 export TWITCH_AUTH_URL="http://$stub/oauth2/" TWITCH_API_URL="http://$stub/helix/"
 export TWITCH_CHAT_URL="ws://$stub/twitch-chat" TWITCH_EVENTSUB_URL="ws://$stub/eventsub" PUBSUB_URL="ws://$stub/pubsub"
-export STREAMLABS_URL="ws://$stub/streamlabs/socket.io/"
+export STREAMLABS_URL="ws://$stub/streamlabs/socket.io/" UPDATE_URL="http://$stub/updates/"
 export STREAMELEMENTS_URL="ws://$stub/streamelements/socket.io/?EIO=3&transport=websocket"
 export AUDIO_OUT_DIR="${AUDIO_OUT_DIR:-$PWD/bin/audio}"
 export MONO_IOMAP=all
