@@ -23,6 +23,10 @@ public class MainWindowTests
     public void TheMainWindowOpensWithTheSettingsAndSavesThemWhenClosed()
     {
         var instanceName = "window-" + Guid.NewGuid().ToString("N");
+        // The window checks for updates as it loads; with no feed set, the check finds none and
+        // shows no dialog.
+        var updateUrl = Environment.GetEnvironmentVariable("UPDATE_URL");
+        Environment.SetEnvironmentVariable("UPDATE_URL", null);
         Exception failure = null;
         var thread = new Thread(() =>
         {
@@ -61,6 +65,7 @@ public class MainWindowTests
         thread.SetApartmentState(ApartmentState.STA);
         thread.Start();
         thread.Join();
+        Environment.SetEnvironmentVariable("UPDATE_URL", updateUrl);
         Assert.Null(failure);
 
         var saved = BotSettings.ReadConfig();
