@@ -78,18 +78,8 @@ public class ChatCore : ChatServer, IDisposable
             new EventEntry(EventString.GiftBombWithTotal, 1f, "%user% gifted %count% subs, %total% in all", true),
             new EventEntry(EventString.Raid, 1f, "%user% raided with %viewers%", true),
         };
-        // The core's part of AppBootstrap.CreateServices.
-        Services = new ServiceCollection()
-            .AddSingleton(Settings)
-            .AddSingleton(provider => TokenStore.Open())
-            .AddSingleton<ViewerCache>()
-            .AddSingleton<ProfileRepository>()
-            .AddSingleton<VoiceHistoryStore>()
-            .AddSingleton<RewardRedemptionStore>()
-            .AddSingleton<SpeechEngine>()
-            .AddSingleton<UdpDiscoveryListener>()
-            .AddSingleton<ConnectionHandler>()
-            .BuildServiceProvider();
+        // The program's own services, as Program.Main builds them.
+        Services = AppBootstrap.CreateServices(Settings);
         Core = Services.GetRequiredService<ConnectionHandler>();
         Engine = Services.GetRequiredService<SpeechEngine>();
         Viewers = Services.GetRequiredService<ViewerCache>();

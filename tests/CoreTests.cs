@@ -38,18 +38,8 @@ public class CoreTests : IDisposable
         Environment.SetEnvironmentVariable("AUDIO_OUT_DIR", _audio);
         var settings = new BotSettings();
         settings.textToSpeech.DeviceGuid = new DownloadService().Devices.First(d => d.Prefix.StartsWith("Headphones")).Identifier;
-        // The core's part of AppBootstrap.CreateServices.
-        _services = new ServiceCollection()
-            .AddSingleton(settings)
-            .AddSingleton(provider => TokenStore.Open())
-            .AddSingleton<ViewerCache>()
-            .AddSingleton<ProfileRepository>()
-            .AddSingleton<VoiceHistoryStore>()
-            .AddSingleton<RewardRedemptionStore>()
-            .AddSingleton<SpeechEngine>()
-            .AddSingleton<UdpDiscoveryListener>()
-            .AddSingleton<ConnectionHandler>()
-            .BuildServiceProvider();
+        // The program's own services, as Program.Main builds them.
+        _services = AppBootstrap.CreateServices(settings);
         _core = _services.GetRequiredService<ConnectionHandler>();
         _engine = _services.GetRequiredService<SpeechEngine>();
         var initialized = new ManualResetEventSlim();

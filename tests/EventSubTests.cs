@@ -127,18 +127,8 @@ public class EventSubCore : EventSubServer, IDisposable
             new EventEntry(EventString.GoalFinished, 1f, "%title% is complete", true),
         };
         Settings.channelPoints.Rewards.Add(new Character { Id = "w1", Name = "Say it", Cost = 50, UserInput = true, SayInput = true });
-        // The core's part of AppBootstrap.CreateServices.
-        Services = new ServiceCollection()
-            .AddSingleton(Settings)
-            .AddSingleton(provider => TokenStore.Open())
-            .AddSingleton<ViewerCache>()
-            .AddSingleton<ProfileRepository>()
-            .AddSingleton<VoiceHistoryStore>()
-            .AddSingleton<RewardRedemptionStore>()
-            .AddSingleton<SpeechEngine>()
-            .AddSingleton<UdpDiscoveryListener>()
-            .AddSingleton<ConnectionHandler>()
-            .BuildServiceProvider();
+        // The program's own services, as Program.Main builds them.
+        Services = AppBootstrap.CreateServices(Settings);
         Core = Services.GetRequiredService<ConnectionHandler>();
         Engine = Services.GetRequiredService<SpeechEngine>();
         Viewers = Services.GetRequiredService<ViewerCache>();

@@ -90,20 +90,10 @@ public class SignInTests : IClassFixture<SignInServer>
         this.server = server;
     }
 
-    /// <summary>The core's part of the program's services (AppBootstrap.CreateServices), with no Twitch token kept.</summary>
+    /// <summary>The program's own services (AppBootstrap.CreateServices), with no Twitch token kept.</summary>
     private static SignInProgram Program()
     {
-        return new SignInProgram(new ServiceCollection()
-            .AddSingleton(new BotSettings())
-            .AddSingleton(provider => TokenStore.Open())
-            .AddSingleton<ViewerCache>()
-            .AddSingleton<ProfileRepository>()
-            .AddSingleton<VoiceHistoryStore>()
-            .AddSingleton<RewardRedemptionStore>()
-            .AddSingleton<SpeechEngine>()
-            .AddSingleton<UdpDiscoveryListener>()
-            .AddSingleton<ConnectionHandler>()
-            .BuildServiceProvider());
+        return new SignInProgram(AppBootstrap.CreateServices(new BotSettings()));
     }
 
     [Fact]
