@@ -23,59 +23,26 @@ public class MainWindowTests
     public void TheMainWindowOpensWithTheSettingsAndSavesThemWhenClosed()
     {
         var instanceName = "window-" + Guid.NewGuid().ToString("N");
-        // The window checks for updates as it loads; with no feed set, the check finds none and
-        // shows no dialog.
-        var updateUrl = Environment.GetEnvironmentVariable("UPDATE_URL");
-        Environment.SetEnvironmentVariable("UPDATE_URL", null);
-        Exception failure = null;
-        var thread = new Thread(() =>
+        MainWindowTestWindow.Run((form, services) =>
         {
-            try
-            {
-                var settings = BotSettings.ReadConfig();
-                settings.InstanceName = instanceName;
-                using (var services = AppBootstrap.CreateServices(settings))
-                {
-                    AppBootstrap.Services = services;
-                    var form = services.GetRequiredService<MainForm>();
-                    AppBootstrap.MainForm = form;
-                    form.Show();
-                    Application.DoEvents();
+            var tabs = form.Controls.OfType<TabControl>().Single();
+            Assert.Equal(13, tabs.TabPages.Count);
+            Assert.Equal(instanceName, form.Controls.Find("nameTextBox3", true).Single().Text);
 
-                    var tabs = form.Controls.OfType<TabControl>().Single();
-                    Assert.Equal(13, tabs.TabPages.Count);
-                    Assert.Equal(instanceName, form.Controls.Find("nameTextBox3", true).Single().Text);
-
-                    // The tray menu shows the voice tester, and its close item closes the window,
-                    // which keeps a change made in it.
-                    MainWindowTrayItem(form, "trayShowMenuItem").PerformClick();
-                    Application.DoEvents();
-                    Assert.Contains(Application.OpenForms.Cast<Form>(), f => f is DeviceForm && f.Visible);
-                    ((TrackBar)form.Controls.Find("volumeSlider", true).Single()).Value = 35;
-                    MainWindowTrayItem(form, "closeMenuItem").PerformClick();
-                    Application.DoEvents();
-                    Assert.True(form.IsDisposed);
-                }
-            }
-            catch (Exception e)
-            {
-                failure = e;
-            }
-        });
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        thread.Join();
-        Environment.SetEnvironmentVariable("UPDATE_URL", updateUrl);
-        Assert.Null(failure);
+            // The tray menu shows the voice tester, and its close item closes the window,
+            // which keeps a change made in it.
+            MainWindowTestWindow.Field<ToolStripMenuItem>(form, "trayShowMenuItem").PerformClick();
+            Application.DoEvents();
+            Assert.Contains(Application.OpenForms.Cast<Form>(), f => f is DeviceForm && f.Visible);
+            MainWindowTestWindow.Find<TrackBar>(form, "volumeSlider").Value = 35;
+            MainWindowTestWindow.Field<ToolStripMenuItem>(form, "closeMenuItem").PerformClick();
+            Application.DoEvents();
+            Assert.True(form.IsDisposed);
+        }, settings => settings.InstanceName = instanceName);
 
         var saved = BotSettings.ReadConfig();
         Assert.Equal(instanceName, saved.InstanceName);
         Assert.Equal(0.35f, saved.Volume);
-    }
-
-    private static ToolStripMenuItem MainWindowTrayItem(MainForm form, string name)
-    {
-        return (ToolStripMenuItem)typeof(MainForm).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form);
     }
 
     [Fact]
@@ -129,6 +96,74 @@ public class MainWindowTests
         Assert.NotNull(found);
         var exe = Array.FindIndex(found, a => a.EndsWith("Speaker.bot.exe"));
         Assert.Equal(new[] { "--launched-by-test", marker }, found.Skip(exe + 1).Where(a => a.Length > 0));
+    }
+}
+
+/// <summary>
+/// The main window as Program.Main builds it (its settings read from the data folder, the
+/// program's own services), opened on a thread of its own, with a job run on it as a person would.
+/// </summary>
+static class MainWindowTestWindow
+{
+    public static void Run(Action<MainForm, ServiceProvider> job, Action<BotSettings> setUp = null)
+    {
+        // The window checks for updates as it loads; with no feed set, the check finds none and
+        // shows no dialog.
+        var updateUrl = Environment.GetEnvironmentVariable("UPDATE_URL");
+        Environment.SetEnvironmentVariable("UPDATE_URL", null);
+        Exception failure = null;
+        var thread = new Thread(() =>
+        {
+            try
+            {
+                var settings = BotSettings.ReadConfig();
+                setUp?.Invoke(settings);
+                using (var services = AppBootstrap.CreateServices(settings))
+                {
+                    AppBootstrap.Services = services;
+                    var form = services.GetRequiredService<MainForm>();
+                    AppBootstrap.MainForm = form;
+                    try
+                    {
+                        form.Show();
+                        Application.DoEvents();
+                        job(form, services);
+                    }
+                    finally
+                    {
+                        // Closing shuts the core down, so the companion port is free for the next test.
+                        if (!form.IsDisposed)
+                            form.Close();
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                failure = e;
+            }
+        });
+        thread.SetApartmentState(ApartmentState.STA);
+        thread.Start();
+        thread.Join();
+        Environment.SetEnvironmentVariable("UPDATE_URL", updateUrl);
+        Assert.Null(failure);
+    }
+
+    /// <summary>The control of that name, with its tab shown so it can be used.</summary>
+    public static T Find<T>(MainForm form, string name) where T : Control
+    {
+        var control = form.Controls.Find(name, true).Single();
+        for (Control page = control; page != null; page = page.Parent)
+            if (page is TabPage tab && tab.Parent is TabControl tabs)
+                tabs.SelectedTab = tab;
+        Application.DoEvents();
+        return (T)control;
+    }
+
+    /// <summary>A part of the window that is no control (a menu item, a dialog), by its field name.</summary>
+    public static T Field<T>(MainForm form, string name)
+    {
+        return (T)typeof(MainForm).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form);
     }
 }
 

@@ -20,48 +20,24 @@ public class SignInWindowTests : IClassFixture<SignInServer>
     [Fact]
     public void SignsInFromTheWindowShowingTheAccountAndSignsOut()
     {
-        Exception failure = null;
-        var thread = new Thread(() =>
+        MainWindowTestWindow.Run((form, services) =>
         {
-            try
-            {
-                using (var services = AppBootstrap.CreateServices(BotSettings.ReadConfig()))
-                {
-                    AppBootstrap.Services = services;
-                    var form = services.GetRequiredService<MainForm>();
-                    form.Show();
-                    Control Find(string name) => form.Controls.Find(name, true).Single();
-                    var tokens = services.GetRequiredService<TokenStore>();
-                    tokens.DeleteToken(KnownGuids.SecondKey);
+            Control Find(string name) => MainWindowTestWindow.Find<Control>(form, name);
+            var tokens = services.GetRequiredService<TokenStore>();
+            tokens.DeleteToken(KnownGuids.SecondKey);
 
-                    // The Twitch panel's tab is shown, so its buttons can be pressed.
-                    Control page = Find("closeButton");
-                    while (!(page is TabPage))
-                        page = page.Parent;
-                    ((TabControl)page.Parent).SelectedTab = (TabPage)page;
-                    ((Button)Find("closeButton")).PerformClick();
-                    var browser = Task.Run(() => server.Visit());
-                    Assert.True(SignInServer.Eventually(() => Find("titleLabel").Text == "Streamer"));
-                    Assert.StartsWith("Signed in", browser.Result);
-                    Assert.True(tokens.TryGetToken(KnownGuids.SecondKey, out CacheSession kept) && !string.IsNullOrEmpty(kept.AccessToken));
-                    // The picture is the account's, drawn round at 48 by 48.
-                    Assert.Equal(48, ((PictureBox)Find("previewBox")).Image.Width);
+            ((Button)Find("closeButton")).PerformClick();
+            var browser = Task.Run(() => server.Visit());
+            Assert.True(SignInServer.Eventually(() => Find("titleLabel").Text == "Streamer"));
+            Assert.StartsWith("Signed in", browser.Result);
+            Assert.True(tokens.TryGetToken(KnownGuids.SecondKey, out CacheSession kept) && !string.IsNullOrEmpty(kept.AccessToken));
+            // The picture is the account's, drawn round at 48 by 48.
+            Assert.Equal(48, ((PictureBox)Find("previewBox")).Image.Width);
 
-                    ((Button)Find("closeButton")).PerformClick();
-                    Assert.True(SignInServer.Eventually(() => !services.GetRequiredService<ConnectionHandler>().IsBusy && Find("clearButton").Enabled));
-                    ((Button)Find("clearButton")).PerformClick();
-                    Assert.False(tokens.TryGetToken(KnownGuids.SecondKey, out _));
-                    form.Close();
-                }
-            }
-            catch (Exception e)
-            {
-                failure = e;
-            }
+            ((Button)Find("closeButton")).PerformClick();
+            Assert.True(SignInServer.Eventually(() => !services.GetRequiredService<ConnectionHandler>().IsBusy && Find("clearButton").Enabled));
+            ((Button)Find("clearButton")).PerformClick();
+            Assert.False(tokens.TryGetToken(KnownGuids.SecondKey, out _));
         });
-        thread.SetApartmentState(ApartmentState.STA);
-        thread.Start();
-        thread.Join();
-        Assert.Null(failure);
     }
 }
