@@ -18,7 +18,6 @@ public class ChatServer : SignInServer
 
     public ChatServer()
     {
-        Environment.SetEnvironmentVariable("TWITCH_CHAT_URL", Url.Replace("http:", "ws:") + "twitch-chat");
         Post("twitch-api", "{\"users\": [{\"id\": \"1\", \"login\": \"streamer\", \"display_name\": \"Streamer\"}]}");
         var signIn = new Fetcher(new SocketOptions { Endpoint = "client", Token = "secret", ResponseType = "code" })
             .FetchSessionAsync(new List<string> { "chat:read", "chat:edit" }, true, null);

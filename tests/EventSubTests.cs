@@ -18,11 +18,6 @@ using Xunit;
 /// </summary>
 public class EventSubServer : ChatServer
 {
-    public EventSubServer()
-    {
-        Environment.SetEnvironmentVariable("TWITCH_EVENTSUB_URL", Url.Replace("http:", "ws:") + "eventsub");
-        Environment.SetEnvironmentVariable("PUBSUB_URL", Url.Replace("http:", "ws:") + "pubsub");
-    }
 }
 
 /// <summary>Runs alone: the stand-in's addresses are process settings.</summary>

@@ -111,6 +111,10 @@ static class MainWindowTestWindow
         // shows no dialog.
         var updateUrl = Environment.GetEnvironmentVariable("UPDATE_URL");
         Environment.SetEnvironmentVariable("UPDATE_URL", null);
+        // No Twitch account is signed in as the window opens (the other tests share the data
+        // folder), or the window would sign in with its token as it loads.
+        using (var kept = AppBootstrap.CreateServices(new BotSettings()))
+            kept.GetRequiredService<TokenStore>().DeleteToken(KnownGuids.SecondKey);
         Exception failure = null;
         var thread = new Thread(() =>
         {

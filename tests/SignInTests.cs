@@ -30,6 +30,10 @@ public class SignInServer : HttpVoicesServer
         Url = Environment.GetEnvironmentVariable("WELDERIA_URL").Replace("welderia/", "");
         Environment.SetEnvironmentVariable("TWITCH_AUTH_URL", Url + "oauth2/");
         Environment.SetEnvironmentVariable("TWITCH_API_URL", Url + "helix/");
+        // A core signed in here connects its chat and channel events to this stand-in too.
+        Environment.SetEnvironmentVariable("TWITCH_CHAT_URL", Url.Replace("http:", "ws:") + "twitch-chat");
+        Environment.SetEnvironmentVariable("TWITCH_EVENTSUB_URL", Url.Replace("http:", "ws:") + "eventsub");
+        Environment.SetEnvironmentVariable("PUBSUB_URL", Url.Replace("http:", "ws:") + "pubsub");
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         Environment.SetEnvironmentVariable("TWITCH_REDIRECT_URL", "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/");

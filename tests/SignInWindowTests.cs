@@ -24,7 +24,6 @@ public class SignInWindowTests : IClassFixture<SignInServer>
         {
             Control Find(string name) => MainWindowTestWindow.Find<Control>(form, name);
             var tokens = services.GetRequiredService<TokenStore>();
-            tokens.DeleteToken(KnownGuids.SecondKey);
 
             ((Button)Find("closeButton")).PerformClick();
             var browser = Task.Run(() => server.Visit());
