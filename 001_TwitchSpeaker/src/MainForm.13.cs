@@ -149,13 +149,12 @@ public partial class MainForm : Form
     }
 
     /// <summary>
-    /// The buffer that is cleared is userBuffer, while the sorted devices are appended to
-    /// sortedUsers. Connected devices sort before disconnected ones because false orders before
-    /// true, then by display name.
+    /// The sorted devices replace the content of sortedUsers. Connected devices sort before
+    /// disconnected ones because false orders before true, then by display name.
     /// </summary>
     private void SortUsers(object sender, EventArgs e)
     {
-        userBuffer.Clear();
+        sortedUsers.Clear();
 
         sortedUsers.AddRange(((IEnumerable<AudioDevice>)reloadSource.Devices)
             .OrderBy(new Func<AudioDevice, bool>(DelegateCache.Instance.IsNotDisconnected))

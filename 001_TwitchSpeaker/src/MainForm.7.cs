@@ -168,6 +168,8 @@ public partial class MainForm : Form
 		// itemsView.RowFilter = Module.s<string>(528755096);
 		deviceCatalog.ViewerChanged += OnViewerChanged;
 		deviceCatalog.NewViewers += OnNewViewers;
+		// The viewers LoadCache announced came before the handlers above were attached; they are listed here.
+		RefreshViewers();
 		itemsView.ListChanged += OnItemsViewListChanged;
 		itemListBox.DisplayMember = Module.s<string>(-1360631187);
 		// DisplayMember is set before DataSource so the list box shows the chosen column from the
