@@ -19,9 +19,9 @@ public partial class MainForm : Form
         // Volume is stored as a fraction and the track bar as a whole percent, so 0.75 shows as
         // 75; the cast truncates any remainder.
         levelTrackBar.Value = (int)(item.Modifier.Volume * 100f);
-        // FindStringExact returns -1 when the saved name is not listed, which leaves the combo box
+        // FindIndex returns -1 when the saved name is not listed, which leaves the combo box
         // with no selection.
-        languageComboBox.SelectedIndex = languageComboBox.FindStringExact(item.Modifier.Name);
+        languageComboBox.SelectedIndex = pendingActions.FindIndex(option => (option as VoiceDescriptor)?.DisplayName == item.Modifier.Name);
     }
 
     void HandleDeleteKey2(object sender, KeyEventArgs e)
@@ -87,7 +87,7 @@ public partial class MainForm : Form
         // Without a chosen voice the name falls back to "Default".
         var selectedVoice = languageComboBox.SelectedItem as VoiceDescriptor;
         if (selectedVoice != null)
-            voice.Name = selectedVoice.ToString();
+            voice.Name = selectedVoice.DisplayName;
         else
             voice.Name = "Default";
 
@@ -123,7 +123,7 @@ public partial class MainForm : Form
 
         var selectedVoice = languageComboBox.SelectedItem as VoiceDescriptor;
         if (selectedVoice != null)
-            voice.Name = selectedVoice.ToString();
+            voice.Name = selectedVoice.DisplayName;
         else
             voice.Name = "Default";
 

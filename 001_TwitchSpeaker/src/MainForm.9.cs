@@ -140,8 +140,8 @@ public partial class MainForm : Form
 		{
 			return;
 		}
-		// A click on empty space or on a row without a VoiceListItem2 tag shows no menu.
-		item = languageList.GetItemAt(e.X, e.Y)?.Tag as VoiceListItem2;
+		// A click on empty space shows no menu.
+		item = languageList.GetItemAt(e.X, e.Y) as VoiceListItem2;
 		if (item == null)
 		{
 			return;

@@ -143,7 +143,12 @@ public partial class MainForm : Form
 
     private void StopSpeech() => changeNotifier.Stop();
 
-    private void SaveSettings() => settings.Save();
+    private void SaveSettings()
+    {
+        settings.Save();
+        // The profile edits (names, voices, devices, deletions) are written with the settings.
+        deviceRegistry.Save();
+    }
 
     private void ReleaseResources()
     {
