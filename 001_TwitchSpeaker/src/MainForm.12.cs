@@ -126,6 +126,7 @@ public partial class MainForm : Form
             languageList.Items.Add(new VoiceListItem2(profile));
         }
         deviceRegistry.ProfileAdded += AppendLogItem;
+        deviceRegistry.ProfileRemoved += RemoveVoiceOption;
         LoadProfiles();
         LoadCommands();
 

@@ -76,6 +76,18 @@ public partial class MainForm : Form
         item.EnsureVisible();
     }
 
+    /// <summary>
+    /// A deleted profile leaves the voice options every voice combo box is bound to; the reset
+    /// then lets each combo box show its own choice again.
+    /// </summary>
+    private void RemoveVoiceOption(object sender, VoiceProfile profile)
+    {
+        VoiceProfileSnapshot option = voiceOptions.FirstOrDefault(candidate => candidate.AudioDevice == profile.Id);
+        option?.Detach();
+        voiceOptions.Remove(option);
+        voiceOptions.ResetBindings();
+    }
+
     private void EnsureNotifierShown(object sender, EventArgs e)
     {
         if (notifier == null)
