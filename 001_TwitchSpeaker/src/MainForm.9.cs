@@ -105,8 +105,9 @@ public partial class MainForm : Form
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void ReloadDevices(object sender, EventArgs e)
 	{
-		// Rebuilds the same list that voiceBindings wraps, keeping the "(default)" row first; the
-		// binding list is not reset here.
+		// Rebuilds the same list that voiceBindings wraps, keeping the "(default)" row first, and
+		// resets the binding list so the combo box shows the new list; the reset does not choose a
+		// device for the selected profile, which then gets its own device selected again.
 		userBuffer.Clear();
 		AudioDevice defaultDevice = new AudioDevice();
 		defaultDevice.Prefix = "(default)";
@@ -118,6 +119,10 @@ public partial class MainForm : Form
 			.ThenBy(DelegateCache.Instance.HasVoiceSet)
 			.ThenBy(DelegateCache.Instance.IsNotActive)
 			.ThenBy(DelegateCache.Instance.GetLabelOf));
+		_Rr1y2lVAaNff61O19IAskRerkQO.SelectedIndexChanged -= OnProfileDeviceChanged;
+		voiceBindings.ResetBindings();
+		_Rr1y2lVAaNff61O19IAskRerkQO.SelectedIndexChanged += OnProfileDeviceChanged;
+		RefreshVoiceTree(sender, e);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
