@@ -139,13 +139,14 @@ public partial class MainForm : Form {
 		if (selectedItem == null)
 			throw new ApplicationException("Cannot be null");
 
-		// Switching to "Default" first runs ShowSelectedProfile, which resets selectedProfile to
-		// null, so the Remove call below finds nothing to remove.
+		// The profile is removed before switching to "Default", since ShowSelectedProfile then
+		// resets selectedProfile to null.
+		settings.ignoredVoicesProfiles.Remove(selectedProfile);
 		presetComboBox.SelectedIndex = 0;
 		
 		selectedItem.Detach();
 		speakerChoices.Remove(selectedItem);
-		settings.ignoredVoicesProfiles.Remove(selectedProfile);
+		presetComboBox.Items.Remove(selectedItem);
 	}
 	
 	private void HandleIncludedListMouseUp(object sender, MouseEventArgs e) {
