@@ -57,7 +57,6 @@ public partial class MainForm : Form
 
     private void InitializeTabs()
     {
-        BindSettings();
         InitializeInstancePanel();
     }
 
@@ -78,8 +77,11 @@ public partial class MainForm : Form
     {
     }
 
+    // The default and highlight voice boxes select from the profiles, so the settings are bound
+    // once the profiles are listed.
     private void LoadProfiles()
     {
+        BindSettings();
     }
 
     private void LoadCommands()
