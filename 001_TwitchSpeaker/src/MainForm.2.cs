@@ -45,7 +45,7 @@ public partial class MainForm : Form
 	private void UpdateButtonStates(object b, EventArgs x)
 	{
 		float result;
-		addButton4.Enabled = !string.IsNullOrEmpty(stringTextBox.Text) && (!string.IsNullOrEmpty(weightTextBox.Text) || !float.TryParse(weightTextBox.Text, out result));
+		addButton4.Enabled = !string.IsNullOrEmpty(stringTextBox.Text) && (string.IsNullOrEmpty(weightTextBox.Text) || float.TryParse(weightTextBox.Text.TrimEnd('%'), out result));
 		_eeUV81TNidm9mBR8TatDU9cT3DF.Enabled = eventListView2.SelectedItems.Count == 1 && addButton4.Enabled;
 	}
 
@@ -60,7 +60,9 @@ public partial class MainForm : Form
 		}
 		EventString eventString = node.Event;
 		float weight;
-		float.TryParse(weightTextBox.Text, out weight);
+		// The weight is shown and typed in percent ("100%" is a weight of 1).
+		float.TryParse(weightTextBox.Text.TrimEnd('%'), out weight);
+		weight /= 100f;
 		listString = new EventEntry(eventString, weight, stringTextBox.Text, enabledCheckBox.Checked);
 		settings.events.AddEventString(listString);
 		eventListView2.Items.Add(new DataListViewItem(listString));
@@ -135,7 +137,8 @@ public partial class MainForm : Form
 			throw new Exception("Expected DataListViewItem");
 		}
 		float result;
-		float.TryParse(weightTextBox.Text, out result);
+		float.TryParse(weightTextBox.Text.TrimEnd('%'), out result);
+		result /= 100f;
 		listViewItem.Item.Weight = result;
 		listViewItem.Item.Enabled = enabledCheckBox.Checked;
 		listViewItem.Item.String = stringTextBox.Text;
