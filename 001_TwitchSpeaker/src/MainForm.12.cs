@@ -105,7 +105,6 @@ public partial class MainForm : Form
         WireEvents();
 
         InitializeTray();
-        InitializeShortcuts();
 
         InitializeTabs();
         InitializeBindings();
@@ -126,6 +125,7 @@ public partial class MainForm : Form
             languageList.Items.Add(new VoiceListItem2(profile));
         }
         deviceRegistry.ProfileAdded += AppendLogItem;
+        InitializeShortcuts();
         LoadProfiles();
         LoadCommands();
 
