@@ -105,7 +105,6 @@ public partial class MainForm : Form
         WireEvents();
 
         InitializeTray();
-        InitializeShortcuts();
 
         InitializeTabs();
         InitializeBindings();
@@ -127,6 +126,7 @@ public partial class MainForm : Form
         }
         deviceRegistry.ProfileAdded += AppendLogItem;
         deviceRegistry.ProfileRemoved += RemoveVoiceOption;
+        InitializeShortcuts();
         LoadProfiles();
         LoadCommands();
 
