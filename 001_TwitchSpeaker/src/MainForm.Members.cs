@@ -157,7 +157,8 @@ public partial class MainForm : Form
         OnClosing_Chat();
         OnClosing_Monitor();
         connectionManager.Shutdown();
-        changeNotifier.ShutdownBackendAsync();
+        // The drain waits for the speech thread, which may itself be waiting on this window.
+        Task.Run(changeNotifier.ShutdownBackendAsync);
         userSession.StopServer();
         trayIcon.Visible = false;
     }
