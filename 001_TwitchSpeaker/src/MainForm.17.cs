@@ -154,12 +154,12 @@ public partial class MainForm : Form {
         Log.Information(Module.r<string>(-820273682), level);
 
         AppBootstrap.FileLevelSwitch.MinimumLevel = level;
-        // Console output never goes below Debug: a stored Verbose level is shown as Debug there,
+        // Console output never goes below Debug: a selected Verbose level is shown as Debug there,
         // while the file switch takes the selected level as it is.
         AppBootstrap.ConsoleLevelSwitch.MinimumLevel =
-            settings.LogLevel == LogEventLevel.Verbose
+            level == LogEventLevel.Verbose
                 ? LogEventLevel.Debug
-                : settings.LogLevel;
+                : level;
         // The setting is written only after both switches have been set.
         settings.LogLevel = level;
     }

@@ -104,14 +104,14 @@ public partial class MainForm : Form
 			return;
 		}
 		// Set before any move so list-view events raised while items are removed and reinserted
-		// cannot re-enter this handler. The early return for a non-rule item below leaves it set,
-		// which blocks every later key press.
+		// cannot re-enter this handler.
 		isKeyHandling=true;
 		if(x.Control)
 		{
 			ReplaceRuleListItem item = entryListView.SelectedItems[0] as ReplaceRuleListItem;
 			if(item==null)
 			{
+				isKeyHandling=false;
 				return;
 			}
 			int index = item.Index;
