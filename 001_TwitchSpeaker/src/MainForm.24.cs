@@ -15,6 +15,7 @@ public partial class MainForm : Form
 			MessageBox.Show(Module.r<string>(347068480), Module.q<string>(-1519543713), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			return;
 		}
+		settings.textToSpeech.GoogleJsonConfig = configPathTextBox.Text;
 		try
 		{
 			if (await changeNotifier.InitializeGoogleAsync())

@@ -89,6 +89,7 @@ public partial class MainForm : Form
 			MessageBox.Show(Module.p<string>(-1262878076), Module.q<string>(-1519543713), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			return;
 		}
+		settings.textToSpeech.WatsonServiceFile = serviceFileBox.Text;
 		try
 		{
 			if (await changeNotifier.InitializeWatsonAsync())
