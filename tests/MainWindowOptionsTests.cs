@@ -251,7 +251,7 @@ public class MainWindowOptionsTests : IDisposable
     }
 
     [Fact]
-    public void EachVoiceEngineIsEnabledFromItsCredentialBoxesAndButton()
+    public void EachVoiceEngineIsEnabledFromItsCredentialBoxesAndButtonAndStaysEnabledUntilDoubleClickedInTheList()
     {
         var google = Path.GetTempFileName();
         File.WriteAllText(google, "{}");
@@ -273,7 +273,6 @@ public class MainWindowOptionsTests : IDisposable
             {
                 Run((form, services) =>
                 {
-                    MainWindowOptionsInput.PostToThisWindow();
                     var engine = services.GetRequiredService<SpeechEngine>();
                     foreach (var (box, text) in new[]
                     {
@@ -293,11 +292,29 @@ public class MainWindowOptionsTests : IDisposable
                         Assert.True(SignInServer.Eventually(() => !Find<Button>(form, shown).Enabled), type + " was not enabled");
                         Assert.Contains(type, engine.SupportedVoiceTypes);
                     }
-                }, settings => settings.textToSpeech.EnabledVoiceTypes.Clear());
+                }, settings =>
+                {
+                    MainWindowOptionsInput.PostToThisWindow();
+                    settings.textToSpeech.EnabledVoiceTypes.Clear();
+                });
+
+                // Opened again, the window lists the enabled engines; a double-click on one disables it.
+                Run((form, services) =>
+                {
+                    var engine = services.GetRequiredService<SpeechEngine>();
+                    var enabled = Find<ListBox>(form, "historyListBox");
+                    Assert.True(SignInServer.Eventually(() => enabled.Items.Count == engines.Length));
+                    Assert.All(engines, e => Assert.False(Find<Button>(form, e.Item3).Enabled));
+                    enabled.SelectedItem = VoiceType.WelderiaCloud;
+                    MainWindowOptionsInput.DoubleClick(enabled);
+                    Assert.True(SignInServer.Eventually(() => !engine.SupportedVoiceTypes.Contains(VoiceType.WelderiaCloud)));
+                    Assert.True(Find<Button>(form, "welderiaEngineButton").Enabled);
+                    Assert.DoesNotContain(VoiceType.WelderiaCloud, enabled.Items.Cast<VoiceType>());
+                }, settings => MainWindowOptionsInput.PostToThisWindow());
             }
 
             var saved = BotSettings.ReadConfig().textToSpeech;
-            Assert.Equal(engines.Select(e => e.Item2), saved.EnabledVoiceTypes);
+            Assert.Equal(engines.Select(e => e.Item2).Where(t => t != VoiceType.WelderiaCloud), saved.EnabledVoiceTypes);
             Assert.Equal(new[] { "aws key", "aws secret", google, "http://127.0.0.1/watson", "azure key", "westeurope" },
                 new[] { saved.AwsAccessKeyId, saved.AwsSecretAccessKey, saved.GoogleJsonConfig, saved.WatsonServiceFile, saved.AzureSubscriptionKey, saved.AzureServiceRegion });
             Assert.Equal(new[] { "welderia user", "welderia password", "cerevoice user", "cerevoice password", "midemex client", "midemex secret", "monster user", "monster key" },
@@ -315,15 +332,15 @@ public class MainWindowOptionsTests : IDisposable
 static class MainWindowOptionsInput
 {
     /// <summary>A mouse click: a check box toggles, then its Click handlers run.</summary>
-    public static void Click(Control control)
-    {
-        typeof(Control).GetMethod("OnClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { EventArgs.Empty });
-        Application.DoEvents();
-    }
+    public static void Click(Control control) => Raise(control, "OnClick", EventArgs.Empty);
 
-    public static void Key(Control control, Keys keys)
+    public static void DoubleClick(Control control) => Raise(control, "OnDoubleClick", EventArgs.Empty);
+
+    public static void Key(Control control, Keys keys) => Raise(control, "OnKeyDown", new KeyEventArgs(keys));
+
+    private static void Raise(Control control, string name, EventArgs e)
     {
-        typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { new KeyEventArgs(keys) });
+        typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { e });
         Application.DoEvents();
     }
 

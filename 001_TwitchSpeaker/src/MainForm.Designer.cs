@@ -443,7 +443,7 @@ public partial class MainForm : Form
         azureRegionBox.TextChanged += OnAzureRegionChanged;
         revealButton.Click += OnRevealSecretToggled;
         configBrowseButton.Click += OnBrowseConfigClicked;
-        historyListBox.SelectedIndexChanged += OnVoiceListSelectionChanged;
+        historyListBox.DoubleClick += OnVoiceListSelectionChanged;
         windowsEngineButton.Click += (sender, e) => EnableWindowsVoices();
         amazonEngineButton.Click += (sender, e) => SaveAwsCredentials();
         googleEngineButton.Click += (sender, e) => EnableGoogleVoices();
