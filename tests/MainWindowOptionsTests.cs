@@ -292,11 +292,7 @@ public class MainWindowOptionsTests : IDisposable
                         Assert.True(SignInServer.Eventually(() => !Find<Button>(form, shown).Enabled), type + " was not enabled");
                         Assert.Contains(type, engine.SupportedVoiceTypes);
                     }
-                }, settings =>
-                {
-                    MainWindowOptionsInput.PostToThisWindow();
-                    settings.textToSpeech.EnabledVoiceTypes.Clear();
-                });
+                }, settings => settings.textToSpeech.EnabledVoiceTypes.Clear());
 
                 // Opened again, the window lists the enabled engines; a double-click on one disables it.
                 Run((form, services) =>
@@ -310,7 +306,7 @@ public class MainWindowOptionsTests : IDisposable
                     Assert.True(SignInServer.Eventually(() => !engine.SupportedVoiceTypes.Contains(VoiceType.WelderiaCloud)));
                     Assert.True(Find<Button>(form, "welderiaEngineButton").Enabled);
                     Assert.DoesNotContain(VoiceType.WelderiaCloud, enabled.Items.Cast<VoiceType>());
-                }, settings => MainWindowOptionsInput.PostToThisWindow());
+                });
             }
 
             var saved = BotSettings.ReadConfig().textToSpeech;
@@ -342,18 +338,6 @@ static class MainWindowOptionsInput
     {
         typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { e });
         Application.DoEvents();
-    }
-
-    /// <summary>
-    /// Mono's Windows Forms runs what an async handler does after an await on one control, made on
-    /// the first thread of the process that showed a window. Each window here has a thread of its
-    /// own, so that control is made anew on this one.
-    /// </summary>
-    public static void PostToThisWindow()
-    {
-        var control = new Control();
-        control.CreateControl();
-        typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, control);
     }
 
     /// <summary>Answers the next modal dialog once it shows.</summary>

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Extensions.DependencyInjection;
@@ -120,6 +121,7 @@ static class MainWindowTestWindow
         {
             try
             {
+                PostToThisWindow();
                 var settings = BotSettings.ReadConfig();
                 setUp?.Invoke(settings);
                 using (var services = AppBootstrap.CreateServices(settings))
@@ -153,6 +155,18 @@ static class MainWindowTestWindow
         Assert.Null(failure);
     }
 
+    /// <summary>
+    /// Mono's Windows Forms runs what an async handler does after an await on one control, made on
+    /// the first thread of the process that showed a window. Each window here has a thread of its
+    /// own, so that control is made anew on it.
+    /// </summary>
+    private static void PostToThisWindow()
+    {
+        var control = new Control();
+        control.CreateControl();
+        typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, control);
+    }
+
     /// <summary>The control of that name, with its tab shown so it can be used.</summary>
     public static T Find<T>(MainForm form, string name) where T : Control
     {
@@ -167,7 +181,7 @@ static class MainWindowTestWindow
     /// <summary>A part of the window that is no control (a menu item, a dialog), by its field name.</summary>
     public static T Field<T>(MainForm form, string name)
     {
-        return (T)typeof(MainForm).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(form);
+        return (T)typeof(MainForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
     }
 }
 
