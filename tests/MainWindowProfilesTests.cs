@@ -162,6 +162,19 @@ public class MainWindowProfilesTests
         var kept = profile.Voices.Single();
         Assert.Equal((firstVoice, 3d, -2d, 0.8f), (kept.Name, kept.Pitch, kept.Rate, kept.Volume));
         Assert.Equal(new DownloadService().Devices.Single(d => d.Prefix.StartsWith("Headphones")).Identifier, profile.AudioDevice);
+
+        // Loaded from the file at the next start, the profile's voice count still follows its voices.
+        MainWindowTestWindow.Run((form, services) =>
+        {
+            var list = MainWindowTestWindow.Find<ListView>(form, "languageList");
+            Row(list, name).Selected = true;
+            var voice = MainWindowTestWindow.Find<ComboBox>(form, "languageComboBox");
+            Assert.True(SignInServer.Eventually(() => voice.Items.Count > 2));
+            voice.SelectedIndex = 2;
+            MainWindowTestWindow.Find<Button>(form, "okButton").PerformClick();
+            Application.DoEvents();
+            Assert.Equal("2", Row(list, name).SubItems[1].Text);
+        });
     }
 
     [Fact]

@@ -417,6 +417,7 @@ public class ProfileRepository
 
             foreach (var profile in file.Profiles)
             {
+                profile.SubscribeToVoices();
                 _profiles.Add(profile);
             }
         }
