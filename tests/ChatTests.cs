@@ -41,9 +41,9 @@ public class ChatServer : SignInServer
 
 /// <summary>
 /// The Twitch core built from the services the program registers for it, signed in with the kept
-/// token and its chat connected, speaking with the Windows voices on a stand-in device.
+/// token, speaking with the Windows voices on a stand-in device; each fixture connects what it tests.
 /// </summary>
-public class ChatCore : ChatServer, IDisposable
+public abstract class SignedInCore : ChatServer, IDisposable
 {
     public readonly BotSettings Settings = new BotSettings();
     public readonly ServiceProvider Services;
@@ -52,31 +52,20 @@ public class ChatCore : ChatServer, IDisposable
     public readonly ViewerCache Viewers;
     public readonly Guid Voice;
 
-    static ChatCore()
+    static SignedInCore()
     {
         // The stores keep their files in the data folder, which Mono builds from XDG_CONFIG_HOME.
         if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "chat-tests-" + Guid.NewGuid()));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "twitch-tests-" + Guid.NewGuid()));
     }
 
-    public ChatCore()
+    protected SignedInCore(string name, Action<BotSettings> setUp)
     {
-        Environment.SetEnvironmentVariable("AUDIO_OUT_DIR", Path.Combine(Path.GetTempPath(), "chat-audio-" + Guid.NewGuid().ToString("N")));
+        Environment.SetEnvironmentVariable("AUDIO_OUT_DIR", Path.Combine(Path.GetTempPath(), name + "-audio-" + Guid.NewGuid().ToString("N")));
         Settings.textToSpeech.DeviceGuid = new DownloadService().Devices.First(d => d.Prefix.StartsWith("Headphones")).Identifier;
-        Settings.Enabled = Settings.SayEverything = Settings.SayUserName = true;
-        Settings.StopAndSkipOnMessageDeleted = Settings.IgnoreCheerEmotes = true;
+        Settings.Enabled = Settings.SayEverything = true;
         Settings.Permissions = UserRole.Viewer;
-        Settings.MaxWords = 0;
-        Settings.events.Speak = Settings.events.Subscriptions = Settings.events.Cheers = Settings.events.GiftBomb = Settings.events.Raids = true;
-        Settings.events.EventStrings = new ObservableCollection<EventEntry>
-        {
-            new EventEntry(EventString.Sub, 1f, "%user% subscribed at %tier%", true),
-            new EventEntry(EventString.Cheer, 1f, "%user% cheered %bits%: %message%", true),
-            new EventEntry(EventString.Resub, 1f, "%user% resubscribed for %months% months", true),
-            new EventEntry(EventString.GiftSub, 1f, "%user% gifted %recipient% a sub", true),
-            new EventEntry(EventString.GiftBombWithTotal, 1f, "%user% gifted %count% subs, %total% in all", true),
-            new EventEntry(EventString.Raid, 1f, "%user% raided with %viewers%", true),
-        };
+        setUp(Settings);
         // The program's own services, as Program.Main builds them.
         Services = AppBootstrap.CreateServices(Settings);
         Core = Services.GetRequiredService<ConnectionHandler>();
@@ -87,19 +76,10 @@ public class ChatCore : ChatServer, IDisposable
         Engine.InitializeEngines();
         Assert.True(initialized.Wait(20000));
         var profiles = Services.GetRequiredService<ProfileRepository>();
-        var profile = profiles.AddProfile("chat-" + Guid.NewGuid().ToString("N"));
+        var profile = profiles.AddProfile(name + "-" + Guid.NewGuid().ToString("N"));
         profiles.AddVoice(profile, new SpeechMarker { Name = "English_(America)", Volume = 1 });
         Settings.DefaultVoice = Voice = profile.Id;
-
-        // Signed in, the core loads who is in chat: zed. Chat joins and parts are tested once that is done.
-        Post("twitch-api", "{\"chat/chatters\": [{\"user_id\": \"2\", \"user_login\": \"zed\", \"user_name\": \"Zed\"}]}");
         Services.GetRequiredService<TokenStore>().SaveToken(KnownGuids.SecondKey, Session);
-        Core.ResetAsync(false).Wait();
-        for (int i = 0; i < 100 && Viewers.FindViewerByName("zed") == null; i++)
-            Thread.Sleep(100);
-        Assert.NotNull(Viewers.FindViewerByName("zed"));
-        Core.ConnectAsync().Wait();
-        Assert.True(Core.IsRequestActive);
     }
 
     void IDisposable.Dispose()
@@ -116,33 +96,74 @@ public class ChatCore : ChatServer, IDisposable
         $"@display-name={char.ToUpper(login[0]) + login.Substring(1)};user-id={id}{tags} :{login}!{login}@{login}.tmi.twitch.tv PRIVMSG #streamer :{text}";
 }
 
+/// <summary>The signed-in core with its chat connected.</summary>
+public class ChatCore : SignedInCore
+{
+    public ChatCore() : base("chat", settings =>
+    {
+        settings.SayUserName = settings.StopAndSkipOnMessageDeleted = settings.IgnoreCheerEmotes = true;
+        settings.MaxWords = 0;
+        settings.events.Speak = settings.events.Subscriptions = settings.events.Cheers = settings.events.GiftBomb = settings.events.Raids = true;
+        settings.events.EventStrings = new ObservableCollection<EventEntry>
+        {
+            new EventEntry(EventString.Sub, 1f, "%user% subscribed at %tier%", true),
+            new EventEntry(EventString.Cheer, 1f, "%user% cheered %bits%: %message%", true),
+            new EventEntry(EventString.Resub, 1f, "%user% resubscribed for %months% months", true),
+            new EventEntry(EventString.GiftSub, 1f, "%user% gifted %recipient% a sub", true),
+            new EventEntry(EventString.GiftBombWithTotal, 1f, "%user% gifted %count% subs, %total% in all", true),
+            new EventEntry(EventString.Raid, 1f, "%user% raided with %viewers%", true),
+        };
+    })
+    {
+        // Signed in, the core loads who is in chat: zed. Chat joins and parts are tested once that is done.
+        Post("twitch-api", "{\"chat/chatters\": [{\"user_id\": \"2\", \"user_login\": \"zed\", \"user_name\": \"Zed\"}]}");
+        Core.ResetAsync(false).Wait();
+        for (int i = 0; i < 100 && Viewers.FindViewerByName("zed") == null; i++)
+            Thread.Sleep(100);
+        Assert.NotNull(Viewers.FindViewerByName("zed"));
+        Core.ConnectAsync().Wait();
+        Assert.True(Core.IsRequestActive);
+    }
+}
+
+/// <summary>What the engine speaks while a test runs, text by text.</summary>
+public abstract class SpokenTexts : IDisposable
+{
+    private readonly SpeechEngine engine;
+    protected readonly BlockingCollection<string> spoken = new BlockingCollection<string>();
+    private readonly EventHandler<SpeechRequest> onStarted;
+
+    protected SpokenTexts(SpeechEngine engine)
+    {
+        this.engine = engine;
+        onStarted = (s, e) => spoken.Add(e.Text);
+        engine.SpeechStarted += onStarted;
+    }
+
+    public void Dispose()
+    {
+        engine.SpeechStarted -= onStarted;
+    }
+
+    protected string NextSpoken()
+    {
+        Assert.True(spoken.TryTake(out var text, 20000), "nothing was spoken");
+        return text;
+    }
+}
+
 /// <summary>Runs alone: the stand-in's addresses are process settings, and playback goes to the one device.</summary>
 [CollectionDefinition("Chat", DisableParallelization = true)]
 public class ChatCollection : ICollectionFixture<ChatCore> { }
 
 [Collection("Chat")]
-public class ChatTests : IDisposable
+public class ChatTests : SpokenTexts
 {
     private readonly ChatCore chat;
-    private readonly BlockingCollection<string> spoken = new BlockingCollection<string>();
-    private readonly EventHandler<SpeechRequest> onStarted;
 
-    public ChatTests(ChatCore chat)
+    public ChatTests(ChatCore chat) : base(chat.Engine)
     {
         this.chat = chat;
-        onStarted = (s, e) => spoken.Add(e.Text);
-        chat.Engine.SpeechStarted += onStarted;
-    }
-
-    public void Dispose()
-    {
-        chat.Engine.SpeechStarted -= onStarted;
-    }
-
-    private string NextSpoken()
-    {
-        Assert.True(spoken.TryTake(out var text, 20000), "nothing was spoken");
-        return text;
     }
 
     [Fact]

@@ -2,36 +2,26 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
-using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
 using Twitch.Common.Enums;
 using TwitchSpeaker.Enums;
 using Xunit;
 
-/// <summary>
-/// The stand-in server with Twitch chat, channel events and PubSub pointed at it, and the account
-/// "streamer" (id 1) signed in.
-/// </summary>
-public class EventSubServer : ChatServer
-{
-}
-
 /// <summary>Runs alone: the stand-in's addresses are process settings.</summary>
 [CollectionDefinition("EventSub", DisableParallelization = true)]
-public class EventSubCollection : ICollectionFixture<EventSubServer> { }
+public class EventSubCollection : ICollectionFixture<ChatServer> { }
 
 [Collection("EventSub")]
 public class EventSubTests : IDisposable
 {
-    private readonly EventSubServer server;
+    private readonly ChatServer server;
     private readonly IPauseState channel;
     private readonly ManualResetEventSlim started = new ManualResetEventSlim();
 
-    public EventSubTests(EventSubServer server)
+    public EventSubTests(ChatServer server)
     {
         this.server = server;
         var api = new ApiClient("client");
@@ -85,35 +75,14 @@ public class EventSubTests : IDisposable
     }
 }
 
-/// <summary>
-/// The Twitch core built from the services the program registers for it, signed in with the kept
-/// token, its chat connected and its channel events and PubSub started, speaking with the Windows
-/// voices on a stand-in device.
-/// </summary>
-public class EventSubCore : EventSubServer, IDisposable
+/// <summary>The signed-in core with its chat connected and its channel events and PubSub started.</summary>
+public class EventSubCore : SignedInCore
 {
-    public readonly BotSettings Settings = new BotSettings();
-    public readonly ServiceProvider Services;
-    public readonly ConnectionHandler Core;
-    public readonly SpeechEngine Engine;
-    public readonly ViewerCache Viewers;
-
-    static EventSubCore()
+    public EventSubCore() : base("eventsub", settings =>
     {
-        // The stores keep their files in the data folder, which Mono builds from XDG_CONFIG_HOME.
-        if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
-            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "eventsub-tests-" + Guid.NewGuid()));
-    }
-
-    public EventSubCore()
-    {
-        Environment.SetEnvironmentVariable("AUDIO_OUT_DIR", Path.Combine(Path.GetTempPath(), "eventsub-audio-" + Guid.NewGuid().ToString("N")));
-        Settings.textToSpeech.DeviceGuid = new DownloadService().Devices.First(d => d.Prefix.StartsWith("Headphones")).Identifier;
-        Settings.Enabled = Settings.SayEverything = true;
-        Settings.Permissions = UserRole.Viewer;
-        Settings.events.Speak = Settings.events.Follows = Settings.events.ChannelPoints = Settings.events.HypeTrain = Settings.events.CommunityGoal = true;
-        Settings.StopAndSkipOnBan = Settings.WhisperCommands = true;
-        Settings.events.EventStrings = new ObservableCollection<EventEntry>
+        settings.events.Speak = settings.events.Follows = settings.events.ChannelPoints = settings.events.HypeTrain = settings.events.CommunityGoal = true;
+        settings.StopAndSkipOnBan = settings.WhisperCommands = true;
+        settings.events.EventStrings = new ObservableCollection<EventEntry>
         {
             new EventEntry(EventString.Follow, 1f, "%user% followed", true),
             new EventEntry(EventString.HypeTrainStarted, 1f, "hype train at level %level%", true),
@@ -121,22 +90,9 @@ public class EventSubCore : EventSubServer, IDisposable
             new EventEntry(EventString.HypeTrainEnded, 1f, "hype train ended at level %level% with %contributors% contributors", true),
             new EventEntry(EventString.GoalFinished, 1f, "%title% is complete", true),
         };
-        Settings.channelPoints.Rewards.Add(new Character { Id = "w1", Name = "Say it", Cost = 50, UserInput = true, SayInput = true });
-        // The program's own services, as Program.Main builds them.
-        Services = AppBootstrap.CreateServices(Settings);
-        Core = Services.GetRequiredService<ConnectionHandler>();
-        Engine = Services.GetRequiredService<SpeechEngine>();
-        Viewers = Services.GetRequiredService<ViewerCache>();
-        var initialized = new ManualResetEventSlim();
-        Engine.Initialized += (s, e) => initialized.Set();
-        Engine.InitializeEngines();
-        Assert.True(initialized.Wait(20000));
-        var profiles = Services.GetRequiredService<ProfileRepository>();
-        var profile = profiles.AddProfile("eventsub-" + Guid.NewGuid().ToString("N"));
-        profiles.AddVoice(profile, new SpeechMarker { Name = "English_(America)", Volume = 1 });
-        Settings.DefaultVoice = profile.Id;
-
-        Services.GetRequiredService<TokenStore>().SaveToken(KnownGuids.SecondKey, Session);
+        settings.channelPoints.Rewards.Add(new Character { Id = "w1", Name = "Say it", Cost = 50, UserInput = true, SayInput = true });
+    })
+    {
         Core.ResetAsync(false).Wait();
         Core.ConnectAsync().Wait();
         Core.StartAsync().Wait();
@@ -147,18 +103,6 @@ public class EventSubCore : EventSubServer, IDisposable
                     && web.DownloadString(Url + "pubsub/topics").Split('\n').Length == 3)
                     break;
     }
-
-    void IDisposable.Dispose()
-    {
-        Core.Shutdown();
-        Engine.ShutdownBackendAsync();
-        Services.Dispose();
-        Dispose();
-    }
-
-    /// <summary>A chat message from a viewer: "@tags :login!login@login.tmi.twitch.tv PRIVMSG #streamer :text".</summary>
-    public static string Message(string login, string id, string text) =>
-        $"@display-name={char.ToUpper(login[0]) + login.Substring(1)};user-id={id} :{login}!{login}@{login}.tmi.twitch.tv PRIVMSG #streamer :{text}";
 }
 
 /// <summary>Runs alone: the stand-in's addresses are process settings, and playback goes to the one device.</summary>
@@ -166,28 +110,13 @@ public class EventSubCore : EventSubServer, IDisposable
 public class EventSubJobsCollection : ICollectionFixture<EventSubCore> { }
 
 [Collection("EventSubJobs")]
-public class EventSubJobTests : IDisposable
+public class EventSubJobTests : SpokenTexts
 {
     private readonly EventSubCore core;
-    private readonly BlockingCollection<string> spoken = new BlockingCollection<string>();
-    private readonly EventHandler<SpeechRequest> onStarted;
 
-    public EventSubJobTests(EventSubCore core)
+    public EventSubJobTests(EventSubCore core) : base(core.Engine)
     {
         this.core = core;
-        onStarted = (s, e) => spoken.Add(e.Text);
-        core.Engine.SpeechStarted += onStarted;
-    }
-
-    public void Dispose()
-    {
-        core.Engine.SpeechStarted -= onStarted;
-    }
-
-    private string NextSpoken()
-    {
-        Assert.True(spoken.TryTake(out var text, 20000), "nothing was spoken");
-        return text;
     }
 
     private void Notify(string type, string json) => core.Post("twitch-eventsub", "{\"type\":\"" + type + "\",\"event\":" + json.Replace('\'', '"') + "}");
@@ -218,8 +147,8 @@ public class EventSubJobTests : IDisposable
     {
         var ended = new ManualResetEventSlim();
         core.Engine.SpeechPaused += (s, e) => { if (e.Text.Contains("long story")) ended.Set(); };
-        core.Say(EventSubCore.Message("dan", "9", "this is a long story that goes on and on about nothing at all for quite a while") + "\r\n"
-            + EventSubCore.Message("dan", "9", "and the sequel") + "\r\n" + EventSubCore.Message("eve", "10", "unrelated"));
+        core.Say(SignedInCore.Message("dan", "9", "this is a long story that goes on and on about nothing at all for quite a while") + "\r\n"
+            + SignedInCore.Message("dan", "9", "and the sequel") + "\r\n" + SignedInCore.Message("eve", "10", "unrelated"));
         Assert.Contains("long story", NextSpoken());
 
         PubSub("chat_moderator_actions.1", "{'data':{'moderation_action':'" + Module.r<string>(1366287089) + "','target_user_id':'9','target_user_login':'dan','args':['dan','spam']}}");
