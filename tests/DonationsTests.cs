@@ -1,55 +1,21 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using TwitchSpeaker.Enums;
 using Xunit;
 
 /// <summary>The stand-in server on a free port, with the Streamlabs and StreamElements addresses pointed at it.</summary>
-public class DonationsServer : IDisposable
+public class DonationsServer : HttpVoicesServer
 {
-    private readonly Process _server;
-    private readonly string _url;
-
     public DonationsServer()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        var root = AppDomain.CurrentDomain.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "TwitchSpeaker.slnx")))
-            root = Path.GetDirectoryName(root.TrimEnd('/'));
-        var dll = new[] { "Debug", "Release" }.Select(c => Path.Combine(root, "stubs/Server/bin", c, "StubServer.dll")).First(File.Exists);
-        _server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" {port}") { UseShellExecute = false });
-        for (int i = 0; ; i++)
-        {
-            try { new TcpClient("127.0.0.1", port).Close(); break; }
-            catch (SocketException) when (i < 100) { Thread.Sleep(200); }
-        }
-        _url = $"http://127.0.0.1:{port}/";
-        Environment.SetEnvironmentVariable("STREAMLABS_URL", $"ws://127.0.0.1:{port}/streamlabs/socket.io/");
-        Environment.SetEnvironmentVariable("STREAMELEMENTS_URL", $"ws://127.0.0.1:{port}/streamelements/socket.io/?EIO=3&transport=websocket");
+        Environment.SetEnvironmentVariable("STREAMLABS_URL", Url.Replace("http:", "ws:") + "streamlabs/socket.io/");
+        Environment.SetEnvironmentVariable("STREAMELEMENTS_URL", Url.Replace("http:", "ws:") + "streamelements/socket.io/?EIO=3&transport=websocket");
         if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "donations-tests-" + Guid.NewGuid()));
-    }
-
-    /// <summary>Posts an event to the stand-in's control route, as a person or the service would send it.</summary>
-    public void Post(string service, string json)
-    {
-        using (var web = new WebClient())
-            web.UploadString(_url + "control/" + service, json);
-    }
-
-    public void Dispose()
-    {
-        _server.Kill();
-        _server.WaitForExit();
     }
 }
 

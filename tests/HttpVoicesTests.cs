@@ -11,6 +11,7 @@ using Xunit;
 public class HttpVoicesServer : IDisposable
 {
     private readonly Process _server;
+    public readonly string Url;
 
     public HttpVoicesServer()
     {
@@ -23,17 +24,24 @@ public class HttpVoicesServer : IDisposable
             root = Path.GetDirectoryName(root.TrimEnd('/'));
         var dll = new[] { "Debug", "Release" }.Select(c => Path.Combine(root, "stubs/Server/bin", c, "StubServer.dll")).First(File.Exists);
         _server = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" {port}") { UseShellExecute = false });
-        var url = $"http://127.0.0.1:{port}/";
+        Url = $"http://127.0.0.1:{port}/";
         for (int i = 0; ; i++)
         {
             try { new TcpClient("127.0.0.1", port).Close(); break; }
             catch (SocketException) when (i < 100) { Thread.Sleep(200); }
         }
-        Environment.SetEnvironmentVariable("WELDERIA_URL", url + "welderia/");
-        Environment.SetEnvironmentVariable("CEREVOICE_URL", url + "cerevoice/");
-        Environment.SetEnvironmentVariable("MIDEMEX_URL", url + "midemex/");
-        Environment.SetEnvironmentVariable("TTSMONSTER_URL", url + "ttsmonster/");
-        Environment.SetEnvironmentVariable("TTSMONSTER_GENERATE_URL", url + "ttsmonster/generateTTS");
+        Environment.SetEnvironmentVariable("WELDERIA_URL", Url + "welderia/");
+        Environment.SetEnvironmentVariable("CEREVOICE_URL", Url + "cerevoice/");
+        Environment.SetEnvironmentVariable("MIDEMEX_URL", Url + "midemex/");
+        Environment.SetEnvironmentVariable("TTSMONSTER_URL", Url + "ttsmonster/");
+        Environment.SetEnvironmentVariable("TTSMONSTER_GENERATE_URL", Url + "ttsmonster/generateTTS");
+    }
+
+    /// <summary>Posts data to the stand-in's control route for a service, as a person or the service would send it.</summary>
+    public void Post(string service, string json)
+    {
+        using (var web = new WebClient())
+            web.UploadString(Url + "control/" + service, json);
     }
 
     public void Dispose()

@@ -19,7 +19,6 @@ using Xunit;
 /// </summary>
 public class SignInServer : HttpVoicesServer
 {
-    public readonly string Url;
     // One folder for every fixture: Mono looks up the browser opener once per process.
     private static readonly string opened = Path.Combine(Path.GetTempPath(), "signin-" + Guid.NewGuid().ToString("N"));
 
@@ -27,7 +26,6 @@ public class SignInServer : HttpVoicesServer
     {
         if (Environment.GetEnvironmentVariable("XDG_CONFIG_HOME") == null)
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", opened);
-        Url = Environment.GetEnvironmentVariable("WELDERIA_URL").Replace("welderia/", "");
         Environment.SetEnvironmentVariable("TWITCH_AUTH_URL", Url + "oauth2/");
         Environment.SetEnvironmentVariable("TWITCH_API_URL", Url + "helix/");
         // A core signed in here connects its chat and channel events to this stand-in too.
@@ -46,13 +44,6 @@ public class SignInServer : HttpVoicesServer
         using (var picture = new Bitmap(8, 8))
             picture.Save(avatar);
         Post("twitch-api", "{\"users\": [{\"id\": \"1\", \"login\": \"streamer\", \"display_name\": \"Streamer\", \"broadcaster_type\": \"affiliate\", \"profile_image_url\": \"" + new Uri(avatar) + "\"}]}");
-    }
-
-    /// <summary>Posts data to the stand-in's control route for a service.</summary>
-    public void Post(string service, string json)
-    {
-        using (var web = new WebClient())
-            web.UploadString(Url + "control/" + service, json);
     }
 
     /// <summary>Waits for the program to open a page, then requests it as a browser would.</summary>

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Net;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -12,11 +11,8 @@ using Xunit;
 /// <summary>The stand-in server with the update feed's address pointed at it.</summary>
 public class UpdateServer : HttpVoicesServer
 {
-    public readonly string Url;
-
     public UpdateServer()
     {
-        Url = Environment.GetEnvironmentVariable("WELDERIA_URL").Replace("welderia/", "");
         Environment.SetEnvironmentVariable("UPDATE_URL", Url + "updates/");
     }
 
@@ -29,8 +25,7 @@ public class UpdateServer : HttpVoicesServer
             ["Stable"] = new JObject { ["name"] = "current", ["version"] = version.ToString(), ["fileName"] = "update-current.zip", ["assetId"] = "stable-current", ["body"] = "- nothing new" },
             ["Beta"] = new JObject { ["name"] = "next", ["version"] = new Version(version.Major, version.Minor + 1).ToString(), ["fileName"] = "update-next.zip", ["assetId"] = "beta-next", ["body"] = "## Next\n\n- **faster** queue" },
         };
-        using (var web = new WebClient())
-            web.UploadString(Url + "control/updates", feed.ToString());
+        Post("updates", feed.ToString());
     }
 }
 

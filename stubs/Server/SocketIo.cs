@@ -24,21 +24,8 @@ public class SocketIoClient
         {
             await client.Send("0" + new JsonObject { ["sid"] = Guid.NewGuid().ToString("N"), ["upgrades"] = new JsonArray(), ["pingInterval"] = 25000, ["pingTimeout"] = 60000 }.ToJsonString());
             await client.Send("40");
-            var buffer = new byte[8192];
-            var text = new StringBuilder();
-            while (client._socket.State == WebSocketState.Open)
+            await foreach (var packet in WebSocketMessages.Read(client._socket))
             {
-                var result = await client._socket.ReceiveAsync(buffer, CancellationToken.None);
-                if (result.MessageType == WebSocketMessageType.Close)
-                {
-                    await client._socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
-                    return;
-                }
-                text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
-                if (!result.EndOfMessage)
-                    continue;
-                var packet = text.ToString();
-                text.Clear();
                 if (packet == "2")
                     await client.Send("3");
                 else if (packet.StartsWith("42") && JsonNode.Parse(packet.Substring(2)) is JsonArray args && args.Count > 0)

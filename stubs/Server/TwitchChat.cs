@@ -40,23 +40,9 @@ public static class TwitchChat
 
     private static async Task Receive(Client client)
     {
-        var buffer = new byte[8192];
-        var text = new StringBuilder();
-        while (client.Socket.State == WebSocketState.Open)
-        {
-            var result = await client.Socket.ReceiveAsync(buffer, CancellationToken.None);
-            if (result.MessageType == WebSocketMessageType.Close)
-            {
-                await client.Socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
-                return;
-            }
-            text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
-            if (!result.EndOfMessage)
-                continue;
-            foreach (var line in text.ToString().Split("\r\n", StringSplitOptions.RemoveEmptyEntries))
+        await foreach (var text in WebSocketMessages.Read(client.Socket))
+            foreach (var line in text.Split("\r\n", StringSplitOptions.RemoveEmptyEntries))
                 await Handle(client, line);
-            text.Clear();
-        }
     }
 
     private static async Task Handle(Client client, string line)

@@ -47,21 +47,9 @@ public static class TwitchPubSub
 
     private static async Task Receive(Client client)
     {
-        var buffer = new byte[8192];
-        var text = new StringBuilder();
-        while (client.Socket.State == WebSocketState.Open)
+        await foreach (var text in WebSocketMessages.Read(client.Socket))
         {
-            var result = await client.Socket.ReceiveAsync(buffer, CancellationToken.None);
-            if (result.MessageType == WebSocketMessageType.Close)
-            {
-                await client.Socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
-                return;
-            }
-            text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
-            if (!result.EndOfMessage)
-                continue;
-            var frame = JsonNode.Parse(text.ToString()).AsObject();
-            text.Clear();
+            var frame = JsonNode.Parse(text).AsObject();
             switch ((string)frame["type"])
             {
                 case "PING":
