@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json.Linq;
@@ -77,8 +76,8 @@ public class MainWindowOptionsTests : IDisposable
             voices.SelectedItem = voices.Items.Cast<VoiceProfileSnapshot>().Single(v => v.AudioDevice == voice);
             Application.DoEvents();
 
-            MainWindowOptionsInput.Click(Find<CheckBox>(form, "commandVipCheckBox"));
-            MainWindowOptionsInput.Click(Find<CheckBox>(form, "moderatorCheckBox"));
+            Raise(Find<CheckBox>(form, "commandVipCheckBox"), "OnClick", EventArgs.Empty);
+            Raise(Find<CheckBox>(form, "moderatorCheckBox"), "OnClick", EventArgs.Empty);
         });
 
         var saved = BotSettings.ReadConfig();
@@ -190,11 +189,11 @@ public class MainWindowOptionsTests : IDisposable
             var rules = Find<ListView>(form, "entryListView");
             var stranger = rules.Items.Add("no rule");
             Assert.ThrowsAny<Exception>(() => stranger.Selected = true);
-            MainWindowOptionsInput.Key(rules, Keys.Control | Keys.Up);
+            Raise(rules, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.Up));
             rules.Items.Remove(stranger);
 
             rules.Items[rules.Items.Count - 1].Selected = true;
-            MainWindowOptionsInput.Key(rules, Keys.Control | Keys.Up);
+            Raise(rules, "OnKeyDown", new KeyEventArgs(Keys.Control | Keys.Up));
             Assert.Equal("b", Find<TextBox>(form, "previewTextBox").Text);
         });
 
@@ -212,8 +211,8 @@ public class MainWindowOptionsTests : IDisposable
             var settings = services.GetRequiredService<BotSettings>();
             enabled = settings.Enabled;
             sticky = settings.StickyRandomVoice;
-            MainWindowOptionsInput.Click(Find<CheckBox>(form, "enabledCheckBox3"));
-            MainWindowOptionsInput.Click(Find<CheckBox>(form, "stickyCheckBox"));
+            Raise(Find<CheckBox>(form, "enabledCheckBox3"), "OnClick", EventArgs.Empty);
+            Raise(Find<CheckBox>(form, "stickyCheckBox"), "OnClick", EventArgs.Empty);
 
             // The console never logs below Debug; each switch follows the level just chosen.
             var level = Find<ComboBox>(form, "logLevelComboBox");
@@ -225,7 +224,7 @@ public class MainWindowOptionsTests : IDisposable
             Assert.Equal(LogEventLevel.Information, AppBootstrap.FileLevelSwitch.MinimumLevel);
 
             // The folder dialog is answered as a person would: the folder chosen, then OK.
-            MainWindowOptionsInput.WhenDialogShows(dialog =>
+            WhenDialogShows(dialog =>
             {
                 Field<FolderBrowserDialog>(form, "audioFolderDialog").SelectedPath = folder;
                 dialog.Controls.Cast<Control>().OfType<Button>().Single(b => b.DialogResult == DialogResult.OK || b.Text == "OK").PerformClick();
@@ -302,7 +301,7 @@ public class MainWindowOptionsTests : IDisposable
                     Assert.True(SignInServer.Eventually(() => enabled.Items.Count == engines.Length));
                     Assert.All(engines, e => Assert.False(Find<Button>(form, e.Item3).Enabled));
                     enabled.SelectedItem = VoiceType.WelderiaCloud;
-                    MainWindowOptionsInput.DoubleClick(enabled);
+                    Raise(enabled, "OnDoubleClick", EventArgs.Empty);
                     Assert.True(SignInServer.Eventually(() => !engine.SupportedVoiceTypes.Contains(VoiceType.WelderiaCloud)));
                     Assert.True(Find<Button>(form, "welderiaEngineButton").Enabled);
                     Assert.DoesNotContain(VoiceType.WelderiaCloud, enabled.Items.Cast<VoiceType>());
@@ -321,38 +320,6 @@ public class MainWindowOptionsTests : IDisposable
         {
             File.Delete(google);
         }
-    }
-}
-
-/// <summary>What a person does with the mouse and keyboard that no public member of the control does.</summary>
-static class MainWindowOptionsInput
-{
-    /// <summary>A mouse click: a check box toggles, then its Click handlers run.</summary>
-    public static void Click(Control control) => Raise(control, "OnClick", EventArgs.Empty);
-
-    public static void DoubleClick(Control control) => Raise(control, "OnDoubleClick", EventArgs.Empty);
-
-    public static void Key(Control control, Keys keys) => Raise(control, "OnKeyDown", new KeyEventArgs(keys));
-
-    private static void Raise(Control control, string name, EventArgs e)
-    {
-        typeof(Control).GetMethod(name, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { e });
-        Application.DoEvents();
-    }
-
-    /// <summary>Answers the next modal dialog once it shows.</summary>
-    public static void WhenDialogShows(Action<Form> answer)
-    {
-        var timer = new Timer { Interval = 50 };
-        timer.Tick += (s, e) =>
-        {
-            var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible);
-            if (dialog == null)
-                return;
-            timer.Dispose();
-            answer(dialog);
-        };
-        timer.Start();
     }
 }
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Extensions.DependencyInjection;
 using NAudio.CoreAudioApi;
@@ -143,11 +142,11 @@ public class MainWindowProfilesTests
             // A double click loads a voice back into the fields; the Delete key removes it.
             volume.Value = 150;
             voices.Items[0].Selected = true;
-            MainWindowProfilesInput.Raise(voices, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0));
+            MainWindowTestWindow.Raise(voices, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0));
             Assert.Equal(("3", "-2", 80, 1), (pitch.Text, rate.Text, volume.Value, voice.SelectedIndex));
             voices.Items[1].Selected = true;
             voices.Items[0].Selected = false;
-            MainWindowProfilesInput.Raise(voices, "OnKeyDown", new KeyEventArgs(Keys.Delete));
+            MainWindowTestWindow.Raise(voices, "OnKeyDown", new KeyEventArgs(Keys.Delete));
             Application.DoEvents();
             Assert.Equal(firstVoice = first.DisplayName, voices.Items.Cast<ListViewItem>().Single().Text);
             Assert.Equal("1", Row(list, name).SubItems[1].Text);
@@ -317,7 +316,7 @@ public class MainWindowProfilesTests
             Assert.True(SignInServer.Eventually(() => voices.Items.Count > 0));
             voices.SelectedIndex = 0;
             voiceName = (string)voices.SelectedItem;
-            MainWindowProfilesInput.Raise(voices, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
+            MainWindowTestWindow.Raise(voices, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
             Assert.Contains(voiceName, MainWindowTestWindow.Find<ListBox>(form, "_G7ivDjKSWf2SeDSWz8guaPhevtH").Items.Cast<string>());
             Assert.Equal(new[] { voiceName }, BotSettings.ReadConfig().ignoredVoicesProfiles.Single(p => p.Name == name).Users);
 
@@ -334,12 +333,6 @@ public class MainWindowProfilesTests
 /// <summary>Mouse and key input the window's lists take only through their protected handlers.</summary>
 static class MainWindowProfilesInput
 {
-    public static void Raise(Control control, string handler, EventArgs e)
-    {
-        control.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
-        Application.DoEvents();
-    }
-
     /// <summary>A right click on a row selects it and releases the button over it.</summary>
     public static void RightClick(ListView list, ListViewItem item)
     {
@@ -347,6 +340,6 @@ static class MainWindowProfilesInput
         item.Selected = true;
         Application.DoEvents();
         var at = item.Bounds;
-        Raise(list, "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, at.X + 5, at.Y + at.Height / 2, 0));
+        MainWindowTestWindow.Raise(list, "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, at.X + 5, at.Y + at.Height / 2, 0));
     }
 }

@@ -183,6 +183,28 @@ static class MainWindowTestWindow
     {
         return (T)typeof(MainForm).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form);
     }
+
+    /// <summary>What a person does with the mouse or keyboard that no public member of the control does ("OnClick", "OnKeyDown"...).</summary>
+    public static void Raise(Control control, string handler, EventArgs e)
+    {
+        control.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic, null, new[] { e.GetType() }, null).Invoke(control, new object[] { e });
+        Application.DoEvents();
+    }
+
+    /// <summary>Answers the next modal dialog once it shows.</summary>
+    public static void WhenDialogShows(Action<Form> answer)
+    {
+        var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (s, e) =>
+        {
+            var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal && f.Visible);
+            if (dialog == null)
+                return;
+            timer.Dispose();
+            answer(dialog);
+        };
+        timer.Start();
+    }
 }
 
 static class MainWindowTestPaths

@@ -85,15 +85,28 @@ public class MainWindowViewersTests
             Assert.Equal(old.ToString(), label.Text);
             var button = MainWindowTestWindow.Find<Button>(form, "browseButton");
 
-            MainWindowViewersDialog.Answer("cancelButton", button.PerformClick);
+            Answer("cancelButton", button.PerformClick);
             Assert.Equal(old, BotSettings.ReadConfig().InstanceId);
 
-            MainWindowViewersDialog.Answer("okButton", button.PerformClick);
+            Answer("okButton", button.PerformClick);
             var made = BotSettings.ReadConfig().InstanceId;
             Assert.NotEqual(old, made);
             Assert.NotEqual(Guid.Empty, made);
             Assert.Equal(made.ToString(), label.Text);
         });
+    }
+
+    /// <summary>Answers the confirmation box a click opens with one of its buttons.</summary>
+    private static void Answer(string buttonName, Action click)
+    {
+        var answered = false;
+        MainWindowTestWindow.WhenDialogShows(box =>
+        {
+            answered = true;
+            ((Button)box.Controls.Find(buttonName, true).Single()).PerformClick();
+        });
+        click();
+        Assert.True(answered);
     }
 
     [Fact]
@@ -113,28 +126,5 @@ public class MainWindowViewersTests
             var listed = ((IList)combo.DataSource).Cast<AudioDevice>().ToList();
             Assert.Equal(devices.Devices.Select(d => d.Identifier).OrderBy(id => id), listed.Select(d => d.Identifier).OrderBy(id => id));
         });
-    }
-}
-
-/// <summary>Answers the confirmation box a click opens, from inside its own modal loop.</summary>
-static class MainWindowViewersDialog
-{
-    public static void Answer(string buttonName, Action click)
-    {
-        var answered = false;
-        var timer = new Timer { Interval = 50 };
-        timer.Tick += (s, e) =>
-        {
-            var box = Application.OpenForms.OfType<MessageBoxForm>().FirstOrDefault(f => f.Visible);
-            if (box == null)
-                return;
-            timer.Stop();
-            answered = true;
-            ((Button)box.Controls.Find(buttonName, true).Single()).PerformClick();
-        };
-        timer.Start();
-        click();
-        timer.Dispose();
-        Assert.True(answered);
     }
 }
