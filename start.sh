@@ -7,6 +7,7 @@ cd "$(dirname "$0")"
 dotnet build TwitchSpeaker.csproj -v q -nologo
 dotnet build stubs/Server/StubServer.csproj -v q -nologo
 port="${STUB_PORT:-5599}"
+export STUB_STATE="${STUB_STATE:-$PWD/stubs/Server/bin/state}"
 dotnet stubs/Server/bin/Debug/StubServer.dll "$port" &
 server=$!
 trap 'kill $server 2>/dev/null || true' EXIT

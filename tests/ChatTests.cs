@@ -84,7 +84,8 @@ public abstract class SignedInCore : ChatServer, IDisposable
 
     void IDisposable.Dispose()
     {
-        Core.DisconnectAsync(true).Wait();
+        // Signed out, as the sign-in button does: nothing reconnects to the next fixture's stand-in.
+        Core.ShutdownAsync(true).Wait();
         Core.Shutdown();
         Engine.ShutdownBackendAsync();
         Services.Dispose();
@@ -96,7 +97,7 @@ public abstract class SignedInCore : ChatServer, IDisposable
         $"@display-name={char.ToUpper(login[0]) + login.Substring(1)};user-id={id}{tags} :{login}!{login}@{login}.tmi.twitch.tv PRIVMSG #streamer :{text}";
 }
 
-/// <summary>The signed-in core with its chat connected.</summary>
+/// <summary>The signed-in core with its chat connected, as signing in connects it.</summary>
 public class ChatCore : SignedInCore
 {
     public ChatCore() : base("chat", settings =>
@@ -121,7 +122,6 @@ public class ChatCore : SignedInCore
         for (int i = 0; i < 100 && Viewers.FindViewerByName("zed") == null; i++)
             Thread.Sleep(100);
         Assert.NotNull(Viewers.FindViewerByName("zed"));
-        Core.ConnectAsync().Wait();
         Assert.True(Core.IsRequestActive);
     }
 }

@@ -75,7 +75,7 @@ public class EventSubTests : IDisposable
     }
 }
 
-/// <summary>The signed-in core with its chat connected and its channel events and PubSub started.</summary>
+/// <summary>The signed-in core with its chat connected and its channel events and PubSub started, as signing in starts them.</summary>
 public class EventSubCore : SignedInCore
 {
     public EventSubCore() : base("eventsub", settings =>
@@ -94,8 +94,6 @@ public class EventSubCore : SignedInCore
     })
     {
         Core.ResetAsync(false).Wait();
-        Core.ConnectAsync().Wait();
-        Core.StartAsync().Wait();
         // Started: the session subscribed to its eight events, PubSub listening to whispers, moderation and goals.
         using (var web = new WebClient())
             for (int i = 0; i < 100; i++, Thread.Sleep(100))

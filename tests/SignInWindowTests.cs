@@ -8,22 +8,23 @@ using Xunit;
 
 /// <summary>Sign-in from the main window, as Program.Main builds it.</summary>
 [Collection("SignIn")]
-public class SignInWindowTests : IClassFixture<SignInServer>
+public class SignInWindowTests : IClassFixture<ChatServer>
 {
-    private readonly SignInServer server;
+    private readonly ChatServer server;
 
-    public SignInWindowTests(SignInServer server)
+    public SignInWindowTests(ChatServer server)
     {
         this.server = server;
     }
 
     [Fact]
-    public void SignsInFromTheWindowShowingTheAccountAndSignsOut()
+    public void SignsInFromTheWindowConnectingChatWhichItsButtonTogglesAndSignsOut()
     {
         MainWindowTestWindow.Run((form, services) =>
         {
             Control Find(string name) => MainWindowTestWindow.Find<Control>(form, name);
             var tokens = services.GetRequiredService<TokenStore>();
+            var core = services.GetRequiredService<ConnectionHandler>();
 
             ((Button)Find("closeButton")).PerformClick();
             var browser = Task.Run(() => server.Visit());
@@ -33,10 +34,38 @@ public class SignInWindowTests : IClassFixture<SignInServer>
             // The picture is the account's, drawn round at 48 by 48.
             Assert.Equal(48, ((PictureBox)Find("previewBox")).Image.Width);
 
+            // Signed in, chat and the channel's events start by themselves; the connect button
+            // then closes chat and opens it again.
+            var connect = (Button)Find("connectButton");
+            Assert.True(SignInServer.Eventually(() => core.IsRequestActive && core.IsHeartbeatAlive && connect.Enabled));
+            connect.PerformClick();
+            Assert.True(SignInServer.Eventually(() => !core.IsRequestActive && connect.Enabled));
+            connect.PerformClick();
+            Assert.True(SignInServer.Eventually(() => core.IsRequestActive && connect.Enabled));
+
+            // Signing out stops them all.
             ((Button)Find("closeButton")).PerformClick();
-            Assert.True(SignInServer.Eventually(() => !services.GetRequiredService<ConnectionHandler>().IsBusy && Find("clearButton").Enabled));
+            Assert.True(SignInServer.Eventually(() => !core.IsBusy && Find("clearButton").Enabled));
+            Assert.False(core.IsRequestActive || core.IsHeartbeatAlive || core.IsReconnecting);
             ((Button)Find("clearButton")).PerformClick();
             Assert.False(tokens.TryGetToken(KnownGuids.SecondKey, out _));
+        });
+    }
+
+    [Fact]
+    public void WithAKeptTokenTheWindowSignsInAndConnectsChatAsItOpens()
+    {
+        MainWindowTestWindow.Run((form, services) =>
+        {
+            Assert.True(SignInServer.Eventually(() => MainWindowTestWindow.Find<Label>(form, "titleLabel").Text == "Streamer"));
+            var core = services.GetRequiredService<ConnectionHandler>();
+            Assert.True(SignInServer.Eventually(() => core.IsRequestActive));
+            MainWindowTestWindow.Find<Button>(form, "closeButton").PerformClick();
+            Assert.True(SignInServer.Eventually(() => !core.IsBusy));
+        }, settings =>
+        {
+            using (var kept = AppBootstrap.CreateServices(settings))
+                kept.GetRequiredService<TokenStore>().SaveToken(KnownGuids.SecondKey, server.Session);
         });
     }
 }

@@ -14,12 +14,17 @@ public partial class ConnectionHandler
         started?.Invoke(this, EventArgs.Empty);
     }
 
-    /// <summary>A dropped chat is retried by the reconnect timer; a close asked for here is not.</summary>
+    /// <summary>
+    /// A dropped chat is retried by the reconnect timer; a close asked for here is only reported,
+    /// with no retry, and not at all when signing out.
+    /// </summary>
     private void OnChatClosed(object sender, EventArgs e)
     {
         isConnected = false;
         if (!isQueueClosing)
             RestartReconnectTimer();
+        else if (!stopRequested)
+            valueChanged?.Invoke(this, new ElapsedArgs());
     }
 
     /// <summary>The main window's connect button closes the chat; closing tells whether the close was asked for.</summary>

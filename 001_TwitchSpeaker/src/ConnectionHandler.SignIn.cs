@@ -94,8 +94,12 @@ public partial class ConnectionHandler
         RefreshViewers();
     }
 
-    /// <summary>A third step has no body in the first commit.</summary>
-    private Task StartThirdServiceAsync() => Task.CompletedTask;
+    /// <summary>The channel's events and PubSub, then chat.</summary>
+    private async Task StartThirdServiceAsync()
+    {
+        await StartAsync().ConfigureAwait(false);
+        await ConnectAsync().ConfigureAwait(false);
+    }
 
     /// <summary>Every five minutes: who is in chat.</summary>
     private void OnTimerElapsed(object sender, ElapsedEventArgs e) => RefreshViewers();

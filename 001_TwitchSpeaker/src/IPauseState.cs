@@ -58,10 +58,10 @@ public class IPauseState
         return socket != null && socket.ReadyState == WebSocketState.Open;
     }
 
-    /// <summary>Whether the connection dropped without being asked to close.</summary>
+    /// <summary>Whether the connection is open, or dropped without being asked to close.</summary>
     public bool IsPaused()
     {
-        return dropped;
+        return IsConnected() || dropped;
     }
 
     public Task ConnectAsync()

@@ -42,6 +42,7 @@ public partial class MainForm : Form
 		connectionManager.Flushed += OnFlushed;
 		connectionManager.Connected2 += OnStatusRefreshRequested;
 		connectionManager.ValueChanged += OnValueChanged;
+		connectionManager.ValueChanged += OnConnectionElapsed;
 		connectionManager.RewardAdded += OnUserJoined;
 		connectionManager.RewardRemoved += OnUserLeft;
 		connectionManager.Refreshed += OnRefreshed;
@@ -73,6 +74,7 @@ public partial class MainForm : Form
 		connectionManager.Started -= OnStarted;
 		connectionManager.Flushed -= OnFlushed;
 		connectionManager.ValueChanged -= OnValueChanged;
+		connectionManager.ValueChanged -= OnConnectionElapsed;
 		connectionManager.RewardAdded -= OnUserJoined;
 		connectionManager.RewardRemoved -= OnUserLeft;
 		connectionManager.Refreshed -= OnRefreshed;

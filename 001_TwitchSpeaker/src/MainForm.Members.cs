@@ -94,7 +94,8 @@ public partial class MainForm : Form
 
     private Task LoadInBackgroundAsync() => ConnectAsync(true);
 
-    private Task FinishLoadingAsync() => Task.CompletedTask;
+    // A kept Twitch token signs in at start; with none, nothing starts until the sign-in button.
+    private Task FinishLoadingAsync() => connectionManager.ResetAsync(true);
 
     private void ResetSession()
     {
@@ -336,14 +337,20 @@ public partial class MainForm : Form
         internal void RunStatusTimerSetup()
         {
             Host.StopRetryTimer();
-            if (!Args.IsEnabled)
-                return;
-            Host.retryTimerRunning = true;
-            Host.tickCount = Args.RetryCount;
-            Host.retryTimer = new Timer();
-            Host.retryTimer.Interval = 1000;
-            Host.retryTimer.Tick += Host.OnRetryTimerTick;
-            Host.retryTimer.Start();
+            // As the chat's other button (SelectionContext): a countdown while a retry waits,
+            // otherwise ready to connect again.
+            if (Args.IsEnabled)
+            {
+                Host.retryTimerRunning = true;
+                Host.tickCount = Args.RetryCount;
+                Host.retryTimer = new Timer();
+                Host.retryTimer.Interval = 1000;
+                Host.retryTimer.Tick += Host.OnRetryTimerTick;
+                Host.retryTimer.Start();
+            }
+            else
+                Host.connectButton.Text = Module.s<string>(-751999314);
+            Host.connectButton.Enabled = Host.connectionManager.IsBusy;
         }
     }
 

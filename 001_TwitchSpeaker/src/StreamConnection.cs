@@ -12,7 +12,7 @@ public partial class ConnectionHandler
 {
 	/// <summary>
 	/// Async state machine for a teardown: stop and dispose the refresh timer, flush the outgoing
-	/// queue, close the connection, then reconnect if the channel is paused, and finally clear
+	/// queue, close the connection, then stop the channel's events, and finally clear
 	/// IsBusy and activeSession.
 	/// </summary>
 	[StructLayout(LayoutKind.Auto)]
@@ -87,11 +87,11 @@ public partial class ConnectionHandler
 					}
 					taskAwaiter.GetResult();
 				}
-				// ConnectAsync runs only while the channel reports paused; otherwise teardown ends
-				// with the connection left closed.
+				// The channel's events stop while open or waiting to reconnect; otherwise teardown
+				// ends with the connection left closed.
 				if (num < 2 && IsPaused(obj.channel))
 				{
-					taskAwaiter = GetTaskAwaiter(obj.ConnectAsync(isStopping));
+					taskAwaiter = GetTaskAwaiter(obj.StopChannelAsync(isStopping));
 					if (!taskAwaiter.IsCompleted)
 					{
 						state = 2;

@@ -5,7 +5,7 @@ using System.Text.Json.Nodes;
 
 public static class TwitchApi
 {
-    private static readonly Dictionary<string, List<JsonObject>> Records = new();
+    private static readonly Dictionary<string, List<JsonObject>> Records = Saved.Load<Dictionary<string, List<JsonObject>>>("twitch-api");
 
     /// <summary>The account the sign-in stand-in grants tokens for: the first user posted.</summary>
     public static JsonObject Account() => Find("users").FirstOrDefault();
@@ -15,8 +15,11 @@ public static class TwitchApi
         lock (Records)
         {
             while (Control.Reader("twitch-api").TryRead(out var posted))
+            {
                 foreach (var (name, list) in JsonNode.Parse(posted).AsObject())
                     (Records.TryGetValue(name, out var records) ? records : Records[name] = new()).AddRange(list.AsArray().Select(r => r.DeepClone().AsObject()));
+                Saved.Store("twitch-api", Records);
+            }
             return Records.TryGetValue(route, out var found) ? found.ToList() : new();
         }
     }

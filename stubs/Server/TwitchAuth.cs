@@ -8,8 +8,8 @@ public static class TwitchAuth
     private record Grant(string[] Scopes, DateTime Expires);
 
     private static readonly ConcurrentDictionary<string, string[]> Codes = new();
-    private static readonly ConcurrentDictionary<string, string[]> RefreshTokens = new();
-    private static readonly ConcurrentDictionary<string, Grant> AccessTokens = new();
+    private static readonly ConcurrentDictionary<string, string[]> RefreshTokens = Saved.Load<ConcurrentDictionary<string, string[]>>("twitch-refresh-tokens");
+    private static readonly ConcurrentDictionary<string, Grant> AccessTokens = Saved.Load<ConcurrentDictionary<string, Grant>>("twitch-access-tokens");
     private static int lifetime = 14400;
 
     /// <summary>Whether the token was issued here and has not expired.</summary>
@@ -38,6 +38,8 @@ public static class TwitchAuth
             string access = Guid.NewGuid().ToString("N"), refresh = Guid.NewGuid().ToString("N");
             AccessTokens[access] = new Grant(scopes, DateTime.UtcNow.AddSeconds(lifetime));
             RefreshTokens[refresh] = scopes;
+            Saved.Store("twitch-access-tokens", AccessTokens);
+            Saved.Store("twitch-refresh-tokens", RefreshTokens);
             return Results.Json(new JsonObject
             {
                 ["access_token"] = access, ["refresh_token"] = refresh, ["expires_in"] = lifetime,
