@@ -59,7 +59,7 @@ public class CoreTests : IDisposable
     }
 
     /// <summary>A companion message: the key the listener looks for, its type, and the type's fields.</summary>
-    private static void Send(int type, params (int key, object value)[] fields)
+    internal static void Send(int type, params (int key, object value)[] fields)
     {
         var json = new JObject { ["[-211745112]"] = true, ["[-785942123]"] = "[" + type + "]" };
         foreach (var (key, value) in fields)

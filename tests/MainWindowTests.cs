@@ -47,6 +47,27 @@ public class MainWindowTests
     }
 
     [Fact]
+    public void TheSpokenHistoryShowsWhoSaidWhatAndADoubleClickSpeaksAnEntryAgain()
+    {
+        var profile = MainWindowAlertsSpeech.Profile("English_(America)");
+        MainWindowTestWindow.Run((form, services) =>
+        {
+            var spoken = MainWindowAlertsSpeech.Listen(services);
+            foreach (var text in new[] { "first words", "second words" })
+            {
+                CoreTests.Send(1711905599, (-1400746950, "Ann"), (1966988985, profile.Name), (1456654994, text));
+                Assert.True(SignInServer.Eventually(() => spoken.Count(s => s.Text == text) == 1));
+            }
+            var history = MainWindowTestWindow.Find<ListBox>(form, "itemListBox2");
+            Assert.Equal(new[] { "Ann: first words", "Ann: second words" }, history.Items.Cast<object>().Select(history.GetItemText));
+
+            history.SelectedIndex = 0;
+            MainWindowTestWindow.Raise(history, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, 5, 5, 0));
+            Assert.True(SignInServer.Eventually(() => spoken.Count(s => s.Text == "first words") == 2));
+        });
+    }
+
+    [Fact]
     public void TheLauncherStartsTheProgramWithItsArguments()
     {
         var bin = Path.Combine(MainWindowTestPaths.RepositoryRoot(), "bin", "Debug");

@@ -55,6 +55,26 @@ public class MainWindowViewersTests
     }
 
     [Fact]
+    public void WhatWasSetForAViewerWhileTheWindowWasOpenIsKeptWhenItCloses()
+    {
+        var dora = Viewer("dora");
+        MainWindowTestWindow.Run((form, services) =>
+        {
+            // As the chat commands set them.
+            var cache = services.GetRequiredService<ViewerCache>();
+            var viewer = cache.UpsertViewer(dora);
+            cache.SetIgnored(viewer, true);
+            cache.SetNickname(viewer, "Dee");
+        });
+
+        var reopened = new ViewerCache(BotSettings.ReadConfig(), new ProfileRepository());
+        reopened.LoadCache();
+        var kept = reopened.FindViewerById(dora.UserId);
+        Assert.True(kept.Ignored);
+        Assert.Equal("Dee", kept.Nickname);
+    }
+
+    [Fact]
     public void TheInstanceNameIsSavedFromItsBoxOnlyWhenChanged()
     {
         var name = "instance-" + Guid.NewGuid().ToString("N");

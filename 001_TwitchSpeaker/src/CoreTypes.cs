@@ -33,6 +33,9 @@ public class SpeechRequest2 : EventDetails
     public string User { get; set; }
     public string Text { get; set; }
     public SpeechRequest Source { get; set; }
+
+    /// <summary>As the spoken-history list shows it: who said what.</summary>
+    public override string ToString() => User + ": " + Text;
 }
 
 /// <summary>An error or notice for the main window; a fatal one is also shown in a dialog.</summary>

@@ -149,8 +149,10 @@ public partial class MainForm : Form
     private void SaveSettings()
     {
         settings.Save();
-        // The profile edits (names, voices, devices, deletions) are written with the settings.
+        // The profile edits (names, voices, devices, deletions) are written with the settings, and
+        // the viewers with what was set for them (ignored, nickname, voice...).
         deviceRegistry.Save();
+        deviceCatalog.Save();
     }
 
     private void ReleaseResources()

@@ -342,7 +342,9 @@ public partial class MainForm
 
 	private void OnReplayItemClick ( object sender, MouseEventArgs e )
 		{
-		if ( !( itemListBox2.SelectedItem is SpeechRequest item ) )
+		// An entry keeps the request it was spoken as.
+		var item = ( itemListBox2.SelectedItem as VoiceAssignment )?.Args ?? ( itemListBox2.SelectedItem as SpeechRequest2 )?.Source;
+		if ( item == null )
 			return;
 
 		changeNotifier.EnqueueSpeech( item );

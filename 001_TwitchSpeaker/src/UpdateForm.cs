@@ -582,13 +582,16 @@ public class UpdateForm : Form
         Log.Information("Restarting " + AppBootstrap.AppName + "...");
         Invoke(new Action(() => label14.Text = "Starting update, restarting Speaker if update was successful."));
         _isBusy = false;
+        // Closed first: under Mono an exit inside this dialog's own loop leaves the window's loop running.
+        Invoke(new Action(Close));
         await Task.Delay(200);
 
         int pid = Process.GetCurrentProcess().Id;
         string arguments = string.Format("--relaunch {0} {1}", pid, AppBootstrap.CurrentVersion);
         Log.Information("Starting " + AppBootstrap.AppName);
         Process.Start(Application.ExecutablePath, arguments);
-        Application.Exit();
+        // Ended from the window's own thread: closing the forms from this one deadlocks under Mono.
+        AppBootstrap.MainForm.BeginInvoke(new Action(Application.Exit));
     }
 
     protected override void Dispose(bool disposing)

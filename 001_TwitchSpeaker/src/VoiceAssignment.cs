@@ -14,4 +14,7 @@ public class VoiceAssignment : EventDetails
     public string Message { get; set; }
 
     public SpeechRequest Args { get; set; }
+
+    /// <summary>As the spoken-history list shows it: who said what.</summary>
+    public override string ToString() => User?.Display + ": " + Message;
 }

@@ -18,7 +18,8 @@ public partial class SpeakerRegistry
 {
     private readonly Random _random;
     private readonly List<VoiceDescriptor> utterances;
-    private readonly Dictionary<VoiceType, IVoiceProvider> profilesByType = new Dictionary<VoiceType, IVoiceProvider>();
+    // Read by the queue loop while each engine's set-up adds its provider, or turning it off removes it.
+    private readonly IDictionary<VoiceType, IVoiceProvider> profilesByType = new ConcurrentDictionary<VoiceType, IVoiceProvider>();
     private readonly ConcurrentQueue<SpeechRequest> pendingEvents;
     private readonly Thread _workerThread;
     private readonly CancellationTokenSource _cancellationSource;
