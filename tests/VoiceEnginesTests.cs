@@ -45,9 +45,10 @@ public class VoiceEnginesTests : IDisposable
     }
 
     private TextToSpeechSettings Tts => _settings.textToSpeech;
+    private const string SpokenText = "Hello from the cloud";
 
-    /// <summary>Speaks with the engine's first voice and checks the one file played holds sound.</summary>
-    private void SpeaksAloud(bool enabled, VoiceType type)
+    /// <summary>Speaks with the engine's first voice, checks the one file played holds sound and gives its length.</summary>
+    private TimeSpan SpeaksAloud(bool enabled, VoiceType type)
     {
         Assert.True(enabled);
         Assert.Contains(type, _engine.SupportedVoiceTypes);
@@ -56,7 +57,7 @@ public class VoiceEnginesTests : IDisposable
         string failure = null;
         _engine.SpeechPaused += (s, e) => played.Set();
         _engine.SpeechFinished += (s, e) => { failure = e.Style; played.Set(); };
-        _engine.SpeakText("Hello from the cloud", new SpeechMarker { Name = voice.DisplayName, Rate = 1, Pitch = 0, Volume = 1 }, null);
+        _engine.SpeakText(SpokenText, new SpeechMarker { Name = voice.DisplayName, Rate = 1, Pitch = 0, Volume = 1 }, null);
 
         // Markup made of hidden strings is spoken as its placeholders (Azure's runs half a
         // minute): what is still speaking after a while is cut, as a person would skip it.
@@ -68,6 +69,7 @@ public class VoiceEnginesTests : IDisposable
             var samples = new float[reader.SampleCount * reader.WaveFormat.Channels];
             int read = reader.ToSampleProvider().Read(samples, 0, samples.Length);
             Assert.Contains(samples.Take(read), v => Math.Abs(v) > 0.05f);
+            return reader.TotalTime;
         }
     }
 
@@ -134,7 +136,11 @@ public class VoiceEnginesTests : IDisposable
     {
         Tts.TtsMonsterUserId = "user";
         Tts.TtsMonsterApiKey = "key";
-        SpeaksAloud(await _engine.InitializeTtsMonsterAsync(), VoiceType.TtsMonster);
+        var played = SpeaksAloud(await _engine.InitializeTtsMonsterAsync(), VoiceType.TtsMonster);
+        var voice = (NamedRecord)_engine.VoiceOptions.First(v => v.Provider == VoiceType.TtsMonster).Source;
+        // The whole text is played: the stand-in's MP3 is as long as espeak-ng's speech of it, within a fifth.
+        using (var reader = new WaveFileReader(new MemoryStream(Espeak.Synthesize(SpokenText, voice.Name))))
+            Assert.InRange(played, TimeSpan.FromTicks(reader.TotalTime.Ticks * 4 / 5), TimeSpan.FromTicks(reader.TotalTime.Ticks * 6 / 5));
     }
 
     [Fact]
