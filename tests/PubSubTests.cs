@@ -85,6 +85,7 @@ public class PubSubTests : IDisposable
         Assert.Equal("9", timeout.TargetUserID);
         Assert.Equal("Bob", timeout.TargetUserDisplay);
         Assert.Equal(600, timeout.Duration);
+        Assert.Equal(new[] { "Bob", "600", "spam" }, timeout.Args);
         Assert.False(banned);
         Assert.True(goals.TryTake(out GoalEventArgs goal, 5000));
         Assert.IsType<GoalFinishedEvent>(goal);

@@ -77,12 +77,12 @@ public class CheerEventArgs : EventArgs
     /// <param name="messageData">The message data to create the event args from.</param>
     public CheerEventArgs(CheerEnvelope messageData)
     {
-        // Every field is read from BitsEvent alone, so a null envelope or a null BitsEvent throws
+        // Every field is read from Data alone, so a null envelope or a null Data throws
         // NullReferenceException before any property is set, and no partly filled instance is
         // returned.
         CheerData bits = messageData.Data;
         // Each property is a straight copy with no conversion, so Time keeps whatever Kind the
-        // deserializer gave DataTime, and Bits and TotalBits are taken as given, with no check
+        // deserializer gave Time, and Bits and TotalBits are taken as given, with no check
         // that Bits is within TotalBits.
         this.Time           = bits.Time;
         this.UserId         = bits.UserId;

@@ -310,18 +310,14 @@ public partial class ConnectionKeeper
 		{
 			// Formatting.None writes the JSON on a single line with no indentation.
 			webSocket.Send(payload.ToString(Formatting.None, Array.Empty<JsonConverter>()));
+			// Raised only for a payload the send took.
+			RaiseDataReceived(payload);
 		}
 		catch (WebSocketException val)
 		{
-			// Only WebSocketException is caught and logged at debug level. Other exceptions reach
-			// the caller after the finally block runs.
-			Logger.Debug("Send failed due to " + val.Message);
-		}
-		finally
-		{
-			// Raised for every payload that passed the connection check, whether or not the send
-			// succeeded.
-			RaiseDataReceived(payload);
+			// Only WebSocketException is caught and logged as an error, as an unconnected send is.
+			// Other exceptions reach the caller.
+			Logger.Error("Send failed due to " + val.Message);
 		}
 	}
 

@@ -23,7 +23,8 @@ public partial class ConnectionKeeper
         lastActivityAt = GetUtcNow();
         openedAt = GetUtcNow();
         RunTask(new Func<Task>(KeepAliveAsync));
-        // Raised on open by the shown code; subscribers receive it each time the socket opens.
+        // The Disconnected field backs Reconnecting, which IWorker.Connected hands on: this is the
+        // open that the core's Connected handler hears each time the socket opens.
         RaiseDisconnected();
     }
 

@@ -12,14 +12,14 @@ public class LevelProgress : ProgressEventArgs
         TotalGoal = totalGoal;
         Total = total;
         // Below level 5, Percent is LevelTotal / LevelGoal, so 30 of a goal of 60 gives 0.5. From
-        // level 5 on, Total is divided by LevelGoal. A LevelGoal of 0 throws
+        // level 5 on, Total is divided by TotalGoal. A goal of 0 throws
         // DivideByZeroException.
         if (level < 5)
         {
             Percent = (decimal)LevelTotal / LevelGoal;
             return;
         }
-        Percent = (decimal)Total / LevelGoal;
+        Percent = (decimal)Total / TotalGoal;
     }
 
     [JsonProperty("level")]

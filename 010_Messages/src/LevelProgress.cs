@@ -46,9 +46,9 @@ public class LevelProgress : ProgressEventArgs
 		}
 		else
 		{
-			// From level 5 on the ratio uses Total over LevelGoal, so 1500 of 1000 gives 1.5; it
+			// From level 5 on the ratio uses Total over TotalGoal, so 1500 of 1000 gives 1.5; it
 			// is not capped at 1.
-			_percent = (decimal)Total / LevelGoal;
+			_percent = (decimal)Total / TotalGoal;
 		}
 	}
 

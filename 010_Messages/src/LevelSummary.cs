@@ -29,14 +29,14 @@ public class LevelSummary : ProgressEventArgs
 		Total = total;
 
 		// Same ratio rule as LevelProgress: below level 5 LevelTotal over LevelGoal, otherwise
-		// Total over LevelGoal. A LevelGoal of 0 throws.
+		// Total over TotalGoal. A goal of 0 throws.
 		if( level < 5 )
 		{
 			_percent = (decimal)LevelTotal / LevelGoal;
 		}
 		else
 		{
-			_percent = (decimal)Total / LevelGoal;
+			_percent = (decimal)Total / TotalGoal;
 		}
 	}
 }

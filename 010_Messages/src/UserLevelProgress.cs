@@ -50,14 +50,14 @@ public class UserLevelProgress : ProgressEventArgs
 		Total = total;
 
 		// Computed after the setters run, from the stored values; changing LevelGoal or totals
-		// later does not update Percent. A LevelGoal of 0 throws DivideByZeroException.
+		// later does not update Percent. A goal of 0 throws DivideByZeroException.
 		if( level < 5 )
 		{
 			_percent = (decimal)LevelTotal / LevelGoal;
 		}
 		else
 		{
-			_percent = (decimal)Total / LevelGoal;
+			_percent = (decimal)Total / TotalGoal;
 		}
 	}
 }

@@ -50,6 +50,7 @@ public class ModerationEventData : EventArgs
         CreatedByUserId = b.DataObject.CreatedByUserId;
         CreatedBy = b.DataObject.CreatedBy;
         ModerationAction = b.DataObject.ModerationAction;
+        Args = b.DataObject.Args;
         Type = b.DataObject.Type;
 
         // The action is lowered with the invariant culture so that matching ignores case. A null
