@@ -694,7 +694,8 @@ public class BotSettings : INotifyPropertyChanged
 					eventsObject["eventStrings"] = kept;
 				}
 			}
-			else settings["instanceId"] = Guid.NewGuid();
+			else if (!settings.TryGetValue("instanceId", out var instanceId) || JsonHelper.IsNullOrEmpty(instanceId))
+				settings["instanceId"] = Guid.NewGuid();
 			settings["version"] = 6;
 			settings.TryGetValue("version", out version);
 			changed = true;

@@ -248,7 +248,11 @@ public partial class ConnectionHandler
 
                     if (target == null)
                     {
-                        Enqueue("Could not find " + name);
+                        if (reply)
+                        {
+                            Enqueue("Could not find " + name);
+                        }
+
                         return;
                     }
 
@@ -265,7 +269,11 @@ public partial class ConnectionHandler
                     // The viewer refers to the new profile by its Id, not by the voice object.
                     target.Voice = profile.Id;
 
-                    Enqueue(target.Display + " keeps the voice " + target.LastVoice.Name);
+                    if (reply)
+                    {
+                        Enqueue(target.Display + " keeps the voice " + target.LastVoice.Name);
+                    }
+
                     RaiseMessageReceived("Voice", "Saved the voice of " + name + " as " + profile.Name);
 
                     // Persisted last, only after the profile and the viewer's Voice are both set.
@@ -599,6 +607,11 @@ public partial class ConnectionHandler
                 // be null, and a null Id matches no profile.
                 if (args.Length == 2)
                 {
+                    if (!reply)
+                    {
+                        return;
+                    }
+
                     var current = settings.ignoredVoicesProfiles.FirstOrDefault(p => p.Id == settings.IgnoredVoicesProfile);
 
                     if (current == null)

@@ -156,6 +156,9 @@ public class DeviceForm : Form
 	{
 		if (disposing)
 		{
+			this.speechEngine.SpeechStarted -= this.OnSpeechStarted;
+			this.speechEngine.SpeechPaused -= this.OnSpeechPaused;
+			this.speechEngine.VoiceOptionsChanged -= this.RefreshVoices;
 			IContainer container = this.components;
 			if (container != null)
 			{

@@ -350,11 +350,17 @@ public partial class MainForm : Form
 					Awaiter = default(TaskAwaiter<bool>);
 					State = -1;
 				}
-				awaiter.GetResult();
-				// The handler is unsubscribed before Dispose so the disposed dialog no longer
-				// calls back into the form.
-				Relay.Dialog.Update -= owner.ShowUpdateLabel;
-				DisposeComponent(Relay.Dialog);
+				try
+				{
+					awaiter.GetResult();
+				}
+				finally
+				{
+					// The handler is unsubscribed before Dispose so the disposed dialog no longer
+					// calls back into the form, also when the check failed.
+					Relay.Dialog.Update -= owner.ShowUpdateLabel;
+					DisposeComponent(Relay.Dialog);
+				}
 			}
 			catch (Exception exception)
 			{

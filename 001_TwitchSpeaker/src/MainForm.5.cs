@@ -89,6 +89,7 @@ public partial class MainForm : Form
         tipSpeakerClient.Disconnected -= OnChatDisconnected;
         tipSpeakerClient.Left -= OnChatLeft;
         tipSpeakerClient.Reconnecting -= OnChatReconnecting;
+        tipSpeakerClient.LogReceived -= LogPair;
     }
 
     private void OnChatMessageReceived(object sender, EventArgs e)

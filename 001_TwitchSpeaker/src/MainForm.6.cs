@@ -131,8 +131,14 @@ public partial class MainForm : Form
 		}
 		catch (Exception)
 		{
+			bitmap?.Dispose();
 			WriteLog(Strings.r<string>(1440516213));
 			result = LocalizedResources.ImageThird;
+		}
+		finally
+		{
+			// Only the drawn copy is kept, so the decoded source is released either way.
+			image?.Dispose();
 		}
 		return result;
 	}

@@ -53,7 +53,10 @@ public class ProfileRepository
     /// Returns a copy of the list, so callers can enumerate it while other threads add or remove
     /// profiles; the profile objects themselves are shared.
     /// </summary>
-    public List<VoiceProfile> Profiles => _profiles.ToList();
+    public List<VoiceProfile> Profiles
+    {
+        get { lock (SyncRoot) return _profiles.ToList(); }
+    }
 
     private static string ConfigFilePath
     {
@@ -440,7 +443,10 @@ public class ProfileRepository
 
         // The mutex name is the config path with backslashes and slashes removed, because a named
         // kernel mutex treats backslash as a namespace separator and .NET on Linux refuses a slash. Every
-        // process saving the same file therefore contends for one lock.
+        // process saving the same file therefore contends for one lock. The list and its voices are
+        // copied and written under SyncRoot, taken before the mutex as AddProfile takes it before
+        // saving, so the two locks are never taken in opposite orders.
+        lock (SyncRoot)
         using (var mutex = new Mutex(false, ConfigFilePath.Replace(@"\", "").Replace("/", "")))
         {
             bool hasHandle = false;

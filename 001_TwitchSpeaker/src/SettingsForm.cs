@@ -627,6 +627,7 @@ public class SettingsForm : Form
         Controls.Add(exclusionsGroupBox);
         Controls.Add(nameChangerGroupBox);
         FormBorderStyle = FormBorderStyle.FixedDialog;
+        MaximizeBox = false;
         MinimizeBox = false;
         Name = "SettingsForm";
         ShowIcon = false;

@@ -54,8 +54,8 @@ public partial class ConnectionHandler
     {
         try
         {
-            // async void: callers cannot await this, so CacheLoadException is caught here; a null
-            // load logs an error and leaves the cache unchanged.
+            // async void: callers cannot await this, so HttpStatusException is caught here; it and a
+            // null load log an error and leave the cache unchanged.
             var viewers = await ExecuteAsync<List<ConfigSource>>(GetViewersAsync).ConfigureAwait(false);
             if (viewers != null)
             {
@@ -67,8 +67,9 @@ public partial class ConnectionHandler
                 Log.Error("Failed to load viewers");
             }
         }
-        catch (HttpStatusException)
+        catch (HttpStatusException ex)
         {
+            Log.Error(ex, "Failed to load viewers");
         }
     }
 }
