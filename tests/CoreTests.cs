@@ -125,4 +125,17 @@ public class CoreTests : IDisposable
 
         Assert.True(played.Wait(20000));
     }
+
+    [Fact]
+    public void AMessageWhoseTypeIsAnObjectLeavesTheListenerRunning()
+    {
+        var played = CountPlayed(1);
+
+        var bytes = Encoding.UTF8.GetBytes(new JObject { ["[-211745112]"] = true, ["[-785942123]"] = new JObject { ["name"] = "speak" } }.ToString());
+        using (var udp = new UdpClient())
+            udp.Send(bytes, bytes.Length, "127.0.0.1", 6669);
+        Speak("still listening");
+
+        Assert.True(played.Wait(20000));
+    }
 }

@@ -131,4 +131,36 @@ public class UpdateTests : IClassFixture<UpdateServer>
         using (var notes = new StreamReader(zip.GetEntry("CHANGELOG.md").Open()))
             Assert.Equal("## Next\n\n- **faster** queue", notes.ReadToEnd());
     }
+
+    [Fact]
+    public void AFeedThatStopsAnsweringBeforeTheDownloadOffersARetryAndTheWindowCloses()
+    {
+        string address = Environment.GetEnvironmentVariable("UPDATE_URL");
+        using (var form = Check("Beta", out _))
+        {
+            // The feed answers the check, then not the download's address lookup.
+            Environment.SetEnvironmentVariable("UPDATE_URL", "http://127.0.0.1:1/");
+            try
+            {
+                var failed = false;
+                MainWindowTestWindow.WhenDialogShows(box => { failed = true; box.Close(); });
+                var button = (Button)form.Controls["updateRestartBtn"];
+                button.PerformClick();
+                for (int i = 0; button.Text != "Retry" && i < 200; i++)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(50);
+                }
+                Assert.True(failed);
+                Assert.Equal("Retry", button.Text);
+                Assert.True(button.Enabled);
+                form.Close();
+                Assert.False(form.Visible);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("UPDATE_URL", address);
+            }
+        }
+    }
 }

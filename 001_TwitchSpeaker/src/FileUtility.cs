@@ -84,9 +84,10 @@ public class UdpDiscoveryListener
                     MessageReceived?.Invoke(this, new DiscoveryMessageEventArgs {PayloadText = (string)json[Module.r<string>(-785942123)], PayloadJson = json });
                 }
             }
-            catch (Newtonsoft.Json.JsonReaderException ex)
+            catch (Exception ex)
             {
-                // A malformed packet is only logged, and the receive loop still re-arms below.
+                // A malformed packet, or a handler that fails on it, is only logged, and the
+                // receive loop still re-arms below.
                 Log.Error(ex, Module.p<string>(2060369940));
             }
         }

@@ -225,9 +225,9 @@ public partial class MainForm : Form
         OnRefreshClicked(null, EventArgs.Empty);
 
         // A saved device that is no longer present gives -1, so selection falls back to the first
-        // entry. On an empty list index 0 is still assigned, which the combo box may reject.
+        // entry; an empty list keeps -1, no selection.
         var index = sortedUsers.FindIndex(IsSelectedDevice);
-        if (index < 0) index = 0;
+        if (index < 0 && sortedUsers.Count > 0) index = 0;
         deviceComboBox.SelectedIndex = index;
         // The selection handler is attached only after the initial index is set, so restoring the
         // saved device does not run OnDeviceSelected as if the user had changed it.

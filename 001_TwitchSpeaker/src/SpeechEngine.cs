@@ -414,6 +414,10 @@ public class SpeechEngine : SocketClientBase
         SpeechStopped?.Invoke(this, e);
     }
 
+    /// <summary>
+    /// The registry raises no event on a pause: this takes its RequestFailed, a speech that could
+    /// not be synthesized (Style holds the error), and passes it on as SpeechFinished.
+    /// </summary>
     private void OnBackendSpeechPaused(object sender, SpeechRequest e)
     {
         var request = e.Metadata as VoiceAssignment;
@@ -427,6 +431,10 @@ public class SpeechEngine : SocketClientBase
         SpeechFinished?.Invoke(this, e);
     }
 
+    /// <summary>
+    /// A speech played to its end is passed on as SpeechPaused, which the voice dialogs and the
+    /// main window's voice tree take as played.
+    /// </summary>
     private void OnBackendSpeechFinished(object sender, SpeechRequest e)
     {
         SpeechPaused?.Invoke(this, e);

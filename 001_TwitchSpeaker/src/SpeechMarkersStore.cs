@@ -58,7 +58,8 @@ public class SpeechMarker : IEquatable<SpeechMarker>
 
     public override int GetHashCode()
     {
-        return $"{Name}-{Rate}-{Pitch}-{Volume}".GetHashCode();
+        // Name ignores case here too, so markers that are equal share a hash code.
+        return $"{Name?.ToUpperInvariant()}-{Rate}-{Pitch}-{Volume}".GetHashCode();
     }
 
     public override string ToString()

@@ -317,13 +317,21 @@ public class UpdateForm : Form
         if (_downloadCompleted)
         {
             updateRestartBtn.Text = "Installing...";
-            Task.Run(() => InstallUpdateAsync());
+            Task.Run(() => InstallUpdateAsync()).ContinueWith(t =>
+            {
+                Log.Error("Unable to install the update: {Exception}", t.Exception);
+                ResetUpdateButton("Try again");
+            }, TaskContinuationOptions.OnlyOnFaulted);
             return;
         }
         updateRestartBtn.Text = "Downloading...";
         _isDownloading = true;
         cancelBtn.Enabled = true;
-        Task.Run(() => DownloadUpdateAsync());
+        Task.Run(() => DownloadUpdateAsync()).ContinueWith(t =>
+        {
+            Log.Error("Unable to download the update: {Exception}", t.Exception);
+            OnDownloadFailed();
+        }, TaskContinuationOptions.OnlyOnFaulted);
     }
 
     void InstalledVersionLinky_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
