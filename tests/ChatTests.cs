@@ -250,6 +250,14 @@ public class ChatTests : SpokenTexts
         for (int i = 0; i < 50 && chat.Viewers.FindViewerByName("gus").Present; i++)
             Thread.Sleep(100);
         Assert.False(chat.Viewers.FindViewerByName("gus").Present);
+
+        // A viewer known under the same login spelt with capitals leaves too.
+        var hal = chat.Viewers.UpsertViewer(new ConfigSource { UserId = "10", Login = "Hal", DisplayName = "Hal" });
+        Assert.True(hal.Present);
+        chat.Say(":hal!hal@hal.tmi.twitch.tv PART #streamer");
+        for (int i = 0; i < 50 && hal.Present; i++)
+            Thread.Sleep(100);
+        Assert.False(hal.Present);
     }
 
     [Fact]

@@ -132,12 +132,14 @@ public class SignInTests : IClassFixture<SignInServer>
             var cache = program.Services.GetRequiredService<ViewerCache>();
             Character added = null;
             core.RewardAdded += (sender, reward) => added = reward;
+            // The viewer was known from an earlier stream under another display name.
+            cache.UpsertViewer(new ConfigSource { UserId = "4", Login = "viewer", DisplayName = "Old name" });
 
             var signIn = core.ResetAsync(false);
             server.Visit();
             signIn.Wait();
 
-            Assert.True(SignInServer.Eventually(() => cache.FindViewerById("4") != null));
+            Assert.True(SignInServer.Eventually(() => cache.FindViewerById("4").Display == "Viewer"));
             Assert.Equal(ViewerRole.Broadcaster, cache.FindViewerById("1").Role);
             Assert.Equal(ViewerRole.Moderator, cache.FindViewerById("2").Role);
             Assert.Equal(ViewerRole.Vip, cache.FindViewerById("3").Role);

@@ -27,7 +27,7 @@ public class ViewerCache
     private static readonly JsonSerializer _serializer;
 
     private readonly System.Collections.Generic.IDictionary<string, ViewerInfo2> _viewers = new System.Collections.Generic.Dictionary<string, ViewerInfo2>();
-    private readonly FuncEqualityComparer<ViewerInfo2> _comparer = new FuncEqualityComparer<ViewerInfo2>(AreSameViewer, x => x.Name == null ? 0 : x.Name.GetHashCode());
+    private readonly FuncEqualityComparer<ViewerInfo2> _comparer = new FuncEqualityComparer<ViewerInfo2>(AreSameViewer, x => string.IsNullOrEmpty(x.Id) ? StringComparer.OrdinalIgnoreCase.GetHashCode(x.Name ?? string.Empty) : x.Id.GetHashCode());
 
     public ViewerCache(BotSettings settings, ProfileRepository profiles)
     {
@@ -155,7 +155,7 @@ public class ViewerCache
         var stopwatch = Stopwatch.StartNew();
         // Sources with an empty name are dropped before comparing.
         var incoming = sources.Where(x => !string.IsNullOrEmpty(x.UserLogin())).Select(x => new ViewerInfo2(x)).ToList();
-        var known = _viewers.Select(x => x.Value).ToList();
+        var known = GetViewers();
 
         var present = known.Intersect(incoming, _comparer).ToList();
         var added = incoming.Except(present, _comparer).ToList();
@@ -195,7 +195,7 @@ public class ViewerCache
         var stopwatch = Stopwatch.StartNew();
         var incoming = sources.Where(x => !string.IsNullOrEmpty(x.UserLogin())).Select(x => new ViewerInfo2(x)).ToList();
 
-        var matched = _viewers.Select(x => x.Value).ToList().Intersect(incoming, _comparer).ToList();
+        var matched = GetViewers().Intersect(incoming, _comparer).ToList();
         var added = incoming.Except(matched, _comparer).ToList();
 
         foreach (var i in matched)
@@ -222,7 +222,7 @@ public class ViewerCache
     public (List<ViewerInfo2>, List<ViewerInfo2>) DiffSubscriptions(List<ConfigSource> sources)
     {
         var incoming = sources.Select(x => new ViewerInfo2(x)).ToList();
-        var known = _viewers.Select(x => x.Value).ToList();
+        var known = GetViewers();
         var subscribed = known.Where(x => x.Subscribed).Intersect(incoming, _comparer).ToList();
         // This is computed before any flag changes, so it holds only viewers who were not
         // subscribed before this call.
@@ -253,59 +253,62 @@ public class ViewerCache
     public void ApplyViewerSnapshot(List<ConfigSource> moderatorSources, List<ConfigSource> vipSources)
     {
         var stopwatch = Stopwatch.StartNew();
-        var moderators = moderatorSources.Select(x => new ViewerInfo2(x)).ToList();
-        int newModerators = 0;
-        int knownModerators = 0;
-
-        foreach (var moderator in moderators)
+        lock (_lock)
         {
-            if (!_viewers.TryGetValue(moderator.Id, out ViewerInfo2 existing))
+            var moderators = moderatorSources.Select(x => new ViewerInfo2(x)).ToList();
+            int newModerators = 0;
+            int knownModerators = 0;
+
+            foreach (var moderator in moderators)
             {
-                moderator.Role = ViewerRole.Moderator;
-                _viewers.Add(moderator.Id, moderator);
-                newModerators++;
-                continue;
+                if (!_viewers.TryGetValue(moderator.Id, out ViewerInfo2 existing))
+                {
+                    moderator.Role = ViewerRole.Moderator;
+                    _viewers.Add(moderator.Id, moderator);
+                    newModerators++;
+                    continue;
+                }
+
+                knownModerators++;
+                if (existing.Role != ViewerRole.Moderator)
+                    existing.Role = ViewerRole.Moderator;
             }
 
-            knownModerators++;
-            if (existing.Role != ViewerRole.Moderator)
-                existing.Role = ViewerRole.Moderator;
-        }
+            // A null VIP list counts as empty, so all current VIPs are demoted.
+            var vips = vipSources?.Select(x => new ViewerInfo2(x)).ToList() ?? new List<ViewerInfo2>();
+            int newVips = 0;
+            int knownVips = 0;
 
-        // A null VIP list counts as empty, so all current VIPs are demoted.
-        var vips = vipSources?.Select(x => new ViewerInfo2(x)).ToList() ?? new List<ViewerInfo2>();
-        int newVips = 0;
-        int knownVips = 0;
-
-        foreach (var vip in vips)
-        {
-            if (_viewers.TryGetValue(vip.Id, out ViewerInfo2 existing))
+            foreach (var vip in vips)
             {
-                knownVips++;
-                if (existing.Role != ViewerRole.Vip)
-                    existing.Role = ViewerRole.Vip;
-                continue;
+                if (_viewers.TryGetValue(vip.Id, out ViewerInfo2 existing))
+                {
+                    knownVips++;
+                    if (existing.Role != ViewerRole.Vip)
+                        existing.Role = ViewerRole.Vip;
+                    continue;
+                }
+
+                vip.Role = ViewerRole.Vip;
+                _viewers.Add(vip.Id, vip);
+                newVips++;
             }
 
-            vip.Role = ViewerRole.Vip;
-            _viewers.Add(vip.Id, vip);
-            newVips++;
+            var demoted = _viewers.Select(x => x.Value)
+                .Where(x => x.Role == ViewerRole.Moderator || x.Role == ViewerRole.Vip)
+                .Except(moderators, _comparer)
+                .Except(vips, _comparer)
+                .ToList();
+
+            foreach (var i in demoted)
+            {
+                i.Role = ViewerRole.Viewer;
+            }
+
+            stopwatch.Stop();
+            Log.Debug(string.Format("Таймер Заполнения Пользователей: {0}; Прошло: {1}; Неизвестных: {2}; Вип: {3}; ДобавленныеВипы: {4}; Удалены: {5}",
+                stopwatch.Elapsed.TotalMilliseconds, newModerators, knownModerators, newVips, knownVips, demoted.Count));
         }
-
-        var demoted = _viewers.Select(x => x.Value)
-            .Where(x => x.Role == ViewerRole.Moderator || x.Role == ViewerRole.Vip)
-            .Except(moderators, _comparer)
-            .Except(vips, _comparer)
-            .ToList();
-
-        foreach (var i in demoted)
-        {
-            i.Role = ViewerRole.Viewer;
-        }
-
-        stopwatch.Stop();
-        Log.Debug(string.Format("Таймер Заполнения Пользователей: {0}; Прошло: {1}; Неизвестных: {2}; Вип: {3}; ДобавленныеВипы: {4}; Удалены: {5}",
-            stopwatch.Elapsed.TotalMilliseconds, newModerators, knownModerators, newVips, knownVips, demoted.Count));
     }
 
     public List<ViewerInfo2> ConvertViewers(List<ConfigSource> sources)
@@ -324,23 +327,26 @@ public class ViewerCache
     {
         var added = new List<ViewerInfo2>();
 
-        foreach (var j in viewers)
+        lock (_lock)
         {
-            if (_viewers.TryGetValue(j.Id, out ViewerInfo2 i))
+            foreach (var j in viewers)
             {
-                if (j.Role != default(ViewerRole))
-                    i.Role = j.Role;
-                i.LastActive = DateTime.Now;
-                i._r4l5ScXXL2pX0OQhUC4zELUNuNh("<merged-viewer-source>");
-                i.Name = j.Name;
-                i.Display = j.Display;
-                i.Present = true;
-                i.Type = i.Type;
-                continue;
-            }
+                if (_viewers.TryGetValue(j.Id, out ViewerInfo2 i))
+                {
+                    if (j.Role != default(ViewerRole))
+                        i.Role = j.Role;
+                    i.LastActive = DateTime.Now;
+                    i._r4l5ScXXL2pX0OQhUC4zELUNuNh("<merged-viewer-source>");
+                    i.Name = j.Name;
+                    i.Display = j.Display;
+                    i.Present = true;
+                    i.Type = i.Type;
+                    continue;
+                }
 
-            _viewers.Add(j.Id, j);
-            added.Add(j);
+                _viewers.Add(j.Id, j);
+                added.Add(j);
+            }
         }
 
         if (added.Count > 0)
@@ -373,7 +379,7 @@ public class ViewerCache
                 {
                     var source = sources.First(s => s.UserId.ToString() == viewer.Id);
                     existing.Role = source.Role;
-                    existing.Display = viewer.Display;
+                    existing.Display = source.GetName();
                     existing.LastActive = DateTime.Now;
                     existing.Present = true;
                     existing.Subscribed = viewer.Subscribed;
@@ -898,12 +904,16 @@ public class ViewerCache
             {
                 acquired = mm.WaitOne();
 
-                // The dictionary is copied so serializing works on a snapshot.
-                var file = new ViewerCacheFile
+                // The dictionary is copied under the lock so serializing works on a snapshot.
+                ViewerCacheFile file;
+                lock (_lock)
                 {
-                    Version = _version,
-                    Users = new Dictionary<string, ViewerInfo2>(_viewers)
-                };
+                    file = new ViewerCacheFile
+                    {
+                        Version = _version,
+                        Users = new Dictionary<string, ViewerInfo2>(_viewers)
+                    };
+                }
 
                 // Data goes to a temp file first, so the cache file is only swapped once a full
                 // write succeeds.
