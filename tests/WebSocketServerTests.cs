@@ -18,7 +18,7 @@ using Xunit;
 [Collection("Speech")]
 public class WebSocketServerTests : IDisposable
 {
-    private const string Speak = "[-603300083]", Pause = "[2015575189]", Resume = "[1305828323]", Events = "[-18431124]";
+    private const string Speak = "[-603300083]", Pause = "[2015575189]", Resume = "[1305828323]", Events = "[-18431124]", Enable = "[-1941558983]";
     private readonly string _dir = Path.Combine(Path.GetTempPath(), "websocket-" + Guid.NewGuid().ToString("N"));
     private readonly BotSettings _settings = new BotSettings();
     private readonly ProfileRepository _profiles;
@@ -118,8 +118,31 @@ public class WebSocketServerTests : IDisposable
         Assert.True(_server.StartServer());
         Connect();
 
-        // The events switch read as text: a null value throws inside the handler.
-        Assert.NotNull(Send(Events, "e1", new JObject { ["[491794615]"] = null })["error"]);
+        // The events switch with a null value is answered as one with no value.
+        Assert.Equal("[-1324589264]", (string)Send(Events, "e1", new JObject { ["[491794615]"] = null })["error"]);
+        // A filter flag that is no flag throws inside the speak handler.
+        Assert.NotNull(Send(Speak, "s1", new JObject { ["[651179931]"] = "Caster", ["[1302796425]"] = "hi", ["[1066651361]"] = "yes" })["error"]);
+        Send(Pause, "p1");
+        Assert.True(_engine.IsPaused);
+    }
+
+    [Fact]
+    public void AClientThatClosesBeforeItsAnswerLeavesTheServerAnsweringOthers()
+    {
+        Assert.True(_server.StartServer());
+        Connect();
+        // The enable request is held in its handler until its client has closed.
+        _settings.Enabled = false;
+        var handling = new ManualResetEventSlim();
+        var closed = new ManualResetEventSlim();
+        _settings.PropertyChanged += (s, e) => { handling.Set(); closed.Wait(10000); };
+        var message = new JObject { ["[1490218798]"] = Enable, ["[-1138106081]"] = Enable, ["[-1400746950]"] = "e1", ["[2075375929]"] = "e1" };
+        _client.Send(message.ToString());
+        Assert.True(handling.Wait(10000));
+        _client.Close();
+        closed.Set();
+
+        Connect();
         Send(Pause, "p1");
         Assert.True(_engine.IsPaused);
     }

@@ -216,7 +216,14 @@ public class SpeakerWebSocketServer
                 }
 
                 response[Module.r<string>(596557154)] = envelope.Id;
-                envelope.Socket.Send(response.ToString(Formatting.None));
+                try
+                {
+                    envelope.Socket.Send(response.ToString(Formatting.None));
+                }
+                catch (InvalidOperationException)
+                {
+                    // The client closed before its answer was sent; the messages after it are still read.
+                }
             }
         }
 
@@ -398,7 +405,7 @@ public class SpeakerWebSocketServer
     {
         ResponseBuilder builder = new(envelope);
 
-        if (!envelope.Data.TryGetValue(Module.q<string>(491794615), out JToken isEnabledToken))
+        if (!envelope.Data.TryGetValue(Module.q<string>(491794615), out JToken isEnabledToken) || isEnabledToken.Type == JTokenType.Null)
         {
             return builder.Error(Module.q<string>(-1324589264));
         }
@@ -421,7 +428,7 @@ public class SpeakerWebSocketServer
     private JObject HandleSayEverything(ClientMessage envelope)
     {
         ResponseBuilder builder = new(envelope);
-        if (!envelope.Data.TryGetValue(Module.t<string>(2087628435), out JToken isEnabledToken))
+        if (!envelope.Data.TryGetValue(Module.t<string>(2087628435), out JToken isEnabledToken) || isEnabledToken.Type == JTokenType.Null)
         {
             return builder.Error(Module.s<string>(-1959489046));
         }
