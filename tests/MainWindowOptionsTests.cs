@@ -273,6 +273,10 @@ public class MainWindowOptionsTests : IDisposable
                 Run((form, services) =>
                 {
                     var engine = services.GetRequiredService<SpeechEngine>();
+                    // With no engine enabled the list is empty: a double-click on it turns nothing off.
+                    var enabled = Find<ListBox>(form, "historyListBox");
+                    Assert.Equal(0, enabled.Items.Count);
+                    Raise(enabled, "OnDoubleClick", EventArgs.Empty);
                     foreach (var (box, text) in new[]
                     {
                         ("welderiaPasswordBox", "aws key"), ("allaVelPasswordBox", "aws secret"),

@@ -161,7 +161,12 @@ public partial class MainForm : Form
 
     private void OnVoiceListSelectionChanged(object sender, EventArgs e)
     {
-        // The cast throws if nothing is selected in the list box.
+        // A double-click with nothing selected (an empty list) turns no engine off.
+        if (historyListBox.SelectedItem == null)
+        {
+            return;
+        }
+
         var voiceType = (VoiceType)historyListBox.SelectedItem;
 
         if (voiceTypes.Count != 0)

@@ -21,8 +21,7 @@ public class VoiceListItem
 
         _speakerCommand = speakerCommand;
         Tag = speakerCommand;
-        // Subscribed for the row's lifetime; nothing shown here ever unsubscribes from the
-        // command.
+        // Subscribed for the row's lifetime; DetachVoice unsubscribes when the row is discarded.
         _speakerCommand.PropertyChanged += OnConfigChanged;
         Text = speakerCommand.Command;
         // A null result means no profile was found; the row then shows an empty voice name.
@@ -34,13 +33,14 @@ public class VoiceListItem
     }
 
     /// <summary>
-    /// Unsubscribes only from the voice, so the profile stops holding a reference to this row once
+    /// Unsubscribes from the voice and the command, so neither holds a reference to this row once
     /// the row is discarded.
     /// </summary>
     public void DetachVoice()
     {
         if (_speechVoice != null)
             _speechVoice.PropertyChanged -= OnVoiceChanged;
+        _speakerCommand.PropertyChanged -= OnConfigChanged;
     }
 
     private void OnVoiceChanged(object sender, PropertyChangedEventArgs e)

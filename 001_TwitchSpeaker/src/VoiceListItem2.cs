@@ -23,10 +23,15 @@ public class VoiceListItem2 : ListViewItem
 
 	private void OnProfilePropertyChanged(object? sender, PropertyChangedEventArgs e)
 	{
+		// A row taken out of its list lets go of the profile, which may live on without it.
+		if (base.ListView == null)
+		{
+			_profile.PropertyChanged -= OnProfilePropertyChanged;
+			return;
+		}
 		if (base.ListView.InvokeRequired)
 		{
-			// Re-enters on the UI thread; this assumes the item is already in a ListView, since
-			// ListView is not checked for null.
+			// Re-enters on the UI thread.
 			base.ListView.BeginInvoke(new Action(() => OnProfilePropertyChanged(sender, e)));
 			return;
 		}
