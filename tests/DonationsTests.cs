@@ -164,4 +164,32 @@ public class DonationsTests : IDisposable
         Assert.Equal("Cleo tipped 3: for the stream", NextSpoken());
         client.Stop();
     }
+
+    [Fact]
+    public void AnEventWithoutItsBodyIsSkippedAndTheNextIsStillSpoken()
+    {
+        using (var tokens = TokenStore.Open())
+        {
+            tokens.SaveTokens(KnownGuids.ThirdKey, "socket-token", null, 0);
+            var streamlabs = ConnectStreamlabs(tokens);
+
+            _server.Post("streamlabs", @"{""type"":""event"",""for"":""alerts""}");
+            _server.Post("streamlabs", @"{""type"":""event"",""message"":[{""type"":""donation"",""user"":""Eve"",""amount"":1,""currency"":""USD"",""message"":""still here""}]}");
+
+            Assert.Equal("Eve donated 1 USD: still here", NextSpoken());
+            streamlabs.Disconnect(true);
+        }
+
+        var streamElements = new TipSpeakerClient(_settings, _profiles, _engine);
+        var joined = new ManualResetEventSlim();
+        streamElements.Joined += (s, e) => joined.Set();
+        streamElements.ConnectAsync().Wait();
+        Assert.True(joined.Wait(10000));
+
+        _server.Post("streamelements", @"{""type"":""events"",""provider"":""twitch""}");
+        _server.Post("streamelements", @"{""type"":""events"",""provider"":""twitch"",""data"":{""type"":""tip"",""user"":""Finn"",""amount"":2,""currency"":""EUR"",""message"":""still here""}}");
+
+        Assert.Equal("Finn tipped 2: still here", NextSpoken());
+        streamElements.Stop();
+    }
 }

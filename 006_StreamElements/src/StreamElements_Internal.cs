@@ -125,7 +125,8 @@ namespace StreamElements
             {
                 try
                 {
-                    _webSocket.Send(message);
+                    // Read once: the close handler can clear the field after the alive check.
+                    _webSocket?.Send(message);
                 }
                 catch (WebSocketException ex)
                 {
@@ -191,8 +192,8 @@ namespace StreamElements
         internal async Task<StreamElementsToken> GenerateJWTSync(bool refreshIfExpired = true)
         {
             // Refreshes only once expired. If the refresh throws, the old token is returned. If it
-            // yields null, null is returned.
-            if (refreshIfExpired && Token.ExpiresAt < DateTimeOffset.Now)
+            // yields null, or there is no token, null is returned.
+            if (refreshIfExpired && Token?.ExpiresAt < DateTimeOffset.Now)
             {
                 await GenerateCredsAsync();
             }
@@ -383,7 +384,16 @@ namespace StreamElements
                 while (writeBuffer.Reader.TryRead(out string message))
                 {
                     Log.Verbose("STREAMELEMENTS: Received message: " + message);
-                    await HandleInternalAsync(message);
+                    // A message that can't be handled is logged and skipped, so the ones after it
+                    // are still read.
+                    try
+                    {
+                        await HandleInternalAsync(message);
+                    }
+                    catch (Exception ex)
+                    {
+                        Log.Error(ex, "STREAMELEMENTS: Unable to handle message: " + message);
+                    }
                 }
             }
         }

@@ -32,7 +32,7 @@ public class SocketManager
     /// <summary>
     /// True only while a socket exists and reports itself alive.
     /// </summary>
-    public bool IsConnected => _socket != null && _socket.IsAlive;
+    public bool IsConnected => _socket?.IsAlive == true;
 
     private Channel<string> _writeChannel;
     
@@ -235,7 +235,7 @@ public class SocketManager
     public async Task ProcessPacketAsync(string packet)
     {
         // The first character is the engine packet type, so a one-digit type is assumed; an empty
-        // packet throws here and ends the reader loop, as does a non-digit character.
+        // packet throws here, as does a non-digit character.
         var engineType = (EnginePacketType) Convert.ToInt32(packet.Substring(0, 1));
 
         switch (engineType)
@@ -397,10 +397,16 @@ public class SocketManager
             while (_writeChannel.Reader.TryRead(out var msg))
             {
                 Log.Verbose("Received: " + msg);
-                // Packets are handled one at a time in arrival order; an exception from
-                // ProcessPacketAsync escapes this loop and stops all further processing for this
-                // connection.
-                await ProcessPacketAsync(msg).ConfigureAwait(false); 
+                // Packets are handled one at a time in arrival order; a packet that can't be
+                // handled is logged and skipped, so the packets after it are still processed.
+                try
+                {
+                    await ProcessPacketAsync(msg).ConfigureAwait(false); 
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex, "Unable to handle packet: " + msg);
+                }
             }
         }
     }
@@ -432,7 +438,8 @@ public class SocketManager
         {
             try
             {
-                _socket.Send(msg);
+                // Read once: the close handler can clear the field after the connected check.
+                _socket?.Send(msg);
             }
             catch (WebSocketException ex)
             {
