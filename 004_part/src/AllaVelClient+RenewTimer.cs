@@ -19,8 +19,8 @@ public partial class AllaVelClient
             }
             else
             {
-                // Both branches wait one minute, so a failed renewal is retried on the same
-                // schedule.
+                // Both branches and the failures below wait one minute, so a failed renewal is
+                // retried on the same schedule.
                 _renewTimer.Interval = TimeSpan.FromMinutes(1).TotalMilliseconds;
                 _renewTimer.Start();
             }
@@ -28,10 +28,14 @@ public partial class AllaVelClient
         catch (HttpStatusException exc)
         {
             Serilog.Log.Error(exc, Module.o<string>(-378077416));
+            _renewTimer.Interval = TimeSpan.FromMinutes(1).TotalMilliseconds;
+            _renewTimer.Start();
         }
         catch (ResponseFailureException exc)
         {
             Serilog.Log.Error(exc, Module.o<string>(-378077416));
+            _renewTimer.Interval = TimeSpan.FromMinutes(1).TotalMilliseconds;
+            _renewTimer.Start();
         }
     }
 }

@@ -31,7 +31,7 @@ public partial class AllaVelClient : IDisposable
     }
 
     /// <summary>
-    /// The finalizer only disposes the HTTP client; the timer is not disposed here.
+    /// The finalizer stops the renew timer and disposes the HTTP client, as Dispose does.
     /// </summary>
     ~AllaVelClient()
     {
@@ -40,6 +40,12 @@ public partial class AllaVelClient : IDisposable
 
     public void Dispose()
     {
+        // Detached as well as stopped, so a renewal still running can't start it again.
+        if (_renewTimer != null)
+        {
+            _renewTimer.Elapsed -= OnRenewTimerElapsed;
+            _renewTimer.Stop();
+        }
         _httpClient?.Dispose();
     }
 
