@@ -93,6 +93,10 @@ public class TtsClient
 
             var mp3Link = result.Value<string>("url");
             var response2 = await HttpRequests.GetAsync(_httpClient, mp3Link, null, "audio/mpeg");
+            if (!response2.IsSuccessStatusCode)
+            {
+                return null;
+            }
 
             // The whole audio body is buffered here; its position is left at the end after the
             // copy, so callers must seek to zero before reading.
