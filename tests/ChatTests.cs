@@ -108,6 +108,7 @@ public class ChatCore : SignedInCore
         settings.events.EventStrings = new ObservableCollection<EventEntry>
         {
             new EventEntry(EventString.Sub, 1f, "%user% subscribed at %tier%", true),
+            new EventEntry(EventString.SubWithMessage, 1f, "%user% subscribed and said %message%", true),
             new EventEntry(EventString.Cheer, 1f, "%user% cheered %bits%: %message%", true),
             new EventEntry(EventString.Resub, 1f, "%user% resubscribed for %months% months", true),
             new EventEntry(EventString.GiftSub, 1f, "%user% gifted %recipient% a sub", true),
@@ -209,6 +210,29 @@ public class ChatTests : SpokenTexts
 
         Assert.Equal(new[] { "Bob subscribed at Tier 1", "Bob cheered 100: great stream", "Cy resubscribed for 7 months", "Di gifted 2 subs, 12 in all", "Di gifted Gil a sub", "Raider raided with 12" },
             Enumerable.Range(0, 6).Select(i => NextSpoken()).ToArray());
+    }
+
+    [Fact]
+    public void ASubscriptionsMessageIsSpokenWithoutItsEmoteAndBadWord()
+    {
+        chat.Settings.badWords.Add("heck");
+        chat.Settings.BadWordFilter = UrlFilterMode.Strip;
+        chat.Settings.IgnoreTwitchEmotes = true;
+        try
+        {
+            // The emote's place counts from the start of the text as sent: a space, then "heck".
+            chat.Say("@display-name=Bob;login=bob;msg-id=sub;user-id=42;msg-param-sub-plan=1000;emotes=25:6-10 :tmi.twitch.tv USERNOTICE #streamer :  heck Kappa thanks for the stream");
+            // Chat that an earlier test left still being read comes first.
+            string text;
+            do text = NextSpoken(); while (!text.Contains("subscribed"));
+            Assert.Equal("Bob subscribed and said thanks for the stream", text);
+        }
+        finally
+        {
+            chat.Settings.badWords.Remove("heck");
+            chat.Settings.BadWordFilter = UrlFilterMode.None;
+            chat.Settings.IgnoreTwitchEmotes = false;
+        }
     }
 
     [Fact]

@@ -199,6 +199,37 @@ public class EventSubJobTests : SpokenTexts
     }
 
     [Fact]
+    public void AHypeTrainThatEndsWithNoVoiceLeavesTheNextTrainsLevelsToBeSpoken()
+    {
+        Notify("channel.hype_train.begin", "{'level':1,'progress':30,'goal':100,'last_contribution':{'user_id':'12','user_login':'gil','user_name':'Gil'}}");
+        Assert.Equal("hype train at level 1", NextSpoken());
+        Notify("channel.hype_train.progress", "{'level':3,'progress':10,'goal':300,'last_contribution':{'user_id':'13','user_login':'hal','user_name':'Hal'}}");
+        Assert.Equal("hype train up to level 3", NextSpoken());
+
+        // The train ends while there is no voice to announce it with.
+        var ended = new ManualResetEventSlim();
+        EventHandler<Tuple<string, string>> reported = (s, e) => ended.Set();
+        core.Settings.DefaultVoice = null;
+        core.Core.StatusChanged += reported;
+        try
+        {
+            Notify("channel.hype_train.end", "{'level':3}");
+            // The end is reported, then its voice looked for at once.
+            Assert.True(ended.Wait(5000));
+            Thread.Sleep(500);
+        }
+        finally
+        {
+            core.Core.StatusChanged -= reported;
+            core.Settings.DefaultVoice = core.Voice;
+        }
+
+        // The next train's start was missed (the channel's events were closed then): its levels are spoken from the first.
+        Notify("channel.hype_train.progress", "{'level':2,'progress':10,'goal':200,'last_contribution':{'user_id':'13','user_login':'hal','user_name':'Hal'}}");
+        Assert.Equal("hype train up to level 2", NextSpoken());
+    }
+
+    [Fact]
     public void AFinishedCreatorGoalIsSpoken()
     {
         PubSub("creator-goals-events-v1.1", "{'title':'New camera','amount':100,'contributed':120}");

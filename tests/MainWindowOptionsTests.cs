@@ -321,6 +321,28 @@ public class MainWindowOptionsTests : IDisposable
             File.Delete(google);
         }
     }
+
+    [Fact]
+    public void MideMexIsEnabledWithItsQualityBoxEmptiedAndKeepsTheQualityItHad()
+    {
+        using (new HttpVoicesServer())
+            Run((form, services) =>
+            {
+                Find<TextBox>(form, "mideMexClientIdBox").Text = "midemex client";
+                Find<TextBox>(form, "mideMexClientBox").Text = "midemex secret";
+                Find<TextBox>(form, "minimumQualityBox").Text = "";
+                Find<Button>(form, "toggleMideMexButton").PerformClick();
+                Assert.True(SignInServer.Eventually(() => !Find<Button>(form, "mideMexEngineButton").Enabled), "MideMex was not enabled");
+            }, settings =>
+            {
+                settings.textToSpeech.EnabledVoiceTypes.Clear();
+                settings.textToSpeech.MideMexMinimumQuality = 40;
+            });
+
+        var saved = BotSettings.ReadConfig().textToSpeech;
+        Assert.Equal(new object[] { "midemex client", "midemex secret", 40, VoiceType.MideMex },
+            new object[] { saved.MideMexClient, saved.MideMexSecret, saved.MideMexMinimumQuality, saved.EnabledVoiceTypes.Single() });
+    }
 }
 
 /// <summary>

@@ -85,6 +85,19 @@ public class StoresTests
     }
 
     [Fact]
+    public void AnOlderSettingsFileWithOnlyItsIgnoredUsersIsMigrated()
+    {
+        File.WriteAllText(ZipExporter.GetDataPath("Settings.json"), @"{
+            ""ignoredUsers"": [""nightbot""], ""defaultVoice"": null, ""highlightVoice"": null, ""channelPoints"": { ""rewards"": [] },
+            ""events"": { ""voice"": null }, ""customCommands"": { ""commands"": [] }
+        }");
+
+        var ignored = BotSettings.ReadConfig().ignoredVoicesProfiles.Single();
+        Assert.Empty(ignored.Voices);
+        Assert.Equal(new[] { "nightbot" }, ignored.Users);
+    }
+
+    [Fact]
     public void VoiceProfilesSurviveARestart()
     {
         var profiles = new ProfileRepository();

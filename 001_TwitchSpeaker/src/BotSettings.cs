@@ -576,9 +576,9 @@ public class BotSettings : INotifyPropertyChanged
 				var ignoredProfile = new VoiceProfile2();
 				ignoredProfile.Id = Guid.NewGuid();
 				ignoredProfile.Name = "Global";
-				foreach (var ignoredVoice in settings["ignoredVoices"])
+				foreach (var ignoredVoice in settings["ignoredVoices"] ?? new JArray())
 					ignoredProfile.Voices.Add(ignoredVoice.ToString());
-				foreach (var ignoredUser in settings["ignoredUsers"])
+				foreach (var ignoredUser in settings["ignoredUsers"] ?? new JArray())
 					ignoredProfile.Users.Add(ignoredUser.ToString());
 				settings["ignoredVoicesProfiles"] = new JArray { JObject.FromObject(ignoredProfile) };
 				// The new profile becomes the active ignore profile by id.

@@ -34,6 +34,12 @@ public partial class ConnectionHandler
 		var progress = new ProgressEvent<int, int, string>(_messagesPlaying, pendingRequests.Count, _queueTime.ToString("0.####"));
 		var speakMessage = TemplateFormatter.Format(settings.events.GetRandomEventString(EventString.HypeTrainEnded), new object[] { progress });
 
+		// Counters reset once the end announcement is made, even when nothing is spoken (no
+		// text, voice or speaker), so the next train starts from level zero.
+		_messagesPlaying = 0;
+		_queueTime = 0d;
+		pendingRequests.Clear();
+
 		if (!string.IsNullOrEmpty(speakMessage))
 		{
 			VoiceProfile speakMessageVoice = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
@@ -72,12 +78,6 @@ public partial class ConnectionHandler
 				RaiseMessageReceived("", speaker.Name + "");
 			}
 		}
-
-		// Counters reset after the end announcement is queued, even when nothing was spoken, so
-		// the next train starts from level zero.
-		_messagesPlaying = 0;
-		_queueTime = 0d;
-		pendingRequests.Clear();
 	}
 
 	private async void OnHypeTrainProgress(ChatContext2 chat)

@@ -28,17 +28,20 @@ public partial class ConnectionHandler
 
 		string tier = TextExtractor.Extract(source.Log);
 		string viewerName = GetDisplayName(viewer);
-		string message = source.Message.Trim();
+		// The emotes' places count from the start of the message as sent, so they are taken out
+		// before it is trimmed or a word is removed.
+		string message = source.Message;
+		if (!string.IsNullOrEmpty(message))
+		{
+			ApplyEmoteFilters(source.Emotes, new List<BannedWord>(), ref message);
+		}
+		message = message.Trim();
 		if (TryFilterBadWords(ref message))
 		{
 			RaiseMessageReceived(Module.t<string>(-381717856), Module.p<string>(-1613352019) + viewer.Display + Module.q<string>(-320440178));
 			// A filtered message is dropped completely. Later filters skip an empty message, so
 			// each removal reason is reported at most once.
 			message = string.Empty;
-		}
-		if (!string.IsNullOrEmpty(message))
-		{
-			ApplyEmoteFilters(source.Emotes, new List<BannedWord>(), ref message);
 		}
 		if (!string.IsNullOrEmpty(message) && settings.UrlFilter != UrlFilterMode.None)
 		{

@@ -56,9 +56,11 @@ public partial class MainForm : Form
 		}
 		settings.textToSpeech.MideMexClient = mideMexClientIdBox.Text;
 		settings.textToSpeech.MideMexSecret = mideMexClientBox.Text;
-		// Non-numeric or empty quality text makes Convert.ToInt32 throw here, before any
-		// connection attempt. The catch below does not handle that exception.
-		settings.textToSpeech.MideMexMinimumQuality = Convert.ToInt32(minimumQualityBox.Text);
+		// Non-numeric or empty quality text leaves the stored minimum quality as it was.
+		if (int.TryParse(minimumQualityBox.Text, out var quality))
+		{
+			settings.textToSpeech.MideMexMinimumQuality = quality;
+		}
 		try
 		{
 			if (await changeNotifier.InitializeMideMexAsync())

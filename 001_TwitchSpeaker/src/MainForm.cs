@@ -35,7 +35,7 @@ public partial class MainForm : Form
             return;
         }
 
-        VoiceListViewItem selected = e.Item as VoiceListViewItem;
+        VoiceListViewItem selected = itemList.SelectedItems[0] as VoiceListViewItem;
 
         if (selected == null)
         {
