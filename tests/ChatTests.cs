@@ -213,19 +213,23 @@ public class ChatTests : SpokenTexts
     }
 
     [Fact]
-    public void ASubscriptionsMessageIsSpokenWithoutItsEmoteAndBadWord()
+    public void AMessagesEmotesAreTakenOutAtTheirPlacesBeforeItsBadWords()
     {
         chat.Settings.badWords.Add("heck");
         chat.Settings.BadWordFilter = UrlFilterMode.Strip;
         chat.Settings.IgnoreTwitchEmotes = true;
         try
         {
-            // The emote's place counts from the start of the text as sent: a space, then "heck".
-            chat.Say("@display-name=Bob;login=bob;msg-id=sub;user-id=42;msg-param-sub-plan=1000;emotes=25:6-10 :tmi.twitch.tv USERNOTICE #streamer :  heck Kappa thanks for the stream");
+            // The emotes' places count from the start of the text as sent: a space, then "heck".
+            chat.Say("@display-name=Bob;login=bob;msg-id=sub;user-id=42;msg-param-sub-plan=1000;emotes=25:6-10,19-23 :tmi.twitch.tv USERNOTICE #streamer :  heck Kappa thanks Kappa for the stream\r\n"
+                + ChatCore.Message("bob", "42", "heck Kappa hello", ";emotes=25:5-9"));
             // Chat that an earlier test left still being read comes first.
             string text;
             do text = NextSpoken(); while (!text.Contains("subscribed"));
             Assert.Equal("Bob subscribed and said thanks for the stream", text);
+            text = NextSpoken();
+            Assert.DoesNotContain("Kappa", text);
+            Assert.EndsWith("]hello", text);
         }
         finally
         {

@@ -99,7 +99,8 @@ public partial class ConnectionHandler
             if (emote.End + 1 < message.Length)
                 length++;
 
-            message = message.Remove(emote.Start, length).Trim();
+            // Only the end is trimmed, so the places of the emotes before this one still hold.
+            message = message.Remove(emote.Start, length).TrimEnd();
         }
     }
 

@@ -34,7 +34,12 @@ public partial class ConnectionHandler
 
         var tier = TextExtractor.Extract(e.GetChatLog());
         string spokenName = GetDisplayName(viewer);
-        var message = e.GetMessage().Trim();
+        // The emotes' places count from the start of the message as sent, so they are taken out
+        // before it is trimmed or a word is removed.
+        var message = e.GetMessage();
+        if (!string.IsNullOrEmpty(message))
+            ApplyEmoteFilters(e.GetEmotes(), new List<BannedWord>(), ref message);
+        message = message.Trim();
 
         // A banned-word match empties the whole message, and every later filter is skipped once
         // the message is empty.
@@ -43,9 +48,6 @@ public partial class ConnectionHandler
             RaiseMessageReceived(Module.r<string>(-1638714972), Module.r<string>(-426259236) + viewer.Display + Module.r<string>(-2001678234));
             message = string.Empty;
         }
-
-        if (!string.IsNullOrEmpty(message))
-            ApplyEmoteFilters(e.GetEmotes(), new List<BannedWord>(), ref message);
 
         if (!string.IsNullOrEmpty(message) && settings.UrlFilter != UrlFilterMode.None)
         {

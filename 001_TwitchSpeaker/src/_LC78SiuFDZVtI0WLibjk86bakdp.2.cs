@@ -65,16 +65,19 @@ public partial class ConnectionHandler
 		}
 		// Each later filter runs only while the message is still non-empty, so one that clears the
 		// text skips the rest, yet the cheer is still announced with its amount.
-		string message = bfa(bez(bew(alert)));
+		// The emotes' places count from the start of the message as sent, so they are taken out
+		// before it is trimmed or a word is removed.
+		string message = bez(bew(alert));
+		if (!bfc(message))
+		{
+			ApplyEmoteFilters(bfd(bew(alert)), bfe(bew(alert)), ref message);
+		}
+		message = bfa(message);
 		// A bad-word hit drops the whole text instead of masking it.
 		if (TryFilterBadWords(ref message))
 		{
 			RaiseMessageReceived(Module.q<string>(1285788472), bfb(Module.s<string>(1432993768), viewer != null ? bbv(Module.q<string>(228282870), viewer.Display) : string.Empty, Module.p<string>(159286538)));
 			message = string.Empty;
-		}
-		if (!bfc(message))
-		{
-			ApplyEmoteFilters(bfd(bew(alert)), bfe(bew(alert)), ref message);
 		}
 		if (!bfc(message) && settings.UrlFilter != UrlFilterMode.None)
 		{

@@ -10,12 +10,14 @@ public partial class ConnectionHandler {
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void SpeakChatMessage(ChatContext context, ViewerInfo2 viewer, string commandPrefix = null, SpeechMarker voiceOverride = null, bool skipUserName = true) {
-        string message = bfa(bez(context));
+        // The emotes' places count from the start of the message as sent, so they are taken out
+        // before it is trimmed or a word is removed.
+        string message = bez(context);
+        ApplyEmoteFilters(bfd(context), bfe(context), ref message);
+        message = bfa(message);
 
         if (TryFilterBadWords(ref message))
             return;
-
-        ApplyEmoteFilters(bfd(context), bfe(context), ref message);
 
         if (!bfc(commandPrefix)) {
             // The command prefix plus one following character is skipped; if nothing remains after
