@@ -151,7 +151,12 @@ public partial class VoiceSettingsForm : Form
 	protected override void Dispose(bool disposing)
 	{
 	    if (disposing)
+	    {
+	        _speechEngine.VoiceOptionsChanged -= OnDevicesChanged;
+	        _speechEngine.SpeechPaused -= OnSpeechPaused;
+	        _speechEngine.SpeechStarted -= OnSpeechStateChanged;
 	        components?.Dispose();
+	    }
 	    base.Dispose(disposing);
 	}
 
