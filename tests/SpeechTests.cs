@@ -51,8 +51,8 @@ public class SpeechTests : IDisposable
         Assert.True(initialized.Wait(20000));
     }
 
-    private void Speak(string text, string voice = Voice, double rate = 0, float volume = 1, object context = null) =>
-        _engine.SpeakText(text, new SpeechMarker { Name = voice, Rate = rate, Pitch = 0, Volume = volume }, _settings.textToSpeech.DeviceGuid, context ?? new DeviceRequest { Text = text });
+    private void Speak(string text, string voice = Voice, double rate = 0, float volume = 1, object context = null, double pitch = 0) =>
+        _engine.SpeakText(text, new SpeechMarker { Name = voice, Rate = rate, Pitch = pitch, Volume = volume }, _settings.textToSpeech.DeviceGuid, context ?? new DeviceRequest { Text = text });
 
     /// <summary>Acts from another thread shortly after the speech has started, as a person would.</summary>
     private void OnStarted(string text, Action act)
@@ -105,6 +105,24 @@ public class SpeechTests : IDisposable
         Assert.Equal(new[] { "one", "two" }, started.Select(e => e.Text));
         Assert.Equal(1, started.First().SpeakingRate);
         Assert.Equal(0, started.First().Pitch);
+    }
+
+    /// <summary>A Windows voice speaks faster at a higher rate, and at its own pace whatever the pitch.</summary>
+    [Fact]
+    public void TheRateSetsThePaceAndThePitchDoesNot()
+    {
+        Start();
+        var played = CountPlayed(3);
+        const string text = "one two three four five six seven eight nine ten";
+        Speak(text);
+        Speak(text, rate: 5);
+        Speak(text, pitch: 5);
+
+        Assert.True(played.Wait(30000));
+        var seconds = Played().Select(f => Audio(f).seconds).ToArray();
+        Assert.Equal(3, seconds.Length);
+        Assert.True(seconds[1] < seconds[0] * 0.75);
+        Assert.InRange(seconds[2], seconds[0] * 0.85, seconds[0] * 1.15);
     }
 
     [Fact]
@@ -187,6 +205,24 @@ public class SpeechTests : IDisposable
         Thread.Sleep(1000);
         Assert.Single(Played());
         Assert.True(Audio(Played()[0]).seconds < 1.5);
+    }
+
+    /// <summary>A text waiting for an engine turned off meanwhile is reported failed, as a person turning it off would expect.</summary>
+    [Fact]
+    public void ATextWaitingForAnEngineTurnedOffFails()
+    {
+        Start();
+        var played = CountPlayed(1);
+        var failed = new ManualResetEventSlim();
+        _engine.SpeechFinished += (s, e) => failed.Set();
+        OnStarted("one", () => _engine.LoadVoiceAsync(VoiceType.SAPI5).Wait());
+        Speak("one two three four five");
+        Speak("six");
+
+        Assert.True(played.Wait(20000));
+        Assert.True(failed.Wait(20000));
+        Assert.Single(Played());
+        Assert.DoesNotContain(VoiceType.SAPI5, _engine.SupportedVoiceTypes);
     }
 
     [Fact]

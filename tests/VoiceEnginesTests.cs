@@ -45,9 +45,13 @@ public class VoiceEnginesTests : IDisposable
     }
 
     private TextToSpeechSettings Tts => _settings.textToSpeech;
-    private const string SpokenText = "Hello from the cloud";
+    /// <summary>With an ampersand, as chat writes it, which markup must carry escaped.</summary>
+    private const string SpokenText = "Hello from the cloud & the rain";
 
-    /// <summary>Speaks with the engine's first voice, checks the one file played holds sound and gives its length.</summary>
+    /// <summary>
+    /// Speaks with the engine's first voice, checks the one file played holds sound and gives its
+    /// length; the audio kept on the request for saving is the audio played, with nothing after it.
+    /// </summary>
     private TimeSpan SpeaksAloud(bool enabled, VoiceType type)
     {
         Assert.True(enabled);
@@ -55,13 +59,15 @@ public class VoiceEnginesTests : IDisposable
         var voice = _engine.VoiceOptions.First(v => v.Provider == type);
         var played = new ManualResetEventSlim();
         string failure = null;
-        _engine.SpeechPaused += (s, e) => played.Set();
+        SpeechRequest kept = null;
+        _engine.SpeechPaused += (s, e) => { kept = e; played.Set(); };
         _engine.SpeechFinished += (s, e) => { failure = e.Style; played.Set(); };
         _engine.SpeakText(SpokenText, new SpeechMarker { Name = voice.DisplayName, Rate = 1, Pitch = 0, Volume = 1 }, null);
 
         // Markup made of hidden strings is spoken as its placeholders (Azure's runs half a
         // minute): what is still speaking after a while is cut, as a person would skip it.
-        if (!played.Wait(8000)) _engine.Stop();
+        bool cut = !played.Wait(8000);
+        if (cut) _engine.Stop();
         Assert.True(played.Wait(10000));
         Assert.Null(failure);
         using (var reader = new WaveFileReader(Assert.Single(Directory.GetFiles(_dir))))
@@ -69,6 +75,8 @@ public class VoiceEnginesTests : IDisposable
             var samples = new float[reader.SampleCount * reader.WaveFormat.Channels];
             int read = reader.ToSampleProvider().Read(samples, 0, samples.Length);
             Assert.Contains(samples.Take(read), v => Math.Abs(v) > 0.05f);
+            if (!cut)
+                Assert.InRange(kept.AudioData.Length / (double)kept.OutputFormat.AverageBytesPerSecond, reader.TotalTime.TotalSeconds - 0.05, reader.TotalTime.TotalSeconds + 0.05);
             return reader.TotalTime;
         }
     }
@@ -118,7 +126,11 @@ public class VoiceEnginesTests : IDisposable
     {
         Tts.AllaVelUsername = "user";
         Tts.AllaVelPassword = "secret";
-        SpeaksAloud(await _engine.InitializeAllaVelAsync(), VoiceType.CereVoiceCloud);
+        var played = SpeaksAloud(await _engine.InitializeAllaVelAsync(), VoiceType.CereVoiceCloud);
+        var voice = (CereVoice)_engine.VoiceOptions.First(v => v.Provider == VoiceType.CereVoiceCloud).Source;
+        // The text alone is sent: the stand-in's speech of it is as long as espeak-ng's, within a fifth.
+        using (var reader = new WaveFileReader(new MemoryStream(Espeak.Synthesize(SpokenText, voice.GetName()))))
+            Assert.InRange(played, TimeSpan.FromTicks(reader.TotalTime.Ticks * 4 / 5), TimeSpan.FromTicks(reader.TotalTime.Ticks * 6 / 5));
     }
 
     /// <summary>The stand-in's voices score 50 (their votes are blank keys), below the default minimum of 85.</summary>
@@ -143,12 +155,16 @@ public class VoiceEnginesTests : IDisposable
             Assert.InRange(played, TimeSpan.FromTicks(reader.TotalTime.Ticks * 4 / 5), TimeSpan.FromTicks(reader.TotalTime.Ticks * 6 / 5));
     }
 
+    /// <summary>The voices of an engine set up before, Watson's, still speak after the refusal.</summary>
     [Fact]
     public async Task AMissingGoogleConfigIsRefused()
     {
+        Tts.WatsonServiceFile = "http://127.0.0.1/watson";
+        var watson = await _engine.InitializeWatsonAsync();
         Tts.GoogleJsonConfig = Path.Combine(_dir, "missing.json");
         await Assert.ThrowsAsync<ServiceException>(() => _engine.InitializeGoogleAsync());
         Assert.DoesNotContain(VoiceType.Google, _engine.SupportedVoiceTypes);
+        SpeaksAloud(watson, VoiceType.Watson);
     }
 
     /// <summary>The settings hold back an empty password, so the service's refusal is met in the registry the engine drives.</summary>

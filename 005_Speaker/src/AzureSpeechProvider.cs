@@ -29,7 +29,7 @@ internal class AzureSpeechProvider : SpeechPlayer
     public override async Task<List<VoiceDescriptor>> GetVoicesAsync()
     {
         var config = SpeechConfig.FromSubscription(_subscriptionKey, _region);
-        var synthesizer = new SpeechSynthesizer(config);
+        using var synthesizer = new SpeechSynthesizer(config);
         var voicesResult = await synthesizer.GetVoicesAsync("");
         // The fetched list replaces the cache on every call. An empty locale string requests
         // voices for all locales.
@@ -69,10 +69,10 @@ internal class AzureSpeechProvider : SpeechPlayer
 
         // Passing a null AudioConfig keeps the audio in the result instead of sending it to the
         // default speaker, so playback goes through PlayAudio alone.
-        var synthesizer = new SpeechSynthesizer(config, null as AudioConfig);
+        using var synthesizer = new SpeechSynthesizer(config, null as AudioConfig);
 
         // SSML oluştur
-        var text = StringExtensions.NormalizeWords(ttsConfig.Text);
+        var text = System.Security.SecurityElement.Escape(StringExtensions.NormalizeWords(ttsConfig.Text));
         // The rate comes from Pitch scaled by 5. For example, Pitch 4 gives 20, and Pitch 0 adds
         // no rate attribute.
         var rateValue = ttsConfig.Pitch * 5.0;
@@ -131,7 +131,7 @@ internal class AzureSpeechProvider : SpeechPlayer
         ttsConfig.Priority = ttsConfig.Text.Length;
         ttsConfig.Attempts = ssml.Length;
 
-        var result = await synthesizer.SpeakSsmlAsync(ssml.ToString());
+        using var result = await synthesizer.SpeakSsmlAsync(ssml.ToString());
 
         // Every result other than a completed synthesis throws. Cancellation details are logged
         // first, only for the Canceled reason.
@@ -159,9 +159,9 @@ internal class AzureSpeechProvider : SpeechPlayer
                 ms.Write(buffer, 0, (int)bytesRead);
             }
 
-            // GetBuffer returns the stream's underlying array without copying, so its length can
-            // exceed ms.Length. That is why AddSamples below passes ms.Length as the count.
-            ttsConfig.AudioData = ms.GetBuffer();
+            // Only the bytes written are kept; GetBuffer returns the stream's underlying array,
+            // whose length can exceed ms.Length, so AddSamples below passes ms.Length as the count.
+            ttsConfig.AudioData = ms.ToArray();
             // This must match the Riff48Khz16BitMonoPcm format requested on the config: 48000 Hz,
             // 16-bit, 1 channel. A mismatch would play the audio at the wrong speed or pitch.
             ttsConfig.OutputFormat = new WaveFormat(48000, 16, 1);

@@ -84,16 +84,16 @@ internal class CloudSpeechEngine : SpeechPlayer
         // service's stays at its normal 100.
         MemoryStream mp3Stream = await _proxy.Synthesize(voice, request.Text, (int)rate, 100);
 
-        // GetBuffer returns the whole backing array, which can be longer than the written data.
-        // Only mp3Stream.Length bytes are queued below.
-        byte[] buffer = mp3Stream.GetBuffer();
+        // Only the bytes written are kept: GetBuffer returns the whole backing array, which can be
+        // longer than the written data.
+        byte[] buffer = mp3Stream.ToArray();
         WaveFormat waveFormat = new WaveFormat(22050, 16, 1);
 
         request.AudioData = buffer;
         request.OutputFormat = waveFormat;
 
         BufferedWaveProvider waveProvider = new BufferedWaveProvider(waveFormat);
-        // Sized to the backing array so that AddSamples can hold the full clip.
+        // Sized to the clip so that AddSamples can hold all of it.
         waveProvider.BufferLength = buffer.Length;
         // With ReadFully false, reads stop when the buffer is drained instead of padding with
         // silence, so playback ends with the clip.

@@ -58,7 +58,7 @@ internal class CloudSpeechSynthesizer : SpeechPlayer
         {
             if (pitch > 200d) pitch = 200d;
             if (pitch < -190d) pitch = -190d;
-            prosody.Add(pitch.ToString());
+            prosody.Add("pitch=\"" + pitch + "%\"");
         }
         // Rate is the offset of SpeakingRate from 1, times 5; for example, 1.4 gives 2 and 0.6
         // gives -2, clamped to ±100.
@@ -67,26 +67,27 @@ internal class CloudSpeechSynthesizer : SpeechPlayer
         {
             if (rate > 100d) rate = 100d;
             if (rate < -100d) rate = -100d;
-            prosody.Add(rate.ToString());
+            prosody.Add("rate=\"" + rate + "%\"");
         }
         var sb = new StringBuilder();
         void AddToStringbuilder(string text) => sb.Append(text);
-        AddToStringbuilder("voiced text chunks: ");
+        // Only a pitch or rate that changed wraps the text, escaped, in a prosody element; otherwise
+        // the text is sent as it stands.
         if (prosody.Count > 0)
         {
-            AddToStringbuilder("all text chuncked text: " + string.Join(Environment.NewLine, prosody));
-            AddToStringbuilder(message);
+            AddToStringbuilder("<prosody " + string.Join(" ", prosody) + ">");
+            AddToStringbuilder(System.Security.SecurityElement.Escape(message));
+            AddToStringbuilder("</prosody>");
         }
         else
         {
             AddToStringbuilder(message);
         }
-        AddToStringbuilder("*****END SPEAK GIGANTIC TEXT CHUNK*****");
         request.Tag = sb.ToString();
         request.Priority = request.Text.Length;
         request.Attempts = sb.Length;
         var stream = await this._cereVoiceClient.SynthesizeSpeech(voice, request.Tag);
-        var m_buffer = stream.GetBuffer();
+        var m_buffer = stream.ToArray();
         var format = new WaveFormat(voice.GetSampleRate(), 16, 1);
         var wasabi = new BufferedWaveProvider(format);
         request.AudioData = m_buffer;
@@ -95,7 +96,7 @@ internal class CloudSpeechSynthesizer : SpeechPlayer
         // without overflowing.
         wasabi.BufferLength = m_buffer.Length;
         // GetBuffer can return an array longer than the stream, so only the first stream.Length
-        // bytes are queued as samples.
+        // bytes are kept above and queued as samples.
         wasabi.AddSamples(stream.GetBuffer(), 0, (int)stream.Length);
         // With ReadFully off, playback ends once the queued samples run out, rather than padding
         // with silence.

@@ -79,7 +79,7 @@ internal class GoogleSpeechProvider : SpeechPlayer
     internal async Task SpeakAsync(SpeechRequest p)
     {
         Google.Cloud.TextToSpeech.V1.Voice v = p.SourceVoice as Google.Cloud.TextToSpeech.V1.Voice;
-        string text = StringExtensions.NormalizeWords(p.Text);
+        string text = System.Security.SecurityElement.Escape(StringExtensions.NormalizeWords(p.Text));
 
         StringBuilder builder = new StringBuilder();
         builder.Append(SpeakOpen);
@@ -158,9 +158,9 @@ internal class GoogleSpeechProvider : SpeechPlayer
         using (MemoryStream stream = new MemoryStream())
         {
             response.AudioContent.WriteTo(stream);
-            // GetBuffer returns the whole backing array, which can be longer than stream.Length.
-            // AudioData may therefore carry unused trailing bytes.
-            byte[] mainOutputBuffer = stream.GetBuffer();
+            // Only the bytes written are kept: GetBuffer returns the whole backing array, which can
+            // be longer than stream.Length.
+            byte[] mainOutputBuffer = stream.ToArray();
             // This format has to match the AudioConfig above: 16-bit mono at the voice's natural
             // rate. Otherwise playback speed and pitch come out wrong.
             WaveFormat outputFormat = new WaveFormat(v.NaturalSampleRateHertz, 16, 1);

@@ -67,13 +67,13 @@ internal class WatsonSpeechSynthesizer : SpeechPlayer
         prompt.Priority = prompt.Text.Length;
 
         var stream = await _service.SynthesizeSpeechAsync(item, prompt.Text);
-        // GetBuffer returns the whole backing array, which can be longer than the audio; only the
-        // first stream.Length bytes are samples, so AudioData may carry trailing unused bytes.
-        var bytes = stream.GetBuffer();
+        // Only the bytes written are kept: GetBuffer returns the whole backing array, which can be
+        // longer than the audio, and only its first stream.Length bytes are samples.
+        var bytes = stream.ToArray();
 
         var waveFormat = new NAudio.Wave.WaveFormat(22050, 16, 1);
         var bufferedWaveProvider = new NAudio.Wave.BufferedWaveProvider(waveFormat);
-        // Sizing the buffer to the full array ensures AddSamples never overflows and drops audio,
+        // Sizing the buffer to the whole clip ensures AddSamples never overflows and drops audio,
         // however long the text.
         bufferedWaveProvider.BufferLength = bytes.Length;
         bufferedWaveProvider.AddSamples(stream.GetBuffer(), 0, (int) stream.Length);

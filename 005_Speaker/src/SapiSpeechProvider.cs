@@ -45,19 +45,18 @@ internal class SapiSpeechProvider : SpeechPlayer
             throw new ArgumentOutOfRangeException(Module.q<string>(-907106011) + dto.VoiceName);
 
         }
-        // Rate accepts -10 to 10; the value comes from dto.Pitch.
-        _synth.Rate = (int)dto.Pitch;
+        // Rate accepts -10 to 10; the value comes from dto.SpeakingRate.
+        _synth.Rate = (int)dto.SpeakingRate;
         _synth.Volume = 100;
 
 
         StringBuilder builder = new StringBuilder();
-        string speakStatement = StringExtensions.NormalizeWords(dto.Text);
+        string speakStatement = System.Security.SecurityElement.Escape(StringExtensions.NormalizeWords(dto.Text));
 
         builder.Append(string.Format(Module.p<string>(-702309690), selectedVoice.VoiceInfo.Culture));
-        // The gender suffix is picked by SpeakingRate + 2, so only SpeakingRate values from -2 to
-        // 2 map onto the five entries; anything outside that range throws
-        // ArgumentOutOfRangeException from the list indexer.
-        builder.Append(string.Concat(Module.p<string>(-664807488), _gender[(int)dto.SpeakingRate + 2], Module.q<string>(-308729381)));
+        // The suffix is picked by the pitch: Pitch from -2 to 2 maps onto the five entries, and a
+        // pitch beyond that takes the nearest end.
+        builder.Append(string.Concat(Module.p<string>(-664807488), _gender[(int)Math.Max(-2, Math.Min(2, dto.Pitch)) + 2], Module.q<string>(-308729381)));
         builder.Append(speakStatement);
         builder.Append(Module.s<string>(-642081199));
         builder.Append(Module.s<string>(-1382486699));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using Serilog;
 using VoiceType = Speaker.Enums.VoiceType;
@@ -37,14 +38,17 @@ public partial class SpeakerRegistry
 
     private async Task ReleaseAsync()
     {
-        // The list is cleared first and refilled from every registered engine, so it always
-        // mirrors the current registry.
-        utterances.Clear();
+        // Every registered engine's voices are fetched first and the list is refilled only once
+        // all have answered, so it always mirrors the current registry and a failed lookup leaves
+        // it as it was.
+        var fetched = new List<VoiceDescriptor>();
         foreach (var entry in profilesByType)
         {
             var voices = await entry.Value.GetVoicesAsync().ConfigureAwait(false);
-            utterances.AddRange(voices);
+            fetched.AddRange(voices);
         }
+        utterances.Clear();
+        utterances.AddRange(fetched);
     }
 
     public async Task DeactivateVoiceAsync(VoiceType voiceType)
@@ -66,14 +70,13 @@ public partial class SpeakerRegistry
             return;
         }
 
-        // Stored before the lookup, so it is set even when the provider is missing and the method
-        // throws.
+        // Stored before the lookup, so it is set even when the provider is missing (its engine
+        // turned off while the request waited) and the request fails below.
         currentEventArgs = args;
-        if (!profilesByType.ContainsKey(args.Provider))
-            throw new ArgumentException($"Voice {args.Provider} not found");
-
         try
         {
+            if (!profilesByType.ContainsKey(args.Provider))
+                throw new ArgumentException($"Voice {args.Provider} not found");
             profilesByType[args.Provider].Synthesize(args);
         }
         catch (Exception ex)

@@ -93,14 +93,14 @@ class WatsonVoiceProvider : SpeechPlayer
         {
             var speechName = string.Join(" ", elements);
             sb.Append($"<prosody {speechName}>");
-            // The text is appended as it stands, so any markup characters in it become part of the
-            // speech markup.
-            sb.Append(promptToPlay.Text);
+            // The text is escaped, so markup characters in it are spoken as written rather than
+            // read as speech markup.
+            sb.Append(System.Security.SecurityElement.Escape(promptToPlay.Text));
             sb.Append("</prosody>");
         }
         else
         {
-            sb.Append(promptToPlay.Text);
+            sb.Append(System.Security.SecurityElement.Escape(promptToPlay.Text));
         }
 
         sb.Append("</speak>");

@@ -45,11 +45,13 @@ namespace Microsoft.CognitiveServices.Speech
         public List<VoiceInfo> Voices { get; set; }
     }
 
-    public class SpeechSynthesisResult
+    public class SpeechSynthesisResult : IDisposable
     {
         public ResultReason Reason { get; internal set; }
         internal byte[] AudioData;
         internal Exception Error;
+
+        public void Dispose() { }
     }
 
     public class SpeechSynthesisCancellationDetails
@@ -82,11 +84,13 @@ namespace Microsoft.CognitiveServices.Speech
     }
 
     /// <summary>Keeps the audio in the result (the provider always passes a null AudioConfig).</summary>
-    public class SpeechSynthesizer
+    public class SpeechSynthesizer : IDisposable
     {
         private readonly SpeechConfig _config;
 
         public SpeechSynthesizer(SpeechConfig config, AudioConfig audioConfig = null) => _config = config;
+
+        public void Dispose() { }
 
         public Task<SynthesisVoicesResult> GetVoicesAsync(string locale) => Task.Run(() => new SynthesisVoicesResult
         {

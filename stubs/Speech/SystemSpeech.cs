@@ -86,11 +86,11 @@ namespace System.Speech.Synthesis
 			_format = formatInfo.Format;
 		}
 
-		/// <summary>Writes bare samples in the stream's format. Markup is not spoken: tags and the placeholders of hidden strings are left out.</summary>
+		/// <summary>Writes bare samples in the stream's format. Markup is not spoken: tags and the placeholders of hidden strings are left out, and escaped characters are read as themselves.</summary>
 		public void SpeakSsml(string textToSpeak)
 		{
 			if (_output == null) return;
-			string text = Regex.Replace(textToSpeak, @"<[^>]*>|\[-?\d+\]", " ");
+			string text = System.Net.WebUtility.HtmlDecode(Regex.Replace(textToSpeak, @"<[^>]*>|\[-?\d+\]", " "));
 			byte[] wav = Espeak.Synthesize(text, _voice?.Language, (int)Math.Round(175 * Math.Pow(3, Rate / 10.0)), 50, Volume);
 			using (var reader = new WaveFileReader(new MemoryStream(wav)))
 			{

@@ -116,7 +116,7 @@ using System.Runtime.Serialization.Json;
 			DisplayName = ConcatParts(Module.p<string>(-680111696), GetWelderiaName(voice), Module.p<string>(103574032), GetWelderiaLanguage(voice));
 			Provider = Speaker.Enums.VoiceType.WelderiaCloud;
 			Source = voice;
-			Locale = GetWelderiaGender(voice);
+			Locale = voice.Locale;
 		}
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public VoiceDescriptor(CereVoice voice) {

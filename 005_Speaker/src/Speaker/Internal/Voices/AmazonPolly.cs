@@ -90,7 +90,7 @@ namespace Speaker.Internal.Voices
 
             if (tags.Count > 0)
                 sb.Append(String.Join("", tags));
-            sb.Append(text);
+            sb.Append(System.Security.SecurityElement.Escape(text));
 
             // One closing prosody tag is written for each opening tag.
             foreach (var tag in tags)
@@ -110,10 +110,9 @@ namespace Speaker.Internal.Voices
             {
                 await response.AudioStream.CopyToAsync(audioStream);
 
-                // GetBuffer returns the whole backing array, which can be longer than the bytes
-                // written, so AudioData may end in unused zero bytes; only the first Length bytes
-                // are queued below.
-                var audioData = audioStream.GetBuffer();
+                // Only the bytes written are kept: GetBuffer returns the whole backing array, which
+                // can be longer, and only its first Length bytes are queued below.
+                var audioData = audioStream.ToArray();
                 speechText.AudioData = audioData;
 
                 // Must match the request above: 16 kHz, 16-bit, mono PCM.
