@@ -16,13 +16,13 @@ public static class Espeak
         public string File;
     }
 
-    /// <summary>Speaks text to WAV bytes. rate in words a minute, pitch and volume 0..200 (espeak's scale; 50 and 100 are normal).</summary>
-    public static byte[] Synthesize(string text, string voice = "en-us", int rate = 175, int pitch = 50, int volume = 100)
+    /// <summary>Speaks text (or speech markup, with markup set) to WAV bytes. rate in words a minute, pitch and volume 0..200 (espeak's scale; 50 and 100 are normal).</summary>
+    public static byte[] Synthesize(string text, string voice = "en-us", int rate = 175, int pitch = 50, int volume = 100, bool markup = false)
     {
         string path = Path.GetTempFileName();
         try
         {
-            Run($"-v \"{voice ?? "en-us"}\" -s {Clamp(rate, 80, 450)} -p {Clamp(pitch, 0, 99)} -a {Clamp(volume, 0, 200)} -w \"{path}\" --stdin", text ?? "");
+            Run($"-v \"{voice ?? "en-us"}\" -s {Clamp(rate, 80, 450)} -p {Clamp(pitch, 0, 99)} -a {Clamp(volume, 0, 200)} -w \"{path}\"{(markup ? " -m" : "")} --stdin", text ?? "");
             return File.ReadAllBytes(path);
         }
         finally

@@ -27,7 +27,7 @@ public static class CereVoice
             }
             return Results.Json(new JsonObject { ["[-749965074]"] = true, ["[-192446054]"] = voices });
         });
-        // Synthesis: the path is the hidden prefix and the voice's query; the body is the text.
+        // Synthesis: the path is the hidden prefix and the voice's query; the body is the text, whose speech markup (prosody) is read as markup.
         app.MapPost("/cerevoice/{**query}", async (string query, HttpRequest request) =>
         {
             if (!query.StartsWith("[1976172617]"))
@@ -35,7 +35,7 @@ public static class CereVoice
             var parameters = query.Substring("[1976172617]".Length).Split('&').Select(p => p.Split('=', 2))
                 .ToDictionary(p => p[0], p => p.Length > 1 ? WebUtility.UrlDecode(p[1]) : "");
             var text = await new StreamReader(request.Body).ReadToEndAsync();
-            return Results.Bytes(Speech.Pcm(text, parameters.GetValueOrDefault("[1373225592]")), "application/octet-stream");
+            return Results.Bytes(Speech.Pcm(text, parameters.GetValueOrDefault("[1373225592]"), markup: true), "application/octet-stream");
         });
     }
 }
