@@ -39,7 +39,7 @@ public static class AppBootstrap
 			.AddSingleton<UdpDiscoveryListener>()
 			.AddSingleton<ConnectionHandler>()
 			.AddSingleton<EventSocketClient>()
-			.AddSingleton<DownloadService>()
+			.AddSingleton<AudioDeviceNotifier>()
 			.AddSingleton<TipSpeakerClient>()
 			.AddSingleton<SpeakerWebSocketServer>()
 			.AddSingleton<ServiceResolver>()

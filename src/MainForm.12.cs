@@ -47,7 +47,7 @@ public partial class MainForm : Form
                     SpeechEngine speechEngine,
                     ConnectionHandler connectionHandler,
                     EventSocketClient eventSocketClient,
-                    DownloadService downloadService,
+                    AudioDeviceNotifier downloadService,
                     TipSpeakerClient tipSpeakerClient,
                     ServiceResolver2 serviceResolver,
                     SpeakerWebSocketServer session)

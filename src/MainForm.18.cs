@@ -40,7 +40,7 @@ public partial class MainForm : System.Windows.Forms.Form
 		return timer.Tag;
 	}
 
-	internal static void RunProcessor(DownloadService service)
+	internal static void RunProcessor(AudioDeviceNotifier service)
 	{
 		service.RefreshDevices();
 	}

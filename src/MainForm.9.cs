@@ -16,7 +16,7 @@ public partial class MainForm : Form
 
 	private readonly SpeechEngine changeNotifier;
 
-	private readonly DownloadService reloadSource;
+	private readonly AudioDeviceNotifier reloadSource;
 
 	private ListView languageList;
 

@@ -37,7 +37,7 @@ public class DonationsTests : IDisposable
     public DonationsTests(DonationsServer server)
     {
         _server = server;
-        _settings.textToSpeech.DeviceGuid = new DownloadService().Devices.First().Identifier;
+        _settings.textToSpeech.DeviceGuid = new AudioDeviceNotifier().Devices.First().Identifier;
         var profile = _profiles.AddProfile("Alerts");
         _profiles.AddVoice(profile, new SpeechMarker { Name = "English_(America)", Rate = 0, Pitch = 0, Volume = 1 });
         _settings.DefaultVoice = profile.Id;

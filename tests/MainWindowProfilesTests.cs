@@ -160,7 +160,7 @@ public class MainWindowProfilesTests
         var profile = new ProfileRepository().Profiles.Single(p => p.Name == name);
         var kept = profile.Voices.Single();
         Assert.Equal((firstVoice, 3d, -2d, 0.8f), (kept.Name, kept.Pitch, kept.Rate, kept.Volume));
-        Assert.Equal(new DownloadService().Devices.Single(d => d.Prefix.StartsWith("Headphones")).Identifier, profile.AudioDevice);
+        Assert.Equal(new AudioDeviceNotifier().Devices.Single(d => d.Prefix.StartsWith("Headphones")).Identifier, profile.AudioDevice);
 
         // Loaded from the file at the next start, the profile's voice count still follows its voices.
         MainWindowTestWindow.Run((form, services) =>
@@ -182,7 +182,7 @@ public class MainWindowProfilesTests
         var folder = Path.Combine(Path.GetTempPath(), "mainwindow-profiles-audio-" + Guid.NewGuid());
         var audioOut = Environment.GetEnvironmentVariable("AUDIO_OUT_DIR");
         Environment.SetEnvironmentVariable("AUDIO_OUT_DIR", folder);
-        var headphones = new DownloadService().Devices.Single(d => d.Prefix.StartsWith("Headphones")).Identifier;
+        var headphones = new AudioDeviceNotifier().Devices.Single(d => d.Prefix.StartsWith("Headphones")).Identifier;
         try
         {
             MainWindowTestWindow.Run((form, services) =>
@@ -283,7 +283,7 @@ public class MainWindowProfilesTests
 
             // The system reports the headphones unplugged: the list is rebuilt with them last.
             var headphones = new MMDeviceEnumerator().EnumerateAudioEndPoints(DataFlow.Render, DeviceState.All).Single(d => d.FriendlyName.StartsWith("Headphones"));
-            ((IMMNotificationClient)services.GetRequiredService<DownloadService>()).OnDeviceStateChanged(headphones.ID, DeviceState.Unplugged);
+            ((IMMNotificationClient)services.GetRequiredService<AudioDeviceNotifier>()).OnDeviceStateChanged(headphones.ID, DeviceState.Unplugged);
             Application.DoEvents();
             Assert.StartsWith("Speakers", Texts(device)[2]);
             Assert.StartsWith("Headphones", Texts(device)[3]);

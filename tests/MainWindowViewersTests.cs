@@ -134,7 +134,7 @@ public class MainWindowViewersTests
     {
         MainWindowTestWindow.Run((form, services) =>
         {
-            var devices = services.GetRequiredService<DownloadService>();
+            var devices = services.GetRequiredService<AudioDeviceNotifier>();
             var combo = MainWindowTestWindow.Find<ComboBox>(form, "deviceComboBox");
             Assert.Equal(devices.Devices.Count, ((IList)combo.DataSource).Count);
 

@@ -38,7 +38,7 @@ public class WebSocketServerTests : IDisposable
     public WebSocketServerTests()
     {
         Environment.SetEnvironmentVariable("AUDIO_OUT_DIR", _dir);
-        _settings.textToSpeech.DeviceGuid = new DownloadService().Devices.First().Identifier;
+        _settings.textToSpeech.DeviceGuid = new AudioDeviceNotifier().Devices.First().Identifier;
         _settings.websockets.Address = "127.0.0.1";
         _settings.websockets.Port = FreePort();
         _profiles = new ProfileRepository();

@@ -9,7 +9,7 @@ using NAudio.CoreAudioApi.Interfaces;
 /// Keeps render and capture device lists, each headed by a "Default" entry, and keeps them in step
 /// with endpoint notifications from the Core Audio enumerator.
 /// </summary>
-public class DownloadService : IMMNotificationClient
+public class AudioDeviceNotifier : IMMNotificationClient
 {
 	private readonly MMDeviceEnumerator _enumerator;
 
@@ -42,7 +42,7 @@ public class DownloadService : IMMNotificationClient
 
 	public ICollection<AudioDevice> CaptureDevices => this._captureDevices;
 
-	public DownloadService()
+	public AudioDeviceNotifier()
 	{
 		IMMNotificationClient iMMNotificationClient = this;
 		this._enumerator = new MMDeviceEnumerator();
