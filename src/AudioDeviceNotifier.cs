@@ -34,9 +34,9 @@ public class AudioDeviceNotifier : IMMNotificationClient
 	public ICollection<AudioDevice> Devices => this._renderDevices;
 
 	/// <summary>The profiles pick their output device from the same render list.</summary>
-	public ICollection<AudioDevice> GetVoices() => this._renderDevices;
+	public ICollection<AudioDevice> GetRenderDevices() => this._renderDevices;
 
-	public event EventHandler? VoicesChanged { add => DevicesChanged += value; remove => DevicesChanged -= value; }
+	public event EventHandler? RenderDevicesChanged { add => DevicesChanged += value; remove => DevicesChanged -= value; }
 
 	private readonly ICollection<AudioDevice> _captureDevices = new List<AudioDevice>();
 
@@ -79,11 +79,11 @@ public class AudioDeviceNotifier : IMMNotificationClient
 				// The endpoint ID is split on '.' and its fifth segment is parsed as the Guid; an
 				// ID with fewer segments or a non-Guid segment throws, and the catch below drops
 				// that device from the list.
-				Guid item = Guid.Parse(device.ID.Split('.')[4]);
+				Guid id = Guid.Parse(device.ID.Split('.')[4]);
 				AudioDevice item2 = new AudioDevice
 				{
 					Prefix = device.FriendlyName,
-					Identifier = item,
+					Identifier = id,
 					IsSuffixed = device.State == DeviceState.Active
 				};
 				_renderDevices.Add(item2);
@@ -110,11 +110,11 @@ public class AudioDeviceNotifier : IMMNotificationClient
 			MMDevice device = enumerator.Current;
 			try
 			{
-				Guid item = Guid.Parse(device.ID.Split('.')[4]);
+				Guid id = Guid.Parse(device.ID.Split('.')[4]);
 				AudioDevice item2 = new AudioDevice
 				{
 					Prefix = device.FriendlyName,
-					Identifier = item,
+					Identifier = id,
 					IsSuffixed = device.State == DeviceState.Active
 				};
 				_captureDevices.Add(item2);
@@ -127,27 +127,27 @@ public class AudioDeviceNotifier : IMMNotificationClient
 
 	public void OnDeviceAdded(string deviceId)
 	{
-		Guid item = default(Guid);
-		AudioDevice labelBuilder = default(AudioDevice);
+		Guid id = default(Guid);
+		AudioDevice audioDevice = default(AudioDevice);
 		MMDevice device = _enumerator.GetDevice(deviceId);
 		// Unlike the load methods this parse is not guarded, so a malformed ID throws out of the
 		// callback and nothing is added or raised.
-		item = Guid.Parse(device.ID.Split('.')[4]);
-		labelBuilder = new AudioDevice
+		id = Guid.Parse(device.ID.Split('.')[4]);
+		audioDevice = new AudioDevice
 		{
 			Prefix = device.FriendlyName,
-			Identifier = item,
+			Identifier = id,
 			IsSuffixed = device.State == DeviceState.Active
 		};
 		if (device.DataFlow == DataFlow.Render)
 		{
-			this._renderDevices.Add(labelBuilder);
-			this.RenderDeviceAdded?.Invoke(this, labelBuilder);
+			this._renderDevices.Add(audioDevice);
+			this.RenderDeviceAdded?.Invoke(this, audioDevice);
 		}
 		else if (device.DataFlow == DataFlow.Capture)
 		{
-			this._captureDevices.Add(labelBuilder);
-			this.CaptureDeviceAdded?.Invoke(this, labelBuilder);
+			this._captureDevices.Add(audioDevice);
+			this.CaptureDeviceAdded?.Invoke(this, audioDevice);
 		}
 		// Render changes raise DevicesChanged while capture changes raise EnumerationChanged;
 		// the same pairing is kept in the removal and state-change handlers.
@@ -163,7 +163,7 @@ public class AudioDeviceNotifier : IMMNotificationClient
 
 	public void OnDeviceRemoved(string deviceId)
 	{
-		AudioDevice labelBuilder = default(AudioDevice);
+		AudioDevice audioDevice = default(AudioDevice);
 		MMDevice device = _enumerator.GetDevice(deviceId);
 		DeviceRemovalFilter filter = new DeviceRemovalFilter
 		{
@@ -172,19 +172,19 @@ public class AudioDeviceNotifier : IMMNotificationClient
 		// The Guid is looked up in both lists, but removal happens only from the list matching the
 		// device's own data flow; if the match came from the other list, Remove finds nothing
 		// there and the events are still raised.
-		labelBuilder = _renderDevices.FirstOrDefault(filter.MatchesRemovedId) ?? _captureDevices.FirstOrDefault(filter.MatchesRemovedId);
-		if (labelBuilder != null)
+		audioDevice = _renderDevices.FirstOrDefault(filter.MatchesRemovedId) ?? _captureDevices.FirstOrDefault(filter.MatchesRemovedId);
+		if (audioDevice != null)
 		{
 			if (device.DataFlow == DataFlow.Render)
 			{
-				_renderDevices.Remove(labelBuilder);
-				this.RenderDeviceRemoved?.Invoke(this, labelBuilder);
+				_renderDevices.Remove(audioDevice);
+				this.RenderDeviceRemoved?.Invoke(this, audioDevice);
 				this.DevicesChanged?.Invoke(this, EventArgs.Empty);
 			}
 			else if (device.DataFlow == DataFlow.Capture)
 			{
-				_captureDevices.Remove(labelBuilder);
-				this.CaptureDeviceRemoved?.Invoke(this, labelBuilder);
+				_captureDevices.Remove(audioDevice);
+				this.CaptureDeviceRemoved?.Invoke(this, audioDevice);
 				this.EnumerationChanged?.Invoke(this, EventArgs.Empty);
 			}
 		}
@@ -203,44 +203,44 @@ public class AudioDeviceNotifier : IMMNotificationClient
 		};
 		if (device.DataFlow == DataFlow.Render)
 		{
-			AudioDevice labelBuilder = this._renderDevices.FirstOrDefault(filter.MatchesDeviceId);
-			if (labelBuilder != null)
+			AudioDevice audioDevice = this._renderDevices.FirstOrDefault(filter.MatchesDeviceId);
+			if (audioDevice != null)
 			{
 				// IsSuffixed follows newState here, while a newly built entry reads device.State.
-				labelBuilder.IsSuffixed = newState == DeviceState.Active;
-				this.RenderDeviceStateChanged?.Invoke(this, labelBuilder);
+				audioDevice.IsSuffixed = newState == DeviceState.Active;
+				this.RenderDeviceStateChanged?.Invoke(this, audioDevice);
 			}
 			else
 			{
-				labelBuilder = new AudioDevice
+				audioDevice = new AudioDevice
 				{
 					Prefix = device.FriendlyName,
 					Identifier = filter.DeviceId,
 					IsSuffixed = device.State == DeviceState.Active
 				};
-				this._renderDevices.Add(labelBuilder);
-				this.RenderDeviceAdded?.Invoke(this, labelBuilder);
+				this._renderDevices.Add(audioDevice);
+				this.RenderDeviceAdded?.Invoke(this, audioDevice);
 			}
 			this.DevicesChanged?.Invoke(this, EventArgs.Empty);
 		}
 		else if (device.DataFlow == DataFlow.Capture)
 		{
-			AudioDevice labelBuilder2 = this._captureDevices.FirstOrDefault(filter.MatchesUnsetOrId);
-			if (labelBuilder2 != null)
+			AudioDevice audioDevice = this._captureDevices.FirstOrDefault(filter.MatchesCaptureDeviceId);
+			if (audioDevice != null)
 			{
-				labelBuilder2.IsSuffixed = newState == DeviceState.Active;
-				this.CaptureDeviceStateChanged?.Invoke(this, labelBuilder2);
+				audioDevice.IsSuffixed = newState == DeviceState.Active;
+				this.CaptureDeviceStateChanged?.Invoke(this, audioDevice);
 			}
 			else
 			{
-				labelBuilder2 = new AudioDevice
+				audioDevice = new AudioDevice
 				{
 					Prefix = device.FriendlyName,
 					Identifier = filter.DeviceId,
 					IsSuffixed = device.State == DeviceState.Active
 				};
-				this._captureDevices.Add(labelBuilder2);
-				this.CaptureDeviceAdded?.Invoke(this, labelBuilder2);
+				this._captureDevices.Add(audioDevice);
+				this.CaptureDeviceAdded?.Invoke(this, audioDevice);
 			}
 			this.EnumerationChanged?.Invoke(this, EventArgs.Empty);
 		}
@@ -262,9 +262,9 @@ public class AudioDeviceNotifier : IMMNotificationClient
 	{
 		public Guid TargetId;
 
-		internal bool MatchesRemovedId(AudioDevice labelBuilder)
+		internal bool MatchesRemovedId(AudioDevice audioDevice)
 		{
-			return labelBuilder.Identifier == TargetId;
+			return audioDevice.Identifier == TargetId;
 		}
 	}
 
@@ -272,17 +272,17 @@ public class AudioDeviceNotifier : IMMNotificationClient
 	{
 		public Guid DeviceId;
 
-		internal bool MatchesDeviceId(AudioDevice labelBuilder)
+		internal bool MatchesDeviceId(AudioDevice audioDevice)
 		{
-			return labelBuilder.Identifier == DeviceId;
+			return audioDevice.Identifier == DeviceId;
 		}
 
 		/// <summary>
 		/// Same comparison as MatchesDeviceId.
 		/// </summary>
-		internal bool MatchesUnsetOrId(AudioDevice labelBuilder)
+		internal bool MatchesCaptureDeviceId(AudioDevice audioDevice)
 		{
-			return labelBuilder.Identifier == DeviceId;
+			return audioDevice.Identifier == DeviceId;
 		}
 	}
 }

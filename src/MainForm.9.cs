@@ -67,7 +67,7 @@ public partial class MainForm : Form
 		userBuffer.Add(defaultDevice);
 		// Sorting keys are applied in order, so the device name only breaks ties after the three
 		// flag keys; false sorts before true for each flag.
-		userBuffer.AddRange(reloadSource.GetVoices()
+		userBuffer.AddRange(reloadSource.GetRenderDevices()
 			.OrderBy(DelegateCache.Instance.IsVoiceAbsent)
 			.ThenBy(DelegateCache.Instance.HasVoiceValue)
 			.ThenBy(DelegateCache.Instance.IsNotEnabled)
@@ -76,7 +76,7 @@ public partial class MainForm : Form
 		_Rr1y2lVAaNff61O19IAskRerkQO.DataSource = voiceBindings;
 		_Rr1y2lVAaNff61O19IAskRerkQO.DropDown += AdjustDropDownWidth;
 		_Rr1y2lVAaNff61O19IAskRerkQO.SelectedIndexChanged += OnProfileDeviceChanged;
-		reloadSource.VoicesChanged += ReloadDevices;
+		reloadSource.RenderDevicesChanged += ReloadDevices;
 		languageList.MouseUp += OnVoiceListMouseUp;
 		languageList.SelectedIndexChanged += RefreshVoiceTree;
 		searchTextBox.TextChanged += OnSearchTextChanged;
@@ -114,7 +114,7 @@ public partial class MainForm : Form
 		defaultDevice.Identifier = null;
 		defaultDevice.IsSuffixed = true;
 		userBuffer.Add(defaultDevice);
-		userBuffer.AddRange(reloadSource.GetVoices()
+		userBuffer.AddRange(reloadSource.GetRenderDevices()
 			.OrderBy(DelegateCache.Instance.IsVoiceMissing)
 			.ThenBy(DelegateCache.Instance.HasVoiceSet)
 			.ThenBy(DelegateCache.Instance.IsNotActive)
