@@ -44,12 +44,11 @@ public class AudioDeviceNotifier : IMMNotificationClient
 
 	public AudioDeviceNotifier()
 	{
-		IMMNotificationClient iMMNotificationClient = this;
 		this._enumerator = new MMDeviceEnumerator();
 		this.RefreshDevices();
 		// Registration comes after the initial load so callbacks only ever modify lists that are
 		// already filled.
-		this._enumerator.RegisterEndpointNotificationCallback(iMMNotificationClient);
+		this._enumerator.RegisterEndpointNotificationCallback(this);
 	}
 
 	public void RefreshDevices()
@@ -80,13 +79,12 @@ public class AudioDeviceNotifier : IMMNotificationClient
 				// ID with fewer segments or a non-Guid segment throws, and the catch below drops
 				// that device from the list.
 				Guid id = Guid.Parse(device.ID.Split('.')[4]);
-				AudioDevice item2 = new AudioDevice
+				_renderDevices.Add(new AudioDevice
 				{
 					Prefix = device.FriendlyName,
 					Identifier = id,
 					IsSuffixed = device.State == DeviceState.Active
-				};
-				_renderDevices.Add(item2);
+				});
 			}
 			catch (Exception)
 			{
@@ -111,13 +109,12 @@ public class AudioDeviceNotifier : IMMNotificationClient
 			try
 			{
 				Guid id = Guid.Parse(device.ID.Split('.')[4]);
-				AudioDevice item2 = new AudioDevice
+				_captureDevices.Add(new AudioDevice
 				{
 					Prefix = device.FriendlyName,
 					Identifier = id,
 					IsSuffixed = device.State == DeviceState.Active
-				};
-				_captureDevices.Add(item2);
+				});
 			}
 			catch (Exception)
 			{
