@@ -3,21 +3,21 @@ using System.Runtime.CompilerServices;
 
 public class AudioDevice
 {
-	private string prefix;
+	private string name;
 
 	private Guid? identifier;
 
-	private bool isSuffixed;
+	private bool isActive;
 
-	public string Prefix
+	public string Name
 	{
 		get
 		{
-			return prefix;
+			return name;
 		}
 		set
 		{
-			prefix = value;
+			name = value;
 		}
 	}
 
@@ -33,24 +33,24 @@ public class AudioDevice
 		}
 	}
 
-	public bool IsSuffixed
+	public bool IsActive
 	{
 		get
 		{
-			return isSuffixed;
+			return isActive;
 		}
 		set
 		{
-			isSuffixed = value;
+			isActive = value;
 		}
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public override string ToString()
 	{
-		// When IsSuffixed is true an empty string is appended, so the label is Prefix unchanged;
+		// When IsActive is true an empty string is appended, so the label is Name unchanged;
 		// otherwise the suffix from Module.q is added.
-		return Concatenate(Prefix, IsSuffixed ? "" : Module.q<string>(-1876589148));
+		return Concatenate(Name, IsActive ? "" : Module.q<string>(-1876589148));
 	}
 
 	/// <summary>

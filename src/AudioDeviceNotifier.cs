@@ -65,9 +65,9 @@ public class AudioDeviceNotifier : IMMNotificationClient
 		this._renderDevices.Clear();
 		this._renderDevices.Add(new AudioDevice
 		{
-			Prefix = "Default",
+			Name = "Default",
 			Identifier = Guid.Empty,
-			IsSuffixed = true
+			IsActive = true
 		});
 		using IEnumerator<MMDevice> enumerator = this._enumerator.EnumerateAudioEndPoints(DataFlow.Render, DeviceState.All).GetEnumerator();
 		while (enumerator.MoveNext())
@@ -81,9 +81,9 @@ public class AudioDeviceNotifier : IMMNotificationClient
 				Guid id = Guid.Parse(device.ID.Split('.')[4]);
 				_renderDevices.Add(new AudioDevice
 				{
-					Prefix = device.FriendlyName,
+					Name = device.FriendlyName,
 					Identifier = id,
-					IsSuffixed = device.State == DeviceState.Active
+					IsActive = device.State == DeviceState.Active
 				});
 			}
 			catch (Exception)
@@ -98,9 +98,9 @@ public class AudioDeviceNotifier : IMMNotificationClient
 		this._captureDevices.Clear();
 		this._captureDevices.Add(new AudioDevice
 		{
-			Prefix = "Default",
+			Name = "Default",
 			Identifier = Guid.Empty,
-			IsSuffixed = true
+			IsActive = true
 		});
 		using IEnumerator<MMDevice> enumerator = this._enumerator.EnumerateAudioEndPoints(DataFlow.Capture, DeviceState.All).GetEnumerator();
 		while (enumerator.MoveNext())
@@ -111,9 +111,9 @@ public class AudioDeviceNotifier : IMMNotificationClient
 				Guid id = Guid.Parse(device.ID.Split('.')[4]);
 				_captureDevices.Add(new AudioDevice
 				{
-					Prefix = device.FriendlyName,
+					Name = device.FriendlyName,
 					Identifier = id,
-					IsSuffixed = device.State == DeviceState.Active
+					IsActive = device.State == DeviceState.Active
 				});
 			}
 			catch (Exception)
@@ -132,9 +132,9 @@ public class AudioDeviceNotifier : IMMNotificationClient
 		id = Guid.Parse(device.ID.Split('.')[4]);
 		audioDevice = new AudioDevice
 		{
-			Prefix = device.FriendlyName,
+			Name = device.FriendlyName,
 			Identifier = id,
-			IsSuffixed = device.State == DeviceState.Active
+			IsActive = device.State == DeviceState.Active
 		};
 		if (device.DataFlow == DataFlow.Render)
 		{
@@ -189,7 +189,7 @@ public class AudioDeviceNotifier : IMMNotificationClient
 
 	/// <summary>
 	/// An unknown device is treated as newly added, raising the Added event instead of
-	/// StateChanged; otherwise only IsSuffixed is updated, so the entry keeps its original Prefix.
+	/// StateChanged; otherwise only IsActive is updated, so the entry keeps its original Name.
 	/// </summary>
 	public void OnDeviceStateChanged(string deviceId, DeviceState newState)
 	{
@@ -203,17 +203,17 @@ public class AudioDeviceNotifier : IMMNotificationClient
 			AudioDevice audioDevice = this._renderDevices.FirstOrDefault(filter.MatchesDeviceId);
 			if (audioDevice != null)
 			{
-				// IsSuffixed follows newState here, while a newly built entry reads device.State.
-				audioDevice.IsSuffixed = newState == DeviceState.Active;
+				// IsActive follows newState here, while a newly built entry reads device.State.
+				audioDevice.IsActive = newState == DeviceState.Active;
 				this.RenderDeviceStateChanged?.Invoke(this, audioDevice);
 			}
 			else
 			{
 				audioDevice = new AudioDevice
 				{
-					Prefix = device.FriendlyName,
+					Name = device.FriendlyName,
 					Identifier = filter.DeviceId,
-					IsSuffixed = device.State == DeviceState.Active
+					IsActive = device.State == DeviceState.Active
 				};
 				this._renderDevices.Add(audioDevice);
 				this.RenderDeviceAdded?.Invoke(this, audioDevice);
@@ -225,16 +225,16 @@ public class AudioDeviceNotifier : IMMNotificationClient
 			AudioDevice audioDevice = this._captureDevices.FirstOrDefault(filter.MatchesCaptureDeviceId);
 			if (audioDevice != null)
 			{
-				audioDevice.IsSuffixed = newState == DeviceState.Active;
+				audioDevice.IsActive = newState == DeviceState.Active;
 				this.CaptureDeviceStateChanged?.Invoke(this, audioDevice);
 			}
 			else
 			{
 				audioDevice = new AudioDevice
 				{
-					Prefix = device.FriendlyName,
+					Name = device.FriendlyName,
 					Identifier = filter.DeviceId,
-					IsSuffixed = device.State == DeviceState.Active
+					IsActive = device.State == DeviceState.Active
 				};
 				this._captureDevices.Add(audioDevice);
 				this.CaptureDeviceAdded?.Invoke(this, audioDevice);

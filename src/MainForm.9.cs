@@ -61,9 +61,9 @@ public partial class MainForm : Form
 		stringBindings = new BindingList<object>(pendingActions);
 		languageComboBox.DataSource = stringBindings;
 		AudioDevice defaultDevice = new AudioDevice();
-		defaultDevice.Prefix = "(default)";
+		defaultDevice.Name = "(default)";
 		defaultDevice.Identifier = null;
-		defaultDevice.IsSuffixed = true;
+		defaultDevice.IsActive = true;
 		userBuffer.Add(defaultDevice);
 		// Sorting keys are applied in order, so the device name only breaks ties after the three
 		// flag keys; false sorts before true for each flag.
@@ -110,9 +110,9 @@ public partial class MainForm : Form
 		// device for the selected profile, which then gets its own device selected again.
 		userBuffer.Clear();
 		AudioDevice defaultDevice = new AudioDevice();
-		defaultDevice.Prefix = "(default)";
+		defaultDevice.Name = "(default)";
 		defaultDevice.Identifier = null;
-		defaultDevice.IsSuffixed = true;
+		defaultDevice.IsActive = true;
 		userBuffer.Add(defaultDevice);
 		userBuffer.AddRange(reloadSource.GetRenderDevices()
 			.OrderBy(DelegateCache.Instance.IsVoiceMissing)

@@ -367,22 +367,22 @@ public partial class MainForm : Form
 
         internal bool HasVoiceValue(AudioDevice device) => device.Identifier.HasValue;
 
-        internal bool IsNotEnabled(AudioDevice device) => !device.IsSuffixed;
+        internal bool IsNotEnabled(AudioDevice device) => !device.IsActive;
 
-        internal string GetNameOf(AudioDevice device) => device.Prefix;
+        internal string GetNameOf(AudioDevice device) => device.Name;
 
         internal bool IsVoiceMissing(AudioDevice device) => !device.Identifier.HasValue;
 
         internal bool HasVoiceSet(AudioDevice device) => device.Identifier.HasValue;
 
-        internal bool IsNotActive(AudioDevice device) => !device.IsSuffixed;
+        internal bool IsNotActive(AudioDevice device) => !device.IsActive;
 
-        internal string GetLabelOf(AudioDevice device) => device.Prefix;
+        internal string GetLabelOf(AudioDevice device) => device.Name;
 
         // Keyed so that connected devices (false) sort before disconnected ones.
-        internal bool IsNotDisconnected(AudioDevice device) => !device.IsSuffixed;
+        internal bool IsNotDisconnected(AudioDevice device) => !device.IsActive;
 
-        internal string GetDisplayNameOf(AudioDevice device) => device.Prefix;
+        internal string GetDisplayNameOf(AudioDevice device) => device.Name;
 
         internal TreeNode GetCommandNode(VoiceCommand command) => new TreeNode(command.Command);
 

@@ -62,7 +62,7 @@ public abstract class SignedInCore : ChatServer, IDisposable
     protected SignedInCore(string name, Action<BotSettings> setUp)
     {
         Environment.SetEnvironmentVariable("AUDIO_OUT_DIR", Path.Combine(Path.GetTempPath(), name + "-audio-" + Guid.NewGuid().ToString("N")));
-        Settings.textToSpeech.DeviceGuid = new AudioDeviceNotifier().Devices.First(d => d.Prefix.StartsWith("Headphones")).Identifier;
+        Settings.textToSpeech.DeviceGuid = new AudioDeviceNotifier().Devices.First(d => d.Name.StartsWith("Headphones")).Identifier;
         Settings.Enabled = Settings.SayEverything = true;
         Settings.Permissions = UserRole.Viewer;
         setUp(Settings);

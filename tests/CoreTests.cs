@@ -37,7 +37,7 @@ public class CoreTests : IDisposable
     {
         Environment.SetEnvironmentVariable("AUDIO_OUT_DIR", _audio);
         var settings = new BotSettings();
-        settings.textToSpeech.DeviceGuid = new AudioDeviceNotifier().Devices.First(d => d.Prefix.StartsWith("Headphones")).Identifier;
+        settings.textToSpeech.DeviceGuid = new AudioDeviceNotifier().Devices.First(d => d.Name.StartsWith("Headphones")).Identifier;
         // The program's own services, as Program.Main builds them.
         _services = AppBootstrap.CreateServices(settings);
         _core = _services.GetRequiredService<ConnectionHandler>();

@@ -160,7 +160,7 @@ public class MainWindowProfilesTests
         var profile = new ProfileRepository().Profiles.Single(p => p.Name == name);
         var kept = profile.Voices.Single();
         Assert.Equal((firstVoice, 3d, -2d, 0.8f), (kept.Name, kept.Pitch, kept.Rate, kept.Volume));
-        Assert.Equal(new AudioDeviceNotifier().Devices.Single(d => d.Prefix.StartsWith("Headphones")).Identifier, profile.AudioDevice);
+        Assert.Equal(new AudioDeviceNotifier().Devices.Single(d => d.Name.StartsWith("Headphones")).Identifier, profile.AudioDevice);
 
         // Loaded from the file at the next start, the profile's voice count still follows its voices.
         MainWindowTestWindow.Run((form, services) =>
@@ -182,7 +182,7 @@ public class MainWindowProfilesTests
         var folder = Path.Combine(Path.GetTempPath(), "mainwindow-profiles-audio-" + Guid.NewGuid());
         var audioOut = Environment.GetEnvironmentVariable("AUDIO_OUT_DIR");
         Environment.SetEnvironmentVariable("AUDIO_OUT_DIR", folder);
-        var headphones = new AudioDeviceNotifier().Devices.Single(d => d.Prefix.StartsWith("Headphones")).Identifier;
+        var headphones = new AudioDeviceNotifier().Devices.Single(d => d.Name.StartsWith("Headphones")).Identifier;
         try
         {
             MainWindowTestWindow.Run((form, services) =>

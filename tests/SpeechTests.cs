@@ -31,7 +31,7 @@ public class SpeechTests : IDisposable
     public SpeechTests()
     {
         Environment.SetEnvironmentVariable("AUDIO_OUT_DIR", _dir);
-        _settings.textToSpeech.DeviceGuid = new AudioDeviceNotifier().Devices.First(d => d.Prefix.StartsWith("Headphones")).Identifier;
+        _settings.textToSpeech.DeviceGuid = new AudioDeviceNotifier().Devices.First(d => d.Name.StartsWith("Headphones")).Identifier;
         _history = new VoiceHistoryStore();
         _engine = new SpeechEngine(_settings, new ViewerCache(_settings, new ProfileRepository()), _history);
     }
