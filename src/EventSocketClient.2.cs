@@ -8,7 +8,7 @@ public partial class EventSocketClient
     #region Event Subs
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void OnDonation(object sender, DonationEventArgs2 e)
+    private void OnDonation(object sender, StreamlabsDonationEventArgs e)
     {
         // Every donation is logged, even when speech is switched off or the amount is too low.
         OnLogMessage("Donation", e.User + ": " + e.Message + " (" + e.Id + ")");

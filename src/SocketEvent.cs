@@ -52,7 +52,7 @@ public class AckEventArgs : EventArgs
     }
 }
 
-public class DonationEventArgs2 : EventArgs
+public class StreamlabsDonationEventArgs : EventArgs
 {
     public string User { get; set; }
     public string Message { get; set; }

@@ -45,7 +45,7 @@ public class SocketManager
     public event EventHandler<SocketEventArgs> EventReceived;
     public event EventHandler<BinaryEventArgs> BinaryEventReceived;
     public event EventHandler<AckEventArgs> AckReceived;
-    public event EventHandler<DonationEventArgs2> DonationReceived;
+    public event EventHandler<StreamlabsDonationEventArgs> DonationReceived;
     public event EventHandler<MerchandiseEventArgs> MerchandiseReceived;
 
     public void SetEndpointPath(string token)
@@ -328,7 +328,7 @@ public class SocketManager
                 EventReceived?.Invoke(this, new SocketEventArgs(socketEvent));
 
                 if (socketEvent.Type == "donation")
-                    DonationReceived?.Invoke(this, new DonationEventArgs2 { User = socketEvent.User, Message = socketEvent.Message, Id = socketEvent.Id, Amount = socketEvent.Amount, Currency = socketEvent.Currency });
+                    DonationReceived?.Invoke(this, new StreamlabsDonationEventArgs { User = socketEvent.User, Message = socketEvent.Message, Id = socketEvent.Id, Amount = socketEvent.Amount, Currency = socketEvent.Currency });
                 else if (socketEvent.Type == "merch")
                     MerchandiseReceived?.Invoke(this, new MerchandiseEventArgs { User = socketEvent.User, Message = socketEvent.Message, Item = socketEvent.Item });
             }
