@@ -19,7 +19,7 @@ public class SocketManager
 {
     public const string SocketIoUrl = "wss://sockets.streamlabs.com/socket.io/";
 
-    private readonly SemaphoreSlim _disconnectOperationSlim = new SemaphoreSlim(1);
+    private readonly SemaphoreSlim _sendOperationSlim = new SemaphoreSlim(1);
     private readonly SemaphoreSlim _connectOperationSlim = new SemaphoreSlim(1);
     private readonly object _writeLock = new object();
     
@@ -432,7 +432,7 @@ public class SocketManager
         Log.Verbose("Sending: " + msg);
 
         // Serialises sends so only one Send runs on the socket at a time.
-        await _disconnectOperationSlim.WaitAsync();
+        await _sendOperationSlim.WaitAsync();
 
         try
         {
@@ -451,7 +451,7 @@ public class SocketManager
             // Raised in finally, so MessageSent fires even when Send threw a WebSocketException
             // and the message was not delivered.
             MessageSent?.Invoke(this, msg);
-            _disconnectOperationSlim.Release();
+            _sendOperationSlim.Release();
         }
     }
     
