@@ -16,7 +16,7 @@ public class TipSpeakerClient
     private readonly BotSettings _settings;
     private readonly ProfileRepository _profileRepository;
     private readonly SpeechEngine _speechEngine;
-    private readonly StreamElements_Internal _client;
+    private readonly StreamElementsClient _client;
     private readonly Timer _reconnectTimer = new Timer(2000) { AutoReset = false };
 
     public event EventHandler MessageReceived, Connected, Joined, Left, Reconnecting, Disconnected;
@@ -30,7 +30,7 @@ public class TipSpeakerClient
         _profileRepository = profileRepository;
         _speechEngine = speechEngine;
 
-        _client = new StreamElements_Internal(null, new List<string>(), new StreamElementsToken());
+        _client = new StreamElementsClient(null, new List<string>(), new StreamElementsToken());
         _client.OnRecieveInternalEvent += OnSocketConnected;
         _client.SocketAuthenticated += (s, e) => Joined?.Invoke(this, EventArgs.Empty);
         _client.SocketUnauthorized += (s, e) => Left?.Invoke(this, EventArgs.Empty);

@@ -16,7 +16,7 @@ using WebSocketCloseStatus = System.Net.WebSockets.WebSocketCloseStatus;
 
 namespace StreamElements
 {
-    public class StreamElements_Internal
+    public class StreamElementsClient
     {
         public const string WS_URL = "wss://realtime.streamelements.com/socket.io/?EIO=3&transport=websocket";
         private const string LOCAL_WS_URL = "http://localhost:8113/";
@@ -67,7 +67,7 @@ namespace StreamElements
         /// token must be non-null, because its JWTToken and ChannelID are read here. The jwtToken
         /// argument is stored as CHANNEL_ID.
         /// </summary>
-        public StreamElements_Internal(string jwtToken, List<string> channels, StreamElementsToken token, string url = "http://localhost:8113/")
+        public StreamElementsClient(string jwtToken, List<string> channels, StreamElementsToken token, string url = "http://localhost:8113/")
         {
             CHANNEL_ID = jwtToken;
             Channels = channels;
