@@ -36,8 +36,8 @@ namespace StreamElements
             {
                 // Reads the field once, because the close handler can set it to null between the
                 // null check and IsAlive.
-                WebSocket _c = _webSocket;
-                return _c != null && _c.IsAlive;
+                WebSocket socket = _webSocket;
+                return socket != null && socket.IsAlive;
             }
         }
 
@@ -52,7 +52,7 @@ namespace StreamElements
         public event EventHandler ErrorOccurred;
         public event EventHandler<Event> EventReceived;
         public event EventHandler<EventTest> TestEventReceived;
-        public event EventHandler<NewGenericEvent> SessionUpdated;
+        public event EventHandler<SessionUpdatedEventArgs> SessionUpdated;
 
         // Maintain internal websocket
         private Channel<string> writeBuffer;
@@ -72,20 +72,20 @@ namespace StreamElements
             CHANNEL_ID = jwtToken;
             Channels = channels;
             Token = token;
-            StreamElementsOptions _c = new StreamElementsOptions();
-            _c.JWTToken = Token.JWTToken;
-            _c.WSUrl = WS_URL;
-            _c.ChannelID = Token.ChannelID;
-            _c.LocalWSUrl = url;
-            _c.AuthMethod = "jwt";
-            _c.EventRaw = "EVENT";
-            _c.EventName = "event::";
-            _c.EventTestName = "event:test";
-            _c.Channels = Channels;
-            Auth = new StreamElementsAuth(_c);
+            StreamElementsOptions options = new StreamElementsOptions();
+            options.JWTToken = Token.JWTToken;
+            options.WSUrl = WS_URL;
+            options.ChannelID = Token.ChannelID;
+            options.LocalWSUrl = url;
+            options.AuthMethod = "jwt";
+            options.EventRaw = "EVENT";
+            options.EventName = "event::";
+            options.EventTestName = "event:test";
+            options.Channels = Channels;
+            Auth = new StreamElementsAuth(options);
         }
 
-        private async void ResetTimer(object sender, System.Timers.ElapsedEventArgs e)
+        private async void OnPingTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             // "2" is the Engine.IO ping. It is sent on every timer tick to keep the socket open.
             await SendMessageToMainAsync("2", true);
@@ -189,7 +189,7 @@ namespace StreamElements
             return true;
         }
 
-        internal async Task<StreamElementsToken> GenerateJWTSync(bool refreshIfExpired = true)
+        internal async Task<StreamElementsToken> GetTokenAsync(bool refreshIfExpired = true)
         {
             // Refreshes only once expired. If the refresh throws, the old token is returned. If it
             // yields null, or there is no token, null is returned.
@@ -280,7 +280,7 @@ namespace StreamElements
                 _webSocket = null;
                 if (_timer != null)
                 {
-                    _timer.Elapsed -= ResetTimer;
+                    _timer.Elapsed -= OnPingTimerElapsed;
                     _timer.Stop();
                     _timer = null;
                 }
@@ -305,8 +305,8 @@ namespace StreamElements
                     // Close comes before Dispose. Any exception from either is swallowed, so
                     // Disconnect never throws.
                     _webSocket.Close(CloseStatusCode.Normal, "Closing Websocket");
-                    WebSocket _c = _webSocket;
-                    ((IDisposable)_c)?.Dispose();
+                    WebSocket socket = _webSocket;
+                    ((IDisposable)socket)?.Dispose();
                 }
                 catch
                 {
@@ -323,7 +323,7 @@ namespace StreamElements
         {
             if (_timer != null)
             {
-                _timer.Elapsed -= ResetTimer;
+                _timer.Elapsed -= OnPingTimerElapsed;
                 _timer.Stop();
                 _timer = null;
             }
@@ -413,7 +413,7 @@ namespace StreamElements
                         // A new timer is created for each Open handshake. The close handler and
                         // the connect failure path stop and detach it.
                         _timer = new System.Timers.Timer();
-                        _timer.Elapsed += ResetTimer;
+                        _timer.Elapsed += OnPingTimerElapsed;
                         // The interval in milliseconds comes from the handshake's "pingInterval"
                         // field, or is 25000 when that field is absent.
                         _timer.Interval = handshakeData?.SelectToken("pingInterval")?.Value<int>() ?? 25000;
@@ -532,7 +532,7 @@ namespace StreamElements
             else if (type == "events:update")
             {
                 SessionUpdate update = data.ToObject<SessionUpdate>();
-                SessionUpdated?.Invoke(this, new NewGenericEvent(update));
+                SessionUpdated?.Invoke(this, new SessionUpdatedEventArgs(update));
             }
             else
             {

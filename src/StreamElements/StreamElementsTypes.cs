@@ -98,11 +98,11 @@ namespace StreamElements
         }
     }
 
-    public class NewGenericEvent : EventArgs
+    public class SessionUpdatedEventArgs : EventArgs
     {
         public SessionUpdate Data { get; }
 
-        public NewGenericEvent(SessionUpdate data)
+        public SessionUpdatedEventArgs(SessionUpdate data)
         {
             Data = data;
         }
