@@ -41,7 +41,7 @@ public class TtsClient
     /// Returns null when the request yields no response, a non-success status, a non-200 service
     /// code or no "result"; any exception is rethrown as HttpStatusException.
     /// </summary>
-    public async Task<MemoryStream> SynthesizeAsync(NamedRecord voice, string text)
+    public async Task<MemoryStream> SynthesizeAsync(TtsMonsterVoice voice, string text)
     {
         try
         {
@@ -122,7 +122,7 @@ public class TtsClient
         }
     }
 
-    public async Task<List<NamedRecord>> GetVoicesAsync()
+    public async Task<List<TtsMonsterVoice>> GetVoicesAsync()
     {
         var body = new JObject();
         body["firebaseKey"] = _firebaseKey;
@@ -138,7 +138,7 @@ public class TtsClient
             {
                 // A null response yields an empty list, whereas a non-success status throws;
                 // callers see no voices rather than an error.
-                return new List<NamedRecord>();
+                return new List<TtsMonsterVoice>();
             }
 
             if (!response.IsSuccessStatusCode)
@@ -149,15 +149,15 @@ public class TtsClient
             var jsonObject = (JObject) await JsonResponseExtensions.ReadJsonAsync(response);
             JToken result;
             if (!jsonObject.TryGetValue("result", out result))
-                return new List<NamedRecord>();
+                return new List<TtsMonsterVoice>();
 
             JToken voices;
             if (!((JObject)result).TryGetValue("voices", out voices))
-                return new List<NamedRecord>();
+                return new List<TtsMonsterVoice>();
 
             JArray voicesArray = (JArray)voices;
 
-            var voiceList = new List<NamedRecord>();
+            var voiceList = new List<TtsMonsterVoice>();
             using (var enumerator = voicesArray.GetEnumerator())
             {
                 // Each array entry is read as a plain string name; a non-string entry throws and
@@ -165,7 +165,7 @@ public class TtsClient
                 while (enumerator.MoveNext())
                 {
                     var cur = enumerator.Current;
-                    var voice = new NamedRecord();
+                    var voice = new TtsMonsterVoice();
                     voice.Name = cur.Value<string>();
                     voiceList.Add(voice);
                 }

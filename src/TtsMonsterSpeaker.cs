@@ -12,7 +12,7 @@ internal class TtsMonsterSpeaker : SpeechPlayer
     private string _apiToken;
     private string _voiceRef;
     private readonly TtsClient _ttsMonster;
-    private List<NamedRecord> _sourceLines;
+    private List<TtsMonsterVoice> _sourceLines;
 
     public TtsMonsterSpeaker(string key, string voiceRef)
     {
@@ -41,7 +41,7 @@ internal class TtsMonsterSpeaker : SpeechPlayer
 
     internal async Task SpeakAsync(SpeechRequest b)
     {
-        var sourceLine = b.SourceVoice as NamedRecord;
+        var sourceLine = b.SourceVoice as TtsMonsterVoice;
         // Priority is the text length, so longer messages get higher values.
         b.Priority = b.Text.Length;
 

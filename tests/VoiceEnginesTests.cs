@@ -149,7 +149,7 @@ public class VoiceEnginesTests : IDisposable
         Tts.TtsMonsterUserId = "user";
         Tts.TtsMonsterApiKey = "key";
         var played = SpeaksAloud(await _engine.InitializeTtsMonsterAsync(), VoiceType.TtsMonster);
-        var voice = (NamedRecord)_engine.VoiceOptions.First(v => v.Provider == VoiceType.TtsMonster).Source;
+        var voice = (TtsMonsterVoice)_engine.VoiceOptions.First(v => v.Provider == VoiceType.TtsMonster).Source;
         // The whole text is played: the stand-in's MP3 is as long as espeak-ng's speech of it, within a fifth.
         using (var reader = new WaveFileReader(new MemoryStream(Espeak.Synthesize(SpokenText, voice.Name))))
             Assert.InRange(played, TimeSpan.FromTicks(reader.TotalTime.Ticks * 4 / 5), TimeSpan.FromTicks(reader.TotalTime.Ticks * 6 / 5));

@@ -133,7 +133,7 @@ using System.Runtime.Serialization.Json;
 			Locale = GetMideMexLocale(voice);
 		}
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public VoiceDescriptor(NamedRecord voice) {
+		public VoiceDescriptor(TtsMonsterVoice voice) {
 			DisplayName = AppendText(Module.o<string>(1301703246), GetTtsMonsterName(voice));
 			Provider = Speaker.Enums.VoiceType.TtsMonster;
 			Source = voice;
@@ -246,6 +246,6 @@ using System.Runtime.Serialization.Json;
 		internal static string GetMideMexLocale(SpeechChunk voice) =>
 			voice.GetLocale();
 
-		internal static string GetTtsMonsterName(NamedRecord voice) =>
+		internal static string GetTtsMonsterName(TtsMonsterVoice voice) =>
 			voice.GetName();
 	}

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-public class NamedRecord
+public class TtsMonsterVoice
 {
     /// <summary>
     /// Binds to the JSON "name" field; a reply without it leaves Name null.
