@@ -10,7 +10,7 @@ internal class WatsonSpeechSynthesizer : SpeechPlayer
     private string _secret;
 
     private readonly MidemexClient _service;
-    private List<SpeechChunk> _voices;
+    private List<MideMexVoice> _voices;
     private int _minQuality = 85;
     
     /// <summary>
@@ -62,7 +62,7 @@ internal class WatsonSpeechSynthesizer : SpeechPlayer
     /// <param name="prompt">The prompt.</param>
     internal async Task SpeakAsync(SpeechRequest prompt)
     {
-        var item = prompt.SourceVoice as SpeechChunk;
+        var item = prompt.SourceVoice as MideMexVoice;
         // Longer text gets a higher priority value, one per character.
         prompt.Priority = prompt.Text.Length;
 

@@ -44,7 +44,7 @@ public class MidemexClient : IDisposable
     /// <summary>
     /// Get MideMex synthesized audio for the provided voice and text
     /// </summary>
-    public async Task<MemoryStream> SynthesizeSpeechAsync(SpeechChunk voice, string text)
+    public async Task<MemoryStream> SynthesizeSpeechAsync(MideMexVoice voice, string text)
     {
         var path = "/texttospeech";
 
@@ -110,7 +110,7 @@ public class MidemexClient : IDisposable
     /// <summary>
     /// Returns all enabled voices, optionally only those with at least the given score
     /// </summary>
-    public async Task<List<SpeechChunk>> GetVoicesAsync(int minimumScore = 0)
+    public async Task<List<MideMexVoice>> GetVoicesAsync(int minimumScore = 0)
     {
         var voices = await FetchVoiceListAsync().ConfigureAwait(false);
         // The two lists are fetched one after the other, and either failure aborts the whole call.
@@ -130,7 +130,7 @@ public class MidemexClient : IDisposable
             }
         }
 
-        IEnumerable<SpeechChunk> result = voices.Where(x => x.Enabled);
+        IEnumerable<MideMexVoice> result = voices.Where(x => x.Enabled);
         // A minimum of zero or less disables score filtering. With a positive minimum, voices that
         // had no statistics are kept only if their default score reaches it.
         if (minimumScore > 0)
@@ -143,7 +143,7 @@ public class MidemexClient : IDisposable
     /// <summary>
     /// Returns all of the available voices.
     /// </summary>
-    private async Task<List<SpeechChunk>> FetchVoiceListAsync()
+    private async Task<List<MideMexVoice>> FetchVoiceListAsync()
     {
         var path = "";
 
@@ -163,11 +163,11 @@ public class MidemexClient : IDisposable
 
                 var json = await JsonResponseExtensions.ReadJsonAsync(response);
                 var results = json.Value<JArray>();
-                var voices = new List<SpeechChunk>();
+                var voices = new List<MideMexVoice>();
 
                 foreach (var result in results)
                 {
-                    var voice = new SpeechChunk();
+                    var voice = new MideMexVoice();
                     voice.DisplayName = result.Value<string>("");
                     voice.ImageUrl = result.Value<string>("");
                     voice.Name = result.Value<string>("");
@@ -219,7 +219,7 @@ public class MidemexClient : IDisposable
             throw new HttpStatusException(ex.Message);
         }
 
-        return new List<SpeechChunk>();
+        return new List<MideMexVoice>();
     }
 
     /// <summary>

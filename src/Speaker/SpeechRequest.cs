@@ -126,7 +126,7 @@ using System.Runtime.Serialization.Json;
 			Locale = GetCereLocale(voice);
 		}
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public VoiceDescriptor(SpeechChunk voice) {
+		public VoiceDescriptor(MideMexVoice voice) {
 			DisplayName = JoinStrings(new string[]{Module.s<string>(911180578), GetMideMexName(voice), Module.s<string>(1947543146), GetMideMexLanguage(voice), Module.p<string>(103574032), GetMideMexGender(voice)});
 			Provider = Speaker.Enums.VoiceType.MideMex;
 			Source = voice;
@@ -234,16 +234,16 @@ using System.Runtime.Serialization.Json;
 		internal static string GetCereLocale(CereVoice voice) =>
 			voice.GetLocale();
 
-		internal static string GetMideMexName(SpeechChunk voice) =>
+		internal static string GetMideMexName(MideMexVoice voice) =>
 			voice.GetName();
 
-		internal static string GetMideMexLanguage(SpeechChunk voice) =>
+		internal static string GetMideMexLanguage(MideMexVoice voice) =>
 			voice.GetLanguage();
 
-		internal static string GetMideMexGender(SpeechChunk voice) =>
+		internal static string GetMideMexGender(MideMexVoice voice) =>
 			voice.GetGender();
 
-		internal static string GetMideMexLocale(SpeechChunk voice) =>
+		internal static string GetMideMexLocale(MideMexVoice voice) =>
 			voice.GetLocale();
 
 		internal static string GetTtsMonsterName(TtsMonsterVoice voice) =>

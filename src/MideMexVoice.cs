@@ -1,7 +1,7 @@
 /// <summary>
-/// One MideMex voice, with its votes (the client calls it Voice, the provider SpeechChunk).
+/// One MideMex voice, with its votes.
 /// </summary>
-public class SpeechChunk
+public class MideMexVoice
 {
     public string DisplayName { get; set; }
     public string ImageUrl { get; set; }
