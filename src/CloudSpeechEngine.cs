@@ -33,7 +33,7 @@ internal class CloudSpeechEngine : SpeechPlayer
     }
     public override async Task<List<VoiceDescriptor>> GetVoicesAsync()
     {
-        List<WelderiaGender> cloudVoices = await _proxy.GetVoices().ConfigureAwait(false);
+        List<WelderiaVoice> cloudVoices = await _proxy.GetVoices().ConfigureAwait(false);
 
         List<VoiceDescriptor> voices = new List<VoiceDescriptor>();
         voices.AddRange(cloudVoices.Select(v => new VoiceDescriptor(v)).OrderBy(v => v.DisplayName));
@@ -46,7 +46,7 @@ internal class CloudSpeechEngine : SpeechPlayer
     }
     internal async Task SpeakAsync(SpeechRequest request)
     {
-        WelderiaGender voice = request.SourceVoice as WelderiaGender;
+        WelderiaVoice voice = request.SourceVoice as WelderiaVoice;
 
         // Pitch 1 maps to 100 and each unit moves it by 10, so Pitch 0 gives 90. The result is
         // kept within 30–300, except that an exact 0 (Pitch -9) is passed through unchanged.

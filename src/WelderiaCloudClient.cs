@@ -143,7 +143,7 @@ public class WelderiaCloudClient : IDisposable
         }
     }
 
-    public async Task<List<WelderiaGender>> GetVoices()
+    public async Task<List<WelderiaVoice>> GetVoices()
     {
         try
         {
@@ -151,7 +151,7 @@ public class WelderiaCloudClient : IDisposable
 
             if (result == null)
             {
-                return new List<WelderiaGender>();
+                return new List<WelderiaVoice>();
             }
 
             if (!result.IsSuccessStatusCode)
@@ -163,14 +163,14 @@ public class WelderiaCloudClient : IDisposable
 
             if (!json.ContainsKey("voices"))
             {
-                return new List<WelderiaGender>();
+                return new List<WelderiaVoice>();
             }
 
-            var voices = new List<WelderiaGender>();
+            var voices = new List<WelderiaVoice>();
 
             foreach (var v in ((JToken)json).Value<JArray>("voices"))
             {
-                var voice = new WelderiaGender();
+                var voice = new WelderiaVoice();
                 voice.Id = v.Value<string>("ident");
                 // Name is the ident with line breaks removed and tabs turned into spaces.
                 voice.Name = Sanitize(voice.Id);
@@ -202,7 +202,7 @@ public class WelderiaCloudClient : IDisposable
         }
     }
 
-    public async Task<MemoryStream> Synthesize(WelderiaGender voice, string text, int rate, int volume)
+    public async Task<MemoryStream> Synthesize(WelderiaVoice voice, string text, int rate, int volume)
     {
         var request = new JObject();
         request["cl_vers"] = "1-30";

@@ -112,7 +112,7 @@ using System.Runtime.Serialization.Json;
 			Locale = GetAzureLocale(voice);
 		}
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-		public VoiceDescriptor(WelderiaGender voice) {
+		public VoiceDescriptor(WelderiaVoice voice) {
 			DisplayName = ConcatParts(Module.p<string>(-680111696), GetWelderiaName(voice), Module.p<string>(103574032), GetWelderiaLanguage(voice));
 			Provider = Speaker.Enums.VoiceType.WelderiaCloud;
 			Source = voice;
@@ -213,13 +213,13 @@ using System.Runtime.Serialization.Json;
 		internal static string GetAzureLocale(Microsoft.CognitiveServices.Speech.VoiceInfo voice) =>
 			voice.Locale;
 
-		internal static string GetWelderiaName(WelderiaGender voice) =>
+		internal static string GetWelderiaName(WelderiaVoice voice) =>
 			voice.GetName();
 
-		internal static string GetWelderiaLanguage(WelderiaGender voice) =>
+		internal static string GetWelderiaLanguage(WelderiaVoice voice) =>
 			voice.GetLanguage();
 
-		internal static string GetWelderiaGender(WelderiaGender voice) =>
+		internal static string GetWelderiaGender(WelderiaVoice voice) =>
 			voice.GetGender();
 
 		internal static string GetCereName(CereVoice voice) =>

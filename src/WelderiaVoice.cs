@@ -4,7 +4,7 @@ using Newtonsoft.Json;
 /// One voice entry from the service's JSON; each property binds to the lowercase key named in its
 /// attribute.
 /// </summary>
-public class WelderiaGender
+public class WelderiaVoice
 {
     [JsonProperty("name")]
     public string Name { get; set; }
