@@ -17,7 +17,7 @@ public class WelderiaVoice
     [JsonProperty("locale")]
     public string Locale { get; set; }
     /// <summary>
-    /// Read as an integer here, unlike the "M"/"F" text codes ChoiceValue matches.
+    /// Read as an integer here, unlike the "M"/"F" text codes VoiceGender matches.
     /// </summary>
     [JsonProperty("gender")]
     public int Gender { get; set; }
