@@ -26,13 +26,13 @@ public partial class AllaVelClient
                     {
                         var allavelVoice = new CereVoice
                         {
-                            _YDEMz1GoKi4fsimtmvq6ekS0xGD = voice.Value<string>(Module.s<string>(1980563643)),
-                            _m45bSmZGG55fIadGUh8IF7VVrp3 = voice.Value<string>(Module.o<string>(-147018049)) == Module.r<string>(-1701140915) ? 0 : 1,
-                            _VP3ILk5ERN0A2gGdL9FXcF3R8Vu = voice.Value<string>(Module.o<string>(77100466)),
-                            _4s8S0vSzAtyUY4iTMHz86U04ASF = voice.Value<JToken>(Module.q<string>(-804899142)).Type == JTokenType.Array
+                            Name = voice.Value<string>(Module.s<string>(1980563643)),
+                            Gender = voice.Value<string>(Module.o<string>(-147018049)) == Module.r<string>(-1701140915) ? 0 : 1,
+                            Language = voice.Value<string>(Module.o<string>(77100466)),
+                            SampleRate = voice.Value<JToken>(Module.q<string>(-804899142)).Type == JTokenType.Array
                                 ? voice.Value<JToken>(Module.p<string>(1358906002)).Children().Values<int>().Last()
                                 : voice.Value<int>(Module.q<string>(-804899142)),
-                            _hADCWosSA4sMMQc2ixBswHXR1Bb = voice.Value<string>(Module.s<string>(999352043)),
+                            Locale = voice.Value<string>(Module.s<string>(999352043)),
                             _0naCssVleNPtFTcgSt1xosH3tiJ = voice.Value<string>(Module.q<string>(-194415431)),
                             _pAtlldgAfzTGnitnzrTdFO6PMlF = voice.Value<string>(Module.p<string>(-627692612)),
                             _kfrghrDaglkK1bR3vbqbsdge4U9 = voice.Value<string>(Module.p<string>(1245429512)),

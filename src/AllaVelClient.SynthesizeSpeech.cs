@@ -14,9 +14,9 @@ public partial class AllaVelClient
     {
         var parameters = new Dictionary<string, string>
         {
-            { Module.o<string>(1373225592), voice._YDEMz1GoKi4fsimtmvq6ekS0xGD },
+            { Module.o<string>(1373225592), voice.Name },
             { Module.o<string>(1590403255), Module.q<string>(-1485358121) },
-            { Module.r<string>(253197857), voice._4s8S0vSzAtyUY4iTMHz86U04ASF.ToString() },
+            { Module.r<string>(253197857), voice.SampleRate.ToString() },
             { Module.s<string>(999352043), voice._pAtlldgAfzTGnitnzrTdFO6PMlF },
             { Module.p<string>(-1289892150), voice._0naCssVleNPtFTcgSt1xosH3tiJ }
         };
