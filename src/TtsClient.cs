@@ -92,8 +92,8 @@ public class TtsClient
             }
 
             var mp3Link = result.Value<string>("url");
-            var response2 = await HttpRequests.GetAsync(_httpClient, mp3Link, null, "audio/mpeg");
-            if (!response2.IsSuccessStatusCode)
+            var audioResponse = await HttpRequests.GetAsync(_httpClient, mp3Link, null, "audio/mpeg");
+            if (!audioResponse.IsSuccessStatusCode)
             {
                 return null;
             }
@@ -101,7 +101,7 @@ public class TtsClient
             // The whole audio body is buffered here; its position is left at the end after the
             // copy, so callers must seek to zero before reading.
             var memoryStream = new MemoryStream();
-            using (var mp3 = await response2.Content.ReadAsStreamAsync())
+            using (var mp3 = await audioResponse.Content.ReadAsStreamAsync())
             {
                 var buffer = new byte[16384];
                 while (true)
