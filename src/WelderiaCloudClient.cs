@@ -86,7 +86,7 @@ public class WelderiaCloudClient : IDisposable
                     var error = await result.ReadAsJObjectAsync();
                     // A 401 carries a JSON body whose "error" text becomes the exception message;
                     // other failures carry the raw body instead.
-                    throw new ResponseFailureException(((JToken)error).Value<string>("error"));
+                    throw new ResponseFailureException(error.Value<string>("error"));
                 }
                 else
                 {
@@ -103,7 +103,7 @@ public class WelderiaCloudClient : IDisposable
 
             // Trimmed before use because the value becomes part of the Authorization header on
             // every later request.
-            _token = ((JToken)json).Value<string>("token").Trim();
+            _token = json.Value<string>("token").Trim();
             // Setting the default header here authorizes every later call on this client, so Login
             // must succeed before voices or synthesis are requested.
             _client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Token", _token);
@@ -132,7 +132,7 @@ public class WelderiaCloudClient : IDisposable
             if (result.StatusCode == HttpStatusCode.Unauthorized)
             {
                 var json = await result.ReadAsJObjectAsync();
-                throw new RequestFailureException(((JToken)json).Value<string>("error"));
+                throw new RequestFailureException(json.Value<string>("error"));
             }
 
             throw new HttpStatusException(result.StatusCode, await result.Content.ReadAsStringAsync());
@@ -168,7 +168,7 @@ public class WelderiaCloudClient : IDisposable
 
             var voices = new List<WelderiaVoice>();
 
-            foreach (var v in ((JToken)json).Value<JArray>("voices"))
+            foreach (var v in json.Value<JArray>("voices"))
             {
                 var voice = new WelderiaVoice();
                 voice.Id = v.Value<string>("ident");
