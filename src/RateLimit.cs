@@ -64,7 +64,7 @@ public class RateLimit
         // The reset header holds seconds since the Unix epoch in UTC, for example 60 gives
         // 1970-01-01 00:01:00 UTC, which is then converted to local time.
         reset = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-        resetUtc = reset.AddSeconds((double)resetSeconds);
+        resetUtc = reset.AddSeconds(resetSeconds);
         reset = resetUtc.ToLocalTime();
         return new RateLimit(limit, remaining, reset);
     }

@@ -182,7 +182,7 @@ public class SocketManager
 
         // Only a clean close maps to NormalClosure; every unclean close is reported as
         // InternalServerError whatever the actual code was.
-        RaiseClosed(e.WasClean ? (WebSocketCloseStatus?)WebSocketCloseStatus.NormalClosure : WebSocketCloseStatus.InternalServerError);
+        RaiseClosed(e.WasClean ? WebSocketCloseStatus.NormalClosure : WebSocketCloseStatus.InternalServerError);
     }
 
     private void OnErrorHandler(object sender, ErrorEventArgs e)
