@@ -305,8 +305,7 @@ namespace StreamElements
                     // Close comes before Dispose. Any exception from either is swallowed, so
                     // Disconnect never throws.
                     _webSocket.Close(CloseStatusCode.Normal, "Closing Websocket");
-                    WebSocket socket = _webSocket;
-                    ((IDisposable)socket)?.Dispose();
+                    ((IDisposable)_webSocket)?.Dispose();
                 }
                 catch
                 {
@@ -408,8 +407,7 @@ namespace StreamElements
             {
                 case EnginePacketType.Open:
                     {
-                        string handshake = message.Substring(1);
-                        JObject handshakeData = JObject.Parse(handshake);
+                        JObject handshakeData = JObject.Parse(message.Substring(1));
                         // A new timer is created for each Open handshake. The close handler and
                         // the connect failure path stop and detach it.
                         _timer = new System.Timers.Timer();
