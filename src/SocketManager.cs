@@ -34,7 +34,7 @@ public class SocketManager
     /// </summary>
     public bool IsConnected => _socket?.IsAlive == true;
 
-    private Channel<string> _writeChannel;
+    private Channel<string> _incomingChannel;
     
     public event EventHandler<string> RawDataReceived;
     public event EventHandler<object> MessageSent;
@@ -69,7 +69,7 @@ public class SocketManager
             // A fresh channel per connection, since the previous one is completed on close and can
             // no longer be written to. SingleReader matches the one ProcessIncomingMessagesAsync
             // loop started below.
-            _writeChannel = Channel.CreateUnbounded<string>(new UnboundedChannelOptions
+            _incomingChannel = Channel.CreateUnbounded<string>(new UnboundedChannelOptions
             {
                 SingleReader = true
             });
@@ -113,7 +113,7 @@ public class SocketManager
 
                 // The channel was already created above, so completing it lets a reader loop
                 // finish rather than wait forever.
-                _writeChannel.Writer.Complete();
+                _incomingChannel.Writer.Complete();
 
                 throw;
             }
@@ -167,7 +167,7 @@ public class SocketManager
 
         // Completing the writer ends ProcessIncomingMessagesAsync once queued packets are drained;
         // later TryWrite calls return false and are dropped.
-        _writeChannel.Writer.Complete();
+        _incomingChannel.Writer.Complete();
 
         _socket.OnOpen -= OnConnectedHandler;
         _socket.OnClose -= OnCloseHandler;
@@ -218,7 +218,7 @@ public class SocketManager
         {
             if (segment.Length > 0)
             {
-                _writeChannel.Writer.TryWrite(segment);
+                _incomingChannel.Writer.TryWrite(segment);
             }
         }
     }
@@ -229,7 +229,7 @@ public class SocketManager
     
     public void EnqueueIncoming(string msg)
     {
-        _writeChannel.Writer.TryWrite(msg);
+        _incomingChannel.Writer.TryWrite(msg);
     }
 
     public async Task ProcessPacketAsync(string packet)
@@ -392,9 +392,9 @@ public class SocketManager
     {
         // Runs until the channel writer is completed, which happens on close or on a failed
         // connect that rethrows.
-        while (await _writeChannel.Reader.WaitToReadAsync(default(CancellationToken)))
+        while (await _incomingChannel.Reader.WaitToReadAsync(default(CancellationToken)))
         {
-            while (_writeChannel.Reader.TryRead(out var msg))
+            while (_incomingChannel.Reader.TryRead(out var msg))
             {
                 Log.Verbose("Received: " + msg);
                 // Packets are handled one at a time in arrival order; a packet that can't be

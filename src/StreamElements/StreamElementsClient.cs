@@ -55,7 +55,7 @@ namespace StreamElements
         public event EventHandler<SessionUpdatedEventArgs> SessionUpdated;
 
         // Maintain internal websocket
-        private Channel<string> writeBuffer;
+        private Channel<string> incomingBuffer;
         private WebSocket _webSocket;
         private readonly SemaphoreSlim _sendLock = new SemaphoreSlim(1);
         private readonly SemaphoreSlim _connectLock = new SemaphoreSlim(1);
@@ -251,7 +251,7 @@ namespace StreamElements
                 UnboundedChannelOptions options = new UnboundedChannelOptions();
                 // There is exactly one reader: the ReadMessagesAsync loop started below.
                 options.SingleReader = true;
-                writeBuffer = Channel.CreateUnbounded<string>(options);
+                incomingBuffer = Channel.CreateUnbounded<string>(options);
                 _webSocket = new WebSocket(Environment.GetEnvironmentVariable("STREAMELEMENTS_URL") ?? WS_URL);
                 // A plain ws:// address (a stand-in set through STREAMELEMENTS_URL) has no TLS to configure.
                 if (_webSocket.IsSecure)
@@ -286,7 +286,7 @@ namespace StreamElements
                 }
                 // Completing the writer ends ReadMessagesAsync, matching the cleanup in the close
                 // handler.
-                writeBuffer.Writer.Complete(null);
+                incomingBuffer.Writer.Complete(null);
                 ErrorOccurred?.Invoke(this, EventArgs.Empty);
                 return false;
             }
@@ -327,7 +327,7 @@ namespace StreamElements
                 _timer = null;
             }
             // Ends the reader loop after the messages still buffered have been handled.
-            writeBuffer.Writer.Complete(null);
+            incomingBuffer.Writer.Complete(null);
             // Detaches the handlers before dropping the socket so it raises nothing further into
             // this instance. A null field lets ReconnectAsync build a new socket.
             _webSocket.OnOpen -= SessionOpenedHandler;
@@ -364,23 +364,23 @@ namespace StreamElements
                 string message = messages[i];
                 if (message.Length > 0)
                 {
-                    WriteBufferTryWrite(message);
+                    EnqueueIncoming(message);
                 }
             }
         }
 
-        public void WriteBufferTryWrite(string message)
+        public void EnqueueIncoming(string message)
         {
             // TryWrite on an unbounded channel fails only after completion, so messages arriving
             // after a close are dropped.
-            writeBuffer.Writer.TryWrite(message);
+            incomingBuffer.Writer.TryWrite(message);
         }
 
         private async Task ReadMessagesAsync()
         {
-            while (await writeBuffer.Reader.WaitToReadAsync(default(CancellationToken)))
+            while (await incomingBuffer.Reader.WaitToReadAsync(default(CancellationToken)))
             {
-                while (writeBuffer.Reader.TryRead(out string message))
+                while (incomingBuffer.Reader.TryRead(out string message))
                 {
                     Log.Verbose("STREAMELEMENTS: Received message: " + message);
                     // A message that can't be handled is logged and skipped, so the ones after it
