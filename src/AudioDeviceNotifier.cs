@@ -15,7 +15,7 @@ public class AudioDeviceNotifier : IMMNotificationClient
 
 	public event EventHandler? DevicesChanged;
 
-	public event EventHandler? EnumerationChanged;
+	public event EventHandler? CaptureDevicesChanged;
 
 	public event EventHandler<AudioDevice?>? RenderDeviceAdded;
 
@@ -146,7 +146,7 @@ public class AudioDeviceNotifier : IMMNotificationClient
 			this._captureDevices.Add(audioDevice);
 			this.CaptureDeviceAdded?.Invoke(this, audioDevice);
 		}
-		// Render changes raise DevicesChanged while capture changes raise EnumerationChanged;
+		// Render changes raise DevicesChanged while capture changes raise CaptureDevicesChanged;
 		// the same pairing is kept in the removal and state-change handlers.
 		if (device.DataFlow == DataFlow.Render)
 		{
@@ -154,7 +154,7 @@ public class AudioDeviceNotifier : IMMNotificationClient
 		}
 		else if (device.DataFlow == DataFlow.Capture)
 		{
-			this.EnumerationChanged?.Invoke(this, EventArgs.Empty);
+			this.CaptureDevicesChanged?.Invoke(this, EventArgs.Empty);
 		}
 	}
 
@@ -182,7 +182,7 @@ public class AudioDeviceNotifier : IMMNotificationClient
 			{
 				_captureDevices.Remove(audioDevice);
 				this.CaptureDeviceRemoved?.Invoke(this, audioDevice);
-				this.EnumerationChanged?.Invoke(this, EventArgs.Empty);
+				this.CaptureDevicesChanged?.Invoke(this, EventArgs.Empty);
 			}
 		}
 	}
@@ -239,7 +239,7 @@ public class AudioDeviceNotifier : IMMNotificationClient
 				this._captureDevices.Add(audioDevice);
 				this.CaptureDeviceAdded?.Invoke(this, audioDevice);
 			}
-			this.EnumerationChanged?.Invoke(this, EventArgs.Empty);
+			this.CaptureDevicesChanged?.Invoke(this, EventArgs.Empty);
 		}
 	}
 
