@@ -42,36 +42,36 @@ public partial class ConnectionKeeper
     {
     }
 
-    public void RaiseOpened()
+    public void RaiseServiceReconnected()
     {
-        Opened?.Invoke(this, EventArgs.Empty);
+        serviceReconnectedHandler?.Invoke(this, EventArgs.Empty);
     }
 
     private void RaiseClosed(WebSocketCloseStatus why)
     {
         // Cleared before the handlers run, so they already see the flag as false.
         IsRunning = false;
-        Closed?.Invoke(this, why);
+        serviceClosedHandler?.Invoke(this, why);
     }
 
     private void RaiseErrorOccurred(Exception ex)
     {
-        ErrorOccurred?.Invoke(this, ex);
+        serviceErrorHandler?.Invoke(this, ex);
     }
 
-    public void RaiseDisconnected()
+    public void RaiseServiceConnected()
     {
-        Disconnected?.Invoke(this, EventArgs.Empty);
+        serviceConnectedHandler?.Invoke(this, EventArgs.Empty);
     }
 
     private void RaiseMessageReceived(JObject obj)
     {
-        MessageReceived?.Invoke(this, obj);
+        messageReceivedHandler?.Invoke(this, obj);
     }
 
-    private void RaiseDataReceived(JObject obj)
+    private void RaiseMessageSent(JObject obj)
     {
-        DataReceived?.Invoke(this, obj);
+        messageSentHandler?.Invoke(this, obj);
     }
 
     /// <summary>

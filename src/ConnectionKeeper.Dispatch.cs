@@ -27,10 +27,11 @@ public partial class ConnectionKeeper : IWorker
 	public event EventHandler<BanRequest> BanRequested;
 	public event EventHandler<TimeoutRequest> TimeoutRequested;
 
-	// An open raises Reconnecting (OnOpened), a close CloseReceived, RaiseOpened Disconnected2.
-	event EventHandler IWorker.Connected { add { Reconnecting += value; } remove { Reconnecting -= value; } }
-	event EventHandler<WebSocketCloseStatus> IWorker.Closed { add { CloseReceived += value; } remove { CloseReceived -= value; } }
-	event EventHandler IWorker.Reconnected { add { Disconnected2 += value; } remove { Disconnected2 -= value; } }
+	// An open raises ServiceConnected (OnOpened), a close ServiceClosed, RaiseServiceReconnected
+	// ServiceReconnected.
+	event EventHandler IWorker.Connected { add { ServiceConnected += value; } remove { ServiceConnected -= value; } }
+	event EventHandler<WebSocketCloseStatus> IWorker.Closed { add { ServiceClosed += value; } remove { ServiceClosed -= value; } }
+	event EventHandler IWorker.Reconnected { add { ServiceReconnected += value; } remove { ServiceReconnected -= value; } }
 
 	bool IWorker.IsRunning() => IsRunning;
 	Task<bool> IWorker.ExecuteAsync() => ConnectAsync();

@@ -1,7 +1,5 @@
 using System;
 using System.Threading;
-using _RPEaezKgECueq9Vps0AbYuENfRL = ChatSentArgs;
-using _X2rh9Wq3oqPeclPhKisUF36aV5P = AuthFailedArgs;
 
 public partial class ConnectionKeeper
 {
@@ -10,14 +8,14 @@ public partial class ConnectionKeeper
 	/// from a snapshot of its backing field. It publishes that value only if no other thread has
 	/// replaced the field in the meantime.
 	/// </summary>
-	public event EventHandler<_RPEaezKgECueq9Vps0AbYuENfRL> DataReceived2
+	public event EventHandler<ChatSentArgs> ChatSent
 	{
 		add
 		{
-			EventHandler<_RPEaezKgECueq9Vps0AbYuENfRL> previous;
+			EventHandler<ChatSentArgs> previous;
 			// The field is read once before the loop; later passes reuse what CompareExchange
 			// returned instead of reading it again.
-			EventHandler<_RPEaezKgECueq9Vps0AbYuENfRL> current = chatSentHandler;
+			EventHandler<ChatSentArgs> current = chatSentHandler;
 			// The loop retries until no other thread has written the field between the read and
 			// the swap. With a plain assignment, two simultaneous adds could each overwrite the
 			// other and drop a listener. Nothing blocks, but under heavy contention a thread may
@@ -27,7 +25,7 @@ public partial class ConnectionKeeper
 				previous = current;
 				// A fresh value is built from the snapshot on every pass. A retry therefore starts
 				// from what another thread just stored and keeps that thread's subscriber.
-				var combined = (EventHandler<_RPEaezKgECueq9Vps0AbYuENfRL>)CombineDelegates(previous, value);
+				var combined = (EventHandler<ChatSentArgs>)CombineDelegates(previous, value);
 				// This stores combined only if the field still holds previous, and returns
 				// whatever the field held either way.
 				current = Interlocked.CompareExchange(ref chatSentHandler, combined, previous);
@@ -36,14 +34,14 @@ public partial class ConnectionKeeper
 		}
 		remove
 		{
-			EventHandler<_RPEaezKgECueq9Vps0AbYuENfRL> previous;
-			EventHandler<_RPEaezKgECueq9Vps0AbYuENfRL> current = chatSentHandler;
+			EventHandler<ChatSentArgs> previous;
+			EventHandler<ChatSentArgs> current = chatSentHandler;
 			do
 			{
 				previous = current;
 				// Removal uses the same retry. An add that lands between the read and the swap is
 				// not undone by storing a value computed before it.
-				var remaining = (EventHandler<_RPEaezKgECueq9Vps0AbYuENfRL>)RemoveDelegate(previous, value);
+				var remaining = (EventHandler<ChatSentArgs>)RemoveDelegate(previous, value);
 				current = Interlocked.CompareExchange(ref chatSentHandler, remaining, previous);
 			}
 			while (current != previous);
@@ -54,56 +52,56 @@ public partial class ConnectionKeeper
 	/// This is the same pattern on its own backing field, so contention on one event never makes
 	/// another event's accessors retry.
 	/// </summary>
-	public event EventHandler<ReconnectRequestedArgs> DataSent
+	public event EventHandler<ReconnectRequestedArgs> ReconnectRequested
 	{
 		add
 		{
 			EventHandler<ReconnectRequestedArgs> previous;
-			EventHandler<ReconnectRequestedArgs> current = dataSentHandler;
+			EventHandler<ReconnectRequestedArgs> current = reconnectRequestedHandler;
 			do
 			{
 				previous = current;
 				var combined = (EventHandler<ReconnectRequestedArgs>)CombineDelegates(previous, value);
-				current = Interlocked.CompareExchange(ref dataSentHandler, combined, previous);
+				current = Interlocked.CompareExchange(ref reconnectRequestedHandler, combined, previous);
 			}
 			while (current != previous);
 		}
 		remove
 		{
 			EventHandler<ReconnectRequestedArgs> previous;
-			EventHandler<ReconnectRequestedArgs> current = dataSentHandler;
+			EventHandler<ReconnectRequestedArgs> current = reconnectRequestedHandler;
 			do
 			{
 				previous = current;
 				var remaining = (EventHandler<ReconnectRequestedArgs>)RemoveDelegate(previous, value);
-				current = Interlocked.CompareExchange(ref dataSentHandler, remaining, previous);
+				current = Interlocked.CompareExchange(ref reconnectRequestedHandler, remaining, previous);
 			}
 			while (current != previous);
 		}
 	}
 
-	public event EventHandler<_X2rh9Wq3oqPeclPhKisUF36aV5P> Connected3
+	public event EventHandler<AuthFailedArgs> AuthFailed
 	{
 		add
 		{
-			EventHandler<_X2rh9Wq3oqPeclPhKisUF36aV5P> previous;
-			EventHandler<_X2rh9Wq3oqPeclPhKisUF36aV5P> current = authFailedHandler;
+			EventHandler<AuthFailedArgs> previous;
+			EventHandler<AuthFailedArgs> current = authFailedHandler;
 			do
 			{
 				previous = current;
-				var combined = (EventHandler<_X2rh9Wq3oqPeclPhKisUF36aV5P>)CombineDelegates(previous, value);
+				var combined = (EventHandler<AuthFailedArgs>)CombineDelegates(previous, value);
 				current = Interlocked.CompareExchange(ref authFailedHandler, combined, previous);
 			}
 			while (current != previous);
 		}
 		remove
 		{
-			EventHandler<_X2rh9Wq3oqPeclPhKisUF36aV5P> previous;
-			EventHandler<_X2rh9Wq3oqPeclPhKisUF36aV5P> current = authFailedHandler;
+			EventHandler<AuthFailedArgs> previous;
+			EventHandler<AuthFailedArgs> current = authFailedHandler;
 			do
 			{
 				previous = current;
-				var remaining = (EventHandler<_X2rh9Wq3oqPeclPhKisUF36aV5P>)RemoveDelegate(previous, value);
+				var remaining = (EventHandler<AuthFailedArgs>)RemoveDelegate(previous, value);
 				current = Interlocked.CompareExchange(ref authFailedHandler, remaining, previous);
 			}
 			while (current != previous);
@@ -119,24 +117,24 @@ public partial class ConnectionKeeper
 		add
 		{
 			EventHandler<DonationEventArgs> previous;
-			EventHandler<DonationEventArgs> current = sessionRevokedHandler;
+			EventHandler<DonationEventArgs> current = stateChangedHandler;
 			do
 			{
 				previous = current;
 				var combined = (EventHandler<DonationEventArgs>)CombineDelegates(previous, value);
-				current = Interlocked.CompareExchange(ref sessionRevokedHandler, combined, previous);
+				current = Interlocked.CompareExchange(ref stateChangedHandler, combined, previous);
 			}
 			while (current != previous);
 		}
 		remove
 		{
 			EventHandler<DonationEventArgs> previous;
-			EventHandler<DonationEventArgs> current = sessionRevokedHandler;
+			EventHandler<DonationEventArgs> current = stateChangedHandler;
 			do
 			{
 				previous = current;
 				var remaining = (EventHandler<DonationEventArgs>)RemoveDelegate(previous, value);
-				current = Interlocked.CompareExchange(ref sessionRevokedHandler, remaining, previous);
+				current = Interlocked.CompareExchange(ref stateChangedHandler, remaining, previous);
 			}
 			while (current != previous);
 		}
@@ -147,24 +145,24 @@ public partial class ConnectionKeeper
 		add
 		{
 			EventHandler<DonationEventArgs> previous;
-			EventHandler<DonationEventArgs> current = sessionExpiredHandler;
+			EventHandler<DonationEventArgs> current = stateSavedHandler;
 			do
 			{
 				previous = current;
 				var combined = (EventHandler<DonationEventArgs>)CombineDelegates(previous, value);
-				current = Interlocked.CompareExchange(ref sessionExpiredHandler, combined, previous);
+				current = Interlocked.CompareExchange(ref stateSavedHandler, combined, previous);
 			}
 			while (current != previous);
 		}
 		remove
 		{
 			EventHandler<DonationEventArgs> previous;
-			EventHandler<DonationEventArgs> current = sessionExpiredHandler;
+			EventHandler<DonationEventArgs> current = stateSavedHandler;
 			do
 			{
 				previous = current;
 				var remaining = (EventHandler<DonationEventArgs>)RemoveDelegate(previous, value);
-				current = Interlocked.CompareExchange(ref sessionExpiredHandler, remaining, previous);
+				current = Interlocked.CompareExchange(ref stateSavedHandler, remaining, previous);
 			}
 			while (current != previous);
 		}
@@ -262,24 +260,24 @@ public partial class ConnectionKeeper
 		add
 		{
 			EventHandler<DonationSummary> previous;
-			EventHandler<DonationSummary> current = resetHandler2;
+			EventHandler<DonationSummary> current = resetHandler;
 			do
 			{
 				previous = current;
 				var combined = (EventHandler<DonationSummary>)CombineDelegates(previous, value);
-				current = Interlocked.CompareExchange(ref resetHandler2, combined, previous);
+				current = Interlocked.CompareExchange(ref resetHandler, combined, previous);
 			}
 			while (current != previous);
 		}
 		remove
 		{
 			EventHandler<DonationSummary> previous;
-			EventHandler<DonationSummary> current = resetHandler2;
+			EventHandler<DonationSummary> current = resetHandler;
 			do
 			{
 				previous = current;
 				var remaining = (EventHandler<DonationSummary>)RemoveDelegate(previous, value);
-				current = Interlocked.CompareExchange(ref resetHandler2, remaining, previous);
+				current = Interlocked.CompareExchange(ref resetHandler, remaining, previous);
 			}
 			while (current != previous);
 		}
@@ -290,24 +288,24 @@ public partial class ConnectionKeeper
 		add
 		{
 			EventHandler<DonationGoal> previous;
-			EventHandler<DonationGoal> current = gameChangedHandler;
+			EventHandler<DonationGoal> current = pausedHandler;
 			do
 			{
 				previous = current;
 				var combined = (EventHandler<DonationGoal>)CombineDelegates(previous, value);
-				current = Interlocked.CompareExchange(ref gameChangedHandler, combined, previous);
+				current = Interlocked.CompareExchange(ref pausedHandler, combined, previous);
 			}
 			while (current != previous);
 		}
 		remove
 		{
 			EventHandler<DonationGoal> previous;
-			EventHandler<DonationGoal> current = gameChangedHandler;
+			EventHandler<DonationGoal> current = pausedHandler;
 			do
 			{
 				previous = current;
 				var remaining = (EventHandler<DonationGoal>)RemoveDelegate(previous, value);
-				current = Interlocked.CompareExchange(ref gameChangedHandler, remaining, previous);
+				current = Interlocked.CompareExchange(ref pausedHandler, remaining, previous);
 			}
 			while (current != previous);
 		}

@@ -1,6 +1,5 @@
 using System;
 using System.Threading;
-using BitsArgs = BitsEventArgs;
 
 #nullable disable
 public partial class ConnectionKeeper
@@ -9,14 +8,14 @@ public partial class ConnectionKeeper
   /// Both accessors are written by hand so that subscribing and unsubscribing need no lock. Every
   /// event below repeats this pattern against its own backing field.
   /// </summary>
-  public event EventHandler<OpenedArgs> Opened3
+  public event EventHandler<OpenedArgs> Opened
   {
     add
     {
       EventHandler<OpenedArgs> eventHandler1;
       // This read needs no lock or volatile. If it is stale, the first CompareExchange fails and
       // returns the current value, and the next pass uses that value.
-      EventHandler<OpenedArgs> eventHandler2 = this.openedHandler2;
+      EventHandler<OpenedArgs> eventHandler2 = this.openedHandler;
       // The loop retries until no other thread has changed the field between the read and the
       // swap. A plain assignment here would let two concurrent subscribers overwrite each other,
       // and one handler would be silently lost.
@@ -31,14 +30,14 @@ public partial class ConnectionKeeper
         // with the snapshot through object casts. This makes it a reference check, matching what
         // CompareExchange compares. The delegate == operator compares invocation lists instead, so
         // an equal but distinct instance would end the loop even though the swap never happened.
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<OpenedArgs>>(ref this.openedHandler2, eventHandler3, eventHandler1);
+        eventHandler2 = Interlocked.CompareExchange<EventHandler<OpenedArgs>>(ref this.openedHandler, eventHandler3, eventHandler1);
       }
       while ((object) eventHandler2 != (object) eventHandler1);
     }
     remove
     {
       EventHandler<OpenedArgs> eventHandler1;
-      EventHandler<OpenedArgs> eventHandler2 = this.openedHandler2;
+      EventHandler<OpenedArgs> eventHandler2 = this.openedHandler;
       // This is the same retry as in add. Without it, a remove racing another subscribe or
       // unsubscribe could write back a list that undoes the other thread's change.
       do
@@ -47,69 +46,69 @@ public partial class ConnectionKeeper
         EventHandler<OpenedArgs> eventHandler3 = (EventHandler<OpenedArgs>) RemoveDelegate((Delegate) eventHandler1, (Delegate) value);
         // The loop ends only when the field held exactly the snapshot that the removal was
         // computed from.
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<OpenedArgs>>(ref this.openedHandler2, eventHandler3, eventHandler1);
+        eventHandler2 = Interlocked.CompareExchange<EventHandler<OpenedArgs>>(ref this.openedHandler, eventHandler3, eventHandler1);
       }
       while ((object) eventHandler2 != (object) eventHandler1);
     }
   }
 
   /// <summary>
-  /// This uses the same lock-free compare-and-swap loop as Opened3, applied to closedHandler2.
+  /// This uses the same lock-free compare-and-swap loop as Opened, applied to communityGoalRefreshHandler.
   /// </summary>
-  public event EventHandler<CommunityGoalRefresh> Closed3
+  public event EventHandler<CommunityGoalRefresh> CommunityGoalRefreshed
   {
     add
     {
       EventHandler<CommunityGoalRefresh> eventHandler1;
-      EventHandler<CommunityGoalRefresh> eventHandler2 = this.closedHandler2;
+      EventHandler<CommunityGoalRefresh> eventHandler2 = this.communityGoalRefreshHandler;
       do
       {
         eventHandler1 = eventHandler2;
         EventHandler<CommunityGoalRefresh> eventHandler3 = (EventHandler<CommunityGoalRefresh>) CombineDelegates((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<CommunityGoalRefresh>>(ref this.closedHandler2, eventHandler3, eventHandler1);
+        eventHandler2 = Interlocked.CompareExchange<EventHandler<CommunityGoalRefresh>>(ref this.communityGoalRefreshHandler, eventHandler3, eventHandler1);
       }
       while ((object) eventHandler2 != (object) eventHandler1);
     }
     remove
     {
       EventHandler<CommunityGoalRefresh> eventHandler1;
-      EventHandler<CommunityGoalRefresh> eventHandler2 = this.closedHandler2;
+      EventHandler<CommunityGoalRefresh> eventHandler2 = this.communityGoalRefreshHandler;
       do
       {
         eventHandler1 = eventHandler2;
         EventHandler<CommunityGoalRefresh> eventHandler3 = (EventHandler<CommunityGoalRefresh>) RemoveDelegate((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<CommunityGoalRefresh>>(ref this.closedHandler2, eventHandler3, eventHandler1);
+        eventHandler2 = Interlocked.CompareExchange<EventHandler<CommunityGoalRefresh>>(ref this.communityGoalRefreshHandler, eventHandler3, eventHandler1);
       }
       while ((object) eventHandler2 != (object) eventHandler1);
     }
   }
 
   /// <summary>
-  /// This uses the same lock-free compare-and-swap loop, applied to followHandler.
+  /// This uses the same lock-free compare-and-swap loop, applied to rewardEventHandler.
   /// </summary>
-  public event EventHandler<RewardEventRecord> Saved
+  public event EventHandler<RewardEventRecord> RewardEventReceived
   {
     add
     {
       EventHandler<RewardEventRecord> eventHandler1;
-      EventHandler<RewardEventRecord> eventHandler2 = this.followHandler;
+      EventHandler<RewardEventRecord> eventHandler2 = this.rewardEventHandler;
       do
       {
         eventHandler1 = eventHandler2;
         EventHandler<RewardEventRecord> eventHandler3 = (EventHandler<RewardEventRecord>) CombineDelegates((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<RewardEventRecord>>(ref this.followHandler, eventHandler3, eventHandler1);
+        eventHandler2 = Interlocked.CompareExchange<EventHandler<RewardEventRecord>>(ref this.rewardEventHandler, eventHandler3, eventHandler1);
       }
       while ((object) eventHandler2 != (object) eventHandler1);
     }
     remove
     {
       EventHandler<RewardEventRecord> eventHandler1;
-      EventHandler<RewardEventRecord> eventHandler2 = this.followHandler;
+      EventHandler<RewardEventRecord> eventHandler2 = this.rewardEventHandler;
       do
       {
         eventHandler1 = eventHandler2;
         EventHandler<RewardEventRecord> eventHandler3 = (EventHandler<RewardEventRecord>) RemoveDelegate((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<RewardEventRecord>>(ref this.followHandler, eventHandler3, eventHandler1);
+        eventHandler2 = Interlocked.CompareExchange<EventHandler<RewardEventRecord>>(ref this.rewardEventHandler, eventHandler3, eventHandler1);
       }
       while ((object) eventHandler2 != (object) eventHandler1);
     }
@@ -118,29 +117,29 @@ public partial class ConnectionKeeper
   /// <summary>
   /// This uses the same lock-free compare-and-swap loop, applied to bitsHandler.
   /// </summary>
-  public event EventHandler<BitsArgs> Loaded
+  public event EventHandler<BitsEventArgs> BitsReceived
   {
     add
     {
-      EventHandler<BitsArgs> eventHandler1;
-      EventHandler<BitsArgs> eventHandler2 = this.bitsHandler;
+      EventHandler<BitsEventArgs> eventHandler1;
+      EventHandler<BitsEventArgs> eventHandler2 = this.bitsHandler;
       do
       {
         eventHandler1 = eventHandler2;
-        EventHandler<BitsArgs> eventHandler3 = (EventHandler<BitsArgs>) CombineDelegates((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<BitsArgs>>(ref this.bitsHandler, eventHandler3, eventHandler1);
+        EventHandler<BitsEventArgs> eventHandler3 = (EventHandler<BitsEventArgs>) CombineDelegates((Delegate) eventHandler1, (Delegate) value);
+        eventHandler2 = Interlocked.CompareExchange<EventHandler<BitsEventArgs>>(ref this.bitsHandler, eventHandler3, eventHandler1);
       }
       while ((object) eventHandler2 != (object) eventHandler1);
     }
     remove
     {
-      EventHandler<BitsArgs> eventHandler1;
-      EventHandler<BitsArgs> eventHandler2 = this.bitsHandler;
+      EventHandler<BitsEventArgs> eventHandler1;
+      EventHandler<BitsEventArgs> eventHandler2 = this.bitsHandler;
       do
       {
         eventHandler1 = eventHandler2;
-        EventHandler<BitsArgs> eventHandler3 = (EventHandler<BitsArgs>) RemoveDelegate((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<BitsArgs>>(ref this.bitsHandler, eventHandler3, eventHandler1);
+        EventHandler<BitsEventArgs> eventHandler3 = (EventHandler<BitsEventArgs>) RemoveDelegate((Delegate) eventHandler1, (Delegate) value);
+        eventHandler2 = Interlocked.CompareExchange<EventHandler<BitsEventArgs>>(ref this.bitsHandler, eventHandler3, eventHandler1);
       }
       while ((object) eventHandler2 != (object) eventHandler1);
     }
@@ -178,31 +177,31 @@ public partial class ConnectionKeeper
   }
 
   /// <summary>
-  /// This uses the same lock-free compare-and-swap loop, applied to predictionHandler.
+  /// This uses the same lock-free compare-and-swap loop, applied to userInfoHandler.
   /// </summary>
-  public event EventHandler<UserInfoBase> Resized
+  public event EventHandler<UserInfoBase> UserInfoReceived
   {
     add
     {
       EventHandler<UserInfoBase> eventHandler1;
-      EventHandler<UserInfoBase> eventHandler2 = this.predictionHandler;
+      EventHandler<UserInfoBase> eventHandler2 = this.userInfoHandler;
       do
       {
         eventHandler1 = eventHandler2;
         EventHandler<UserInfoBase> eventHandler3 = (EventHandler<UserInfoBase>) CombineDelegates((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<UserInfoBase>>(ref this.predictionHandler, eventHandler3, eventHandler1);
+        eventHandler2 = Interlocked.CompareExchange<EventHandler<UserInfoBase>>(ref this.userInfoHandler, eventHandler3, eventHandler1);
       }
       while ((object) eventHandler2 != (object) eventHandler1);
     }
     remove
     {
       EventHandler<UserInfoBase> eventHandler1;
-      EventHandler<UserInfoBase> eventHandler2 = this.predictionHandler;
+      EventHandler<UserInfoBase> eventHandler2 = this.userInfoHandler;
       do
       {
         eventHandler1 = eventHandler2;
         EventHandler<UserInfoBase> eventHandler3 = (EventHandler<UserInfoBase>) RemoveDelegate((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<UserInfoBase>>(ref this.predictionHandler, eventHandler3, eventHandler1);
+        eventHandler2 = Interlocked.CompareExchange<EventHandler<UserInfoBase>>(ref this.userInfoHandler, eventHandler3, eventHandler1);
       }
       while ((object) eventHandler2 != (object) eventHandler1);
     }
@@ -302,31 +301,31 @@ public partial class ConnectionKeeper
   }
 
   /// <summary>
-  /// This uses the same lock-free compare-and-swap loop, applied to changedHandler2.
+  /// This uses the same lock-free compare-and-swap loop, applied to pollEndedHandler.
   /// </summary>
-  public event EventHandler<PollEndedEvent> Changed
+  public event EventHandler<PollEndedEvent> PollEnded
   {
     add
     {
       EventHandler<PollEndedEvent> eventHandler1;
-      EventHandler<PollEndedEvent> eventHandler2 = this.changedHandler2;
+      EventHandler<PollEndedEvent> eventHandler2 = this.pollEndedHandler;
       do
       {
         eventHandler1 = eventHandler2;
         EventHandler<PollEndedEvent> eventHandler3 = (EventHandler<PollEndedEvent>) CombineDelegates((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<PollEndedEvent>>(ref this.changedHandler2, eventHandler3, eventHandler1);
+        eventHandler2 = Interlocked.CompareExchange<EventHandler<PollEndedEvent>>(ref this.pollEndedHandler, eventHandler3, eventHandler1);
       }
       while ((object) eventHandler2 != (object) eventHandler1);
     }
     remove
     {
       EventHandler<PollEndedEvent> eventHandler1;
-      EventHandler<PollEndedEvent> eventHandler2 = this.changedHandler2;
+      EventHandler<PollEndedEvent> eventHandler2 = this.pollEndedHandler;
       do
       {
         eventHandler1 = eventHandler2;
         EventHandler<PollEndedEvent> eventHandler3 = (EventHandler<PollEndedEvent>) RemoveDelegate((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<PollEndedEvent>>(ref this.changedHandler2, eventHandler3, eventHandler1);
+        eventHandler2 = Interlocked.CompareExchange<EventHandler<PollEndedEvent>>(ref this.pollEndedHandler, eventHandler3, eventHandler1);
       }
       while ((object) eventHandler2 != (object) eventHandler1);
     }

@@ -11,13 +11,13 @@ public partial class ConnectionKeeper
 {
 	/// <summary>
 	/// Each event accessor below swaps its backing delegate with a compare-and-exchange loop rather
-	/// than a lock. Opened2 is backed by bannedHandler.
+	/// than a lock. ModerationVariantAReceived is backed by moderationVariantAHandler.
 	/// </summary>
-	public event EventHandler<ModerationEventVariantA> Opened2
+	public event EventHandler<ModerationEventVariantA> ModerationVariantAReceived
 	{
 		add
 		{
-			EventHandler<ModerationEventVariantA> eventHandler = this.bannedHandler;
+			EventHandler<ModerationEventVariantA> eventHandler = this.moderationVariantAHandler;
 			EventHandler<ModerationEventVariantA> eventHandler2;
 			do
 			{
@@ -26,13 +26,13 @@ public partial class ConnectionKeeper
 				// If another thread replaced the field after it was read, CompareExchange returns
 				// that newer value and the loop retries with it, so no concurrent add or remove is
 				// lost.
-				eventHandler = Interlocked.CompareExchange(ref this.bannedHandler, value2, eventHandler2);
+				eventHandler = Interlocked.CompareExchange(ref this.moderationVariantAHandler, value2, eventHandler2);
 			}
 			while (!object.ReferenceEquals(eventHandler, eventHandler2));
 		}
 		remove
 		{
-			EventHandler<ModerationEventVariantA> eventHandler = this.bannedHandler;
+			EventHandler<ModerationEventVariantA> eventHandler = this.moderationVariantAHandler;
 			EventHandler<ModerationEventVariantA> eventHandler2;
 			do
 			{
@@ -40,100 +40,101 @@ public partial class ConnectionKeeper
 				EventHandler<ModerationEventVariantA> value2 = (EventHandler<ModerationEventVariantA>)Delegate.Remove(eventHandler2, value);
 				// Delegate.Remove of a handler that is not in the list returns the list unchanged,
 				// so the exchange still succeeds and the loop ends.
-				eventHandler = Interlocked.CompareExchange(ref this.bannedHandler, value2, eventHandler2);
+				eventHandler = Interlocked.CompareExchange(ref this.moderationVariantAHandler, value2, eventHandler2);
 			}
 			while (!object.ReferenceEquals(eventHandler, eventHandler2));
 		}
 	}
 
 	/// <summary>
-	/// Same compare-and-exchange pattern as Opened2, backed by messageHandler.
+	/// Same compare-and-exchange pattern as ModerationVariantAReceived, backed by
+	/// moderationVariantBHandler.
 	/// </summary>
-	public event EventHandler<ModerationEventVariantB> MessageReceived3
+	public event EventHandler<ModerationEventVariantB> ModerationVariantBReceived
 	{
 		add
 		{
-			EventHandler<ModerationEventVariantB> eventHandler = this.messageHandler;
+			EventHandler<ModerationEventVariantB> eventHandler = this.moderationVariantBHandler;
 			EventHandler<ModerationEventVariantB> eventHandler2;
 			do
 			{
 				eventHandler2 = eventHandler;
 				EventHandler<ModerationEventVariantB> value2 = (EventHandler<ModerationEventVariantB>)Delegate.Combine(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref this.messageHandler, value2, eventHandler2);
+				eventHandler = Interlocked.CompareExchange(ref this.moderationVariantBHandler, value2, eventHandler2);
 			}
 			while (!object.ReferenceEquals(eventHandler, eventHandler2));
 		}
 		remove
 		{
-			EventHandler<ModerationEventVariantB> eventHandler = this.messageHandler;
+			EventHandler<ModerationEventVariantB> eventHandler = this.moderationVariantBHandler;
 			EventHandler<ModerationEventVariantB> eventHandler2;
 			do
 			{
 				eventHandler2 = eventHandler;
 				EventHandler<ModerationEventVariantB> value2 = (EventHandler<ModerationEventVariantB>)Delegate.Remove(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref this.messageHandler, value2, eventHandler2);
+				eventHandler = Interlocked.CompareExchange(ref this.moderationVariantBHandler, value2, eventHandler2);
 			}
 			while (!object.ReferenceEquals(eventHandler, eventHandler2));
 		}
 	}
 
 	/// <summary>
-	/// Same pattern, backed by errorHandler.
+	/// Same pattern, backed by moderationVariantCHandler.
 	/// </summary>
-	public event EventHandler<ModerationEventVariantC> Errored
+	public event EventHandler<ModerationEventVariantC> ModerationVariantCReceived
 	{
 		add
 		{
-			EventHandler<ModerationEventVariantC> eventHandler = this.errorHandler;
+			EventHandler<ModerationEventVariantC> eventHandler = this.moderationVariantCHandler;
 			EventHandler<ModerationEventVariantC> eventHandler2;
 			do
 			{
 				eventHandler2 = eventHandler;
 				EventHandler<ModerationEventVariantC> value2 = (EventHandler<ModerationEventVariantC>)Delegate.Combine(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref this.errorHandler, value2, eventHandler2);
+				eventHandler = Interlocked.CompareExchange(ref this.moderationVariantCHandler, value2, eventHandler2);
 			}
 			while (!object.ReferenceEquals(eventHandler, eventHandler2));
 		}
 		remove
 		{
-			EventHandler<ModerationEventVariantC> eventHandler = this.errorHandler;
+			EventHandler<ModerationEventVariantC> eventHandler = this.moderationVariantCHandler;
 			EventHandler<ModerationEventVariantC> eventHandler2;
 			do
 			{
 				eventHandler2 = eventHandler;
 				EventHandler<ModerationEventVariantC> value2 = (EventHandler<ModerationEventVariantC>)Delegate.Remove(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref this.errorHandler, value2, eventHandler2);
+				eventHandler = Interlocked.CompareExchange(ref this.moderationVariantCHandler, value2, eventHandler2);
 			}
 			while (!object.ReferenceEquals(eventHandler, eventHandler2));
 		}
 	}
 
 	/// <summary>
-	/// Same pattern, backed by closedHandler3.
+	/// Same pattern, backed by moderationVariantDHandler.
 	/// </summary>
-	public event EventHandler<ModerationEventVariantD> Closed2
+	public event EventHandler<ModerationEventVariantD> ModerationVariantDReceived
 	{
 		add
 		{
-			EventHandler<ModerationEventVariantD> eventHandler = this.closedHandler3;
+			EventHandler<ModerationEventVariantD> eventHandler = this.moderationVariantDHandler;
 			EventHandler<ModerationEventVariantD> eventHandler2;
 			do
 			{
 				eventHandler2 = eventHandler;
 				EventHandler<ModerationEventVariantD> value2 = (EventHandler<ModerationEventVariantD>)Delegate.Combine(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref this.closedHandler3, value2, eventHandler2);
+				eventHandler = Interlocked.CompareExchange(ref this.moderationVariantDHandler, value2, eventHandler2);
 			}
 			while (!object.ReferenceEquals(eventHandler, eventHandler2));
 		}
 		remove
 		{
-			EventHandler<ModerationEventVariantD> eventHandler = this.closedHandler3;
+			EventHandler<ModerationEventVariantD> eventHandler = this.moderationVariantDHandler;
 			EventHandler<ModerationEventVariantD> eventHandler2;
 			do
 			{
 				eventHandler2 = eventHandler;
 				EventHandler<ModerationEventVariantD> value2 = (EventHandler<ModerationEventVariantD>)Delegate.Remove(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref this.closedHandler3, value2, eventHandler2);
+				eventHandler = Interlocked.CompareExchange(ref this.moderationVariantDHandler, value2, eventHandler2);
 			}
 			while (!object.ReferenceEquals(eventHandler, eventHandler2));
 		}
@@ -311,7 +312,7 @@ public partial class ConnectionKeeper
 			// Formatting.None writes the JSON on a single line with no indentation.
 			webSocket.Send(payload.ToString(Formatting.None, Array.Empty<JsonConverter>()));
 			// Raised only for a payload the send took.
-			RaiseDataReceived(payload);
+			RaiseMessageSent(payload);
 		}
 		catch (WebSocketException val)
 		{

@@ -23,9 +23,9 @@ public partial class ConnectionKeeper
         lastActivityAt = GetUtcNow();
         openedAt = GetUtcNow();
         RunTask(new Func<Task>(KeepAliveAsync));
-        // The Disconnected field backs Reconnecting, which IWorker.Connected hands on: this is the
-        // open that the core's Connected handler hears each time the socket opens.
-        RaiseDisconnected();
+        // ServiceConnected, which IWorker.Connected hands on: this is the open that the core's
+        // Connected handler hears each time the socket opens.
+        RaiseServiceConnected();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

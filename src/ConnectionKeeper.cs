@@ -12,51 +12,51 @@ public partial class ConnectionKeeper
     private const string DefaultEndpoint = "wss://pubsub-edge.twitch.tv:443";
     private bool isRunning;
     private int retryCount;
-    private EventHandler<object> MessageReceived;
-    private EventHandler<object> DataReceived;
+    private EventHandler<object> messageReceivedHandler;
+    private EventHandler<object> messageSentHandler;
     private CancellationTokenSource cancellation;
     private Channel<IEventEnvelope> messageChannel;
-    private EventHandler Opened;
-    private EventHandler<WebSocketCloseStatus> Closed;
-    private EventHandler Disconnected;
-    private EventHandler<Exception> ErrorOccurred;
-    private EventHandler<UserProfile> messageReceivedHandler;
-    private EventHandler<ChannelUpdateEventArgs> responseReceivedHandler;
-    private EventHandler<MessageDeletedArgs> pongReceivedHandler;
-    private EventHandler<ViewerCountEventArgs> listenResponseHandler;
+    private EventHandler serviceReconnectedHandler;
+    private EventHandler<WebSocketCloseStatus> serviceClosedHandler;
+    private EventHandler serviceConnectedHandler;
+    private EventHandler<Exception> serviceErrorHandler;
+    private EventHandler<UserProfile> userProfileHandler;
+    private EventHandler<ChannelUpdateEventArgs> channelUpdatedHandler;
+    private EventHandler<MessageDeletedArgs> messageDeletedHandler;
+    private EventHandler<ViewerCountEventArgs> viewerCountHandler;
     private EventHandler<ChangedEventArgs> changedHandler;
-    private EventHandler<CheerEventArgs> channelPointsHandler;
+    private EventHandler<CheerEventArgs> cheerHandler;
     private EventHandler<ClosedEventArgs> closedHandler;
-    private EventHandler<ModeratorEventArgs> openedHandler;
-    private EventHandler<RewardInfoEventArgs> loadedHandler;
+    private EventHandler<ModeratorEventArgs> moderatorEventHandler;
+    private EventHandler<RewardInfoEventArgs> rewardInfoHandler;
     private EventHandler<HeartbeatSentArgs> heartbeatSentHandler;
-    private EventHandler<RewardRedemptionEventArgs> resizedHandler;
-    private EventHandler<ProgressEventArgs> resetHandler;
-    private EventHandler<OpenedArgs> openedHandler2;
-    private EventHandler<CommunityGoalRefresh> closedHandler2;
-    private EventHandler<RewardEventRecord> followHandler;
+    private EventHandler<RewardRedemptionEventArgs> rewardRedemptionHandler;
+    private EventHandler<ProgressEventArgs> progressHandler;
+    private EventHandler<OpenedArgs> openedHandler;
+    private EventHandler<CommunityGoalRefresh> communityGoalRefreshHandler;
+    private EventHandler<RewardEventRecord> rewardEventHandler;
     private EventHandler<BitsEventArgs> bitsHandler;
     private EventHandler<FailedArgs> failedHandler;
-    private EventHandler<UserInfoBase> predictionHandler;
+    private EventHandler<UserInfoBase> userInfoHandler;
     private EventHandler<PollEventVariantB> pollHandler;
     private EventHandler<ConnectedArgs> connectedHandler;
     private EventHandler<ClipArgs> clipHandler;
-    private EventHandler<PollEndedEvent> changedHandler2;
+    private EventHandler<PollEndedEvent> pollEndedHandler;
     private EventHandler<ChatSentArgs> chatSentHandler;
-    private EventHandler<ReconnectRequestedArgs> dataSentHandler;
+    private EventHandler<ReconnectRequestedArgs> reconnectRequestedHandler;
     private EventHandler<AuthFailedArgs> authFailedHandler;
-    private EventHandler<DonationEventArgs> sessionRevokedHandler;
-    private EventHandler<DonationEventArgs> sessionExpiredHandler;
+    private EventHandler<DonationEventArgs> stateChangedHandler;
+    private EventHandler<DonationEventArgs> stateSavedHandler;
     private EventHandler<DonationEventArgs> stateLoadedHandler;
     private EventHandler<ChannelArgs> errorRaisedHandler;
     private EventHandler<ChannelArgs> errorClearedHandler;
-    private EventHandler<DonationSummary> resetHandler2;
-    private EventHandler<DonationGoal> gameChangedHandler;
+    private EventHandler<DonationSummary> resetHandler;
+    private EventHandler<DonationGoal> pausedHandler;
     private EventHandler<RewardRedeemedArgs> rewardRedeemedHandler;
-    private EventHandler<ModerationEventVariantA> bannedHandler;
-    private EventHandler<ModerationEventVariantB> messageHandler;
-    private EventHandler<ModerationEventVariantC> errorHandler;
-    private EventHandler<ModerationEventVariantD> closedHandler3;
+    private EventHandler<ModerationEventVariantA> moderationVariantAHandler;
+    private EventHandler<ModerationEventVariantB> moderationVariantBHandler;
+    private EventHandler<ModerationEventVariantC> moderationVariantCHandler;
+    private EventHandler<ModerationEventVariantD> moderationVariantDHandler;
     private EventHandler<JoinArgs> joinHandler;
     private TaskCompletionSource<bool> connectionCompletion;
     private DateTime openedAt;
@@ -132,16 +132,16 @@ public partial class ConnectionKeeper
     }
 
     /// <summary>
-    /// Subscribers are stored in the MessageReceived field, not a field named after this event, so
-    /// raising MessageReceived reaches Connecting handlers.
+    /// Subscribers are stored in the messageReceivedHandler field, which RaiseMessageReceived raises
+    /// for each message read.
     /// </summary>
-    public event EventHandler<object> Connecting
+    public event EventHandler<object> MessageReceived
     {
         add
         {
             // Take a snapshot of the current list. Delegates are immutable, so combining builds a
             // new list and leaves the snapshot unchanged for any thread invoking it.
-            EventHandler<object> current = MessageReceived;
+            EventHandler<object> current = messageReceivedHandler;
             EventHandler<object> previous;
             do
             {
@@ -151,225 +151,225 @@ public partial class ConnectionKeeper
                 // snapshot, and returns whatever it found. If another thread added or removed a
                 // handler in between, that value differs from previous and the loop retries with
                 // it, so concurrent subscriptions are never lost.
-                current = Interlocked.CompareExchange(ref MessageReceived, combined, previous);
+                current = Interlocked.CompareExchange(ref messageReceivedHandler, combined, previous);
             } while (current != previous);
         }
         remove
         {
             // Removal mirrors add: rebuild from the snapshot and retry until no other thread has
             // changed the field in between.
-            EventHandler<object> current = MessageReceived;
+            EventHandler<object> current = messageReceivedHandler;
             EventHandler<object> previous;
             do
             {
                 previous = current;
                 var reduced = (EventHandler<object>)RemoveDelegate(previous, value);
-                current = Interlocked.CompareExchange(ref MessageReceived, reduced, previous);
-            } while (current != previous);
-        }
-    }
-
-    /// <summary>
-    /// Backed by the DataReceived field and uses the same lock-free add and remove loop as
-    /// Connecting.
-    /// </summary>
-    public event EventHandler<object> Connected2
-    {
-        add
-        {
-            EventHandler<object> current = DataReceived;
-            EventHandler<object> previous;
-            do
-            {
-                previous = current;
-                var combined = (EventHandler<object>)CombineDelegates(previous, value);
-                current = Interlocked.CompareExchange(ref DataReceived, combined, previous);
-            } while (current != previous);
-        }
-        remove
-        {
-            EventHandler<object> current = DataReceived;
-            EventHandler<object> previous;
-            do
-            {
-                previous = current;
-                var reduced = (EventHandler<object>)RemoveDelegate(previous, value);
-                current = Interlocked.CompareExchange(ref DataReceived, reduced, previous);
-            } while (current != previous);
-        }
-    }
-
-    /// <summary>
-    /// Backed by the Opened field, so raising Opened reaches Disconnected2 handlers.
-    /// </summary>
-    public event EventHandler Disconnected2
-    {
-        add
-        {
-            EventHandler current = Opened;
-            EventHandler previous;
-            do
-            {
-                previous = current;
-                var combined = (EventHandler)CombineDelegates(previous, value);
-                current = Interlocked.CompareExchange(ref Opened, combined, previous);
-            } while (current != previous);
-        }
-        remove
-        {
-            EventHandler current = Opened;
-            EventHandler previous;
-            do
-            {
-                previous = current;
-                var reduced = (EventHandler)RemoveDelegate(previous, value);
-                current = Interlocked.CompareExchange(ref Opened, reduced, previous);
-            } while (current != previous);
-        }
-    }
-
-    /// <summary>
-    /// Backed by the Closed field. Handlers receive a WebSocketCloseStatus, and the loop matches
-    /// Connecting.
-    /// </summary>
-    public event EventHandler<WebSocketCloseStatus> CloseReceived
-    {
-        add
-        {
-            EventHandler<WebSocketCloseStatus> current = Closed;
-            EventHandler<WebSocketCloseStatus> previous;
-            do
-            {
-                previous = current;
-                var combined = (EventHandler<WebSocketCloseStatus>)CombineDelegates(previous, value);
-                current = Interlocked.CompareExchange(ref Closed, combined, previous);
-            } while (current != previous);
-        }
-        remove
-        {
-            EventHandler<WebSocketCloseStatus> current = Closed;
-            EventHandler<WebSocketCloseStatus> previous;
-            do
-            {
-                previous = current;
-                var reduced = (EventHandler<WebSocketCloseStatus>)RemoveDelegate(previous, value);
-                current = Interlocked.CompareExchange(ref Closed, reduced, previous);
-            } while (current != previous);
-        }
-    }
-
-    /// <summary>
-    /// Backed by the Disconnected field, so raising Disconnected reaches Reconnecting handlers.
-    /// </summary>
-    public event EventHandler Reconnecting
-    {
-        add
-        {
-            EventHandler current = Disconnected;
-            EventHandler previous;
-            do
-            {
-                previous = current;
-                var combined = (EventHandler)CombineDelegates(previous, value);
-                current = Interlocked.CompareExchange(ref Disconnected, combined, previous);
-            } while (current != previous);
-        }
-        remove
-        {
-            EventHandler current = Disconnected;
-            EventHandler previous;
-            do
-            {
-                previous = current;
-                var reduced = (EventHandler)RemoveDelegate(previous, value);
-                current = Interlocked.CompareExchange(ref Disconnected, reduced, previous);
-            } while (current != previous);
-        }
-    }
-
-    /// <summary>
-    /// Backed by the ErrorOccurred field, with the same compare-and-swap loop.
-    /// </summary>
-    public event EventHandler<Exception> ErrorOccurred2
-    {
-        add
-        {
-            EventHandler<Exception> current = ErrorOccurred;
-            EventHandler<Exception> previous;
-            do
-            {
-                previous = current;
-                var combined = (EventHandler<Exception>)CombineDelegates(previous, value);
-                current = Interlocked.CompareExchange(ref ErrorOccurred, combined, previous);
-            } while (current != previous);
-        }
-        remove
-        {
-            EventHandler<Exception> current = ErrorOccurred;
-            EventHandler<Exception> previous;
-            do
-            {
-                previous = current;
-                var reduced = (EventHandler<Exception>)RemoveDelegate(previous, value);
-                current = Interlocked.CompareExchange(ref ErrorOccurred, reduced, previous);
-            } while (current != previous);
-        }
-    }
-
-    /// <summary>
-    /// Backed by messageReceivedHandler. Handlers receive a UserProfile.
-    /// </summary>
-    public event EventHandler<UserProfile> MessageReceived2
-    {
-        add
-        {
-            EventHandler<UserProfile> current = messageReceivedHandler;
-            EventHandler<UserProfile> previous;
-            do
-            {
-                previous = current;
-                var combined = (EventHandler<UserProfile>)CombineDelegates(previous, value);
-                current = Interlocked.CompareExchange(ref messageReceivedHandler, combined, previous);
-            } while (current != previous);
-        }
-        remove
-        {
-            EventHandler<UserProfile> current = messageReceivedHandler;
-            EventHandler<UserProfile> previous;
-            do
-            {
-                previous = current;
-                var reduced = (EventHandler<UserProfile>)RemoveDelegate(previous, value);
                 current = Interlocked.CompareExchange(ref messageReceivedHandler, reduced, previous);
             } while (current != previous);
         }
     }
 
     /// <summary>
-    /// Backed by responseReceivedHandler. Handlers receive ChannelUpdateEventArgs.
+    /// Backed by the messageSentHandler field and uses the same lock-free add and remove loop as
+    /// MessageReceived.
     /// </summary>
-    public event EventHandler<ChannelUpdateEventArgs> ResponseReceived
+    public event EventHandler<object> MessageSent
     {
         add
         {
-            EventHandler<ChannelUpdateEventArgs> current = responseReceivedHandler;
+            EventHandler<object> current = messageSentHandler;
+            EventHandler<object> previous;
+            do
+            {
+                previous = current;
+                var combined = (EventHandler<object>)CombineDelegates(previous, value);
+                current = Interlocked.CompareExchange(ref messageSentHandler, combined, previous);
+            } while (current != previous);
+        }
+        remove
+        {
+            EventHandler<object> current = messageSentHandler;
+            EventHandler<object> previous;
+            do
+            {
+                previous = current;
+                var reduced = (EventHandler<object>)RemoveDelegate(previous, value);
+                current = Interlocked.CompareExchange(ref messageSentHandler, reduced, previous);
+            } while (current != previous);
+        }
+    }
+
+    /// <summary>
+    /// Backed by the serviceReconnectedHandler field, so RaiseServiceReconnected reaches these handlers.
+    /// </summary>
+    public event EventHandler ServiceReconnected
+    {
+        add
+        {
+            EventHandler current = serviceReconnectedHandler;
+            EventHandler previous;
+            do
+            {
+                previous = current;
+                var combined = (EventHandler)CombineDelegates(previous, value);
+                current = Interlocked.CompareExchange(ref serviceReconnectedHandler, combined, previous);
+            } while (current != previous);
+        }
+        remove
+        {
+            EventHandler current = serviceReconnectedHandler;
+            EventHandler previous;
+            do
+            {
+                previous = current;
+                var reduced = (EventHandler)RemoveDelegate(previous, value);
+                current = Interlocked.CompareExchange(ref serviceReconnectedHandler, reduced, previous);
+            } while (current != previous);
+        }
+    }
+
+    /// <summary>
+    /// Backed by the serviceClosedHandler field. Handlers receive a WebSocketCloseStatus, and the
+    /// loop matches MessageReceived.
+    /// </summary>
+    public event EventHandler<WebSocketCloseStatus> ServiceClosed
+    {
+        add
+        {
+            EventHandler<WebSocketCloseStatus> current = serviceClosedHandler;
+            EventHandler<WebSocketCloseStatus> previous;
+            do
+            {
+                previous = current;
+                var combined = (EventHandler<WebSocketCloseStatus>)CombineDelegates(previous, value);
+                current = Interlocked.CompareExchange(ref serviceClosedHandler, combined, previous);
+            } while (current != previous);
+        }
+        remove
+        {
+            EventHandler<WebSocketCloseStatus> current = serviceClosedHandler;
+            EventHandler<WebSocketCloseStatus> previous;
+            do
+            {
+                previous = current;
+                var reduced = (EventHandler<WebSocketCloseStatus>)RemoveDelegate(previous, value);
+                current = Interlocked.CompareExchange(ref serviceClosedHandler, reduced, previous);
+            } while (current != previous);
+        }
+    }
+
+    /// <summary>
+    /// Backed by the serviceConnectedHandler field, so RaiseServiceConnected reaches these handlers.
+    /// </summary>
+    public event EventHandler ServiceConnected
+    {
+        add
+        {
+            EventHandler current = serviceConnectedHandler;
+            EventHandler previous;
+            do
+            {
+                previous = current;
+                var combined = (EventHandler)CombineDelegates(previous, value);
+                current = Interlocked.CompareExchange(ref serviceConnectedHandler, combined, previous);
+            } while (current != previous);
+        }
+        remove
+        {
+            EventHandler current = serviceConnectedHandler;
+            EventHandler previous;
+            do
+            {
+                previous = current;
+                var reduced = (EventHandler)RemoveDelegate(previous, value);
+                current = Interlocked.CompareExchange(ref serviceConnectedHandler, reduced, previous);
+            } while (current != previous);
+        }
+    }
+
+    /// <summary>
+    /// Backed by the serviceErrorHandler field, with the same compare-and-swap loop.
+    /// </summary>
+    public event EventHandler<Exception> ServiceError
+    {
+        add
+        {
+            EventHandler<Exception> current = serviceErrorHandler;
+            EventHandler<Exception> previous;
+            do
+            {
+                previous = current;
+                var combined = (EventHandler<Exception>)CombineDelegates(previous, value);
+                current = Interlocked.CompareExchange(ref serviceErrorHandler, combined, previous);
+            } while (current != previous);
+        }
+        remove
+        {
+            EventHandler<Exception> current = serviceErrorHandler;
+            EventHandler<Exception> previous;
+            do
+            {
+                previous = current;
+                var reduced = (EventHandler<Exception>)RemoveDelegate(previous, value);
+                current = Interlocked.CompareExchange(ref serviceErrorHandler, reduced, previous);
+            } while (current != previous);
+        }
+    }
+
+    /// <summary>
+    /// Backed by userProfileHandler. Handlers receive a UserProfile.
+    /// </summary>
+    public event EventHandler<UserProfile> UserProfileReceived
+    {
+        add
+        {
+            EventHandler<UserProfile> current = userProfileHandler;
+            EventHandler<UserProfile> previous;
+            do
+            {
+                previous = current;
+                var combined = (EventHandler<UserProfile>)CombineDelegates(previous, value);
+                current = Interlocked.CompareExchange(ref userProfileHandler, combined, previous);
+            } while (current != previous);
+        }
+        remove
+        {
+            EventHandler<UserProfile> current = userProfileHandler;
+            EventHandler<UserProfile> previous;
+            do
+            {
+                previous = current;
+                var reduced = (EventHandler<UserProfile>)RemoveDelegate(previous, value);
+                current = Interlocked.CompareExchange(ref userProfileHandler, reduced, previous);
+            } while (current != previous);
+        }
+    }
+
+    /// <summary>
+    /// Backed by channelUpdatedHandler. Handlers receive ChannelUpdateEventArgs.
+    /// </summary>
+    public event EventHandler<ChannelUpdateEventArgs> ChannelUpdated
+    {
+        add
+        {
+            EventHandler<ChannelUpdateEventArgs> current = channelUpdatedHandler;
             EventHandler<ChannelUpdateEventArgs> previous;
             do
             {
                 previous = current;
                 var combined = (EventHandler<ChannelUpdateEventArgs>)CombineDelegates(previous, value);
-                current = Interlocked.CompareExchange(ref responseReceivedHandler, combined, previous);
+                current = Interlocked.CompareExchange(ref channelUpdatedHandler, combined, previous);
             } while (current != previous);
         }
         remove
         {
-            EventHandler<ChannelUpdateEventArgs> current = responseReceivedHandler;
+            EventHandler<ChannelUpdateEventArgs> current = channelUpdatedHandler;
             EventHandler<ChannelUpdateEventArgs> previous;
             do
             {
                 previous = current;
                 var reduced = (EventHandler<ChannelUpdateEventArgs>)RemoveDelegate(previous, value);
-                current = Interlocked.CompareExchange(ref responseReceivedHandler, reduced, previous);
+                current = Interlocked.CompareExchange(ref channelUpdatedHandler, reduced, previous);
             } while (current != previous);
         }
     }
