@@ -12,43 +12,43 @@ public partial class ConnectionKeeper
   {
     add
     {
-      EventHandler<OpenedArgs> eventHandler1;
+      EventHandler<OpenedArgs> previous;
       // This read needs no lock or volatile. If it is stale, the first CompareExchange fails and
       // returns the current value, and the next pass uses that value.
-      EventHandler<OpenedArgs> eventHandler2 = this.openedHandler;
+      EventHandler<OpenedArgs> current = this.openedHandler;
       // The loop retries until no other thread has changed the field between the read and the
       // swap. A plain assignment here would let two concurrent subscribers overwrite each other,
       // and one handler would be silently lost.
       do
       {
-        eventHandler1 = eventHandler2;
+        previous = current;
         // Delegate instances are immutable, so building the new value from the snapshot leaves
         // unchanged any copy a raiser already holds.
-        EventHandler<OpenedArgs> eventHandler3 = (EventHandler<OpenedArgs>) CombineDelegates((Delegate) eventHandler1, (Delegate) value);
+        EventHandler<OpenedArgs> updated = (EventHandler<OpenedArgs>) CombineDelegates((Delegate) previous, (Delegate) value);
         // CompareExchange stores the new delegate only if the field still holds the snapshot read
         // above, and it returns whatever the field held. The loop test then compares that result
         // with the snapshot through object casts. This makes it a reference check, matching what
         // CompareExchange compares. The delegate == operator compares invocation lists instead, so
         // an equal but distinct instance would end the loop even though the swap never happened.
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<OpenedArgs>>(ref this.openedHandler, eventHandler3, eventHandler1);
+        current = Interlocked.CompareExchange<EventHandler<OpenedArgs>>(ref this.openedHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
     remove
     {
-      EventHandler<OpenedArgs> eventHandler1;
-      EventHandler<OpenedArgs> eventHandler2 = this.openedHandler;
+      EventHandler<OpenedArgs> previous;
+      EventHandler<OpenedArgs> current = this.openedHandler;
       // This is the same retry as in add. Without it, a remove racing another subscribe or
       // unsubscribe could write back a list that undoes the other thread's change.
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<OpenedArgs> eventHandler3 = (EventHandler<OpenedArgs>) RemoveDelegate((Delegate) eventHandler1, (Delegate) value);
+        previous = current;
+        EventHandler<OpenedArgs> updated = (EventHandler<OpenedArgs>) RemoveDelegate((Delegate) previous, (Delegate) value);
         // The loop ends only when the field held exactly the snapshot that the removal was
         // computed from.
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<OpenedArgs>>(ref this.openedHandler, eventHandler3, eventHandler1);
+        current = Interlocked.CompareExchange<EventHandler<OpenedArgs>>(ref this.openedHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
   }
 
@@ -59,27 +59,27 @@ public partial class ConnectionKeeper
   {
     add
     {
-      EventHandler<CommunityGoalRefresh> eventHandler1;
-      EventHandler<CommunityGoalRefresh> eventHandler2 = this.communityGoalRefreshHandler;
+      EventHandler<CommunityGoalRefresh> previous;
+      EventHandler<CommunityGoalRefresh> current = this.communityGoalRefreshHandler;
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<CommunityGoalRefresh> eventHandler3 = (EventHandler<CommunityGoalRefresh>) CombineDelegates((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<CommunityGoalRefresh>>(ref this.communityGoalRefreshHandler, eventHandler3, eventHandler1);
+        previous = current;
+        EventHandler<CommunityGoalRefresh> updated = (EventHandler<CommunityGoalRefresh>) CombineDelegates((Delegate) previous, (Delegate) value);
+        current = Interlocked.CompareExchange<EventHandler<CommunityGoalRefresh>>(ref this.communityGoalRefreshHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
     remove
     {
-      EventHandler<CommunityGoalRefresh> eventHandler1;
-      EventHandler<CommunityGoalRefresh> eventHandler2 = this.communityGoalRefreshHandler;
+      EventHandler<CommunityGoalRefresh> previous;
+      EventHandler<CommunityGoalRefresh> current = this.communityGoalRefreshHandler;
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<CommunityGoalRefresh> eventHandler3 = (EventHandler<CommunityGoalRefresh>) RemoveDelegate((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<CommunityGoalRefresh>>(ref this.communityGoalRefreshHandler, eventHandler3, eventHandler1);
+        previous = current;
+        EventHandler<CommunityGoalRefresh> updated = (EventHandler<CommunityGoalRefresh>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        current = Interlocked.CompareExchange<EventHandler<CommunityGoalRefresh>>(ref this.communityGoalRefreshHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
   }
 
@@ -90,27 +90,27 @@ public partial class ConnectionKeeper
   {
     add
     {
-      EventHandler<RewardEventRecord> eventHandler1;
-      EventHandler<RewardEventRecord> eventHandler2 = this.rewardEventHandler;
+      EventHandler<RewardEventRecord> previous;
+      EventHandler<RewardEventRecord> current = this.rewardEventHandler;
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<RewardEventRecord> eventHandler3 = (EventHandler<RewardEventRecord>) CombineDelegates((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<RewardEventRecord>>(ref this.rewardEventHandler, eventHandler3, eventHandler1);
+        previous = current;
+        EventHandler<RewardEventRecord> updated = (EventHandler<RewardEventRecord>) CombineDelegates((Delegate) previous, (Delegate) value);
+        current = Interlocked.CompareExchange<EventHandler<RewardEventRecord>>(ref this.rewardEventHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
     remove
     {
-      EventHandler<RewardEventRecord> eventHandler1;
-      EventHandler<RewardEventRecord> eventHandler2 = this.rewardEventHandler;
+      EventHandler<RewardEventRecord> previous;
+      EventHandler<RewardEventRecord> current = this.rewardEventHandler;
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<RewardEventRecord> eventHandler3 = (EventHandler<RewardEventRecord>) RemoveDelegate((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<RewardEventRecord>>(ref this.rewardEventHandler, eventHandler3, eventHandler1);
+        previous = current;
+        EventHandler<RewardEventRecord> updated = (EventHandler<RewardEventRecord>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        current = Interlocked.CompareExchange<EventHandler<RewardEventRecord>>(ref this.rewardEventHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
   }
 
@@ -121,27 +121,27 @@ public partial class ConnectionKeeper
   {
     add
     {
-      EventHandler<BitsEventArgs> eventHandler1;
-      EventHandler<BitsEventArgs> eventHandler2 = this.bitsHandler;
+      EventHandler<BitsEventArgs> previous;
+      EventHandler<BitsEventArgs> current = this.bitsHandler;
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<BitsEventArgs> eventHandler3 = (EventHandler<BitsEventArgs>) CombineDelegates((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<BitsEventArgs>>(ref this.bitsHandler, eventHandler3, eventHandler1);
+        previous = current;
+        EventHandler<BitsEventArgs> updated = (EventHandler<BitsEventArgs>) CombineDelegates((Delegate) previous, (Delegate) value);
+        current = Interlocked.CompareExchange<EventHandler<BitsEventArgs>>(ref this.bitsHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
     remove
     {
-      EventHandler<BitsEventArgs> eventHandler1;
-      EventHandler<BitsEventArgs> eventHandler2 = this.bitsHandler;
+      EventHandler<BitsEventArgs> previous;
+      EventHandler<BitsEventArgs> current = this.bitsHandler;
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<BitsEventArgs> eventHandler3 = (EventHandler<BitsEventArgs>) RemoveDelegate((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<BitsEventArgs>>(ref this.bitsHandler, eventHandler3, eventHandler1);
+        previous = current;
+        EventHandler<BitsEventArgs> updated = (EventHandler<BitsEventArgs>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        current = Interlocked.CompareExchange<EventHandler<BitsEventArgs>>(ref this.bitsHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
   }
 
@@ -152,27 +152,27 @@ public partial class ConnectionKeeper
   {
     add
     {
-      EventHandler<FailedArgs> eventHandler1;
-      EventHandler<FailedArgs> eventHandler2 = this.failedHandler;
+      EventHandler<FailedArgs> previous;
+      EventHandler<FailedArgs> current = this.failedHandler;
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<FailedArgs> eventHandler3 = (EventHandler<FailedArgs>) CombineDelegates((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<FailedArgs>>(ref this.failedHandler, eventHandler3, eventHandler1);
+        previous = current;
+        EventHandler<FailedArgs> updated = (EventHandler<FailedArgs>) CombineDelegates((Delegate) previous, (Delegate) value);
+        current = Interlocked.CompareExchange<EventHandler<FailedArgs>>(ref this.failedHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
     remove
     {
-      EventHandler<FailedArgs> eventHandler1;
-      EventHandler<FailedArgs> eventHandler2 = this.failedHandler;
+      EventHandler<FailedArgs> previous;
+      EventHandler<FailedArgs> current = this.failedHandler;
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<FailedArgs> eventHandler3 = (EventHandler<FailedArgs>) RemoveDelegate((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<FailedArgs>>(ref this.failedHandler, eventHandler3, eventHandler1);
+        previous = current;
+        EventHandler<FailedArgs> updated = (EventHandler<FailedArgs>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        current = Interlocked.CompareExchange<EventHandler<FailedArgs>>(ref this.failedHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
   }
 
@@ -183,27 +183,27 @@ public partial class ConnectionKeeper
   {
     add
     {
-      EventHandler<UserInfoBase> eventHandler1;
-      EventHandler<UserInfoBase> eventHandler2 = this.userInfoHandler;
+      EventHandler<UserInfoBase> previous;
+      EventHandler<UserInfoBase> current = this.userInfoHandler;
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<UserInfoBase> eventHandler3 = (EventHandler<UserInfoBase>) CombineDelegates((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<UserInfoBase>>(ref this.userInfoHandler, eventHandler3, eventHandler1);
+        previous = current;
+        EventHandler<UserInfoBase> updated = (EventHandler<UserInfoBase>) CombineDelegates((Delegate) previous, (Delegate) value);
+        current = Interlocked.CompareExchange<EventHandler<UserInfoBase>>(ref this.userInfoHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
     remove
     {
-      EventHandler<UserInfoBase> eventHandler1;
-      EventHandler<UserInfoBase> eventHandler2 = this.userInfoHandler;
+      EventHandler<UserInfoBase> previous;
+      EventHandler<UserInfoBase> current = this.userInfoHandler;
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<UserInfoBase> eventHandler3 = (EventHandler<UserInfoBase>) RemoveDelegate((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<UserInfoBase>>(ref this.userInfoHandler, eventHandler3, eventHandler1);
+        previous = current;
+        EventHandler<UserInfoBase> updated = (EventHandler<UserInfoBase>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        current = Interlocked.CompareExchange<EventHandler<UserInfoBase>>(ref this.userInfoHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
   }
 
@@ -214,27 +214,27 @@ public partial class ConnectionKeeper
   {
     add
     {
-      EventHandler<PollEventVariantB> eventHandler1;
-      EventHandler<PollEventVariantB> eventHandler2 = this.pollHandler;
+      EventHandler<PollEventVariantB> previous;
+      EventHandler<PollEventVariantB> current = this.pollHandler;
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<PollEventVariantB> eventHandler3 = (EventHandler<PollEventVariantB>) CombineDelegates((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<PollEventVariantB>>(ref this.pollHandler, eventHandler3, eventHandler1);
+        previous = current;
+        EventHandler<PollEventVariantB> updated = (EventHandler<PollEventVariantB>) CombineDelegates((Delegate) previous, (Delegate) value);
+        current = Interlocked.CompareExchange<EventHandler<PollEventVariantB>>(ref this.pollHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
     remove
     {
-      EventHandler<PollEventVariantB> eventHandler1;
-      EventHandler<PollEventVariantB> eventHandler2 = this.pollHandler;
+      EventHandler<PollEventVariantB> previous;
+      EventHandler<PollEventVariantB> current = this.pollHandler;
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<PollEventVariantB> eventHandler3 = (EventHandler<PollEventVariantB>) RemoveDelegate((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<PollEventVariantB>>(ref this.pollHandler, eventHandler3, eventHandler1);
+        previous = current;
+        EventHandler<PollEventVariantB> updated = (EventHandler<PollEventVariantB>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        current = Interlocked.CompareExchange<EventHandler<PollEventVariantB>>(ref this.pollHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
   }
 
@@ -245,27 +245,27 @@ public partial class ConnectionKeeper
   {
     add
     {
-      EventHandler<ConnectedArgs> eventHandler1;
-      EventHandler<ConnectedArgs> eventHandler2 = this.connectedHandler;
+      EventHandler<ConnectedArgs> previous;
+      EventHandler<ConnectedArgs> current = this.connectedHandler;
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<ConnectedArgs> eventHandler3 = (EventHandler<ConnectedArgs>) CombineDelegates((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<ConnectedArgs>>(ref this.connectedHandler, eventHandler3, eventHandler1);
+        previous = current;
+        EventHandler<ConnectedArgs> updated = (EventHandler<ConnectedArgs>) CombineDelegates((Delegate) previous, (Delegate) value);
+        current = Interlocked.CompareExchange<EventHandler<ConnectedArgs>>(ref this.connectedHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
     remove
     {
-      EventHandler<ConnectedArgs> eventHandler1;
-      EventHandler<ConnectedArgs> eventHandler2 = this.connectedHandler;
+      EventHandler<ConnectedArgs> previous;
+      EventHandler<ConnectedArgs> current = this.connectedHandler;
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<ConnectedArgs> eventHandler3 = (EventHandler<ConnectedArgs>) RemoveDelegate((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<ConnectedArgs>>(ref this.connectedHandler, eventHandler3, eventHandler1);
+        previous = current;
+        EventHandler<ConnectedArgs> updated = (EventHandler<ConnectedArgs>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        current = Interlocked.CompareExchange<EventHandler<ConnectedArgs>>(ref this.connectedHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
   }
 
@@ -276,27 +276,27 @@ public partial class ConnectionKeeper
   {
     add
     {
-      EventHandler<ClipArgs> eventHandler1;
-      EventHandler<ClipArgs> eventHandler2 = this.clipHandler;
+      EventHandler<ClipArgs> previous;
+      EventHandler<ClipArgs> current = this.clipHandler;
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<ClipArgs> eventHandler3 = (EventHandler<ClipArgs>) CombineDelegates((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<ClipArgs>>(ref this.clipHandler, eventHandler3, eventHandler1);
+        previous = current;
+        EventHandler<ClipArgs> updated = (EventHandler<ClipArgs>) CombineDelegates((Delegate) previous, (Delegate) value);
+        current = Interlocked.CompareExchange<EventHandler<ClipArgs>>(ref this.clipHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
     remove
     {
-      EventHandler<ClipArgs> eventHandler1;
-      EventHandler<ClipArgs> eventHandler2 = this.clipHandler;
+      EventHandler<ClipArgs> previous;
+      EventHandler<ClipArgs> current = this.clipHandler;
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<ClipArgs> eventHandler3 = (EventHandler<ClipArgs>) RemoveDelegate((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<ClipArgs>>(ref this.clipHandler, eventHandler3, eventHandler1);
+        previous = current;
+        EventHandler<ClipArgs> updated = (EventHandler<ClipArgs>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        current = Interlocked.CompareExchange<EventHandler<ClipArgs>>(ref this.clipHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
   }
 
@@ -307,27 +307,27 @@ public partial class ConnectionKeeper
   {
     add
     {
-      EventHandler<PollEndedEvent> eventHandler1;
-      EventHandler<PollEndedEvent> eventHandler2 = this.pollEndedHandler;
+      EventHandler<PollEndedEvent> previous;
+      EventHandler<PollEndedEvent> current = this.pollEndedHandler;
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<PollEndedEvent> eventHandler3 = (EventHandler<PollEndedEvent>) CombineDelegates((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<PollEndedEvent>>(ref this.pollEndedHandler, eventHandler3, eventHandler1);
+        previous = current;
+        EventHandler<PollEndedEvent> updated = (EventHandler<PollEndedEvent>) CombineDelegates((Delegate) previous, (Delegate) value);
+        current = Interlocked.CompareExchange<EventHandler<PollEndedEvent>>(ref this.pollEndedHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
     remove
     {
-      EventHandler<PollEndedEvent> eventHandler1;
-      EventHandler<PollEndedEvent> eventHandler2 = this.pollEndedHandler;
+      EventHandler<PollEndedEvent> previous;
+      EventHandler<PollEndedEvent> current = this.pollEndedHandler;
       do
       {
-        eventHandler1 = eventHandler2;
-        EventHandler<PollEndedEvent> eventHandler3 = (EventHandler<PollEndedEvent>) RemoveDelegate((Delegate) eventHandler1, (Delegate) value);
-        eventHandler2 = Interlocked.CompareExchange<EventHandler<PollEndedEvent>>(ref this.pollEndedHandler, eventHandler3, eventHandler1);
+        previous = current;
+        EventHandler<PollEndedEvent> updated = (EventHandler<PollEndedEvent>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        current = Interlocked.CompareExchange<EventHandler<PollEndedEvent>>(ref this.pollEndedHandler, updated, previous);
       }
-      while ((object) eventHandler2 != (object) eventHandler1);
+      while ((object) current != (object) previous);
     }
   }
 }

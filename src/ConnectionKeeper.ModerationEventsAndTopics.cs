@@ -17,32 +17,32 @@ public partial class ConnectionKeeper
 	{
 		add
 		{
-			EventHandler<ModerationEventVariantA> eventHandler = this.moderationVariantAHandler;
-			EventHandler<ModerationEventVariantA> eventHandler2;
+			EventHandler<ModerationEventVariantA> current = this.moderationVariantAHandler;
+			EventHandler<ModerationEventVariantA> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationEventVariantA> value2 = (EventHandler<ModerationEventVariantA>)Delegate.Combine(eventHandler2, value);
+				previous = current;
+				EventHandler<ModerationEventVariantA> updated = (EventHandler<ModerationEventVariantA>)Delegate.Combine(previous, value);
 				// If another thread replaced the field after it was read, CompareExchange returns
 				// that newer value and the loop retries with it, so no concurrent add or remove is
 				// lost.
-				eventHandler = Interlocked.CompareExchange(ref this.moderationVariantAHandler, value2, eventHandler2);
+				current = Interlocked.CompareExchange(ref this.moderationVariantAHandler, updated, previous);
 			}
-			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+			while (!object.ReferenceEquals(current, previous));
 		}
 		remove
 		{
-			EventHandler<ModerationEventVariantA> eventHandler = this.moderationVariantAHandler;
-			EventHandler<ModerationEventVariantA> eventHandler2;
+			EventHandler<ModerationEventVariantA> current = this.moderationVariantAHandler;
+			EventHandler<ModerationEventVariantA> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationEventVariantA> value2 = (EventHandler<ModerationEventVariantA>)Delegate.Remove(eventHandler2, value);
+				previous = current;
+				EventHandler<ModerationEventVariantA> updated = (EventHandler<ModerationEventVariantA>)Delegate.Remove(previous, value);
 				// Delegate.Remove of a handler that is not in the list returns the list unchanged,
 				// so the exchange still succeeds and the loop ends.
-				eventHandler = Interlocked.CompareExchange(ref this.moderationVariantAHandler, value2, eventHandler2);
+				current = Interlocked.CompareExchange(ref this.moderationVariantAHandler, updated, previous);
 			}
-			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+			while (!object.ReferenceEquals(current, previous));
 		}
 	}
 
@@ -54,27 +54,27 @@ public partial class ConnectionKeeper
 	{
 		add
 		{
-			EventHandler<ModerationEventVariantB> eventHandler = this.moderationVariantBHandler;
-			EventHandler<ModerationEventVariantB> eventHandler2;
+			EventHandler<ModerationEventVariantB> current = this.moderationVariantBHandler;
+			EventHandler<ModerationEventVariantB> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationEventVariantB> value2 = (EventHandler<ModerationEventVariantB>)Delegate.Combine(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref this.moderationVariantBHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ModerationEventVariantB> updated = (EventHandler<ModerationEventVariantB>)Delegate.Combine(previous, value);
+				current = Interlocked.CompareExchange(ref this.moderationVariantBHandler, updated, previous);
 			}
-			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+			while (!object.ReferenceEquals(current, previous));
 		}
 		remove
 		{
-			EventHandler<ModerationEventVariantB> eventHandler = this.moderationVariantBHandler;
-			EventHandler<ModerationEventVariantB> eventHandler2;
+			EventHandler<ModerationEventVariantB> current = this.moderationVariantBHandler;
+			EventHandler<ModerationEventVariantB> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationEventVariantB> value2 = (EventHandler<ModerationEventVariantB>)Delegate.Remove(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref this.moderationVariantBHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ModerationEventVariantB> updated = (EventHandler<ModerationEventVariantB>)Delegate.Remove(previous, value);
+				current = Interlocked.CompareExchange(ref this.moderationVariantBHandler, updated, previous);
 			}
-			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+			while (!object.ReferenceEquals(current, previous));
 		}
 	}
 
@@ -85,27 +85,27 @@ public partial class ConnectionKeeper
 	{
 		add
 		{
-			EventHandler<ModerationEventVariantC> eventHandler = this.moderationVariantCHandler;
-			EventHandler<ModerationEventVariantC> eventHandler2;
+			EventHandler<ModerationEventVariantC> current = this.moderationVariantCHandler;
+			EventHandler<ModerationEventVariantC> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationEventVariantC> value2 = (EventHandler<ModerationEventVariantC>)Delegate.Combine(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref this.moderationVariantCHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ModerationEventVariantC> updated = (EventHandler<ModerationEventVariantC>)Delegate.Combine(previous, value);
+				current = Interlocked.CompareExchange(ref this.moderationVariantCHandler, updated, previous);
 			}
-			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+			while (!object.ReferenceEquals(current, previous));
 		}
 		remove
 		{
-			EventHandler<ModerationEventVariantC> eventHandler = this.moderationVariantCHandler;
-			EventHandler<ModerationEventVariantC> eventHandler2;
+			EventHandler<ModerationEventVariantC> current = this.moderationVariantCHandler;
+			EventHandler<ModerationEventVariantC> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationEventVariantC> value2 = (EventHandler<ModerationEventVariantC>)Delegate.Remove(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref this.moderationVariantCHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ModerationEventVariantC> updated = (EventHandler<ModerationEventVariantC>)Delegate.Remove(previous, value);
+				current = Interlocked.CompareExchange(ref this.moderationVariantCHandler, updated, previous);
 			}
-			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+			while (!object.ReferenceEquals(current, previous));
 		}
 	}
 
@@ -116,27 +116,27 @@ public partial class ConnectionKeeper
 	{
 		add
 		{
-			EventHandler<ModerationEventVariantD> eventHandler = this.moderationVariantDHandler;
-			EventHandler<ModerationEventVariantD> eventHandler2;
+			EventHandler<ModerationEventVariantD> current = this.moderationVariantDHandler;
+			EventHandler<ModerationEventVariantD> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationEventVariantD> value2 = (EventHandler<ModerationEventVariantD>)Delegate.Combine(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref this.moderationVariantDHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ModerationEventVariantD> updated = (EventHandler<ModerationEventVariantD>)Delegate.Combine(previous, value);
+				current = Interlocked.CompareExchange(ref this.moderationVariantDHandler, updated, previous);
 			}
-			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+			while (!object.ReferenceEquals(current, previous));
 		}
 		remove
 		{
-			EventHandler<ModerationEventVariantD> eventHandler = this.moderationVariantDHandler;
-			EventHandler<ModerationEventVariantD> eventHandler2;
+			EventHandler<ModerationEventVariantD> current = this.moderationVariantDHandler;
+			EventHandler<ModerationEventVariantD> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<ModerationEventVariantD> value2 = (EventHandler<ModerationEventVariantD>)Delegate.Remove(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref this.moderationVariantDHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<ModerationEventVariantD> updated = (EventHandler<ModerationEventVariantD>)Delegate.Remove(previous, value);
+				current = Interlocked.CompareExchange(ref this.moderationVariantDHandler, updated, previous);
 			}
-			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+			while (!object.ReferenceEquals(current, previous));
 		}
 	}
 
@@ -147,27 +147,27 @@ public partial class ConnectionKeeper
 	{
 		add
 		{
-			EventHandler<JoinArgs> eventHandler = this.joinHandler;
-			EventHandler<JoinArgs> eventHandler2;
+			EventHandler<JoinArgs> current = this.joinHandler;
+			EventHandler<JoinArgs> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<JoinArgs> value2 = (EventHandler<JoinArgs>)Delegate.Combine(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref this.joinHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<JoinArgs> updated = (EventHandler<JoinArgs>)Delegate.Combine(previous, value);
+				current = Interlocked.CompareExchange(ref this.joinHandler, updated, previous);
 			}
-			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+			while (!object.ReferenceEquals(current, previous));
 		}
 		remove
 		{
-			EventHandler<JoinArgs> eventHandler = this.joinHandler;
-			EventHandler<JoinArgs> eventHandler2;
+			EventHandler<JoinArgs> current = this.joinHandler;
+			EventHandler<JoinArgs> previous;
 			do
 			{
-				eventHandler2 = eventHandler;
-				EventHandler<JoinArgs> value2 = (EventHandler<JoinArgs>)Delegate.Remove(eventHandler2, value);
-				eventHandler = Interlocked.CompareExchange(ref this.joinHandler, value2, eventHandler2);
+				previous = current;
+				EventHandler<JoinArgs> updated = (EventHandler<JoinArgs>)Delegate.Remove(previous, value);
+				current = Interlocked.CompareExchange(ref this.joinHandler, updated, previous);
 			}
-			while (!object.ReferenceEquals(eventHandler, eventHandler2));
+			while (!object.ReferenceEquals(current, previous));
 		}
 	}
 
