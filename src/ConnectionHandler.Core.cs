@@ -81,9 +81,9 @@ public partial class ConnectionHandler
     private static double GetTimerInterval(Timer timer) => timer.Interval;
     private static void LogInformation(string text) => Serilog.Log.Information(text);
 
-    private static void EmitSourceMessage(IWorker pubSub, string id) => pubSub.LogDebug(id);
-    private static void EmitSourceNotice(IWorker pubSub, string id) => pubSub.LogNotice(id);
-    private static void EmitSourceStatus(IWorker pubSub, string token) => pubSub.SendStatusReport(token);
+    private static void EmitSourceMessage(IWorker pubSub, string id) => pubSub.ListenToWhispers(id);
+    private static void EmitSourceNotice(IWorker pubSub, string id) => pubSub.ListenToChatModeratorActions(id);
+    private static void EmitSourceStatus(IWorker pubSub, string token) => pubSub.SendListenRequest(token);
     private static string GetViewerId(CacheItemArgs account) => account.UserId;
     /// <summary>A chat member not yet known has only a login: Twitch is asked by that.</summary>
     private static string GetViewerId(ViewerInfo2 viewer) => viewer.Name;

@@ -37,8 +37,8 @@ public partial class ConnectionKeeper : IWorker
 	Task<bool> IWorker.ExecuteAsync() => ConnectAsync();
 	void IWorker.Halt() => Disconnect();
 
-	/// <summary>Queues the creator-goals topic for the next LISTEN, as LogDebug queues whispers.</summary>
-	public void LogGoals(string id) => pendingSends.Add(string.Format("{0}.{1}", PubSubTopics.CreatorGoalsEventsV1, id));
+	/// <summary>Queues the creator-goals topic for the next LISTEN, as ListenToWhispers queues whispers.</summary>
+	public void ListenToCreatorGoals(string id) => pendingSends.Add(string.Format("{0}.{1}", PubSubTopics.CreatorGoalsEventsV1, id));
 
 	private Task<bool> SendPingAsync()
 	{

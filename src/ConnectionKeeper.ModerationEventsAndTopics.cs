@@ -183,15 +183,15 @@ public partial class ConnectionKeeper
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public void LogInfo(string id)
+	public void ListenToBitsBadgeUnlocks(string id)
 	{
-		// Topics are only collected here and nothing goes out until SendStatusReport. With id
+		// Topics are only collected here and nothing goes out until SendListenRequest. With id
 		// "123" this adds "channel-bits-badge-unlocks.123".
 		pendingSends.Add(string.Format("{0}.{1}", "channel-bits-badge-unlocks", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public void LogTrace(string id)
+	public void ListenToChannelPoints(string id)
 	{
 		// One id adds two topics, one for channel points and one for community points.
 		pendingSends.Add(string.Format("{0}.{1}", "channel-points-channel-v1", id));
@@ -202,86 +202,86 @@ public partial class ConnectionKeeper
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public void LogNotice(string id)
+	public void ListenToChatModeratorActions(string id)
 	{
 		pendingSends.Add(string.Format("{0}.{1}", "chat_moderator_actions", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public void LogDebug(string id)
+	public void ListenToWhispers(string id)
 	{
 		pendingSends.Add(string.Format("{0}.{1}", "whispers", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public void LogVerbose(string id)
+	public void ListenToBitsEvents(string id)
 	{
 		pendingSends.Add(string.Format("{0}.{1}", "channel-bits-events-v1", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public void LogSuccess(string id)
+	public void ListenToBitsEventsV2(string id)
 	{
 		pendingSends.Add(string.Format("{0}.{1}", "channel-bits-events-v2", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public void LogFailure(string id)
+	public void ListenToFollows(string id)
 	{
 		pendingSends.Add(string.Format("{0}.{1}", "following", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public void LogProgress(string id)
+	public void ListenToSubscriptions(string id)
 	{
 		pendingSends.Add(string.Format("{0}.{1}", "channel-subscribe-events-v1", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public void LogWarning(string id)
+	public void ListenToUserModerationNotifications(string id)
 	{
 		pendingSends.Add(string.Format("{0}.{1}", "user-moderation-notifications", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public void LogError(string channel)
+	public void ListenToVideoPlayback(string channel)
 	{
 		pendingSends.Add(string.Format("{0}.{1}", "video-playback", channel));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public void LogCritical(string channelId)
+	public void ListenToRaid(string channelId)
 	{
 		pendingSends.Add(string.Format("{0}.{1}", "raid", channelId));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public void LogFatal(string channelId)
+	public void ListenToPredictions(string channelId)
 	{
 		pendingSends.Add(string.Format("{0}.{1}", "predictions-channel-v1", channelId));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public void LogStatus(string channelIdAndLeaderBoardEvent)
+	public void ListenToLeaderboards(string channelIdAndLeaderBoardEvent)
 	{
 		pendingSends.Add(string.Format("{0}.{1}", "leaderboard-events-v1", channelIdAndLeaderBoardEvent));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public void LogPair(string extensionClientId)
+	public void ListenToExtensionControl(string extensionClientId)
 	{
 		// The id fills both slots, so "abc" gives "extension-control.abc.abc".
 		pendingSends.Add(string.Format("{0}.{1}.{1}", "extension-control", extensionClientId));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public void LogConnection(string id)
+	public void ListenToPlaceholderTopic(string id)
 	{
 		pendingSends.Add(string.Format("{0}.{1}", "TOPIC_PLACEHOLDER", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public void SendStatusReport(string authTokenForAudienceRestrictedActions)
+	public void SendListenRequest(string authTokenForAudienceRestrictedActions)
 	{
 		// pendingSends is never cleared, so a second call sends every earlier topic again. An
 		// empty list sends an empty topics array.

@@ -4,7 +4,7 @@ using Newtonsoft.Json.Linq;
 public partial class ConnectionKeeper
 {
     /// <summary>
-    /// Sends a one-field JSON object carrying auth_token through SendPayload.
+    /// Sends a one-field JSON object carrying auth_token through SendJson.
     /// </summary>
     private async Task UploadPayloadAsync()
     {

@@ -20,10 +20,10 @@ public interface IWorker
 	bool IsRunning();
 	Task<bool> ExecuteAsync();
 	void Halt();
-	void LogDebug(string id);
-	void LogNotice(string id);
-	void LogGoals(string id);
-	void SendStatusReport(string authTokenForAudienceRestrictedActions);
+	void ListenToWhispers(string id);
+	void ListenToChatModeratorActions(string id);
+	void ListenToCreatorGoals(string id);
+	void SendListenRequest(string authTokenForAudienceRestrictedActions);
 }
 
 /// <summary>

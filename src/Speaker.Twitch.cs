@@ -75,7 +75,7 @@ public partial class ConnectionHandler {
         LogDebug("Twitch: Chat opened");
         EmitSourceMessage(connection, GetViewerId(LastEnvelope));
         EmitSourceNotice(connection, GetViewerId(LastEnvelope));
-        connection.LogGoals(GetViewerId(LastEnvelope));
+        connection.ListenToCreatorGoals(GetViewerId(LastEnvelope));
         EmitSourceStatus(connection, GetMessageText(activeSession));
     }
 

@@ -22,7 +22,7 @@ public class PubSubTests : IDisposable
         server.Start();
         Environment.SetEnvironmentVariable("PUBSUB_URL", "ws://127.0.0.1:" + port);
         // What the core does on open: queue its two topics, then LISTEN with the token.
-        worker.Connected += (s, e) => { worker.LogDebug("44"); worker.LogNotice("44"); worker.SendStatusReport("token"); };
+        worker.Connected += (s, e) => { worker.ListenToWhispers("44"); worker.ListenToChatModeratorActions("44"); worker.SendListenRequest("token"); };
     }
 
     public void Dispose()
