@@ -17,12 +17,12 @@ using WebSocketCloseStatus = System.Net.WebSockets.WebSocketCloseStatus;
 /// </summary>
 public partial class ConnectionKeeper
 {
-    internal struct IEventEnvelope
+    internal struct MessageEnvelope
     {
         public DateTime Timestamp;
         public JObject Msg;
 
-        public IEventEnvelope(JObject msg)
+        public MessageEnvelope(JObject msg)
         {
             // Stamped when the envelope is created, not when it is read.
             this.Timestamp = Clock.UtcNow();
@@ -100,7 +100,7 @@ public partial class ConnectionKeeper
             cancellation = new CancellationTokenSource();
 
             // SingleReader is set because RunAsync is the only reader of this channel.
-            var channel = Channel.CreateUnbounded<IEventEnvelope>(
+            var channel = Channel.CreateUnbounded<MessageEnvelope>(
                 new UnboundedChannelOptions
                 {
                     SingleReader = true
@@ -131,14 +131,14 @@ public partial class ConnectionKeeper
                 if (webEx.Response is HttpWebResponse response)
                 {
                     // Stores the HTTP status the server answered with, for example 403.
-                    _lastRetryInterval = (int)response.StatusCode;
+                    _lastStatusCode = (int)response.StatusCode;
                     _lastServerError = response.StatusDescription;
                 }
                 else
                 {
                     // When the server gave no response, 500 is recorded along with the exception's
                     // message.
-                    _lastRetryInterval = 500;
+                    _lastStatusCode = 500;
                     _lastServerError = webEx.Message;
                 }
             }
@@ -152,7 +152,7 @@ public partial class ConnectionKeeper
         }
 
         // Reached only when a new socket was started. Sets 200 and clears the error text.
-        _lastRetryInterval = 200;
+        _lastStatusCode = 200;
         _lastServerError = string.Empty;
 
         return true;

@@ -19,7 +19,7 @@ using WebSocketCloseStatus = System.Net.WebSockets.WebSocketCloseStatus;
 /// </summary>
 public partial class ConnectionKeeper : IWorker
 {
-	private int _lastRetryInterval;
+	private int _lastStatusCode;
 	private string _lastServerError;
 
 	public event EventHandler<WhisperEventArgs> WhisperReceived;
@@ -52,7 +52,7 @@ public partial class ConnectionKeeper : IWorker
 	/// Hands a MESSAGE frame, {"type":"MESSAGE","data":{"topic":"whispers.1","message":"{…}"}}, to
 	/// the event of its topic, built from its inner message. Other frames end here.
 	/// </summary>
-	private void ReleaseEnvelope(IEventEnvelope envelope)
+	private void ReleaseEnvelope(MessageEnvelope envelope)
 	{
 		JToken data = envelope.Msg["data"];
 		if ((string)envelope.Msg["type"] != "MESSAGE" || data == null)

@@ -80,7 +80,7 @@ public partial class ConnectionKeeper
     {
         while (await messageChannel.Reader.WaitToReadAsync())
         {
-            while (messageChannel.Reader.TryRead(out IEventEnvelope envelope))
+            while (messageChannel.Reader.TryRead(out MessageEnvelope envelope))
             {
                 RaiseMessageReceived(envelope.Msg);
                 ReleaseEnvelope(envelope);

@@ -72,7 +72,7 @@ public partial class ConnectionKeeper
         try
         {
             JObject jObject = (JObject)ParseJToken(text);
-            messageChannel.Writer.TryWrite(new IEventEnvelope(jObject));
+            messageChannel.Writer.TryWrite(new MessageEnvelope(jObject));
         }
         catch (JsonReaderException)
         {
@@ -89,7 +89,7 @@ public partial class ConnectionKeeper
             try
             {
                 JObject jObject = (JObject)ReadJToken(jsonTextReader);
-                messageChannel.Writer.TryWrite(new IEventEnvelope(jObject));
+                messageChannel.Writer.TryWrite(new MessageEnvelope(jObject));
             }
             finally
             {

@@ -15,7 +15,7 @@ public partial class ConnectionKeeper
     private EventHandler<object> messageReceivedHandler;
     private EventHandler<object> messageSentHandler;
     private CancellationTokenSource cancellation;
-    private Channel<IEventEnvelope> messageChannel;
+    private Channel<MessageEnvelope> messageChannel;
     private EventHandler serviceReconnectedHandler;
     private EventHandler<WebSocketCloseStatus> serviceClosedHandler;
     private EventHandler serviceConnectedHandler;
@@ -70,7 +70,7 @@ public partial class ConnectionKeeper
     /// <summary>
     /// Holds the value exposed as AccessToken.
     /// </summary>
-    private string statusText = string.Empty;
+    private string accessToken = string.Empty;
 
     /// <summary>Exposed logger</summary>
     protected static ILogger Logger => CreateLogContext("LOG_SOURCE_PROPERTY", "LOG_SOURCE", false);
@@ -116,18 +116,18 @@ public partial class ConnectionKeeper
     }
 
     /// <summary>
-    /// Reads and writes go straight to the statusText field. The token has no separate field and is
-    /// stored without validation.
+    /// Reads and writes go straight to the accessToken field. The token is stored without
+    /// validation.
     /// </summary>
     public string AccessToken
     {
         get
         {
-            return statusText;
+            return accessToken;
         }
         set
         {
-            statusText = value;
+            accessToken = value;
         }
     }
 
