@@ -81,9 +81,9 @@ public partial class ConnectionHandler
     private static double GetTimerInterval(Timer timer) => timer.Interval;
     private static void LogInformation(string text) => Serilog.Log.Information(text);
 
-    private static void EmitSourceMessage(IWorker pubSub, string id) => pubSub.ListenToWhispers(id);
-    private static void EmitSourceNotice(IWorker pubSub, string id) => pubSub.ListenToChatModeratorActions(id);
-    private static void EmitSourceStatus(IWorker pubSub, string token) => pubSub.SendListenRequest(token);
+    private static void EmitSourceMessage(IPubSubConnection pubSub, string id) => pubSub.ListenToWhispers(id);
+    private static void EmitSourceNotice(IPubSubConnection pubSub, string id) => pubSub.ListenToChatModeratorActions(id);
+    private static void EmitSourceStatus(IPubSubConnection pubSub, string token) => pubSub.SendListenRequest(token);
     private static string GetViewerId(CacheItemArgs account) => account.UserId;
     /// <summary>A chat member not yet known has only a login: Twitch is asked by that.</summary>
     private static string GetViewerId(ViewerInfo2 viewer) => viewer.Name;
@@ -93,9 +93,9 @@ public partial class ConnectionHandler
     private static Task bek(ChatClient2 chat, string text) => chat.SendAsync(text);
     private static void bel(Task sending, int milliseconds) => sending.Wait(milliseconds);
     /// <summary>Send's unqueued branch: the PubSub connection takes no text (nothing calls Send).</summary>
-    private static void bej(IWorker pubSub, string text) => throw new NotSupportedException(text);
+    private static void bej(IPubSubConnection pubSub, string text) => throw new NotSupportedException(text);
 
     private static bool IsConnected(ChatClient2 chat) => chat.IsConnected();
-    private static bool IsEventSourceOpen(IWorker pubSub) => pubSub.IsConnected;
+    private static bool IsEventSourceOpen(IPubSubConnection pubSub) => pubSub.IsConnected;
     private static bool IsChatSourceClosed(IPauseState events) => events.IsConnected();
 }

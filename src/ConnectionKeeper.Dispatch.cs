@@ -14,10 +14,10 @@ using WebSocket = WebSocketSharp.WebSocket;
 using WebSocketCloseStatus = System.Net.WebSockets.WebSocketCloseStatus;
 
 /// <summary>
-/// The keeper as the core's IWorker, the hand-on of MESSAGE frames to the typed events the core
-/// hooks, and the members the other parts call that no part declares.
+/// The keeper as the core's IPubSubConnection, the hand-on of MESSAGE frames to the typed events
+/// the core hooks, and the members the other parts call that no part declares.
 /// </summary>
-public partial class ConnectionKeeper : IWorker
+public partial class ConnectionKeeper : IPubSubConnection
 {
 	private int _lastStatusCode;
 	private string _lastServerError;
@@ -29,13 +29,13 @@ public partial class ConnectionKeeper : IWorker
 
 	// An open raises ServiceConnected (OnOpened), a close ServiceClosed, RaiseServiceReconnected
 	// ServiceReconnected.
-	event EventHandler IWorker.Connected { add { ServiceConnected += value; } remove { ServiceConnected -= value; } }
-	event EventHandler<WebSocketCloseStatus> IWorker.Closed { add { ServiceClosed += value; } remove { ServiceClosed -= value; } }
-	event EventHandler IWorker.Reconnected { add { ServiceReconnected += value; } remove { ServiceReconnected -= value; } }
+	event EventHandler IPubSubConnection.Connected { add { ServiceConnected += value; } remove { ServiceConnected -= value; } }
+	event EventHandler<WebSocketCloseStatus> IPubSubConnection.Closed { add { ServiceClosed += value; } remove { ServiceClosed -= value; } }
+	event EventHandler IPubSubConnection.Reconnected { add { ServiceReconnected += value; } remove { ServiceReconnected -= value; } }
 
-	bool IWorker.IsRunning() => IsRunning;
-	Task<bool> IWorker.ExecuteAsync() => ConnectAsync();
-	void IWorker.Halt() => Disconnect();
+	bool IPubSubConnection.IsRunning() => IsRunning;
+	Task<bool> IPubSubConnection.ExecuteAsync() => ConnectAsync();
+	void IPubSubConnection.Halt() => Disconnect();
 
 	/// <summary>Queues the creator-goals topic for the next LISTEN, as ListenToWhispers queues whispers.</summary>
 	public void ListenToCreatorGoals(string id) => pendingSends.Add(string.Format("{0}.{1}", PubSubTopics.CreatorGoalsEventsV1, id));

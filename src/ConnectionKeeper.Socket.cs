@@ -23,8 +23,8 @@ public partial class ConnectionKeeper
         lastActivityAt = GetUtcNow();
         openedAt = GetUtcNow();
         RunTask(new Func<Task>(KeepAliveAsync));
-        // ServiceConnected, which IWorker.Connected hands on: this is the open that the core's
-        // Connected handler hears each time the socket opens.
+        // ServiceConnected, which IPubSubConnection.Connected hands on: this is the open that the
+        // core's Connected handler hears each time the socket opens.
         RaiseServiceConnected();
     }
 

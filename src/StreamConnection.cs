@@ -147,7 +147,7 @@ public partial class ConnectionHandler
 			return b.GetAwaiter();
 		}
 
-		internal static bool IsRunning(IWorker b)
+		internal static bool IsRunning(IPubSubConnection b)
 		{
 			return b.IsRunning();
 		}
@@ -229,7 +229,7 @@ public partial class ConnectionHandler
 			builder.SetStateMachine(stateMachine);
 		}
 
-		internal static bool IsRunning(IWorker b)
+		internal static bool IsRunning(IPubSubConnection b)
 		{
 			return b.IsRunning();
 		}
@@ -239,7 +239,7 @@ public partial class ConnectionHandler
 			Serilog.Log.Information(b);
 		}
 
-		internal static Task<bool> ExecuteAsync(IWorker b)
+		internal static Task<bool> ExecuteAsync(IPubSubConnection b)
 		{
 			return b.ExecuteAsync();
 		}
@@ -311,12 +311,12 @@ public partial class ConnectionHandler
 			b.Stop();
 		}
 
-		internal static bool IsRunning(IWorker b)
+		internal static bool IsRunning(IPubSubConnection b)
 		{
 			return b.IsRunning();
 		}
 
-		internal static void Halt(IWorker b)
+		internal static void Halt(IPubSubConnection b)
 		{
 			b.Halt();
 		}

@@ -12,7 +12,7 @@ public partial class ConnectionHandler
     private readonly SpeechEngine heartbeat;
     private readonly ChatClient2 outgoingQueue;
     private readonly ApiClient requestSink;
-    private readonly IWorker connection;
+    private readonly IPubSubConnection connection;
     private readonly IPauseState channel;
     /// <summary>
     /// Not readonly, unlike the other timers, so this one can be reassigned after construction.

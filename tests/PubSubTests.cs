@@ -11,7 +11,7 @@ using Xunit;
 public class PubSubTests : IDisposable
 {
     private readonly WebSocketServer server;
-    private readonly IWorker worker = new ConnectionKeeper();
+    private readonly IPubSubConnection worker = new ConnectionKeeper();
     private readonly int port = PubSubTestsServer.FreePort();
 
     public PubSubTests()

@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 /// The PubSub connection as the Twitch core holds it (its field connection): the members the core
 /// calls on it and the topic and LISTEN calls its open handler makes. ConnectionKeeper is the class.
 /// </summary>
-public interface IWorker
+public interface IPubSubConnection
 {
 	event EventHandler Connected;
 	event EventHandler<WebSocketCloseStatus> Closed;
