@@ -126,15 +126,15 @@ public class CommunityGoalArgs : EventArgs
 	{
 		// The timestamp comes from the outer message object, not from the goal itself.
 		Timestamp = b.Data.Timestamp;
-		ChannelId = b.Data.CommunityGoal._HrtAFCnUkXzFY7bKQsIafUcJILM;
-		Id = b.Data.CommunityGoal._zg2zlrwtWtbeK3iXH8t4kYZOMyd;
-		Title = b.Data.CommunityGoal._V2tfMA8V5EX41M99dvgM4y4VLQA;
-		Description = b.Data.CommunityGoal._OeEaECxwsRjLgf9WCSsJGvO5kBx;
-		InStock = b.Data.CommunityGoal._5izqmJzmBMSkMSiIpMSV2U8ucKs;
+		ChannelId = b.Data.CommunityGoal.ChannelId;
+		Id = b.Data.CommunityGoal.Id;
+		Title = b.Data.CommunityGoal.Title;
+		Description = b.Data.CommunityGoal.Description;
+		InStock = b.Data.CommunityGoal.InStock;
 		// The JSON name is "amount" but the property is TargetAmount; renaming either side changes
 		// the serialized shape.
-		TargetAmount = b.Data.CommunityGoal._8pvDnoW2c1okaMJA2bbi48Q096K;
-		ContributedAmount = b.Data.CommunityGoal._a6H4TZcZTMZDCHX9ou7vcP0Ou4o;
-		Duration = b.Data.CommunityGoal._OqVBhAcp1qTFp6huDpfwnmRwRjz;
+		TargetAmount = b.Data.CommunityGoal.TargetAmount;
+		ContributedAmount = b.Data.CommunityGoal.ContributedAmount;
+		Duration = b.Data.CommunityGoal.Duration;
 	}
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 
 // Types the PubSub message and event-args classes use, written from their callers: only the
-// members those read. Names that are hidden in the source stay as written there.
+// members those read.
 
 public class MessageBase { }
 
@@ -50,22 +50,22 @@ public class GlobalCooldown
 
 public class CommunityGoal
 {
-	public string _HrtAFCnUkXzFY7bKQsIafUcJILM;
-	public string _zg2zlrwtWtbeK3iXH8t4kYZOMyd;
-	public string _V2tfMA8V5EX41M99dvgM4y4VLQA;
-	public string _OeEaECxwsRjLgf9WCSsJGvO5kBx;
-	public bool _5izqmJzmBMSkMSiIpMSV2U8ucKs;
-	public int _8pvDnoW2c1okaMJA2bbi48Q096K;
-	public int _a6H4TZcZTMZDCHX9ou7vcP0Ou4o;
-	public int _OqVBhAcp1qTFp6huDpfwnmRwRjz;
+	public string ChannelId;
+	public string Id;
+	public string Title;
+	public string Description;
+	public bool InStock;
+	public int TargetAmount;
+	public int ContributedAmount;
+	public int Duration;
 }
 
 public class ChatUserPayload
 {
-	public string _uPM7EoKsJ5Kegj2bjdKqxQwTW4g;
-	public string _1vhA815HhFvOCky334x41wHb5Di;
-	public string _Ajjg4ttDJsqXC18LxC6cpOgRHLb;
-	public bool _6iN0c3JdL4Z2fDvRf4JUanxixAT;
+	public string UserId;
+	public string UserName;
+	public string DisplayName;
+	public bool IsTest;
 }
 
 /// <summary>

@@ -65,9 +65,9 @@ public class UserProfile : EventArgs
 	/// </summary>
 	public UserProfile(ChatUserPayload b)
 	{
-		UserId = b._uPM7EoKsJ5Kegj2bjdKqxQwTW4g;
-		UserName = b._1vhA815HhFvOCky334x41wHb5Di;
-		DisplayName = b._Ajjg4ttDJsqXC18LxC6cpOgRHLb;
-		IsTest = b._6iN0c3JdL4Z2fDvRf4JUanxixAT;
+		UserId = b.UserId;
+		UserName = b.UserName;
+		DisplayName = b.DisplayName;
+		IsTest = b.IsTest;
 	}
 }
