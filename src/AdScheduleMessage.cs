@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 /// <summary>
 /// Binds the message's "type" string and its "data" object, read as AdScheduleData.
 /// </summary>
-public class DonationPayload : MessageBase
+public class AdScheduleMessage : MessageBase
 {
     private string type;
     private AdScheduleData data;
