@@ -24,7 +24,7 @@ public partial class ConnectionKeeper
         previous = current;
         // Delegate instances are immutable, so building the new value from the snapshot leaves
         // unchanged any copy a raiser already holds.
-        EventHandler<OpenedArgs> updated = (EventHandler<OpenedArgs>) CombineDelegates((Delegate) previous, (Delegate) value);
+        EventHandler<OpenedArgs> updated = (EventHandler<OpenedArgs>) CombineDelegates(previous, value);
         // CompareExchange stores the new delegate only if the field still holds the snapshot read
         // above, and it returns whatever the field held. The loop test then compares that result
         // with the snapshot through object casts. This makes it a reference check, matching what
@@ -43,7 +43,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<OpenedArgs> updated = (EventHandler<OpenedArgs>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        EventHandler<OpenedArgs> updated = (EventHandler<OpenedArgs>) RemoveDelegate(previous, value);
         // The loop ends only when the field held exactly the snapshot that the removal was
         // computed from.
         current = Interlocked.CompareExchange<EventHandler<OpenedArgs>>(ref this.openedHandler, updated, previous);
@@ -64,7 +64,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<CommunityGoalRefresh> updated = (EventHandler<CommunityGoalRefresh>) CombineDelegates((Delegate) previous, (Delegate) value);
+        EventHandler<CommunityGoalRefresh> updated = (EventHandler<CommunityGoalRefresh>) CombineDelegates(previous, value);
         current = Interlocked.CompareExchange<EventHandler<CommunityGoalRefresh>>(ref this.communityGoalRefreshHandler, updated, previous);
       }
       while ((object) current != (object) previous);
@@ -76,7 +76,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<CommunityGoalRefresh> updated = (EventHandler<CommunityGoalRefresh>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        EventHandler<CommunityGoalRefresh> updated = (EventHandler<CommunityGoalRefresh>) RemoveDelegate(previous, value);
         current = Interlocked.CompareExchange<EventHandler<CommunityGoalRefresh>>(ref this.communityGoalRefreshHandler, updated, previous);
       }
       while ((object) current != (object) previous);
@@ -95,7 +95,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<RewardEventRecord> updated = (EventHandler<RewardEventRecord>) CombineDelegates((Delegate) previous, (Delegate) value);
+        EventHandler<RewardEventRecord> updated = (EventHandler<RewardEventRecord>) CombineDelegates(previous, value);
         current = Interlocked.CompareExchange<EventHandler<RewardEventRecord>>(ref this.rewardEventHandler, updated, previous);
       }
       while ((object) current != (object) previous);
@@ -107,7 +107,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<RewardEventRecord> updated = (EventHandler<RewardEventRecord>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        EventHandler<RewardEventRecord> updated = (EventHandler<RewardEventRecord>) RemoveDelegate(previous, value);
         current = Interlocked.CompareExchange<EventHandler<RewardEventRecord>>(ref this.rewardEventHandler, updated, previous);
       }
       while ((object) current != (object) previous);
@@ -126,7 +126,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<BitsEventArgs> updated = (EventHandler<BitsEventArgs>) CombineDelegates((Delegate) previous, (Delegate) value);
+        EventHandler<BitsEventArgs> updated = (EventHandler<BitsEventArgs>) CombineDelegates(previous, value);
         current = Interlocked.CompareExchange<EventHandler<BitsEventArgs>>(ref this.bitsHandler, updated, previous);
       }
       while ((object) current != (object) previous);
@@ -138,7 +138,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<BitsEventArgs> updated = (EventHandler<BitsEventArgs>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        EventHandler<BitsEventArgs> updated = (EventHandler<BitsEventArgs>) RemoveDelegate(previous, value);
         current = Interlocked.CompareExchange<EventHandler<BitsEventArgs>>(ref this.bitsHandler, updated, previous);
       }
       while ((object) current != (object) previous);
@@ -157,7 +157,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<FailedArgs> updated = (EventHandler<FailedArgs>) CombineDelegates((Delegate) previous, (Delegate) value);
+        EventHandler<FailedArgs> updated = (EventHandler<FailedArgs>) CombineDelegates(previous, value);
         current = Interlocked.CompareExchange<EventHandler<FailedArgs>>(ref this.failedHandler, updated, previous);
       }
       while ((object) current != (object) previous);
@@ -169,7 +169,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<FailedArgs> updated = (EventHandler<FailedArgs>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        EventHandler<FailedArgs> updated = (EventHandler<FailedArgs>) RemoveDelegate(previous, value);
         current = Interlocked.CompareExchange<EventHandler<FailedArgs>>(ref this.failedHandler, updated, previous);
       }
       while ((object) current != (object) previous);
@@ -188,7 +188,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<UserInfoBase> updated = (EventHandler<UserInfoBase>) CombineDelegates((Delegate) previous, (Delegate) value);
+        EventHandler<UserInfoBase> updated = (EventHandler<UserInfoBase>) CombineDelegates(previous, value);
         current = Interlocked.CompareExchange<EventHandler<UserInfoBase>>(ref this.userInfoHandler, updated, previous);
       }
       while ((object) current != (object) previous);
@@ -200,7 +200,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<UserInfoBase> updated = (EventHandler<UserInfoBase>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        EventHandler<UserInfoBase> updated = (EventHandler<UserInfoBase>) RemoveDelegate(previous, value);
         current = Interlocked.CompareExchange<EventHandler<UserInfoBase>>(ref this.userInfoHandler, updated, previous);
       }
       while ((object) current != (object) previous);
@@ -219,7 +219,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<PollEventVariantB> updated = (EventHandler<PollEventVariantB>) CombineDelegates((Delegate) previous, (Delegate) value);
+        EventHandler<PollEventVariantB> updated = (EventHandler<PollEventVariantB>) CombineDelegates(previous, value);
         current = Interlocked.CompareExchange<EventHandler<PollEventVariantB>>(ref this.pollHandler, updated, previous);
       }
       while ((object) current != (object) previous);
@@ -231,7 +231,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<PollEventVariantB> updated = (EventHandler<PollEventVariantB>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        EventHandler<PollEventVariantB> updated = (EventHandler<PollEventVariantB>) RemoveDelegate(previous, value);
         current = Interlocked.CompareExchange<EventHandler<PollEventVariantB>>(ref this.pollHandler, updated, previous);
       }
       while ((object) current != (object) previous);
@@ -250,7 +250,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<ConnectedArgs> updated = (EventHandler<ConnectedArgs>) CombineDelegates((Delegate) previous, (Delegate) value);
+        EventHandler<ConnectedArgs> updated = (EventHandler<ConnectedArgs>) CombineDelegates(previous, value);
         current = Interlocked.CompareExchange<EventHandler<ConnectedArgs>>(ref this.connectedHandler, updated, previous);
       }
       while ((object) current != (object) previous);
@@ -262,7 +262,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<ConnectedArgs> updated = (EventHandler<ConnectedArgs>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        EventHandler<ConnectedArgs> updated = (EventHandler<ConnectedArgs>) RemoveDelegate(previous, value);
         current = Interlocked.CompareExchange<EventHandler<ConnectedArgs>>(ref this.connectedHandler, updated, previous);
       }
       while ((object) current != (object) previous);
@@ -281,7 +281,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<ClipArgs> updated = (EventHandler<ClipArgs>) CombineDelegates((Delegate) previous, (Delegate) value);
+        EventHandler<ClipArgs> updated = (EventHandler<ClipArgs>) CombineDelegates(previous, value);
         current = Interlocked.CompareExchange<EventHandler<ClipArgs>>(ref this.clipHandler, updated, previous);
       }
       while ((object) current != (object) previous);
@@ -293,7 +293,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<ClipArgs> updated = (EventHandler<ClipArgs>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        EventHandler<ClipArgs> updated = (EventHandler<ClipArgs>) RemoveDelegate(previous, value);
         current = Interlocked.CompareExchange<EventHandler<ClipArgs>>(ref this.clipHandler, updated, previous);
       }
       while ((object) current != (object) previous);
@@ -312,7 +312,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<PollEndedEvent> updated = (EventHandler<PollEndedEvent>) CombineDelegates((Delegate) previous, (Delegate) value);
+        EventHandler<PollEndedEvent> updated = (EventHandler<PollEndedEvent>) CombineDelegates(previous, value);
         current = Interlocked.CompareExchange<EventHandler<PollEndedEvent>>(ref this.pollEndedHandler, updated, previous);
       }
       while ((object) current != (object) previous);
@@ -324,7 +324,7 @@ public partial class ConnectionKeeper
       do
       {
         previous = current;
-        EventHandler<PollEndedEvent> updated = (EventHandler<PollEndedEvent>) RemoveDelegate((Delegate) previous, (Delegate) value);
+        EventHandler<PollEndedEvent> updated = (EventHandler<PollEndedEvent>) RemoveDelegate(previous, value);
         current = Interlocked.CompareExchange<EventHandler<PollEndedEvent>>(ref this.pollEndedHandler, updated, previous);
       }
       while ((object) current != (object) previous);

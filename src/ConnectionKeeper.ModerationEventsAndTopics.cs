@@ -176,9 +176,8 @@ public partial class ConnectionKeeper
 	{
 		// This is the keep-alive ping. While disconnected, SendJson only logs an error, so that
 		// tick sends nothing.
-		JObject jObject = new JObject();
-		jObject.Add("type", "PING");
-		JObject payload = jObject;
+		JObject payload = new JObject();
+		payload.Add("type", "PING");
 		SendJson(payload);
 	}
 
@@ -195,10 +194,7 @@ public partial class ConnectionKeeper
 	{
 		// One id adds two topics, one for channel points and one for community points.
 		pendingSends.Add(string.Format("{0}.{1}", "channel-points-channel-v1", id));
-		List<string> topics = pendingSends;
-		string format = "{0}.{1}";
-		object[] args = new string[2] { "community-points-user-v1", id };
-		topics.Add(string.Format(format, args));
+		pendingSends.Add(string.Format("{0}.{1}", "community-points-user-v1", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -285,18 +281,16 @@ public partial class ConnectionKeeper
 	{
 		// pendingSends is never cleared, so a second call sends every earlier topic again. An
 		// empty list sends an empty topics array.
-		Logger.Debug(string.Format("Going to listen topics: {0}", (object)pendingSends.Count));
-		JObject jObject = new JObject();
+		Logger.Debug(string.Format("Going to listen topics: {0}", pendingSends.Count));
+		JObject request = new JObject();
 		// The nonce is the fixed string "topics" for every listen request.
-		jObject.Add("client_nonce", "topics");
-		JObject val = jObject;
-		val.Add("type", "LISTEN");
-		JObject val2 = new JObject();
-		val2.Add("topics", JArray.FromObject((object)pendingSends));
-		JObject val3 = val2;
-		val3.Add("auth_token", authTokenForAudienceRestrictedActions);
-		val.Add("data", (JToken)val3);
-		SendJson((JObject)val);
+		request.Add("client_nonce", "topics");
+		request.Add("type", "LISTEN");
+		JObject data = new JObject();
+		data.Add("topics", JArray.FromObject(pendingSends));
+		data.Add("auth_token", authTokenForAudienceRestrictedActions);
+		request.Add("data", data);
+		SendJson(request);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]

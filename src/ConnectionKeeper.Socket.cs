@@ -71,8 +71,7 @@ public partial class ConnectionKeeper
         lastActivityAt = GetUtcNow();
         try
         {
-            JObject jObject = (JObject)ParseJToken(text);
-            messageChannel.Writer.TryWrite(new MessageEnvelope(jObject));
+            messageChannel.Writer.TryWrite(new MessageEnvelope((JObject)ParseJToken(text)));
         }
         catch (JsonReaderException)
         {
@@ -88,8 +87,7 @@ public partial class ConnectionKeeper
             JsonTextReader jsonTextReader = CreateJsonTextReader(stringReader);
             try
             {
-                JObject jObject = (JObject)ReadJToken(jsonTextReader);
-                messageChannel.Writer.TryWrite(new MessageEnvelope(jObject));
+                messageChannel.Writer.TryWrite(new MessageEnvelope((JObject)ReadJToken(jsonTextReader)));
             }
             finally
             {
