@@ -242,12 +242,12 @@ namespace Twitch.PubSub.Messages
         /// With no winning id every outcome fails this test, so FirstOrDefault gives null instead
         /// of matching an outcome whose id is empty.
         /// </summary>
-        private bool IsWinningOutcome(PredictionOutcome b)
+        private bool IsWinningOutcome(PredictionOutcome outcome)
         {
-            Guid? el = WinningOutcomeId;
-            if (el.HasValue)
+            Guid? winningId = WinningOutcomeId;
+            if (winningId.HasValue)
             {
-                return b.Id == el.GetValueOrDefault();
+                return outcome.Id == winningId.GetValueOrDefault();
             }
             return false;
         }
