@@ -122,19 +122,19 @@ public class CommunityGoalArgs : EventArgs
 	/// Copies every field from the one nested goal object of the payload, so a payload without that
 	/// object, or without its goal, throws here before any property is set.
 	/// </summary>
-	public CommunityGoalArgs(GoalPayload b)
+	public CommunityGoalArgs(GoalPayload payload)
 	{
 		// The timestamp comes from the outer message object, not from the goal itself.
-		Timestamp = b.Data.Timestamp;
-		ChannelId = b.Data.CommunityGoal.ChannelId;
-		Id = b.Data.CommunityGoal.Id;
-		Title = b.Data.CommunityGoal.Title;
-		Description = b.Data.CommunityGoal.Description;
-		InStock = b.Data.CommunityGoal.InStock;
+		Timestamp = payload.Data.Timestamp;
+		ChannelId = payload.Data.CommunityGoal.ChannelId;
+		Id = payload.Data.CommunityGoal.Id;
+		Title = payload.Data.CommunityGoal.Title;
+		Description = payload.Data.CommunityGoal.Description;
+		InStock = payload.Data.CommunityGoal.InStock;
 		// The JSON name is "amount" but the property is TargetAmount; renaming either side changes
 		// the serialized shape.
-		TargetAmount = b.Data.CommunityGoal.TargetAmount;
-		ContributedAmount = b.Data.CommunityGoal.ContributedAmount;
-		Duration = b.Data.CommunityGoal.Duration;
+		TargetAmount = payload.Data.CommunityGoal.TargetAmount;
+		ContributedAmount = payload.Data.CommunityGoal.ContributedAmount;
+		Duration = payload.Data.CommunityGoal.Duration;
 	}
 }

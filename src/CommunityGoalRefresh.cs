@@ -13,8 +13,8 @@ public class CommunityGoalRefresh : CommunityGoalArgs
 	/// <summary>
 	/// ctor
 	/// </summary>
-	public CommunityGoalRefresh(GoalPayload b)
-		: base(b)
+	public CommunityGoalRefresh(GoalPayload payload)
+		: base(payload)
 	{
 	}
 }

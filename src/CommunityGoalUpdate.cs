@@ -13,8 +13,8 @@ public class CommunityGoalUpdate : CommunityGoalArgs
 	/// <summary>
 	/// ctor
 	/// </summary>
-	public CommunityGoalUpdate(GoalPayload b)
-		: base(b)
+	public CommunityGoalUpdate(GoalPayload payload)
+		: base(payload)
 	{
 	}
 }

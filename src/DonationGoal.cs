@@ -39,11 +39,11 @@ public class DonationGoal : GoalEventRecord
   /// <summary>
   /// The base constructor sets Timestamp and Id before the donation fields are copied.
   /// </summary>
-  public DonationGoal( GoalEventPayload b ) : base( b )
+  public DonationGoal( GoalEventPayload payload ) : base( payload )
   {
-    Kind = b.Type;
-    CampaignCurrency = b.CampaignCurrency;
-    DonationTotal = b.DonationTotal;
-    GoalTarget = b.GoalTarget;
+    Kind = payload.Type;
+    CampaignCurrency = payload.CampaignCurrency;
+    DonationTotal = payload.DonationTotal;
+    GoalTarget = payload.GoalTarget;
   }
 }

@@ -32,10 +32,10 @@ public class DonationSummary : GoalEventRecord
   /// <summary>
   /// Same fields as DonationGoal without Kind.
   /// </summary>
-  public DonationSummary( GoalEventPayload b ) : base( b )
+  public DonationSummary( GoalEventPayload payload ) : base( payload )
   {
-    CampaignCurrency = b.CampaignCurrency;
-    DonationAmount = b.DonationTotal;
-    GoalTarget = b.GoalTarget;
+    CampaignCurrency = payload.CampaignCurrency;
+    DonationAmount = payload.DonationTotal;
+    GoalTarget = payload.GoalTarget;
   }
 }

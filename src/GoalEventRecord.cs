@@ -21,11 +21,11 @@ public class GoalEventRecord
 
   public GoalEventRecord() { }
 
-  public GoalEventRecord( GoalEventPayload b )
+  public GoalEventRecord( GoalEventPayload payload )
   {
     // Local construction time, not a time from the payload, so it records when the message was
     // handled.
     Timestamp = DateTime.Now;
-    Id = b.Id;
+    Id = payload.Id;
   }
 }

@@ -54,10 +54,10 @@ public class GoalFinishedEvent : GoalEventArgs { }
 
 public class BanRequest : ModerationEventData
 {
-	public BanRequest(ModerationPayload b) : base(b) { }
+	public BanRequest(ModerationPayload payload) : base(payload) { }
 }
 
 public class TimeoutRequest : ModerationEventData
 {
-	public TimeoutRequest(ModerationPayload b) : base(b) { }
+	public TimeoutRequest(ModerationPayload payload) : base(payload) { }
 }

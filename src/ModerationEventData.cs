@@ -8,28 +8,28 @@ public class ModerationEventVariantA : ModerationEventData
 {
     public ModerationEventVariantA() { }
 
-    public ModerationEventVariantA(ModerationPayload b) : base(b) { }
+    public ModerationEventVariantA(ModerationPayload payload) : base(payload) { }
 }
 
 public class ModerationEventVariantB : ModerationEventData
 {
     public ModerationEventVariantB() { }
 
-    public ModerationEventVariantB(ModerationPayload b) : base(b) { }
+    public ModerationEventVariantB(ModerationPayload payload) : base(payload) { }
 }
 
 public class ModerationEventVariantC : ModerationEventData
 {
     public ModerationEventVariantC() { }
 
-    public ModerationEventVariantC(ModerationPayload b) : base(b) { }
+    public ModerationEventVariantC(ModerationPayload payload) : base(payload) { }
 }
 
 public class ModerationEventVariantD : ModerationEventData
 {
     public ModerationEventVariantD() { }
 
-    public ModerationEventVariantD(ModerationPayload b) : base(b) { }
+    public ModerationEventVariantD(ModerationPayload payload) : base(payload) { }
 }
 
 /// <summary>
@@ -41,22 +41,22 @@ public class ModerationEventData : EventArgs
     public ModerationEventData() { }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public ModerationEventData(ModerationPayload b)
+    public ModerationEventData(ModerationPayload payload)
     {
-        ChannelID = b.DataObject.ChannelId;
-        TargetUserID = b.DataObject.TargetUserId;
-        TargetUserLogin = b.DataObject.TargetUserLogin;
-        CreatedAt = b.DataObject.CreatedAt;
-        CreatedByUserId = b.DataObject.CreatedByUserId;
-        CreatedBy = b.DataObject.CreatedBy;
-        ModerationAction = b.DataObject.ModerationAction;
-        Args = b.DataObject.Args;
-        Type = b.DataObject.Type;
+        ChannelID = payload.DataObject.ChannelId;
+        TargetUserID = payload.DataObject.TargetUserId;
+        TargetUserLogin = payload.DataObject.TargetUserLogin;
+        CreatedAt = payload.DataObject.CreatedAt;
+        CreatedByUserId = payload.DataObject.CreatedByUserId;
+        CreatedBy = payload.DataObject.CreatedBy;
+        ModerationAction = payload.DataObject.ModerationAction;
+        Args = payload.DataObject.Args;
+        Type = payload.DataObject.Type;
 
         // The action is lowered with the invariant culture so that matching ignores case. A null
         // action throws here.
-        string? action = LowerInvariant(b.DataObject.ModerationAction);
-        List<string> args = b.DataObject.Args;
+        string? action = LowerInvariant(payload.DataObject.ModerationAction);
+        List<string> args = payload.DataObject.Args;
 
         // Each known action needs an exact argument count. With any other count,
         // TargetUserDisplay, Duration and Reason keep their defaults.

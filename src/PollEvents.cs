@@ -6,20 +6,20 @@ public class PollEventVariantA : PollEventArgs
 {
     public PollEventVariantA() { }
 
-    public PollEventVariantA(PollPayload b) : base(b) { }
+    public PollEventVariantA(PollPayload payload) : base(payload) { }
 }
 
 public class PollEndedEvent : PollEventArgs
 {
     public PollEndedEvent() { }
 
-    public PollEndedEvent(PollPayload b) : base(b)
+    public PollEndedEvent(PollPayload payload) : base(payload)
     {
         // A missing end time falls back to the local time at construction.
-        EndedAt = b.DataObject.EndedAt ?? DateTime.Now;
+        EndedAt = payload.DataObject.EndedAt ?? DateTime.Now;
         // The choice with the most votes wins. OrderByDescending is stable, so a tie goes to the
         // earliest choice. An empty choice list makes First throw.
-        WinningChoice = b.DataObject.Choices.OrderByDescending(k => k.Votes).First();
+        WinningChoice = payload.DataObject.Choices.OrderByDescending(k => k.Votes).First();
     }
 
     [JsonProperty("endedAt")]
@@ -33,5 +33,5 @@ public class PollEventVariantB : PollEventArgs
 {
     public PollEventVariantB() { }
 
-    public PollEventVariantB(PollPayload b) : base(b) { }
+    public PollEventVariantB(PollPayload payload) : base(payload) { }
 }

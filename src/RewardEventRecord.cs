@@ -8,5 +8,5 @@ public class RewardEventRecord : CommunityGoalArgs
   /// <summary>
   /// Adds no members; all data comes through the base constructor.
   /// </summary>
-  public RewardEventRecord( GoalPayload b ) : base( b ) { }
+  public RewardEventRecord( GoalPayload payload ) : base( payload ) { }
 }

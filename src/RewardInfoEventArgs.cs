@@ -101,23 +101,23 @@ public class RewardInfoEventArgs : EventArgs
   }
 
   /// <summary>
-  /// Reads b.Data.Reward, not b.Data.Redemption, so this only fits payloads carrying reward
-  /// settings. A null Reward throws NullReferenceException.
+  /// Reads payload.Data.Reward, not payload.Data.Redemption, so this only fits payloads carrying
+  /// reward settings. A null Reward throws NullReferenceException.
   /// </summary>
-  public RewardInfoEventArgs( GoalPayload b )
+  public RewardInfoEventArgs( GoalPayload payload )
   {
-    Timestamp       = b.Data.Timestamp;
-    ChannelId       = b.Data.Reward.ChannelId;
-    Cost            = b.Data.Reward.Cost;
-    RewardId        = b.Data.Reward.Id;
-    Title           = b.Data.Reward.Title;
-    Prompt          = b.Data.Reward.Prompt;
-    InputRequired   = b.Data.Reward.IsUserInputRequired;
-    BackgroundColor = b.Data.Reward.BackgroundColor;
-    Enabled         = b.Data.Reward.IsEnabled;
-    Paused          = b.Data.Reward.IsPaused;
-    SubOnly         = b.Data.Reward.IsSubOnly;
+    Timestamp       = payload.Data.Timestamp;
+    ChannelId       = payload.Data.Reward.ChannelId;
+    Cost            = payload.Data.Reward.Cost;
+    RewardId        = payload.Data.Reward.Id;
+    Title           = payload.Data.Reward.Title;
+    Prompt          = payload.Data.Reward.Prompt;
+    InputRequired   = payload.Data.Reward.IsUserInputRequired;
+    BackgroundColor = payload.Data.Reward.BackgroundColor;
+    Enabled         = payload.Data.Reward.IsEnabled;
+    Paused          = payload.Data.Reward.IsPaused;
+    SubOnly         = payload.Data.Reward.IsSubOnly;
     // An absent cooldown object maps to 0 rather than leaving the value unset.
-    GlobalCooldown  = b.Data.Reward.GlobalCooldown?.GlobalCooldownSeconds ?? 0;
+    GlobalCooldown  = payload.Data.Reward.GlobalCooldown?.GlobalCooldownSeconds ?? 0;
   }
 }

@@ -70,19 +70,19 @@ public class RewardRedemptionEventArgs : EventArgs
   }
 
   /// <summary>
-  /// Expects b.Data.Redemption to be set; it is dereferenced without a check, so a payload without
-  /// it throws NullReferenceException.
+  /// Expects payload.Data.Redemption to be set; it is dereferenced without a check, so a payload
+  /// without it throws NullReferenceException.
   /// </summary>
-  public RewardRedemptionEventArgs( GoalPayload b )
+  public RewardRedemptionEventArgs( GoalPayload payload )
   {
-    RedeemedAt     = b.Data.Timestamp;
-    ChannelId      = b.Data.Redemption.ChannelId;
-    Cost           = b.Data.Redemption.Cost;
-    RewardId       = b.Data.Redemption.Id;
-    Title          = b.Data.Redemption.Title;
-    Prompt         = b.Data.Redemption.Prompt;
-    InputRequired  = b.Data.Redemption.IsUserInputRequired;
+    RedeemedAt     = payload.Data.Timestamp;
+    ChannelId      = payload.Data.Redemption.ChannelId;
+    Cost           = payload.Data.Redemption.Cost;
+    RewardId       = payload.Data.Redemption.Id;
+    Title          = payload.Data.Redemption.Title;
+    Prompt         = payload.Data.Redemption.Prompt;
+    InputRequired  = payload.Data.Redemption.IsUserInputRequired;
     // A missing cooldown object becomes 0, so 0 means both "no cooldown" and "not sent".
-    GlobalCooldown = b.Data.Redemption.GlobalCooldown?.GlobalCooldownSeconds ?? 0;
+    GlobalCooldown = payload.Data.Redemption.GlobalCooldown?.GlobalCooldownSeconds ?? 0;
   }
 }

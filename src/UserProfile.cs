@@ -63,11 +63,11 @@ public class UserProfile : EventArgs
 	/// Copies four flat fields straight from the chat payload with no check, so null strings stay
 	/// null.
 	/// </summary>
-	public UserProfile(ChatUserPayload b)
+	public UserProfile(ChatUserPayload payload)
 	{
-		UserId = b.UserId;
-		UserName = b.UserName;
-		DisplayName = b.DisplayName;
-		IsTest = b.IsTest;
+		UserId = payload.UserId;
+		UserName = payload.UserName;
+		DisplayName = payload.DisplayName;
+		IsTest = payload.IsTest;
 	}
 }

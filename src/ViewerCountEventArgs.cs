@@ -28,8 +28,8 @@ public class ViewerCountEventArgs
 	/// <summary>
 	/// The count is copied unchanged; a null message throws.
 	/// </summary>
-	public ViewerCountEventArgs(ViewerCountData b)
+	public ViewerCountEventArgs(ViewerCountData data)
 	{
-		this.Viewers = b.Viewers;
+		this.Viewers = data.Viewers;
 	}
 }
