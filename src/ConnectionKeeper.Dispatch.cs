@@ -15,7 +15,7 @@ using WebSocketCloseStatus = System.Net.WebSockets.WebSocketCloseStatus;
 
 /// <summary>
 /// The keeper as the core's IPubSubConnection, the hand-on of MESSAGE frames to the typed events
-/// the core hooks, and the members the other parts call that no part declares.
+/// the core hooks, and the small helpers the rest of the class calls.
 /// </summary>
 public partial class ConnectionKeeper : IPubSubConnection
 {

@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 
-// Types the PubSub message and event-args classes use, written from their callers: only the
-// members those read.
+// Types the PubSub message and event-args classes use, with only the members those read.
 
 public class MessageBase { }
 
@@ -128,7 +127,7 @@ public class ViewerCountData
 	public int Viewers { get; set; }
 }
 
-// Event types the keeper declares events for; nothing in the source reads a member of them.
+// Event types the keeper declares events for; nothing reads a member of them.
 public class UserInfoBase : EventArgs { }
 public class MessageDeletedArgs : EventArgs { }
 public class ChangedEventArgs : EventArgs { }
