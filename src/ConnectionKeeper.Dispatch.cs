@@ -52,7 +52,7 @@ public partial class ConnectionKeeper : IPubSubConnection
 	/// Hands a MESSAGE frame, {"type":"MESSAGE","data":{"topic":"whispers.1","message":"{…}"}}, to
 	/// the event of its topic, built from its inner message. Other frames end here.
 	/// </summary>
-	private void ReleaseEnvelope(MessageEnvelope envelope)
+	private void DispatchEnvelope(MessageEnvelope envelope)
 	{
 		JToken data = envelope.Msg["data"];
 		if ((string)envelope.Msg["type"] != "MESSAGE" || data == null)
@@ -124,32 +124,32 @@ public partial class ConnectionKeeper : IPubSubConnection
 		void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine) => Builder.SetStateMachine(stateMachine);
 	}
 
-	internal static ILogger CreateLogContext(string b, object x, bool y) => Log.ForContext(b, x, y);
-	internal static bool IsSocketAlive(WebSocket b) => b.IsAlive;
-	internal static Delegate CombineDelegates(Delegate b, Delegate x) => Delegate.Combine(b, x);
-	internal static Delegate RemoveDelegate(Delegate b, Delegate x) => Delegate.Remove(b, x);
+	internal static ILogger CreateLogContext(string propertyName, object value, bool destructureObjects) => Log.ForContext(propertyName, value, destructureObjects);
+	internal static bool IsSocketAlive(WebSocket socket) => socket.IsAlive;
+	internal static Delegate CombineDelegates(Delegate first, Delegate second) => Delegate.Combine(first, second);
+	internal static Delegate RemoveDelegate(Delegate source, Delegate removed) => Delegate.Remove(source, removed);
 	internal static DateTime GetUtcNow() => Clock.UtcNow();
-	internal static Task RunTask(Func<Task> b) => Task.Run(b);
-	internal static void UnsubscribeOpen(WebSocket b, EventHandler x) => b.OnOpen -= x;
-	internal static void UnsubscribeClose(WebSocket b, EventHandler<CloseEventArgs> x) => b.OnClose -= x;
-	internal static void UnsubscribeError(WebSocket b, EventHandler<ErrorEventArgs> x) => b.OnError -= x;
-	internal static void UnsubscribeMessage(WebSocket b, EventHandler<MessageEventArgs> x) => b.OnMessage -= x;
-	internal static void LogDebug(ILogger b, string x) => b.Debug(x);
-	internal static bool WasClean(CloseEventArgs b) => b.WasClean;
-	internal static Exception GetErrorException(ErrorEventArgs b) => b.Exception;
-	internal static void LogErrorWithException(ILogger b, Exception x, string y) => b.Error(x, y);
-	internal static string ConcatThree(string b, string x, string y) => b + x + y;
-	internal static string GetExceptionMessage(Exception b) => b.Message;
-	internal static string GetErrorText(ErrorEventArgs b) => b.Message;
-	internal static bool IsTextMessage(MessageEventArgs b) => b.IsText;
-	internal static string GetMessageData(MessageEventArgs b) => b.Data;
-	internal static bool IsBinaryMessage(MessageEventArgs b) => b.IsBinary;
-	internal static string DecodeBytes(Encoding b, byte[] x) => b.GetString(x);
+	internal static Task RunTask(Func<Task> work) => Task.Run(work);
+	internal static void UnsubscribeOpen(WebSocket socket, EventHandler handler) => socket.OnOpen -= handler;
+	internal static void UnsubscribeClose(WebSocket socket, EventHandler<CloseEventArgs> handler) => socket.OnClose -= handler;
+	internal static void UnsubscribeError(WebSocket socket, EventHandler<ErrorEventArgs> handler) => socket.OnError -= handler;
+	internal static void UnsubscribeMessage(WebSocket socket, EventHandler<MessageEventArgs> handler) => socket.OnMessage -= handler;
+	internal static void LogDebug(ILogger logger, string message) => logger.Debug(message);
+	internal static bool WasClean(CloseEventArgs e) => e.WasClean;
+	internal static Exception GetErrorException(ErrorEventArgs e) => e.Exception;
+	internal static void LogErrorWithException(ILogger logger, Exception exception, string message) => logger.Error(exception, message);
+	internal static string ConcatThree(string first, string second, string third) => first + second + third;
+	internal static string GetExceptionMessage(Exception exception) => exception.Message;
+	internal static string GetErrorText(ErrorEventArgs e) => e.Message;
+	internal static bool IsTextMessage(MessageEventArgs e) => e.IsText;
+	internal static string GetMessageData(MessageEventArgs e) => e.Data;
+	internal static bool IsBinaryMessage(MessageEventArgs e) => e.IsBinary;
+	internal static string DecodeBytes(Encoding encoding, byte[] bytes) => encoding.GetString(bytes);
 	internal static Encoding GetUtf8Encoding() => Encoding.UTF8;
-	internal static byte[] GetRawData(MessageEventArgs b) => b.RawData;
-	internal static JToken ParseJToken(string b) => JToken.Parse(b);
-	internal static StringReader CreateStringReader(string b) => new StringReader(b);
-	internal static JsonTextReader CreateJsonTextReader(TextReader b) => new JsonTextReader(b);
-	internal static JToken ReadJToken(JsonReader b) => JToken.ReadFrom(b);
-	internal static void DisposeObject(IDisposable b) => b.Dispose();
+	internal static byte[] GetRawData(MessageEventArgs e) => e.RawData;
+	internal static JToken ParseJToken(string json) => JToken.Parse(json);
+	internal static StringReader CreateStringReader(string text) => new StringReader(text);
+	internal static JsonTextReader CreateJsonTextReader(TextReader reader) => new JsonTextReader(reader);
+	internal static JToken ReadJToken(JsonReader reader) => JToken.ReadFrom(reader);
+	internal static void DisposeObject(IDisposable disposable) => disposable.Dispose();
 }

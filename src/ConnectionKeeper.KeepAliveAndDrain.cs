@@ -83,7 +83,7 @@ public partial class ConnectionKeeper
             while (messageChannel.Reader.TryRead(out MessageEnvelope envelope))
             {
                 RaiseMessageReceived(envelope.Msg);
-                ReleaseEnvelope(envelope);
+                DispatchEnvelope(envelope);
             }
         }
     }
