@@ -30,7 +30,7 @@ public partial class ConnectionKeeper
         }
     }
 
-    private readonly List<string> pendingSends = new List<string>();
+    private readonly List<string> pendingTopics = new List<string>();
     private readonly SemaphoreSlim _semaphoreSlim = new(1);
 
     private HashSet<Member> subscribers = new HashSet<Member>();
@@ -94,9 +94,9 @@ public partial class ConnectionKeeper
             Logger.Debug($"Recreating connection and socket for {url}");
             Logger.Debug("Starting all the WaitFor Tasks.");
 
-            // Sends queued for an earlier connection are dropped, so they are not replayed on the
+            // Topics queued for an earlier connection are dropped, so they are not replayed on the
             // new socket.
-            pendingSends.Clear();
+            pendingTopics.Clear();
             cancellation = new CancellationTokenSource();
 
             // SingleReader is set because RunAsync is the only reader of this channel.

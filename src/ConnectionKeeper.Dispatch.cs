@@ -38,7 +38,7 @@ public partial class ConnectionKeeper : IPubSubConnection
 	void IPubSubConnection.Halt() => Disconnect();
 
 	/// <summary>Queues the creator-goals topic for the next LISTEN, as ListenToWhispers queues whispers.</summary>
-	public void ListenToCreatorGoals(string id) => pendingSends.Add(string.Format("{0}.{1}", PubSubTopics.CreatorGoalsEventsV1, id));
+	public void ListenToCreatorGoals(string id) => pendingTopics.Add(string.Format("{0}.{1}", PubSubTopics.CreatorGoalsEventsV1, id));
 
 	private Task<bool> SendPingAsync()
 	{

@@ -186,108 +186,108 @@ public partial class ConnectionKeeper
 	{
 		// Topics are only collected here and nothing goes out until SendListenRequest. With id
 		// "123" this adds "channel-bits-badge-unlocks.123".
-		pendingSends.Add(string.Format("{0}.{1}", "channel-bits-badge-unlocks", id));
+		pendingTopics.Add(string.Format("{0}.{1}", "channel-bits-badge-unlocks", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void ListenToChannelPoints(string id)
 	{
 		// One id adds two topics, one for channel points and one for community points.
-		pendingSends.Add(string.Format("{0}.{1}", "channel-points-channel-v1", id));
-		pendingSends.Add(string.Format("{0}.{1}", "community-points-user-v1", id));
+		pendingTopics.Add(string.Format("{0}.{1}", "channel-points-channel-v1", id));
+		pendingTopics.Add(string.Format("{0}.{1}", "community-points-user-v1", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void ListenToChatModeratorActions(string id)
 	{
-		pendingSends.Add(string.Format("{0}.{1}", "chat_moderator_actions", id));
+		pendingTopics.Add(string.Format("{0}.{1}", "chat_moderator_actions", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void ListenToWhispers(string id)
 	{
-		pendingSends.Add(string.Format("{0}.{1}", "whispers", id));
+		pendingTopics.Add(string.Format("{0}.{1}", "whispers", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void ListenToBitsEvents(string id)
 	{
-		pendingSends.Add(string.Format("{0}.{1}", "channel-bits-events-v1", id));
+		pendingTopics.Add(string.Format("{0}.{1}", "channel-bits-events-v1", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void ListenToBitsEventsV2(string id)
 	{
-		pendingSends.Add(string.Format("{0}.{1}", "channel-bits-events-v2", id));
+		pendingTopics.Add(string.Format("{0}.{1}", "channel-bits-events-v2", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void ListenToFollows(string id)
 	{
-		pendingSends.Add(string.Format("{0}.{1}", "following", id));
+		pendingTopics.Add(string.Format("{0}.{1}", "following", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void ListenToSubscriptions(string id)
 	{
-		pendingSends.Add(string.Format("{0}.{1}", "channel-subscribe-events-v1", id));
+		pendingTopics.Add(string.Format("{0}.{1}", "channel-subscribe-events-v1", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void ListenToUserModerationNotifications(string id)
 	{
-		pendingSends.Add(string.Format("{0}.{1}", "user-moderation-notifications", id));
+		pendingTopics.Add(string.Format("{0}.{1}", "user-moderation-notifications", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void ListenToVideoPlayback(string channel)
 	{
-		pendingSends.Add(string.Format("{0}.{1}", "video-playback", channel));
+		pendingTopics.Add(string.Format("{0}.{1}", "video-playback", channel));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void ListenToRaid(string channelId)
 	{
-		pendingSends.Add(string.Format("{0}.{1}", "raid", channelId));
+		pendingTopics.Add(string.Format("{0}.{1}", "raid", channelId));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void ListenToPredictions(string channelId)
 	{
-		pendingSends.Add(string.Format("{0}.{1}", "predictions-channel-v1", channelId));
+		pendingTopics.Add(string.Format("{0}.{1}", "predictions-channel-v1", channelId));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void ListenToLeaderboards(string channelIdAndLeaderBoardEvent)
 	{
-		pendingSends.Add(string.Format("{0}.{1}", "leaderboard-events-v1", channelIdAndLeaderBoardEvent));
+		pendingTopics.Add(string.Format("{0}.{1}", "leaderboard-events-v1", channelIdAndLeaderBoardEvent));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void ListenToExtensionControl(string extensionClientId)
 	{
 		// The id fills both slots, so "abc" gives "extension-control.abc.abc".
-		pendingSends.Add(string.Format("{0}.{1}.{1}", "extension-control", extensionClientId));
+		pendingTopics.Add(string.Format("{0}.{1}.{1}", "extension-control", extensionClientId));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void ListenToPlaceholderTopic(string id)
 	{
-		pendingSends.Add(string.Format("{0}.{1}", "TOPIC_PLACEHOLDER", id));
+		pendingTopics.Add(string.Format("{0}.{1}", "TOPIC_PLACEHOLDER", id));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public void SendListenRequest(string authTokenForAudienceRestrictedActions)
 	{
-		// pendingSends is never cleared, so a second call sends every earlier topic again. An
+		// pendingTopics is never cleared, so a second call sends every earlier topic again. An
 		// empty list sends an empty topics array.
-		Logger.Debug(string.Format("Going to listen topics: {0}", pendingSends.Count));
+		Logger.Debug(string.Format("Going to listen topics: {0}", pendingTopics.Count));
 		JObject request = new JObject();
 		// The nonce is the fixed string "topics" for every listen request.
 		request.Add("client_nonce", "topics");
 		request.Add("type", "LISTEN");
 		JObject data = new JObject();
-		data.Add("topics", JArray.FromObject(pendingSends));
+		data.Add("topics", JArray.FromObject(pendingTopics));
 		data.Add("auth_token", authTokenForAudienceRestrictedActions);
 		request.Add("data", data);
 		SendJson(request);
