@@ -122,19 +122,19 @@ public class CommunityGoalArgs : EventArgs
 	/// Copies every field from the one nested goal object of the payload, so a payload without that
 	/// object, or without its goal, throws here before any property is set.
 	/// </summary>
-	public CommunityGoalArgs(GoalPayload b)
+	public CommunityGoalArgs(GoalPayload payload)
 	{
 		// The timestamp comes from the outer message object, not from the goal itself.
-		Timestamp = b.Data.Timestamp;
-		ChannelId = b.Data.CommunityGoal._HrtAFCnUkXzFY7bKQsIafUcJILM;
-		Id = b.Data.CommunityGoal._zg2zlrwtWtbeK3iXH8t4kYZOMyd;
-		Title = b.Data.CommunityGoal._V2tfMA8V5EX41M99dvgM4y4VLQA;
-		Description = b.Data.CommunityGoal._OeEaECxwsRjLgf9WCSsJGvO5kBx;
-		InStock = b.Data.CommunityGoal._5izqmJzmBMSkMSiIpMSV2U8ucKs;
+		Timestamp = payload.Data.Timestamp;
+		ChannelId = payload.Data.CommunityGoal.ChannelId;
+		Id = payload.Data.CommunityGoal.Id;
+		Title = payload.Data.CommunityGoal.Title;
+		Description = payload.Data.CommunityGoal.Description;
+		InStock = payload.Data.CommunityGoal.InStock;
 		// The JSON name is "amount" but the property is TargetAmount; renaming either side changes
 		// the serialized shape.
-		TargetAmount = b.Data.CommunityGoal._8pvDnoW2c1okaMJA2bbi48Q096K;
-		ContributedAmount = b.Data.CommunityGoal._a6H4TZcZTMZDCHX9ou7vcP0Ou4o;
-		Duration = b.Data.CommunityGoal._OqVBhAcp1qTFp6huDpfwnmRwRjz;
+		TargetAmount = payload.Data.CommunityGoal.TargetAmount;
+		ContributedAmount = payload.Data.CommunityGoal.ContributedAmount;
+		Duration = payload.Data.CommunityGoal.Duration;
 	}
 }

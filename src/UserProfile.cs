@@ -63,11 +63,11 @@ public class UserProfile : EventArgs
 	/// Copies four flat fields straight from the chat payload with no check, so null strings stay
 	/// null.
 	/// </summary>
-	public UserProfile(ChatUserPayload b)
+	public UserProfile(ChatUserPayload payload)
 	{
-		UserId = b._uPM7EoKsJ5Kegj2bjdKqxQwTW4g;
-		UserName = b._1vhA815HhFvOCky334x41wHb5Di;
-		DisplayName = b._Ajjg4ttDJsqXC18LxC6cpOgRHLb;
-		IsTest = b._6iN0c3JdL4Z2fDvRf4JUanxixAT;
+		UserId = payload.UserId;
+		UserName = payload.UserName;
+		DisplayName = payload.DisplayName;
+		IsTest = payload.IsTest;
 	}
 }

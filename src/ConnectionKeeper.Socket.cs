@@ -23,9 +23,9 @@ public partial class ConnectionKeeper
         lastActivityAt = GetUtcNow();
         openedAt = GetUtcNow();
         RunTask(new Func<Task>(KeepAliveAsync));
-        // The Disconnected field backs Reconnecting, which IWorker.Connected hands on: this is the
-        // open that the core's Connected handler hears each time the socket opens.
-        RaiseDisconnected();
+        // ServiceConnected, which IPubSubConnection.Connected hands on: this is the open that the
+        // core's Connected handler hears each time the socket opens.
+        RaiseServiceConnected();
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -71,8 +71,7 @@ public partial class ConnectionKeeper
         lastActivityAt = GetUtcNow();
         try
         {
-            JObject jObject = (JObject)ParseJToken(text);
-            messageChannel.Writer.TryWrite(new IEventEnvelope(jObject));
+            messageChannel.Writer.TryWrite(new MessageEnvelope((JObject)ParseJToken(text)));
         }
         catch (JsonReaderException)
         {
@@ -88,8 +87,7 @@ public partial class ConnectionKeeper
             JsonTextReader jsonTextReader = CreateJsonTextReader(stringReader);
             try
             {
-                JObject jObject = (JObject)ReadJToken(jsonTextReader);
-                messageChannel.Writer.TryWrite(new IEventEnvelope(jObject));
+                messageChannel.Writer.TryWrite(new MessageEnvelope((JObject)ReadJToken(jsonTextReader)));
             }
             finally
             {

@@ -80,10 +80,10 @@ public partial class ConnectionKeeper
     {
         while (await messageChannel.Reader.WaitToReadAsync())
         {
-            while (messageChannel.Reader.TryRead(out IEventEnvelope envelope))
+            while (messageChannel.Reader.TryRead(out MessageEnvelope envelope))
             {
                 RaiseMessageReceived(envelope.Msg);
-                ReleaseEnvelope(envelope);
+                DispatchEnvelope(envelope);
             }
         }
     }

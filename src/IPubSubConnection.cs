@@ -6,7 +6,7 @@ using System.Threading.Tasks;
 /// The PubSub connection as the Twitch core holds it (its field connection): the members the core
 /// calls on it and the topic and LISTEN calls its open handler makes. ConnectionKeeper is the class.
 /// </summary>
-public interface IWorker
+public interface IPubSubConnection
 {
 	event EventHandler Connected;
 	event EventHandler<WebSocketCloseStatus> Closed;
@@ -20,10 +20,10 @@ public interface IWorker
 	bool IsRunning();
 	Task<bool> ExecuteAsync();
 	void Halt();
-	void LogDebug(string id);
-	void LogNotice(string id);
-	void LogGoals(string id);
-	void SendStatusReport(string authTokenForAudienceRestrictedActions);
+	void ListenToWhispers(string id);
+	void ListenToChatModeratorActions(string id);
+	void ListenToCreatorGoals(string id);
+	void SendListenRequest(string authTokenForAudienceRestrictedActions);
 }
 
 /// <summary>
@@ -54,10 +54,10 @@ public class GoalFinishedEvent : GoalEventArgs { }
 
 public class BanRequest : ModerationEventData
 {
-	public BanRequest(ModerationPayload b) : base(b) { }
+	public BanRequest(ModerationPayload payload) : base(payload) { }
 }
 
 public class TimeoutRequest : ModerationEventData
 {
-	public TimeoutRequest(ModerationPayload b) : base(b) { }
+	public TimeoutRequest(ModerationPayload payload) : base(payload) { }
 }

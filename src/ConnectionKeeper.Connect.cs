@@ -17,12 +17,12 @@ using WebSocketCloseStatus = System.Net.WebSockets.WebSocketCloseStatus;
 /// </summary>
 public partial class ConnectionKeeper
 {
-    internal struct IEventEnvelope
+    internal struct MessageEnvelope
     {
         public DateTime Timestamp;
         public JObject Msg;
 
-        public IEventEnvelope(JObject msg)
+        public MessageEnvelope(JObject msg)
         {
             // Stamped when the envelope is created, not when it is read.
             this.Timestamp = Clock.UtcNow();
@@ -30,7 +30,7 @@ public partial class ConnectionKeeper
         }
     }
 
-    private readonly List<string> pendingSends = new List<string>();
+    private readonly List<string> pendingTopics = new List<string>();
     private readonly SemaphoreSlim _semaphoreSlim = new(1);
 
     private HashSet<Member> subscribers = new HashSet<Member>();
@@ -42,36 +42,36 @@ public partial class ConnectionKeeper
     {
     }
 
-    public void RaiseOpened()
+    public void RaiseServiceReconnected()
     {
-        Opened?.Invoke(this, EventArgs.Empty);
+        serviceReconnectedHandler?.Invoke(this, EventArgs.Empty);
     }
 
     private void RaiseClosed(WebSocketCloseStatus why)
     {
         // Cleared before the handlers run, so they already see the flag as false.
         IsRunning = false;
-        Closed?.Invoke(this, why);
+        serviceClosedHandler?.Invoke(this, why);
     }
 
     private void RaiseErrorOccurred(Exception ex)
     {
-        ErrorOccurred?.Invoke(this, ex);
+        serviceErrorHandler?.Invoke(this, ex);
     }
 
-    public void RaiseDisconnected()
+    public void RaiseServiceConnected()
     {
-        Disconnected?.Invoke(this, EventArgs.Empty);
+        serviceConnectedHandler?.Invoke(this, EventArgs.Empty);
     }
 
     private void RaiseMessageReceived(JObject obj)
     {
-        MessageReceived?.Invoke(this, obj);
+        messageReceivedHandler?.Invoke(this, obj);
     }
 
-    private void RaiseDataReceived(JObject obj)
+    private void RaiseMessageSent(JObject obj)
     {
-        DataReceived?.Invoke(this, obj);
+        messageSentHandler?.Invoke(this, obj);
     }
 
     /// <summary>
@@ -94,13 +94,13 @@ public partial class ConnectionKeeper
             Logger.Debug($"Recreating connection and socket for {url}");
             Logger.Debug("Starting all the WaitFor Tasks.");
 
-            // Sends queued for an earlier connection are dropped, so they are not replayed on the
+            // Topics queued for an earlier connection are dropped, so they are not replayed on the
             // new socket.
-            pendingSends.Clear();
+            pendingTopics.Clear();
             cancellation = new CancellationTokenSource();
 
             // SingleReader is set because RunAsync is the only reader of this channel.
-            var channel = Channel.CreateUnbounded<IEventEnvelope>(
+            var channel = Channel.CreateUnbounded<MessageEnvelope>(
                 new UnboundedChannelOptions
                 {
                     SingleReader = true
@@ -131,14 +131,14 @@ public partial class ConnectionKeeper
                 if (webEx.Response is HttpWebResponse response)
                 {
                     // Stores the HTTP status the server answered with, for example 403.
-                    _lastRetryInterval = (int)response.StatusCode;
+                    _lastStatusCode = (int)response.StatusCode;
                     _lastServerError = response.StatusDescription;
                 }
                 else
                 {
                     // When the server gave no response, 500 is recorded along with the exception's
                     // message.
-                    _lastRetryInterval = 500;
+                    _lastStatusCode = 500;
                     _lastServerError = webEx.Message;
                 }
             }
@@ -152,7 +152,7 @@ public partial class ConnectionKeeper
         }
 
         // Reached only when a new socket was started. Sets 200 and clears the error text.
-        _lastRetryInterval = 200;
+        _lastStatusCode = 200;
         _lastServerError = string.Empty;
 
         return true;
