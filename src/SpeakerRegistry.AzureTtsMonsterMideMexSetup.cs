@@ -69,8 +69,7 @@ public partial class SpeakerRegistry
 	}
 
 	/// <summary>
-	/// Same one-time rule and rollback, keyed by VoiceType.MideMex although the client built is a
-	/// WatsonSpeechSynthesizer.
+	/// Same one-time rule and rollback, for the MideMex type.
 	/// </summary>
 	public async Task<bool> SetupMideMexVoiceAsync(string text, string language, int index)
 	{
@@ -78,7 +77,7 @@ public partial class SpeakerRegistry
 		{
 			throw new InvalidVoiceException(VoiceType.MideMex);
 		}
-		WatsonSpeechSynthesizer mideMexClient = new WatsonSpeechSynthesizer(text, language, index);
+		MideMexSpeechSynthesizer mideMexClient = new MideMexSpeechSynthesizer(text, language, index);
 		mideMexClient.SpeechStarted += this.OnSpeakingStarted;
 		mideMexClient.SpeechFinished += this.OnSpeakingFinished;
 		profilesByType.Add(VoiceType.MideMex, mideMexClient);

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Speaker.Enums;
 
-internal class WatsonSpeechSynthesizer : SpeechPlayer
+internal class MideMexSpeechSynthesizer : SpeechPlayer
 {
     // fields
     private string _key;
@@ -14,9 +14,9 @@ internal class WatsonSpeechSynthesizer : SpeechPlayer
     private int _minQuality = 85;
     
     /// <summary>
-    /// Initializes a new instance of the <see cref="WatsonSpeechSynthesizer" /> class.
+    /// Initializes a new instance of the <see cref="MideMexSpeechSynthesizer" /> class.
     /// </summary>
-    public WatsonSpeechSynthesizer(string key, string secret, int minQuality = 85)
+    public MideMexSpeechSynthesizer(string key, string secret, int minQuality = 85)
     {
         this._key = key;
         this._secret = secret;
