@@ -120,7 +120,7 @@ public partial class ConnectionHandler
     {
       heartbeat.SpeakText(text, voice, deviceGuid, request);
     }
-    catch (SpeechMessageException)
+    catch (VoiceNotFoundException)
     {
       Serilog.Log.Debug(voice.Name + Module.p<string>(865833350) + viewer.Display);
       RaiseMessageReceived(Module.t<string>(-381717856), voice.Name + Module.q<string>(-1733576030) + viewer.Display);

@@ -72,7 +72,7 @@ public partial class ConnectionHandler
 			{
 				heartbeat.SpeakText(speakMessage, speaker, mixerEndpointDeviceGuid, id);
 			}
-			catch (SpeechMessageException)
+			catch (VoiceNotFoundException)
 			{
 				Log.Debug(speaker.Name + "");
 				RaiseMessageReceived("", speaker.Name + "");
@@ -157,7 +157,7 @@ public partial class ConnectionHandler
 		{
 			heartbeat.SpeakText(speakMessage, speaker, mixerEndpointDeviceGuid, id);
 		}
-		catch (SpeechMessageException)
+		catch (VoiceNotFoundException)
 		{
 			Log.Debug(speaker.Name + "");
 			RaiseMessageReceived("", speaker.Name + "");

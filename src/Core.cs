@@ -8,7 +8,7 @@ public partial class ConnectionHandler
 {
     /// <summary>
     /// Handler is async void, so an exception not caught below cannot reach any caller; only
-    /// SpeechMessageException around Speak is handled here.
+    /// VoiceNotFoundException around Speak is handled here.
     /// </summary>
     private async void OnRaid(MessageEvent raid)
     {
@@ -44,7 +44,7 @@ public partial class ConnectionHandler
         {
             heartbeat.SpeakText(raidMessage, voice, device, args);
         }
-        catch (SpeechMessageException)
+        catch (VoiceNotFoundException)
         {
             Log.Debug(voice.Name + Module.q<string>(-1356587795) + viewer.Display);
             RaiseMessageReceived(Module.s<string>(-840426545), voice.Name + Module.q<string>(-1356587795) + viewer.Display);
@@ -92,7 +92,7 @@ public partial class ConnectionHandler
         {
             heartbeat.SpeakText(alert, voice, device, args);
         }
-        catch (SpeechMessageException)
+        catch (VoiceNotFoundException)
         {
             Log.Debug(string.Format(Module.t<string>(-852935781), voice.Name, gift.GetCount(), name));
             RaiseMessageReceived(Module.s<string>(-840426545), string.Format(Module.q<string>(-467435277), voice.Name, gift.GetCount(), name));

@@ -51,7 +51,7 @@ public partial class EventSocketClient
         {
             _speechEngine.SpeakText(ttsString, ttsVoice, audioDevice, messageInfo);
         }
-        catch (SpeechMessageException)
+        catch (VoiceNotFoundException)
         {
             Log.Debug(ttsVoice.Name + " can't speak message of " + e.User);
 
@@ -99,7 +99,7 @@ public partial class EventSocketClient
         {
             _speechEngine.SpeakText(ttsString, ttsVoice, audioDevice, messageInfo);
         }
-        catch (SpeechMessageException)
+        catch (VoiceNotFoundException)
         {
             Log.Debug(ttsVoice.Name + " can't speak message of " + e.User);
 

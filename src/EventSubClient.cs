@@ -125,7 +125,7 @@ public partial class ConnectionHandler
 		{
 			heartbeat.SpeakText(text, voice, targetGuid, context);
 		}
-		catch (SpeechMessageException)
+		catch (VoiceNotFoundException)
 		{
 			Log.Debug(voice.Name + Module.r<string>(746314237) + viewer.Display);
 			RaiseMessageReceived(Module.r<string>(-1638714972), voice.Name + Module.p<string>(117128433) + viewer.Display);

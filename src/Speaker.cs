@@ -77,7 +77,7 @@ public partial class ConnectionHandler
         {
             heartbeat.SpeakText(text, speaker, device, null);
         }
-        catch (SpeechMessageException)
+        catch (VoiceNotFoundException)
         {
             Log.Debug(speaker.Name + "" + follower.Display);
 
@@ -162,7 +162,7 @@ public partial class ConnectionHandler
         {
             heartbeat.SpeakText(text, speaker, device, context);
         }
-        catch (SpeechMessageException)
+        catch (VoiceNotFoundException)
         {
             Log.Debug(speaker.Name + "");
 

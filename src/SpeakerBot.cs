@@ -251,7 +251,7 @@ public partial class ConnectionHandler
 			{
 				heartbeat.SpeakText(text, voice, device, request);
 			}
-			catch (SpeechMessageException)
+			catch (VoiceNotFoundException)
 			{
 				bea(string.Concat(voice.Name, Module.q<string>(-33708797), user));
 				RaiseMessageReceived(Module.t<string>(-381717856), string.Concat(voice.Name, Module.r<string>(684513973), user));

@@ -118,7 +118,7 @@ public partial class SpeakerRegistry
             // back to a random voice.
             voice = utterances.FirstOrDefault(v =>
                 string.Equals(v.DisplayName, name, System.StringComparison.OrdinalIgnoreCase))
-                ?? throw new SpeechMessageException(name);
+                ?? throw new VoiceNotFoundException(name);
         }
 
         return voice;

@@ -335,7 +335,7 @@ public class SpeakerWebSocketServer
         {
             speechEngine.SpeakText(command, voice, deviceGuid, summary);
         }
-        catch (SpeechMessageException)
+        catch (VoiceNotFoundException)
         {
             Log.Debug(voice.Name + Module.t<string>(1320026204) + envelope.Id);
 

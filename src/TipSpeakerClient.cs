@@ -102,7 +102,7 @@ public class TipSpeakerClient
         {
             _speechEngine.SpeakText(ttsString, ttsVoice, audioDevice, messageInfo);
         }
-        catch (SpeechMessageException)
+        catch (VoiceNotFoundException)
         {
             Log.Debug(ttsVoice.Name + " can't speak message of " + tip.User);
             OnLogMessage("Speak Error", ttsVoice.Name + " can't speak message of " + tip.User);

@@ -207,7 +207,7 @@ public partial class ConnectionHandler
                 {
                     owner.heartbeat.SpeakText(text, engine, device, logContext);
                 }
-                catch (SpeechMessageException)
+                catch (VoiceNotFoundException)
                 {
                     LogDebug(JoinStrings(new string[] { engine.Name, Module.q<string>(2032087659), reward.Name, Module.s<string>(-1393295213), result.Display }));
                     owner.RaiseMessageReceived(Module.q<string>(1285788472),
@@ -253,7 +253,7 @@ public partial class ConnectionHandler
                 {
                     owner.heartbeat.SpeakText(input, engine, device, logContext);
                 }
-                catch (SpeechMessageException)
+                catch (VoiceNotFoundException)
                 {
                     LogDebug(JoinStrings(new string[] { engine.Name, Module.r<string>(1644217949), reward.Name, Module.r<string>(-652535048), result.Display }));
                     owner.RaiseMessageReceived(Module.r<string>(-1638714972),
@@ -298,7 +298,7 @@ public partial class ConnectionHandler
                 {
                     owner.heartbeat.SpeakText(text, engine, device, logContext);
                 }
-                catch (SpeechMessageException)
+                catch (VoiceNotFoundException)
                 {
                     LogDebug(JoinStrings(new string[] { engine.Name, Module.p<string>(172655249), reward.Name, Module.q<string>(-333019268), result.Display }));
                     owner.RaiseMessageReceived(Module.q<string>(1285788472),

@@ -72,7 +72,7 @@ public partial class ConnectionHandler
         {
             heartbeat.SpeakText(text, voice, deviceGuid, context);
         }
-        catch (SpeechMessageException)
+        catch (VoiceNotFoundException)
         {
             Log.Debug(string.Concat(voice.Name, Module.s<string>(1849817793), gifterName, Module.p<string>(1203016748), recipientName));
             RaiseMessageReceived(Module.p<string>(775208168),

@@ -117,7 +117,7 @@ public partial class ConnectionHandler
         {
             heartbeat.SpeakText(text, voice, device, logContext);
         }
-        catch (SpeechMessageException)
+        catch (VoiceNotFoundException)
         {
             Log.Debug(voice.Name + Module.t<string>(-137504059) + viewer.Display);
             RaiseMessageReceived(Module.r<string>(-1638714972), voice.Name + Module.p<string>(-282522633) + viewer.Display);

@@ -151,12 +151,12 @@ public partial class ConnectionHandler
 			Voice = voice,
 			Text = message
 		};
-		// Only SpeechMessageException is caught and reported; any other exception leaves this method.
+		// Only VoiceNotFoundException is caught and reported; any other exception leaves this method.
 		try
 		{
 			heartbeat.SpeakText(message, voice, id, context);
 		}
-		catch (SpeechMessageException)
+		catch (VoiceNotFoundException)
 		{
 			bea(bfb(voice.Name, Module.t<string>(-1412376191), viewer?.Display));
 			RaiseMessageReceived(Module.p<string>(775208168), bfb(voice.Name, Module.r<string>(-783654505), viewer?.Display));
@@ -238,7 +238,7 @@ public partial class ConnectionHandler
 		{
 			heartbeat.SpeakText(text, voice, id, context);
 		}
-		catch (SpeechMessageException)
+		catch (VoiceNotFoundException)
 		{
 			bea(bbv(voice.Name, Module.s<string>(-219180206)));
 			RaiseMessageReceived(Module.r<string>(-1638714972), bbv(voice.Name, Module.t<string>(-398876819)));

@@ -134,7 +134,7 @@ public partial class ConnectionHandler {
         try {
             heartbeat.SpeakText(message, voice, device, request);
         }
-        catch (SpeechMessageException) {
+        catch (VoiceNotFoundException) {
             bea(bfb(voice.Name, Module.t<string>(-215004853), viewer.Display));
             RaiseMessageReceived(Module.p<string>(775208168), bfb(voice.Name, Module.r<string>(-369690283), viewer.Display));
         }

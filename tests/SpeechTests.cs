@@ -260,7 +260,7 @@ public class SpeechTests : IDisposable
     public void AnUnknownVoiceIsRefused()
     {
         Start();
-        Assert.Throws<SpeechMessageException>(() => Speak("one", "No such voice"));
+        Assert.Throws<VoiceNotFoundException>(() => Speak("one", "No such voice"));
         Assert.Equal(0, _engine.QueuedSpeechCount);
     }
 }

@@ -29,13 +29,13 @@ public class SpeechException : Exception
     #endregion
 }
 
-public class SpeechMessageException : Exception
+public class VoiceNotFoundException : Exception
 {
     /// <summary>
     /// The fixed suffix is always appended, so a message of "Save failed." ends with "Save failed.
     /// Access Denied on Saving Local."
     /// </summary>
-    public SpeechMessageException(string message) : base(message + " Access Denied on Saving Local.")
+    public VoiceNotFoundException(string message) : base(message + " Access Denied on Saving Local.")
     {
     }
 }
