@@ -13,16 +13,16 @@ public partial class SpeakerRegistry
 	/// </summary>
 	public async Task<bool> SetupAzureVoiceAsync(string apiKey, string token)
 	{
-		if (profilesByType.ContainsKey(VoiceType.MicrosoftAzure))
+		if (_providers.ContainsKey(VoiceType.MicrosoftAzure))
 		{
 			throw new InvalidVoiceException(VoiceType.MicrosoftAzure);
 		}
 		AzureSpeechProvider azureClient = new AzureSpeechProvider(apiKey, token);
 		azureClient.SpeechStarted += this.OnSpeakingStarted;
 		azureClient.SpeechFinished += this.OnSpeakingFinished;
-		// The entry must be in profilesByType before ReleaseAsync runs, so that the follow-up step
+		// The entry must be in _providers before ReleaseAsync runs, so that the follow-up step
 		// sees the new client.
-		profilesByType.Add(VoiceType.MicrosoftAzure, azureClient);
+		_providers.Add(VoiceType.MicrosoftAzure, azureClient);
 		try
 		{
 			await ReleaseAsync();
@@ -32,7 +32,7 @@ public partial class SpeakerRegistry
 			Log.Error(exception, "Failed to create Microsoft Azure Client, removing from service list.");
 			// Rollback undoes the registration and both handler hooks, so a later call can set up
 			// the same voice type again without hitting the duplicate check.
-			profilesByType.Remove(VoiceType.MicrosoftAzure);
+			_providers.Remove(VoiceType.MicrosoftAzure);
 			azureClient.SpeechStarted -= this.OnSpeakingStarted;
 			azureClient.SpeechFinished -= this.OnSpeakingFinished;
 			return false;
@@ -45,14 +45,14 @@ public partial class SpeakerRegistry
 	/// </summary>
 	public async Task<bool> SetupTtsMonsterVoiceAsync(string apiKey, string voiceName)
 	{
-		if (profilesByType.ContainsKey(VoiceType.TtsMonster))
+		if (_providers.ContainsKey(VoiceType.TtsMonster))
 		{
 			throw new InvalidVoiceException(VoiceType.TtsMonster);
 		}
 		TtsMonsterSpeaker ttsMonsterClient = new TtsMonsterSpeaker(apiKey, voiceName);
 		ttsMonsterClient.SpeechStarted += this.OnSpeakingStarted;
 		ttsMonsterClient.SpeechFinished += this.OnSpeakingFinished;
-		profilesByType.Add(VoiceType.TtsMonster, ttsMonsterClient);
+		_providers.Add(VoiceType.TtsMonster, ttsMonsterClient);
 		try
 		{
 			await ReleaseAsync();
@@ -60,7 +60,7 @@ public partial class SpeakerRegistry
 		catch (Exception exception)
 		{
 			Log.Error(exception, "Failed to create Tts Monster Client, removing from service list.");
-			profilesByType.Remove(VoiceType.TtsMonster);
+			_providers.Remove(VoiceType.TtsMonster);
 			ttsMonsterClient.SpeechStarted -= this.OnSpeakingStarted;
 			ttsMonsterClient.SpeechFinished -= this.OnSpeakingFinished;
 			return false;
@@ -73,14 +73,14 @@ public partial class SpeakerRegistry
 	/// </summary>
 	public async Task<bool> SetupMideMexVoiceAsync(string text, string language, int index)
 	{
-		if (profilesByType.ContainsKey(VoiceType.MideMex))
+		if (_providers.ContainsKey(VoiceType.MideMex))
 		{
 			throw new InvalidVoiceException(VoiceType.MideMex);
 		}
 		MideMexSpeechSynthesizer mideMexClient = new MideMexSpeechSynthesizer(text, language, index);
 		mideMexClient.SpeechStarted += this.OnSpeakingStarted;
 		mideMexClient.SpeechFinished += this.OnSpeakingFinished;
-		profilesByType.Add(VoiceType.MideMex, mideMexClient);
+		_providers.Add(VoiceType.MideMex, mideMexClient);
 		try
 		{
 			await ReleaseAsync();
@@ -88,7 +88,7 @@ public partial class SpeakerRegistry
 		catch (Exception exception)
 		{
 			Log.Error(exception, "Failed to create MideMex Client, removing from service list.");
-			profilesByType.Remove(VoiceType.MideMex);
+			_providers.Remove(VoiceType.MideMex);
 			mideMexClient.SpeechStarted -= this.OnSpeakingStarted;
 			mideMexClient.SpeechFinished -= this.OnSpeakingFinished;
 			return false;

@@ -12,7 +12,7 @@ public partial class SpeakerRegistry
 	/// </summary>
 	public async Task<bool> InitializeCereVoiceAsync(string apiKey, string apiKey2)
 	{
-		if (profilesByType.ContainsKey(VoiceType.CereVoiceCloud))
+		if (_providers.ContainsKey(VoiceType.CereVoiceCloud))
 		{
 			throw new InvalidVoiceException(VoiceType.CereVoiceCloud);
 		}
@@ -22,7 +22,7 @@ public partial class SpeakerRegistry
 		await cloudClient.CheckVoiceAsync();
 		cloudClient.SpeechStarted += OnSpeakingStarted;
 		cloudClient.SpeechFinished += OnSpeakingFinished;
-		profilesByType.Add(VoiceType.CereVoiceCloud, cloudClient);
+		_providers.Add(VoiceType.CereVoiceCloud, cloudClient);
 		try
 		{
 			await ReleaseAsync();
@@ -32,7 +32,7 @@ public partial class SpeakerRegistry
 			Log.Error(ex, "");
 			// Removes the entry and unhooks both handlers, so the same voice type can be
 			// registered again later.
-			profilesByType.Remove(VoiceType.CereVoiceCloud);
+			_providers.Remove(VoiceType.CereVoiceCloud);
 			cloudClient.SpeechStarted -= OnSpeakingStarted;
 			cloudClient.SpeechFinished -= OnSpeakingFinished;
 			return false;
@@ -42,14 +42,14 @@ public partial class SpeakerRegistry
 
 	public async Task<bool> InitializeGoogleAsync(string apiKey)
 	{
-		if (profilesByType.ContainsKey(VoiceType.Google))
+		if (_providers.ContainsKey(VoiceType.Google))
 		{
 			throw new InvalidVoiceException(VoiceType.Google);
 		}
 		GoogleSpeechProvider googleClient = new GoogleSpeechProvider(apiKey);
 		googleClient.SpeechStarted += OnSpeakingStarted;
 		googleClient.SpeechFinished += OnSpeakingFinished;
-		profilesByType.Add(VoiceType.Google, googleClient);
+		_providers.Add(VoiceType.Google, googleClient);
 		try
 		{
 			await ReleaseAsync();
@@ -59,7 +59,7 @@ public partial class SpeakerRegistry
 			Log.Error("");
 			var status = ex.Status;
 			Log.Error(status.ToString());
-			profilesByType.Remove(VoiceType.Google);
+			_providers.Remove(VoiceType.Google);
 			googleClient.SpeechStarted -= OnSpeakingStarted;
 			googleClient.SpeechFinished -= OnSpeakingFinished;
 			return false;
@@ -69,7 +69,7 @@ public partial class SpeakerRegistry
 
 	public async Task<bool> RegisterVoiceAsync(VoiceType voiceType)
 	{
-		if (profilesByType.ContainsKey(voiceType))
+		if (_providers.ContainsKey(voiceType))
 		{
 			throw new InvalidVoiceException(voiceType);
 		}
@@ -85,7 +85,7 @@ public partial class SpeakerRegistry
 		}
 		provider.SpeechStarted += OnSpeakingStarted;
 		provider.SpeechFinished += OnSpeakingFinished;
-		profilesByType.Add(voiceType, provider);
+		_providers.Add(voiceType, provider);
 		// There is no rollback here, so a failure leaves the provider registered and hooked up.
 		await ReleaseAsync();
 		return true;

@@ -19,7 +19,7 @@ public partial class SpeakerRegistry
 
     public List<SpeechRequest> GetPendingRequests()
     {
-        return pendingEvents.ToList();
+        return _queue.ToList();
     }
 
     public State GetState()
@@ -32,7 +32,7 @@ public partial class SpeakerRegistry
         var request = default(SpeechRequest);
         // Dequeuing one item at a time empties the queue without swapping the instance that other
         // code holds.
-        while (pendingEvents.TryDequeue(out request))
+        while (_queue.TryDequeue(out request))
         {
         }
     }
@@ -52,7 +52,7 @@ public partial class SpeakerRegistry
 
     public void ResetProfiles()
     {
-        foreach (var entry in profilesByType)
+        foreach (var entry in _providers)
         {
             if (entry.Value.IsSpeaking) entry.Value.Disconnect();
         }
@@ -60,7 +60,7 @@ public partial class SpeakerRegistry
 
     public bool MatchesCurrent(System.Func<SpeechRequest, bool> predicate)
     {
-        if (predicate(currentEventArgs))
+        if (predicate(_currentRequest))
         {
             ResetProfiles();
             return true;
@@ -77,7 +77,7 @@ public partial class SpeakerRegistry
         // by the caller in place after filtering.
         var wasPaused = pauseGate.IsSet;
         if (!wasPaused) Pause();
-        using (var enumerator = pendingEvents.GetEnumerator())
+        using (var enumerator = _queue.GetEnumerator())
         {
             while (enumerator.MoveNext())
             {
@@ -95,7 +95,7 @@ public partial class SpeakerRegistry
 
         // The request being spoken is not in the queue, so it is tested on its own and stopped by
         // disconnecting the engine sessions.
-        if (predicate(currentEventArgs))
+        if (predicate(_currentRequest))
         {
             ResetProfiles();
             flags.IsPlaying = true;
@@ -116,7 +116,7 @@ public partial class SpeakerRegistry
         {
             // Voice names match without regard to case; an unknown name throws instead of falling
             // back to a random voice.
-            voice = utterances.FirstOrDefault(v =>
+            voice = _voices.FirstOrDefault(v =>
                 string.Equals(v.DisplayName, name, System.StringComparison.OrdinalIgnoreCase))
                 ?? throw new VoiceNotFoundException(name);
         }
@@ -126,7 +126,7 @@ public partial class SpeakerRegistry
 
     private VoiceDescriptor FindEnabledVoice()
     {
-        return CollectionExtensions.PickRandom(utterances.Where(v => !v.IsEnabled));
+        return CollectionExtensions.PickRandom(_voices.Where(v => !v.IsEnabled));
     }
 
     private void RandomizeProsody(bool isRandom, VoiceType provider, ref double rate, ref double pitch)

@@ -25,47 +25,47 @@ public partial class SpeakerRegistry
 	private void OnSpeakingStarted(object sender, VoiceType voiceType)
 	{
 		WriteConsoleLine(ConcatStrings(voiceType.ToString(), "Speak"));
-		SpeakingStarted?.Invoke(this, currentEventArgs);
+		SpeakingStarted?.Invoke(this, _currentRequest);
 		SetState(State.Speaking);
-		SetPauseGate(_idleEvent);
+		SetEvent(_speakingEvent);
 	}
 
 	private void OnSpeakingFinished(object sender, VoiceType voiceType)
 	{
 		WriteConsoleLine(ConcatStrings(voiceType.ToString(), "Silence"));
-		SpeakingFinished?.Invoke(this, currentEventArgs);
+		SpeakingFinished?.Invoke(this, _currentRequest);
 		// After speech ends, the state returns to Paused rather than Ready when a pause is still
 		// requested, so ending an utterance never clears a pause.
 		SetState(IsPaused ? State.Paused : State.Ready);
-		ResetPauseGate(_idleEvent);
+		ResetEvent(_speakingEvent);
 	}
 
 	~SpeakerRegistry()
 	{
 	}
 
-	private bool AnyVoiceActive => profilesByType.Values.Any(PredicateCache.Instance.IsProfileEnabled);
+	private bool AnyVoiceActive => _providers.Values.Any(PredicateCache.Instance.IsProviderSpeaking);
 
 	public List<string> GetUtteranceTexts()
 	{
 		// These return new lists, so callers can change the result without touching the registry's
 		// own collection.
-		return utterances.Select((VoiceDescriptor x) => x.DisplayName).ToList();
+		return _voices.Select((VoiceDescriptor x) => x.DisplayName).ToList();
 	}
 
 	public List<VoiceDescriptor> GetUtterances()
 	{
-		return utterances.ToList();
+		return _voices.ToList();
 	}
 
 	public bool ContainsUtterance(string name)
 	{
-		return utterances.FirstOrDefault((VoiceDescriptor p) => p.DisplayName == name) != null;
+		return _voices.FirstOrDefault((VoiceDescriptor p) => p.DisplayName == name) != null;
 	}
 
 	public void ResetUtterances()
 	{
-		utterances.ForEach(delegate (VoiceDescriptor l)
+		_voices.ForEach(delegate (VoiceDescriptor l)
 		{
 			l.IsEnabled = false;
 		});
@@ -73,7 +73,7 @@ public partial class SpeakerRegistry
 
 	public bool EnableUtterance(string name)
 	{
-		VoiceDescriptor voice = utterances.FirstOrDefault((VoiceDescriptor l) => l.DisplayName == name);
+		VoiceDescriptor voice = _voices.FirstOrDefault((VoiceDescriptor l) => l.DisplayName == name);
 		if (voice == null)
 		{
 			return false;
@@ -92,7 +92,7 @@ public partial class SpeakerRegistry
 		// The match is a substring test in reverse: a voice is enabled when its Name occurs inside
 		// the culture string. For example, the name "en" matches the culture "en-US". The method
 		// returns true even when nothing matched.
-		foreach (VoiceDescriptor item in utterances.Where((VoiceDescriptor l) => culture.Contains(l.DisplayName)))
+		foreach (VoiceDescriptor item in _voices.Where((VoiceDescriptor l) => culture.Contains(l.DisplayName)))
 		{
 			item.IsEnabled = true;
 		}
@@ -116,7 +116,7 @@ public partial class SpeakerRegistry
 		}
 		foreach (string id in extraNames)
 		{
-			foreach (VoiceDescriptor voice in utterances.Where((VoiceDescriptor l) => l.DisplayName == id))
+			foreach (VoiceDescriptor voice in _voices.Where((VoiceDescriptor l) => l.DisplayName == id))
 			{
 				voice.IsEnabled = true;
 			}
@@ -125,7 +125,7 @@ public partial class SpeakerRegistry
 
 	public List<VoiceDescriptor> GetEnabledUtterances()
 	{
-		return utterances.Where((VoiceDescriptor x) => x.IsEnabled).ToList();
+		return _voices.Where((VoiceDescriptor x) => x.IsEnabled).ToList();
 	}
 
 	public void QueueRequest(SpeechRequest request)
@@ -139,7 +139,7 @@ public partial class SpeakerRegistry
 		}
 		// Listeners are notified before the request is enqueued.
 		EventDispatched?.Invoke(this, request);
-		pendingEvents.Enqueue(request);
+		_queue.Enqueue(request);
 	}
 
 	public SpeechMarker CreateRequest(double rate = 1.0, double pitch = 1.0)
@@ -151,11 +151,11 @@ public partial class SpeakerRegistry
 		return new SpeechMarker { Name = voice.DisplayName, Rate = rate, Volume = 1f, Pitch = pitch };
 	}
 
-	private static bool IsPauseSet(ManualResetEventSlim gate) => gate.IsSet;
+	private static bool IsEventSet(ManualResetEventSlim gate) => gate.IsSet;
 
-	private static void SetPauseGate(ManualResetEventSlim gate) => gate.Set();
+	private static void SetEvent(ManualResetEventSlim gate) => gate.Set();
 
-	private static void ResetPauseGate(ManualResetEventSlim gate) => gate.Reset();
+	private static void ResetEvent(ManualResetEventSlim gate) => gate.Reset();
 
 	private static void WriteConsoleLine(string text) => Console.WriteLine(text);
 
@@ -169,6 +169,6 @@ public partial class SpeakerRegistry
 	{
 		public static readonly PredicateCache Instance = new PredicateCache();
 
-		internal bool IsProfileEnabled(IVoiceProvider provider) => provider.IsSpeaking;
+		internal bool IsProviderSpeaking(IVoiceProvider provider) => provider.IsSpeaking;
 	}
 }

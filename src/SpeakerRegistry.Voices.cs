@@ -9,13 +9,13 @@ public partial class SpeakerRegistry
     public async Task<bool> ActivateWatsonVoiceAsync(string voiceName)
     {
         // Only one Watson engine may be registered at a time.
-        if (profilesByType.ContainsKey(VoiceType.Watson))
+        if (_providers.ContainsKey(VoiceType.Watson))
             throw new InvalidVoiceException(VoiceType.Watson);
 
         var pendingClient = new WatsonVoiceProvider(voiceName);
         pendingClient.SpeechStarted += OnSpeakingStarted;
         pendingClient.SpeechFinished += OnSpeakingFinished;
-        profilesByType.Add(VoiceType.Watson, pendingClient);
+        _providers.Add(VoiceType.Watson, pendingClient);
 
         try
         {
@@ -27,7 +27,7 @@ public partial class SpeakerRegistry
         catch (Exception ex)
         {
             Log.Error(ex, "특정 보이스 리셋 실패");
-            profilesByType.Remove(VoiceType.Watson);
+            _providers.Remove(VoiceType.Watson);
             pendingClient.SpeechStarted -= OnSpeakingStarted;
             pendingClient.SpeechFinished -= OnSpeakingFinished;
             return false;
@@ -42,22 +42,22 @@ public partial class SpeakerRegistry
         // all have answered, so it always mirrors the current registry and a failed lookup leaves
         // it as it was.
         var fetched = new List<VoiceDescriptor>();
-        foreach (var entry in profilesByType)
+        foreach (var entry in _providers)
         {
             var voices = await entry.Value.GetVoicesAsync().ConfigureAwait(false);
             fetched.AddRange(voices);
         }
-        utterances.Clear();
-        utterances.AddRange(fetched);
+        _voices.Clear();
+        _voices.AddRange(fetched);
     }
 
     public async Task DeactivateVoiceAsync(VoiceType voiceType)
     {
-        if (!profilesByType.ContainsKey(voiceType))
+        if (!_providers.ContainsKey(voiceType))
             throw new ArgumentException($"Voice {voiceType} not found");
 
         // Removed before the rebuild so the deactivated engine's voices drop out of the list.
-        profilesByType.Remove(voiceType);
+        _providers.Remove(voiceType);
         await ReleaseAsync();
     }
 
@@ -72,23 +72,23 @@ public partial class SpeakerRegistry
 
         // Stored before the lookup, so it is set even when the provider is missing (its engine
         // turned off while the request waited) and the request fails below.
-        currentEventArgs = args;
+        _currentRequest = args;
         try
         {
-            if (!profilesByType.ContainsKey(args.Provider))
+            if (!_providers.ContainsKey(args.Provider))
                 throw new ArgumentException($"Voice {args.Provider} not found");
-            profilesByType[args.Provider].Synthesize(args);
+            _providers[args.Provider].Synthesize(args);
         }
         catch (Exception ex)
         {
-            var provider = currentEventArgs.Provider;
+            var provider = _currentRequest.Provider;
             Console.WriteLine(provider.ToString() + " TTS 재설정 실패: " + ex.Message);
             // On synthesis failure the exception message is written into Style before
             // RequestFailed is raised.
-            currentEventArgs.Style = ex.Message;
-            provider = currentEventArgs.Provider;
+            _currentRequest.Style = ex.Message;
+            provider = _currentRequest.Provider;
             Log.Error(ex, provider.ToString() + " 재설정 실패");
-            RequestFailed?.Invoke(this, currentEventArgs);
+            RequestFailed?.Invoke(this, _currentRequest);
             SetState(Speaker.Enums.State.Error);
         }
     }

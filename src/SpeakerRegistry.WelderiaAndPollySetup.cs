@@ -16,7 +16,7 @@ public partial class SpeakerRegistry {
     public async Task<bool> RegisterWelderiaCloudAsync(string apiKey, string region) {
         // A second registration of the same voice type is refused with an exception rather than a
         // false return, so callers must check or catch it separately.
-        if (profilesByType.ContainsKey(VoiceType.WelderiaCloud)) {
+        if (_providers.ContainsKey(VoiceType.WelderiaCloud)) {
             throw new InvalidVoiceException(VoiceType.WelderiaCloud);
         }
 
@@ -28,7 +28,7 @@ public partial class SpeakerRegistry {
         cloudClient.SpeechFinished += OnSpeakingFinished;
         // The service must be in the registry before ReleaseAsync runs, since that pending work is
         // what the catch block rolls back.
-        profilesByType.Add(VoiceType.WelderiaCloud, (IVoiceProvider)cloudClient);
+        _providers.Add(VoiceType.WelderiaCloud, (IVoiceProvider)cloudClient);
 
         try {
             await ReleaseAsync();
@@ -36,7 +36,7 @@ public partial class SpeakerRegistry {
             Log.Error(e, "Failed to register the Welderia cloud voice service");
             // Removal and unhooking together restore the state from before registration, so the
             // same type can be registered again.
-            profilesByType.Remove(VoiceType.WelderiaCloud);
+            _providers.Remove(VoiceType.WelderiaCloud);
             cloudClient.SpeechStarted -= OnSpeakingStarted;
             cloudClient.SpeechFinished -= OnSpeakingFinished;
             return false;
@@ -50,20 +50,20 @@ public partial class SpeakerRegistry {
     /// Returns false if Amazon Polly rejected the service.
     /// </summary>
     public async Task<bool> RegisterAmazonPollyAsync(string accessKey, string secretKey) {
-        if (profilesByType.ContainsKey(VoiceType.AmazonPolly)) {
+        if (_providers.ContainsKey(VoiceType.AmazonPolly)) {
             throw new InvalidVoiceException(VoiceType.AmazonPolly);
         }
 
         AmazonPolly pollyClient = new AmazonPolly(accessKey, secretKey);
         pollyClient.SpeechStarted += OnSpeakingStarted;
         pollyClient.SpeechFinished += OnSpeakingFinished;
-        profilesByType.Add(VoiceType.AmazonPolly, (IVoiceProvider)pollyClient);
+        _providers.Add(VoiceType.AmazonPolly, (IVoiceProvider)pollyClient);
 
         try {
             await ReleaseAsync();
         } catch (AmazonPollyException e) {
             Log.Error(e, "Failed to register the Amazon Polly voice service");
-            profilesByType.Remove(VoiceType.AmazonPolly);
+            _providers.Remove(VoiceType.AmazonPolly);
             pollyClient.SpeechStarted -= OnSpeakingStarted;
             pollyClient.SpeechFinished -= OnSpeakingFinished;
             return false;

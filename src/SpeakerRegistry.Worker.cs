@@ -9,7 +9,7 @@ public partial class SpeakerRegistry
     /// </summary>
     public async Task DrainAsync()
     {
-        foreach (var profile in profilesByType)
+        foreach (var profile in _providers)
         {
             var engine = profile.Value as CloudSpeechEngine;
 
@@ -36,7 +36,7 @@ public partial class SpeakerRegistry
         // never overlap or play while paused.
         while (true)
         {
-            if (!AnyVoiceActive && !pauseGate.IsSet && !pendingEvents.IsEmpty && pendingEvents.TryDequeue(out var request))
+            if (!AnyVoiceActive && !pauseGate.IsSet && !_queue.IsEmpty && _queue.TryDequeue(out var request))
                 await DispatchAsync(request);
 
             // Checked after the dequeue attempt, so one ready request can still be spoken in the

@@ -17,15 +17,15 @@ using Serilog;
 public partial class SpeakerRegistry
 {
     private readonly Random _random;
-    private readonly List<VoiceDescriptor> utterances;
+    private readonly List<VoiceDescriptor> _voices;
     // Read by the queue loop while each engine's set-up adds its provider, or turning it off removes it.
-    private readonly IDictionary<VoiceType, IVoiceProvider> profilesByType = new ConcurrentDictionary<VoiceType, IVoiceProvider>();
-    private readonly ConcurrentQueue<SpeechRequest> pendingEvents;
+    private readonly IDictionary<VoiceType, IVoiceProvider> _providers = new ConcurrentDictionary<VoiceType, IVoiceProvider>();
+    private readonly ConcurrentQueue<SpeechRequest> _queue;
     private readonly Thread _workerThread;
     private readonly CancellationTokenSource _cancellationSource;
-    private SpeechRequest currentEventArgs;
+    private SpeechRequest _currentRequest;
     private State currentState;
-    private readonly ManualResetEventSlim _idleEvent;
+    private readonly ManualResetEventSlim _speakingEvent;
     private readonly ManualResetEventSlim pauseGate;
 
     #region Events
@@ -38,13 +38,13 @@ public partial class SpeakerRegistry
     #endregion
 
     #region Properties
-    public bool IsIdle => IsPauseSet(_idleEvent);
-    public bool IsPaused => IsPauseSet(pauseGate);
+    public bool IsIdle => IsEventSet(_speakingEvent);
+    public bool IsPaused => IsEventSet(pauseGate);
 
     /// <summary>
-    /// ToList returns a snapshot, so changing it leaves profilesByType untouched.
+    /// ToList returns a snapshot, so changing it leaves _providers untouched.
     /// </summary>
-    public List<VoiceType> AvailableVoices => profilesByType.Keys.ToList();
+    public List<VoiceType> AvailableVoices => _providers.Keys.ToList();
     #endregion
 
     public SpeakerRegistry()
@@ -52,10 +52,10 @@ public partial class SpeakerRegistry
         // The seed ranges from 0 to 999, so registries built in the same millisecond draw
         // identical sequences.
         _random = new Random(DateTime.Now.Millisecond);
-        utterances = new List<VoiceDescriptor>();
-        pendingEvents = new ConcurrentQueue<SpeechRequest>();
+        _voices = new List<VoiceDescriptor>();
+        _queue = new ConcurrentQueue<SpeechRequest>();
         // Both events start unset.
-        _idleEvent = new ManualResetEventSlim(false);
+        _speakingEvent = new ManualResetEventSlim(false);
         pauseGate = new ManualResetEventSlim(false);
         _cancellationSource = new CancellationTokenSource();
         // Every field is assigned above this point, so ProcessQueue never sees one unset. The
