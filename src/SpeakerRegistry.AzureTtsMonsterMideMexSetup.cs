@@ -9,7 +9,7 @@ public partial class SpeakerRegistry
 {
 	/// <summary>
 	/// Registers the Azure voice once; throws InvalidVoiceException if one is already registered,
-	/// and returns false if ReleaseAsync fails, leaving no entry or handlers behind.
+	/// and returns false if RefreshVoicesAsync fails, leaving no entry or handlers behind.
 	/// </summary>
 	public async Task<bool> SetupAzureVoiceAsync(string apiKey, string token)
 	{
@@ -20,12 +20,12 @@ public partial class SpeakerRegistry
 		AzureSpeechProvider azureClient = new AzureSpeechProvider(apiKey, token);
 		azureClient.SpeechStarted += this.OnSpeakingStarted;
 		azureClient.SpeechFinished += this.OnSpeakingFinished;
-		// The entry must be in _providers before ReleaseAsync runs, so that the follow-up step
+		// The entry must be in _providers before RefreshVoicesAsync runs, so that the follow-up step
 		// sees the new client.
 		_providers.Add(VoiceType.MicrosoftAzure, azureClient);
 		try
 		{
-			await ReleaseAsync();
+			await RefreshVoicesAsync();
 		}
 		catch (Exception exception)
 		{
@@ -55,7 +55,7 @@ public partial class SpeakerRegistry
 		_providers.Add(VoiceType.TtsMonster, ttsMonsterClient);
 		try
 		{
-			await ReleaseAsync();
+			await RefreshVoicesAsync();
 		}
 		catch (Exception exception)
 		{
@@ -83,7 +83,7 @@ public partial class SpeakerRegistry
 		_providers.Add(VoiceType.MideMex, mideMexClient);
 		try
 		{
-			await ReleaseAsync();
+			await RefreshVoicesAsync();
 		}
 		catch (Exception exception)
 		{

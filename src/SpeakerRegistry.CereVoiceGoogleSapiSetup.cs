@@ -8,7 +8,7 @@ public partial class SpeakerRegistry
 {
 	/// <summary>
 	/// Registers the cloud voice once. Throws InvalidVoiceException if one is already registered,
-	/// and returns false with the registration undone if ReleaseAsync throws.
+	/// and returns false with the registration undone if RefreshVoicesAsync throws.
 	/// </summary>
 	public async Task<bool> InitializeCereVoiceAsync(string apiKey, string apiKey2)
 	{
@@ -25,7 +25,7 @@ public partial class SpeakerRegistry
 		_providers.Add(VoiceType.CereVoiceCloud, cloudClient);
 		try
 		{
-			await ReleaseAsync();
+			await RefreshVoicesAsync();
 		}
 		catch (Exception ex)
 		{
@@ -52,7 +52,7 @@ public partial class SpeakerRegistry
 		_providers.Add(VoiceType.Google, googleClient);
 		try
 		{
-			await ReleaseAsync();
+			await RefreshVoicesAsync();
 		}
 		catch (RpcException ex)
 		{
@@ -87,7 +87,7 @@ public partial class SpeakerRegistry
 		provider.SpeechFinished += OnSpeakingFinished;
 		_providers.Add(voiceType, provider);
 		// There is no rollback here, so a failure leaves the provider registered and hooked up.
-		await ReleaseAsync();
+		await RefreshVoicesAsync();
 		return true;
 	}
 }

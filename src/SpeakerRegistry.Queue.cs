@@ -40,7 +40,7 @@ public partial class SpeakerRegistry
     public void Pause()
     {
         pauseGate.Set();
-        if (!IsIdle) SetState(State.Paused);
+        if (!IsSpeaking) SetState(State.Paused);
     }
 
     public void Resume()
@@ -50,7 +50,7 @@ public partial class SpeakerRegistry
         SetState(State.Waiting);
     }
 
-    public void ResetProfiles()
+    public void StopSpeaking()
     {
         foreach (var entry in _providers)
         {
@@ -58,18 +58,18 @@ public partial class SpeakerRegistry
         }
     }
 
-    public bool MatchesCurrent(System.Func<SpeechRequest, bool> predicate)
+    public bool StopCurrentIf(System.Func<SpeechRequest, bool> predicate)
     {
         if (predicate(_currentRequest))
         {
-            ResetProfiles();
+            StopSpeaking();
             return true;
         }
 
         return false;
     }
 
-    public PlaybackFlags FilterRequests(System.Func<SpeechRequest, bool> predicate)
+    public PlaybackFlags SkipRequests(System.Func<SpeechRequest, bool> predicate)
     {
         var request = default(SpeechRequest);
         var flags = new PlaybackFlags();
@@ -97,7 +97,7 @@ public partial class SpeakerRegistry
         // disconnecting the engine sessions.
         if (predicate(_currentRequest))
         {
-            ResetProfiles();
+            StopSpeaking();
             flags.IsPlaying = true;
         }
 
@@ -110,7 +110,7 @@ public partial class SpeakerRegistry
         var voice = default(VoiceDescriptor);
         if (isRandom)
         {
-            voice = FindEnabledVoice();
+            voice = PickRandomVoice();
         }
         else
         {
@@ -124,9 +124,9 @@ public partial class SpeakerRegistry
         return voice;
     }
 
-    private VoiceDescriptor FindEnabledVoice()
+    private VoiceDescriptor PickRandomVoice()
     {
-        return CollectionExtensions.PickRandom(_voices.Where(v => !v.IsEnabled));
+        return CollectionExtensions.PickRandom(_voices.Where(v => !v.IsIgnored));
     }
 
     private void RandomizeProsody(bool isRandom, VoiceType provider, ref double rate, ref double pitch)

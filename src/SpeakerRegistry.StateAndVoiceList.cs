@@ -46,69 +46,69 @@ public partial class SpeakerRegistry
 
 	private bool AnyVoiceActive => _providers.Values.Any(PredicateCache.Instance.IsProviderSpeaking);
 
-	public List<string> GetUtteranceTexts()
+	public List<string> GetVoiceNames()
 	{
 		// These return new lists, so callers can change the result without touching the registry's
 		// own collection.
 		return _voices.Select((VoiceDescriptor x) => x.DisplayName).ToList();
 	}
 
-	public List<VoiceDescriptor> GetUtterances()
+	public List<VoiceDescriptor> GetVoices()
 	{
 		return _voices.ToList();
 	}
 
-	public bool ContainsUtterance(string name)
+	public bool ContainsVoice(string name)
 	{
 		return _voices.FirstOrDefault((VoiceDescriptor p) => p.DisplayName == name) != null;
 	}
 
-	public void ResetUtterances()
+	public void ClearIgnoredVoices()
 	{
 		_voices.ForEach(delegate (VoiceDescriptor l)
 		{
-			l.IsEnabled = false;
+			l.IsIgnored = false;
 		});
 	}
 
-	public bool EnableUtterance(string name)
+	public bool IgnoreVoice(string name)
 	{
 		VoiceDescriptor voice = _voices.FirstOrDefault((VoiceDescriptor l) => l.DisplayName == name);
 		if (voice == null)
 		{
 			return false;
 		}
-		voice.IsEnabled = true;
+		voice.IsIgnored = true;
 		return true;
 	}
 
-	public bool RemoveMatchingUtterances(string culture)
+	public bool IgnoreVoicesNamedIn(string culture)
 	{
-		// A null or empty culture returns false and leaves every voice's Enabled flag unchanged.
+		// A null or empty culture returns false and leaves every voice's Ignored flag unchanged.
 		if (IsNullOrEmptyText(culture))
 		{
 			return false;
 		}
-		// The match is a substring test in reverse: a voice is enabled when its Name occurs inside
+		// The match is a substring test in reverse: a voice is ignored when its Name occurs inside
 		// the culture string. For example, the name "en" matches the culture "en-US". The method
 		// returns true even when nothing matched.
 		foreach (VoiceDescriptor item in _voices.Where((VoiceDescriptor l) => culture.Contains(l.DisplayName)))
 		{
-			item.IsEnabled = true;
+			item.IsIgnored = true;
 		}
 		return true;
 	}
 
-	public void LoadUtterances(List<string> names, List<string> extraNames = null)
+	public void LoadIgnoredVoices(List<string> names, List<string> extraNames = null)
 	{
-		// Loading replaces the selection: all voices are disabled first, so any name missing from
-		// either list ends up disabled.
-		ResetUtterances();
+		// Loading replaces the selection: no voice is ignored at first, so any name missing from
+		// either list ends up not ignored.
+		ClearIgnoredVoices();
 		foreach (string name in names)
 		{
 			// Unknown names are skipped without error. Only the first voice with a given name is
-			// enabled here, while extraNames below enables every voice sharing that name.
-			EnableUtterance(name);
+			// ignored here, while extraNames below ignores every voice sharing that name.
+			IgnoreVoice(name);
 		}
 		if (extraNames == null)
 		{
@@ -118,31 +118,31 @@ public partial class SpeakerRegistry
 		{
 			foreach (VoiceDescriptor voice in _voices.Where((VoiceDescriptor l) => l.DisplayName == id))
 			{
-				voice.IsEnabled = true;
+				voice.IsIgnored = true;
 			}
 		}
 	}
 
-	public List<VoiceDescriptor> GetEnabledUtterances()
+	public List<VoiceDescriptor> GetIgnoredVoices()
 	{
-		return _voices.Where((VoiceDescriptor x) => x.IsEnabled).ToList();
+		return _voices.Where((VoiceDescriptor x) => x.IsIgnored).ToList();
 	}
 
 	public void QueueRequest(SpeechRequest request)
 	{
 		// The text is trimmed before the emptiness check, so whitespace-only requests are dropped
-		// without raising EventDispatched or being queued.
+		// without raising RequestQueued or being queued.
 		request.Text = TrimText(request.Text);
 		if (IsNullOrEmptyText(request.Text))
 		{
 			return;
 		}
 		// Listeners are notified before the request is enqueued.
-		EventDispatched?.Invoke(this, request);
+		RequestQueued?.Invoke(this, request);
 		_queue.Enqueue(request);
 	}
 
-	public SpeechMarker CreateRequest(double rate = 1.0, double pitch = 1.0)
+	public SpeechMarker CreateRandomMarker(double rate = 1.0, double pitch = 1.0)
 	{
 		VoiceDescriptor voice = FindVoice(string.Empty, true);
 		// rate and pitch are passed by ref and may be changed according to the chosen voice's

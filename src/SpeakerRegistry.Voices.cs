@@ -22,7 +22,7 @@ public partial class SpeakerRegistry
             // Registered before the rebuild so its voices are included; if the rebuild throws, the
             // registration and both handlers are undone, so a failed activation leaves no Watson
             // entry behind.
-            await ReleaseAsync();
+            await RefreshVoicesAsync();
         }
         catch (Exception ex)
         {
@@ -36,7 +36,7 @@ public partial class SpeakerRegistry
         return true;
     }
 
-    private async Task ReleaseAsync()
+    private async Task RefreshVoicesAsync()
     {
         // Every registered engine's voices are fetched first and the list is refilled only once
         // all have answered, so it always mirrors the current registry and a failed lookup leaves
@@ -58,15 +58,15 @@ public partial class SpeakerRegistry
 
         // Removed before the rebuild so the deactivated engine's voices drop out of the list.
         _providers.Remove(voiceType);
-        await ReleaseAsync();
+        await RefreshVoicesAsync();
     }
 
     private async Task DispatchAsync(SpeechRequest args)
     {
-        // Buffered requests only raise RequestBuffered and never reach an engine.
+        // Buffered requests only raise RequestSkipped and never reach an engine.
         if (args.IsBuffered)
         {
-            RequestBuffered?.Invoke(this, args);
+            RequestSkipped?.Invoke(this, args);
             return;
         }
 

@@ -26,12 +26,12 @@ public partial class SpeakerRegistry {
         await cloudClient.CheckAvailabilityAsync();
         cloudClient.SpeechStarted += OnSpeakingStarted;
         cloudClient.SpeechFinished += OnSpeakingFinished;
-        // The service must be in the registry before ReleaseAsync runs, since that pending work is
+        // The service must be in the registry before RefreshVoicesAsync runs, since that pending work is
         // what the catch block rolls back.
         _providers.Add(VoiceType.WelderiaCloud, (IVoiceProvider)cloudClient);
 
         try {
-            await ReleaseAsync();
+            await RefreshVoicesAsync();
         } catch (Exception e) {
             Log.Error(e, "Failed to register the Welderia cloud voice service");
             // Removal and unhooking together restore the state from before registration, so the
@@ -60,7 +60,7 @@ public partial class SpeakerRegistry {
         _providers.Add(VoiceType.AmazonPolly, (IVoiceProvider)pollyClient);
 
         try {
-            await ReleaseAsync();
+            await RefreshVoicesAsync();
         } catch (AmazonPollyException e) {
             Log.Error(e, "Failed to register the Amazon Polly voice service");
             _providers.Remove(VoiceType.AmazonPolly);

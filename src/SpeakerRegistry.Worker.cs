@@ -7,7 +7,7 @@ public partial class SpeakerRegistry
     /// Lets each cloud profile finish initializing or wait for its client before the worker is
     /// cancelled, then blocks until the player thread exits.
     /// </summary>
-    public async Task DrainAsync()
+    public async Task ShutdownAsync()
     {
         foreach (var profile in _providers)
         {
@@ -48,6 +48,6 @@ public partial class SpeakerRegistry
         }
 
         // Runs once, only after the loop ends.
-        ResetProfiles();
+        StopSpeaking();
     }
 }

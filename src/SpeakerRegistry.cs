@@ -32,13 +32,13 @@ public partial class SpeakerRegistry
     public event EventHandler<SpeechRequest> SpeakingStarted;
     public event EventHandler<SpeechRequest> SpeakingFinished;
     public event EventHandler<SpeechRequest> RequestFailed;
-    public event EventHandler<SpeechRequest> EventDispatched;
-    public event EventHandler<SpeechRequest> RequestBuffered;
+    public event EventHandler<SpeechRequest> RequestQueued;
+    public event EventHandler<SpeechRequest> RequestSkipped;
     public event EventHandler<State> StateChanged;
     #endregion
 
     #region Properties
-    public bool IsIdle => IsEventSet(_speakingEvent);
+    public bool IsSpeaking => IsEventSet(_speakingEvent);
     public bool IsPaused => IsEventSet(pauseGate);
 
     /// <summary>

@@ -29,7 +29,7 @@ public class SpeechEngine : SocketClientBase
     /// <summary>The name of the output device chosen for speech, "Default" when none is chosen.</summary>
     public string DeviceName => new NAudio.CoreAudioApi.MMDeviceEnumerator().EnumerateAudioEndPoints(NAudio.CoreAudioApi.DataFlow.Render, NAudio.CoreAudioApi.DeviceState.Active)
         .FirstOrDefault(d => _settings.textToSpeech.DeviceGuid != null && d.ID.Contains(_settings.textToSpeech.DeviceGuid.ToString()))?.FriendlyName ?? "Default";
-    public bool IsAvailable => _backend.IsIdle;
+    public bool IsAvailable => _backend.IsSpeaking;
     public int QueuedSpeechCount => _backend.GetPendingRequests().Count;
     public List<VoiceType> SupportedVoiceTypes => _backend.AvailableVoices;
     public readonly List<VoiceDescriptor> VoiceOptions = new List<VoiceDescriptor>();
@@ -44,7 +44,7 @@ public class SpeechEngine : SocketClientBase
         _backend.SpeakingStarted += OnBackendSpeechStarted;
         _backend.SpeakingFinished += OnBackendSpeechFinished;
         _backend.RequestFailed += OnBackendSpeechPaused;
-        _backend.EventDispatched += OnBackendSpeechStopped;
+        _backend.RequestQueued += OnBackendSpeechStopped;
         _backend.StateChanged += OnBackendStateChanged;
     }
 
@@ -123,17 +123,17 @@ public class SpeechEngine : SocketClientBase
         var profile = _settings.ignoredVoicesProfiles.FirstOrDefault(IsSelectedIgnoredProfile);
         if (profile != null)
         {
-            _backend.LoadUtterances(profile.Voices.ToList(), profile.Users.ToList());
+            _backend.LoadIgnoredVoices(profile.Voices.ToList(), profile.Users.ToList());
         }
         else
         {
-            _backend.ResetUtterances();
+            _backend.ClearIgnoredVoices();
         }
 
         // VoiceOptions is cleared and refilled in place, not replaced, because it is a readonly
         // field that outside code may hold a reference to.
         VoiceOptions.Clear();
-        VoiceOptions.AddRange(_backend.GetUtterances());
+        VoiceOptions.AddRange(_backend.GetVoices());
 
         VoiceOptionsChanged?.Invoke(this, EventArgs.Empty);
     }
@@ -376,7 +376,7 @@ public class SpeechEngine : SocketClientBase
 
     public async void ShutdownBackendAsync()
     {
-        await _backend.DrainAsync();
+        await _backend.ShutdownAsync();
     }
 
     public void Start()
@@ -396,7 +396,7 @@ public class SpeechEngine : SocketClientBase
 
     public void Stop()
     {
-        _backend.ResetProfiles();
+        _backend.StopSpeaking();
     }
 
     public void ClearQueue()
@@ -515,11 +515,11 @@ public class SpeechEngine : SocketClientBase
     {
         if (profile != null)
         {
-            _backend.LoadUtterances(profile.Voices.ToList(), profile.Users.ToList());
+            _backend.LoadIgnoredVoices(profile.Voices.ToList(), profile.Users.ToList());
         }
         else
         {
-            _backend.ResetUtterances();
+            _backend.ClearIgnoredVoices();
         }
     }
 
@@ -529,7 +529,7 @@ public class SpeechEngine : SocketClientBase
     /// </summary>
     public bool ContainsVoice(string voiceName, string language)
     {
-        return _backend.MatchesCurrent(e =>
+        return _backend.StopCurrentIf(e =>
         {
             var request = e?.Metadata as VoiceAssignment;
             return request != null
@@ -544,7 +544,7 @@ public class SpeechEngine : SocketClientBase
     /// </summary>
     public PlaybackFlags FindVoice(string voiceName, string language = null)
     {
-        return _backend.FilterRequests(e =>
+        return _backend.SkipRequests(e =>
         {
             var request = e?.Metadata as VoiceAssignment;
             return request != null

@@ -57,14 +57,14 @@ using System.Runtime.Serialization.Json;
 	}
 	/// <summary>
 	/// Each constructor sets DisplayName, Provider, Source and Locale from one provider's voice
-	/// type. IsEnabled is never set here, so a new descriptor starts out false.
+	/// type. IsIgnored is never set here, so a new descriptor starts out false.
 	/// </summary>
 	public class VoiceDescriptor {
 		public string DisplayName { get; set; }
 		public VoiceType Provider { get; set; }
 		public object Source { get; set; }
 		public string Locale { get; set; }
-		public bool IsEnabled { get; set; }
+		public bool IsIgnored { get; set; }
 
 		public VoiceDescriptor(System.Speech.Synthesis.VoiceInfo voice) {
 			DisplayName = GetSapiName(voice);

@@ -175,6 +175,6 @@ public class VoiceEnginesTests : IDisposable
         var error = await Assert.ThrowsAsync<ResponseFailureException>(() => registry.RegisterWelderiaCloudAsync("user", ""));
         Assert.Equal("login and password are required", error.Message);
         Assert.Empty(registry.AvailableVoices);
-        await registry.DrainAsync();
+        await registry.ShutdownAsync();
     }
 }
