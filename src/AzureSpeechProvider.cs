@@ -125,11 +125,11 @@ internal class AzureSpeechProvider : SpeechPlayer
 
         var ssml = ssmlBuilder.ToString();
 
-        // Tag, Priority and Attempts are overwritten here with the markup, the raw text length and
+        // Ssml, CharacterCount and SsmlCharacterCount are overwritten here with the markup, the raw text length and
         // the markup length.
-        ttsConfig.Tag = ssml.ToString();
-        ttsConfig.Priority = ttsConfig.Text.Length;
-        ttsConfig.Attempts = ssml.Length;
+        ttsConfig.Ssml = ssml.ToString();
+        ttsConfig.CharacterCount = ttsConfig.Text.Length;
+        ttsConfig.SsmlCharacterCount = ssml.Length;
 
         using var result = await synthesizer.SpeakSsmlAsync(ssml.ToString());
 

@@ -78,7 +78,7 @@ internal class CloudSpeechEngine : SpeechPlayer
             }
         }
 
-        request.Priority = request.Text.Length;
+        request.CharacterCount = request.Text.Length;
 
         // The client takes rate and volume, not pitch; the volume is applied at playback, so the
         // service's stays at its normal 100.

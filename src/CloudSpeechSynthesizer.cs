@@ -83,10 +83,10 @@ internal class CloudSpeechSynthesizer : SpeechPlayer
         {
             AddToStringbuilder(message);
         }
-        request.Tag = sb.ToString();
-        request.Priority = request.Text.Length;
-        request.Attempts = sb.Length;
-        var stream = await this._cereVoiceClient.SynthesizeSpeech(voice, request.Tag);
+        request.Ssml = sb.ToString();
+        request.CharacterCount = request.Text.Length;
+        request.SsmlCharacterCount = sb.Length;
+        var stream = await this._cereVoiceClient.SynthesizeSpeech(voice, request.Ssml);
         var m_buffer = stream.ToArray();
         var format = new WaveFormat(voice.GetSampleRate(), 16, 1);
         var wasabi = new BufferedWaveProvider(format);

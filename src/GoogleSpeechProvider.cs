@@ -134,12 +134,12 @@ internal class GoogleSpeechProvider : SpeechPlayer
         builder.Append(SpeakClose);
         // The finished markup is kept on the request, which is then sent as the synthesis input
         // below.
-        p.Tag = builder.ToString();
-        p.Attempts = builder.Length;
-        p.Priority = p.Text.Length;
+        p.Ssml = builder.ToString();
+        p.SsmlCharacterCount = builder.Length;
+        p.CharacterCount = p.Text.Length;
 
         SynthesisInput input = new SynthesisInput();
-        input.Ssml = p.Tag;
+        input.Ssml = p.Ssml;
 
         VoiceSelectionParams voice = new VoiceSelectionParams
         {

@@ -310,7 +310,7 @@ public partial class MainForm : System.Windows.Forms.Form
         }
 
         internal static bool IsActive ( SpeechRequest b ) {
-            return b.IsSsml ;
+            return b.IsRandomVoice ;
         }
 
         internal static string FormatMessage ( string b , object [ ] x ) {

@@ -63,8 +63,8 @@ internal class MideMexSpeechSynthesizer : SpeechPlayer
     internal async Task SpeakAsync(SpeechRequest prompt)
     {
         var item = prompt.SourceVoice as SpeechChunk;
-        // Longer text gets a higher priority value, one per character.
-        prompt.Priority = prompt.Text.Length;
+        // CharacterCount is the text length, one per character.
+        prompt.CharacterCount = prompt.Text.Length;
 
         var stream = await _service.SynthesizeSpeechAsync(item, prompt.Text);
         // Only the bytes written are kept: GetBuffer returns the whole backing array, which can be

@@ -60,9 +60,9 @@ internal class SapiSpeechProvider : SpeechPlayer
         builder.Append(speakStatement);
         builder.Append(Module.s<string>(-642081199));
         builder.Append(Module.s<string>(-1382486699));
-        dto.Tag = builder.ToString();
-        dto.Priority = dto.Text.Length;
-        dto.Attempts = builder.Length;
+        dto.Ssml = builder.ToString();
+        dto.CharacterCount = dto.Text.Length;
+        dto.SsmlCharacterCount = builder.Length;
 
         using (MemoryStream memoryStream = new MemoryStream())
         {

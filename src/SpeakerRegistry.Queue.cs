@@ -86,7 +86,7 @@ public partial class SpeakerRegistry
                 {
                     // Matching requests stay in the queue and are only flagged, since the queue is
                     // walked with an enumerator rather than dequeued.
-                    request.IsBuffered = true;
+                    request.IsSkipped = true;
                     flags.IsPaused = true;
                     ++flags.LoopCount;
                 }

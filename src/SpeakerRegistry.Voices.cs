@@ -63,8 +63,8 @@ public partial class SpeakerRegistry
 
     private async Task DispatchAsync(SpeechRequest args)
     {
-        // Buffered requests only raise RequestSkipped and never reach an engine.
-        if (args.IsBuffered)
+        // Skipped requests only raise RequestSkipped and never reach an engine.
+        if (args.IsSkipped)
         {
             RequestSkipped?.Invoke(this, args);
             return;
@@ -83,9 +83,9 @@ public partial class SpeakerRegistry
         {
             var provider = _currentRequest.Provider;
             Console.WriteLine(provider.ToString() + " TTS 재설정 실패: " + ex.Message);
-            // On synthesis failure the exception message is written into Style before
+            // On synthesis failure the exception message is written into ErrorMessage before
             // RequestFailed is raised.
-            _currentRequest.Style = ex.Message;
+            _currentRequest.ErrorMessage = ex.Message;
             provider = _currentRequest.Provider;
             Log.Error(ex, provider.ToString() + " 재설정 실패");
             RequestFailed?.Invoke(this, _currentRequest);

@@ -416,7 +416,7 @@ public class SpeechEngine : SocketClientBase
 
     /// <summary>
     /// The registry raises no event on a pause: this takes its RequestFailed, a speech that could
-    /// not be synthesized (Style holds the error), and passes it on as SpeechFinished.
+    /// not be synthesized (ErrorMessage holds the error), and passes it on as SpeechFinished.
     /// </summary>
     private void OnBackendSpeechPaused(object sender, SpeechRequest e)
     {
@@ -450,8 +450,8 @@ public class SpeechEngine : SocketClientBase
             request.Args = e;
 
             // The viewer's voice settings are saved to history and cached as the last used device
-            // only when the backend picked the voice at random (the request's IsSsml flag holds that).
-            if (e.IsSsml)
+            // only when the backend picked the voice at random (the request's IsRandomVoice flag holds that).
+            if (e.IsRandomVoice)
             {
                 var settings = new SpeechMarker
                 {

@@ -7,15 +7,14 @@ using System.Runtime.Serialization.Json;
 
 	public class SpeechRequest {
 		/// <summary>
-		/// The private setter fixes the creation time once the request exists, so later retries
-		/// counted in Attempts keep the first timestamp.
+		/// The private setter fixes the creation time once the request exists.
 		/// </summary>
 		public DateTime CreatedUtc { get; private set; } = DateTime.UtcNow;
 		public Guid RequestId { get; private set; } = Guid.NewGuid();
 
 		public Guid? CorrelationId { get; set; }
 		public string Text { get; set; }
-		public string Tag { get; set; }
+		public string Ssml { get; set; }
 		/// <summary>
 		/// VoiceName, Provider and SourceVoice read through _voice on every access. The constructor
 		/// does not check voice for null, so a null voice only fails later, when one of these is
@@ -27,13 +26,13 @@ using System.Runtime.Serialization.Json;
 		public double SpeakingRate { get; set; }
 		public float Volume { get; set; }
 		public double Pitch { get; set; }
-		public bool IsSsml { get; set; }
-		public string Style { get; set; }
+		public bool IsRandomVoice { get; set; }
+		public string ErrorMessage { get; set; }
 		public object Metadata { get; set; }
-		public int Priority { get; set; }
-		public int Attempts { get; set; }
+		public int CharacterCount { get; set; }
+		public int SsmlCharacterCount { get; set; }
 		private readonly VoiceDescriptor _voice;
-		internal bool IsBuffered { get; set; }
+		internal bool IsSkipped { get; set; }
 		public WaveFormat OutputFormat { get; set; }
 		public byte[] AudioData { get; set; }
 
@@ -42,12 +41,12 @@ using System.Runtime.Serialization.Json;
 		/// CreatedUtc and RequestId come from their initializers, so each request gets a fresh id
 		/// and creation time even when a correlation id is shared.
 		/// </summary>
-		public SpeechRequest(string text, bool isSsml, VoiceDescriptor voice, double speakingRate = 1.0, float volume = 1f, double pitch = 1.0, Guid? correlationId = null, object metadata = null) =>
-		(CorrelationId, Text, IsSsml, _voice, SpeakingRate, Volume, Pitch, Metadata) = (correlationId, text, isSsml, voice, speakingRate, volume, pitch, metadata);
+		public SpeechRequest(string text, bool isRandomVoice, VoiceDescriptor voice, double speakingRate = 1.0, float volume = 1f, double pitch = 1.0, Guid? correlationId = null, object metadata = null) =>
+		(CorrelationId, Text, IsRandomVoice, _voice, SpeakingRate, Volume, Pitch, Metadata) = (correlationId, text, isRandomVoice, voice, speakingRate, volume, pitch, metadata);
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public override string ToString() =>
-			string.Format(Module.o<string>(1132429717), new object[] { !string.IsNullOrEmpty(Style) ? Module.q<string>(1053705816) : "", VoiceName, Provider.ToString(), SpeakingRate, Volume, Pitch, IsSsml ? Module.q<string>(1960096509) : "" });
+			string.Format(Module.o<string>(1132429717), new object[] { !string.IsNullOrEmpty(ErrorMessage) ? Module.q<string>(1053705816) : "", VoiceName, Provider.ToString(), SpeakingRate, Volume, Pitch, IsRandomVoice ? Module.q<string>(1960096509) : "" });
 
 		internal static bool IsBlank(string value) =>
 			string.IsNullOrEmpty(value);

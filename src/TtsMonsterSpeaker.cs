@@ -42,8 +42,8 @@ internal class TtsMonsterSpeaker : SpeechPlayer
     internal async Task SpeakAsync(SpeechRequest b)
     {
         var sourceLine = b.SourceVoice as NamedRecord;
-        // Priority is the text length, so longer messages get higher values.
-        b.Priority = b.Text.Length;
+        // CharacterCount is the text length.
+        b.CharacterCount = b.Text.Length;
 
         var monsterResponse = await _ttsMonster.SynthesizeAsync(sourceLine, b.Text);
         // The service answers with MP3, decoded here to float samples at the file's own rate.

@@ -20,7 +20,7 @@ public class UsageTracker
 
     public void LogUsage(string? userId, SpeechRequest args)
     {
-        SaveUsage(userId, args.Provider, args.Priority, args.Attempts);
+        SaveUsage(userId, args.Provider, args.CharacterCount, args.SsmlCharacterCount);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -105,11 +105,11 @@ class WatsonVoiceProvider : SpeechPlayer
 
         sb.Append("</speak>");
 
-        promptToPlay.Tag = sb.ToString();
-        promptToPlay.Priority = promptToPlay.Text.Length;
-        promptToPlay.Attempts = sb.Length;
+        promptToPlay.Ssml = sb.ToString();
+        promptToPlay.CharacterCount = promptToPlay.Text.Length;
+        promptToPlay.SsmlCharacterCount = sb.Length;
 
-        var file = _svcTextToSpeech.Synthesize(promptToPlay.Tag, "audio/wav", voice.Name, null, null);
+        var file = _svcTextToSpeech.Synthesize(promptToPlay.Ssml, "audio/wav", voice.Name, null, null);
         var soundStream = file.Result;
 
         var buffer = new byte[soundStream.Length];

@@ -61,7 +61,7 @@ public class VoiceEnginesTests : IDisposable
         string failure = null;
         SpeechRequest kept = null;
         _engine.SpeechPaused += (s, e) => { kept = e; played.Set(); };
-        _engine.SpeechFinished += (s, e) => { failure = e.Style; played.Set(); };
+        _engine.SpeechFinished += (s, e) => { failure = e.ErrorMessage; played.Set(); };
         _engine.SpeakText(SpokenText, new SpeechMarker { Name = voice.DisplayName, Rate = 1, Pitch = 0, Volume = 1 }, null);
 
         // Markup made of hidden strings is spoken as its placeholders (Azure's runs half a

@@ -97,9 +97,9 @@ namespace Speaker.Internal.Voices
                 sb.Append(@"</prosody>");
             sb.Append(@"</speak>");
 
-            speechText.Tag = sb.ToString();
-            speechText.Priority = speechText.Text.Length;
-            speechText.Attempts = sb.Length;
+            speechText.Ssml = sb.ToString();
+            speechText.CharacterCount = speechText.Text.Length;
+            speechText.SsmlCharacterCount = sb.Length;
 
             request.Text = sb.ToString();
             request.TextType = Amazon.Polly.TextType.Ssml;
