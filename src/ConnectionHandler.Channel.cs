@@ -35,9 +35,9 @@ public partial class ConnectionHandler
     internal static string bfm(ModerationEventData request) => request.TargetUserLogin;
     internal static string bfn(ModerationEventData request) => request.TargetUserLogin;
     internal static long bfo(ModerationEventData request) => request.Duration;
-    internal static bool beo(PlaybackFlags voice) => voice.IsPlaying;
-    internal static bool bep(PlaybackFlags voice) => voice.IsPaused;
-    internal static int ber(PlaybackFlags voice) => voice.LoopCount;
+    internal static bool beo(PlaybackFlags voice) => voice.CurrentStopped;
+    internal static bool bep(PlaybackFlags voice) => voice.AnySkipped;
+    internal static int ber(PlaybackFlags voice) => voice.SkippedCount;
     internal static string bfi(GoalEventArgs goal) => goal.Title;
     internal static int bfj(GoalEventArgs goal) => goal.ContributedAmount;
     internal static int bfl(GoalEventArgs goal) => goal.TargetAmount;

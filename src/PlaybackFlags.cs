@@ -3,9 +3,9 @@
 /// </summary>
 public class PlaybackFlags
 {
-    public bool IsPlaying { get; set; }
+    public bool CurrentStopped { get; set; }
 
-    public bool IsPaused { get; set; }
+    public bool AnySkipped { get; set; }
 
-    public int LoopCount { get; set; }
+    public int SkippedCount { get; set; }
 }

@@ -87,8 +87,8 @@ public partial class SpeakerRegistry
                     // Matching requests stay in the queue and are only flagged, since the queue is
                     // walked with an enumerator rather than dequeued.
                     request.IsSkipped = true;
-                    flags.IsPaused = true;
-                    ++flags.LoopCount;
+                    flags.AnySkipped = true;
+                    ++flags.SkippedCount;
                 }
             }
         }
@@ -98,7 +98,7 @@ public partial class SpeakerRegistry
         if (predicate(_currentRequest))
         {
             StopSpeaking();
-            flags.IsPlaying = true;
+            flags.CurrentStopped = true;
         }
 
         if (!wasPaused) Resume();

@@ -208,9 +208,9 @@ public partial class ConnectionHandler
 		viewer = heartbeat.FindVoice(message.Username, message.StreamerUsername);
 		// Reported only when speech was stopped: the message being spoken, and the queued ones with
 		// their count.
-		if (viewer.IsPlaying || viewer.IsPaused)
+		if (viewer.CurrentStopped || viewer.AnySkipped)
 		{
-			RaiseMessageReceived(Module.p<string>(1162081682), message.Username + Module.t<string>(-1991179123) + (viewer.IsPlaying ? Module.p<string>(1862003582) : string.Empty) + (viewer.IsPaused ? (Module.s<string>(-1733721743) + viewer.LoopCount) : string.Empty));
+			RaiseMessageReceived(Module.p<string>(1162081682), message.Username + Module.t<string>(-1991179123) + (viewer.CurrentStopped ? Module.p<string>(1862003582) : string.Empty) + (viewer.AnySkipped ? (Module.s<string>(-1733721743) + viewer.SkippedCount) : string.Empty));
 		}
 	}
 
