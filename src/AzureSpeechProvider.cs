@@ -23,7 +23,7 @@ internal class AzureSpeechProvider : SpeechPlayer
     {
         _subscriptionKey = subscriptionKey;
         _region = region;
-        currentVoice = VoiceType.MicrosoftAzure;
+        voiceType = VoiceType.MicrosoftAzure;
     }
 
     public override async Task<List<VoiceDescriptor>> GetVoicesAsync()

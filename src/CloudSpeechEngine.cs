@@ -17,7 +17,7 @@ internal class CloudSpeechEngine : SpeechPlayer
 
     public CloudSpeechEngine(string account, string password)
     {
-        currentVoice = VoiceType.WelderiaCloud;
+        voiceType = VoiceType.WelderiaCloud;
         _account = account;
         _password = password;
 

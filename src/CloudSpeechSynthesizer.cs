@@ -16,7 +16,7 @@ internal class CloudSpeechSynthesizer : SpeechPlayer
     {
         this._apiKey = apiKey;
         this._apiSecret = apiSecret;
-        this.currentVoice = VoiceType.CereVoiceCloud;
+        this.voiceType = VoiceType.CereVoiceCloud;
         this._cereVoiceClient = new AllaVelClient();
     }
 

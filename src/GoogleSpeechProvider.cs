@@ -49,7 +49,7 @@ internal class GoogleSpeechProvider : SpeechPlayer
         // Set before Create so the client picks up these credentials.
         Environment.SetEnvironmentVariable(GOOGLE_APPLICATION_CREDENTIALS, creds);
         _ttsClient = TextToSpeechClient.Create();
-        currentVoice = Speaker.Enums.VoiceType.Google;
+        voiceType = Speaker.Enums.VoiceType.Google;
     }
 
 

@@ -22,7 +22,7 @@ internal class MideMexSpeechSynthesizer : SpeechPlayer
         this._secret = secret;
         this._minQuality = minQuality;
         this._service = new MidemexClient(key, secret);
-        currentVoice = VoiceType.MideMex;
+        voiceType = VoiceType.MideMex;
     }
 
     /// <summary>

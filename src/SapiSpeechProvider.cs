@@ -20,7 +20,7 @@ internal class SapiSpeechProvider : SpeechPlayer
         _synth = new SpeechSynthesizer();
         _synth.SetOutputToDefaultAudioDevice();
         _sapiVoices = _synth.GetInstalledVoices();
-        currentVoice = VoiceType.SAPI5;
+        voiceType = VoiceType.SAPI5;
     }
 
     public async override Task<List<VoiceDescriptor>> GetVoicesAsync()

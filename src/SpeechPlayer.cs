@@ -15,8 +15,8 @@ internal class SpeechPlayer : IVoiceProvider
     /// <summary>
     /// Set while playback runs and reset when it ends. IsSpeaking reads this signal.
     /// </summary>
-    internal readonly ManualResetEventSlim playbackIdleSignal;
-    protected VoiceType currentVoice;
+    internal readonly ManualResetEventSlim speakingSignal;
+    protected VoiceType voiceType;
     protected WasapiOut wasapiOutput;
 
     public event EventHandler<VoiceType> SpeechStarted;
@@ -32,7 +32,7 @@ internal class SpeechPlayer : IVoiceProvider
         throw new NotSupportedException();
     }
 
-    public bool IsSpeaking => playbackIdleSignal.IsSet;
+    public bool IsSpeaking => speakingSignal.IsSet;
 
     /// <summary>
     /// Released once by OnPlaybackStopped so that the blocked PlayAudio call can return.
@@ -40,18 +40,18 @@ internal class SpeechPlayer : IVoiceProvider
     protected readonly AutoResetEvent playbackStoppedEvent = new AutoResetEvent(false);
     public SpeechPlayer()
     {
-        playbackIdleSignal = new ManualResetEventSlim(false);
+        speakingSignal = new ManualResetEventSlim(false);
     }
     protected virtual void OnSpeechStarted(VoiceType voice)
     {
         SpeechStarted?.Invoke(this, voice);
         // Set after SpeechStarted handlers run, so those handlers still see IsSpeaking as false.
-        playbackIdleSignal.Set();
+        speakingSignal.Set();
     }
     protected virtual void OnSpeechFinished(VoiceType voice)
     {
         // Reset before SpeechFinished handlers run, so they already see IsSpeaking as false.
-        playbackIdleSignal.Reset();
+        speakingSignal.Reset();
         SpeechFinished?.Invoke(this, voice);
     }
     /// <summary>
@@ -69,7 +69,7 @@ internal class SpeechPlayer : IVoiceProvider
 
         wasapiOutput = null;
 
-        OnSpeechFinished(currentVoice);
+        OnSpeechFinished(voiceType);
         // Released last, so PlayAudio returns only after the SpeechFinished handlers have run.
         playbackStoppedEvent.Set();
     }
@@ -155,14 +155,14 @@ internal class SpeechPlayer : IVoiceProvider
 
     public virtual void Disconnect()
     {
-        if(playbackIdleSignal.IsSet)
+        if(speakingSignal.IsSet)
         {
             // Stop raises PlaybackStopped, which resets the signal.
             wasapiOutput.Stop();
 
-            if(playbackIdleSignal.IsSet)
+            if(speakingSignal.IsSet)
             {
-                playbackIdleSignal.Wait();
+                speakingSignal.Wait();
             }
         }
     }

@@ -19,7 +19,7 @@ internal class TtsMonsterSpeaker : SpeechPlayer
         _apiToken = key;
         _voiceRef = voiceRef;
         _ttsMonster = CreateClient(_apiToken, _voiceRef);
-        currentVoice = VoiceType.TtsMonster;
+        voiceType = VoiceType.TtsMonster;
     }
 
     public override async Task<List<VoiceDescriptor>> GetVoicesAsync()

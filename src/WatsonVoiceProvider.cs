@@ -31,7 +31,7 @@ class WatsonVoiceProvider : SpeechPlayer
         Environment.SetEnvironmentVariable("TEXT_TO_SPEECH_URL", apiKey);
 
         _svcTextToSpeech = new TextToSpeechService();
-        currentVoice = VoiceType.Watson;
+        voiceType = VoiceType.Watson;
     }
 
     public override async Task<List<VoiceDescriptor>> GetVoicesAsync()

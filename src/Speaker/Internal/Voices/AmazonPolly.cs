@@ -22,7 +22,7 @@ namespace Speaker.Internal.Voices
         {
             var credentials = new Amazon.Runtime.BasicAWSCredentials(accessKey, secretKey);
             _client = new Amazon.Polly.AmazonPollyClient(credentials, Amazon.RegionEndpoint.USEast1);
-            currentVoice = VoiceType.AmazonPolly;
+            voiceType = VoiceType.AmazonPolly;
         }
 
         public async override Task<List<VoiceDescriptor>> GetVoicesAsync()
