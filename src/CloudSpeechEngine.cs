@@ -13,7 +13,7 @@ internal class CloudSpeechEngine : SpeechPlayer
 {
     private readonly string _account;
     private readonly string _password;
-    private readonly WelderiaCloudClient _proxy;
+    private readonly WelderiaCloudClient _client;
 
     public CloudSpeechEngine(string account, string password)
     {
@@ -21,19 +21,19 @@ internal class CloudSpeechEngine : SpeechPlayer
         _account = account;
         _password = password;
 
-        _proxy = CreateClient();
+        _client = CreateClient();
     }
-    public async Task<bool> CheckAvailabilityAsync()
+    public async Task<bool> LoginAsync()
     {
-        return await _proxy.Login(_account, _password);
+        return await _client.Login(_account, _password);
     }
-    public async Task InitializeAsync()
+    public async Task AuthenticateAsync()
     {
-        await _proxy.Authenticate();
+        await _client.Authenticate();
     }
     public override async Task<List<VoiceDescriptor>> GetVoicesAsync()
     {
-        List<WelderiaGender> cloudVoices = await _proxy.GetVoices().ConfigureAwait(false);
+        List<WelderiaGender> cloudVoices = await _client.GetVoices().ConfigureAwait(false);
 
         List<VoiceDescriptor> voices = new List<VoiceDescriptor>();
         voices.AddRange(cloudVoices.Select(v => new VoiceDescriptor(v)).OrderBy(v => v.DisplayName));
@@ -82,7 +82,7 @@ internal class CloudSpeechEngine : SpeechPlayer
 
         // The client takes rate and volume, not pitch; the volume is applied at playback, so the
         // service's stays at its normal 100.
-        MemoryStream mp3Stream = await _proxy.Synthesize(voice, request.Text, (int)rate, 100);
+        MemoryStream mp3Stream = await _client.Synthesize(voice, request.Text, (int)rate, 100);
 
         // Only the bytes written are kept: GetBuffer returns the whole backing array, which can be
         // longer than the written data.

@@ -20,13 +20,13 @@ internal class CloudSpeechSynthesizer : SpeechPlayer
         this._cereVoiceClient = new AllaVelClient();
     }
 
-    public async Task<bool> CheckVoiceAsync()
+    public async Task<bool> ConnectAsync()
     {
         var b = await _cereVoiceClient.Connect(this._apiKey, this._apiSecret);
         return b;
     }
 
-    public async Task WaitForClientAsync()
+    public async Task DisconnectAsync()
     {
         await _cereVoiceClient.Disconnect();
     }
@@ -87,21 +87,21 @@ internal class CloudSpeechSynthesizer : SpeechPlayer
         request.CharacterCount = request.Text.Length;
         request.SsmlCharacterCount = sb.Length;
         var stream = await this._cereVoiceClient.SynthesizeSpeech(voice, request.Ssml);
-        var m_buffer = stream.ToArray();
+        var audioData = stream.ToArray();
         var format = new WaveFormat(voice.GetSampleRate(), 16, 1);
-        var wasabi = new BufferedWaveProvider(format);
-        request.AudioData = m_buffer;
+        var waveProvider = new BufferedWaveProvider(format);
+        request.AudioData = audioData;
         request.OutputFormat = format;
         // The buffer is sized to the whole clip so AddSamples can take all the audio in one call
         // without overflowing.
-        wasabi.BufferLength = m_buffer.Length;
+        waveProvider.BufferLength = audioData.Length;
         // GetBuffer can return an array longer than the stream, so only the first stream.Length
         // bytes are kept above and queued as samples.
-        wasabi.AddSamples(stream.GetBuffer(), 0, (int)stream.Length);
+        waveProvider.AddSamples(stream.GetBuffer(), 0, (int)stream.Length);
         // With ReadFully off, playback ends once the queued samples run out, rather than padding
         // with silence.
-        wasabi.ReadFully = false;
-        this.PlayAudio(wasabi, VoiceType.CereVoiceCloud, request.CorrelationId, request.Volume);
+        waveProvider.ReadFully = false;
+        this.PlayAudio(waveProvider, VoiceType.CereVoiceCloud, request.CorrelationId, request.Volume);
         stream.Dispose();
     }
 }

@@ -19,7 +19,7 @@ public partial class SpeakerRegistry
 		CloudSpeechSynthesizer cloudClient = new CloudSpeechSynthesizer(apiKey, apiKey2);
 		// Checked before anything is hooked up or stored, so a voice that fails this check leaves
 		// no entry and no handlers behind.
-		await cloudClient.CheckVoiceAsync();
+		await cloudClient.ConnectAsync();
 		cloudClient.SpeechStarted += OnSpeakingStarted;
 		cloudClient.SpeechFinished += OnSpeakingFinished;
 		_providers.Add(VoiceType.CereVoiceCloud, cloudClient);

@@ -23,7 +23,7 @@ public partial class SpeakerRegistry {
         CloudSpeechEngine cloudClient = new CloudSpeechEngine(apiKey, region);
         // Availability is checked before any handler is attached or the registry changes, so a
         // failure here leaves nothing to undo.
-        await cloudClient.CheckAvailabilityAsync();
+        await cloudClient.LoginAsync();
         cloudClient.SpeechStarted += OnSpeakingStarted;
         cloudClient.SpeechFinished += OnSpeakingFinished;
         // The service must be in the registry before RefreshVoicesAsync runs, since that pending work is

@@ -4,25 +4,25 @@ using System.Threading.Tasks;
 public partial class SpeakerRegistry
 {
     /// <summary>
-    /// Lets each cloud profile finish initializing or wait for its client before the worker is
+    /// Lets each cloud engine authenticate or disconnect its client before the worker is
     /// cancelled, then blocks until the player thread exits.
     /// </summary>
     public async Task ShutdownAsync()
     {
-        foreach (var profile in _providers)
+        foreach (var entry in _providers)
         {
-            var engine = profile.Value as CloudSpeechEngine;
+            var engine = entry.Value as CloudSpeechEngine;
 
             if (engine != null)
             {
-                await engine.InitializeAsync();
+                await engine.AuthenticateAsync();
                 continue;
             }
 
-            var synthesizer = profile.Value as CloudSpeechSynthesizer;
+            var synthesizer = entry.Value as CloudSpeechSynthesizer;
 
             if (synthesizer != null)
-                await synthesizer.WaitForClientAsync();
+                await synthesizer.DisconnectAsync();
         }
 
         _cancellationSource.Cancel();
