@@ -11,13 +11,13 @@ public partial class SpeakerRegistry
 	/// Registers the Azure voice once; throws InvalidVoiceException if one is already registered,
 	/// and returns false if RefreshVoicesAsync fails, leaving no entry or handlers behind.
 	/// </summary>
-	public async Task<bool> SetupAzureVoiceAsync(string apiKey, string token)
+	public async Task<bool> SetupAzureVoiceAsync(string subscriptionKey, string region)
 	{
 		if (_providers.ContainsKey(VoiceType.MicrosoftAzure))
 		{
 			throw new InvalidVoiceException(VoiceType.MicrosoftAzure);
 		}
-		AzureSpeechProvider azureClient = new AzureSpeechProvider(apiKey, token);
+		AzureSpeechProvider azureClient = new AzureSpeechProvider(subscriptionKey, region);
 		azureClient.SpeechStarted += this.OnSpeakingStarted;
 		azureClient.SpeechFinished += this.OnSpeakingFinished;
 		// The entry must be in _providers before RefreshVoicesAsync runs, so that the follow-up step
@@ -43,13 +43,13 @@ public partial class SpeakerRegistry
 	/// <summary>
 	/// Same one-time rule and rollback as the Azure setup, for the TtsMonster type.
 	/// </summary>
-	public async Task<bool> SetupTtsMonsterVoiceAsync(string apiKey, string voiceName)
+	public async Task<bool> SetupTtsMonsterVoiceAsync(string userId, string apiKey)
 	{
 		if (_providers.ContainsKey(VoiceType.TtsMonster))
 		{
 			throw new InvalidVoiceException(VoiceType.TtsMonster);
 		}
-		TtsMonsterSpeaker ttsMonsterClient = new TtsMonsterSpeaker(apiKey, voiceName);
+		TtsMonsterSpeaker ttsMonsterClient = new TtsMonsterSpeaker(userId, apiKey);
 		ttsMonsterClient.SpeechStarted += this.OnSpeakingStarted;
 		ttsMonsterClient.SpeechFinished += this.OnSpeakingFinished;
 		_providers.Add(VoiceType.TtsMonster, ttsMonsterClient);
@@ -71,13 +71,13 @@ public partial class SpeakerRegistry
 	/// <summary>
 	/// Same one-time rule and rollback, for the MideMex type.
 	/// </summary>
-	public async Task<bool> SetupMideMexVoiceAsync(string text, string language, int index)
+	public async Task<bool> SetupMideMexVoiceAsync(string key, string secret, int minQuality)
 	{
 		if (_providers.ContainsKey(VoiceType.MideMex))
 		{
 			throw new InvalidVoiceException(VoiceType.MideMex);
 		}
-		MideMexSpeechSynthesizer mideMexClient = new MideMexSpeechSynthesizer(text, language, index);
+		MideMexSpeechSynthesizer mideMexClient = new MideMexSpeechSynthesizer(key, secret, minQuality);
 		mideMexClient.SpeechStarted += this.OnSpeakingStarted;
 		mideMexClient.SpeechFinished += this.OnSpeakingFinished;
 		_providers.Add(VoiceType.MideMex, mideMexClient);

@@ -10,13 +10,13 @@ public partial class SpeakerRegistry
 	/// Registers the cloud voice once. Throws InvalidVoiceException if one is already registered,
 	/// and returns false with the registration undone if RefreshVoicesAsync throws.
 	/// </summary>
-	public async Task<bool> InitializeCereVoiceAsync(string apiKey, string apiKey2)
+	public async Task<bool> InitializeCereVoiceAsync(string apiKey, string apiSecret)
 	{
 		if (_providers.ContainsKey(VoiceType.CereVoiceCloud))
 		{
 			throw new InvalidVoiceException(VoiceType.CereVoiceCloud);
 		}
-		CloudSpeechSynthesizer cloudClient = new CloudSpeechSynthesizer(apiKey, apiKey2);
+		CloudSpeechSynthesizer cloudClient = new CloudSpeechSynthesizer(apiKey, apiSecret);
 		// Checked before anything is hooked up or stored, so a voice that fails this check leaves
 		// no entry and no handlers behind.
 		await cloudClient.ConnectAsync();
@@ -40,13 +40,13 @@ public partial class SpeakerRegistry
 		return true;
 	}
 
-	public async Task<bool> InitializeGoogleAsync(string apiKey)
+	public async Task<bool> InitializeGoogleAsync(string credentials)
 	{
 		if (_providers.ContainsKey(VoiceType.Google))
 		{
 			throw new InvalidVoiceException(VoiceType.Google);
 		}
-		GoogleSpeechProvider googleClient = new GoogleSpeechProvider(apiKey);
+		GoogleSpeechProvider googleClient = new GoogleSpeechProvider(credentials);
 		googleClient.SpeechStarted += OnSpeakingStarted;
 		googleClient.SpeechFinished += OnSpeakingFinished;
 		_providers.Add(VoiceType.Google, googleClient);

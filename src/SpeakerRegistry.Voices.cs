@@ -6,13 +6,13 @@ using VoiceType = Speaker.Enums.VoiceType;
 
 public partial class SpeakerRegistry
 {
-    public async Task<bool> ActivateWatsonVoiceAsync(string voiceName)
+    public async Task<bool> ActivateWatsonVoiceAsync(string serviceUrl)
     {
         // Only one Watson engine may be registered at a time.
         if (_providers.ContainsKey(VoiceType.Watson))
             throw new InvalidVoiceException(VoiceType.Watson);
 
-        var pendingClient = new WatsonVoiceProvider(voiceName);
+        var pendingClient = new WatsonVoiceProvider(serviceUrl);
         pendingClient.SpeechStarted += OnSpeakingStarted;
         pendingClient.SpeechFinished += OnSpeakingFinished;
         _providers.Add(VoiceType.Watson, pendingClient);

@@ -10,17 +10,17 @@ using Speaker.Internal.Voices;
 /// </summary>
 public partial class SpeakerRegistry {
     /// <summary>
-    /// Registers the Welderia cloud voice service with the given key and region.
+    /// Registers the Welderia cloud voice service with the given user name and password.
     /// Returns false if the registry could not take the service.
     /// </summary>
-    public async Task<bool> RegisterWelderiaCloudAsync(string apiKey, string region) {
+    public async Task<bool> RegisterWelderiaCloudAsync(string username, string password) {
         // A second registration of the same voice type is refused with an exception rather than a
         // false return, so callers must check or catch it separately.
         if (_providers.ContainsKey(VoiceType.WelderiaCloud)) {
             throw new InvalidVoiceException(VoiceType.WelderiaCloud);
         }
 
-        CloudSpeechEngine cloudClient = new CloudSpeechEngine(apiKey, region);
+        CloudSpeechEngine cloudClient = new CloudSpeechEngine(username, password);
         // Availability is checked before any handler is attached or the registry changes, so a
         // failure here leaves nothing to undo.
         await cloudClient.LoginAsync();

@@ -23,12 +23,12 @@ class WatsonVoiceProvider : SpeechPlayer
         "audio/mulaw;rate=8000"
     };
 
-    public WatsonVoiceProvider(string apiKey)
+    public WatsonVoiceProvider(string serviceUrl)
     {
         // From IBM, use Iam Apikey for authenticate:
         //https://cloud.ibm.com/docs/services/text-to-speech?topic=text-to-speech-iamtokendata
         //IAM Apikey for acessing the services
-        Environment.SetEnvironmentVariable("TEXT_TO_SPEECH_URL", apiKey);
+        Environment.SetEnvironmentVariable("TEXT_TO_SPEECH_URL", serviceUrl);
 
         _svcTextToSpeech = new TextToSpeechService();
         voiceType = VoiceType.Watson;
