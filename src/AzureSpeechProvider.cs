@@ -50,15 +50,15 @@ internal class AzureSpeechProvider : SpeechPlayer
     /// This blocks the caller until synthesis and the hand-off to playback finish. A failure
     /// surfaces wrapped in an AggregateException.
     /// </summary>
-    public override void Synthesize(SpeechRequest ttsConfig)
+    public override void Synthesize(SpeechRequest request)
     {
         // Async operation'ı blocking olarak çalıştır
-        SynthesizeAsync(ttsConfig).Wait();
+        SynthesizeAsync(request).Wait();
     }
 
-    internal async Task SynthesizeAsync(SpeechRequest ttsConfig)
+    internal async Task SynthesizeAsync(SpeechRequest request)
     {
-        var selectedVoice = ttsConfig.SourceVoice as Microsoft.CognitiveServices.Speech.VoiceInfo;
+        var selectedVoice = request.SourceVoice as Microsoft.CognitiveServices.Speech.VoiceInfo;
 
         // Configuration
         var config = SpeechConfig.FromSubscription(_subscriptionKey, _region);
@@ -72,13 +72,13 @@ internal class AzureSpeechProvider : SpeechPlayer
         using var synthesizer = new SpeechSynthesizer(config, null as AudioConfig);
 
         // SSML oluştur
-        var text = System.Security.SecurityElement.Escape(StringExtensions.NormalizeWords(ttsConfig.Text));
+        var text = System.Security.SecurityElement.Escape(StringExtensions.NormalizeWords(request.Text));
         // The rate comes from Pitch scaled by 5. For example, Pitch 4 gives 20, and Pitch 0 adds
         // no rate attribute.
-        var rateValue = ttsConfig.Pitch * 5.0;
+        var rateValue = request.Pitch * 5.0;
         // The volume comes from SpeakingRate, not Volume. For example, SpeakingRate 0.8 gives (1.0
         // - 0.8) * 5 * -1 = -1.0, and SpeakingRate 1.0 gives 0, which adds no volume attribute.
-        var volumeValue = (1.0 - ttsConfig.SpeakingRate) * 5 * -1;
+        var volumeValue = (1.0 - request.SpeakingRate) * 5 * -1;
 
         // Speed ve volume için XML attributes
         var additionalAttributes = new List<string>();
@@ -127,9 +127,9 @@ internal class AzureSpeechProvider : SpeechPlayer
 
         // Ssml, CharacterCount and SsmlCharacterCount are overwritten here with the markup, the raw text length and
         // the markup length.
-        ttsConfig.Ssml = ssml.ToString();
-        ttsConfig.CharacterCount = ttsConfig.Text.Length;
-        ttsConfig.SsmlCharacterCount = ssml.Length;
+        request.Ssml = ssml.ToString();
+        request.CharacterCount = request.Text.Length;
+        request.SsmlCharacterCount = ssml.Length;
 
         using var result = await synthesizer.SpeakSsmlAsync(ssml.ToString());
 
@@ -140,12 +140,12 @@ internal class AzureSpeechProvider : SpeechPlayer
             if (result.Reason == ResultReason.Canceled)
             {
                 var cancellation = SpeechSynthesisCancellationDetails.FromResult(result);
-                Log.Debug(Module.q<string>(-706155711) + ttsConfig.VoiceName + Module.s<string>(1355116180) + selectedVoice.ShortName + Module.p<string>(-2141870332));
+                Log.Debug(Module.q<string>(-706155711) + request.VoiceName + Module.s<string>(1355116180) + selectedVoice.ShortName + Module.p<string>(-2141870332));
                 Log.Debug(string.Format(Module.r<string>(-497819928), cancellation.ErrorCode));
                 Log.Debug(Module.r<string>(1039832709) + cancellation.ErrorDetails);
             }
 
-            throw new SpeechException(string.Format(Module.p<string>(-310466826), ttsConfig.VoiceName, VoiceType.MicrosoftAzure, result.Reason.ToString()));
+            throw new SpeechException(string.Format(Module.p<string>(-310466826), request.VoiceName, VoiceType.MicrosoftAzure, result.Reason.ToString()));
         }
 
         using (var audioStream = AudioDataStream.FromResult(result))
@@ -161,18 +161,18 @@ internal class AzureSpeechProvider : SpeechPlayer
 
             // Only the bytes written are kept; GetBuffer returns the stream's underlying array,
             // whose length can exceed ms.Length, so AddSamples below passes ms.Length as the count.
-            ttsConfig.AudioData = ms.ToArray();
+            request.AudioData = ms.ToArray();
             // This must match the Riff48Khz16BitMonoPcm format requested on the config: 48000 Hz,
             // 16-bit, 1 channel. A mismatch would play the audio at the wrong speed or pitch.
-            ttsConfig.OutputFormat = new WaveFormat(48000, 16, 1);
+            request.OutputFormat = new WaveFormat(48000, 16, 1);
 
-            var bufferedWaveProvider = new BufferedWaveProvider(ttsConfig.OutputFormat)
+            var bufferedWaveProvider = new BufferedWaveProvider(request.OutputFormat)
             {
-                BufferLength = ttsConfig.AudioData.Length,
+                BufferLength = request.AudioData.Length,
                 ReadFully = false
             };
             bufferedWaveProvider.AddSamples(ms.GetBuffer(), 0, (int)ms.Length);
-            PlayAudio(bufferedWaveProvider, VoiceType.MicrosoftAzure, ttsConfig.CorrelationId, ttsConfig.Volume);
+            PlayAudio(bufferedWaveProvider, VoiceType.MicrosoftAzure, request.CorrelationId, request.Volume);
         }
     }
 }

@@ -69,25 +69,25 @@ internal class GoogleSpeechProvider : SpeechPlayer
     }
 
 
-    public override void Synthesize(SpeechRequest p)
+    public override void Synthesize(SpeechRequest request)
     {
         // This blocks the caller until synthesis finishes and playback has been handed off.
-        SpeakAsync(p).Wait();
+        SpeakAsync(request).Wait();
     }
 
 
-    internal async Task SpeakAsync(SpeechRequest p)
+    internal async Task SpeakAsync(SpeechRequest request)
     {
-        Google.Cloud.TextToSpeech.V1.Voice v = p.SourceVoice as Google.Cloud.TextToSpeech.V1.Voice;
-        string text = System.Security.SecurityElement.Escape(StringExtensions.NormalizeWords(p.Text));
+        Google.Cloud.TextToSpeech.V1.Voice v = request.SourceVoice as Google.Cloud.TextToSpeech.V1.Voice;
+        string text = System.Security.SecurityElement.Escape(StringExtensions.NormalizeWords(request.Text));
 
         StringBuilder builder = new StringBuilder();
         builder.Append(SpeakOpen);
 
         List<string> prosodyAttributes = new List<string>();
-        // Pitch goes as 100 plus 5 per step of p.Pitch, so p.Pitch 4 gives 120 and -2 gives 90.
+        // Pitch goes as 100 plus 5 per step of request.Pitch, so request.Pitch 4 gives 120 and -2 gives 90.
         // The clamp is -200 to 200.
-        double pitch = 100d + p.Pitch * 5d;
+        double pitch = 100d + request.Pitch * 5d;
         if (pitch > 200d)
         {
             pitch = 200d;
@@ -103,9 +103,9 @@ internal class GoogleSpeechProvider : SpeechPlayer
             prosodyAttributes.Add(PitchPrefix + pitch.ToString(PitchFormat) + PercentSuffix);
         }
 
-        // Rate is 5 points per unit of p.SpeakingRate away from 1. So 1.2 gives +1, 0.4 gives -3,
+        // Rate is 5 points per unit of request.SpeakingRate away from 1. So 1.2 gives +1, 0.4 gives -3,
         // and 21 or more clamps to +100.
-        double rate = (1d - p.SpeakingRate) * 5d * -1d;
+        double rate = (1d - request.SpeakingRate) * 5d * -1d;
         if (rate > 100d)
         {
             rate = 100d;
@@ -134,12 +134,12 @@ internal class GoogleSpeechProvider : SpeechPlayer
         builder.Append(SpeakClose);
         // The finished markup is kept on the request, which is then sent as the synthesis input
         // below.
-        p.Ssml = builder.ToString();
-        p.SsmlCharacterCount = builder.Length;
-        p.CharacterCount = p.Text.Length;
+        request.Ssml = builder.ToString();
+        request.SsmlCharacterCount = builder.Length;
+        request.CharacterCount = request.Text.Length;
 
         SynthesisInput input = new SynthesisInput();
-        input.Ssml = p.Ssml;
+        input.Ssml = request.Ssml;
 
         VoiceSelectionParams voice = new VoiceSelectionParams
         {
@@ -164,8 +164,8 @@ internal class GoogleSpeechProvider : SpeechPlayer
             // This format has to match the AudioConfig above: 16-bit mono at the voice's natural
             // rate. Otherwise playback speed and pitch come out wrong.
             WaveFormat outputFormat = new WaveFormat(v.NaturalSampleRateHertz, 16, 1);
-            p.OutputFormat = outputFormat;
-            p.AudioData = mainOutputBuffer;
+            request.OutputFormat = outputFormat;
+            request.AudioData = mainOutputBuffer;
 
             BufferedWaveProvider outProvider = new BufferedWaveProvider(outputFormat)
             {
@@ -175,7 +175,7 @@ internal class GoogleSpeechProvider : SpeechPlayer
 
             outProvider.AddSamples(stream.GetBuffer(), 0, (int)stream.Length);
             // Play...
-            PlayAudio(outProvider, Speaker.Enums.VoiceType.Google, p.CorrelationId, p.Volume);
+            PlayAudio(outProvider, Speaker.Enums.VoiceType.Google, request.CorrelationId, request.Volume);
         }
     }
 }

@@ -62,11 +62,11 @@ internal class MideMexSpeechSynthesizer : SpeechPlayer
     /// <param name="prompt">The prompt.</param>
     internal async Task SpeakAsync(SpeechRequest prompt)
     {
-        var item = prompt.SourceVoice as SpeechChunk;
+        var voice = prompt.SourceVoice as SpeechChunk;
         // CharacterCount is the text length, one per character.
         prompt.CharacterCount = prompt.Text.Length;
 
-        var stream = await _service.SynthesizeSpeechAsync(item, prompt.Text);
+        var stream = await _service.SynthesizeSpeechAsync(voice, prompt.Text);
         // Only the bytes written are kept: GetBuffer returns the whole backing array, which can be
         // longer than the audio, and only its first stream.Length bytes are samples.
         var bytes = stream.ToArray();

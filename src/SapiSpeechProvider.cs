@@ -31,38 +31,38 @@ internal class SapiSpeechProvider : SpeechPlayer
         return voices;
     }
 
-    public override void Synthesize(SpeechRequest dto)
+    public override void Synthesize(SpeechRequest request)
     {
         // First throws InvalidOperationException when no installed voice matches the requested
         // name, before the catch below can run.
-        InstalledVoice selectedVoice = _sapiVoices.First(voice => string.Equals(voice.VoiceInfo.Name, dto.VoiceName, StringComparison.OrdinalIgnoreCase));
+        InstalledVoice selectedVoice = _sapiVoices.First(voice => string.Equals(voice.VoiceInfo.Name, request.VoiceName, StringComparison.OrdinalIgnoreCase));
         try
         {
             _synth.SelectVoice(selectedVoice.VoiceInfo.Name);
         }
         catch (Exception)
         {
-            throw new ArgumentOutOfRangeException(Module.q<string>(-907106011) + dto.VoiceName);
+            throw new ArgumentOutOfRangeException(Module.q<string>(-907106011) + request.VoiceName);
 
         }
-        // Rate accepts -10 to 10; the value comes from dto.SpeakingRate.
-        _synth.Rate = (int)dto.SpeakingRate;
+        // Rate accepts -10 to 10; the value comes from request.SpeakingRate.
+        _synth.Rate = (int)request.SpeakingRate;
         _synth.Volume = 100;
 
 
         StringBuilder builder = new StringBuilder();
-        string speakStatement = System.Security.SecurityElement.Escape(StringExtensions.NormalizeWords(dto.Text));
+        string text = System.Security.SecurityElement.Escape(StringExtensions.NormalizeWords(request.Text));
 
         builder.Append(string.Format(Module.p<string>(-702309690), selectedVoice.VoiceInfo.Culture));
         // The suffix is picked by the pitch: Pitch from -2 to 2 maps onto the five entries, and a
         // pitch beyond that takes the nearest end.
-        builder.Append(string.Concat(Module.p<string>(-664807488), _gender[(int)Math.Max(-2, Math.Min(2, dto.Pitch)) + 2], Module.q<string>(-308729381)));
-        builder.Append(speakStatement);
+        builder.Append(string.Concat(Module.p<string>(-664807488), _gender[(int)Math.Max(-2, Math.Min(2, request.Pitch)) + 2], Module.q<string>(-308729381)));
+        builder.Append(text);
         builder.Append(Module.s<string>(-642081199));
         builder.Append(Module.s<string>(-1382486699));
-        dto.Ssml = builder.ToString();
-        dto.CharacterCount = dto.Text.Length;
-        dto.SsmlCharacterCount = builder.Length;
+        request.Ssml = builder.ToString();
+        request.CharacterCount = request.Text.Length;
+        request.SsmlCharacterCount = builder.Length;
 
         using (MemoryStream memoryStream = new MemoryStream())
         {
@@ -71,18 +71,18 @@ internal class SapiSpeechProvider : SpeechPlayer
             _synth.SetOutputToAudioStream(memoryStream, new SpeechAudioFormatInfo(44100, AudioBitsPerSample.Sixteen, AudioChannel.Stereo));
             _synth.SpeakSsml(builder.ToString());
             memoryStream.Seek(0L, SeekOrigin.Begin);
-            byte[] comparandArray = memoryStream.ToArray();
+            byte[] audioData = memoryStream.ToArray();
 
             WaveFormat waveFormat = new WaveFormat(44100, 16, 2);
             BufferedWaveProvider bufferedWaveProvider = new BufferedWaveProvider(waveFormat);
             // BufferLength is set before AddSamples so the full rendered buffer fits; with the
             // default length the excess samples would be dropped.
-            bufferedWaveProvider.BufferLength = comparandArray.Length;
+            bufferedWaveProvider.BufferLength = audioData.Length;
             bufferedWaveProvider.ReadFully = false;
-            bufferedWaveProvider.AddSamples(comparandArray, 0, comparandArray.Length);
-            dto.OutputFormat = waveFormat;
-            dto.AudioData = comparandArray;
-            PlayAudio(bufferedWaveProvider, VoiceType.SAPI5, dto.CorrelationId, dto.Volume);
+            bufferedWaveProvider.AddSamples(audioData, 0, audioData.Length);
+            request.OutputFormat = waveFormat;
+            request.AudioData = audioData;
+            PlayAudio(bufferedWaveProvider, VoiceType.SAPI5, request.CorrelationId, request.Volume);
         }
     }
 }

@@ -6,7 +6,7 @@ using System.Threading;
 /// </summary>
 internal static class ThreadRandomProvider
 {
-    [ThreadStatic] private static Random _NewLocal;
+    [ThreadStatic] private static Random _local;
 
     public static Random Instance
     {
@@ -14,8 +14,8 @@ internal static class ThreadRandomProvider
         {
             // Adding the thread id keeps threads started in the same tick from getting the same
             // seed.
-            return _NewLocal ??
-                    (_NewLocal = new Random(unchecked(Environment.TickCount * 31 + Thread.CurrentThread.ManagedThreadId)));
+            return _local ??
+                    (_local = new Random(unchecked(Environment.TickCount * 31 + Thread.CurrentThread.ManagedThreadId)));
         }
     }
 }

@@ -9,70 +9,70 @@ using Speaker.Enums;
 
 internal class TtsMonsterSpeaker : SpeechPlayer
 {
-    private string _apiToken;
-    private string _voiceRef;
+    private string _userId;
+    private string _apiKey;
     private readonly TtsClient _ttsMonster;
-    private List<NamedRecord> _sourceLines;
+    private List<NamedRecord> _voices;
 
-    public TtsMonsterSpeaker(string key, string voiceRef)
+    public TtsMonsterSpeaker(string userId, string apiKey)
     {
-        _apiToken = key;
-        _voiceRef = voiceRef;
-        _ttsMonster = CreateClient(_apiToken, _voiceRef);
+        _userId = userId;
+        _apiKey = apiKey;
+        _ttsMonster = CreateClient(_userId, _apiKey);
         voiceType = VoiceType.TtsMonster;
     }
 
     public override async Task<List<VoiceDescriptor>> GetVoicesAsync()
     {
-        // The raw list is kept so each VoiceDescriptor can refer back to its SourceLine.
-        _sourceLines = await _ttsMonster.GetVoicesAsync().ConfigureAwait(false);
+        // The raw list is kept so each VoiceDescriptor can refer back to its NamedRecord.
+        _voices = await _ttsMonster.GetVoicesAsync().ConfigureAwait(false);
         var voices = new List<VoiceDescriptor>();
-        voices.AddRange(_sourceLines
+        voices.AddRange(_voices
             .Select(b => new VoiceDescriptor(b))
             .OrderBy(b => b.DisplayName));
         return voices;
     }
 
-    public override void Synthesize(SpeechRequest b)
+    public override void Synthesize(SpeechRequest request)
     {
         // Blocks the caller until the audio has been generated and handed on.
-        WaitForCompletion(SpeakAsync(b));
+        WaitForCompletion(SpeakAsync(request));
     }
 
-    internal async Task SpeakAsync(SpeechRequest b)
+    internal async Task SpeakAsync(SpeechRequest request)
     {
-        var sourceLine = b.SourceVoice as NamedRecord;
+        var voice = request.SourceVoice as NamedRecord;
         // CharacterCount is the text length.
-        b.CharacterCount = b.Text.Length;
+        request.CharacterCount = request.Text.Length;
 
-        var monsterResponse = await _ttsMonster.SynthesizeAsync(sourceLine, b.Text);
+        var monsterResponse = await _ttsMonster.SynthesizeAsync(voice, request.Text);
         // The service answers with MP3, decoded here to float samples at the file's own rate.
         monsterResponse.Position = 0;
         var mp3 = new MpegFile(monsterResponse);
         var audioData = new byte[mp3.Length];
         mp3.ReadSamples(audioData, 0, audioData.Length);
-        b.AudioData = audioData;
+        request.AudioData = audioData;
         var fmt = WaveFormat.CreateIeeeFloatWaveFormat(mp3.SampleRate, mp3.Channels);
 
-        var myWaveProvider = new BufferedWaveProvider(fmt);
+        var waveProvider = new BufferedWaveProvider(fmt);
         // Sizing the buffer to the whole response lets AddSamples take all the audio at once
         // without overflowing.
-        myWaveProvider.BufferLength = audioData.Length;
+        waveProvider.BufferLength = audioData.Length;
         // With ReadFully off, reads return only the buffered bytes, so playback ends when the
         // audio runs out instead of padding with silence.
-        myWaveProvider.ReadFully = false;
-        myWaveProvider.AddSamples(audioData, 0, audioData.Length);
-        b.OutputFormat = fmt;
+        waveProvider.ReadFully = false;
+        waveProvider.AddSamples(audioData, 0, audioData.Length);
+        request.OutputFormat = fmt;
 
-        PlayAudio(myWaveProvider, VoiceType.TtsMonster, b.CorrelationId, b.Volume);
+        PlayAudio(waveProvider, VoiceType.TtsMonster, request.CorrelationId, request.Volume);
 
         // Disposed once the decoded audio has played.
         monsterResponse.Dispose();
     }
 
-    internal static TtsClient CreateClient(string key, string voiceRef)
+    internal static TtsClient CreateClient(string userId, string apiKey)
     {
-        return new TtsClient(key, voiceRef);
+        return new TtsClient(userId, apiKey);
     }
 
     internal static void WaitForCompletion(Task task)

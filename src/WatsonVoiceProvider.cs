@@ -76,12 +76,12 @@ class WatsonVoiceProvider : SpeechPlayer
 
         // Rate is a multiplier around 1 turned into a signed percentage: a rate of 1.4 gives 2.0%,
         // 0.8 gives -1.0%, and exactly 1 adds no attribute.
-        double a = (1 - promptToPlay.SpeakingRate) * 5 * -1;
-        if (a != 0)
+        double rate = (1 - promptToPlay.SpeakingRate) * 5 * -1;
+        if (rate != 0)
         {
-            if (a < -100) a = -100;
-            if (a > 100) a = 100;
-            elements.Add($"rate=\"{a.ToString("F1")}%\"");
+            if (rate < -100) rate = -100;
+            if (rate > 100) rate = 100;
+            elements.Add($"rate=\"{rate.ToString("F1")}%\"");
         }
 
         StringBuilder sb = new StringBuilder();
@@ -91,8 +91,8 @@ class WatsonVoiceProvider : SpeechPlayer
         // send the bare text inside speak.
         if (elements.Count > 0)
         {
-            var speechName = string.Join(" ", elements);
-            sb.Append($"<prosody {speechName}>");
+            var attributes = string.Join(" ", elements);
+            sb.Append($"<prosody {attributes}>");
             // The text is escaped, so markup characters in it are spoken as written rather than
             // read as speech markup.
             sb.Append(System.Security.SecurityElement.Escape(promptToPlay.Text));

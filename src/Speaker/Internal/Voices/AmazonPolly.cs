@@ -42,13 +42,13 @@ namespace Speaker.Internal.Voices
         /// <summary>
         /// Blocks the caller until synthesis finishes and playback has been handed off.
         /// </summary>
-        public override void Synthesize(SpeechRequest speechText) => SpeakAsync(speechText).Wait();
+        public override void Synthesize(SpeechRequest speechRequest) => SpeakAsync(speechRequest).Wait();
 
         #region Internal
 
-        internal async Task SpeakAsync(SpeechRequest speechText)
+        internal async Task SpeakAsync(SpeechRequest speechRequest)
         {
-            var voiceInfo = speechText.SourceVoice as VoicePreference;
+            var voiceInfo = speechRequest.SourceVoice as VoicePreference;
 
             // Setup and make request
             var request = new SynthesizeSpeechRequest();
@@ -57,14 +57,14 @@ namespace Speaker.Internal.Voices
             request.OutputFormat = Amazon.Polly.OutputFormat.Pcm;
             request.SampleRate = "16000";
 
-            string text = speechText.Text;
+            string text = speechRequest.Text;
             // Word normalization and the rate tag are applied to every engine except neural.
             if (!request.Engine.Equals(Amazon.Polly.Engine.Neural))
                 text = StringExtensions.NormalizeWords(text);
 
             var tags = new List<string>();
             // Pitch
-            double pitch = speechText.Pitch != 0 ? speechText.Pitch * 5 : 0;
+            double pitch = speechRequest.Pitch != 0 ? speechRequest.Pitch * 5 : 0;
             if (pitch < -100)
                 pitch = -100;
             if (pitch > 100)
@@ -76,7 +76,7 @@ namespace Speaker.Internal.Voices
             {
                 // Maps SpeakingRate onto a signed percentage around 1: a rate of 3 gives (1 - 3) *
                 // 5 * -1 = 10, so "10.00%"; a rate of 0.5 gives -2.5. Clamped to plus or minus 50.
-                double percent = (1 - speechText.SpeakingRate) * 5 * -1;
+                double percent = (1 - speechRequest.SpeakingRate) * 5 * -1;
                 if (percent < -50)
                     percent = -50;
                 if (percent > 50)
@@ -97,9 +97,9 @@ namespace Speaker.Internal.Voices
                 sb.Append(@"</prosody>");
             sb.Append(@"</speak>");
 
-            speechText.Ssml = sb.ToString();
-            speechText.CharacterCount = speechText.Text.Length;
-            speechText.SsmlCharacterCount = sb.Length;
+            speechRequest.Ssml = sb.ToString();
+            speechRequest.CharacterCount = speechRequest.Text.Length;
+            speechRequest.SsmlCharacterCount = sb.Length;
 
             request.Text = sb.ToString();
             request.TextType = Amazon.Polly.TextType.Ssml;
@@ -113,11 +113,11 @@ namespace Speaker.Internal.Voices
                 // Only the bytes written are kept: GetBuffer returns the whole backing array, which
                 // can be longer, and only its first Length bytes are queued below.
                 var audioData = audioStream.ToArray();
-                speechText.AudioData = audioData;
+                speechRequest.AudioData = audioData;
 
                 // Must match the request above: 16 kHz, 16-bit, mono PCM.
                 WaveFormat format = new WaveFormat(16000, 16, 1);
-                speechText.OutputFormat = format;
+                speechRequest.OutputFormat = format;
                 var waveProvider = new BufferedWaveProvider(format);
                 // Sizing the buffer to the whole clip lets AddSamples accept all the audio at
                 // once.
@@ -128,7 +128,7 @@ namespace Speaker.Internal.Voices
 
                 waveProvider.AddSamples(audioStream.GetBuffer(), 0, (int)audioStream.Length);
 
-                PlayAudio(waveProvider, VoiceType.AmazonPolly, speechText.CorrelationId, speechText.Volume);
+                PlayAudio(waveProvider, VoiceType.AmazonPolly, speechRequest.CorrelationId, speechRequest.Volume);
             }
         }
 
