@@ -127,11 +127,11 @@ internal class AzureSpeechProvider : SpeechPlayer
 
         // Ssml, CharacterCount and SsmlCharacterCount are overwritten here with the markup, the raw text length and
         // the markup length.
-        request.Ssml = ssml.ToString();
+        request.Ssml = ssml;
         request.CharacterCount = request.Text.Length;
         request.SsmlCharacterCount = ssml.Length;
 
-        using var result = await synthesizer.SpeakSsmlAsync(ssml.ToString());
+        using var result = await synthesizer.SpeakSsmlAsync(ssml);
 
         // Every result other than a completed synthesis throws. Cancellation details are logged
         // first, only for the Canceled reason.

@@ -22,8 +22,7 @@ internal class CloudSpeechSynthesizer : SpeechPlayer
 
     public async Task<bool> ConnectAsync()
     {
-        var b = await _cereVoiceClient.Connect(this._apiKey, this._apiSecret);
-        return b;
+        return await _cereVoiceClient.Connect(this._apiKey, this._apiSecret);
     }
 
     public async Task DisconnectAsync()

@@ -89,8 +89,6 @@ internal class MideMexSpeechSynthesizer : SpeechPlayer
         // Disposed only after the bytes were copied into the provider; the array stays reachable
         // through AudioData.
         stream.Dispose();
-
-        return;
     }
 }
 

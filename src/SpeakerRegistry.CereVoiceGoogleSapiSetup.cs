@@ -57,8 +57,7 @@ public partial class SpeakerRegistry
 		catch (RpcException ex)
 		{
 			Log.Error("");
-			var status = ex.Status;
-			Log.Error(status.ToString());
+			Log.Error(ex.Status.ToString());
 			_providers.Remove(VoiceType.Google);
 			googleClient.SpeechStarted -= OnSpeakingStarted;
 			googleClient.SpeechFinished -= OnSpeakingFinished;

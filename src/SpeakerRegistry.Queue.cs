@@ -7,14 +7,12 @@ public partial class SpeakerRegistry
     public void Speak(string text, string voiceName, double rate = 1, float volume = 1, double pitch = 1,
         System.Guid? id = null, object state = null)
     {
-        var request = default(SpeechRequest);
         var isRandom = string.Equals(voiceName, Module.o<string>(532506103), System.StringComparison.OrdinalIgnoreCase);
         var voice = FindVoice(voiceName, isRandom);
         text = text.Replace(Module.s<string>(-1162057388), Module.q<string>(1857507016));
         text = text.Replace(Module.s<string>(614710680), Module.o<string>(-1215669222));
         RandomizeProsody(isRandom, voice.Provider, ref rate, ref pitch);
-        request = new SpeechRequest(text, isRandom, voice, rate, volume, pitch, id, state);
-        QueueRequest(request);
+        QueueRequest(new SpeechRequest(text, isRandom, voice, rate, volume, pitch, id, state));
     }
 
     public List<SpeechRequest> GetPendingRequests()
@@ -29,10 +27,9 @@ public partial class SpeakerRegistry
 
     public void ClearQueue()
     {
-        var request = default(SpeechRequest);
         // Dequeuing one item at a time empties the queue without swapping the instance that other
         // code holds.
-        while (_queue.TryDequeue(out request))
+        while (_queue.TryDequeue(out _))
         {
         }
     }

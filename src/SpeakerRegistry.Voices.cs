@@ -81,13 +81,11 @@ public partial class SpeakerRegistry
         }
         catch (Exception ex)
         {
-            var provider = _currentRequest.Provider;
-            Console.WriteLine(provider.ToString() + " TTS 재설정 실패: " + ex.Message);
+            Console.WriteLine(_currentRequest.Provider.ToString() + " TTS 재설정 실패: " + ex.Message);
             // On synthesis failure the exception message is written into ErrorMessage before
             // RequestFailed is raised.
             _currentRequest.ErrorMessage = ex.Message;
-            provider = _currentRequest.Provider;
-            Log.Error(ex, provider.ToString() + " 재설정 실패");
+            Log.Error(ex, _currentRequest.Provider.ToString() + " 재설정 실패");
             RequestFailed?.Invoke(this, _currentRequest);
             SetState(Speaker.Enums.State.Error);
         }

@@ -28,7 +28,7 @@ public partial class SpeakerRegistry {
         cloudClient.SpeechFinished += OnSpeakingFinished;
         // The service must be in the registry before RefreshVoicesAsync runs, since that pending work is
         // what the catch block rolls back.
-        _providers.Add(VoiceType.WelderiaCloud, (IVoiceProvider)cloudClient);
+        _providers.Add(VoiceType.WelderiaCloud, cloudClient);
 
         try {
             await RefreshVoicesAsync();
@@ -57,7 +57,7 @@ public partial class SpeakerRegistry {
         AmazonPolly pollyClient = new AmazonPolly(accessKey, secretKey);
         pollyClient.SpeechStarted += OnSpeakingStarted;
         pollyClient.SpeechFinished += OnSpeakingFinished;
-        _providers.Add(VoiceType.AmazonPolly, (IVoiceProvider)pollyClient);
+        _providers.Add(VoiceType.AmazonPolly, pollyClient);
 
         try {
             await RefreshVoicesAsync();
