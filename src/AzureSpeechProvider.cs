@@ -172,7 +172,7 @@ internal class AzureSpeechProvider : SpeechPlayer
                 ReadFully = false
             };
             bufferedWaveProvider.AddSamples(ms.GetBuffer(), 0, (int)ms.Length);
-            PlayAudio(bufferedWaveProvider, VoiceType.MicrosoftAzure, request.CorrelationId, request.Volume);
+            PlayAudio(bufferedWaveProvider, VoiceType.MicrosoftAzure, request.DeviceId, request.Volume);
         }
     }
 }

@@ -100,7 +100,7 @@ internal class CloudSpeechEngine : SpeechPlayer
         waveProvider.ReadFully = false;
         waveProvider.AddSamples(buffer, 0, (int)mp3Stream.Length);
 
-        PlayAudio(waveProvider, VoiceType.WelderiaCloud, request.CorrelationId, request.Volume);
+        PlayAudio(waveProvider, VoiceType.WelderiaCloud, request.DeviceId, request.Volume);
 
         mp3Stream.Dispose();
     }

@@ -100,7 +100,7 @@ internal class CloudSpeechSynthesizer : SpeechPlayer
         // With ReadFully off, playback ends once the queued samples run out, rather than padding
         // with silence.
         waveProvider.ReadFully = false;
-        this.PlayAudio(waveProvider, VoiceType.CereVoiceCloud, request.CorrelationId, request.Volume);
+        this.PlayAudio(waveProvider, VoiceType.CereVoiceCloud, request.DeviceId, request.Volume);
         stream.Dispose();
     }
 }

@@ -175,7 +175,7 @@ internal class GoogleSpeechProvider : SpeechPlayer
 
             outProvider.AddSamples(stream.GetBuffer(), 0, (int)stream.Length);
             // Play...
-            PlayAudio(outProvider, Speaker.Enums.VoiceType.Google, request.CorrelationId, request.Volume);
+            PlayAudio(outProvider, Speaker.Enums.VoiceType.Google, request.DeviceId, request.Volume);
         }
     }
 }

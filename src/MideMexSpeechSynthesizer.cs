@@ -84,7 +84,7 @@ internal class MideMexSpeechSynthesizer : SpeechPlayer
         bufferedWaveProvider.ReadFully = false;
 
         prompt.AudioData = bytes;
-        PlayAudio(bufferedWaveProvider, VoiceType.MideMex, prompt.CorrelationId, prompt.Volume);
+        PlayAudio(bufferedWaveProvider, VoiceType.MideMex, prompt.DeviceId, prompt.Volume);
         
         // Disposed only after the bytes were copied into the provider; the array stays reachable
         // through AudioData.

@@ -82,7 +82,7 @@ internal class SapiSpeechProvider : SpeechPlayer
             bufferedWaveProvider.AddSamples(audioData, 0, audioData.Length);
             request.OutputFormat = waveFormat;
             request.AudioData = audioData;
-            PlayAudio(bufferedWaveProvider, VoiceType.SAPI5, request.CorrelationId, request.Volume);
+            PlayAudio(bufferedWaveProvider, VoiceType.SAPI5, request.DeviceId, request.Volume);
         }
     }
 }

@@ -5,14 +5,14 @@ using Speaker.Enums;
 public partial class SpeakerRegistry
 {
     public void Speak(string text, string voiceName, double rate = 1, float volume = 1, double pitch = 1,
-        System.Guid? id = null, object state = null)
+        System.Guid? deviceId = null, object metadata = null)
     {
         var isRandom = string.Equals(voiceName, Module.o<string>(532506103), System.StringComparison.OrdinalIgnoreCase);
         var voice = FindVoice(voiceName, isRandom);
         text = text.Replace(Module.s<string>(-1162057388), Module.q<string>(1857507016));
         text = text.Replace(Module.s<string>(614710680), Module.o<string>(-1215669222));
         RandomizeProsody(isRandom, voice.Provider, ref rate, ref pitch);
-        QueueRequest(new SpeechRequest(text, isRandom, voice, rate, volume, pitch, id, state));
+        QueueRequest(new SpeechRequest(text, isRandom, voice, rate, volume, pitch, deviceId, metadata));
     }
 
     public List<SpeechRequest> GetPendingRequests()

@@ -462,7 +462,7 @@ public class SpeechEngine : SocketClientBase
                 };
 
                 _voiceHistoryStore.SaveVoiceSettings(request.User, settings);
-                _viewerCache.SetLastVoiceDevice(request.User, settings, e.CorrelationId);
+                _viewerCache.SetLastVoiceDevice(request.User, settings, e.DeviceId);
             }
 
             e.Metadata = request;

@@ -12,7 +12,7 @@ using System.Runtime.Serialization.Json;
 		public DateTime CreatedUtc { get; private set; } = DateTime.UtcNow;
 		public Guid RequestId { get; private set; } = Guid.NewGuid();
 
-		public Guid? CorrelationId { get; set; }
+		public Guid? DeviceId { get; set; }
 		public string Text { get; set; }
 		public string Ssml { get; set; }
 		/// <summary>
@@ -39,10 +39,10 @@ using System.Runtime.Serialization.Json;
 		/// <summary>
 		/// Rate, volume and pitch default to 1, which leaves the voice at its own settings.
 		/// CreatedUtc and RequestId come from their initializers, so each request gets a fresh id
-		/// and creation time even when a correlation id is shared.
+		/// and creation time even when a device id is shared.
 		/// </summary>
-		public SpeechRequest(string text, bool isRandomVoice, VoiceDescriptor voice, double speakingRate = 1.0, float volume = 1f, double pitch = 1.0, Guid? correlationId = null, object metadata = null) =>
-		(CorrelationId, Text, IsRandomVoice, _voice, SpeakingRate, Volume, Pitch, Metadata) = (correlationId, text, isRandomVoice, voice, speakingRate, volume, pitch, metadata);
+		public SpeechRequest(string text, bool isRandomVoice, VoiceDescriptor voice, double speakingRate = 1.0, float volume = 1f, double pitch = 1.0, Guid? deviceId = null, object metadata = null) =>
+		(DeviceId, Text, IsRandomVoice, _voice, SpeakingRate, Volume, Pitch, Metadata) = (deviceId, text, isRandomVoice, voice, speakingRate, volume, pitch, metadata);
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public override string ToString() =>

@@ -64,7 +64,7 @@ internal class TtsMonsterSpeaker : SpeechPlayer
         waveProvider.AddSamples(audioData, 0, audioData.Length);
         request.OutputFormat = fmt;
 
-        PlayAudio(waveProvider, VoiceType.TtsMonster, request.CorrelationId, request.Volume);
+        PlayAudio(waveProvider, VoiceType.TtsMonster, request.DeviceId, request.Volume);
 
         // Disposed once the decoded audio has played.
         monsterResponse.Dispose();

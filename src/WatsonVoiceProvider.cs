@@ -132,6 +132,6 @@ class WatsonVoiceProvider : SpeechPlayer
         promptToPlay.AudioData = buffer;
 
         //Start the call
-        PlayAudio(waveProvider, VoiceType.Watson, promptToPlay.CorrelationId, promptToPlay.Volume);
+        PlayAudio(waveProvider, VoiceType.Watson, promptToPlay.DeviceId, promptToPlay.Volume);
     }
 }

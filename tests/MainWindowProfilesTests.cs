@@ -207,7 +207,7 @@ public class MainWindowProfilesTests
                 var spoken = started.Single();
                 Assert.Equal("testing this voice", spoken.Text);
                 Assert.Equal(english.DisplayName, spoken.VoiceName);
-                Assert.Equal((2d, 0.9f, headphones), (spoken.SpeakingRate, spoken.Volume, spoken.CorrelationId));
+                Assert.Equal((2d, 0.9f, headphones), (spoken.SpeakingRate, spoken.Volume, spoken.DeviceId));
             }, settings => settings.textToSpeech.DeviceGuid = headphones);
 
             Assert.Contains(headphones.ToString(), Path.GetFileName(Directory.GetFiles(folder).Single()));

@@ -128,7 +128,7 @@ namespace Speaker.Internal.Voices
 
                 waveProvider.AddSamples(audioStream.GetBuffer(), 0, (int)audioStream.Length);
 
-                PlayAudio(waveProvider, VoiceType.AmazonPolly, speechRequest.CorrelationId, speechRequest.Volume);
+                PlayAudio(waveProvider, VoiceType.AmazonPolly, speechRequest.DeviceId, speechRequest.Volume);
             }
         }
 
