@@ -61,23 +61,23 @@ public partial class SpeakerRegistry
         await RefreshVoicesAsync();
     }
 
-    private async Task DispatchAsync(SpeechRequest args)
+    private async Task DispatchAsync(SpeechRequest request)
     {
         // Skipped requests only raise RequestSkipped and never reach an engine.
-        if (args.IsSkipped)
+        if (request.IsSkipped)
         {
-            RequestSkipped?.Invoke(this, args);
+            RequestSkipped?.Invoke(this, request);
             return;
         }
 
         // Stored before the lookup, so it is set even when the provider is missing (its engine
         // turned off while the request waited) and the request fails below.
-        _currentRequest = args;
+        _currentRequest = request;
         try
         {
-            if (!_providers.ContainsKey(args.Provider))
-                throw new ArgumentException($"Voice {args.Provider} not found");
-            _providers[args.Provider].Synthesize(args);
+            if (!_providers.ContainsKey(request.Provider))
+                throw new ArgumentException($"Voice {request.Provider} not found");
+            _providers[request.Provider].Synthesize(request);
         }
         catch (Exception ex)
         {

@@ -6,14 +6,14 @@ public class VoicePreference
     public Voice SelectedVoice;
     public Engine SelectedEngine;
 
-    public VoicePreference(Voice type, string engine)
+    public VoicePreference(Voice voice, string engine)
     {
-        SelectedVoice = type;
+        SelectedVoice = voice;
         SelectedEngine = ResolveEngine(engine);
     }
 
     /// <summary>
     /// Maps the engine name onto the SDK's Engine constant used in Polly requests.
     /// </summary>
-    internal static Engine ResolveEngine(string type) => Engine.FindValue(type);
+    internal static Engine ResolveEngine(string engine) => Engine.FindValue(engine);
 }
