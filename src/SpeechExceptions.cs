@@ -32,10 +32,10 @@ public class SpeechException : Exception
 public class VoiceNotFoundException : Exception
 {
     /// <summary>
-    /// The fixed suffix is always appended, so a message of "Save failed." ends with "Save failed.
+    /// The fixed suffix is always appended, so a voice name of "Anna" gives the message "Anna
     /// Access Denied on Saving Local."
     /// </summary>
-    public VoiceNotFoundException(string message) : base(message + " Access Denied on Saving Local.")
+    public VoiceNotFoundException(string voiceName) : base(voiceName + " Access Denied on Saving Local.")
     {
     }
 }
