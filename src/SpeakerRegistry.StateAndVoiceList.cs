@@ -114,9 +114,9 @@ public partial class SpeakerRegistry
 		{
 			return;
 		}
-		foreach (string id in extraNames)
+		foreach (string name in extraNames)
 		{
-			foreach (VoiceDescriptor voice in _voices.Where((VoiceDescriptor l) => l.DisplayName == id))
+			foreach (VoiceDescriptor voice in _voices.Where((VoiceDescriptor l) => l.DisplayName == name))
 			{
 				voice.IsIgnored = true;
 			}
