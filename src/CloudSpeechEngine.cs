@@ -13,27 +13,27 @@ internal class CloudSpeechEngine : SpeechPlayer
 {
     private readonly string _account;
     private readonly string _password;
-    private readonly WelderiaCloudClient _proxy;
+    private readonly WelderiaCloudClient _client;
 
     public CloudSpeechEngine(string account, string password)
     {
-        currentVoice = VoiceType.WelderiaCloud;
+        voiceType = VoiceType.WelderiaCloud;
         _account = account;
         _password = password;
 
-        _proxy = CreateClient();
+        _client = CreateClient();
     }
-    public async Task<bool> CheckAvailabilityAsync()
+    public async Task<bool> LoginAsync()
     {
-        return await _proxy.Login(_account, _password);
+        return await _client.Login(_account, _password);
     }
-    public async Task InitializeAsync()
+    public async Task AuthenticateAsync()
     {
-        await _proxy.Authenticate();
+        await _client.Authenticate();
     }
     public override async Task<List<VoiceDescriptor>> GetVoicesAsync()
     {
-        List<WelderiaVoice> cloudVoices = await _proxy.GetVoices().ConfigureAwait(false);
+        List<WelderiaVoice> cloudVoices = await _client.GetVoices().ConfigureAwait(false);
 
         List<VoiceDescriptor> voices = new List<VoiceDescriptor>();
         voices.AddRange(cloudVoices.Select(v => new VoiceDescriptor(v)).OrderBy(v => v.DisplayName));
@@ -78,11 +78,11 @@ internal class CloudSpeechEngine : SpeechPlayer
             }
         }
 
-        request.Priority = request.Text.Length;
+        request.CharacterCount = request.Text.Length;
 
         // The client takes rate and volume, not pitch; the volume is applied at playback, so the
         // service's stays at its normal 100.
-        MemoryStream mp3Stream = await _proxy.Synthesize(voice, request.Text, (int)rate, 100);
+        MemoryStream mp3Stream = await _client.Synthesize(voice, request.Text, (int)rate, 100);
 
         // Only the bytes written are kept: GetBuffer returns the whole backing array, which can be
         // longer than the written data.
@@ -100,7 +100,7 @@ internal class CloudSpeechEngine : SpeechPlayer
         waveProvider.ReadFully = false;
         waveProvider.AddSamples(buffer, 0, (int)mp3Stream.Length);
 
-        PlayAudio(waveProvider, VoiceType.WelderiaCloud, request.CorrelationId, request.Volume);
+        PlayAudio(waveProvider, VoiceType.WelderiaCloud, request.DeviceId, request.Volume);
 
         mp3Stream.Dispose();
     }

@@ -23,15 +23,15 @@ class WatsonVoiceProvider : SpeechPlayer
         "audio/mulaw;rate=8000"
     };
 
-    public WatsonVoiceProvider(string apiKey)
+    public WatsonVoiceProvider(string serviceUrl)
     {
         // From IBM, use Iam Apikey for authenticate:
         //https://cloud.ibm.com/docs/services/text-to-speech?topic=text-to-speech-iamtokendata
         //IAM Apikey for acessing the services
-        Environment.SetEnvironmentVariable("TEXT_TO_SPEECH_URL", apiKey);
+        Environment.SetEnvironmentVariable("TEXT_TO_SPEECH_URL", serviceUrl);
 
         _svcTextToSpeech = new TextToSpeechService();
-        currentVoice = VoiceType.Watson;
+        voiceType = VoiceType.Watson;
     }
 
     public override async Task<List<VoiceDescriptor>> GetVoicesAsync()
@@ -76,12 +76,12 @@ class WatsonVoiceProvider : SpeechPlayer
 
         // Rate is a multiplier around 1 turned into a signed percentage: a rate of 1.4 gives 2.0%,
         // 0.8 gives -1.0%, and exactly 1 adds no attribute.
-        double a = (1 - promptToPlay.SpeakingRate) * 5 * -1;
-        if (a != 0)
+        double rate = (1 - promptToPlay.SpeakingRate) * 5 * -1;
+        if (rate != 0)
         {
-            if (a < -100) a = -100;
-            if (a > 100) a = 100;
-            elements.Add($"rate=\"{a.ToString("F1")}%\"");
+            if (rate < -100) rate = -100;
+            if (rate > 100) rate = 100;
+            elements.Add($"rate=\"{rate.ToString("F1")}%\"");
         }
 
         StringBuilder sb = new StringBuilder();
@@ -91,8 +91,8 @@ class WatsonVoiceProvider : SpeechPlayer
         // send the bare text inside speak.
         if (elements.Count > 0)
         {
-            var speechName = string.Join(" ", elements);
-            sb.Append($"<prosody {speechName}>");
+            var attributes = string.Join(" ", elements);
+            sb.Append($"<prosody {attributes}>");
             // The text is escaped, so markup characters in it are spoken as written rather than
             // read as speech markup.
             sb.Append(System.Security.SecurityElement.Escape(promptToPlay.Text));
@@ -105,11 +105,11 @@ class WatsonVoiceProvider : SpeechPlayer
 
         sb.Append("</speak>");
 
-        promptToPlay.Tag = sb.ToString();
-        promptToPlay.Priority = promptToPlay.Text.Length;
-        promptToPlay.Attempts = sb.Length;
+        promptToPlay.Ssml = sb.ToString();
+        promptToPlay.CharacterCount = promptToPlay.Text.Length;
+        promptToPlay.SsmlCharacterCount = sb.Length;
 
-        var file = _svcTextToSpeech.Synthesize(promptToPlay.Tag, "audio/wav", voice.Name, null, null);
+        var file = _svcTextToSpeech.Synthesize(promptToPlay.Ssml, "audio/wav", voice.Name, null, null);
         var soundStream = file.Result;
 
         var buffer = new byte[soundStream.Length];
@@ -132,6 +132,6 @@ class WatsonVoiceProvider : SpeechPlayer
         promptToPlay.AudioData = buffer;
 
         //Start the call
-        PlayAudio(waveProvider, VoiceType.Watson, promptToPlay.CorrelationId, promptToPlay.Volume);
+        PlayAudio(waveProvider, VoiceType.Watson, promptToPlay.DeviceId, promptToPlay.Volume);
     }
 }

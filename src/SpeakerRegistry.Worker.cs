@@ -4,25 +4,25 @@ using System.Threading.Tasks;
 public partial class SpeakerRegistry
 {
     /// <summary>
-    /// Lets each cloud profile finish initializing or wait for its client before the worker is
+    /// Lets each cloud engine authenticate or disconnect its client before the worker is
     /// cancelled, then blocks until the player thread exits.
     /// </summary>
-    public async Task DrainAsync()
+    public async Task ShutdownAsync()
     {
-        foreach (var profile in profilesByType)
+        foreach (var entry in _providers)
         {
-            var engine = profile.Value as CloudSpeechEngine;
+            var engine = entry.Value as CloudSpeechEngine;
 
             if (engine != null)
             {
-                await engine.InitializeAsync();
+                await engine.AuthenticateAsync();
                 continue;
             }
 
-            var synthesizer = profile.Value as CloudSpeechSynthesizer;
+            var synthesizer = entry.Value as CloudSpeechSynthesizer;
 
             if (synthesizer != null)
-                await synthesizer.WaitForClientAsync();
+                await synthesizer.DisconnectAsync();
         }
 
         _cancellationSource.Cancel();
@@ -36,7 +36,7 @@ public partial class SpeakerRegistry
         // never overlap or play while paused.
         while (true)
         {
-            if (!AnyVoiceActive && !pauseGate.IsSet && !pendingEvents.IsEmpty && pendingEvents.TryDequeue(out var request))
+            if (!AnyVoiceActive && !pauseGate.IsSet && !_queue.IsEmpty && _queue.TryDequeue(out var request))
                 await DispatchAsync(request);
 
             // Checked after the dequeue attempt, so one ready request can still be spoken in the
@@ -48,6 +48,6 @@ public partial class SpeakerRegistry
         }
 
         // Runs once, only after the loop ends.
-        ResetProfiles();
+        StopSpeaking();
     }
 }

@@ -9,30 +9,30 @@ public partial class SpeakerRegistry
 {
 	/// <summary>
 	/// Registers the Azure voice once; throws InvalidVoiceException if one is already registered,
-	/// and returns false if ReleaseAsync fails, leaving no entry or handlers behind.
+	/// and returns false if RefreshVoicesAsync fails, leaving no entry or handlers behind.
 	/// </summary>
-	public async Task<bool> SetupAzureVoiceAsync(string apiKey, string token)
+	public async Task<bool> SetupAzureVoiceAsync(string subscriptionKey, string region)
 	{
-		if (profilesByType.ContainsKey(VoiceType.MicrosoftAzure))
+		if (_providers.ContainsKey(VoiceType.MicrosoftAzure))
 		{
 			throw new InvalidVoiceException(VoiceType.MicrosoftAzure);
 		}
-		AzureSpeechProvider azureClient = new AzureSpeechProvider(apiKey, token);
+		AzureSpeechProvider azureClient = new AzureSpeechProvider(subscriptionKey, region);
 		azureClient.SpeechStarted += this.OnSpeakingStarted;
 		azureClient.SpeechFinished += this.OnSpeakingFinished;
-		// The entry must be in profilesByType before ReleaseAsync runs, so that the follow-up step
+		// The entry must be in _providers before RefreshVoicesAsync runs, so that the follow-up step
 		// sees the new client.
-		profilesByType.Add(VoiceType.MicrosoftAzure, azureClient);
+		_providers.Add(VoiceType.MicrosoftAzure, azureClient);
 		try
 		{
-			await ReleaseAsync();
+			await RefreshVoicesAsync();
 		}
 		catch (Exception exception)
 		{
 			Log.Error(exception, "Failed to create Microsoft Azure Client, removing from service list.");
 			// Rollback undoes the registration and both handler hooks, so a later call can set up
 			// the same voice type again without hitting the duplicate check.
-			profilesByType.Remove(VoiceType.MicrosoftAzure);
+			_providers.Remove(VoiceType.MicrosoftAzure);
 			azureClient.SpeechStarted -= this.OnSpeakingStarted;
 			azureClient.SpeechFinished -= this.OnSpeakingFinished;
 			return false;
@@ -43,24 +43,24 @@ public partial class SpeakerRegistry
 	/// <summary>
 	/// Same one-time rule and rollback as the Azure setup, for the TtsMonster type.
 	/// </summary>
-	public async Task<bool> SetupTtsMonsterVoiceAsync(string apiKey, string voiceName)
+	public async Task<bool> SetupTtsMonsterVoiceAsync(string userId, string apiKey)
 	{
-		if (profilesByType.ContainsKey(VoiceType.TtsMonster))
+		if (_providers.ContainsKey(VoiceType.TtsMonster))
 		{
 			throw new InvalidVoiceException(VoiceType.TtsMonster);
 		}
-		TtsMonsterSpeaker ttsMonsterClient = new TtsMonsterSpeaker(apiKey, voiceName);
+		TtsMonsterSpeaker ttsMonsterClient = new TtsMonsterSpeaker(userId, apiKey);
 		ttsMonsterClient.SpeechStarted += this.OnSpeakingStarted;
 		ttsMonsterClient.SpeechFinished += this.OnSpeakingFinished;
-		profilesByType.Add(VoiceType.TtsMonster, ttsMonsterClient);
+		_providers.Add(VoiceType.TtsMonster, ttsMonsterClient);
 		try
 		{
-			await ReleaseAsync();
+			await RefreshVoicesAsync();
 		}
 		catch (Exception exception)
 		{
 			Log.Error(exception, "Failed to create Tts Monster Client, removing from service list.");
-			profilesByType.Remove(VoiceType.TtsMonster);
+			_providers.Remove(VoiceType.TtsMonster);
 			ttsMonsterClient.SpeechStarted -= this.OnSpeakingStarted;
 			ttsMonsterClient.SpeechFinished -= this.OnSpeakingFinished;
 			return false;
@@ -69,27 +69,26 @@ public partial class SpeakerRegistry
 	}
 
 	/// <summary>
-	/// Same one-time rule and rollback, keyed by VoiceType.MideMex although the client built is a
-	/// WatsonSpeechSynthesizer.
+	/// Same one-time rule and rollback, for the MideMex type.
 	/// </summary>
-	public async Task<bool> SetupMideMexVoiceAsync(string text, string language, int index)
+	public async Task<bool> SetupMideMexVoiceAsync(string key, string secret, int minQuality)
 	{
-		if (profilesByType.ContainsKey(VoiceType.MideMex))
+		if (_providers.ContainsKey(VoiceType.MideMex))
 		{
 			throw new InvalidVoiceException(VoiceType.MideMex);
 		}
-		WatsonSpeechSynthesizer mideMexClient = new WatsonSpeechSynthesizer(text, language, index);
+		MideMexSpeechSynthesizer mideMexClient = new MideMexSpeechSynthesizer(key, secret, minQuality);
 		mideMexClient.SpeechStarted += this.OnSpeakingStarted;
 		mideMexClient.SpeechFinished += this.OnSpeakingFinished;
-		profilesByType.Add(VoiceType.MideMex, mideMexClient);
+		_providers.Add(VoiceType.MideMex, mideMexClient);
 		try
 		{
-			await ReleaseAsync();
+			await RefreshVoicesAsync();
 		}
 		catch (Exception exception)
 		{
 			Log.Error(exception, "Failed to create MideMex Client, removing from service list.");
-			profilesByType.Remove(VoiceType.MideMex);
+			_providers.Remove(VoiceType.MideMex);
 			mideMexClient.SpeechStarted -= this.OnSpeakingStarted;
 			mideMexClient.SpeechFinished -= this.OnSpeakingFinished;
 			return false;

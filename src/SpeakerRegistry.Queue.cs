@@ -5,21 +5,19 @@ using Speaker.Enums;
 public partial class SpeakerRegistry
 {
     public void Speak(string text, string voiceName, double rate = 1, float volume = 1, double pitch = 1,
-        System.Guid? id = null, object state = null)
+        System.Guid? deviceId = null, object metadata = null)
     {
-        var request = default(SpeechRequest);
         var isRandom = string.Equals(voiceName, Module.o<string>(532506103), System.StringComparison.OrdinalIgnoreCase);
         var voice = FindVoice(voiceName, isRandom);
         text = text.Replace(Module.s<string>(-1162057388), Module.q<string>(1857507016));
         text = text.Replace(Module.s<string>(614710680), Module.o<string>(-1215669222));
         RandomizeProsody(isRandom, voice.Provider, ref rate, ref pitch);
-        request = new SpeechRequest(text, isRandom, voice, rate, volume, pitch, id, state);
-        QueueRequest(request);
+        QueueRequest(new SpeechRequest(text, isRandom, voice, rate, volume, pitch, deviceId, metadata));
     }
 
     public List<SpeechRequest> GetPendingRequests()
     {
-        return pendingEvents.ToList();
+        return _queue.ToList();
     }
 
     public State GetState()
@@ -29,10 +27,9 @@ public partial class SpeakerRegistry
 
     public void ClearQueue()
     {
-        var request = default(SpeechRequest);
         // Dequeuing one item at a time empties the queue without swapping the instance that other
         // code holds.
-        while (pendingEvents.TryDequeue(out request))
+        while (_queue.TryDequeue(out _))
         {
         }
     }
@@ -40,7 +37,7 @@ public partial class SpeakerRegistry
     public void Pause()
     {
         pauseGate.Set();
-        if (!IsIdle) SetState(State.Paused);
+        if (!IsSpeaking) SetState(State.Paused);
     }
 
     public void Resume()
@@ -50,26 +47,26 @@ public partial class SpeakerRegistry
         SetState(State.Waiting);
     }
 
-    public void ResetProfiles()
+    public void StopSpeaking()
     {
-        foreach (var entry in profilesByType)
+        foreach (var entry in _providers)
         {
             if (entry.Value.IsSpeaking) entry.Value.Disconnect();
         }
     }
 
-    public bool MatchesCurrent(System.Func<SpeechRequest, bool> predicate)
+    public bool StopCurrentIf(System.Func<SpeechRequest, bool> predicate)
     {
-        if (predicate(currentEventArgs))
+        if (predicate(_currentRequest))
         {
-            ResetProfiles();
+            StopSpeaking();
             return true;
         }
 
         return false;
     }
 
-    public PlaybackFlags FilterRequests(System.Func<SpeechRequest, bool> predicate)
+    public PlaybackFlags SkipRequests(System.Func<SpeechRequest, bool> predicate)
     {
         var request = default(SpeechRequest);
         var flags = new PlaybackFlags();
@@ -77,7 +74,7 @@ public partial class SpeakerRegistry
         // by the caller in place after filtering.
         var wasPaused = pauseGate.IsSet;
         if (!wasPaused) Pause();
-        using (var enumerator = pendingEvents.GetEnumerator())
+        using (var enumerator = _queue.GetEnumerator())
         {
             while (enumerator.MoveNext())
             {
@@ -86,19 +83,19 @@ public partial class SpeakerRegistry
                 {
                     // Matching requests stay in the queue and are only flagged, since the queue is
                     // walked with an enumerator rather than dequeued.
-                    request.IsBuffered = true;
-                    flags.IsPaused = true;
-                    ++flags.LoopCount;
+                    request.IsSkipped = true;
+                    flags.AnySkipped = true;
+                    ++flags.SkippedCount;
                 }
             }
         }
 
         // The request being spoken is not in the queue, so it is tested on its own and stopped by
         // disconnecting the engine sessions.
-        if (predicate(currentEventArgs))
+        if (predicate(_currentRequest))
         {
-            ResetProfiles();
-            flags.IsPlaying = true;
+            StopSpeaking();
+            flags.CurrentStopped = true;
         }
 
         if (!wasPaused) Resume();
@@ -110,23 +107,23 @@ public partial class SpeakerRegistry
         var voice = default(VoiceDescriptor);
         if (isRandom)
         {
-            voice = FindEnabledVoice();
+            voice = PickRandomVoice();
         }
         else
         {
             // Voice names match without regard to case; an unknown name throws instead of falling
             // back to a random voice.
-            voice = utterances.FirstOrDefault(v =>
+            voice = _voices.FirstOrDefault(v =>
                 string.Equals(v.DisplayName, name, System.StringComparison.OrdinalIgnoreCase))
-                ?? throw new SpeechMessageException(name);
+                ?? throw new VoiceNotFoundException(name);
         }
 
         return voice;
     }
 
-    private VoiceDescriptor FindEnabledVoice()
+    private VoiceDescriptor PickRandomVoice()
     {
-        return CollectionExtensions.PickRandom(utterances.Where(v => !v.IsEnabled));
+        return CollectionExtensions.PickRandom(_voices.Where(v => !v.IsIgnored));
     }
 
     private void RandomizeProsody(bool isRandom, VoiceType provider, ref double rate, ref double pitch)

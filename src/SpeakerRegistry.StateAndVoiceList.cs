@@ -25,124 +25,124 @@ public partial class SpeakerRegistry
 	private void OnSpeakingStarted(object sender, VoiceType voiceType)
 	{
 		WriteConsoleLine(ConcatStrings(voiceType.ToString(), "Speak"));
-		SpeakingStarted?.Invoke(this, currentEventArgs);
+		SpeakingStarted?.Invoke(this, _currentRequest);
 		SetState(State.Speaking);
-		SetPauseGate(_idleEvent);
+		SetEvent(_speakingEvent);
 	}
 
 	private void OnSpeakingFinished(object sender, VoiceType voiceType)
 	{
 		WriteConsoleLine(ConcatStrings(voiceType.ToString(), "Silence"));
-		SpeakingFinished?.Invoke(this, currentEventArgs);
+		SpeakingFinished?.Invoke(this, _currentRequest);
 		// After speech ends, the state returns to Paused rather than Ready when a pause is still
 		// requested, so ending an utterance never clears a pause.
 		SetState(IsPaused ? State.Paused : State.Ready);
-		ResetPauseGate(_idleEvent);
+		ResetEvent(_speakingEvent);
 	}
 
 	~SpeakerRegistry()
 	{
 	}
 
-	private bool AnyVoiceActive => profilesByType.Values.Any(PredicateCache.Instance.IsProfileEnabled);
+	private bool AnyVoiceActive => _providers.Values.Any(PredicateCache.Instance.IsProviderSpeaking);
 
-	public List<string> GetUtteranceTexts()
+	public List<string> GetVoiceNames()
 	{
 		// These return new lists, so callers can change the result without touching the registry's
 		// own collection.
-		return utterances.Select((VoiceDescriptor x) => x.DisplayName).ToList();
+		return _voices.Select((VoiceDescriptor x) => x.DisplayName).ToList();
 	}
 
-	public List<VoiceDescriptor> GetUtterances()
+	public List<VoiceDescriptor> GetVoices()
 	{
-		return utterances.ToList();
+		return _voices.ToList();
 	}
 
-	public bool ContainsUtterance(string name)
+	public bool ContainsVoice(string name)
 	{
-		return utterances.FirstOrDefault((VoiceDescriptor p) => p.DisplayName == name) != null;
+		return _voices.FirstOrDefault((VoiceDescriptor p) => p.DisplayName == name) != null;
 	}
 
-	public void ResetUtterances()
+	public void ClearIgnoredVoices()
 	{
-		utterances.ForEach(delegate (VoiceDescriptor l)
+		_voices.ForEach(delegate (VoiceDescriptor l)
 		{
-			l.IsEnabled = false;
+			l.IsIgnored = false;
 		});
 	}
 
-	public bool EnableUtterance(string name)
+	public bool IgnoreVoice(string name)
 	{
-		VoiceDescriptor voice = utterances.FirstOrDefault((VoiceDescriptor l) => l.DisplayName == name);
+		VoiceDescriptor voice = _voices.FirstOrDefault((VoiceDescriptor l) => l.DisplayName == name);
 		if (voice == null)
 		{
 			return false;
 		}
-		voice.IsEnabled = true;
+		voice.IsIgnored = true;
 		return true;
 	}
 
-	public bool RemoveMatchingUtterances(string culture)
+	public bool IgnoreVoicesNamedIn(string culture)
 	{
-		// A null or empty culture returns false and leaves every voice's Enabled flag unchanged.
+		// A null or empty culture returns false and leaves every voice's Ignored flag unchanged.
 		if (IsNullOrEmptyText(culture))
 		{
 			return false;
 		}
-		// The match is a substring test in reverse: a voice is enabled when its Name occurs inside
+		// The match is a substring test in reverse: a voice is ignored when its Name occurs inside
 		// the culture string. For example, the name "en" matches the culture "en-US". The method
 		// returns true even when nothing matched.
-		foreach (VoiceDescriptor item in utterances.Where((VoiceDescriptor l) => culture.Contains(l.DisplayName)))
+		foreach (VoiceDescriptor item in _voices.Where((VoiceDescriptor l) => culture.Contains(l.DisplayName)))
 		{
-			item.IsEnabled = true;
+			item.IsIgnored = true;
 		}
 		return true;
 	}
 
-	public void LoadUtterances(List<string> names, List<string> extraNames = null)
+	public void LoadIgnoredVoices(List<string> names, List<string> extraNames = null)
 	{
-		// Loading replaces the selection: all voices are disabled first, so any name missing from
-		// either list ends up disabled.
-		ResetUtterances();
+		// Loading replaces the selection: no voice is ignored at first, so any name missing from
+		// either list ends up not ignored.
+		ClearIgnoredVoices();
 		foreach (string name in names)
 		{
 			// Unknown names are skipped without error. Only the first voice with a given name is
-			// enabled here, while extraNames below enables every voice sharing that name.
-			EnableUtterance(name);
+			// ignored here, while extraNames below ignores every voice sharing that name.
+			IgnoreVoice(name);
 		}
 		if (extraNames == null)
 		{
 			return;
 		}
-		foreach (string id in extraNames)
+		foreach (string name in extraNames)
 		{
-			foreach (VoiceDescriptor voice in utterances.Where((VoiceDescriptor l) => l.DisplayName == id))
+			foreach (VoiceDescriptor voice in _voices.Where((VoiceDescriptor l) => l.DisplayName == name))
 			{
-				voice.IsEnabled = true;
+				voice.IsIgnored = true;
 			}
 		}
 	}
 
-	public List<VoiceDescriptor> GetEnabledUtterances()
+	public List<VoiceDescriptor> GetIgnoredVoices()
 	{
-		return utterances.Where((VoiceDescriptor x) => x.IsEnabled).ToList();
+		return _voices.Where((VoiceDescriptor x) => x.IsIgnored).ToList();
 	}
 
 	public void QueueRequest(SpeechRequest request)
 	{
 		// The text is trimmed before the emptiness check, so whitespace-only requests are dropped
-		// without raising EventDispatched or being queued.
+		// without raising RequestQueued or being queued.
 		request.Text = TrimText(request.Text);
 		if (IsNullOrEmptyText(request.Text))
 		{
 			return;
 		}
 		// Listeners are notified before the request is enqueued.
-		EventDispatched?.Invoke(this, request);
-		pendingEvents.Enqueue(request);
+		RequestQueued?.Invoke(this, request);
+		_queue.Enqueue(request);
 	}
 
-	public SpeechMarker CreateRequest(double rate = 1.0, double pitch = 1.0)
+	public SpeechMarker CreateRandomMarker(double rate = 1.0, double pitch = 1.0)
 	{
 		VoiceDescriptor voice = FindVoice(string.Empty, true);
 		// rate and pitch are passed by ref and may be changed according to the chosen voice's
@@ -151,11 +151,11 @@ public partial class SpeakerRegistry
 		return new SpeechMarker { Name = voice.DisplayName, Rate = rate, Volume = 1f, Pitch = pitch };
 	}
 
-	private static bool IsPauseSet(ManualResetEventSlim gate) => gate.IsSet;
+	private static bool IsEventSet(ManualResetEventSlim gate) => gate.IsSet;
 
-	private static void SetPauseGate(ManualResetEventSlim gate) => gate.Set();
+	private static void SetEvent(ManualResetEventSlim gate) => gate.Set();
 
-	private static void ResetPauseGate(ManualResetEventSlim gate) => gate.Reset();
+	private static void ResetEvent(ManualResetEventSlim gate) => gate.Reset();
 
 	private static void WriteConsoleLine(string text) => Console.WriteLine(text);
 
@@ -169,6 +169,6 @@ public partial class SpeakerRegistry
 	{
 		public static readonly PredicateCache Instance = new PredicateCache();
 
-		internal bool IsProfileEnabled(IVoiceProvider provider) => provider.IsSpeaking;
+		internal bool IsProviderSpeaking(IVoiceProvider provider) => provider.IsSpeaking;
 	}
 }

@@ -8,31 +8,31 @@ public partial class SpeakerRegistry
 {
 	/// <summary>
 	/// Registers the cloud voice once. Throws InvalidVoiceException if one is already registered,
-	/// and returns false with the registration undone if ReleaseAsync throws.
+	/// and returns false with the registration undone if RefreshVoicesAsync throws.
 	/// </summary>
-	public async Task<bool> InitializeCereVoiceAsync(string apiKey, string apiKey2)
+	public async Task<bool> InitializeCereVoiceAsync(string apiKey, string apiSecret)
 	{
-		if (profilesByType.ContainsKey(VoiceType.CereVoiceCloud))
+		if (_providers.ContainsKey(VoiceType.CereVoiceCloud))
 		{
 			throw new InvalidVoiceException(VoiceType.CereVoiceCloud);
 		}
-		CloudSpeechSynthesizer cloudClient = new CloudSpeechSynthesizer(apiKey, apiKey2);
+		CloudSpeechSynthesizer cloudClient = new CloudSpeechSynthesizer(apiKey, apiSecret);
 		// Checked before anything is hooked up or stored, so a voice that fails this check leaves
 		// no entry and no handlers behind.
-		await cloudClient.CheckVoiceAsync();
+		await cloudClient.ConnectAsync();
 		cloudClient.SpeechStarted += OnSpeakingStarted;
 		cloudClient.SpeechFinished += OnSpeakingFinished;
-		profilesByType.Add(VoiceType.CereVoiceCloud, cloudClient);
+		_providers.Add(VoiceType.CereVoiceCloud, cloudClient);
 		try
 		{
-			await ReleaseAsync();
+			await RefreshVoicesAsync();
 		}
 		catch (Exception ex)
 		{
 			Log.Error(ex, "");
 			// Removes the entry and unhooks both handlers, so the same voice type can be
 			// registered again later.
-			profilesByType.Remove(VoiceType.CereVoiceCloud);
+			_providers.Remove(VoiceType.CereVoiceCloud);
 			cloudClient.SpeechStarted -= OnSpeakingStarted;
 			cloudClient.SpeechFinished -= OnSpeakingFinished;
 			return false;
@@ -40,26 +40,25 @@ public partial class SpeakerRegistry
 		return true;
 	}
 
-	public async Task<bool> InitializeGoogleAsync(string apiKey)
+	public async Task<bool> InitializeGoogleAsync(string credentials)
 	{
-		if (profilesByType.ContainsKey(VoiceType.Google))
+		if (_providers.ContainsKey(VoiceType.Google))
 		{
 			throw new InvalidVoiceException(VoiceType.Google);
 		}
-		GoogleSpeechProvider googleClient = new GoogleSpeechProvider(apiKey);
+		GoogleSpeechProvider googleClient = new GoogleSpeechProvider(credentials);
 		googleClient.SpeechStarted += OnSpeakingStarted;
 		googleClient.SpeechFinished += OnSpeakingFinished;
-		profilesByType.Add(VoiceType.Google, googleClient);
+		_providers.Add(VoiceType.Google, googleClient);
 		try
 		{
-			await ReleaseAsync();
+			await RefreshVoicesAsync();
 		}
 		catch (RpcException ex)
 		{
 			Log.Error("");
-			var status = ex.Status;
-			Log.Error(status.ToString());
-			profilesByType.Remove(VoiceType.Google);
+			Log.Error(ex.Status.ToString());
+			_providers.Remove(VoiceType.Google);
 			googleClient.SpeechStarted -= OnSpeakingStarted;
 			googleClient.SpeechFinished -= OnSpeakingFinished;
 			return false;
@@ -69,7 +68,7 @@ public partial class SpeakerRegistry
 
 	public async Task<bool> RegisterVoiceAsync(VoiceType voiceType)
 	{
-		if (profilesByType.ContainsKey(voiceType))
+		if (_providers.ContainsKey(voiceType))
 		{
 			throw new InvalidVoiceException(voiceType);
 		}
@@ -85,9 +84,9 @@ public partial class SpeakerRegistry
 		}
 		provider.SpeechStarted += OnSpeakingStarted;
 		provider.SpeechFinished += OnSpeakingFinished;
-		profilesByType.Add(voiceType, provider);
+		_providers.Add(voiceType, provider);
 		// There is no rollback here, so a failure leaves the provider registered and hooked up.
-		await ReleaseAsync();
+		await RefreshVoicesAsync();
 		return true;
 	}
 }

@@ -7,15 +7,14 @@ using System.Runtime.Serialization.Json;
 
 	public class SpeechRequest {
 		/// <summary>
-		/// The private setter fixes the creation time once the request exists, so later retries
-		/// counted in Attempts keep the first timestamp.
+		/// The private setter fixes the creation time once the request exists.
 		/// </summary>
 		public DateTime CreatedUtc { get; private set; } = DateTime.UtcNow;
 		public Guid RequestId { get; private set; } = Guid.NewGuid();
 
-		public Guid? CorrelationId { get; set; }
+		public Guid? DeviceId { get; set; }
 		public string Text { get; set; }
-		public string Tag { get; set; }
+		public string Ssml { get; set; }
 		/// <summary>
 		/// VoiceName, Provider and SourceVoice read through _voice on every access. The constructor
 		/// does not check voice for null, so a null voice only fails later, when one of these is
@@ -27,27 +26,27 @@ using System.Runtime.Serialization.Json;
 		public double SpeakingRate { get; set; }
 		public float Volume { get; set; }
 		public double Pitch { get; set; }
-		public bool IsSsml { get; set; }
-		public string Style { get; set; }
+		public bool IsRandomVoice { get; set; }
+		public string ErrorMessage { get; set; }
 		public object Metadata { get; set; }
-		public int Priority { get; set; }
-		public int Attempts { get; set; }
+		public int CharacterCount { get; set; }
+		public int SsmlCharacterCount { get; set; }
 		private readonly VoiceDescriptor _voice;
-		internal bool IsBuffered { get; set; }
+		internal bool IsSkipped { get; set; }
 		public WaveFormat OutputFormat { get; set; }
 		public byte[] AudioData { get; set; }
 
 		/// <summary>
 		/// Rate, volume and pitch default to 1, which leaves the voice at its own settings.
 		/// CreatedUtc and RequestId come from their initializers, so each request gets a fresh id
-		/// and creation time even when a correlation id is shared.
+		/// and creation time even when a device id is shared.
 		/// </summary>
-		public SpeechRequest(string text, bool isSsml, VoiceDescriptor voice, double speakingRate = 1.0, float volume = 1f, double pitch = 1.0, Guid? correlationId = null, object metadata = null) =>
-		(CorrelationId, Text, IsSsml, _voice, SpeakingRate, Volume, Pitch, Metadata) = (correlationId, text, isSsml, voice, speakingRate, volume, pitch, metadata);
+		public SpeechRequest(string text, bool isRandomVoice, VoiceDescriptor voice, double speakingRate = 1.0, float volume = 1f, double pitch = 1.0, Guid? deviceId = null, object metadata = null) =>
+		(DeviceId, Text, IsRandomVoice, _voice, SpeakingRate, Volume, Pitch, Metadata) = (deviceId, text, isRandomVoice, voice, speakingRate, volume, pitch, metadata);
 
 		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public override string ToString() =>
-			string.Format(Module.o<string>(1132429717), new object[] { !string.IsNullOrEmpty(Style) ? Module.q<string>(1053705816) : "", VoiceName, Provider.ToString(), SpeakingRate, Volume, Pitch, IsSsml ? Module.q<string>(1960096509) : "" });
+			string.Format(Module.o<string>(1132429717), new object[] { !string.IsNullOrEmpty(ErrorMessage) ? Module.q<string>(1053705816) : "", VoiceName, Provider.ToString(), SpeakingRate, Volume, Pitch, IsRandomVoice ? Module.q<string>(1960096509) : "" });
 
 		internal static bool IsBlank(string value) =>
 			string.IsNullOrEmpty(value);
@@ -57,14 +56,14 @@ using System.Runtime.Serialization.Json;
 	}
 	/// <summary>
 	/// Each constructor sets DisplayName, Provider, Source and Locale from one provider's voice
-	/// type. IsEnabled is never set here, so a new descriptor starts out false.
+	/// type. IsIgnored is never set here, so a new descriptor starts out false.
 	/// </summary>
 	public class VoiceDescriptor {
 		public string DisplayName { get; set; }
 		public VoiceType Provider { get; set; }
 		public object Source { get; set; }
 		public string Locale { get; set; }
-		public bool IsEnabled { get; set; }
+		public bool IsIgnored { get; set; }
 
 		public VoiceDescriptor(System.Speech.Synthesis.VoiceInfo voice) {
 			DisplayName = GetSapiName(voice);

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Speaker.Enums;
 
-internal class WatsonSpeechSynthesizer : SpeechPlayer
+internal class MideMexSpeechSynthesizer : SpeechPlayer
 {
     // fields
     private string _key;
@@ -14,15 +14,15 @@ internal class WatsonSpeechSynthesizer : SpeechPlayer
     private int _minQuality = 85;
     
     /// <summary>
-    /// Initializes a new instance of the <see cref="WatsonSpeechSynthesizer" /> class.
+    /// Initializes a new instance of the <see cref="MideMexSpeechSynthesizer" /> class.
     /// </summary>
-    public WatsonSpeechSynthesizer(string key, string secret, int minQuality = 85)
+    public MideMexSpeechSynthesizer(string key, string secret, int minQuality = 85)
     {
         this._key = key;
         this._secret = secret;
         this._minQuality = minQuality;
         this._service = new MidemexClient(key, secret);
-        currentVoice = VoiceType.MideMex;
+        voiceType = VoiceType.MideMex;
     }
 
     /// <summary>
@@ -62,11 +62,11 @@ internal class WatsonSpeechSynthesizer : SpeechPlayer
     /// <param name="prompt">The prompt.</param>
     internal async Task SpeakAsync(SpeechRequest prompt)
     {
-        var item = prompt.SourceVoice as MideMexVoice;
-        // Longer text gets a higher priority value, one per character.
-        prompt.Priority = prompt.Text.Length;
+        var voice = prompt.SourceVoice as MideMexVoice;
+        // CharacterCount is the text length, one per character.
+        prompt.CharacterCount = prompt.Text.Length;
 
-        var stream = await _service.SynthesizeSpeechAsync(item, prompt.Text);
+        var stream = await _service.SynthesizeSpeechAsync(voice, prompt.Text);
         // Only the bytes written are kept: GetBuffer returns the whole backing array, which can be
         // longer than the audio, and only its first stream.Length bytes are samples.
         var bytes = stream.ToArray();
@@ -84,13 +84,11 @@ internal class WatsonSpeechSynthesizer : SpeechPlayer
         bufferedWaveProvider.ReadFully = false;
 
         prompt.AudioData = bytes;
-        PlayAudio(bufferedWaveProvider, VoiceType.MideMex, prompt.CorrelationId, prompt.Volume);
+        PlayAudio(bufferedWaveProvider, VoiceType.MideMex, prompt.DeviceId, prompt.Volume);
         
         // Disposed only after the bytes were copied into the provider; the array stays reachable
         // through AudioData.
         stream.Dispose();
-
-        return;
     }
 }
 
