@@ -39,14 +39,14 @@ public partial class MainForm : Form
 		weightTextBox.Text = "100%";
 		enabledCheckBox.Checked = false;
 		removeButton.Enabled = false;
-		_eeUV81TNidm9mBR8TatDU9cT3DF.Enabled = false;
+		updateButton.Enabled = false;
 	}
 
 	private void UpdateButtonStates(object b, EventArgs x)
 	{
 		float result;
 		addButton4.Enabled = !string.IsNullOrEmpty(stringTextBox.Text) && (string.IsNullOrEmpty(weightTextBox.Text) || float.TryParse(weightTextBox.Text.TrimEnd('%'), out result));
-		_eeUV81TNidm9mBR8TatDU9cT3DF.Enabled = eventListView2.SelectedItems.Count == 1 && addButton4.Enabled;
+		updateButton.Enabled = eventListView2.SelectedItems.Count == 1 && addButton4.Enabled;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -152,7 +152,7 @@ public partial class MainForm : Form
 	{
 		if (eventListView2.SelectedIndices.Count != 1)
 		{
-			_eeUV81TNidm9mBR8TatDU9cT3DF.Enabled = false;
+			updateButton.Enabled = false;
 			removeButton.Enabled = false;
 			return;
 		}
@@ -165,7 +165,7 @@ public partial class MainForm : Form
 		weightTextBox.Text = listViewItem.Item.Weight.ToString("0%");
 		enabledCheckBox.Checked = listViewItem.Item.Enabled;
 		stringTextBox.Text = listViewItem.Item.String;
-		_eeUV81TNidm9mBR8TatDU9cT3DF.Enabled = true;
+		updateButton.Enabled = true;
 		removeButton.Enabled = true;
 	}
 }

@@ -95,7 +95,7 @@ public partial class MainForm : Form {
         startButton.Text = Module.r<string>(1393097732);
         startButton.Enabled = true;
         // While running, this control stays disabled until another state method enables it again.
-        _7zsc4rgEc1GTQ7l2210xAwgmpeDA.Enabled = false;
+        textBoxMonitor.Enabled = false;
     }
 
     private void EnableClose() {

@@ -53,7 +53,7 @@ public partial class MainForm : Form
     private CheckBox subscribeCheckBox = new CheckBox();
     private CheckBox followCheckBox = new CheckBox();
     private CheckBox raidCheckBox = new CheckBox();
-    private CheckBox _Eh2BMo0s7hWofah7GMc0oMedhTc = new CheckBox();
+    private CheckBox alertCheckBox = new CheckBox();
     private NumericUpDown bitsThresholdNumeric = new NumericUpDown();
     private CheckBox cheerCheckBox = new CheckBox();
     private NumericUpDown raidThresholdNumeric = new NumericUpDown();
@@ -69,7 +69,7 @@ public partial class MainForm : Form
     private TextBox weightTextBox = new TextBox();
     private CheckBox enabledCheckBox = new CheckBox();
     private Button addButton4 = new Button();
-    private Button _eeUV81TNidm9mBR8TatDU9cT3DF = new Button();
+    private Button updateButton = new Button();
     private Button removeButton = new Button();
 
     // Settings
@@ -162,7 +162,7 @@ public partial class MainForm : Form
     private CheckBox checkBoxMonitorAutoConnect = new CheckBox();
     private CheckBox checkBoxMonitorAutoReconnect = new CheckBox();
     private TextBox textBoxToken = new TextBox();
-    private TextBox _7zsc4rgEc1GTQ7l2210xAwgmpeDA = new TextBox();
+    private TextBox textBoxMonitor = new TextBox();
     private Button startButton = new Button();
 
     // Viewers
@@ -190,14 +190,14 @@ public partial class MainForm : Form
     private ToolStripMenuItem fileMenuItem = new ToolStripMenuItem();
     private ToolStripMenuItem clearItem = new ToolStripMenuItem();
     private ToolStripSeparator menuSeparator = new ToolStripSeparator();
-    private ToolStripMenuItem _O020ZxVPiFO32HSidbmaeinBf0i = new ToolStripMenuItem();
+    private ToolStripMenuItem clearPastMenuItem = new ToolStripMenuItem();
 
     // Voice profiles
-    private ComboBox _Rr1y2lVAaNff61O19IAskRerkQO = new ComboBox();
+    private ComboBox profileDeviceComboBox = new ComboBox();
     private TreeView voiceTree = new TreeView();
     private TextBox nameTextBox = new TextBox();
     private TextBox startTextBox = new TextBox();
-    private TextBox _y9mFzcEZ4vWb5M3XncalUlvnize = new TextBox();
+    private TextBox rateTextBox = new TextBox();
     private Label valueLabel = new Label();
     private ContextMenuStrip voiceContextMenu = new ContextMenuStrip();
 
@@ -216,11 +216,11 @@ public partial class MainForm : Form
     private ComboBox presetComboBox = new ComboBox();
     private TextBox newNameTextBox = new TextBox();
     private Button createButton = new Button();
-    private Button _3NXnt5zaxATHny1iIaib9xOdm0f = new Button();
+    private Button deleteProfileButton = new Button();
     private ListBox primaryList = new ListBox();
     private ListBox activeListBox = new ListBox();
     private ListBox filteredListBox = new ListBox();
-    private ListBox _G7ivDjKSWf2SeDSWz8guaPhevtH = new ListBox();
+    private ListBox profileUsersListBox = new ListBox();
 
     // Voice engines and output device
     private ComboBox deviceComboBox = new ComboBox();
@@ -301,7 +301,7 @@ public partial class MainForm : Form
         toolStrip.Items.Add(speechDropDown);
         trayContextMenu.Items.AddRange(new ToolStripItem[] { trayShowMenuItem, trayStopMenuItem, closeMenuItem, exitMenuItem });
         listContextMenu.Items.AddRange(new ToolStripItem[] { activateItem, playItem, forcedMenuItem, editViewerMenuItem, nicknameMenuItem, resetNicknameMenuItem });
-        listViewContextMenu.Items.AddRange(new ToolStripItem[] { fileMenuItem, clearItem, menuSeparator, _O020ZxVPiFO32HSidbmaeinBf0i });
+        listViewContextMenu.Items.AddRange(new ToolStripItem[] { fileMenuItem, clearItem, menuSeparator, clearPastMenuItem });
         contextMenu.Items.AddRange(new ToolStripItem[] { menuItemSetDefault, menuItemClearSelection });
         voiceContextMenu.Items.AddRange(new ToolStripItem[] { defaultVoiceMenuItem, menuItemEdit });
 
@@ -313,9 +313,9 @@ public partial class MainForm : Form
             AddPage("Rewards", itemList, speakerComboBox, editButton, ignoredCheckBox, sayInputCheckBox,
                 eventListView, templateTextBox, nameTextBox2, enableEffectsCheckBox, addButton3, cancelButton, confirmButton),
             AddPage("Events", speakCheckBox, voiceComboBox2, subscribeCheckBox, followCheckBox, raidCheckBox, raidThresholdNumeric,
-                cheerCheckBox, cheerThresholdNumeric, bitsCheckBox, bitsThresholdNumeric, giftCheckBox, _Eh2BMo0s7hWofah7GMc0oMedhTc,
+                cheerCheckBox, cheerThresholdNumeric, bitsCheckBox, bitsThresholdNumeric, giftCheckBox, alertCheckBox,
                 autoReplyCheckBox, ttsCheckBox, overrideCheckBox, speakerCheckBox, eventTree, eventListView2, stringTextBox, weightTextBox,
-                enabledCheckBox, addButton4, _eeUV81TNidm9mBR8TatDU9cT3DF, removeButton),
+                enabledCheckBox, addButton4, updateButton, removeButton),
             AddPage("Settings", enabledCheckBox3, stickyCheckBox, defaultVoiceComboBox, highlightVoiceComboBox, urlFilterComboBox,
                 volumeSlider, volumeLabel, logLevelComboBox, categoryComboBox, nameTextBox3, browseButton, saveNameButton,
                 boundControl1, boundControl2, boundControl3, boundControl4, boundControl5, boundControl6, boundControl7, boundControl8,
@@ -329,16 +329,16 @@ public partial class MainForm : Form
                 deleteWordButton),
             AddPage("Integrations", checkBoxChatAutoConnect, checkBoxChatAutoReconnect, speakButton, stopButton,
                 pictureBoxLogo, labelTitle, profilePictureBox, descriptionBox, statusPictureBox, buttonSignIn, secondaryButton, replayButton,
-                checkBoxMonitorAutoConnect, checkBoxMonitorAutoReconnect, textBoxToken, _7zsc4rgEc1GTQ7l2210xAwgmpeDA, startButton),
+                checkBoxMonitorAutoConnect, checkBoxMonitorAutoReconnect, textBoxToken, textBoxMonitor, startButton),
             AddPage("Viewers", showHiddenCheckBox, itemListBox, idTextBox, displayTextBox, roleTextBox, lastActiveTextBox,
                 autoRefreshCheckBox, filterCheckBox, forcedCheckBox, subscribedCheckBox, nicknameTextBox, selectorComboBox, itemListView),
-            AddPage("Voices", languageList, searchTextBox, addButton5, addButton, _Rr1y2lVAaNff61O19IAskRerkQO, voiceTree, deviceList,
-                languageComboBox, startTextBox, _y9mFzcEZ4vWb5M3XncalUlvnize, levelTrackBar, valueLabel, nameTextBox, clearListButton,
+            AddPage("Voices", languageList, searchTextBox, addButton5, addButton, profileDeviceComboBox, voiceTree, deviceList,
+                languageComboBox, startTextBox, rateTextBox, levelTrackBar, valueLabel, nameTextBox, clearListButton,
                 okButton, cancelButton3),
             AddPage("Commands", voiceList, nameTextBox4, voiceComboBox, addButton2, removeButton2, commandModeratorCheckBox,
                 commandSubscriberCheckBox, commandVipCheckBox, commandRegularCheckBox, commandViewerCheckBox),
-            AddPage("Ignored voices", presetComboBox, newNameTextBox, createButton, _3NXnt5zaxATHny1iIaib9xOdm0f, filteredListBox,
-                _G7ivDjKSWf2SeDSWz8guaPhevtH, activeListBox, primaryList),
+            AddPage("Ignored voices", presetComboBox, newNameTextBox, createButton, deleteProfileButton, filteredListBox,
+                profileUsersListBox, activeListBox, primaryList),
             AddPage("Engines", deviceComboBox, refreshButton, historyListBox, speakButton2, windowsEngineButton,
                 welderiaPasswordBox, allaVelPasswordBox, amazonEngineButton, configPathTextBox, configBrowseButton, googleEngineButton,
                 serviceFileBox, watsonEngineButton, secretTextBox, revealButton, azureRegionBox, azureEngineButton,
@@ -400,7 +400,7 @@ public partial class MainForm : Form
         stringTextBox.TextChanged += UpdateButtonStates;
         weightTextBox.TextChanged += UpdateButtonStates;
         addButton4.Click += AddEntry;
-        _eeUV81TNidm9mBR8TatDU9cT3DF.Click += ApplyFieldsToEntry;
+        updateButton.Click += ApplyFieldsToEntry;
         removeButton.Click += LoadSelectedEntry;
         urlFilterComboBox.SelectedIndexChanged += OnFilterModeChanged;
         commandsListBox.SelectedIndexChanged += OnCommandSelectionChanged;
@@ -424,9 +424,9 @@ public partial class MainForm : Form
         presetComboBox.SelectedIndexChanged += ShowSelectedProfile;
         newNameTextBox.TextChanged += UpdateCreateButton;
         createButton.Click += CreateProfile;
-        _3NXnt5zaxATHny1iIaib9xOdm0f.Click += DeleteProfile;
+        deleteProfileButton.Click += DeleteProfile;
         filteredListBox.MouseUp += HandleIncludedListMouseUp;
-        _G7ivDjKSWf2SeDSWz8guaPhevtH.MouseUp += HandleTagListMouseUp;
+        profileUsersListBox.MouseUp += HandleTagListMouseUp;
         activeListBox.MouseUp += HandleSecondaryListMouseUp;
         primaryList.MouseUp += HandlePrimaryListMouseUp;
         activateItem.Click += OnActivateClick;
@@ -435,7 +435,7 @@ public partial class MainForm : Form
         editViewerMenuItem.Click += OnSelectionChanged;
         nicknameMenuItem.Click += OnRenameVoice;
         resetNicknameMenuItem.Click += OnResetNicknameClick;
-        _O020ZxVPiFO32HSidbmaeinBf0i.Click += OnClearPastClick;
+        clearPastMenuItem.Click += OnClearPastClick;
         itemListBox2.MouseDoubleClick += OnReplayItemClick;
         welderiaPasswordBox.TextChanged += OnAwsAccessKeyChanged;
         allaVelPasswordBox.TextChanged += OnAwsSecretKeyChanged;

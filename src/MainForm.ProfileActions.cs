@@ -103,7 +103,7 @@ public partial class MainForm : Form
         // Selects the device whose entry matches the profile; FindIndex returns -1 when none
         // matches, and SelectedIndex -1 leaves the combo box with no selection.
         var deviceIndex = this.userBuffer.FindIndex(selection.MatchesDeviceVoice);
-        this._Rr1y2lVAaNff61O19IAskRerkQO.SelectedIndex = deviceIndex;
+        this.profileDeviceComboBox.SelectedIndex = deviceIndex;
     }
 
     private void OnProfileDeviceChanged(object sender, EventArgs e)
@@ -119,7 +119,7 @@ public partial class MainForm : Form
             throw new ArgumentNullException(Module.t<string>(-739433717));
         }
 
-        if (this._Rr1y2lVAaNff61O19IAskRerkQO.SelectedItem is AudioDevice device)
+        if (this.profileDeviceComboBox.SelectedItem is AudioDevice device)
         {
             this.deviceRegistry.SetAudioDevice(item.Profile, device.Identifier);
         }

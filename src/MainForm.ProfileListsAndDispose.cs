@@ -40,8 +40,8 @@ public partial class MainForm : Form
         IEnumerable<string> available = changeNotifier.VoiceOptions.Select(voice => voice.DisplayName).Except(list2);
         filteredListBox.Items.Clear();
         filteredListBox.Items.AddRange(available.OrderBy(name => name).Cast<object>().ToArray());
-        _G7ivDjKSWf2SeDSWz8guaPhevtH.Items.Clear();
-        _G7ivDjKSWf2SeDSWz8guaPhevtH.Items.AddRange(list2.OrderBy(name => name).Cast<object>().ToArray());
+        profileUsersListBox.Items.Clear();
+        profileUsersListBox.Items.AddRange(list2.OrderBy(name => name).Cast<object>().ToArray());
         // This pair keeps the order of the voice options and of the profile's first list, unlike
         // the sorted pair above.
         IEnumerable<string> remaining = changeNotifier.VoiceOptions.Select(voice => voice.DisplayName).Except(list);

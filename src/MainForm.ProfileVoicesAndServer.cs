@@ -15,7 +15,7 @@ public partial class MainForm : Form
             return;
 
         startTextBox.Text = item.Modifier.Pitch.ToString();
-        _y9mFzcEZ4vWb5M3XncalUlvnize.Text = item.Modifier.Rate.ToString();
+        rateTextBox.Text = item.Modifier.Rate.ToString();
         // Volume is stored as a fraction and the track bar as a whole percent, so 0.75 shows as
         // 75; the cast truncates any remainder.
         levelTrackBar.Value = (int)(item.Modifier.Volume * 100f);
@@ -80,7 +80,7 @@ public partial class MainForm : Form
         var voice = new SpeechMarker
         {
             Pitch = DoubleParsingExtensions.ParseDouble(startTextBox.Text),
-            Rate = DoubleParsingExtensions.ParseDouble(_y9mFzcEZ4vWb5M3XncalUlvnize.Text),
+            Rate = DoubleParsingExtensions.ParseDouble(rateTextBox.Text),
             Volume = levelTrackBar.Value / 100f
         };
 
@@ -99,7 +99,7 @@ public partial class MainForm : Form
     {
         nameTextBox.Text = "This is a test message.";
         startTextBox.Text = "0";
-        _y9mFzcEZ4vWb5M3XncalUlvnize.Text = "0";
+        rateTextBox.Text = "0";
         // 100 on the track bar means full volume, a fraction of 1.
         levelTrackBar.Value = 100;
         languageComboBox.SelectedIndex = 0;
@@ -117,7 +117,7 @@ public partial class MainForm : Form
         var voice = new SpeechMarker
         {
             Pitch = DoubleParsingExtensions.ParseDouble(startTextBox.Text),
-            Rate = DoubleParsingExtensions.ParseDouble(_y9mFzcEZ4vWb5M3XncalUlvnize.Text),
+            Rate = DoubleParsingExtensions.ParseDouble(rateTextBox.Text),
             Volume = levelTrackBar.Value / 100f
         };
 

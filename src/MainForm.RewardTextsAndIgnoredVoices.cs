@@ -102,10 +102,10 @@ public partial class MainForm : Form {
 		primaryList.Visible                  = profileId != null;
 		activeListBox.Visible                = profileId != null;
 		filteredListBox.Visible              = profileId != null;
-		_G7ivDjKSWf2SeDSWz8guaPhevtH.Visible = profileId != null;
+		profileUsersListBox.Visible = profileId != null;
 
 		newNameTextBox.Text                  = profileId != null ? selectedItem.Name : string.Empty;
-		_3NXnt5zaxATHny1iIaib9xOdm0f.Visible = profileId != null;
+		deleteProfileButton.Visible = profileId != null;
 		RefreshVoiceLists();
 	}
 
@@ -156,7 +156,7 @@ public partial class MainForm : Form {
 		// Only the first selected entry is moved on each mouse-up.
 		var entry = filteredListBox.SelectedItems[0] as string;
 
-		_G7ivDjKSWf2SeDSWz8guaPhevtH.Items.Add(entry);
+		profileUsersListBox.Items.Add(entry);
 		// The list boxes and the profile's Tags are changed together so the view matches what is
 		// saved and applied.
 		selectedProfile.Users.Add(entry);
@@ -167,13 +167,13 @@ public partial class MainForm : Form {
 	}
 	
 	private void HandleTagListMouseUp(object sender, MouseEventArgs e) {
-		if (_G7ivDjKSWf2SeDSWz8guaPhevtH.SelectedIndex == -1)
+		if (profileUsersListBox.SelectedIndex == -1)
 			return;
 
-		var entry = _G7ivDjKSWf2SeDSWz8guaPhevtH.SelectedItems[0] as string;
+		var entry = profileUsersListBox.SelectedItems[0] as string;
 		
 		filteredListBox.Items.Add(entry);
-		_G7ivDjKSWf2SeDSWz8guaPhevtH.Items.Remove(entry);
+		profileUsersListBox.Items.Remove(entry);
 		selectedProfile.Users.Remove(entry);
 		
 		settings.Save();

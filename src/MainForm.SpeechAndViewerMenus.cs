@@ -322,7 +322,7 @@ public partial class MainForm
 
 		var pastVoices = pastVoiceStore.GetPastVoicesCountFor( user );
 		// Shown only when the viewer has at least one past voice.
-		_O020ZxVPiFO32HSidbmaeinBf0i.Visible = pastVoices > 0;
+		clearPastMenuItem.Visible = pastVoices > 0;
 
 		// Get the item in question
 		if ( info.Item is SessionListViewItem voice )
@@ -332,7 +332,7 @@ public partial class MainForm
 			fileMenuItem.Visible = true;
 			clearItem.Visible = true;
 			menuSeparator.Visible = true;
-			_O020ZxVPiFO32HSidbmaeinBf0i.Enabled = true;
+			clearPastMenuItem.Enabled = true;
 			}
 
 		listViewContextMenu.Show( Cursor.Position );

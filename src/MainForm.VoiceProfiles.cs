@@ -73,9 +73,9 @@ public partial class MainForm : Form
 			.ThenBy(DelegateCache.Instance.IsNotEnabled)
 			.ThenBy(DelegateCache.Instance.GetNameOf));
 		voiceBindings = new BindingList<AudioDevice>(userBuffer);
-		_Rr1y2lVAaNff61O19IAskRerkQO.DataSource = voiceBindings;
-		_Rr1y2lVAaNff61O19IAskRerkQO.DropDown += AdjustDropDownWidth;
-		_Rr1y2lVAaNff61O19IAskRerkQO.SelectedIndexChanged += OnProfileDeviceChanged;
+		profileDeviceComboBox.DataSource = voiceBindings;
+		profileDeviceComboBox.DropDown += AdjustDropDownWidth;
+		profileDeviceComboBox.SelectedIndexChanged += OnProfileDeviceChanged;
 		reloadSource.VoicesChanged += ReloadDevices;
 		languageList.MouseUp += OnVoiceListMouseUp;
 		languageList.SelectedIndexChanged += RefreshVoiceTree;
@@ -119,9 +119,9 @@ public partial class MainForm : Form
 			.ThenBy(DelegateCache.Instance.HasVoiceSet)
 			.ThenBy(DelegateCache.Instance.IsNotActive)
 			.ThenBy(DelegateCache.Instance.GetLabelOf));
-		_Rr1y2lVAaNff61O19IAskRerkQO.SelectedIndexChanged -= OnProfileDeviceChanged;
+		profileDeviceComboBox.SelectedIndexChanged -= OnProfileDeviceChanged;
 		voiceBindings.ResetBindings();
-		_Rr1y2lVAaNff61O19IAskRerkQO.SelectedIndexChanged += OnProfileDeviceChanged;
+		profileDeviceComboBox.SelectedIndexChanged += OnProfileDeviceChanged;
 		RefreshVoiceTree(sender, e);
 	}
 

@@ -205,7 +205,7 @@ public partial class MainForm : Form
         // subscribeCheckBox.DataBindings.Add("[binding-property-1]", settings.events, "[setting-1]", false, DataSourceUpdateMode.OnPropertyChanged);
         // followCheckBox.DataBindings.Add("[binding-property-2]", settings.events, "[setting-2]", false, DataSourceUpdateMode.OnPropertyChanged);
         // raidCheckBox.DataBindings.Add("[binding-property-3]", settings.events, "[setting-3]", false, DataSourceUpdateMode.OnPropertyChanged);
-        // _Eh2BMo0s7hWofah7GMc0oMedhTc.DataBindings.Add("[binding-property-4]", settings.events, "[setting-4]", false, DataSourceUpdateMode.OnPropertyChanged);
+        // alertCheckBox.DataBindings.Add("[binding-property-4]", settings.events, "[setting-4]", false, DataSourceUpdateMode.OnPropertyChanged);
         // bitsThresholdNumeric.DataBindings.Add("[binding-property-5]", settings.events, "[setting-5]", false, DataSourceUpdateMode.OnPropertyChanged);
         // cheerCheckBox.DataBindings.Add("[binding-property-3]", settings.events, "[setting-6]", false, DataSourceUpdateMode.OnPropertyChanged);
         // raidThresholdNumeric.DataBindings.Add("[binding-property-6]", settings.events, "[setting-7]", false, DataSourceUpdateMode.OnPropertyChanged);

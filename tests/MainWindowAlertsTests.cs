@@ -64,7 +64,7 @@ public class MainWindowAlertsTests
             text.Text = "old greeting to %user%";
             weight.Text = "50%";
             enabled.Checked = false;
-            MainWindowTestWindow.Find<Button>(form, "_eeUV81TNidm9mBR8TatDU9cT3DF").PerformClick();
+            MainWindowTestWindow.Find<Button>(form, "updateButton").PerformClick();
 
             // Remove the second.
             list.Items[0].Selected = false;

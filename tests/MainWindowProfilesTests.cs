@@ -118,7 +118,7 @@ public class MainWindowProfilesTests
             var voice = MainWindowTestWindow.Find<ComboBox>(form, "languageComboBox");
             Assert.True(SignInServer.Eventually(() => voice.Items.Count > 2));
             var pitch = MainWindowTestWindow.Find<TextBox>(form, "startTextBox");
-            var rate = MainWindowTestWindow.Find<TextBox>(form, "_y9mFzcEZ4vWb5M3XncalUlvnize");
+            var rate = MainWindowTestWindow.Find<TextBox>(form, "rateTextBox");
             var volume = MainWindowTestWindow.Find<TrackBar>(form, "levelTrackBar");
             var add = MainWindowTestWindow.Find<Button>(form, "okButton");
             voice.SelectedIndex = 1;
@@ -152,7 +152,7 @@ public class MainWindowProfilesTests
             Assert.Equal("1", Row(list, name).SubItems[1].Text);
 
             // The profile plays on the output device chosen for it.
-            var device = MainWindowTestWindow.Find<ComboBox>(form, "_Rr1y2lVAaNff61O19IAskRerkQO");
+            var device = MainWindowTestWindow.Find<ComboBox>(form, "profileDeviceComboBox");
             device.SelectedIndex = Texts(device).ToList().FindIndex(t => t.StartsWith("Headphones"));
             Application.DoEvents();
         });
@@ -199,7 +199,7 @@ public class MainWindowProfilesTests
                 var english = voice.Items.OfType<VoiceDescriptor>().First(v => v.DisplayName.StartsWith("English"));
                 voice.SelectedItem = english;
                 MainWindowTestWindow.Find<TextBox>(form, "nameTextBox").Text = "testing this voice";
-                MainWindowTestWindow.Find<TextBox>(form, "_y9mFzcEZ4vWb5M3XncalUlvnize").Text = "2";
+                MainWindowTestWindow.Find<TextBox>(form, "rateTextBox").Text = "2";
                 MainWindowTestWindow.Find<TrackBar>(form, "levelTrackBar").Value = 90;
                 MainWindowTestWindow.Find<Button>(form, "clearListButton").PerformClick();
 
@@ -276,7 +276,7 @@ public class MainWindowProfilesTests
             MainWindowTestWindow.Find<TextBox>(form, "searchTextBox").Text = NewName();
             MainWindowTestWindow.Find<Button>(form, "addButton5").PerformClick();
             var profile = ((VoiceListItem2)list.SelectedItems[0]).Profile;
-            var device = MainWindowTestWindow.Find<ComboBox>(form, "_Rr1y2lVAaNff61O19IAskRerkQO");
+            var device = MainWindowTestWindow.Find<ComboBox>(form, "profileDeviceComboBox");
             Assert.StartsWith("Headphones", Texts(device)[2]);
             device.SelectedIndex = 2;
             var chosen = profile.AudioDevice;
@@ -303,7 +303,7 @@ public class MainWindowProfilesTests
             var presets = MainWindowTestWindow.Find<ComboBox>(form, "presetComboBox");
             var newName = MainWindowTestWindow.Find<TextBox>(form, "newNameTextBox");
             var create = MainWindowTestWindow.Find<Button>(form, "createButton");
-            var delete = MainWindowTestWindow.Find<Button>(form, "_3NXnt5zaxATHny1iIaib9xOdm0f");
+            var delete = MainWindowTestWindow.Find<Button>(form, "deleteProfileButton");
             newName.Text = name;
             Assert.True(create.Enabled);
             create.PerformClick();
@@ -317,7 +317,7 @@ public class MainWindowProfilesTests
             voices.SelectedIndex = 0;
             voiceName = (string)voices.SelectedItem;
             MainWindowTestWindow.Raise(voices, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
-            Assert.Contains(voiceName, MainWindowTestWindow.Find<ListBox>(form, "_G7ivDjKSWf2SeDSWz8guaPhevtH").Items.Cast<string>());
+            Assert.Contains(voiceName, MainWindowTestWindow.Find<ListBox>(form, "profileUsersListBox").Items.Cast<string>());
             Assert.Equal(new[] { voiceName }, BotSettings.ReadConfig().ignoredVoicesProfiles.Single(p => p.Name == name).Users);
 
             delete.PerformClick();
