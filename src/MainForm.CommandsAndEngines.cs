@@ -162,12 +162,12 @@ public partial class MainForm : Form
     private void OnVoiceListSelectionChanged(object sender, EventArgs e)
     {
         // A double-click with nothing selected (an empty list) turns no engine off.
-        if (historyListBox.SelectedItem == null)
+        if (enabledEnginesListBox.SelectedItem == null)
         {
             return;
         }
 
-        var voiceType = (VoiceType)historyListBox.SelectedItem;
+        var voiceType = (VoiceType)enabledEnginesListBox.SelectedItem;
 
         if (voiceTypes.Count != 0)
         {

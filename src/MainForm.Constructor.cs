@@ -161,36 +161,36 @@ public partial class MainForm : Form
 
         // The text boxes are filled from settings before their TextChanged handlers are attached
         // below, so loading the values does not write them back.
-        welderiaPasswordBox.Text = settings.textToSpeech.AwsAccessKeyId;
-        allaVelPasswordBox.Text = settings.textToSpeech.AwsSecretAccessKey;
+        awsAccessKeyBox.Text = settings.textToSpeech.AwsAccessKeyId;
+        awsSecretKeyBox.Text = settings.textToSpeech.AwsSecretAccessKey;
         configPathTextBox.Text = settings.textToSpeech.GoogleJsonConfig;
         serviceFileBox.Text = settings.textToSpeech.WatsonServiceFile;
         secretTextBox.Text = settings.textToSpeech.AzureSubscriptionKey;
         azureRegionBox.Text = settings.textToSpeech.AzureServiceRegion;
-        mideMexSecretBox.Text = settings.textToSpeech.WelderiaUsername;
-        ttsMonsterKeyBox.Text = settings.textToSpeech.WelderiaPassword;
+        welderiaUsernameBox.Text = settings.textToSpeech.WelderiaUsername;
+        welderiaPasswordBox.Text = settings.textToSpeech.WelderiaPassword;
         allaVelUsernameBox.Text = settings.textToSpeech.AllaVelUsername;
-        welderiaUsernameBox.Text = settings.textToSpeech.AllaVelPassword;
+        allaVelPasswordBox.Text = settings.textToSpeech.AllaVelPassword;
         mideMexClientIdBox.Text = settings.textToSpeech.MideMexClient;
-        mideMexClientBox.Text = settings.textToSpeech.MideMexSecret;
+        mideMexSecretBox.Text = settings.textToSpeech.MideMexSecret;
         // The minimum quality is shown as text. The KeyPress handler below lets only digits be
         // typed into it.
         minimumQualityBox.Text = settings.textToSpeech.MideMexMinimumQuality.ToString();
 
         toggleAllaVelButton.Click += UpdateAllaVelFields;
-        mideMexSecretBox.TextChanged += OnWelderiaUsernameChanged;
-        ttsMonsterKeyBox.TextChanged += OnWelderiaPasswordChanged;
+        welderiaUsernameBox.TextChanged += OnWelderiaUsernameChanged;
+        welderiaPasswordBox.TextChanged += OnWelderiaPasswordChanged;
         toggleTtsMonsterButton.Click += UpdateTtsMonsterFields;
         allaVelUsernameBox.TextChanged += OnAllaVelUsernameChanged;
-        welderiaUsernameBox.TextChanged += OnAllaVelPasswordChanged;
+        allaVelPasswordBox.TextChanged += OnAllaVelPasswordChanged;
         toggleMideMexButton.Click += UpdateMideMexFields;
         mideMexClientIdBox.TextChanged += OnMideMexClientChanged;
-        mideMexClientBox.TextChanged += OnMideMexSecretChanged;
+        mideMexSecretBox.TextChanged += OnMideMexSecretChanged;
         minimumQualityBox.KeyPress += FilterDigitKeys;
         minimumQualityBox.TextChanged += OnMinimumQualityChanged;
-        toggleVoiceButton.Click += UpdateVoiceFields;
-        ttsMonsterApiKeyBox.TextChanged += OnTtsMonsterUserIdChanged;
-        ttsMonsterUserIdBox.TextChanged += OnTtsMonsterApiKeyChanged;
+        toggleWelderiaButton.Click += UpdateVoiceFields;
+        ttsMonsterUserIdBox.TextChanged += OnTtsMonsterUserIdChanged;
+        ttsMonsterApiKeyBox.TextChanged += OnTtsMonsterApiKeyChanged;
 
         // These subscriptions follow Initialize() above, so an Initialized or Stopped event raised
         // during that call does not reach these handlers.

@@ -225,10 +225,10 @@ public partial class MainForm : Form
     // Voice engines and output device
     private ComboBox deviceComboBox = new ComboBox();
     private Button refreshButton = new Button();
-    private ListBox historyListBox = new ListBox();
+    private ListBox enabledEnginesListBox = new ListBox();
     private Button speakButton2 = new Button();
-    private TextBox welderiaPasswordBox = new TextBox();
-    private TextBox allaVelPasswordBox = new TextBox();
+    private TextBox awsAccessKeyBox = new TextBox();
+    private TextBox awsSecretKeyBox = new TextBox();
     private Button amazonEngineButton = new Button();
     private TextBox configPathTextBox = new TextBox();
     private Button configBrowseButton = new Button();
@@ -241,21 +241,21 @@ public partial class MainForm : Form
     private TextBox azureRegionBox = new TextBox();
     private Button azureEngineButton = new Button();
     private Button windowsEngineButton = new Button();
-    private TextBox mideMexSecretBox = new TextBox();
-    private TextBox ttsMonsterKeyBox = new TextBox();
-    private Button toggleVoiceButton = new Button();
+    private TextBox welderiaUsernameBox = new TextBox();
+    private TextBox welderiaPasswordBox = new TextBox();
+    private Button toggleWelderiaButton = new Button();
     private Button welderiaEngineButton = new Button();
     private TextBox allaVelUsernameBox = new TextBox();
-    private TextBox welderiaUsernameBox = new TextBox();
+    private TextBox allaVelPasswordBox = new TextBox();
     private Button toggleAllaVelButton = new Button();
     private Button allaVelEngineButton = new Button();
     private TextBox mideMexClientIdBox = new TextBox();
-    private TextBox mideMexClientBox = new TextBox();
+    private TextBox mideMexSecretBox = new TextBox();
     private TextBox minimumQualityBox = new TextBox();
     private Button toggleMideMexButton = new Button();
     private Button mideMexEngineButton = new Button();
-    private TextBox ttsMonsterApiKeyBox = new TextBox();
     private TextBox ttsMonsterUserIdBox = new TextBox();
+    private TextBox ttsMonsterApiKeyBox = new TextBox();
     private Button toggleTtsMonsterButton = new Button();
     private Button ttsMonsterEngineButton = new Button();
 
@@ -339,12 +339,12 @@ public partial class MainForm : Form
                 commandSubscriberCheckBox, commandVipCheckBox, commandRegularCheckBox, commandViewerCheckBox),
             AddPage("Ignored voices", presetComboBox, newNameTextBox, createButton, deleteProfileButton, filteredListBox,
                 profileUsersListBox, activeListBox, primaryList),
-            AddPage("Engines", deviceComboBox, refreshButton, historyListBox, speakButton2, windowsEngineButton,
-                welderiaPasswordBox, allaVelPasswordBox, amazonEngineButton, configPathTextBox, configBrowseButton, googleEngineButton,
+            AddPage("Engines", deviceComboBox, refreshButton, enabledEnginesListBox, speakButton2, windowsEngineButton,
+                awsAccessKeyBox, awsSecretKeyBox, amazonEngineButton, configPathTextBox, configBrowseButton, googleEngineButton,
                 serviceFileBox, watsonEngineButton, secretTextBox, revealButton, azureRegionBox, azureEngineButton,
-                mideMexSecretBox, ttsMonsterKeyBox, toggleVoiceButton, welderiaEngineButton, allaVelUsernameBox, welderiaUsernameBox,
-                toggleAllaVelButton, allaVelEngineButton, mideMexClientIdBox, mideMexClientBox, minimumQualityBox, toggleMideMexButton,
-                mideMexEngineButton, ttsMonsterApiKeyBox, ttsMonsterUserIdBox, toggleTtsMonsterButton, ttsMonsterEngineButton),
+                welderiaUsernameBox, welderiaPasswordBox, toggleWelderiaButton, welderiaEngineButton, allaVelUsernameBox, allaVelPasswordBox,
+                toggleAllaVelButton, allaVelEngineButton, mideMexClientIdBox, mideMexSecretBox, minimumQualityBox, toggleMideMexButton,
+                mideMexEngineButton, ttsMonsterUserIdBox, ttsMonsterApiKeyBox, toggleTtsMonsterButton, ttsMonsterEngineButton),
             AddPage("Server", autoStartCheckBox, tokenTextBox, userTextBox, hostTextBox, deleteButton, saveButton),
             hiddenTabPage
         });
@@ -437,13 +437,13 @@ public partial class MainForm : Form
         resetNicknameMenuItem.Click += OnResetNicknameClick;
         clearPastMenuItem.Click += OnClearPastClick;
         itemListBox2.MouseDoubleClick += OnReplayItemClick;
-        welderiaPasswordBox.TextChanged += OnAwsAccessKeyChanged;
-        allaVelPasswordBox.TextChanged += OnAwsSecretKeyChanged;
+        awsAccessKeyBox.TextChanged += OnAwsAccessKeyChanged;
+        awsSecretKeyBox.TextChanged += OnAwsSecretKeyChanged;
         secretTextBox.TextChanged += OnAzureKeyChanged;
         azureRegionBox.TextChanged += OnAzureRegionChanged;
         revealButton.Click += OnRevealSecretToggled;
         configBrowseButton.Click += OnBrowseConfigClicked;
-        historyListBox.DoubleClick += OnVoiceListSelectionChanged;
+        enabledEnginesListBox.DoubleClick += OnVoiceListSelectionChanged;
         windowsEngineButton.Click += (sender, e) => EnableWindowsVoices();
         amazonEngineButton.Click += (sender, e) => SaveAwsCredentials();
         googleEngineButton.Click += (sender, e) => EnableGoogleVoices();

@@ -13,13 +13,13 @@ public partial class MainForm : Form
 		{
 			return;
 		}
-		if (string.IsNullOrEmpty(ttsMonsterApiKeyBox.Text) || string.IsNullOrEmpty(ttsMonsterUserIdBox.Text))
+		if (string.IsNullOrEmpty(ttsMonsterUserIdBox.Text) || string.IsNullOrEmpty(ttsMonsterApiKeyBox.Text))
 		{
 			MessageBox.Show(Module.s<string>(2067356105), Module.t<string>(-1697865401), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			return;
 		}
-		settings.textToSpeech.TtsMonsterUserId = ttsMonsterApiKeyBox.Text;
-		settings.textToSpeech.TtsMonsterApiKey = ttsMonsterUserIdBox.Text;
+		settings.textToSpeech.TtsMonsterUserId = ttsMonsterUserIdBox.Text;
+		settings.textToSpeech.TtsMonsterApiKey = ttsMonsterApiKeyBox.Text;
 		try
 		{
 			// A false result without an exception leaves everything disabled and shows no message,
@@ -49,13 +49,13 @@ public partial class MainForm : Form
 		{
 			return;
 		}
-		if (string.IsNullOrEmpty(mideMexClientIdBox.Text) || string.IsNullOrEmpty(mideMexClientBox.Text))
+		if (string.IsNullOrEmpty(mideMexClientIdBox.Text) || string.IsNullOrEmpty(mideMexSecretBox.Text))
 		{
 			MessageBox.Show(Module.r<string>(2011756447), Module.q<string>(-1519543713), MessageBoxButtons.OK, MessageBoxIcon.Hand);
 			return;
 		}
 		settings.textToSpeech.MideMexClient = mideMexClientIdBox.Text;
-		settings.textToSpeech.MideMexSecret = mideMexClientBox.Text;
+		settings.textToSpeech.MideMexSecret = mideMexSecretBox.Text;
 		// Non-numeric or empty quality text leaves the stored minimum quality as it was.
 		if (int.TryParse(minimumQualityBox.Text, out var quality))
 		{

@@ -27,16 +27,16 @@ public partial class MainForm : Form
             return;
         }
 
-        // The Welderia username is read from mideMexSecretBox and the password from
-        // ttsMonsterKeyBox; both must be non-empty before anything is stored.
-        if (string.IsNullOrEmpty(mideMexSecretBox.Text))
+        // The Welderia username is read from welderiaUsernameBox and the password from
+        // welderiaPasswordBox; both must be non-empty before anything is stored.
+        if (string.IsNullOrEmpty(welderiaUsernameBox.Text))
         {
             MessageBox.Show(Module.p<string>(1581254099), Module.q<string>(-1519543713), MessageBoxButtons.OK,
                 MessageBoxIcon.Hand);
             return;
         }
 
-        if (string.IsNullOrEmpty(ttsMonsterKeyBox.Text))
+        if (string.IsNullOrEmpty(welderiaPasswordBox.Text))
         {
             MessageBox.Show(Module.p<string>(1581254099), Module.q<string>(-1519543713), MessageBoxButtons.OK,
                 MessageBoxIcon.Hand);
@@ -45,8 +45,8 @@ public partial class MainForm : Form
 
         // Credentials are stored before the check so the awaited call can read them; they stay
         // stored even if the check fails or throws.
-        settings.textToSpeech.WelderiaUsername = mideMexSecretBox.Text;
-        settings.textToSpeech.WelderiaPassword = ttsMonsterKeyBox.Text;
+        settings.textToSpeech.WelderiaUsername = welderiaUsernameBox.Text;
+        settings.textToSpeech.WelderiaPassword = welderiaPasswordBox.Text;
 
         try
         {
@@ -81,23 +81,23 @@ public partial class MainForm : Form
             return;
         }
 
-        // AWS keys come from welderiaPasswordBox and allaVelPasswordBox.
-        if (string.IsNullOrEmpty(welderiaPasswordBox.Text))
+        // AWS keys come from awsAccessKeyBox and awsSecretKeyBox.
+        if (string.IsNullOrEmpty(awsAccessKeyBox.Text))
         {
             MessageBox.Show(Module.r<string>(1352878787), Module.s<string>(-919664492), MessageBoxButtons.OK,
                 MessageBoxIcon.Hand);
             return;
         }
 
-        if (string.IsNullOrEmpty(allaVelPasswordBox.Text))
+        if (string.IsNullOrEmpty(awsSecretKeyBox.Text))
         {
             MessageBox.Show(Module.r<string>(1352878787), Module.s<string>(-919664492), MessageBoxButtons.OK,
                 MessageBoxIcon.Hand);
             return;
         }
 
-        settings.textToSpeech.AwsAccessKeyId = welderiaPasswordBox.Text;
-        settings.textToSpeech.AwsSecretAccessKey = allaVelPasswordBox.Text;
+        settings.textToSpeech.AwsAccessKeyId = awsAccessKeyBox.Text;
+        settings.textToSpeech.AwsSecretAccessKey = awsSecretKeyBox.Text;
 
         try
         {
@@ -127,7 +127,7 @@ public partial class MainForm : Form
             return;
         }
 
-        // The AllaVel password comes from welderiaUsernameBox.
+        // The AllaVel password comes from allaVelPasswordBox.
         if (string.IsNullOrEmpty(allaVelUsernameBox.Text))
         {
             MessageBox.Show(Module.s<string>(2090246117), Module.s<string>(-919664492), MessageBoxButtons.OK,
@@ -135,7 +135,7 @@ public partial class MainForm : Form
             return;
         }
 
-        if (string.IsNullOrEmpty(welderiaUsernameBox.Text))
+        if (string.IsNullOrEmpty(allaVelPasswordBox.Text))
         {
             MessageBox.Show(Module.s<string>(2090246117), Module.s<string>(-919664492), MessageBoxButtons.OK,
                 MessageBoxIcon.Hand);
@@ -143,7 +143,7 @@ public partial class MainForm : Form
         }
 
         settings.textToSpeech.AllaVelUsername = allaVelUsernameBox.Text;
-        settings.textToSpeech.AllaVelPassword = welderiaUsernameBox.Text;
+        settings.textToSpeech.AllaVelPassword = allaVelPasswordBox.Text;
 
         try
         {

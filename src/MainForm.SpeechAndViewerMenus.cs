@@ -30,7 +30,7 @@ public partial class MainForm
 
 		// Every supported voice type starts disabled before the history list is bound.
 		changeNotifier.SupportedVoiceTypes.ForEach( handler.DisableVoice );
-		historyListBox.DataSource = voiceTypes;
+		enabledEnginesListBox.DataSource = voiceTypes;
 		}
 
 	/// <summary>

@@ -261,7 +261,7 @@ public class MainWindowOptionsTests : IDisposable
             ("googleEngineButton", VoiceType.Google, "googleEngineButton"),
             ("watsonEngineButton", VoiceType.Watson, "watsonEngineButton"),
             ("azureEngineButton", VoiceType.MicrosoftAzure, "azureEngineButton"),
-            ("toggleVoiceButton", VoiceType.WelderiaCloud, "welderiaEngineButton"),
+            ("toggleWelderiaButton", VoiceType.WelderiaCloud, "welderiaEngineButton"),
             ("toggleAllaVelButton", VoiceType.CereVoiceCloud, "allaVelEngineButton"),
             ("toggleMideMexButton", VoiceType.MideMex, "mideMexEngineButton"),
             ("toggleTtsMonsterButton", VoiceType.TtsMonster, "ttsMonsterEngineButton"),
@@ -274,18 +274,18 @@ public class MainWindowOptionsTests : IDisposable
                 {
                     var engine = services.GetRequiredService<SpeechEngine>();
                     // With no engine enabled the list is empty: a double-click on it turns nothing off.
-                    var enabled = Find<ListBox>(form, "historyListBox");
+                    var enabled = Find<ListBox>(form, "enabledEnginesListBox");
                     Assert.Equal(0, enabled.Items.Count);
                     Raise(enabled, "OnDoubleClick", EventArgs.Empty);
                     foreach (var (box, text) in new[]
                     {
-                        ("welderiaPasswordBox", "aws key"), ("allaVelPasswordBox", "aws secret"),
+                        ("awsAccessKeyBox", "aws key"), ("awsSecretKeyBox", "aws secret"),
                         ("configPathTextBox", google), ("serviceFileBox", "http://127.0.0.1/watson"),
                         ("secretTextBox", "azure key"), ("azureRegionBox", "westeurope"),
-                        ("mideMexSecretBox", "welderia user"), ("ttsMonsterKeyBox", "welderia password"),
-                        ("allaVelUsernameBox", "cerevoice user"), ("welderiaUsernameBox", "cerevoice password"),
-                        ("mideMexClientIdBox", "midemex client"), ("mideMexClientBox", "midemex secret"), ("minimumQualityBox", "50"),
-                        ("ttsMonsterApiKeyBox", "monster user"), ("ttsMonsterUserIdBox", "monster key"),
+                        ("welderiaUsernameBox", "welderia user"), ("welderiaPasswordBox", "welderia password"),
+                        ("allaVelUsernameBox", "cerevoice user"), ("allaVelPasswordBox", "cerevoice password"),
+                        ("mideMexClientIdBox", "midemex client"), ("mideMexSecretBox", "midemex secret"), ("minimumQualityBox", "50"),
+                        ("ttsMonsterUserIdBox", "monster user"), ("ttsMonsterApiKeyBox", "monster key"),
                     })
                         Find<TextBox>(form, box).Text = text;
 
@@ -301,7 +301,7 @@ public class MainWindowOptionsTests : IDisposable
                 Run((form, services) =>
                 {
                     var engine = services.GetRequiredService<SpeechEngine>();
-                    var enabled = Find<ListBox>(form, "historyListBox");
+                    var enabled = Find<ListBox>(form, "enabledEnginesListBox");
                     Assert.True(SignInServer.Eventually(() => enabled.Items.Count == engines.Length));
                     Assert.All(engines, e => Assert.False(Find<Button>(form, e.Item3).Enabled));
                     enabled.SelectedItem = VoiceType.WelderiaCloud;
@@ -333,7 +333,7 @@ public class MainWindowOptionsTests : IDisposable
             Run((form, services) =>
             {
                 Find<TextBox>(form, "mideMexClientIdBox").Text = "midemex client";
-                Find<TextBox>(form, "mideMexClientBox").Text = "midemex secret";
+                Find<TextBox>(form, "mideMexSecretBox").Text = "midemex secret";
                 Find<TextBox>(form, "minimumQualityBox").Text = "";
                 Find<Button>(form, "toggleMideMexButton").PerformClick();
                 Assert.True(SignInServer.Eventually(() => !Find<Button>(form, "mideMexEngineButton").Enabled), "MideMex was not enabled");
