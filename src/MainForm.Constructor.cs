@@ -119,10 +119,10 @@ public partial class MainForm : Form
         });
         foreach (var profile in deviceRegistry.Profiles)
         {
-            // Each profile is added both to voiceOptions and to languageList, so the two stay in
+            // Each profile is added both to voiceOptions and to profileList, so the two stay in
             // the same order apart from the leading Default entry.
             voiceOptions.Add(new VoiceProfileSnapshot(profile));
-            languageList.Items.Add(new VoiceListItem2(profile));
+            profileList.Items.Add(new VoiceListItem2(profile));
         }
         deviceRegistry.ProfileAdded += AppendLogItem;
         deviceRegistry.ProfileRemoved += RemoveVoiceOption;

@@ -195,8 +195,8 @@ public partial class MainForm : Form
     // Voice profiles
     private ComboBox profileDeviceComboBox = new ComboBox();
     private TreeView voiceTree = new TreeView();
-    private TextBox nameTextBox = new TextBox();
-    private TextBox startTextBox = new TextBox();
+    private TextBox testMessageTextBox = new TextBox();
+    private TextBox pitchTextBox = new TextBox();
     private TextBox rateTextBox = new TextBox();
     private Label valueLabel = new Label();
     private ContextMenuStrip voiceContextMenu = new ContextMenuStrip();
@@ -279,20 +279,20 @@ public partial class MainForm : Form
         cancelButton2 = new Button();
         clearButton = new Button();
         closeButton = new Button();
-        languageList = new ListView();
+        profileList = new ListView();
         contextMenu = new ContextMenuStrip();
-        menuItemSetDefault = new ToolStripMenuItem();
-        menuItemClearSelection = new ToolStripMenuItem();
-        deviceList = new ListView();
-        okButton = new Button();
-        cancelButton3 = new Button();
-        languageComboBox = new ComboBox();
-        clearListButton = new Button();
-        defaultVoiceMenuItem = new ToolStripMenuItem();
-        menuItemEdit = new ToolStripMenuItem();
-        addButton = new Button();
-        searchTextBox = new TextBox();
-        addButton5 = new Button();
+        deleteProfileMenuItem = new ToolStripMenuItem();
+        duplicateProfileMenuItem = new ToolStripMenuItem();
+        profileVoiceList = new ListView();
+        addVoiceButton = new Button();
+        resetVoiceButton = new Button();
+        voiceNameComboBox = new ComboBox();
+        testVoiceButton = new Button();
+        removeVoiceMenuItem = new ToolStripMenuItem();
+        clearVoicesMenuItem = new ToolStripMenuItem();
+        renameProfileButton = new Button();
+        profileNameTextBox = new TextBox();
+        addProfileButton = new Button();
         voiceComboBox = new ComboBox();
         levelTrackBar = new TrackBar();
         SuspendLayout();
@@ -302,8 +302,8 @@ public partial class MainForm : Form
         trayContextMenu.Items.AddRange(new ToolStripItem[] { trayShowMenuItem, trayStopMenuItem, closeMenuItem, exitMenuItem });
         listContextMenu.Items.AddRange(new ToolStripItem[] { activateItem, playItem, forcedMenuItem, editViewerMenuItem, nicknameMenuItem, resetNicknameMenuItem });
         listViewContextMenu.Items.AddRange(new ToolStripItem[] { fileMenuItem, clearItem, menuSeparator, clearPastMenuItem });
-        contextMenu.Items.AddRange(new ToolStripItem[] { menuItemSetDefault, menuItemClearSelection });
-        voiceContextMenu.Items.AddRange(new ToolStripItem[] { defaultVoiceMenuItem, menuItemEdit });
+        contextMenu.Items.AddRange(new ToolStripItem[] { deleteProfileMenuItem, duplicateProfileMenuItem });
+        voiceContextMenu.Items.AddRange(new ToolStripItem[] { removeVoiceMenuItem, clearVoicesMenuItem });
 
         mainTabControl.Dock = DockStyle.Fill;
         mainTabControl.TabPages.AddRange(new[]
@@ -332,9 +332,9 @@ public partial class MainForm : Form
                 checkBoxMonitorAutoConnect, checkBoxMonitorAutoReconnect, textBoxToken, textBoxMonitor, startButton),
             AddPage("Viewers", showHiddenCheckBox, itemListBox, idTextBox, displayTextBox, roleTextBox, lastActiveTextBox,
                 autoRefreshCheckBox, filterCheckBox, forcedCheckBox, subscribedCheckBox, nicknameTextBox, selectorComboBox, itemListView),
-            AddPage("Voices", languageList, searchTextBox, addButton5, addButton, profileDeviceComboBox, voiceTree, deviceList,
-                languageComboBox, startTextBox, rateTextBox, levelTrackBar, valueLabel, nameTextBox, clearListButton,
-                okButton, cancelButton3),
+            AddPage("Voices", profileList, profileNameTextBox, addProfileButton, renameProfileButton, profileDeviceComboBox, voiceTree, profileVoiceList,
+                voiceNameComboBox, pitchTextBox, rateTextBox, levelTrackBar, valueLabel, testMessageTextBox, testVoiceButton,
+                addVoiceButton, resetVoiceButton),
             AddPage("Commands", voiceList, nameTextBox4, voiceComboBox, addButton2, removeButton2, commandModeratorCheckBox,
                 commandSubscriberCheckBox, commandVipCheckBox, commandRegularCheckBox, commandViewerCheckBox),
             AddPage("Ignored voices", presetComboBox, newNameTextBox, createButton, deleteProfileButton, filteredListBox,
@@ -368,7 +368,7 @@ public partial class MainForm : Form
             }
         }
 
-        foreach (var listView in new[] { itemList, eventListView, eventListView2, entryListView, itemListView, languageList, deviceList, voiceList })
+        foreach (var listView in new[] { itemList, eventListView, eventListView2, entryListView, itemListView, profileList, profileVoiceList, voiceList })
         {
             listView.View = View.Details;
             listView.FullRowSelect = true;

@@ -8,33 +8,33 @@ public partial class MainForm : Form
     {
         // Everything below describes exactly one profile; with zero or several selected, the voice
         // list is emptied and confirming is disabled.
-        if (this.languageList.SelectedItems.Count != 1)
+        if (this.profileList.SelectedItems.Count != 1)
         {
-            this.okButton.Enabled = false;
-            this.deviceList.Items.Clear();
+            this.addVoiceButton.Enabled = false;
+            this.profileVoiceList.Items.Clear();
             return;
         }
 
         var selection = new SelectionState();
-        selection.Context = this.languageList.SelectedItems[0] as VoiceListItem2;
+        selection.Context = this.profileList.SelectedItems[0] as VoiceListItem2;
         if (selection.Context == null)
         {
             throw new ArgumentNullException(Module.q<string>(36787043));
         }
 
         // Clears before BeginUpdate so the list is emptied even if filling it fails part way.
-        this.deviceList.Items.Clear();
-        this.deviceList.BeginUpdate();
+        this.profileVoiceList.Items.Clear();
+        this.profileVoiceList.BeginUpdate();
 
         foreach (var voice in selection.Context.Profile.Voices)
         {
-            this.deviceList.Items.Add(new ScoreListViewItem(voice));
+            this.profileVoiceList.Items.Add(new ScoreListViewItem(voice));
         }
 
-        this.deviceList.EndUpdate();
+        this.profileVoiceList.EndUpdate();
 
-        this.searchTextBox.Text = selection.Context.Profile.Name;
-        this.okButton.Enabled = true;
+        this.profileNameTextBox.Text = selection.Context.Profile.Name;
+        this.addVoiceButton.Enabled = true;
 
         this.voiceTree.BeginUpdate();
         this.voiceTree.Nodes.Clear();
@@ -108,12 +108,12 @@ public partial class MainForm : Form
 
     private void OnProfileDeviceChanged(object sender, EventArgs e)
     {
-        if (this.languageList.SelectedItems.Count != 1)
+        if (this.profileList.SelectedItems.Count != 1)
         {
             return;
         }
 
-        var item = this.languageList.SelectedItems[0] as VoiceListItem2;
+        var item = this.profileList.SelectedItems[0] as VoiceListItem2;
         if (item == null)
         {
             throw new ArgumentNullException(Module.t<string>(-739433717));
@@ -125,14 +125,14 @@ public partial class MainForm : Form
         }
     }
 
-    private void OnLanguageSelectionChanged(object sender, EventArgs e)
+    private void OnDeleteProfileClick(object sender, EventArgs e)
     {
-        if (this.languageList.SelectedItems.Count != 1)
+        if (this.profileList.SelectedItems.Count != 1)
         {
             return;
         }
 
-        var item = this.languageList.SelectedItems[0] as VoiceListItem2;
+        var item = this.profileList.SelectedItems[0] as VoiceListItem2;
         if (item == null)
         {
             throw new ArgumentNullException(Module.q<string>(36787043));
@@ -142,18 +142,18 @@ public partial class MainForm : Form
         // cleared first so the removal does not leave a stale selected item.
         this.deviceRegistry.RemoveProfile(item.Profile);
 
-        this.languageList.SelectedItems.Clear();
-        this.languageList.Items.Remove(item);
+        this.profileList.SelectedItems.Clear();
+        this.profileList.Items.Remove(item);
     }
 
-    private void PopulateVoices(object sender, EventArgs e)
+    private void OnDuplicateProfileClick(object sender, EventArgs e)
     {
-        if (this.languageList.SelectedItems.Count != 1)
+        if (this.profileList.SelectedItems.Count != 1)
         {
             return;
         }
 
-        var item = this.languageList.SelectedItems[0] as VoiceListItem2;
+        var item = this.profileList.SelectedItems[0] as VoiceListItem2;
         if (item == null)
         {
             throw new ArgumentNullException(Module.s<string>(-484754264));
@@ -179,79 +179,79 @@ public partial class MainForm : Form
         }
     }
 
-    private void OnSearchTextChanged(object sender, EventArgs e)
+    private void OnProfileNameTextChanged(object sender, EventArgs e)
     {
-        var nameExists = this.deviceRegistry.ProfileNameExists(this.searchTextBox.Text);
+        var nameExists = this.deviceRegistry.ProfileNameExists(this.profileNameTextBox.Text);
 
-        if (this.languageList.SelectedItems.Count == 1)
+        if (this.profileList.SelectedItems.Count == 1)
         {
-            var item = this.languageList.SelectedItems[0] as VoiceListItem2;
+            var item = this.profileList.SelectedItems[0] as VoiceListItem2;
             if (item == null)
             {
                 throw new ArgumentNullException(Module.r<string>(-1071393899));
             }
 
-            var nameChanged = item.Profile.Name != this.searchTextBox.Text;
+            var nameChanged = item.Profile.Name != this.profileNameTextBox.Text;
             // Renaming is blocked only when the text differs from the current name and already
             // belongs to another profile; keeping the same name leaves the button enabled.
-            this.addButton.Enabled = !(nameChanged & nameExists);
+            this.renameProfileButton.Enabled = !(nameChanged & nameExists);
         }
 
         // Adding a profile is allowed only for a name no profile uses yet, whether or not a
         // profile is selected.
-        this.addButton5.Enabled = !nameExists;
+        this.addProfileButton.Enabled = !nameExists;
     }
 
-    private void OnAddVoiceClicked(object sender, EventArgs e)
+    private void OnAddProfileClick(object sender, EventArgs e)
     {
-        this.deviceRegistry.AddProfile(this.searchTextBox.Text);
+        this.deviceRegistry.AddProfile(this.profileNameTextBox.Text);
     }
 
     private void OnRenameClicked(object sender, EventArgs e)
     {
-        if (this.languageList.SelectedItems.Count != 1)
+        if (this.profileList.SelectedItems.Count != 1)
         {
             return;
         }
 
-        var item = this.languageList.SelectedItems[0] as VoiceListItem2;
+        var item = this.profileList.SelectedItems[0] as VoiceListItem2;
         if (item == null)
         {
             throw new ArgumentNullException(Module.q<string>(36787043));
         }
 
-        this.deviceRegistry.RenameProfile(item.Profile, this.searchTextBox.Text);
+        this.deviceRegistry.RenameProfile(item.Profile, this.profileNameTextBox.Text);
 
         // After a rename the text equals an existing profile name, so both add and rename stay
         // disabled until the text changes again.
-        this.addButton.Enabled  = false;
-        this.addButton5.Enabled = false;
+        this.renameProfileButton.Enabled = false;
+        this.addProfileButton.Enabled    = false;
     }
 
-    private void OnVoiceListMouseUp2(object sender, MouseEventArgs e)
+    private void OnProfileVoiceListMouseUp(object sender, MouseEventArgs e)
     {
         if (e.Button != MouseButtons.Right)
         {
             return;
         }
 
-        if (this.languageList.SelectedItems.Count != 1)
+        if (this.profileList.SelectedItems.Count != 1)
         {
             return;
         }
 
-        var hitTest = this.deviceList.HitTest(e.X, e.Y);
+        var hitTest = this.profileVoiceList.HitTest(e.X, e.Y);
 
-        // The default-voice item is enabled only when the right click lands on a voice row; the
+        // The remove item is enabled only when the right click lands on a voice row; the
         // menu's Tag then holds that row for the handler.
-        this.defaultVoiceMenuItem.Enabled = false;
-        this.menuItemEdit.Enabled         = true;
+        this.removeVoiceMenuItem.Enabled = false;
+        this.clearVoicesMenuItem.Enabled = true;
 
         var voiceItem = hitTest.Item as ScoreListViewItem;
         if (voiceItem != null)
         {
-            this.voiceContextMenu.Tag         = voiceItem;
-            this.defaultVoiceMenuItem.Enabled = true;
+            this.voiceContextMenu.Tag        = voiceItem;
+            this.removeVoiceMenuItem.Enabled = true;
         }
 
         this.voiceContextMenu.Show(Cursor.Position);

@@ -69,9 +69,9 @@ public partial class MainForm : Form
 
         voiceOptions.Add(new VoiceProfileSnapshot(profile));
         VoiceListItem2 item = new VoiceListItem2(profile);
-        languageList.Items.Add(item);
+        profileList.Items.Add(item);
         // Clears the old selection so only the newest entry is selected and scrolled into view.
-        languageList.SelectedItems.Clear();
+        profileList.SelectedItems.Clear();
         item.Selected = true;
         item.EnsureVisible();
     }

@@ -7,21 +7,21 @@ public partial class MainForm : Form
 
     void ShowSelectedVoice(object sender, EventArgs x)
     {
-        if (deviceList.SelectedItems.Count != 1)
+        if (profileVoiceList.SelectedItems.Count != 1)
             return;
 
-        var item = deviceList.SelectedItems[0] as ScoreListViewItem;
+        var item = profileVoiceList.SelectedItems[0] as ScoreListViewItem;
         if (item == null)
             return;
 
-        startTextBox.Text = item.Modifier.Pitch.ToString();
+        pitchTextBox.Text = item.Modifier.Pitch.ToString();
         rateTextBox.Text = item.Modifier.Rate.ToString();
         // Volume is stored as a fraction and the track bar as a whole percent, so 0.75 shows as
         // 75; the cast truncates any remainder.
         levelTrackBar.Value = (int)(item.Modifier.Volume * 100f);
         // FindIndex returns -1 when the saved name is not listed, which leaves the combo box
         // with no selection.
-        languageComboBox.SelectedIndex = pendingActions.FindIndex(option => (option as VoiceDescriptor)?.DisplayName == item.Modifier.Name);
+        voiceNameComboBox.SelectedIndex = pendingActions.FindIndex(option => (option as VoiceDescriptor)?.DisplayName == item.Modifier.Name);
     }
 
     void HandleDeleteKey2(object sender, KeyEventArgs e)
@@ -30,24 +30,24 @@ public partial class MainForm : Form
             RemoveSelectedItem();
     }
 
-    void OnDeleteClicked(object sender, EventArgs x)
+    void OnRemoveVoiceMenuClick(object sender, EventArgs x)
     {
         RemoveSelectedItem();
     }
 
     void RemoveSelectedItem()
     {
-        if (deviceList.SelectedItems.Count != 1)
+        if (profileVoiceList.SelectedItems.Count != 1)
             return;
 
-        var item = deviceList.SelectedItems[0] as ScoreListViewItem;
+        var item = profileVoiceList.SelectedItems[0] as ScoreListViewItem;
         if (item == null)
             return;
 
-        if (languageList.SelectedItems.Count != 1)
+        if (profileList.SelectedItems.Count != 1)
             return;
 
-        var profileItem = languageList.SelectedItems[0] as VoiceListItem2;
+        var profileItem = profileList.SelectedItems[0] as VoiceListItem2;
         if (profileItem == null)
             return;
 
@@ -55,73 +55,73 @@ public partial class MainForm : Form
         // identifies it; both lists must have exactly one selection or nothing happens.
         deviceRegistry.RemoveVoice(profileItem.Profile, item.Modifier);
 
-        deviceList.Items.Remove(item);
+        profileVoiceList.Items.Remove(item);
     }
 
-    void DeleteSelectedDevice(object sender, EventArgs x)
+    void OnClearVoicesClick(object sender, EventArgs x)
     {
-        if (languageList.SelectedItems.Count != 1)
+        if (profileList.SelectedItems.Count != 1)
             return;
 
-        var profileItem = languageList.SelectedItems[0] as VoiceListItem2;
+        var profileItem = profileList.SelectedItems[0] as VoiceListItem2;
         if (profileItem == null)
             return;
 
         // Clears every voice of the selected profile, not only the highlighted row, and then
         // empties the list to match.
         deviceRegistry.ClearVoices(profileItem.Profile);
-        deviceList.Items.Clear();
+        profileVoiceList.Items.Clear();
     }
 
-    void SaveProfile(object sender, EventArgs x)
+    void OnTestVoiceClick(object sender, EventArgs x)
     {
         // Builds the same voice as the add handler but only speaks it as a preview; nothing is
         // stored.
         var voice = new SpeechMarker
         {
-            Pitch = DoubleParsingExtensions.ParseDouble(startTextBox.Text),
+            Pitch = DoubleParsingExtensions.ParseDouble(pitchTextBox.Text),
             Rate = DoubleParsingExtensions.ParseDouble(rateTextBox.Text),
             Volume = levelTrackBar.Value / 100f
         };
 
         // Without a chosen voice the name falls back to "Default".
-        var selectedVoice = languageComboBox.SelectedItem as VoiceDescriptor;
+        var selectedVoice = voiceNameComboBox.SelectedItem as VoiceDescriptor;
         if (selectedVoice != null)
             voice.Name = selectedVoice.DisplayName;
         else
             voice.Name = "Default";
 
-        var request = new DeviceRequest { Settings = voice, Text = nameTextBox.Text };
-        changeNotifier.SpeakText(nameTextBox.Text, voice, settings.textToSpeech.DeviceGuid, request);
+        var request = new DeviceRequest { Settings = voice, Text = testMessageTextBox.Text };
+        changeNotifier.SpeakText(testMessageTextBox.Text, voice, settings.textToSpeech.DeviceGuid, request);
     }
 
     void ResetFormFields(object sender, EventArgs x)
     {
-        nameTextBox.Text = "This is a test message.";
-        startTextBox.Text = "0";
+        testMessageTextBox.Text = "This is a test message.";
+        pitchTextBox.Text = "0";
         rateTextBox.Text = "0";
         // 100 on the track bar means full volume, a fraction of 1.
         levelTrackBar.Value = 100;
-        languageComboBox.SelectedIndex = 0;
+        voiceNameComboBox.SelectedIndex = 0;
     }
 
-    void UpdateSelectedProfile(object sender, EventArgs x)
+    void OnAddVoiceClick(object sender, EventArgs x)
     {
-        if (languageList.SelectedItems.Count != 1)
+        if (profileList.SelectedItems.Count != 1)
             return;
 
-        var profileItem = languageList.SelectedItems[0] as VoiceListItem2;
+        var profileItem = profileList.SelectedItems[0] as VoiceListItem2;
         if (profileItem == null)
             return;
 
         var voice = new SpeechMarker
         {
-            Pitch = DoubleParsingExtensions.ParseDouble(startTextBox.Text),
+            Pitch = DoubleParsingExtensions.ParseDouble(pitchTextBox.Text),
             Rate = DoubleParsingExtensions.ParseDouble(rateTextBox.Text),
             Volume = levelTrackBar.Value / 100f
         };
 
-        var selectedVoice = languageComboBox.SelectedItem as VoiceDescriptor;
+        var selectedVoice = voiceNameComboBox.SelectedItem as VoiceDescriptor;
         if (selectedVoice != null)
             voice.Name = selectedVoice.DisplayName;
         else
@@ -129,7 +129,7 @@ public partial class MainForm : Form
 
         // Each call adds a new entry; the same settings added twice appear twice.
         deviceRegistry.AddVoice(profileItem.Profile, voice);
-        deviceList.Items.Add(new ScoreListViewItem(voice));
+        profileVoiceList.Items.Add(new ScoreListViewItem(voice));
     }
 
     void UpdateValueLabel(object sender, EventArgs x)

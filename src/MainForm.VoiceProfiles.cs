@@ -18,33 +18,33 @@ public partial class MainForm : Form
 
 	private readonly DownloadService reloadSource;
 
-	private ListView languageList;
+	private ListView profileList;
 
 	private ContextMenuStrip contextMenu;
 
-	private ToolStripMenuItem menuItemSetDefault;
+	private ToolStripMenuItem deleteProfileMenuItem;
 
-	private ToolStripMenuItem menuItemClearSelection;
+	private ToolStripMenuItem duplicateProfileMenuItem;
 
-	private ListView deviceList;
+	private ListView profileVoiceList;
 
-	private Button okButton;
+	private Button addVoiceButton;
 
-	private Button cancelButton3;
+	private Button resetVoiceButton;
 
-	private ComboBox languageComboBox;
+	private ComboBox voiceNameComboBox;
 
-	private Button clearListButton;
+	private Button testVoiceButton;
 
-	private ToolStripMenuItem defaultVoiceMenuItem;
+	private ToolStripMenuItem removeVoiceMenuItem;
 
-	private ToolStripMenuItem menuItemEdit;
+	private ToolStripMenuItem clearVoicesMenuItem;
 
-	private Button addButton;
+	private Button renameProfileButton;
 
-	private TextBox searchTextBox;
+	private TextBox profileNameTextBox;
 
-	private Button addButton5;
+	private Button addProfileButton;
 
 	private ComboBox voiceComboBox;
 
@@ -59,7 +59,7 @@ public partial class MainForm : Form
 	{
 		pendingActions.Add("(none)");
 		stringBindings = new BindingList<object>(pendingActions);
-		languageComboBox.DataSource = stringBindings;
+		voiceNameComboBox.DataSource = stringBindings;
 		AudioDevice defaultDevice = new AudioDevice();
 		defaultDevice.Prefix = "(default)";
 		defaultDevice.Identifier = null;
@@ -77,28 +77,28 @@ public partial class MainForm : Form
 		profileDeviceComboBox.DropDown += AdjustDropDownWidth;
 		profileDeviceComboBox.SelectedIndexChanged += OnProfileDeviceChanged;
 		reloadSource.VoicesChanged += ReloadDevices;
-		languageList.MouseUp += OnVoiceListMouseUp;
-		languageList.SelectedIndexChanged += RefreshVoiceTree;
-		searchTextBox.TextChanged += OnSearchTextChanged;
-		deviceList.MouseUp += OnVoiceListMouseUp2;
-		deviceList.MouseDoubleClick += ShowSelectedVoice;
-		deviceList.KeyDown += HandleDeleteKey2;
-		menuItemSetDefault.Click += OnLanguageSelectionChanged;
-		menuItemClearSelection.Click += PopulateVoices;
-		menuItemEdit.Click += DeleteSelectedDevice;
-		defaultVoiceMenuItem.Click += OnDeleteClicked;
-		clearListButton.Click += SaveProfile;
-		addButton.Click += OnRenameClicked;
-		addButton.Enabled = false;
-		addButton5.Click += OnAddVoiceClicked;
-		addButton5.Enabled = false;
+		profileList.MouseUp += OnProfileListMouseUp;
+		profileList.SelectedIndexChanged += RefreshVoiceTree;
+		profileNameTextBox.TextChanged += OnProfileNameTextChanged;
+		profileVoiceList.MouseUp += OnProfileVoiceListMouseUp;
+		profileVoiceList.MouseDoubleClick += ShowSelectedVoice;
+		profileVoiceList.KeyDown += HandleDeleteKey2;
+		deleteProfileMenuItem.Click += OnDeleteProfileClick;
+		duplicateProfileMenuItem.Click += OnDuplicateProfileClick;
+		clearVoicesMenuItem.Click += OnClearVoicesClick;
+		removeVoiceMenuItem.Click += OnRemoveVoiceMenuClick;
+		testVoiceButton.Click += OnTestVoiceClick;
+		renameProfileButton.Click += OnRenameClicked;
+		renameProfileButton.Enabled = false;
+		addProfileButton.Click += OnAddProfileClick;
+		addProfileButton.Enabled = false;
 		// Runs once before subscribing so the list is filled even if VoiceOptionsChanged never
 		// fires.
 		RefreshVoiceList(null, EventArgs.Empty);
 		changeNotifier.VoiceOptionsChanged += RefreshVoiceList;
-		cancelButton3.Click += ResetFormFields;
-		okButton.Click += UpdateSelectedProfile;
-		okButton.Enabled = false;
+		resetVoiceButton.Click += ResetFormFields;
+		addVoiceButton.Click += OnAddVoiceClick;
+		addVoiceButton.Enabled = false;
 		levelTrackBar.ValueChanged += UpdateValueLabel;
 	}
 
@@ -135,10 +135,10 @@ public partial class MainForm : Form
 		pendingActions.AddRange(changeNotifier.VoiceOptions.ToArray());
 		stringBindings.ResetBindings();
 		// Enabled only when at least one real option exists beyond the "(none)" placeholder.
-		clearListButton.Enabled = pendingActions.Count > 1;
+		testVoiceButton.Enabled = pendingActions.Count > 1;
 	}
 
-	private void OnVoiceListMouseUp(object sender, MouseEventArgs e)
+	private void OnProfileListMouseUp(object sender, MouseEventArgs e)
 	{
 		VoiceListItem2 item = default(VoiceListItem2);
 		if (e.Button != MouseButtons.Right)
@@ -146,7 +146,7 @@ public partial class MainForm : Form
 			return;
 		}
 		// A click on empty space shows no menu.
-		item = languageList.GetItemAt(e.X, e.Y) as VoiceListItem2;
+		item = profileList.GetItemAt(e.X, e.Y) as VoiceListItem2;
 		if (item == null)
 		{
 			return;
@@ -155,8 +155,8 @@ public partial class MainForm : Form
 		contextMenu.Tag = item;
 		// A voice still in use cannot be removed, so this item is disabled whenever MatchesVoice
 		// finds a reference to the profile.
-		menuItemSetDefault.Enabled = !MatchesVoice(item.Profile);
-		menuItemClearSelection.Enabled = true;
+		deleteProfileMenuItem.Enabled = !MatchesVoice(item.Profile);
+		duplicateProfileMenuItem.Enabled = true;
 		contextMenu.Show(Cursor.Position);
 	}
 

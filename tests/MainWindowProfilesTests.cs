@@ -34,10 +34,10 @@ public class MainWindowProfilesTests
         Guid copyId = Guid.Empty;
         MainWindowTestWindow.Run((form, services) =>
         {
-            var list = MainWindowTestWindow.Find<ListView>(form, "languageList");
-            var nameBox = MainWindowTestWindow.Find<TextBox>(form, "searchTextBox");
-            var create = MainWindowTestWindow.Find<Button>(form, "addButton5");
-            var rename = MainWindowTestWindow.Find<Button>(form, "addButton");
+            var list = MainWindowTestWindow.Find<ListView>(form, "profileList");
+            var nameBox = MainWindowTestWindow.Find<TextBox>(form, "profileNameTextBox");
+            var create = MainWindowTestWindow.Find<Button>(form, "addProfileButton");
+            var rename = MainWindowTestWindow.Find<Button>(form, "renameProfileButton");
 
             nameBox.Text = name;
             Application.DoEvents();
@@ -57,14 +57,14 @@ public class MainWindowProfilesTests
 
             // Duplicate from the list's right-click menu: the copy, with the same voice, is added
             // after it and selected.
-            var voice = MainWindowTestWindow.Find<ComboBox>(form, "languageComboBox");
+            var voice = MainWindowTestWindow.Find<ComboBox>(form, "voiceNameComboBox");
             Assert.True(SignInServer.Eventually(() => voice.Items.Count > 1));
             voice.SelectedIndex = 1;
             voiceName = ((VoiceDescriptor)voice.SelectedItem).DisplayName;
-            MainWindowTestWindow.Find<Button>(form, "okButton").PerformClick();
-            MainWindowTestWindow.Find<ListView>(form, "languageList");
+            MainWindowTestWindow.Find<Button>(form, "addVoiceButton").PerformClick();
+            MainWindowTestWindow.Find<ListView>(form, "profileList");
             MainWindowProfilesInput.RightClick(list, item);
-            MainWindowTestWindow.Field<ToolStripMenuItem>(form, "menuItemClearSelection").PerformClick();
+            MainWindowTestWindow.Field<ToolStripMenuItem>(form, "duplicateProfileMenuItem").PerformClick();
             Application.DoEvents();
             var copy = (VoiceListItem2)list.SelectedItems.Cast<ListViewItem>().Single();
             Assert.NotSame(item, copy);
@@ -80,9 +80,9 @@ public class MainWindowProfilesTests
 
             // Delete the first profile from the same menu: it leaves the profile list and every
             // voice list, and the choices after it in those lists stay chosen.
-            MainWindowTestWindow.Find<ListView>(form, "languageList");
+            MainWindowTestWindow.Find<ListView>(form, "profileList");
             MainWindowProfilesInput.RightClick(list, item);
-            var delete = MainWindowTestWindow.Field<ToolStripMenuItem>(form, "menuItemSetDefault");
+            var delete = MainWindowTestWindow.Field<ToolStripMenuItem>(form, "deleteProfileMenuItem");
             Assert.True(delete.Enabled);
             delete.PerformClick();
             Application.DoEvents();
@@ -110,17 +110,17 @@ public class MainWindowProfilesTests
         string firstVoice = null;
         MainWindowTestWindow.Run((form, services) =>
         {
-            var list = MainWindowTestWindow.Find<ListView>(form, "languageList");
-            MainWindowTestWindow.Find<TextBox>(form, "searchTextBox").Text = name;
-            MainWindowTestWindow.Find<Button>(form, "addButton5").PerformClick();
+            var list = MainWindowTestWindow.Find<ListView>(form, "profileList");
+            MainWindowTestWindow.Find<TextBox>(form, "profileNameTextBox").Text = name;
+            MainWindowTestWindow.Find<Button>(form, "addProfileButton").PerformClick();
             Application.DoEvents();
 
-            var voice = MainWindowTestWindow.Find<ComboBox>(form, "languageComboBox");
+            var voice = MainWindowTestWindow.Find<ComboBox>(form, "voiceNameComboBox");
             Assert.True(SignInServer.Eventually(() => voice.Items.Count > 2));
-            var pitch = MainWindowTestWindow.Find<TextBox>(form, "startTextBox");
+            var pitch = MainWindowTestWindow.Find<TextBox>(form, "pitchTextBox");
             var rate = MainWindowTestWindow.Find<TextBox>(form, "rateTextBox");
             var volume = MainWindowTestWindow.Find<TrackBar>(form, "levelTrackBar");
-            var add = MainWindowTestWindow.Find<Button>(form, "okButton");
+            var add = MainWindowTestWindow.Find<Button>(form, "addVoiceButton");
             voice.SelectedIndex = 1;
             pitch.Text = "3";
             rate.Text = "-2";
@@ -134,7 +134,7 @@ public class MainWindowProfilesTests
             add.PerformClick();
             Application.DoEvents();
 
-            var voices = MainWindowTestWindow.Find<ListView>(form, "deviceList");
+            var voices = MainWindowTestWindow.Find<ListView>(form, "profileVoiceList");
             var first = (VoiceDescriptor)voice.Items[1];
             Assert.Equal(new[] { first.DisplayName, ((VoiceDescriptor)voice.Items[2]).DisplayName }, voices.Items.Cast<ListViewItem>().Select(i => i.Text));
             Assert.Equal("2", Row(list, name).SubItems[1].Text);
@@ -165,12 +165,12 @@ public class MainWindowProfilesTests
         // Loaded from the file at the next start, the profile's voice count still follows its voices.
         MainWindowTestWindow.Run((form, services) =>
         {
-            var list = MainWindowTestWindow.Find<ListView>(form, "languageList");
+            var list = MainWindowTestWindow.Find<ListView>(form, "profileList");
             Row(list, name).Selected = true;
-            var voice = MainWindowTestWindow.Find<ComboBox>(form, "languageComboBox");
+            var voice = MainWindowTestWindow.Find<ComboBox>(form, "voiceNameComboBox");
             Assert.True(SignInServer.Eventually(() => voice.Items.Count > 2));
             voice.SelectedIndex = 2;
-            MainWindowTestWindow.Find<Button>(form, "okButton").PerformClick();
+            MainWindowTestWindow.Find<Button>(form, "addVoiceButton").PerformClick();
             Application.DoEvents();
             Assert.Equal("2", Row(list, name).SubItems[1].Text);
         });
@@ -193,15 +193,15 @@ public class MainWindowProfilesTests
                 engine.SpeechStarted += (s, e) => started.Enqueue(e);
                 engine.SpeechPaused += (s, e) => played.Enqueue(e);
 
-                var voice = MainWindowTestWindow.Find<ComboBox>(form, "languageComboBox");
+                var voice = MainWindowTestWindow.Find<ComboBox>(form, "voiceNameComboBox");
                 Assert.True(SignInServer.Eventually(() => voice.Items.Count > 1));
-                MainWindowTestWindow.Find<Button>(form, "cancelButton3").PerformClick();
+                MainWindowTestWindow.Find<Button>(form, "resetVoiceButton").PerformClick();
                 var english = voice.Items.OfType<VoiceDescriptor>().First(v => v.DisplayName.StartsWith("English"));
                 voice.SelectedItem = english;
-                MainWindowTestWindow.Find<TextBox>(form, "nameTextBox").Text = "testing this voice";
+                MainWindowTestWindow.Find<TextBox>(form, "testMessageTextBox").Text = "testing this voice";
                 MainWindowTestWindow.Find<TextBox>(form, "rateTextBox").Text = "2";
                 MainWindowTestWindow.Find<TrackBar>(form, "levelTrackBar").Value = 90;
-                MainWindowTestWindow.Find<Button>(form, "clearListButton").PerformClick();
+                MainWindowTestWindow.Find<Button>(form, "testVoiceButton").PerformClick();
 
                 Assert.True(SignInServer.Eventually(() => played.Count == 1));
                 var spoken = started.Single();
@@ -227,9 +227,9 @@ public class MainWindowProfilesTests
         Guid id = Guid.Empty;
         MainWindowTestWindow.Run((form, services) =>
         {
-            var list = MainWindowTestWindow.Find<ListView>(form, "languageList");
-            MainWindowTestWindow.Find<TextBox>(form, "searchTextBox").Text = name;
-            MainWindowTestWindow.Find<Button>(form, "addButton5").PerformClick();
+            var list = MainWindowTestWindow.Find<ListView>(form, "profileList");
+            MainWindowTestWindow.Find<TextBox>(form, "profileNameTextBox").Text = name;
+            MainWindowTestWindow.Find<Button>(form, "addProfileButton").PerformClick();
             Application.DoEvents();
             id = ((VoiceListItem2)Row(list, name)).Profile.Id;
 
@@ -245,13 +245,13 @@ public class MainWindowProfilesTests
 
             // Selecting the profile again shows where it is used, and a profile in use cannot be deleted.
             var item = Row(list, name);
-            MainWindowTestWindow.Find<ListView>(form, "languageList");
+            MainWindowTestWindow.Find<ListView>(form, "profileList");
             item.Selected = false;
             item.Selected = true;
             Application.DoEvents();
             Assert.Equal(new[] { "[-15141861]", "[629450276]" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
             MainWindowProfilesInput.RightClick(list, item);
-            Assert.False(MainWindowTestWindow.Field<ToolStripMenuItem>(form, "menuItemSetDefault").Enabled);
+            Assert.False(MainWindowTestWindow.Field<ToolStripMenuItem>(form, "deleteProfileMenuItem").Enabled);
         });
 
         var saved = BotSettings.ReadConfig();
@@ -272,9 +272,9 @@ public class MainWindowProfilesTests
     {
         MainWindowTestWindow.Run((form, services) =>
         {
-            var list = MainWindowTestWindow.Find<ListView>(form, "languageList");
-            MainWindowTestWindow.Find<TextBox>(form, "searchTextBox").Text = NewName();
-            MainWindowTestWindow.Find<Button>(form, "addButton5").PerformClick();
+            var list = MainWindowTestWindow.Find<ListView>(form, "profileList");
+            MainWindowTestWindow.Find<TextBox>(form, "profileNameTextBox").Text = NewName();
+            MainWindowTestWindow.Find<Button>(form, "addProfileButton").PerformClick();
             var profile = ((VoiceListItem2)list.SelectedItems[0]).Profile;
             var device = MainWindowTestWindow.Find<ComboBox>(form, "profileDeviceComboBox");
             Assert.StartsWith("Headphones", Texts(device)[2]);
