@@ -74,7 +74,7 @@ public partial class MainForm : Form
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void LoadSelectedEntry(object b, EventArgs x)
+	private void RemoveSelectedEntry(object b, EventArgs x)
 	{
 		if (eventListView2.SelectedIndices.Count != 1)
 		{

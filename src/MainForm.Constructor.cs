@@ -126,7 +126,7 @@ public partial class MainForm : Form
         }
         deviceRegistry.ProfileAdded += AppendLogItem;
         deviceRegistry.ProfileRemoved += RemoveVoiceOption;
-        InitializeShortcuts();
+        InitializeAlerts();
         LoadProfiles();
         LoadCommands();
 

@@ -34,14 +34,14 @@ public partial class MainForm : Form
     private Label statusLabel = new Label();
 
     // Channel-point rewards
-    private ListView eventListView = new ListView();
-    private TextBox templateTextBox = new TextBox();
-    private CheckBox enableEffectsCheckBox = new CheckBox();
-    private TextBox nameTextBox2 = new TextBox();
+    private ListView rewardTextListView = new ListView();
+    private TextBox rewardWeightTextBox = new TextBox();
+    private CheckBox rewardTextEnabledCheckBox = new CheckBox();
+    private TextBox rewardStringTextBox = new TextBox();
     private Button addButton3 = new Button();
-    private Button cancelButton = new Button();
-    private Button confirmButton = new Button();
-    private Button editButton = new Button();
+    private Button updateRewardTextButton = new Button();
+    private Button removeRewardTextButton = new Button();
+    private Button deleteRewardButton = new Button();
     private CheckBox sayInputCheckBox = new CheckBox();
     private CheckBox ignoredCheckBox = new CheckBox();
     private ComboBox speakerComboBox = new ComboBox();
@@ -310,8 +310,8 @@ public partial class MainForm : Form
         {
             AddPage("Log", voiceTree2, queueListBox, itemListBox2),
             AddPage("Twitch", previewBox, titleLabel, subtitleLabel, statusLabel, connectButton, nextButton, cancelButton2, clearButton, closeButton),
-            AddPage("Rewards", itemList, speakerComboBox, editButton, ignoredCheckBox, sayInputCheckBox,
-                eventListView, templateTextBox, nameTextBox2, enableEffectsCheckBox, addButton3, cancelButton, confirmButton),
+            AddPage("Rewards", itemList, speakerComboBox, deleteRewardButton, ignoredCheckBox, sayInputCheckBox,
+                rewardTextListView, rewardWeightTextBox, rewardStringTextBox, rewardTextEnabledCheckBox, addButton3, updateRewardTextButton, removeRewardTextButton),
             AddPage("Events", speakCheckBox, voiceComboBox2, subscribeCheckBox, followCheckBox, raidCheckBox, raidThresholdNumeric,
                 cheerCheckBox, cheerThresholdNumeric, bitsCheckBox, bitsThresholdNumeric, giftCheckBox, alertCheckBox,
                 autoReplyCheckBox, ttsCheckBox, overrideCheckBox, speakerCheckBox, eventTree, eventListView2, stringTextBox, weightTextBox,
@@ -368,7 +368,7 @@ public partial class MainForm : Form
             }
         }
 
-        foreach (var listView in new[] { itemList, eventListView, eventListView2, entryListView, itemListView, profileList, profileVoiceList, voiceList })
+        foreach (var listView in new[] { itemList, rewardTextListView, eventListView2, entryListView, itemListView, profileList, profileVoiceList, voiceList })
         {
             listView.View = View.Details;
             listView.FullRowSelect = true;
@@ -388,20 +388,20 @@ public partial class MainForm : Form
         errorLabel.Visible = false;
 
         // Handlers the code writes and nothing in it attaches.
-        itemList.ItemSelectionChanged += EditsListView_ItemSelectionChanged;
-        editButton.Click += DeleteButton_Click;
-        ignoredCheckBox.CheckedChanged += ShortcutsBox;
-        sayInputCheckBox.CheckedChanged += ShortcutsCheck;
-        eventListView.SelectedIndexChanged += LoadVoiceDetails;
-        templateTextBox.TextChanged += UpdateButtonStates2;
-        nameTextBox2.TextChanged += UpdateButtonStates2;
-        cancelButton.Click += SaveVoiceSettings;
+        itemList.ItemSelectionChanged += OnRewardSelectionChanged;
+        deleteRewardButton.Click += DeleteRewardButton_Click;
+        ignoredCheckBox.CheckedChanged += OnRewardIgnoredChanged;
+        sayInputCheckBox.CheckedChanged += OnRewardSayInputChanged;
+        rewardTextListView.SelectedIndexChanged += OnRewardTextSelectionChanged;
+        rewardWeightTextBox.TextChanged += UpdateRewardTextButtons;
+        rewardStringTextBox.TextChanged += UpdateRewardTextButtons;
+        updateRewardTextButton.Click += OnUpdateRewardTextClick;
         eventListView2.SelectedIndexChanged += ShowEntryFields;
         stringTextBox.TextChanged += UpdateButtonStates;
         weightTextBox.TextChanged += UpdateButtonStates;
         addButton4.Click += AddEntry;
         updateButton.Click += ApplyFieldsToEntry;
-        removeButton.Click += LoadSelectedEntry;
+        removeButton.Click += RemoveSelectedEntry;
         urlFilterComboBox.SelectedIndexChanged += OnFilterModeChanged;
         commandsListBox.SelectedIndexChanged += OnCommandSelectionChanged;
         commandTextBox.TextChanged += OnCommandTextChanged;

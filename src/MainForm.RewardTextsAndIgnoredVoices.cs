@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 
 public partial class MainForm : Form {
-	private void SaveVoiceSettings(object sender, EventArgs e) {
+	private void OnUpdateRewardTextClick(object sender, EventArgs e) {
 		if (itemList.SelectedIndices.Count != 1)
 			return;
 
@@ -11,55 +11,55 @@ public partial class MainForm : Form {
 		if (voiceItem == null)
 			throw new ApplicationException("Cannot be null");
 
-		if (eventListView.SelectedIndices.Count == 1) {
-			var filterItem = eventListView.SelectedItems[0] as FilterListItem;
+		if (rewardTextListView.SelectedIndices.Count == 1) {
+			var filterItem = rewardTextListView.SelectedItems[0] as FilterListItem;
 			if (filterItem == null)
 				throw new ApplicationException("Cannot be null");
 			
 			// A failed parse leaves weight at 0, so text that is not a number is saved as weight
 			// 0.
-			float.TryParse(templateTextBox.Text, out var weight);
+			float.TryParse(rewardWeightTextBox.Text, out var weight);
 			
 			filterItem.Filter.Weight  = weight;
-			filterItem.Filter.Enabled = enableEffectsCheckBox.Checked;
-			filterItem.Filter.String  = nameTextBox2.Text;
+			filterItem.Filter.Enabled = rewardTextEnabledCheckBox.Checked;
+			filterItem.Filter.String  = rewardStringTextBox.Text;
 			voiceItem.User.Invalidate();
 			
 			settings.Save();
 		}
 	}
 
-	private void UpdateButtonStates2(object sender, EventArgs e) {
+	private void UpdateRewardTextButtons(object sender, EventArgs e) {
 		// Saving needs a non-blank filter string; an empty weight is accepted because the parse in
-		// SaveVoiceSettings then stores 0.
+		// OnUpdateRewardTextClick then stores 0.
 		addButton3.Enabled =
-			!string.IsNullOrWhiteSpace(nameTextBox2.Text) &&
-			(string.IsNullOrWhiteSpace(templateTextBox.Text) ||
-			 float.TryParse(templateTextBox.Text, out _));
+			!string.IsNullOrWhiteSpace(rewardStringTextBox.Text) &&
+			(string.IsNullOrWhiteSpace(rewardWeightTextBox.Text) ||
+			 float.TryParse(rewardWeightTextBox.Text, out _));
 
-		cancelButton.Enabled =
-			eventListView.SelectedItems.Count == 1 &&
+		updateRewardTextButton.Enabled =
+			rewardTextListView.SelectedItems.Count == 1 &&
 			addButton3.Enabled;
 	}
 
-	private void LoadVoiceDetails(object sender, EventArgs e) {
-		if (eventListView.SelectedItems.Count != 1) {
-			cancelButton.Enabled  = false;
-			confirmButton.Enabled = false;
+	private void OnRewardTextSelectionChanged(object sender, EventArgs e) {
+		if (rewardTextListView.SelectedItems.Count != 1) {
+			updateRewardTextButton.Enabled = false;
+			removeRewardTextButton.Enabled = false;
 			return;
 		}
 		
-		var filterItem = eventListView.SelectedItems[0] as FilterListItem;
+		var filterItem = rewardTextListView.SelectedItems[0] as FilterListItem;
 		if (filterItem == null)
 			throw new ApplicationException("Cannot be null");
 
-		nameTextBox2.Text             = filterItem.Filter.String;
-		cancelButton.Enabled          = true;
-		confirmButton.Enabled         = true;
-		enableEffectsCheckBox.Checked = filterItem.Filter.Enabled;
+		rewardStringTextBox.Text          = filterItem.Filter.String;
+		updateRewardTextButton.Enabled    = true;
+		removeRewardTextButton.Enabled    = true;
+		rewardTextEnabledCheckBox.Checked = filterItem.Filter.Enabled;
 		// Weight is shown with one decimal, so 0.25 is displayed as "0.3" and saving it back
 		// without an edit stores 0.3.
-		templateTextBox.Text          = filterItem.Filter.Weight.ToString("0.0");
+		rewardWeightTextBox.Text          = filterItem.Filter.Weight.ToString("0.0");
 	}
 
 	void LoadProfileItems() {

@@ -14,20 +14,20 @@ public partial class MainForm : Form
     /// Runs on every selection change; fields are reset first so no state from the previous entry
     /// survives when the selection becomes zero or several items.
     /// </summary>
-    private void EditsListView_ItemSelectionChanged(object sender, ListViewItemSelectionChangedEventArgs e)
+    private void OnRewardSelectionChanged(object sender, ListViewItemSelectionChangedEventArgs e)
     {
-        templateTextBox.Text = "[template-text]";
-        enableEffectsCheckBox.Checked = false;
-        nameTextBox2.Text = string.Empty;
+        rewardWeightTextBox.Text = "[template-text]";
+        rewardTextEnabledCheckBox.Checked = false;
+        rewardStringTextBox.Text = string.Empty;
         addButton3.Enabled = false;
-        cancelButton.Enabled = false;
-        confirmButton.Enabled = false;
+        updateRewardTextButton.Enabled = false;
+        removeRewardTextButton.Enabled = false;
 
         // Editing needs exactly one entry; with none or several selected the per-viewer controls
         // are disabled and cleared, and the event list keeps what it showed before.
         if (itemList.SelectedItems.Count != 1)
         {
-            editButton.Enabled = false;
+            deleteRewardButton.Enabled = false;
             sayInputCheckBox.Enabled = false;
             ignoredCheckBox.Enabled = false;
             ignoredCheckBox.Checked = false;
@@ -44,7 +44,7 @@ public partial class MainForm : Form
 
         // Existing filter rows are detached from their filters before the list is cleared, so rows
         // from the previous entry stop being tied to that entry's filters.
-        foreach (FilterListItem filterItem in eventListView.Items)
+        foreach (FilterListItem filterItem in rewardTextListView.Items)
         {
             filterItem.DetachFilter();
         }
@@ -56,8 +56,8 @@ public partial class MainForm : Form
             items.Add(new FilterListItem(filter));
         }
 
-        eventListView.Items.Clear();
-        eventListView.Items.AddRange(items.ToArray());
+        rewardTextListView.Items.Clear();
+        rewardTextListView.Items.AddRange(items.ToArray());
 
         // FindIndex returns -1 when no voice option matches the stored voice, and setting
         // SelectedIndex to -1 leaves the combo box with no selection.
@@ -65,7 +65,7 @@ public partial class MainForm : Form
         // Changing the index raises SpeakerComboBox_SelectedIndexChanged, which writes the chosen
         // voice back to this same entry; with no selection that handler returns early.
         speakerComboBox.SelectedIndex = index;
-        editButton.Enabled = true;
+        deleteRewardButton.Enabled = true;
         ignoredCheckBox.Checked = selected.User.Ignored;
         ignoredCheckBox.Enabled = true;
         sayInputCheckBox.Checked = selected.User.SayInput;
@@ -102,7 +102,7 @@ public partial class MainForm : Form
         reward.User.Voice = selectedItem.AudioDevice;
     }
 
-    private void DeleteButton_Click(object sender, EventArgs e)
+    private void DeleteRewardButton_Click(object sender, EventArgs e)
     {
         if (itemList.SelectedItems.Count != 1)
         {
@@ -125,7 +125,7 @@ public partial class MainForm : Form
         settings.Save();
     }
 
-    private void ShortcutsVoice(object sender, EventArgs e)
+    private void OnAlertVoiceChanged(object sender, EventArgs e)
     {
         if (((ComboBox)sender).SelectedItem == null)
         {
@@ -142,7 +142,7 @@ public partial class MainForm : Form
         settings.events.Voice = selectedItem.AudioDevice;
     }
 
-    private void ShortcutsBox(object sender, EventArgs e)
+    private void OnRewardIgnoredChanged(object sender, EventArgs e)
     {
         if (itemList.SelectedItems.Count != 1)
         {
@@ -161,7 +161,7 @@ public partial class MainForm : Form
         settings.Save();
     }
 
-    private void ShortcutsCheck(object sender, EventArgs e)
+    private void OnRewardSayInputChanged(object sender, EventArgs e)
     {
         if (itemList.SelectedItems.Count != 1)
         {
@@ -180,7 +180,7 @@ public partial class MainForm : Form
         settings.Save();
     }
 
-    private void InitializeShortcuts()
+    private void InitializeAlerts()
     {
         // The initial value is set before the handler is attached, so loading the setting does not
         // run the change handler.
@@ -197,7 +197,7 @@ public partial class MainForm : Form
         RefreshVoiceOptions(voiceComboBox2, settings.events.Voice);
         voiceComboBox2.KeyDown += OnVoiceComboKeyDown;
         voiceComboBox2.DropDown += AdjustDropDownWidth;
-        voiceComboBox2.SelectedIndexChanged += ShortcutsVoice;
+        voiceComboBox2.SelectedIndexChanged += OnAlertVoiceChanged;
 
         // OnPropertyChanged pushes each control change into the settings object at once, not when
         // focus leaves the control.

@@ -115,15 +115,15 @@ public class MainWindowAlertsTests
             var voice = MainWindowTestWindow.Find<ComboBox>(form, "speakerComboBox");
             Assert.Equal("Default", voice.Text);
             voice.SelectedIndex = voice.FindStringExact(chosen.Name);
-            var texts = MainWindowTestWindow.Find<ListView>(form, "eventListView");
+            var texts = MainWindowTestWindow.Find<ListView>(form, "rewardTextListView");
             texts.Items[0].Selected = true;
             Application.DoEvents();
-            var text = MainWindowTestWindow.Find<TextBox>(form, "nameTextBox2");
-            var weight = MainWindowTestWindow.Find<TextBox>(form, "templateTextBox");
+            var text = MainWindowTestWindow.Find<TextBox>(form, "rewardStringTextBox");
+            var weight = MainWindowTestWindow.Find<TextBox>(form, "rewardWeightTextBox");
             Assert.Equal(new[] { "old line", "1.0" }, new[] { text.Text, weight.Text });
             text.Text = "time to drink water";
             weight.Text = "2.5";
-            MainWindowTestWindow.Find<Button>(form, "cancelButton").PerformClick();
+            MainWindowTestWindow.Find<Button>(form, "updateRewardTextButton").PerformClick();
 
             // A redemption, handed to the core as its channel client hands it on, speaks the text with the reward's voice.
             MainWindowAlertsSpeech.Hand(services, "HandleRaidAsync", MainWindowAlertsSpeech.Redemption("r-1", ""));
@@ -140,7 +140,7 @@ public class MainWindowAlertsTests
             // The third is deleted.
             rewards.Items[2].Selected = true;
             Application.DoEvents();
-            MainWindowTestWindow.Find<Button>(form, "editButton").PerformClick();
+            MainWindowTestWindow.Find<Button>(form, "deleteRewardButton").PerformClick();
             Application.DoEvents();
             Assert.Equal(2, rewards.Items.Count);
         }, settings =>
