@@ -87,7 +87,7 @@ public partial class MainForm : Form
         settings.PropertyChanged += OnSettingsPropertyChanged;
 
         queueListBox.DataSource = messageQueue;
-        itemListBox2.DataSource = pendingItems;
+        spokenHistoryListBox.DataSource = pendingItems;
         Log.Debug("Initializing speech engine");
         changeNotifier.SpeechStarted += UpdateVoiceStatus;
         changeNotifier.SpeechPaused += ShowVoiceDetails;

@@ -26,9 +26,9 @@ public partial class MainForm : Form
     private TabPage hiddenTabPage = new TabPage();
 
     // Log
-    private TreeView voiceTree2 = new TreeView();
+    private TreeView logTreeView = new TreeView();
     private ListBox queueListBox = new ListBox();
-    private ListBox itemListBox2 = new ListBox();
+    private ListBox spokenHistoryListBox = new ListBox();
 
     // Twitch account
     private Label statusLabel = new Label();
@@ -172,23 +172,23 @@ public partial class MainForm : Form
     private TextBox displayTextBox = new TextBox();
     private TextBox roleTextBox = new TextBox();
     private TextBox lastActiveTextBox = new TextBox();
-    private CheckBox autoRefreshCheckBox = new CheckBox();
-    private CheckBox filterCheckBox = new CheckBox();
+    private CheckBox ignoredViewerCheckBox = new CheckBox();
+    private CheckBox regularViewerCheckBox = new CheckBox();
     private CheckBox forcedCheckBox = new CheckBox();
     private CheckBox subscribedCheckBox = new CheckBox();
     private TextBox nicknameTextBox = new TextBox();
     private ComboBox selectorComboBox = new ComboBox();
     private ListView itemListView = new ListView();
     private ContextMenuStrip listContextMenu = new ContextMenuStrip();
-    private ToolStripMenuItem activateItem = new ToolStripMenuItem();
-    private ToolStripMenuItem playItem = new ToolStripMenuItem();
+    private ToolStripMenuItem ignoredMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem regularMenuItem = new ToolStripMenuItem();
     private ToolStripMenuItem forcedMenuItem = new ToolStripMenuItem();
     private ToolStripMenuItem editViewerMenuItem = new ToolStripMenuItem();
     private ToolStripMenuItem nicknameMenuItem = new ToolStripMenuItem();
     private ToolStripMenuItem resetNicknameMenuItem = new ToolStripMenuItem();
     private ContextMenuStrip listViewContextMenu = new ContextMenuStrip();
-    private ToolStripMenuItem fileMenuItem = new ToolStripMenuItem();
-    private ToolStripMenuItem clearItem = new ToolStripMenuItem();
+    private ToolStripMenuItem addToProfileMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem newProfileMenuItem = new ToolStripMenuItem();
     private ToolStripSeparator menuSeparator = new ToolStripSeparator();
     private ToolStripMenuItem clearPastMenuItem = new ToolStripMenuItem();
 
@@ -300,15 +300,15 @@ public partial class MainForm : Form
         speechDropDown.DropDownItems.AddRange(new ToolStripItem[] { showMenuItem, stopMenuItem, statusMenuItem, connectedMenuItem, pausedMenuItem, resourcesMenuItem });
         toolStrip.Items.Add(speechDropDown);
         trayContextMenu.Items.AddRange(new ToolStripItem[] { trayShowMenuItem, trayStopMenuItem, closeMenuItem, exitMenuItem });
-        listContextMenu.Items.AddRange(new ToolStripItem[] { activateItem, playItem, forcedMenuItem, editViewerMenuItem, nicknameMenuItem, resetNicknameMenuItem });
-        listViewContextMenu.Items.AddRange(new ToolStripItem[] { fileMenuItem, clearItem, menuSeparator, clearPastMenuItem });
+        listContextMenu.Items.AddRange(new ToolStripItem[] { ignoredMenuItem, regularMenuItem, forcedMenuItem, editViewerMenuItem, nicknameMenuItem, resetNicknameMenuItem });
+        listViewContextMenu.Items.AddRange(new ToolStripItem[] { addToProfileMenuItem, newProfileMenuItem, menuSeparator, clearPastMenuItem });
         contextMenu.Items.AddRange(new ToolStripItem[] { deleteProfileMenuItem, duplicateProfileMenuItem });
         voiceContextMenu.Items.AddRange(new ToolStripItem[] { removeVoiceMenuItem, clearVoicesMenuItem });
 
         mainTabControl.Dock = DockStyle.Fill;
         mainTabControl.TabPages.AddRange(new[]
         {
-            AddPage("Log", voiceTree2, queueListBox, itemListBox2),
+            AddPage("Log", logTreeView, queueListBox, spokenHistoryListBox),
             AddPage("Twitch", previewBox, titleLabel, subtitleLabel, statusLabel, connectButton, nextButton, cancelButton2, clearButton, closeButton),
             AddPage("Rewards", itemList, speakerComboBox, deleteRewardButton, ignoredCheckBox, sayInputCheckBox,
                 rewardTextListView, rewardWeightTextBox, rewardStringTextBox, rewardTextEnabledCheckBox, addButton3, updateRewardTextButton, removeRewardTextButton),
@@ -331,7 +331,7 @@ public partial class MainForm : Form
                 pictureBoxLogo, labelTitle, profilePictureBox, descriptionBox, statusPictureBox, buttonSignIn, secondaryButton, replayButton,
                 checkBoxMonitorAutoConnect, checkBoxMonitorAutoReconnect, textBoxToken, textBoxMonitor, startButton),
             AddPage("Viewers", showHiddenCheckBox, itemListBox, idTextBox, displayTextBox, roleTextBox, lastActiveTextBox,
-                autoRefreshCheckBox, filterCheckBox, forcedCheckBox, subscribedCheckBox, nicknameTextBox, selectorComboBox, itemListView),
+                ignoredViewerCheckBox, regularViewerCheckBox, forcedCheckBox, subscribedCheckBox, nicknameTextBox, selectorComboBox, itemListView),
             AddPage("Voices", profileList, profileNameTextBox, addProfileButton, renameProfileButton, profileDeviceComboBox, voiceTree, profileVoiceList,
                 voiceNameComboBox, pitchTextBox, rateTextBox, levelTrackBar, valueLabel, testMessageTextBox, testVoiceButton,
                 addVoiceButton, resetVoiceButton),
@@ -378,7 +378,7 @@ public partial class MainForm : Form
                 listView.Columns.Add(string.Empty, 75);
         }
         itemList.MultiSelect = false;
-        voiceTree2.Size = new System.Drawing.Size(700, 300);
+        logTreeView.Size = new System.Drawing.Size(700, 300);
         volumeSlider.Maximum = levelTrackBar.Maximum = 200;
         bitsThresholdNumeric.Maximum = raidThresholdNumeric.Maximum = cheerThresholdNumeric.Maximum = int.MaxValue;
         urlFilterComboBox.Items.AddRange(Enum.GetNames(typeof(UrlFilterMode)));
@@ -429,14 +429,14 @@ public partial class MainForm : Form
         profileUsersListBox.MouseUp += HandleTagListMouseUp;
         activeListBox.MouseUp += HandleSecondaryListMouseUp;
         primaryList.MouseUp += HandlePrimaryListMouseUp;
-        activateItem.Click += OnActivateClick;
-        playItem.Click += OnPlayClick;
-        forcedMenuItem.Click += OnRemoveClick;
-        editViewerMenuItem.Click += OnSelectionChanged;
-        nicknameMenuItem.Click += OnRenameVoice;
+        ignoredMenuItem.Click += OnIgnoredClick;
+        regularMenuItem.Click += OnRegularClick;
+        forcedMenuItem.Click += OnForcedClick;
+        editViewerMenuItem.Click += OnEditViewerClick;
+        nicknameMenuItem.Click += OnNicknameClick;
         resetNicknameMenuItem.Click += OnResetNicknameClick;
         clearPastMenuItem.Click += OnClearPastClick;
-        itemListBox2.MouseDoubleClick += OnReplayItemClick;
+        spokenHistoryListBox.MouseDoubleClick += OnReplayItemClick;
         awsAccessKeyBox.TextChanged += OnAwsAccessKeyChanged;
         awsSecretKeyBox.TextChanged += OnAwsSecretKeyChanged;
         secretTextBox.TextChanged += OnAzureKeyChanged;

@@ -18,7 +18,7 @@ public partial class MainForm : Form
 
         InitializeForm();
 
-        ConfigureTree(voiceTree2, GetTreeOptions());
+        ConfigureTree(logTreeView, GetTreeOptions());
 
         foreach (var record in voiceItems)
         {
@@ -26,9 +26,9 @@ public partial class MainForm : Form
 
             // Nodes.Count is read before the add, so every second row (index 1, 3, 5...) gets the
             // alternate background colour.
-            node.BackColor = voiceTree2.Nodes.Count % 2 == 1 ? defaultBackColor : node.BackColor;
+            node.BackColor = logTreeView.Nodes.Count % 2 == 1 ? defaultBackColor : node.BackColor;
 
-            voiceTree2.Nodes.Add(node);
+            logTreeView.Nodes.Add(node);
             node.EnsureVisible();
         }
 

@@ -199,7 +199,7 @@ public partial class MainForm : Form
         itemList.Items.Remove(item);
     }
 
-    private void ResetPollTimer(object sender, EventArgs e)
+    private void OnNicknameTextChanged(object sender, EventArgs e)
     {
         var viewer = GetSelectedViewer();
         if (viewer != null)

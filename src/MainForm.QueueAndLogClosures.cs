@@ -27,13 +27,13 @@ public partial class MainForm : System.Windows.Forms.Form
                     // Each new item must be an EventRecord. Any other type in NewItems throws an
                     // InvalidCastException here.
                     x = CreateNode ( ( ( EventRecord ) ReadCurrent ( b ) ) . Description ) ;
-                    AddNode ( GetNodes ( Owner . voiceTree2 ) , x ) ;
+                    AddNode ( GetNodes ( Owner . logTreeView ) , x ) ;
                     // The new node is scrolled into view, so the tree follows the newest entry.
                     ShowNode ( x ) ;
                     // Rows whose new count is odd (index 0, 2, 4...) get the default colour and
                     // the others keep the colour they were created with, so rows alternate. Adding
                     // a first node gives count 1, so it takes defaultBackColor.
-                    SetBackColor ( x , CountNodes ( GetNodes ( Owner . voiceTree2 ) ) % 2 == 1 ? defaultBackColor : GetBackColor ( x ) ) ;
+                    SetBackColor ( x , CountNodes ( GetNodes ( Owner . logTreeView ) ) % 2 == 1 ? defaultBackColor : GetBackColor ( x ) ) ;
                 }
             }
             finally {

@@ -158,28 +158,28 @@ public partial class MainForm
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void OnActivateClick ( object b, EventArgs x )
+	private void OnIgnoredClick ( object b, EventArgs x )
 		{
 		// Wir gehen mal vom null fall aus
 		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// The menu item shows the current state, so passing its negation toggles it.
-		deviceCatalog.SetIgnored( ourTag, !activateItem.Checked );
+		deviceCatalog.SetIgnored( ourTag, !ignoredMenuItem.Checked );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void OnPlayClick ( object b, EventArgs x )
+	private void OnRegularClick ( object b, EventArgs x )
 		{
 		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
-		// Negating the checked state toggles playback for the tagged viewer.
-		deviceCatalog.TrySetRegular( ourTag, !playItem.Checked );
+		// Negating the checked state toggles the regular flag of the tagged viewer.
+		deviceCatalog.TrySetRegular( ourTag, !regularMenuItem.Checked );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void OnRemoveClick ( object b, EventArgs x )
+	private void OnForcedClick ( object b, EventArgs x )
 		{
 		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
@@ -189,7 +189,7 @@ public partial class MainForm
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void OnSelectionChanged ( object sender, EventArgs e )
+	private void OnEditViewerClick ( object sender, EventArgs e )
 		{
 		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
@@ -201,7 +201,7 @@ public partial class MainForm
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void OnRenameVoice ( object sender, EventArgs e )
+	private void OnNicknameClick ( object sender, EventArgs e )
 		{
 		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
@@ -229,7 +229,7 @@ public partial class MainForm
 	/// Give the selected viewer a new voice profile with the selected voice
 	/// </summary>
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void OnListViewItemChanged ( object sender, EventArgs e )
+	private void OnNewProfileClick ( object sender, EventArgs e )
 		{
 		// Voice actions need exactly one selected voice; none or several are ignored.
 		if ( itemListView.SelectedItems.Count != 1 )
@@ -251,7 +251,7 @@ public partial class MainForm
 	/// Add the selected voice to the voice profile of the selected viewer
 	/// </summary>
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void SyncVoiceState ( object sender, EventArgs e )
+	private void OnAddToProfileClick ( object sender, EventArgs e )
 		{
 		if ( itemListView.SelectedItems.Count != 1 )
 			return;
@@ -261,7 +261,7 @@ public partial class MainForm
 
 		var user = GetSelectedViewer();
 		// An existing profile gets the voice added; otherwise one is created as in
-		// OnListViewItemChanged.
+		// OnNewProfileClick.
 		if ( user.Voice.HasValue )
 			{
 			deviceRegistry.AddVoiceById( user.Voice, voice.Session.ToSettings() );
@@ -304,7 +304,7 @@ public partial class MainForm
 	/// </summary>
 	/// <param name="sender"></param>
 	/// <param name="x">Mouse Info</param>
-	private void OnVoiceListMouseDown ( object sender, MouseEventArgs x )
+	private void OnPastVoicesMouseUp ( object sender, MouseEventArgs x )
 		{
 		// Not allowed?
 		if ( x.Button != MouseButtons.Right )
@@ -316,8 +316,8 @@ public partial class MainForm
 		var user = GetSelectedViewer();
 
 		// Item-specific entries are hidden first and shown again only when a voice was hit.
-		fileMenuItem.Visible = false;
-		clearItem.Visible = false;
+		addToProfileMenuItem.Visible = false;
+		newProfileMenuItem.Visible = false;
 		menuSeparator.Visible = false;
 
 		var pastVoices = pastVoiceStore.GetPastVoicesCountFor( user );
@@ -329,8 +329,8 @@ public partial class MainForm
 			{
 			// The clicked voice is stored on the menu so its handlers know their target.
 			listViewContextMenu.Tag = voice;
-			fileMenuItem.Visible = true;
-			clearItem.Visible = true;
+			addToProfileMenuItem.Visible = true;
+			newProfileMenuItem.Visible = true;
 			menuSeparator.Visible = true;
 			clearPastMenuItem.Enabled = true;
 			}
@@ -343,7 +343,7 @@ public partial class MainForm
 	private void OnReplayItemClick ( object sender, MouseEventArgs e )
 		{
 		// An entry keeps the request it was spoken as.
-		var item = ( itemListBox2.SelectedItem as VoiceAssignment )?.Args ?? ( itemListBox2.SelectedItem as SpeechRequest2 )?.Source;
+		var item = ( spokenHistoryListBox.SelectedItem as VoiceAssignment )?.Args ?? ( spokenHistoryListBox.SelectedItem as SpeechRequest2 )?.Source;
 		if ( item == null )
 			return;
 

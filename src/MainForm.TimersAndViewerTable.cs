@@ -141,8 +141,8 @@ public partial class MainForm : Form
 	private void InitializeViewerList()
 	{
 		showHiddenCheckBox.CheckedChanged += OnFilterChanged;
-		filterCheckBox.Click += OnIgnoredChanged;
-		autoRefreshCheckBox.Click += OnRegularChanged;
+		regularViewerCheckBox.Click += OnRegularChanged;
+		ignoredViewerCheckBox.Click += OnIgnoredChanged;
 		forcedCheckBox.Click += OnForcedChanged;
 		itemListBox.DoubleClick += OnRefreshTimerTick;
 		itemListBox.MouseUp += OnViewerListMouseUp;
@@ -150,9 +150,9 @@ public partial class MainForm : Form
 		selectorComboBox.DropDownClosed += OnVoiceChanged;
 		selectorComboBox.KeyDown += OnVoiceComboKeyDown;
 		selectorComboBox.DropDown += AdjustDropDownWidth;
-		itemListView.MouseUp += OnVoiceListMouseDown;
-		fileMenuItem.Click += SyncVoiceState;
-		clearItem.Click += OnListViewItemChanged;
+		itemListView.MouseUp += OnPastVoicesMouseUp;
+		addToProfileMenuItem.Click += OnAddToProfileClick;
+		newProfileMenuItem.Click += OnNewProfileClick;
 		deviceCatalog.LoadCache();
 		itemsTable = new DataTable(Module.q<string>(1511981413));
 		itemsTable.Columns.Add(Module.t<string>(-1708240282), typeof (string));

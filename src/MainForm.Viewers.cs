@@ -74,15 +74,15 @@ public partial class MainForm : Form
             displayTextBox.Text = viewerInfo?.Display ?? string.Empty;
             roleTextBox.Text = viewerInfo?.Role.ToString() ?? string.Empty;
             lastActiveTextBox.Text = viewerInfo?.LastActive.ToString(Module.s<string>(1385459554)) ?? string.Empty;
-            autoRefreshCheckBox.Checked = viewerInfo?.Ignored ?? false;
-            filterCheckBox.Checked = viewerInfo?.Regular ?? false;
+            ignoredViewerCheckBox.Checked = viewerInfo?.Ignored ?? false;
+            regularViewerCheckBox.Checked = viewerInfo?.Regular ?? false;
             forcedCheckBox.Checked = viewerInfo?.Forced ?? false;
             subscribedCheckBox.Checked = viewerInfo?.Subscribed ?? false;
             // The handler is detached while the box is filled so that loading a viewer's nickname
-            // does not count as an edit and restart the poll timer.
-            nicknameTextBox.TextChanged -= ResetPollTimer;
+            // does not count as an edit.
+            nicknameTextBox.TextChanged -= OnNicknameTextChanged;
             nicknameTextBox.Text = viewerInfo?.Nickname ?? string.Empty;
-            nicknameTextBox.TextChanged += ResetPollTimer;
+            nicknameTextBox.TextChanged += OnNicknameTextChanged;
             // FindIndex returns -1 when no voice option matches, and an index of -1 leaves the
             // combo box with no selection.
             selectorComboBox.SelectedIndex = voiceOptions.ToList().FindIndex(holder.IsSameVoice);
@@ -123,7 +123,7 @@ public partial class MainForm : Form
                               : string.Empty;
     }
 
-    private void OnRegularChanged(object? sender, EventArgs __)
+    private void OnIgnoredChanged(object? sender, EventArgs __)
     {
         ViewerInfo2? viewerInfo = GetSelectedViewer();
         if(viewerInfo != null)
@@ -132,7 +132,7 @@ public partial class MainForm : Form
         }
     }
 
-    private void OnIgnoredChanged(object? sender, EventArgs __)
+    private void OnRegularChanged(object? sender, EventArgs __)
     {
         ViewerInfo2? viewerInfo = GetSelectedViewer();
         if(viewerInfo != null)
@@ -196,8 +196,8 @@ public partial class MainForm : Form
         ViewerInfo2? info = GetSelectedViewer();
         listContextMenu.Tag = info;
         forcedMenuItem.Checked = info!.Forced;
-        playItem.Checked = info.Regular;
-        activateItem.Checked = info.Ignored;
+        regularMenuItem.Checked = info.Regular;
+        ignoredMenuItem.Checked = info.Ignored;
         listContextMenu.Show(Cursor.Position);
     }
 }

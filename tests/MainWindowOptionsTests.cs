@@ -233,7 +233,7 @@ public class MainWindowOptionsTests : IDisposable
             Assert.Equal(folder, settings.AudioFolder);
 
             Find<TrackBar>(form, "volumeSlider").Value = 42;
-            var log = Find<TreeView>(form, "voiceTree2");
+            var log = Find<TreeView>(form, "logTreeView");
             var rows = log.Nodes.Count;
             var spoken = MainWindowOptionsSpeech.Say(form, services, "kept in a file", false);
             Assert.Equal(0.42f, spoken.Volume);

@@ -58,7 +58,7 @@ public class MainWindowTests
                 CoreTests.Send(1711905599, (-1400746950, "Ann"), (1966988985, profile.Name), (1456654994, text));
                 Assert.True(SignInServer.Eventually(() => spoken.Count(s => s.Text == text) == 1));
             }
-            var history = MainWindowTestWindow.Find<ListBox>(form, "itemListBox2");
+            var history = MainWindowTestWindow.Find<ListBox>(form, "spokenHistoryListBox");
             Assert.Equal(new[] { "Ann: first words", "Ann: second words" }, history.Items.Cast<object>().Select(history.GetItemText));
 
             history.SelectedIndex = 0;
