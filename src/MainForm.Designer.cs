@@ -262,10 +262,10 @@ public partial class MainForm : Form
     // Local WebSocket server
     private CheckBox autoStartCheckBox = new CheckBox();
     private TextBox tokenTextBox = new TextBox();
-    private TextBox userTextBox = new TextBox();
+    private TextBox portTextBox = new TextBox();
     private TextBox hostTextBox = new TextBox();
-    private Button deleteButton = new Button();
-    private Button saveButton = new Button();
+    private Button startServerButton = new Button();
+    private Button stopServerButton = new Button();
 
     private void InitializeComponent()
     {
@@ -345,7 +345,7 @@ public partial class MainForm : Form
                 welderiaUsernameBox, welderiaPasswordBox, toggleWelderiaButton, welderiaEngineButton, allaVelUsernameBox, allaVelPasswordBox,
                 toggleAllaVelButton, allaVelEngineButton, mideMexClientIdBox, mideMexSecretBox, minimumQualityBox, toggleMideMexButton,
                 mideMexEngineButton, ttsMonsterUserIdBox, ttsMonsterApiKeyBox, toggleTtsMonsterButton, ttsMonsterEngineButton),
-            AddPage("Server", autoStartCheckBox, tokenTextBox, userTextBox, hostTextBox, deleteButton, saveButton),
+            AddPage("Server", autoStartCheckBox, tokenTextBox, portTextBox, hostTextBox, startServerButton, stopServerButton),
             hiddenTabPage
         });
 

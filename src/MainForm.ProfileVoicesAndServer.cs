@@ -150,22 +150,22 @@ public partial class MainForm : Form
         // for focus to leave the control.
         autoStartCheckBox.DataBindings.Add("Checked", settings.websockets, "AutoStart", false, DataSourceUpdateMode.OnPropertyChanged);
         tokenTextBox.DataBindings.Add("Text", settings.websockets, "Token", false, DataSourceUpdateMode.OnPropertyChanged);
-        userTextBox.DataBindings.Add("Text", settings.websockets, "Port", false, DataSourceUpdateMode.OnPropertyChanged);
+        portTextBox.DataBindings.Add("Text", settings.websockets, "Port", false, DataSourceUpdateMode.OnPropertyChanged);
         hostTextBox.DataBindings.Add("Text", settings.websockets, "Address", false, DataSourceUpdateMode.OnPropertyChanged);
 
         // Stop stays disabled until a start succeeds.
-        saveButton.Enabled = false;
+        stopServerButton.Enabled = false;
 
-        deleteButton.Click += UpdateControlStates;
-        saveButton.Click += OnSessionChanged;
-        userTextBox.TextChanged += ValidateTextInput;
-        userTextBox.KeyPress += FilterDigitKeys;
+        startServerButton.Click += OnStartServerClick;
+        stopServerButton.Click += OnStopServerClick;
+        portTextBox.TextChanged += ValidateTextInput;
+        portTextBox.KeyPress += FilterDigitKeys;
         userSession.Notification += LogPair;
 
         // Auto-start runs the start handler directly, with no sender, once the bindings are in
         // place.
         if (settings.websockets.AutoStart)
-            UpdateControlStates(null, EventArgs.Empty);
+            OnStartServerClick(null, EventArgs.Empty);
     }
 
     void ValidateTextInput(object sender, EventArgs x)
@@ -191,38 +191,38 @@ public partial class MainForm : Form
             e.Handled = true;
     }
 
-    void UpdateControlStates(object sender, EventArgs x)
+    void OnStartServerClick(object sender, EventArgs x)
     {
         // Start is disabled first so it cannot be pressed again while the server is starting; it
         // comes back only on failure.
-        deleteButton.Enabled = false;
+        startServerButton.Enabled = false;
 
         if (!userSession.StartServer())
         {
             MessageBox.Show("The server could not be started.", "TwitchSpeaker", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-            deleteButton.Enabled = true;
+            startServerButton.Enabled = true;
             return;
         }
 
-        saveButton.Enabled = true;
+        stopServerButton.Enabled = true;
         // Token, port and host are locked while the server runs, so the running server matches the
         // shown settings.
         tokenTextBox.Enabled = false;
-        userTextBox.Enabled = false;
+        portTextBox.Enabled = false;
         hostTextBox.Enabled = false;
     }
 
-    void OnSessionChanged(object sender, EventArgs x)
+    void OnStopServerClick(object sender, EventArgs x)
     {
         // Stopping does nothing unless the server is listening.
         if (!userSession.IsListening)
             return;
 
-        saveButton.Enabled = false;
+        stopServerButton.Enabled = false;
         userSession.StopServer();
-        deleteButton.Enabled = true;
+        startServerButton.Enabled = true;
         tokenTextBox.Enabled = true;
-        userTextBox.Enabled = true;
+        portTextBox.Enabled = true;
         hostTextBox.Enabled = true;
     }
 

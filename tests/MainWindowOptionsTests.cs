@@ -368,8 +368,8 @@ static class MainWindowOptionsSpeech
         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
         Find<TextBox>(form, "hostTextBox").Text = "127.0.0.1";
-        Find<TextBox>(form, "userTextBox").Text = port.ToString();
-        Find<Button>(form, "deleteButton").PerformClick();
+        Find<TextBox>(form, "portTextBox").Text = port.ToString();
+        Find<Button>(form, "startServerButton").PerformClick();
 
         var spoken = new BlockingCollection<SpeechRequest>();
         var played = new BlockingCollection<SpeechRequest>();
