@@ -13,7 +13,7 @@ public partial class MainForm : Form {
     }
 
     private void ResetCancelButton() {
-        isSpeaking = false;
+        refreshTimerRunning = false;
         cancelButton2.Text = Module.p<string>(-1997701289);
         cancelButton2.Enabled = false;
     }
@@ -110,7 +110,7 @@ public partial class MainForm : Form {
         ResetSession();
         cancelButton2.Text = Module.r<string>(-903655265);
         cancelButton2.Enabled = true;
-        isSpeaking = false;
+        refreshTimerRunning = false;
         // The timer exists only after a connect started it. Clearing the field after disposing
         // keeps a later disconnect from stopping a disposed timer and lets the next connect create
         // a fresh one.

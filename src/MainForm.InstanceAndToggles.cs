@@ -75,9 +75,9 @@ public partial class MainForm : Form
     {
         this.cancelButton2.Enabled = false;
 
-        // When no speech is in progress, the button toggles the connection; otherwise it stops
-        // speech and clears the queue without disconnecting.
-        if (!this.isSpeaking)
+        // When no countdown is running, the button toggles the connection; otherwise it stops
+        // the countdown and cancels the reconnect without disconnecting.
+        if (!this.refreshTimerRunning)
         {
             if (!this.connectionManager.IsRequestActive)
                 await this.connectionManager.ConnectAsync();

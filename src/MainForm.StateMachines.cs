@@ -248,7 +248,7 @@ public partial class MainForm : Form
 				// The old timer is stopped before a new one is created so that only one countdown
 				// ticks at a time.
 				Owner.StopRefreshTimer();
-				Owner.isSpeaking = true;
+				Owner.refreshTimerRunning = true;
 				// The countdown starts at the configured delay. For example, with DelaySeconds 5
 				// the button shows 5, and the tick handler counts down from there.
 				Owner.retryCount = Options.RetryCount;

@@ -66,7 +66,7 @@ public partial class MainForm : Form
 			refreshTimer = null;
 		}
 		// Cleared even when no timer existed, so the flag never stays set after a stop.
-		isSpeaking = false;
+		refreshTimerRunning = false;
 	}
 
 	private void StopPollTimer()

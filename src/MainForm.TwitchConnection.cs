@@ -9,7 +9,7 @@ using System.Windows.Forms;
 
 public partial class MainForm : Form
 {
-	private bool isSpeaking;
+	private bool refreshTimerRunning;
 
 	private readonly ConnectionHandler connectionManager;
 
@@ -227,8 +227,8 @@ public partial class MainForm : Form
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void OnCountdownTick(object sender, EventArgs e)
 	{
-		// Ticks arriving while not speaking leave the counter and button text unchanged.
-		if (!isSpeaking)
+		// Ticks arriving while the countdown is not running leave the counter and button text unchanged.
+		if (!refreshTimerRunning)
 		{
 			return;
 		}
