@@ -206,10 +206,10 @@ public partial class MainForm : Form
 
     public void OnShown_Monitor()
     {
-        messageBus.Connected += OnMonitorConnected;
-        messageBus.Disconnected += OnMonitorDisconnected;
-        messageBus.StateChanged += OnMonitorStateChanged;
-        messageBus.LogReceived += LogPair;
+        eventSocketClient.Connected += OnMonitorConnected;
+        eventSocketClient.Disconnected += OnMonitorDisconnected;
+        eventSocketClient.StateChanged += OnMonitorStateChanged;
+        eventSocketClient.LogReceived += LogPair;
 
         checkBoxMonitorAutoConnect.Checked = settings.streamlabs.AutoConnect;
         checkBoxMonitorAutoReconnect.Checked = settings.streamlabs.AutoReconnect;
@@ -228,9 +228,9 @@ public partial class MainForm : Form
 
     public void OnClosing_Monitor()
     {
-        messageBus.Connected -= OnMonitorConnected;
-        messageBus.Disconnected -= OnMonitorDisconnected;
-        messageBus.StateChanged -= OnMonitorStateChanged;
+        eventSocketClient.Connected -= OnMonitorConnected;
+        eventSocketClient.Disconnected -= OnMonitorDisconnected;
+        eventSocketClient.StateChanged -= OnMonitorStateChanged;
     }
 
     private void OnMonitorConnected(object sender, EventArgs e)
@@ -257,7 +257,7 @@ public partial class MainForm : Form
     {
         settings.streamlabs.AutoReconnect = ((CheckBox)sender).Checked;
         if (!settings.streamlabs.AutoReconnect)
-            messageBus.CancelReconnect();
+            eventSocketClient.CancelReconnect();
     }
 
     #endregion

@@ -174,7 +174,7 @@ public partial class MainForm : Form {
         // This holds refreshLock so rows are not rebound while other code holding the same lock
         // runs.
         lock (refreshLock) {
-            foreach (var fd in deviceCatalog.GetViewers()) {
+            foreach (var fd in viewerCache.GetViewers()) {
                 BindViewerRow(fd);
             }
         }

@@ -169,16 +169,16 @@ public partial class MainForm : Form
 
         var voiceType = (VoiceType)enabledEnginesListBox.SelectedItem;
 
-        if (voiceTypes.Count != 0)
+        if (enabledVoiceTypes.Count != 0)
         {
-            voiceTypes.Remove(voiceType);
+            enabledVoiceTypes.Remove(voiceType);
         }
 
         settings.textToSpeech.EnabledVoiceTypes.Remove(voiceType);
         // Speaking stays disabled until OnVoiceReady signals that the voice has loaded.
-        changeNotifier.LoadVoiceAsync(voiceType);
+        speechEngine.LoadVoiceAsync(voiceType);
         speakButton2.Enabled = false;
-        voiceButtons[voiceType].Enabled = true;
+        engineButtons[voiceType].Enabled = true;
         settings.Save();
     }
 

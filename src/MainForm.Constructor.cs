@@ -18,18 +18,18 @@ public partial class MainForm : Form
     private int tickLimit = 5;
     private object stateLock = new object();
     private object eventLock = new object();
-    private List<object> pendingActions = new List<object>();
-    private List<AudioDevice> userBuffer = new List<AudioDevice>();
-    private ObservableCollection<EventRecord> voiceItems = new ObservableCollection<EventRecord>();
+    private List<object> voiceNameOptions = new List<object>();
+    private List<AudioDevice> profileDevices = new List<AudioDevice>();
+    private ObservableCollection<EventRecord> logEntries = new ObservableCollection<EventRecord>();
     private object refreshLock = new object();
     private BindingList<VoiceProfileSnapshot> voiceOptions = new BindingList<VoiceProfileSnapshot>();
-    private BindingList<VoiceType> voiceTypes = new BindingList<VoiceType>();
-    private List<AudioDevice> sortedUsers = new List<AudioDevice>();
+    private BindingList<VoiceType> enabledVoiceTypes = new BindingList<VoiceType>();
+    private List<AudioDevice> sortedDevices = new List<AudioDevice>();
     private BindingList<SpeechRequest> messageQueue = new BindingList<SpeechRequest>();
-    private BindingList<EventDetails> pendingItems = new BindingList<EventDetails>();
-    private Timer pollTimer2 = new Timer();
+    private BindingList<EventDetails> spokenHistory = new BindingList<EventDetails>();
+    private Timer updateCheckTimer = new Timer();
     private object timerLock = new object();
-    private BindingList<ItemViewModel> speakerChoices = new BindingList<ItemViewModel>();
+    private BindingList<ItemViewModel> ignoredProfileChoices = new BindingList<ItemViewModel>();
 
     /// <summary>
     /// Keeps this constructor out of inlining so it stays its own frame in stack traces and
@@ -57,18 +57,18 @@ public partial class MainForm : Form
         this.serviceProvider = serviceProvider;
         this.settings = settings;
         this.tokenStore = tokenStore;
-        deviceCatalog = viewerCache;
-        deviceRegistry = profileRepository;
+        this.viewerCache = viewerCache;
+        this.profileRepository = profileRepository;
         this.notificationService = notificationService;
         pastVoiceStore = voiceHistoryStore;
         this.usageTracker = usageTracker;
-        changeNotifier = speechEngine;
+        this.speechEngine = speechEngine;
         connectionManager = connectionHandler;
-        messageBus = eventSocketClient;
-        reloadSource = downloadService;
+        this.eventSocketClient = eventSocketClient;
+        deviceNotifier = downloadService;
         this.tipSpeakerClient = tipSpeakerClient;
         this.serviceResolver = serviceResolver;
-        userSession = session;
+        webSocketServer = session;
 
         this.Text = string.Format("{0} {2} - {1}", AppBootstrap.AppName, settings.InstanceName, AppBootstrap.CurrentVersion);
         Icon = Icon.ExtractAssociatedIcon(Application.ExecutablePath);
@@ -87,19 +87,19 @@ public partial class MainForm : Form
         settings.PropertyChanged += OnSettingsPropertyChanged;
 
         queueListBox.DataSource = messageQueue;
-        spokenHistoryListBox.DataSource = pendingItems;
+        spokenHistoryListBox.DataSource = spokenHistory;
         Log.Debug("Initializing speech engine");
-        changeNotifier.SpeechStarted += UpdateVoiceStatus;
-        changeNotifier.SpeechPaused += ShowVoiceDetails;
-        changeNotifier.SpeechFinished += LogVoiceMessage;
-        changeNotifier.SpeechStopped += ApplyVoiceOnUi;
+        speechEngine.SpeechStarted += UpdateVoiceStatus;
+        speechEngine.SpeechPaused += ShowVoiceDetails;
+        speechEngine.SpeechFinished += LogVoiceMessage;
+        speechEngine.SpeechStopped += ApplyVoiceOnUi;
 
-        changeNotifier.StateChanged += OnStateChanged;
-        changeNotifier.ErrorOccurred += LogMessage;
+        speechEngine.StateChanged += OnStateChanged;
+        speechEngine.ErrorOccurred += LogMessage;
 
         // The speech event handlers are attached before Initialize so that state changes and
         // errors raised while it starts up are not lost.
-        changeNotifier.InitializeEngines();
+        speechEngine.InitializeEngines();
         LoadWindowState();
 
         WireEvents();
@@ -117,15 +117,15 @@ public partial class MainForm : Form
             Name = "Default",
             AudioDevice = null
         });
-        foreach (var profile in deviceRegistry.Profiles)
+        foreach (var profile in profileRepository.Profiles)
         {
             // Each profile is added both to voiceOptions and to profileList, so the two stay in
             // the same order apart from the leading Default entry.
             voiceOptions.Add(new VoiceProfileSnapshot(profile));
             profileList.Items.Add(new VoiceListItem2(profile));
         }
-        deviceRegistry.ProfileAdded += AppendLogItem;
-        deviceRegistry.ProfileRemoved += RemoveVoiceOption;
+        profileRepository.ProfileAdded += AppendLogItem;
+        profileRepository.ProfileRemoved += RemoveVoiceOption;
         InitializeAlerts();
         LoadProfiles();
         LoadCommands();
@@ -194,13 +194,13 @@ public partial class MainForm : Form
 
         // These subscriptions follow Initialize() above, so an Initialized or Stopped event raised
         // during that call does not reach these handlers.
-        changeNotifier.VoiceOptionsChanged += HandleStopClicked;
-        changeNotifier.Initialized += InitializeVoices;
+        speechEngine.VoiceOptionsChanged += HandleStopClicked;
+        speechEngine.Initialized += InitializeVoices;
         // Calling the stop handler directly puts the controls into their stopped state before the
         // engine has raised any event.
         HandleStopClicked(null, EventArgs.Empty);
 
-        voiceButtons = new Dictionary<VoiceType, Button>
+        engineButtons = new Dictionary<VoiceType, Button>
         {
             { VoiceType.SAPI5, windowsEngineButton },
             { VoiceType.AmazonPolly, amazonEngineButton },
@@ -213,21 +213,21 @@ public partial class MainForm : Form
             { VoiceType.TtsMonster, ttsMonsterEngineButton }
         };
 
-        // The binding list wraps sortedUsers without copying it, so the devices added to
-        // sortedUsers on the next line show through availableUsers. Replacing sortedUsers with a
+        // The binding list wraps sortedDevices without copying it, so the devices added to
+        // sortedDevices on the next line show through availableDevices. Replacing sortedDevices with a
         // new list would leave the combo box bound to the old one.
-        availableUsers = new BindingList<AudioDevice>(sortedUsers);
+        availableDevices = new BindingList<AudioDevice>(sortedDevices);
         // Devices are ordered by IsNotLocked first, so those for which it returns false come
         // before the rest. Within each group they are sorted by display text.
-        sortedUsers.AddRange(reloadSource.Devices.OrderBy(DelegateCache.Instance.IsNotDisconnected).ThenBy(DelegateCache.Instance.GetDisplayNameOf));
-        reloadSource.DevicesChanged += SortUsers;
-        ResetUserOptions(deviceComboBox);
+        sortedDevices.AddRange(deviceNotifier.Devices.OrderBy(DelegateCache.Instance.IsNotDisconnected).ThenBy(DelegateCache.Instance.GetDisplayNameOf));
+        deviceNotifier.DevicesChanged += SortDevices;
+        ResetDeviceOptions(deviceComboBox);
         OnRefreshClicked(null, EventArgs.Empty);
 
         // A saved device that is no longer present gives -1, so selection falls back to the first
         // entry; an empty list keeps -1, no selection.
-        var index = sortedUsers.FindIndex(IsSelectedDevice);
-        if (index < 0 && sortedUsers.Count > 0) index = 0;
+        var index = sortedDevices.FindIndex(IsSelectedDevice);
+        if (index < 0 && sortedDevices.Count > 0) index = 0;
         deviceComboBox.SelectedIndex = index;
         // The selection handler is attached only after the initial index is set, so restoring the
         // saved device does not run OnDeviceSelected as if the user had changed it.
@@ -255,9 +255,9 @@ public partial class MainForm : Form
         volumeSlider.Value = (int)(settings.Volume * 100f);
 
         stopMenuItem.Click += OnStopClicked;
-        showMenuItem.Click += EnsureNotifierShown;
+        showMenuItem.Click += EnsureDeviceFormShown;
         trayStopMenuItem.Click += OnStopClicked;
-        trayShowMenuItem.Click += EnsureNotifierShown;
+        trayShowMenuItem.Click += EnsureDeviceFormShown;
         closeMenuItem.Click += OnFormDisposing;
         exitMenuItem.Click += OnExitClicked;
         statusMenuItem.Click += ShowStatusMessage;
@@ -266,10 +266,10 @@ public partial class MainForm : Form
         resourcesMenuItem.Click += ShowResourceMessage;
 
         // The timer starts disabled and must be enabled elsewhere.
-        pollTimer2.Enabled = false;
+        updateCheckTimer.Enabled = false;
         // A System.Timers.Timer raises Elapsed on a thread-pool thread rather than the UI thread,
         // so its handler must marshal any control access. Twelve hours is 43,200,000 ms.
-        pollTimer2.Interval = TimeSpan.FromHours(12).TotalMilliseconds;
-        pollTimer2.Elapsed += OnPollTimerElapsed;
+        updateCheckTimer.Interval = TimeSpan.FromHours(12).TotalMilliseconds;
+        updateCheckTimer.Elapsed += OnUpdateCheckTimerElapsed;
     }
 }

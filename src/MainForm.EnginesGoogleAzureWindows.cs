@@ -18,11 +18,11 @@ public partial class MainForm : Form
 		settings.textToSpeech.GoogleJsonConfig = configPathTextBox.Text;
 		try
 		{
-			if (await changeNotifier.InitializeGoogleAsync())
+			if (await speechEngine.InitializeGoogleAsync())
 			{
 				settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.Google);
 				googleEngineButton.Enabled = false;
-				voiceTypes.Add(VoiceType.Google);
+				enabledVoiceTypes.Add(VoiceType.Google);
 				// Speaking is enabled once any one provider succeeds.
 				speakButton2.Enabled = true;
 			}
@@ -44,7 +44,7 @@ public partial class MainForm : Form
 	/// </summary>
 	private async void EnableAzureVoices()
 	{
-		if (voiceTypes.Contains(VoiceType.MicrosoftAzure))
+		if (enabledVoiceTypes.Contains(VoiceType.MicrosoftAzure))
 		{
 			return;
 		}
@@ -59,11 +59,11 @@ public partial class MainForm : Form
 		settings.textToSpeech.AzureServiceRegion = azureRegionBox.Text;
 		try
 		{
-			if (await changeNotifier.InitializeAzureAsync())
+			if (await speechEngine.InitializeAzureAsync())
 			{
 				settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.MicrosoftAzure);
 				azureEngineButton.Enabled = false;
-				voiceTypes.Add(VoiceType.MicrosoftAzure);
+				enabledVoiceTypes.Add(VoiceType.MicrosoftAzure);
 				speakButton2.Enabled = true;
 			}
 		}
@@ -80,11 +80,11 @@ public partial class MainForm : Form
 	{
 		try
 		{
-			if (await changeNotifier.ValidateVoiceAsync())
+			if (await speechEngine.ValidateVoiceAsync())
 			{
 				settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.SAPI5);
 				windowsEngineButton.Enabled = false;
-				voiceTypes.Add(VoiceType.SAPI5);
+				enabledVoiceTypes.Add(VoiceType.SAPI5);
 				speakButton2.Enabled = true;
 			}
 		}

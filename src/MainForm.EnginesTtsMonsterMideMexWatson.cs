@@ -9,7 +9,7 @@ public partial class MainForm : Form
 	{
 		// Skipping an already-enabled service keeps the voice type from being added to both lists
 		// a second time.
-		if (voiceTypes.Contains(VoiceType.TtsMonster))
+		if (enabledVoiceTypes.Contains(VoiceType.TtsMonster))
 		{
 			return;
 		}
@@ -24,11 +24,11 @@ public partial class MainForm : Form
 		{
 			// A false result without an exception leaves everything disabled and shows no message,
 			// but the entered values are still saved.
-			if (await changeNotifier.InitializeTtsMonsterAsync())
+			if (await speechEngine.InitializeTtsMonsterAsync())
 			{
 				settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.TtsMonster);
 				ttsMonsterEngineButton.Enabled = false;
-				voiceTypes.Add(VoiceType.TtsMonster);
+				enabledVoiceTypes.Add(VoiceType.TtsMonster);
 				speakButton2.Enabled = true;
 			}
 		}
@@ -45,7 +45,7 @@ public partial class MainForm : Form
 
 	private async void mideMexSaveButton_Click(object sender, EventArgs e)
 	{
-		if (voiceTypes.Contains(VoiceType.MideMex))
+		if (enabledVoiceTypes.Contains(VoiceType.MideMex))
 		{
 			return;
 		}
@@ -63,11 +63,11 @@ public partial class MainForm : Form
 		}
 		try
 		{
-			if (await changeNotifier.InitializeMideMexAsync())
+			if (await speechEngine.InitializeMideMexAsync())
 			{
 				settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.MideMex);
 				mideMexEngineButton.Enabled = false;
-				voiceTypes.Add(VoiceType.MideMex);
+				enabledVoiceTypes.Add(VoiceType.MideMex);
 				speakButton2.Enabled = true;
 			}
 		}
@@ -81,7 +81,7 @@ public partial class MainForm : Form
 	}
 
 	/// <summary>
-	/// This handler does not check voiceTypes first. Disabling the button after success is
+	/// This handler does not check enabledVoiceTypes first. Disabling the button after success is
 	/// what stops a repeat add.
 	/// </summary>
 	private async void serviceFileSaveButton_Click(object sender, EventArgs e)
@@ -94,13 +94,13 @@ public partial class MainForm : Form
 		settings.textToSpeech.WatsonServiceFile = serviceFileBox.Text;
 		try
 		{
-			if (await changeNotifier.InitializeWatsonAsync())
+			if (await speechEngine.InitializeWatsonAsync())
 			{
 				// The settings list and the in-memory list are updated together so the saved state
 				// matches the window.
 				settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.Watson);
 				watsonEngineButton.Enabled = false;
-				voiceTypes.Add(VoiceType.Watson);
+				enabledVoiceTypes.Add(VoiceType.Watson);
 				speakButton2.Enabled = true;
 			}
 		}

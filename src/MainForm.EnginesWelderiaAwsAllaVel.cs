@@ -22,7 +22,7 @@ public partial class MainForm : Form
     {
         // A service already in this collection has been accepted before, so a repeat click does
         // nothing and saves nothing.
-        if (voiceTypes.Contains(VoiceType.WelderiaCloud))
+        if (enabledVoiceTypes.Contains(VoiceType.WelderiaCloud))
         {
             return;
         }
@@ -52,13 +52,13 @@ public partial class MainForm : Form
         {
             // A false result leaves the service disabled without any message; only
             // ServiceException is caught, so other exceptions skip the save below.
-            if (await changeNotifier.InitializeWelderiaAsync())
+            if (await speechEngine.InitializeWelderiaAsync())
             {
                 // Recorded in both the settings and the in-memory collection so the guard at the
                 // top holds now and after a restart.
                 settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.WelderiaCloud);
                 welderiaEngineButton.Enabled = false;
-                voiceTypes.Add(VoiceType.WelderiaCloud);
+                enabledVoiceTypes.Add(VoiceType.WelderiaCloud);
                 speakButton2.Enabled = true;
             }
         }
@@ -76,7 +76,7 @@ public partial class MainForm : Form
 
     private async void SaveAwsCredentials()
     {
-        if (voiceTypes.Contains(VoiceType.AmazonPolly))
+        if (enabledVoiceTypes.Contains(VoiceType.AmazonPolly))
         {
             return;
         }
@@ -101,11 +101,11 @@ public partial class MainForm : Form
 
         try
         {
-            if (await changeNotifier.InitializeAwsAsync())
+            if (await speechEngine.InitializeAwsAsync())
             {
                 settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.AmazonPolly);
                 amazonEngineButton.Enabled = false;
-                voiceTypes.Add(VoiceType.AmazonPolly);
+                enabledVoiceTypes.Add(VoiceType.AmazonPolly);
                 speakButton2.Enabled = true;
             }
         }
@@ -122,7 +122,7 @@ public partial class MainForm : Form
 
     private async void SaveAllaVelCredentials()
     {
-        if (voiceTypes.Contains(VoiceType.CereVoiceCloud))
+        if (enabledVoiceTypes.Contains(VoiceType.CereVoiceCloud))
         {
             return;
         }
@@ -147,11 +147,11 @@ public partial class MainForm : Form
 
         try
         {
-            if (await changeNotifier.InitializeAllaVelAsync())
+            if (await speechEngine.InitializeAllaVelAsync())
             {
                 settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.CereVoiceCloud);
                 allaVelEngineButton.Enabled = false;
-                voiceTypes.Add(VoiceType.CereVoiceCloud);
+                enabledVoiceTypes.Add(VoiceType.CereVoiceCloud);
                 speakButton2.Enabled = true;
             }
         }

@@ -34,16 +34,16 @@ public partial class MainForm : Form
         this.stopButton.Enabled = false;
 
         // Both buttons stay disabled on either path; this method never re-enables them.
-        if (this.changeNotifier.IsPaused)
+        if (this.speechEngine.IsPaused)
         {
             Log.Information("");
-            this.changeNotifier.Resume();
+            this.speechEngine.Resume();
             return;
         }
 
         this.speakButton.Text = "";
         Log.Information("");
-        this.changeNotifier.Pause();
+        this.speechEngine.Pause();
     }
 
     private async void StartSession()
@@ -61,14 +61,14 @@ public partial class MainForm : Form
 
         // Once the bus is initialized, later starts only re-enable it instead of initializing
         // again.
-        if (this.messageBus.IsInitialized)
+        if (this.eventSocketClient.IsInitialized)
         {
-            this.messageBus.Enable(true);
+            this.eventSocketClient.Enable(true);
             return;
         }
 
         this.startButton.Text = "";
-        await this.messageBus.InitializeAsync();
+        await this.eventSocketClient.InitializeAsync();
     }
 
     private async void ToggleConnection()

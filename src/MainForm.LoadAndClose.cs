@@ -20,7 +20,7 @@ public partial class MainForm : Form
 
         ConfigureTree(logTreeView, GetTreeOptions());
 
-        foreach (var record in voiceItems)
+        foreach (var record in logEntries)
         {
             var node = new TreeNode(record.Description);
 
@@ -32,7 +32,7 @@ public partial class MainForm : Form
             node.EnsureVisible();
         }
 
-        voiceItems.CollectionChanged += OnVoicesChanged;
+        logEntries.CollectionChanged += OnLogEntriesChanged;
 
         // Invoke from the UI thread runs synchronously, so loaded state is applied before the
         // background load starts.
@@ -56,14 +56,14 @@ public partial class MainForm : Form
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void ShowUpdateLabel(object sender, string version)
     {
-        toolStrip.Items.Remove(statusLabel2);
+        toolStrip.Items.Remove(updateLabel);
 
         if (!String.IsNullOrWhiteSpace(version))
         {
-            statusLabel2 = new ToolStripLabel($"Update: v{version}");
-            statusLabel2.Alignment = ToolStripItemAlignment.Right;
-            statusLabel2.Padding = new Padding(0, 0, 10, 0);
-            toolStrip.Items.Add(statusLabel2);
+            updateLabel = new ToolStripLabel($"Update: v{version}");
+            updateLabel.Alignment = ToolStripItemAlignment.Right;
+            updateLabel.Padding = new Padding(0, 0, 10, 0);
+            toolStrip.Items.Add(updateLabel);
         }
     }
 
@@ -71,7 +71,7 @@ public partial class MainForm : Form
     /// Re-raised by the log collection on whatever thread modifies it; the closure captures the
     /// change arguments so the node update runs on the UI thread through Invoke.
     /// </summary>
-    private void OnVoicesChanged(object sender, NotifyCollectionChangedEventArgs e)
+    private void OnLogEntriesChanged(object sender, NotifyCollectionChangedEventArgs e)
     {
         var closure = new CollectionChangeClosure();
         closure.Args = e;
@@ -121,10 +121,10 @@ public partial class MainForm : Form
         comboBox.DataSource = voiceOptions;
     }
 
-    private void ResetUserOptions(ComboBox comboBox)
+    private void ResetDeviceOptions(ComboBox comboBox)
     {
         comboBox.BindingContext = new BindingContext();
-        comboBox.DataSource = availableUsers;
+        comboBox.DataSource = availableDevices;
     }
 
     private void AdjustDropDownWidth(object sender, EventArgs e)
@@ -149,14 +149,14 @@ public partial class MainForm : Form
     }
 
     /// <summary>
-    /// The sorted devices replace the content of sortedUsers. Connected devices sort before
+    /// The sorted devices replace the content of sortedDevices. Connected devices sort before
     /// disconnected ones because false orders before true, then by display name.
     /// </summary>
-    private void SortUsers(object sender, EventArgs e)
+    private void SortDevices(object sender, EventArgs e)
     {
-        sortedUsers.Clear();
+        sortedDevices.Clear();
 
-        sortedUsers.AddRange(((IEnumerable<AudioDevice>)reloadSource.Devices)
+        sortedDevices.AddRange(((IEnumerable<AudioDevice>)deviceNotifier.Devices)
             .OrderBy(new Func<AudioDevice, bool>(DelegateCache.Instance.IsNotDisconnected))
             .ThenBy(new Func<AudioDevice, string>(DelegateCache.Instance.GetDisplayNameOf)));
     }
@@ -180,24 +180,24 @@ public partial class MainForm : Form
 
         // The Elapsed handler is only detached when the timer is running; a stopped timer keeps
         // its subscription.
-        if (pollTimer2.Enabled)
+        if (updateCheckTimer.Enabled)
         {
-            pollTimer2.Stop();
-            pollTimer2.Elapsed -= OnPollTimerElapsed;
+            updateCheckTimer.Stop();
+            updateCheckTimer.Elapsed -= OnUpdateCheckTimerElapsed;
         }
 
-        voiceItems.CollectionChanged -= OnVoicesChanged;
+        logEntries.CollectionChanged -= OnLogEntriesChanged;
 
         UnwireEvents();
 
-        changeNotifier.SpeechStarted -= UpdateVoiceStatus;
-        changeNotifier.SpeechPaused -= ShowVoiceDetails;
-        changeNotifier.SpeechFinished -= LogVoiceMessage;
-        changeNotifier.SpeechStopped -= ApplyVoiceOnUi;
-        changeNotifier.StateChanged -= OnStateChanged;
-        changeNotifier.ErrorOccurred -= LogMessage;
+        speechEngine.SpeechStarted -= UpdateVoiceStatus;
+        speechEngine.SpeechPaused -= ShowVoiceDetails;
+        speechEngine.SpeechFinished -= LogVoiceMessage;
+        speechEngine.SpeechStopped -= ApplyVoiceOnUi;
+        speechEngine.StateChanged -= OnStateChanged;
+        speechEngine.ErrorOccurred -= LogMessage;
 
-        messageBus.LogMessage -= LogPair;
+        eventSocketClient.LogMessage -= LogPair;
 
         StopSpeech();
 
@@ -253,7 +253,7 @@ public partial class MainForm : Form
         else if (handler.ChangedArgs.PropertyName == Module.p<string>(1412859453))
         {
             // -1 from FindIndex clears the preset selection when no choice matches.
-            var index = speakerChoices.ToList().FindIndex(new Predicate<ItemViewModel>(handler.MatchesIgnoredVoice));
+            var index = ignoredProfileChoices.ToList().FindIndex(new Predicate<ItemViewModel>(handler.MatchesIgnoredVoice));
             presetComboBox.SelectedIndex = index;
         }
         else if (handler.ChangedArgs.PropertyName == Module.r<string>(-764680197))

@@ -15,20 +15,20 @@ public partial class MainForm : Form
 {
     private readonly IServiceProvider serviceProvider;
     private readonly TokenStore tokenStore;
-    private readonly ProfileRepository deviceRegistry;
+    private readonly ProfileRepository profileRepository;
     private readonly NotificationService notificationService;
     private readonly VoiceHistoryStore pastVoiceStore;
     private readonly UsageTracker usageTracker;
-    private readonly EventSocketClient messageBus;
+    private readonly EventSocketClient eventSocketClient;
     private readonly TipSpeakerClient tipSpeakerClient;
     private readonly ServiceResolver2 serviceResolver;
-    private readonly SpeakerWebSocketServer userSession;
+    private readonly SpeakerWebSocketServer webSocketServer;
 
     private static Color defaultBackColor;
     private static Random random;
 
-    private BindingList<AudioDevice> availableUsers;
-    private Dictionary<VoiceType, Button> voiceButtons;
+    private BindingList<AudioDevice> availableDevices;
+    private Dictionary<VoiceType, Button> engineButtons;
     private bool isKeyHandling;
     private ReplaceRuleListItem selectedEntry;
     private int pollCountdown;
@@ -38,11 +38,11 @@ public partial class MainForm : Form
     private Timer retryTimer;
     private Timer refreshTimer;
     private Timer pollTimer3;
-    private DataTable itemsTable;
-    private DataView itemsView;
-    private ToolStripLabel statusLabel2;
+    private DataTable viewersTable;
+    private DataView viewersView;
+    private ToolStripLabel updateLabel;
     private VoiceProfile2 selectedProfile;
-    private DeviceForm notifier;
+    private DeviceForm deviceForm;
     private string lastInputText;
     private NotifyIcon trayIcon;
 
@@ -138,21 +138,21 @@ public partial class MainForm : Form
         tree.FullRowSelect = !showLines;
     }
 
-    private void OnPollTimerElapsed(object sender, System.Timers.ElapsedEventArgs e) => ConnectInBackground();
+    private void OnUpdateCheckTimerElapsed(object sender, System.Timers.ElapsedEventArgs e) => ConnectInBackground();
 
     private void ConnectStreamlabs() => StartSession();
 
     private void ConnectStreamElements() => _ = tipSpeakerClient.ConnectAsync();
 
-    private void StopSpeech() => changeNotifier.Stop();
+    private void StopSpeech() => speechEngine.Stop();
 
     private void SaveSettings()
     {
         settings.Save();
         // The profile edits (names, voices, devices, deletions) are written with the settings, and
         // the viewers with what was set for them (ignored, nickname, voice...).
-        deviceRegistry.Save();
-        deviceCatalog.Save();
+        profileRepository.Save();
+        viewerCache.Save();
     }
 
     private void ReleaseResources()
@@ -161,14 +161,14 @@ public partial class MainForm : Form
         OnClosing_Monitor();
         connectionManager.Shutdown();
         // The drain waits for the speech thread, which may itself be waiting on this window.
-        Task.Run(changeNotifier.ShutdownBackendAsync);
-        userSession.StopServer();
+        Task.Run(speechEngine.ShutdownBackendAsync);
+        webSocketServer.StopServer();
         trayIcon.Visible = false;
     }
 
     private void OnClosing(object sender, EventArgs e) => Invoke(new Action(EnableClose));
 
-    private void OnStopClicked(object sender, EventArgs e) => changeNotifier.Stop();
+    private void OnStopClicked(object sender, EventArgs e) => speechEngine.Stop();
 
     private void OnFormDisposing(object sender, EventArgs e) => Close();
 
@@ -203,7 +203,7 @@ public partial class MainForm : Form
     {
         var viewer = GetSelectedViewer();
         if (viewer != null)
-            deviceCatalog.SetNickname(viewer, nicknameTextBox.Text);
+            viewerCache.SetNickname(viewer, nicknameTextBox.Text);
     }
 
     private void SetTTSButtonInfo(State state)
@@ -224,7 +224,7 @@ public partial class MainForm : Form
             settings.textToSpeech.DeviceGuid = device.Identifier;
     }
 
-    private void OnRefreshClicked(object sender, EventArgs e) => RunProcessor(reloadSource);
+    private void OnRefreshClicked(object sender, EventArgs e) => RunProcessor(deviceNotifier);
 
     private void OnIgnoredSelectionChanged(object sender, EventArgs e)
     {

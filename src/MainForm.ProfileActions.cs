@@ -80,7 +80,7 @@ public partial class MainForm : Form
         }
 
         var viewersTree = new TreeNode(Module.s<string>(1626389410));
-        viewersTree.Nodes.AddRange(this.deviceCatalog.GetViewers()
+        viewersTree.Nodes.AddRange(this.viewerCache.GetViewers()
             .Where(selection.MatchesParticipantVoice)
             .Select(DelegateCache.Instance.GetItemNode)
             .ToArray());
@@ -102,7 +102,7 @@ public partial class MainForm : Form
 
         // Selects the device whose entry matches the profile; FindIndex returns -1 when none
         // matches, and SelectedIndex -1 leaves the combo box with no selection.
-        var deviceIndex = this.userBuffer.FindIndex(selection.MatchesDeviceVoice);
+        var deviceIndex = this.profileDevices.FindIndex(selection.MatchesDeviceVoice);
         this.profileDeviceComboBox.SelectedIndex = deviceIndex;
     }
 
@@ -121,7 +121,7 @@ public partial class MainForm : Form
 
         if (this.profileDeviceComboBox.SelectedItem is AudioDevice device)
         {
-            this.deviceRegistry.SetAudioDevice(item.Profile, device.Identifier);
+            this.profileRepository.SetAudioDevice(item.Profile, device.Identifier);
         }
     }
 
@@ -140,7 +140,7 @@ public partial class MainForm : Form
 
         // The profile is removed from the registry before its list item, and the selection is
         // cleared first so the removal does not leave a stale selected item.
-        this.deviceRegistry.RemoveProfile(item.Profile);
+        this.profileRepository.RemoveProfile(item.Profile);
 
         this.profileList.SelectedItems.Clear();
         this.profileList.Items.Remove(item);
@@ -164,24 +164,24 @@ public partial class MainForm : Form
         var name    = string.Concat(item.Profile.Name, Module.p<string>(208976654));
         var counter = 1;
 
-        while (this.deviceRegistry.ProfileNameExists(name))
+        while (this.profileRepository.ProfileNameExists(name))
         {
             name = string.Format(Module.t<string>(-1382812193), item.Profile.Name, ++counter);
         }
 
-        var profile = this.deviceRegistry.AddProfile(name);
+        var profile = this.profileRepository.AddProfile(name);
 
         foreach (var voice in item.Profile.Voices)
         {
             // Copies each voice of the source profile into the new one, so the copy starts with
             // the same voice list.
-            this.deviceRegistry.AddVoice(profile, voice);
+            this.profileRepository.AddVoice(profile, voice);
         }
     }
 
     private void OnProfileNameTextChanged(object sender, EventArgs e)
     {
-        var nameExists = this.deviceRegistry.ProfileNameExists(this.profileNameTextBox.Text);
+        var nameExists = this.profileRepository.ProfileNameExists(this.profileNameTextBox.Text);
 
         if (this.profileList.SelectedItems.Count == 1)
         {
@@ -204,7 +204,7 @@ public partial class MainForm : Form
 
     private void OnAddProfileClick(object sender, EventArgs e)
     {
-        this.deviceRegistry.AddProfile(this.profileNameTextBox.Text);
+        this.profileRepository.AddProfile(this.profileNameTextBox.Text);
     }
 
     private void OnRenameClicked(object sender, EventArgs e)
@@ -220,7 +220,7 @@ public partial class MainForm : Form
             throw new ArgumentNullException(Module.q<string>(36787043));
         }
 
-        this.deviceRegistry.RenameProfile(item.Profile, this.profileNameTextBox.Text);
+        this.profileRepository.RenameProfile(item.Profile, this.profileNameTextBox.Text);
 
         // After a rename the text equals an existing profile name, so both add and rename stay
         // disabled until the text changes again.

@@ -37,14 +37,14 @@ public partial class MainForm : Form
         // Voices listed in the profile's second list are left out of the first box and shown
         // sorted in the second, so each voice appears in only one of the pair. With no profile
         // both lists are empty and every voice lands in the first box.
-        IEnumerable<string> available = changeNotifier.VoiceOptions.Select(voice => voice.DisplayName).Except(list2);
+        IEnumerable<string> available = speechEngine.VoiceOptions.Select(voice => voice.DisplayName).Except(list2);
         filteredListBox.Items.Clear();
         filteredListBox.Items.AddRange(available.OrderBy(name => name).Cast<object>().ToArray());
         profileUsersListBox.Items.Clear();
         profileUsersListBox.Items.AddRange(list2.OrderBy(name => name).Cast<object>().ToArray());
         // This pair keeps the order of the voice options and of the profile's first list, unlike
         // the sorted pair above.
-        IEnumerable<string> remaining = changeNotifier.VoiceOptions.Select(voice => voice.DisplayName).Except(list);
+        IEnumerable<string> remaining = speechEngine.VoiceOptions.Select(voice => voice.DisplayName).Except(list);
         activeListBox.Items.Clear();
         activeListBox.Items.AddRange(remaining.Cast<object>().ToArray());
         primaryList.Items.Clear();
@@ -88,22 +88,22 @@ public partial class MainForm : Form
         voiceOptions.ResetBindings();
     }
 
-    private void EnsureNotifierShown(object sender, EventArgs e)
+    private void EnsureDeviceFormShown(object sender, EventArgs e)
     {
-        if (notifier == null)
+        if (deviceForm == null)
         {
-            notifier = serviceResolver.GetDeviceForm();
-            notifier.Disposed += OnNotifierClosed;
+            deviceForm = serviceResolver.GetDeviceForm();
+            deviceForm.Disposed += OnDeviceFormClosed;
         }
-        notifier.ShowAsChildOf(this);
+        deviceForm.ShowAsChildOf(this);
     }
 
-    private void OnNotifierClosed(object sender, EventArgs e)
+    private void OnDeviceFormClosed(object sender, EventArgs e)
     {
         // Unhooks and clears the reference so the next request creates a new window instead of
         // reusing a disposed one.
-        notifier.Disposed -= OnNotifierClosed;
-        notifier = null;
+        deviceForm.Disposed -= OnDeviceFormClosed;
+        deviceForm = null;
     }
 
     protected override void Dispose(bool disposing)

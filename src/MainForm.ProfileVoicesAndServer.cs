@@ -21,7 +21,7 @@ public partial class MainForm : Form
         levelTrackBar.Value = (int)(item.Modifier.Volume * 100f);
         // FindIndex returns -1 when the saved name is not listed, which leaves the combo box
         // with no selection.
-        voiceNameComboBox.SelectedIndex = pendingActions.FindIndex(option => (option as VoiceDescriptor)?.DisplayName == item.Modifier.Name);
+        voiceNameComboBox.SelectedIndex = voiceNameOptions.FindIndex(option => (option as VoiceDescriptor)?.DisplayName == item.Modifier.Name);
     }
 
     void HandleDeleteKey2(object sender, KeyEventArgs e)
@@ -53,7 +53,7 @@ public partial class MainForm : Form
 
         // The voice is removed from the registry before the row, since the row's item is what
         // identifies it; both lists must have exactly one selection or nothing happens.
-        deviceRegistry.RemoveVoice(profileItem.Profile, item.Modifier);
+        profileRepository.RemoveVoice(profileItem.Profile, item.Modifier);
 
         profileVoiceList.Items.Remove(item);
     }
@@ -69,7 +69,7 @@ public partial class MainForm : Form
 
         // Clears every voice of the selected profile, not only the highlighted row, and then
         // empties the list to match.
-        deviceRegistry.ClearVoices(profileItem.Profile);
+        profileRepository.ClearVoices(profileItem.Profile);
         profileVoiceList.Items.Clear();
     }
 
@@ -92,7 +92,7 @@ public partial class MainForm : Form
             voice.Name = "Default";
 
         var request = new DeviceRequest { Settings = voice, Text = testMessageTextBox.Text };
-        changeNotifier.SpeakText(testMessageTextBox.Text, voice, settings.textToSpeech.DeviceGuid, request);
+        speechEngine.SpeakText(testMessageTextBox.Text, voice, settings.textToSpeech.DeviceGuid, request);
     }
 
     void ResetFormFields(object sender, EventArgs x)
@@ -128,7 +128,7 @@ public partial class MainForm : Form
             voice.Name = "Default";
 
         // Each call adds a new entry; the same settings added twice appear twice.
-        deviceRegistry.AddVoice(profileItem.Profile, voice);
+        profileRepository.AddVoice(profileItem.Profile, voice);
         profileVoiceList.Items.Add(new ScoreListViewItem(voice));
     }
 
@@ -160,7 +160,7 @@ public partial class MainForm : Form
         stopServerButton.Click += OnStopServerClick;
         portTextBox.TextChanged += ValidateTextInput;
         portTextBox.KeyPress += FilterDigitKeys;
-        userSession.Notification += LogPair;
+        webSocketServer.Notification += LogPair;
 
         // Auto-start runs the start handler directly, with no sender, once the bindings are in
         // place.
@@ -197,7 +197,7 @@ public partial class MainForm : Form
         // comes back only on failure.
         startServerButton.Enabled = false;
 
-        if (!userSession.StartServer())
+        if (!webSocketServer.StartServer())
         {
             MessageBox.Show("The server could not be started.", "TwitchSpeaker", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             startServerButton.Enabled = true;
@@ -215,11 +215,11 @@ public partial class MainForm : Form
     void OnStopServerClick(object sender, EventArgs x)
     {
         // Stopping does nothing unless the server is listening.
-        if (!userSession.IsListening)
+        if (!webSocketServer.IsListening)
             return;
 
         stopServerButton.Enabled = false;
-        userSession.StopServer();
+        webSocketServer.StopServer();
         startServerButton.Enabled = true;
         tokenTextBox.Enabled = true;
         portTextBox.Enabled = true;

@@ -152,11 +152,11 @@ public partial class MainForm : System.Windows.Forms.Form
 
         internal void DisableVoice ( VoiceType b ) {
             // The voice type is recorded as disabled before its button is disabled. The button is
-            // looked up by the same key in voiceButtons.
+            // looked up by the same key in engineButtons.
             Owner
-            .voiceTypes . Add ( b ) ;
+            .enabledVoiceTypes . Add ( b ) ;
             SetControlEnabled ( Owner
-            .voiceButtons [ b ] , false ) ;
+            .engineButtons [ b ] , false ) ;
         }
 
         internal static void SetControlEnabled ( System.Windows.Forms.Control b , bool x ) {
@@ -194,18 +194,18 @@ public partial class MainForm : System.Windows.Forms.Form
             VoiceAssignment x = GetItem ( Item ) as VoiceAssignment ;
             if ( x != null ) {
                 b = x . User . Id ;
-                // Args is set before the entry joins pendingItems, so a pending entry never
+                // Args is set before the entry joins spokenHistory, so a pending entry never
                 // lacks its originating event.
                 x . Args = Item ;
                 Owner
-                .pendingItems . Add ( ( EventDetails ) x ) ;
+                .spokenHistory . Add ( ( EventDetails ) x ) ;
             }
             else {
                 y = GetItem ( Item ) as SpeechRequest2 ;
                 if ( y != null ) {
                     y . Source = Item ;
                     Owner
-                    .pendingItems . Add ( ( EventDetails ) y ) ;
+                    .spokenHistory . Add ( ( EventDetails ) y ) ;
                 }
             }
             Owner . usageTracker

@@ -65,21 +65,21 @@ public partial class MainForm : Form {
 	void LoadProfileItems() {
 		// The "Default" entry has a null Id and is always at index 0; DeleteProfile relies on that
 		// position.
-		speakerChoices.Add(new ItemViewModel {
+		ignoredProfileChoices.Add(new ItemViewModel {
 			Name = "Default",
 			Id   = null
 		});
 
 		foreach (var profile in settings.ignoredVoicesProfiles)
-			speakerChoices.Add(new ItemViewModel(profile));
+			ignoredProfileChoices.Add(new ItemViewModel(profile));
 
 		// With no selected profile, null == null matches "Default"; if nothing matches, the index
 		// is -1 and the combo box is left with no selection.
-		var selectedIndex = speakerChoices.ToList().FindIndex(item =>
+		var selectedIndex = ignoredProfileChoices.ToList().FindIndex(item =>
 			item.Id == selectedProfile?.Id);
 			
 		presetComboBox.Items.Clear();
-		presetComboBox.Items.AddRange(speakerChoices.ToArray());
+		presetComboBox.Items.AddRange(ignoredProfileChoices.ToArray());
 		presetComboBox.SelectedIndex = selectedIndex;
 	}
 
@@ -97,7 +97,7 @@ public partial class MainForm : Form {
 		// the edit lists are hidden below.
 		selectedProfile = settings.ignoredVoicesProfiles.FirstOrDefault(profile => profile.Id == selectedItem.Id);
 
-		changeNotifier.ApplyIgnoredVoices(selectedProfile);
+		speechEngine.ApplyIgnoredVoices(selectedProfile);
 
 		primaryList.Visible                  = profileId != null;
 		activeListBox.Visible                = profileId != null;
@@ -129,7 +129,7 @@ public partial class MainForm : Form {
 
 		var newItem = new ItemViewModel(newProfile);
 		
-		speakerChoices.Add(newItem);
+		ignoredProfileChoices.Add(newItem);
 		presetComboBox.Items.Add(newItem);
 		createButton.Enabled = false;
 	}
@@ -145,7 +145,7 @@ public partial class MainForm : Form {
 		presetComboBox.SelectedIndex = 0;
 		
 		selectedItem.Detach();
-		speakerChoices.Remove(selectedItem);
+		ignoredProfileChoices.Remove(selectedItem);
 		presetComboBox.Items.Remove(selectedItem);
 	}
 	
@@ -163,7 +163,7 @@ public partial class MainForm : Form {
 		filteredListBox.Items.Remove(entry);
 		
 		settings.Save();
-		changeNotifier.ApplyIgnoredVoices(selectedProfile);
+		speechEngine.ApplyIgnoredVoices(selectedProfile);
 	}
 	
 	private void HandleTagListMouseUp(object sender, MouseEventArgs e) {
@@ -177,7 +177,7 @@ public partial class MainForm : Form {
 		selectedProfile.Users.Remove(entry);
 		
 		settings.Save();
-		changeNotifier.ApplyIgnoredVoices(selectedProfile);
+		speechEngine.ApplyIgnoredVoices(selectedProfile);
 	}
 
 	private void HandleSecondaryListMouseUp(object sender, MouseEventArgs e) {
@@ -192,7 +192,7 @@ public partial class MainForm : Form {
 		selectedProfile.Voices.Add(entry);
 		
 		settings.Save();
-		changeNotifier.ApplyIgnoredVoices(selectedProfile);
+		speechEngine.ApplyIgnoredVoices(selectedProfile);
 	}
 	
 	private void HandlePrimaryListMouseUp(object sender, MouseEventArgs e) {
@@ -207,6 +207,6 @@ public partial class MainForm : Form {
 		activeListBox.Items.Add(entry);
 		
 		settings.Save();
-		changeNotifier.ApplyIgnoredVoices(selectedProfile);
+		speechEngine.ApplyIgnoredVoices(selectedProfile);
 	}
 }

@@ -29,8 +29,8 @@ public partial class MainForm
 			}
 
 		// Every supported voice type starts disabled before the history list is bound.
-		changeNotifier.SupportedVoiceTypes.ForEach( handler.DisableVoice );
-		enabledEnginesListBox.DataSource = voiceTypes;
+		speechEngine.SupportedVoiceTypes.ForEach( handler.DisableVoice );
+		enabledEnginesListBox.DataSource = enabledVoiceTypes;
 		}
 
 	/// <summary>
@@ -154,7 +154,7 @@ public partial class MainForm
 		Log.Information( "{Title}: {Message}", title, message );
 
 		// Every entry goes to both the Serilog log and the in-memory list, in that order.
-		voiceItems.Add( new EventRecord( title, message, mBoxStyle ) );
+		logEntries.Add( new EventRecord( title, message, mBoxStyle ) );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
@@ -165,7 +165,7 @@ public partial class MainForm
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// The menu item shows the current state, so passing its negation toggles it.
-		deviceCatalog.SetIgnored( ourTag, !ignoredMenuItem.Checked );
+		viewerCache.SetIgnored( ourTag, !ignoredMenuItem.Checked );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
@@ -175,7 +175,7 @@ public partial class MainForm
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// Negating the checked state toggles the regular flag of the tagged viewer.
-		deviceCatalog.TrySetRegular( ourTag, !regularMenuItem.Checked );
+		viewerCache.TrySetRegular( ourTag, !regularMenuItem.Checked );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
@@ -185,7 +185,7 @@ public partial class MainForm
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// Negating the checked state toggles forcing for the tagged viewer.
-		deviceCatalog.TrySetForced( ourTag, !forcedMenuItem.Checked );
+		viewerCache.TrySetForced( ourTag, !forcedMenuItem.Checked );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
@@ -210,7 +210,7 @@ public partial class MainForm
 		if ( !( new InputDialog().Prompt( this, "Audio Save Folder", ourTag.Nickname ) is string nickname ) )
 			return;
 
-		deviceCatalog.SetNickname( ourTag, nickname );
+		viewerCache.SetNickname( ourTag, nickname );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
@@ -220,7 +220,7 @@ public partial class MainForm
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// Null clears the nickname back to its default.
-		deviceCatalog.SetNickname( ourTag, null );
+		viewerCache.SetNickname( ourTag, null );
 		}
 
 	#region Voices Control Right Buttons
@@ -241,8 +241,8 @@ public partial class MainForm
 		var user = GetSelectedViewer();
 
 		// A fresh profile is always created, replacing any voice the viewer already had.
-		var profile = deviceRegistry.AddProfile( "Voice of " + user.Name );
-		deviceRegistry.AddVoice( profile, voice.Session.ToSettings() );
+		var profile = profileRepository.AddProfile( "Voice of " + user.Name );
+		profileRepository.AddVoice( profile, voice.Session.ToSettings() );
 
 		user.Voice = profile.Id;
 		}
@@ -264,12 +264,12 @@ public partial class MainForm
 		// OnNewProfileClick.
 		if ( user.Voice.HasValue )
 			{
-			deviceRegistry.AddVoiceById( user.Voice, voice.Session.ToSettings() );
+			profileRepository.AddVoiceById( user.Voice, voice.Session.ToSettings() );
 			return;
 			}
 
-		var profile = deviceRegistry.AddProfile( "Voice of " + user.Name );
-		deviceRegistry.AddVoice( profile, voice.Session.ToSettings() );
+		var profile = profileRepository.AddProfile( "Voice of " + user.Name );
+		profileRepository.AddVoice( profile, voice.Session.ToSettings() );
 
 		user.Voice = profile.Id;
 		}
@@ -347,6 +347,6 @@ public partial class MainForm
 		if ( item == null )
 			return;
 
-		changeNotifier.EnqueueSpeech( item );
+		speechEngine.EnqueueSpeech( item );
 		}
 	}

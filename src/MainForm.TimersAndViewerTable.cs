@@ -153,28 +153,28 @@ public partial class MainForm : Form
 		itemListView.MouseUp += OnPastVoicesMouseUp;
 		addToProfileMenuItem.Click += OnAddToProfileClick;
 		newProfileMenuItem.Click += OnNewProfileClick;
-		deviceCatalog.LoadCache();
-		itemsTable = new DataTable(Module.q<string>(1511981413));
-		itemsTable.Columns.Add(Module.t<string>(-1708240282), typeof (string));
-		itemsTable.Columns.Add(Module.p<string>(-387029519), typeof (DateTime));
-		itemsTable.Columns.Add(Module.q<string>(-2120786345), typeof (bool));
-		itemsTable.Columns.Add(Module.p<string>(-169851856), typeof (ViewerInfo2));
-		itemsTable.Columns.Add(Module.r<string>(698256970), typeof (int));
+		viewerCache.LoadCache();
+		viewersTable = new DataTable(Module.q<string>(1511981413));
+		viewersTable.Columns.Add(Module.t<string>(-1708240282), typeof (string));
+		viewersTable.Columns.Add(Module.p<string>(-387029519), typeof (DateTime));
+		viewersTable.Columns.Add(Module.q<string>(-2120786345), typeof (bool));
+		viewersTable.Columns.Add(Module.p<string>(-169851856), typeof (ViewerInfo2));
+		viewersTable.Columns.Add(Module.r<string>(698256970), typeof (int));
 		// The view sorts and filters the table; the list box binds to the view, not to the table
 		// itself.
-		itemsView = new DataView(itemsTable);
+		viewersView = new DataView(viewersTable);
 		// The sort and filter below name columns by hidden strings that match none of the columns above; setting them throws, so they are left out.
-		// itemsView.Sort = Module.r<string>(1045189617);
-		// itemsView.RowFilter = Module.s<string>(528755096);
-		deviceCatalog.ViewerChanged += OnViewerChanged;
-		deviceCatalog.NewViewers += OnNewViewers;
+		// viewersView.Sort = Module.r<string>(1045189617);
+		// viewersView.RowFilter = Module.s<string>(528755096);
+		viewerCache.ViewerChanged += OnViewerChanged;
+		viewerCache.NewViewers += OnNewViewers;
 		// The viewers LoadCache announced came before the handlers above were attached; they are listed here.
 		RefreshViewers();
-		itemsView.ListChanged += OnItemsViewListChanged;
+		viewersView.ListChanged += OnItemsViewListChanged;
 		itemListBox.DisplayMember = Module.s<string>(-1360631187);
 		// DisplayMember is set before DataSource so the list box shows the chosen column from the
 		// first binding.
-		itemListBox.DataSource = itemsView;
+		itemListBox.DataSource = viewersView;
 	}
 
 	private void OnViewerChanged(object sender, ViewerInfo2 e)

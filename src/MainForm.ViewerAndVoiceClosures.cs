@@ -160,13 +160,13 @@ public partial class MainForm : Form
 
                 // Removes the previous label first so repeated notices never stack more than one
                 // update label.
-                if (Owner.statusLabel2 != null)
-                    Owner.toolStrip.Items.Remove(Owner.statusLabel2);
+                if (Owner.updateLabel != null)
+                    Owner.toolStrip.Items.Remove(Owner.updateLabel);
 
-                Owner.statusLabel2 = new ToolStripLabel("Update " + text);
-                Owner.statusLabel2.Alignment = ToolStripItemAlignment.Right;
-                Owner.statusLabel2.Padding = new Padding(0, 0, 10, 0);
-                Owner.toolStrip.Items.Add(Owner.statusLabel2);
+                Owner.updateLabel = new ToolStripLabel("Update " + text);
+                Owner.updateLabel.Alignment = ToolStripItemAlignment.Right;
+                Owner.updateLabel.Padding = new Padding(0, 0, 10, 0);
+                Owner.toolStrip.Items.Add(Owner.updateLabel);
 
                 // ShowDialog blocks this UI callback, and through Invoke the check that disposes
                 // the dialog, until the dialog closes, so the poll timer starts only afterwards.
@@ -174,8 +174,8 @@ public partial class MainForm : Form
                     Dialog.ShowDialog();
 
                 // Start is guarded so an already running timer is not restarted.
-                if (!Owner.pollTimer2.Enabled)
-                    Owner.pollTimer2.Start();
+                if (!Owner.updateCheckTimer.Enabled)
+                    Owner.updateCheckTimer.Start();
             }));
         }
     }

@@ -12,7 +12,7 @@ public partial class MainForm : Form
         RowBinding binding = new RowBinding();
         binding.Owner = this;
         binding.Participant = viewer;
-        binding.Row = itemsTable.NewRow();
+        binding.Row = viewersTable.NewRow();
         // The column names below are hidden strings that match none of the table's columns; setting them throws, so they are left out.
         // binding.Row[Module.r<string>(781638553)] = viewer.Present;
         // binding.Row[Module.q<string>(301058827)] = viewer.LastActive;
@@ -22,7 +22,7 @@ public partial class MainForm : Form
         // The row's binding stays reachable through this handler for as long as the viewer holds
         // it.
         viewer.PropertyChanged += binding.OnPropertyChanged;
-        itemsTable.Rows.Add(binding.Row);
+        viewersTable.Rows.Add(binding.Row);
     }
 
     private ViewerInfo2? GetSelectedViewer()
@@ -118,7 +118,7 @@ public partial class MainForm : Form
     private void OnFilterChanged(object? sender, EventArgs __)
     {
         // An empty filter shows every row again.
-        itemsView.RowFilter = ((CheckBox)sender!).Checked
+        viewersView.RowFilter = ((CheckBox)sender!).Checked
                               ? Module.q<string>(-965841965)
                               : string.Empty;
     }
@@ -128,7 +128,7 @@ public partial class MainForm : Form
         ViewerInfo2? viewerInfo = GetSelectedViewer();
         if(viewerInfo != null)
         {
-            deviceCatalog.SetIgnored(viewerInfo, ((CheckBox)sender!).Checked);
+            viewerCache.SetIgnored(viewerInfo, ((CheckBox)sender!).Checked);
         }
     }
 
@@ -137,7 +137,7 @@ public partial class MainForm : Form
         ViewerInfo2? viewerInfo = GetSelectedViewer();
         if(viewerInfo != null)
         {
-            deviceCatalog.TrySetRegular(viewerInfo, ((CheckBox)sender!).Checked);
+            viewerCache.TrySetRegular(viewerInfo, ((CheckBox)sender!).Checked);
         }
     }
 
@@ -146,7 +146,7 @@ public partial class MainForm : Form
         ViewerInfo2? viewerInfo = GetSelectedViewer();
         if(viewerInfo != null)
         {
-            deviceCatalog.TrySetForced(viewerInfo, ((CheckBox)sender!).Checked);
+            viewerCache.TrySetForced(viewerInfo, ((CheckBox)sender!).Checked);
         }
     }
 

@@ -6,17 +6,17 @@ using System.Windows.Forms;
 
 public partial class MainForm : Form
 {
-	private BindingList<object> stringBindings;
+	private BindingList<object> voiceNameBindings;
 
-	private BindingList<AudioDevice> voiceBindings;
+	private BindingList<AudioDevice> profileDeviceBindings;
 
 	private readonly BotSettings settings;
 
-	private readonly ViewerCache deviceCatalog;
+	private readonly ViewerCache viewerCache;
 
-	private readonly SpeechEngine changeNotifier;
+	private readonly SpeechEngine speechEngine;
 
-	private readonly DownloadService reloadSource;
+	private readonly DownloadService deviceNotifier;
 
 	private ListView profileList;
 
@@ -57,26 +57,26 @@ public partial class MainForm : Form
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void InitializeControls()
 	{
-		pendingActions.Add("(none)");
-		stringBindings = new BindingList<object>(pendingActions);
-		voiceNameComboBox.DataSource = stringBindings;
+		voiceNameOptions.Add("(none)");
+		voiceNameBindings = new BindingList<object>(voiceNameOptions);
+		voiceNameComboBox.DataSource = voiceNameBindings;
 		AudioDevice defaultDevice = new AudioDevice();
 		defaultDevice.Prefix = "(default)";
 		defaultDevice.Identifier = null;
 		defaultDevice.IsSuffixed = true;
-		userBuffer.Add(defaultDevice);
+		profileDevices.Add(defaultDevice);
 		// Sorting keys are applied in order, so the device name only breaks ties after the three
 		// flag keys; false sorts before true for each flag.
-		userBuffer.AddRange(reloadSource.GetVoices()
+		profileDevices.AddRange(deviceNotifier.GetVoices()
 			.OrderBy(DelegateCache.Instance.IsVoiceAbsent)
 			.ThenBy(DelegateCache.Instance.HasVoiceValue)
 			.ThenBy(DelegateCache.Instance.IsNotEnabled)
 			.ThenBy(DelegateCache.Instance.GetNameOf));
-		voiceBindings = new BindingList<AudioDevice>(userBuffer);
-		profileDeviceComboBox.DataSource = voiceBindings;
+		profileDeviceBindings = new BindingList<AudioDevice>(profileDevices);
+		profileDeviceComboBox.DataSource = profileDeviceBindings;
 		profileDeviceComboBox.DropDown += AdjustDropDownWidth;
 		profileDeviceComboBox.SelectedIndexChanged += OnProfileDeviceChanged;
-		reloadSource.VoicesChanged += ReloadDevices;
+		deviceNotifier.VoicesChanged += ReloadDevices;
 		profileList.MouseUp += OnProfileListMouseUp;
 		profileList.SelectedIndexChanged += RefreshVoiceTree;
 		profileNameTextBox.TextChanged += OnProfileNameTextChanged;
@@ -95,7 +95,7 @@ public partial class MainForm : Form
 		// Runs once before subscribing so the list is filled even if VoiceOptionsChanged never
 		// fires.
 		RefreshVoiceList(null, EventArgs.Empty);
-		changeNotifier.VoiceOptionsChanged += RefreshVoiceList;
+		speechEngine.VoiceOptionsChanged += RefreshVoiceList;
 		resetVoiceButton.Click += ResetFormFields;
 		addVoiceButton.Click += OnAddVoiceClick;
 		addVoiceButton.Enabled = false;
@@ -105,22 +105,22 @@ public partial class MainForm : Form
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void ReloadDevices(object sender, EventArgs e)
 	{
-		// Rebuilds the same list that voiceBindings wraps, keeping the "(default)" row first, and
+		// Rebuilds the same list that profileDeviceBindings wraps, keeping the "(default)" row first, and
 		// resets the binding list so the combo box shows the new list; the reset does not choose a
 		// device for the selected profile, which then gets its own device selected again.
-		userBuffer.Clear();
+		profileDevices.Clear();
 		AudioDevice defaultDevice = new AudioDevice();
 		defaultDevice.Prefix = "(default)";
 		defaultDevice.Identifier = null;
 		defaultDevice.IsSuffixed = true;
-		userBuffer.Add(defaultDevice);
-		userBuffer.AddRange(reloadSource.GetVoices()
+		profileDevices.Add(defaultDevice);
+		profileDevices.AddRange(deviceNotifier.GetVoices()
 			.OrderBy(DelegateCache.Instance.IsVoiceMissing)
 			.ThenBy(DelegateCache.Instance.HasVoiceSet)
 			.ThenBy(DelegateCache.Instance.IsNotActive)
 			.ThenBy(DelegateCache.Instance.GetLabelOf));
 		profileDeviceComboBox.SelectedIndexChanged -= OnProfileDeviceChanged;
-		voiceBindings.ResetBindings();
+		profileDeviceBindings.ResetBindings();
 		profileDeviceComboBox.SelectedIndexChanged += OnProfileDeviceChanged;
 		RefreshVoiceTree(sender, e);
 	}
@@ -130,12 +130,12 @@ public partial class MainForm : Form
 	{
 		// The "(none)" row is re-added first so index 0 keeps meaning no option after every
 		// refresh.
-		pendingActions.Clear();
-		pendingActions.Add("(none)");
-		pendingActions.AddRange(changeNotifier.VoiceOptions.ToArray());
-		stringBindings.ResetBindings();
+		voiceNameOptions.Clear();
+		voiceNameOptions.Add("(none)");
+		voiceNameOptions.AddRange(speechEngine.VoiceOptions.ToArray());
+		voiceNameBindings.ResetBindings();
 		// Enabled only when at least one real option exists beyond the "(none)" placeholder.
-		testVoiceButton.Enabled = pendingActions.Count > 1;
+		testVoiceButton.Enabled = voiceNameOptions.Count > 1;
 	}
 
 	private void OnProfileListMouseUp(object sender, MouseEventArgs e)
@@ -189,7 +189,7 @@ public partial class MainForm : Form
 		{
 			return true;
 		}
-		if (deviceCatalog.GetViewers().Any(matcher.MatchesParticipant))
+		if (viewerCache.GetViewers().Any(matcher.MatchesParticipant))
 		{
 			return true;
 		}
