@@ -10,7 +10,7 @@ public partial class MainForm : Form
     private const string ConfigFileFilter = "JSON files (*.json)|*.json";
     private const string ConfigFileTitle = "Select configuration file";
 
-    private void OnAddVoiceClicked3(object sender, EventArgs e)
+    private void OnVoiceCommandSelectionChanged(object sender, EventArgs e)
     {
         // Without exactly one selected entry, the add button follows only the typed name and
         // nothing can be removed.
@@ -67,7 +67,7 @@ public partial class MainForm : Form
         item.Model.Voice = snapshot.AudioDevice;
     }
 
-    private void OnRemoveVoiceClicked(object sender, EventArgs e)
+    private void OnRemoveCommandClicked(object sender, EventArgs e)
     {
         if (voiceList.SelectedItems.Count != 1)
         {
@@ -159,7 +159,7 @@ public partial class MainForm : Form
             : ShowSecretText;
     }
 
-    private void OnVoiceListSelectionChanged(object sender, EventArgs e)
+    private void OnEnabledEngineDoubleClick(object sender, EventArgs e)
     {
         // A double-click with nothing selected (an empty list) turns no engine off.
         if (enabledEnginesListBox.SelectedItem == null)

@@ -177,28 +177,28 @@ public partial class MainForm : Form
         // typed into it.
         minimumQualityBox.Text = settings.textToSpeech.MideMexMinimumQuality.ToString();
 
-        toggleAllaVelButton.Click += UpdateAllaVelFields;
+        toggleAllaVelButton.Click += OnToggleAllaVelClick;
         welderiaUsernameBox.TextChanged += OnWelderiaUsernameChanged;
         welderiaPasswordBox.TextChanged += OnWelderiaPasswordChanged;
-        toggleTtsMonsterButton.Click += UpdateTtsMonsterFields;
+        toggleTtsMonsterButton.Click += OnToggleTtsMonsterClick;
         allaVelUsernameBox.TextChanged += OnAllaVelUsernameChanged;
         allaVelPasswordBox.TextChanged += OnAllaVelPasswordChanged;
-        toggleMideMexButton.Click += UpdateMideMexFields;
+        toggleMideMexButton.Click += OnToggleMideMexClick;
         mideMexClientIdBox.TextChanged += OnMideMexClientChanged;
         mideMexSecretBox.TextChanged += OnMideMexSecretChanged;
         minimumQualityBox.KeyPress += FilterDigitKeys;
         minimumQualityBox.TextChanged += OnMinimumQualityChanged;
-        toggleWelderiaButton.Click += UpdateVoiceFields;
+        toggleWelderiaButton.Click += OnToggleWelderiaClick;
         ttsMonsterUserIdBox.TextChanged += OnTtsMonsterUserIdChanged;
         ttsMonsterApiKeyBox.TextChanged += OnTtsMonsterApiKeyChanged;
 
-        // These subscriptions follow Initialize() above, so an Initialized or Stopped event raised
-        // during that call does not reach these handlers.
-        speechEngine.VoiceOptionsChanged += HandleStopClicked;
+        // These subscriptions follow Initialize() above, so an Initialized or VoiceOptionsChanged
+        // event raised during that call does not reach these handlers.
+        speechEngine.VoiceOptionsChanged += OnVoiceOptionsChanged;
         speechEngine.Initialized += InitializeVoices;
-        // Calling the stop handler directly puts the controls into their stopped state before the
-        // engine has raised any event.
-        HandleStopClicked(null, EventArgs.Empty);
+        // Calling the handler directly fills the ignored-voice lists before the engine has raised
+        // any event.
+        OnVoiceOptionsChanged(null, EventArgs.Empty);
 
         engineButtons = new Dictionary<VoiceType, Button>
         {

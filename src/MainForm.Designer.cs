@@ -115,18 +115,18 @@ public partial class MainForm : Form
     private CheckBox vipCheckBox = new CheckBox();
     private CheckBox regularCheckBox = new CheckBox();
     private CheckBox viewerCheckBox = new CheckBox();
-    private ListBox ignoredListBox = new ListBox();
-    private TextBox ignoreTextBox = new TextBox();
-    private Button addIgnoredButton = new Button();
-    private Button removeIgnoredButton = new Button();
+    private ListBox allowedEmotesListBox = new ListBox();
+    private TextBox allowedEmoteTextBox = new TextBox();
+    private Button addAllowedEmoteButton = new Button();
+    private Button removeAllowedEmoteButton = new Button();
     private Button audioFolderButton = new Button();
     private FolderBrowserDialog audioFolderDialog = new FolderBrowserDialog();
     private TrackBar volumeSlider = new TrackBar();
     private Label volumeLabel = new Label();
     private ComboBox logLevelComboBox = new ComboBox();
     private ComboBox categoryComboBox = new ComboBox();
-    private TextBox nameTextBox3 = new TextBox();
-    private Button browseButton = new Button();
+    private TextBox instanceNameTextBox = new TextBox();
+    private Button newInstanceIdButton = new Button();
     private Button saveNameButton = new Button();
 
     // Text replacements and bad words
@@ -317,13 +317,13 @@ public partial class MainForm : Form
                 autoReplyCheckBox, ttsCheckBox, overrideCheckBox, speakerCheckBox, eventTree, eventListView2, stringTextBox, weightTextBox,
                 enabledCheckBox, addButton4, updateButton, removeButton),
             AddPage("Settings", enabledCheckBox3, stickyCheckBox, defaultVoiceComboBox, highlightVoiceComboBox, urlFilterComboBox,
-                volumeSlider, volumeLabel, logLevelComboBox, categoryComboBox, nameTextBox3, browseButton, saveNameButton,
+                volumeSlider, volumeLabel, logLevelComboBox, categoryComboBox, instanceNameTextBox, newInstanceIdButton, saveNameButton,
                 boundControl1, boundControl2, boundControl3, boundControl4, boundControl5, boundControl6, boundControl7, boundControl8,
                 boundControl9, boundControl10, boundControl11, boundControl12, boundControl13, boundControl14, boundControl15, boundControl16,
                 boundControl17, boundControl18, boundControl19, boundControl20, boundControl21, boundControl22, boundControl23, boundControl24,
                 commandsListBox, commandTextBox, addCommandButton, removeCommandButton, prefixesListBox, prefixTextBox, addPrefixButton,
                 removePrefixButton, moderatorCheckBox, subscriberCheckBox, vipCheckBox, regularCheckBox, viewerCheckBox,
-                ignoredListBox, ignoreTextBox, addIgnoredButton, removeIgnoredButton, audioFolderButton),
+                allowedEmotesListBox, allowedEmoteTextBox, addAllowedEmoteButton, removeAllowedEmoteButton, audioFolderButton),
             AddPage("Replacements", entryListView, matchTextBox, replacementTextBox, enabledCheckBox2, addRuleButton, updateRuleButton,
                 deleteRuleButton, errorLabel, inputTextBox, previewTextBox, filterModeComboBox, badWordsListBox, textBoxWord, addWordButton,
                 deleteWordButton),
@@ -410,17 +410,17 @@ public partial class MainForm : Form
         prefixesListBox.SelectedIndexChanged += OnPrefixSelectionChanged;
         prefixTextBox.TextChanged += OnPrefixTextChanged;
         addPrefixButton.Click += OnAddPrefix;
-        removePrefixButton.Click += RemoveSelectedUrl;
+        removePrefixButton.Click += OnRemovePrefix;
         foreach (var roleBox in new[] { moderatorCheckBox, subscriberCheckBox, vipCheckBox, regularCheckBox, viewerCheckBox })
             roleBox.Click += OnRoleCheckedChanged;
         foreach (var roleBox in new[] { commandModeratorCheckBox, commandSubscriberCheckBox, commandVipCheckBox, commandRegularCheckBox, commandViewerCheckBox })
             roleBox.Click += OnPermissionCheckedChanged;
         audioFolderButton.Click += OnBrowseAudioFolder;
         volumeSlider.ValueChanged += OnVolumeChanged;
-        voiceList.SelectedIndexChanged += OnAddVoiceClicked3;
+        voiceList.SelectedIndexChanged += OnVoiceCommandSelectionChanged;
         nameTextBox4.TextChanged += OnNameTextChanged;
         addButton2.Click += OnAddCommandClicked;
-        removeButton2.Click += OnRemoveVoiceClicked;
+        removeButton2.Click += OnRemoveCommandClicked;
         presetComboBox.SelectedIndexChanged += ShowSelectedProfile;
         newNameTextBox.TextChanged += UpdateCreateButton;
         createButton.Click += CreateProfile;
@@ -443,7 +443,7 @@ public partial class MainForm : Form
         azureRegionBox.TextChanged += OnAzureRegionChanged;
         revealButton.Click += OnRevealSecretToggled;
         configBrowseButton.Click += OnBrowseConfigClicked;
-        enabledEnginesListBox.DoubleClick += OnVoiceListSelectionChanged;
+        enabledEnginesListBox.DoubleClick += OnEnabledEngineDoubleClick;
         windowsEngineButton.Click += (sender, e) => EnableWindowsVoices();
         amazonEngineButton.Click += (sender, e) => SaveAwsCredentials();
         googleEngineButton.Click += (sender, e) => EnableGoogleVoices();

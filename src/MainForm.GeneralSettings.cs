@@ -76,15 +76,15 @@ public partial class MainForm : Form
         // boundControl16.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
         // boundControl17.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
 
-        ignoredListBox.Items.Clear();
+        allowedEmotesListBox.Items.Clear();
         foreach (var emote in settings.allowedEmotes)
-            ignoredListBox.Items.Add(emote);
+            allowedEmotesListBox.Items.Add(emote);
 
-        addIgnoredButton.Click += OnAddIgnoredText;
-        removeIgnoredButton.Click += OnRemoveIgnoredText;
-        ignoredListBox.MouseUp += OnIgnoredListMouseUp;
-        ignoredListBox.SelectedIndexChanged += OnIgnoredSelectionChanged;
-        ignoreTextBox.TextChanged += OnIgnoreTextChanged;
+        addAllowedEmoteButton.Click += OnAddAllowedEmote;
+        removeAllowedEmoteButton.Click += OnRemoveAllowedEmote;
+        allowedEmotesListBox.MouseUp += OnAllowedEmotesMouseUp;
+        allowedEmotesListBox.SelectedIndexChanged += OnAllowedEmoteSelectionChanged;
+        allowedEmoteTextBox.TextChanged += OnAllowedEmoteTextChanged;
 
         // boundControl18.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);
         // boundControl19.DataBindings.Add("", settings, "", false, DataSourceUpdateMode.OnPropertyChanged);

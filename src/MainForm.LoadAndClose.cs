@@ -213,7 +213,7 @@ public partial class MainForm : Form
 
     #region Description
 
-    private void HandleStopClicked(object sender, EventArgs e)
+    private void OnVoiceOptionsChanged(object sender, EventArgs e)
     {
         RefreshVoiceLists();
     }

@@ -125,7 +125,7 @@ public partial class MainForm : Form
     {
     }
 
-    private void OnIgnoredListMouseUp(object sender, MouseEventArgs e)
+    private void OnAllowedEmotesMouseUp(object sender, MouseEventArgs e)
     {
     }
 
@@ -180,15 +180,15 @@ public partial class MainForm : Form
 
     private void OnStartClick(object sender, EventArgs e) => StartSession();
 
-    private void OnBrowseClick(object sender, EventArgs e) => RegenerateInstanceId();
+    private void OnNewInstanceIdClick(object sender, EventArgs e) => RegenerateInstanceId();
 
-    private void UpdateAllaVelFields(object sender, EventArgs e) => SaveAllaVelCredentials();
+    private void OnToggleAllaVelClick(object sender, EventArgs e) => SaveAllaVelCredentials();
 
-    private void UpdateVoiceFields(object sender, EventArgs e) => SaveWelderiaCredentials();
+    private void OnToggleWelderiaClick(object sender, EventArgs e) => SaveWelderiaCredentials();
 
-    private void UpdateMideMexFields(object sender, EventArgs e) => mideMexSaveButton_Click(sender, e);
+    private void OnToggleMideMexClick(object sender, EventArgs e) => mideMexSaveButton_Click(sender, e);
 
-    private void UpdateTtsMonsterFields(object sender, EventArgs e) => ttsMonsterSaveButton_Click(sender, e);
+    private void OnToggleTtsMonsterClick(object sender, EventArgs e) => ttsMonsterSaveButton_Click(sender, e);
 
     private void WriteLog(string message) => AddLogEntry(string.Empty, message);
 
@@ -226,34 +226,34 @@ public partial class MainForm : Form
 
     private void OnRefreshClicked(object sender, EventArgs e) => RunProcessor(deviceNotifier);
 
-    private void OnIgnoredSelectionChanged(object sender, EventArgs e)
+    private void OnAllowedEmoteSelectionChanged(object sender, EventArgs e)
     {
-        removeIgnoredButton.Enabled = ((ListBox)sender).SelectedItem != null;
+        removeAllowedEmoteButton.Enabled = ((ListBox)sender).SelectedItem != null;
     }
 
-    private void OnIgnoreTextChanged(object sender, EventArgs e)
+    private void OnAllowedEmoteTextChanged(object sender, EventArgs e)
     {
-        addIgnoredButton.Enabled = !string.IsNullOrWhiteSpace(ignoreTextBox.Text);
+        addAllowedEmoteButton.Enabled = !string.IsNullOrWhiteSpace(allowedEmoteTextBox.Text);
     }
 
-    private void OnAddIgnoredText(object sender, EventArgs e)
+    private void OnAddAllowedEmote(object sender, EventArgs e)
     {
-        var text = ignoreTextBox.Text;
+        var text = allowedEmoteTextBox.Text;
         if (string.IsNullOrWhiteSpace(text))
             return;
-        ignoredListBox.Items.Add(text);
+        allowedEmotesListBox.Items.Add(text);
         settings.allowedEmotes.Add(text);
         settings.Save();
-        ignoreTextBox.Text = string.Empty;
-        addIgnoredButton.Enabled = false;
+        allowedEmoteTextBox.Text = string.Empty;
+        addAllowedEmoteButton.Enabled = false;
     }
 
-    private void OnRemoveIgnoredText(object sender, EventArgs e)
+    private void OnRemoveAllowedEmote(object sender, EventArgs e)
     {
-        if (ignoredListBox.SelectedIndex < 0)
+        if (allowedEmotesListBox.SelectedIndex < 0)
             return;
-        var text = ignoredListBox.SelectedItem as string;
-        ignoredListBox.Items.Remove(text);
+        var text = allowedEmotesListBox.SelectedItem as string;
+        allowedEmotesListBox.Items.Remove(text);
         settings.allowedEmotes.Remove(text);
         settings.Save();
     }

@@ -7,7 +7,7 @@ using Serilog;
 
 public partial class MainForm : Form
 {
-	private void RemoveSelectedUrl(object sender,EventArgs x)
+	private void OnRemovePrefix(object sender,EventArgs x)
 	{
 		if(prefixesListBox.SelectedIndex<0)
 		{

@@ -112,9 +112,9 @@ public partial class MainForm : Form
 	private void InitializeInstancePanel()
 	{
 		statusLabel.Text = settings.InstanceId.ToString();
-		nameTextBox3.Text = settings.InstanceName;
-		browseButton.Click += OnBrowseClick;
-		nameTextBox3.TextChanged += OnInstanceNameChanged;
+		instanceNameTextBox.Text = settings.InstanceName;
+		newInstanceIdButton.Click += OnNewInstanceIdClick;
+		instanceNameTextBox.TextChanged += OnInstanceNameChanged;
 		saveNameButton.Click += OnSaveNameClick;
 		saveNameButton.Enabled = false;
 	}
@@ -122,8 +122,8 @@ public partial class MainForm : Form
 	private void OnInstanceNameChanged(object sender, EventArgs e)
 	{
 		// The exact, case-sensitive comparison means a change in letter case alone enables Save.
-		bool unchanged = nameTextBox3.Text.Equals(settings.InstanceName);
-		bool empty = string.IsNullOrWhiteSpace(nameTextBox3.Text);
+		bool unchanged = instanceNameTextBox.Text.Equals(settings.InstanceName);
+		bool empty = string.IsNullOrWhiteSpace(instanceNameTextBox.Text);
 		// Save is offered only for a name that differs from the stored one and is not blank or
 		// whitespace.
 		saveNameButton.Enabled = !unchanged & !empty;
@@ -131,7 +131,7 @@ public partial class MainForm : Form
 
 	private void OnSaveNameClick(object sender, EventArgs e)
 	{
-		settings.InstanceName = nameTextBox3.Text;
+		settings.InstanceName = instanceNameTextBox.Text;
 		settings.Save();
 		// After saving, the box matches the stored name again, so the button stays off until the
 		// next edit.

@@ -138,7 +138,7 @@ public class MainWindowOptionsTests : IDisposable
             {
                 ("prefixTextBox", "addPrefixButton", "prefixesListBox", "removePrefixButton"),
                 ("commandTextBox", "addCommandButton", "commandsListBox", "removeCommandButton"),
-                ("ignoreTextBox", "addIgnoredButton", "ignoredListBox", "removeIgnoredButton"),
+                ("allowedEmoteTextBox", "addAllowedEmoteButton", "allowedEmotesListBox", "removeAllowedEmoteButton"),
             })
             {
                 // Two entries are added and the second removed again.
@@ -161,10 +161,10 @@ public class MainWindowOptionsTests : IDisposable
         var saved = BotSettings.ReadConfig();
         Assert.Contains("prefixTextBox" + mark, saved.ignorePrefixes);
         Assert.Contains("commandTextBox" + mark, saved.speakingCommands);
-        Assert.Contains("ignoreTextBox" + mark, saved.allowedEmotes);
+        Assert.Contains("allowedEmoteTextBox" + mark, saved.allowedEmotes);
         Assert.DoesNotContain("prefixTextBox" + mark + "-gone", saved.ignorePrefixes);
         Assert.DoesNotContain("commandTextBox" + mark + "-gone", saved.speakingCommands);
-        Assert.DoesNotContain("ignoreTextBox" + mark + "-gone", saved.allowedEmotes);
+        Assert.DoesNotContain("allowedEmoteTextBox" + mark + "-gone", saved.allowedEmotes);
         Assert.Equal(UrlFilterMode.YeetAll, saved.UrlFilter);
     }
 

@@ -28,7 +28,7 @@ public class MainWindowTests
         {
             var tabs = form.Controls.OfType<TabControl>().Single();
             Assert.Equal(13, tabs.TabPages.Count);
-            Assert.Equal(instanceName, form.Controls.Find("nameTextBox3", true).Single().Text);
+            Assert.Equal(instanceName, form.Controls.Find("instanceNameTextBox", true).Single().Text);
 
             // The tray menu shows the voice tester, and its close item closes the window,
             // which keeps a change made in it.

@@ -80,7 +80,7 @@ public class MainWindowViewersTests
         var name = "instance-" + Guid.NewGuid().ToString("N");
         MainWindowTestWindow.Run((form, services) =>
         {
-            var box = MainWindowTestWindow.Find<TextBox>(form, "nameTextBox3");
+            var box = MainWindowTestWindow.Find<TextBox>(form, "instanceNameTextBox");
             var save = MainWindowTestWindow.Find<Button>(form, "saveNameButton");
             Assert.False(save.Enabled);
             box.Text = "   ";
@@ -103,7 +103,7 @@ public class MainWindowViewersTests
             var old = BotSettings.ReadConfig().InstanceId;
             var label = MainWindowTestWindow.Find<Label>(form, "statusLabel");
             Assert.Equal(old.ToString(), label.Text);
-            var button = MainWindowTestWindow.Find<Button>(form, "browseButton");
+            var button = MainWindowTestWindow.Find<Button>(form, "newInstanceIdButton");
 
             Answer("cancelButton", button.PerformClick);
             Assert.Equal(old, BotSettings.ReadConfig().InstanceId);
