@@ -8,11 +8,11 @@ using System.Runtime.CompilerServices;
 public partial class MainForm : Form
 {
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void RefreshEventList(object b, TreeViewEventArgs x)
+	private void RefreshEventList(object sender, TreeViewEventArgs e)
 	{
 		// Only event-type nodes carry texts; any other tree node leaves the list and fields as
 		// they were.
-		EventItem node = x.Node as EventItem;
+		EventItem node = e.Node as EventItem;
 		if (node == null)
 		{
 			return;
@@ -27,9 +27,9 @@ public partial class MainForm : Form
 		eventListView2.Items.Clear();
 		// Items are gathered first and added in one AddRange call rather than one by one.
 		List<ListViewItem> list = new List<ListViewItem>();
-		foreach (EventEntry item2 in settings.events.EventStrings.Where((EventEntry y) => y.Type == eventType))
+		foreach (EventEntry entry in settings.events.EventStrings.Where((EventEntry candidate) => candidate.Type == eventType))
 		{
-			list.Add(new DataListViewItem(item2));
+			list.Add(new DataListViewItem(entry));
 		}
 		eventListView2.Items.AddRange(list.ToArray());
 		addButton4.Enabled = false;
@@ -42,7 +42,7 @@ public partial class MainForm : Form
 		updateButton.Enabled = false;
 	}
 
-	private void UpdateButtonStates(object b, EventArgs x)
+	private void UpdateButtonStates(object sender, EventArgs e)
 	{
 		float result;
 		addButton4.Enabled = !string.IsNullOrEmpty(stringTextBox.Text) && (string.IsNullOrEmpty(weightTextBox.Text) || float.TryParse(weightTextBox.Text.TrimEnd('%'), out result));
@@ -50,7 +50,7 @@ public partial class MainForm : Form
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void AddEntry(object b, EventArgs x)
+	private void AddEntry(object sender, EventArgs e)
 	{
 		EventEntry listString;
 		EventItem node = eventTree.SelectedNode as EventItem;
@@ -74,7 +74,7 @@ public partial class MainForm : Form
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void RemoveSelectedEntry(object b, EventArgs x)
+	private void RemoveSelectedEntry(object sender, EventArgs e)
 	{
 		if (eventListView2.SelectedIndices.Count != 1)
 		{
@@ -92,9 +92,9 @@ public partial class MainForm : Form
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void HandleDeleteKey(object b, KeyEventArgs x)
+	private void HandleDeleteKey(object sender, KeyEventArgs e)
 	{
-		if (x.KeyCode != Keys.Delete)
+		if (e.KeyCode != Keys.Delete)
 		{
 			return;
 		}
@@ -108,24 +108,24 @@ public partial class MainForm : Form
 			throw new Exception("Expected int");
 		}
 		// The index is kept before removal, since an item no longer in a list reports -1.
-		int num = listViewItem.Index;
-		eventListView2.Items.RemoveAt(num);
+		int index = listViewItem.Index;
+		eventListView2.Items.RemoveAt(index);
 		settings.events.RemoveEventString(listViewItem.Item);
 		settings.Save();
 		// Selection moves to the item that took the removed one's place, or to the new last item
 		// when the last was removed; an emptied list selects nothing.
-		if (num >= eventListView2.Items.Count)
+		if (index >= eventListView2.Items.Count)
 		{
-			num--;
+			index--;
 		}
-		if (num >= 0)
+		if (index >= 0)
 		{
-			eventListView2.Items[num].Selected = true;
+			eventListView2.Items[index].Selected = true;
 		}
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void ApplyFieldsToEntry(object b, EventArgs x)
+	private void ApplyFieldsToEntry(object sender, EventArgs e)
 	{
 		if (eventListView2.SelectedIndices.Count != 1)
 		{
@@ -148,7 +148,7 @@ public partial class MainForm : Form
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void ShowEntryFields(object b, EventArgs x)
+	private void ShowEntryFields(object sender, EventArgs e)
 	{
 		if (eventListView2.SelectedIndices.Count != 1)
 		{

@@ -18,15 +18,15 @@ public partial class MainForm : Form {
         cancelButton2.Enabled = false;
     }
 
-    private void OnSpeakCheckedChanged(Object b, EventArgs x) {
+    private void OnSpeakCheckedChanged(Object sender, EventArgs e) {
         settings.events.Speak = speakCheckBox.Checked;
     }
 
-    private void OnEnabledCheckedChanged(Object b, EventArgs x) {
+    private void OnEnabledCheckedChanged(Object sender, EventArgs e) {
         settings.Enabled = enabledCheckBox3.Checked;
     }
 
-    private void OnStickyCheckedChanged(Object b, EventArgs x) {
+    private void OnStickyCheckedChanged(Object sender, EventArgs e) {
         settings.StickyRandomVoice = stickyCheckBox.Checked;
     }
 
@@ -147,7 +147,7 @@ public partial class MainForm : Form {
         connectButton.Enabled = true;
     }
 
-    private void OnLogLevelChanged(Object b, EventArgs x) {
+    private void OnLogLevelChanged(Object sender, EventArgs e) {
         // Every combo item must be a boxed LogEventLevel. Any other type throws
         // InvalidCastException, and no selection (null) throws NullReferenceException on unboxing.
         LogEventLevel level = (LogEventLevel)logLevelComboBox.SelectedItem;
@@ -164,18 +164,18 @@ public partial class MainForm : Form {
         settings.LogLevel = level;
     }
 
-    private bool IsSelectedDevice(AudioDevice b) {
+    private bool IsSelectedDevice(AudioDevice device) {
         // Devices are matched by DeviceGuid, so a device counts as the same one even if it is a
         // different object.
-        return settings.textToSpeech.DeviceGuid == b.Identifier;
+        return settings.textToSpeech.DeviceGuid == device.Identifier;
     }
 
     private void RefreshViewers() {
         // This holds refreshLock so rows are not rebound while other code holding the same lock
         // runs.
         lock (refreshLock) {
-            foreach (var fd in viewerCache.GetViewers()) {
-                BindViewerRow(fd);
+            foreach (var viewer in viewerCache.GetViewers()) {
+                BindViewerRow(viewer);
             }
         }
     }
@@ -191,7 +191,7 @@ public partial class MainForm : Form {
         OnSpeakClick(speakButton, EventArgs.Empty);
     }
 
-    private bool IsIgnoredVoicesProfile(ItemViewModel b) {
-        return settings.IgnoredVoicesProfile == b.Id;
+    private bool IsIgnoredVoicesProfile(ItemViewModel choice) {
+        return settings.IgnoredVoicesProfile == choice.Id;
     }
 }

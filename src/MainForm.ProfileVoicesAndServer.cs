@@ -5,7 +5,7 @@ public partial class MainForm : Form
 {
     #region Voices
 
-    void ShowSelectedVoice(object sender, EventArgs x)
+    void ShowSelectedVoice(object sender, EventArgs e)
     {
         if (profileVoiceList.SelectedItems.Count != 1)
             return;
@@ -30,7 +30,7 @@ public partial class MainForm : Form
             RemoveSelectedItem();
     }
 
-    void OnRemoveVoiceMenuClick(object sender, EventArgs x)
+    void OnRemoveVoiceMenuClick(object sender, EventArgs e)
     {
         RemoveSelectedItem();
     }
@@ -58,7 +58,7 @@ public partial class MainForm : Form
         profileVoiceList.Items.Remove(item);
     }
 
-    void OnClearVoicesClick(object sender, EventArgs x)
+    void OnClearVoicesClick(object sender, EventArgs e)
     {
         if (profileList.SelectedItems.Count != 1)
             return;
@@ -73,7 +73,7 @@ public partial class MainForm : Form
         profileVoiceList.Items.Clear();
     }
 
-    void OnTestVoiceClick(object sender, EventArgs x)
+    void OnTestVoiceClick(object sender, EventArgs e)
     {
         // Builds the same voice as the add handler but only speaks it as a preview; nothing is
         // stored.
@@ -95,7 +95,7 @@ public partial class MainForm : Form
         speechEngine.SpeakText(testMessageTextBox.Text, voice, settings.textToSpeech.DeviceGuid, request);
     }
 
-    void ResetFormFields(object sender, EventArgs x)
+    void ResetFormFields(object sender, EventArgs e)
     {
         testMessageTextBox.Text = "This is a test message.";
         pitchTextBox.Text = "0";
@@ -105,7 +105,7 @@ public partial class MainForm : Form
         voiceNameComboBox.SelectedIndex = 0;
     }
 
-    void OnAddVoiceClick(object sender, EventArgs x)
+    void OnAddVoiceClick(object sender, EventArgs e)
     {
         if (profileList.SelectedItems.Count != 1)
             return;
@@ -132,7 +132,7 @@ public partial class MainForm : Form
         profileVoiceList.Items.Add(new ScoreListViewItem(voice));
     }
 
-    void UpdateValueLabel(object sender, EventArgs x)
+    void UpdateValueLabel(object sender, EventArgs e)
     {
         var value = levelTrackBar.Value / 100f;
         // Shows the fraction, so a track bar at 50 reads 0.5.
@@ -168,7 +168,7 @@ public partial class MainForm : Form
             OnStartServerClick(null, EventArgs.Empty);
     }
 
-    void ValidateTextInput(object sender, EventArgs x)
+    void ValidateTextInput(object sender, EventArgs e)
     {
         var textBox = sender as TextBox;
         if (textBox == null)
@@ -191,7 +191,7 @@ public partial class MainForm : Form
             e.Handled = true;
     }
 
-    void OnStartServerClick(object sender, EventArgs x)
+    void OnStartServerClick(object sender, EventArgs e)
     {
         // Start is disabled first so it cannot be pressed again while the server is starting; it
         // comes back only on failure.
@@ -212,7 +212,7 @@ public partial class MainForm : Form
         hostTextBox.Enabled = false;
     }
 
-    void OnStopServerClick(object sender, EventArgs x)
+    void OnStopServerClick(object sender, EventArgs e)
     {
         // Stopping does nothing unless the server is listening.
         if (!webSocketServer.IsListening)

@@ -7,7 +7,7 @@ using Serilog;
 
 public partial class MainForm : Form
 {
-	private void OnRemovePrefix(object sender,EventArgs x)
+	private void OnRemovePrefix(object sender,EventArgs e)
 	{
 		if(prefixesListBox.SelectedIndex<0)
 		{
@@ -25,7 +25,7 @@ public partial class MainForm : Form
 		prefixesListBox.SelectedItem=null;
 	}
 
-	private void OnFilterModeChanged(object sender,EventArgs x)
+	private void OnFilterModeChanged(object sender,EventArgs e)
 	{
 		settings.UrlFilter=(UrlFilterMode)((ComboBox)sender).SelectedIndex;
 		settings.Save();
@@ -67,7 +67,7 @@ public partial class MainForm : Form
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void OnEntrySelected(object sender, ListViewItemSelectionChangedEventArgs x)
+	private void OnEntrySelected(object sender, ListViewItemSelectionChangedEventArgs e)
 	{
 		if(entryListView.SelectedItems.Count==1)
 		{
@@ -93,7 +93,7 @@ public partial class MainForm : Form
 		}
 	}
 
-	private void OnEntryListKeyDown(object sender, KeyEventArgs x)
+	private void OnEntryListKeyDown(object sender, KeyEventArgs e)
 	{
 		if(isKeyHandling)
 		{
@@ -106,7 +106,7 @@ public partial class MainForm : Form
 		// Set before any move so list-view events raised while items are removed and reinserted
 		// cannot re-enter this handler.
 		isKeyHandling=true;
-		if(x.Control)
+		if(e.Control)
 		{
 			ReplaceRuleListItem item = entryListView.SelectedItems[0] as ReplaceRuleListItem;
 			if(item==null)
@@ -117,7 +117,7 @@ public partial class MainForm : Form
 			int index = item.Index;
 			bool canMoveUp = index>0;
 			bool canMoveDown = index<entryListView.Items.Count-1;
-			Keys key = x.KeyCode;
+			Keys key = e.KeyCode;
 			if(key==Keys.Up)
 			{
 				if(canMoveUp)
@@ -135,7 +135,7 @@ public partial class MainForm : Form
 					// Reselecting keeps the moved rule selected, so repeated Ctrl+Up or Ctrl+Down
 					// keeps moving the same entry.
 					item.Selected=true;
-					x.Handled=true;
+					e.Handled=true;
 				}
 			}
 			else if(key==Keys.Down)
@@ -149,19 +149,19 @@ public partial class MainForm : Form
 					settings.Save();
 					ApplyRules();
 					item.Selected=true;
-					x.Handled=true;
+					e.Handled=true;
 				}
 			}
 		}
 		isKeyHandling=false;
 	}
 
-	private void OnMatchTextChanged(object sender, EventArgs x)
+	private void OnMatchTextChanged(object sender, EventArgs e)
 	{
 		UpdateRuleButtons();
 	}
 
-	private void OnReplacementTextChanged(object sender, EventArgs x)
+	private void OnReplacementTextChanged(object sender, EventArgs e)
 	{
 		UpdateRuleButtons();
 	}
@@ -174,7 +174,7 @@ public partial class MainForm : Form
 		updateRuleButton.Enabled=selectedEntry!=null && addRuleButton.Enabled;
 	}
 
-	private void OnAddRuleClick(object sender, EventArgs x)
+	private void OnAddRuleClick(object sender, EventArgs e)
 	{
 		errorLabel.Visible=false;
 		FilterRule rule;
@@ -201,7 +201,7 @@ public partial class MainForm : Form
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void OnDeleteRuleClick(object sender, EventArgs x)
+	private void OnDeleteRuleClick(object sender, EventArgs e)
 	{
 		if(entryListView.SelectedItems.Count!=1)
 		{
@@ -221,7 +221,7 @@ public partial class MainForm : Form
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void OnUpdateRuleClick(object sender, EventArgs x)
+	private void OnUpdateRuleClick(object sender, EventArgs e)
 	{
 		errorLabel.Visible=false;
 		if(entryListView.SelectedItems.Count!=1)
@@ -281,12 +281,12 @@ public partial class MainForm : Form
 		previewTextBox.Text=text;
 	}
 
-	private void OnInputTextChanged(object sender, EventArgs x)
+	private void OnInputTextChanged(object sender, EventArgs e)
 	{
 		ApplyRules();
 	}
 
-	private void OnFilterTextChanged(object sender, EventArgs x)
+	private void OnFilterTextChanged(object sender, EventArgs e)
 	{
 		addWordButton.Enabled=!string.IsNullOrEmpty(textBoxWord.Text);
 	}

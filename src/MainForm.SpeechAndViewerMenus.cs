@@ -37,34 +37,34 @@ public partial class MainForm
 	/// This happens, when a Voice has changed state.
 	/// It may start to speak or is finished with speaking
 	/// </summary>
-	private void OnStateChanged ( object b, State x ) => SetTTSButtonInfo( x );
+	private void OnStateChanged ( object sender, State state ) => SetTTSButtonInfo( state );
 
-	private void ApplyVoiceOnUi ( object b, SpeechRequest x )
+	private void ApplyVoiceOnUi ( object sender, SpeechRequest request )
 		{
 		var handler = new ListAddHandler();
 		handler.Owner = this;
-		handler.Item = x;
+		handler.Item = request;
 		// Invoke blocks the raising thread until the UI thread has added the node.
 		Invoke( new Action( handler.AddNodeToList ) );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void LogVoiceMessage ( object b, SpeechRequest x ) =>
-		AddLogEntry( "Voice", "Speaking: " + x.ToString() );
+	private void LogVoiceMessage ( object sender, SpeechRequest request ) =>
+		AddLogEntry( "Voice", "Speaking: " + request.ToString() );
 
-	private void ShowVoiceDetails ( object b, SpeechRequest x )
+	private void ShowVoiceDetails ( object sender, SpeechRequest request )
 		{
 		var builder = new TreeNodeBuilder();
 		builder.Owner = this;
-		builder.Item = x;
+		builder.Item = request;
 		Invoke( new Action( builder.AddNodeToTree ) );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void LogMessage ( object b, string x ) => AddLogEntry( "ShowMessageBox", x );
+	private void LogMessage ( object sender, string message ) => AddLogEntry( "ShowMessageBox", message );
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void SaveVoiceAudio ( SpeechRequest x )
+	private void SaveVoiceAudio ( SpeechRequest request )
 		{
 		// Save audio to local directory if 'AppConfig.SaveAudio' is enabled
 		if ( !settings.SaveAudio )
@@ -80,17 +80,17 @@ public partial class MainForm
 
 		// Sender type name with "Event" removed and lower-cased; a null sender gives null here and
 		// falls back to "Anonymous".
-		var name = x.Metadata?.GetType().Name.Replace( "Event", "" ).ToLower();
+		var name = request.Metadata?.GetType().Name.Replace( "Event", "" ).ToLower();
 		if ( name == null )
 			name = "Anonymous";
 
 		// e.g  `20211231_#Sender_@Receiver_Message~Variant`
 		var fileName = Path.Combine( settings.AudioFolder, string.Format( "{0}_#{1}_@{2}_{3}~{4}",
-			DateTime.Now.ToString( "yyyyMMdd" ), name, x.VoiceName, x.RequestId, x.Provider ) );
+			DateTime.Now.ToString( "yyyyMMdd" ), name, request.VoiceName, request.RequestId, request.Provider ) );
 
 		// These replacements only match when the lower-cased type name equals the searched text,
 		// so the type part is swapped for the user name or context id.
-		var sender = x.Metadata;
+		var sender = request.Metadata;
 		if ( sender is VoiceAssignment chatSource )
 			fileName = fileName.Replace( "voiceassignment", chatSource.User.Name );
 		else if ( sender is LogContext context )
@@ -112,36 +112,36 @@ public partial class MainForm
 			}
 
 		// 1) Buffer
-		var provider = new BufferedWaveProvider( x.OutputFormat );
+		var provider = new BufferedWaveProvider( request.OutputFormat );
 		// The buffer is sized to exactly one message, so all samples fit and AddSamples never
 		// drops data.
-		provider.BufferLength = x.AudioData.Length;
+		provider.BufferLength = request.AudioData.Length;
 		// With ReadFully off, reads stop once the buffer is drained, which lets CreateWaveFile
 		// finish instead of writing silence forever.
 		provider.ReadFully = false;
-		provider.AddSamples( x.AudioData, 0, x.AudioData.Length );
+		provider.AddSamples( request.AudioData, 0, request.AudioData.Length );
 
 		// Save .wav file
 		WaveFileWriter.CreateWaveFile( fileName + ".wav", provider );
 
 		// Clearing the audio after saving frees the buffer; later code that reads Buffer or
 		// WaveFormat on this same args object will see null.
-		x.AudioData = null;
-		x.OutputFormat = null;
+		request.AudioData = null;
+		request.OutputFormat = null;
 		}
 
-	private void UpdateVoiceStatus ( object b, SpeechRequest x )
+	private void UpdateVoiceStatus ( object sender, SpeechRequest request )
 		{
 		var remover = new NodeRemover();
 		remover.Owner = this;
-		remover.Node = x;
+		remover.Node = request;
 		Invoke( new Action( remover.RemoveNode ) );
 		}
 
 	/// <summary>
 	/// Adds a log entry
 	/// </summary>
-	private void LogPair ( object b, Tuple<string, string> x ) => AddLogEntry( x.Item1, x.Item2 );
+	private void LogPair ( object sender, Tuple<string, string> entry ) => AddLogEntry( entry.Item1, entry.Item2 );
 
 	/// <summary>
 	/// Logs the message and adds it to the entries
@@ -158,7 +158,7 @@ public partial class MainForm
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void OnIgnoredClick ( object b, EventArgs x )
+	private void OnIgnoredClick ( object sender, EventArgs e )
 		{
 		// Wir gehen mal vom null fall aus
 		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
@@ -169,7 +169,7 @@ public partial class MainForm
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void OnRegularClick ( object b, EventArgs x )
+	private void OnRegularClick ( object sender, EventArgs e )
 		{
 		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
@@ -179,7 +179,7 @@ public partial class MainForm
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void OnForcedClick ( object b, EventArgs x )
+	private void OnForcedClick ( object sender, EventArgs e )
 		{
 		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
@@ -303,15 +303,15 @@ public partial class MainForm
 	/// Right click -> Opens Context Menu
 	/// </summary>
 	/// <param name="sender"></param>
-	/// <param name="x">Mouse Info</param>
-	private void OnPastVoicesMouseUp ( object sender, MouseEventArgs x )
+	/// <param name="e">Mouse Info</param>
+	private void OnPastVoicesMouseUp ( object sender, MouseEventArgs e )
 		{
 		// Not allowed?
-		if ( x.Button != MouseButtons.Right )
+		if ( e.Button != MouseButtons.Right )
 			return;
 
 		// Find out the clicked item
-		var info = itemListView.HitTest( x.X, x.Y );
+		var info = itemListView.HitTest( e.X, e.Y );
 
 		var user = GetSelectedViewer();
 

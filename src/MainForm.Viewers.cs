@@ -45,7 +45,7 @@ public partial class MainForm : Form
         return viewerInfo;
     }
 
-    private void OnRefreshTimerTick(object? _, EventArgs __)
+    private void OnRefreshTimerTick(object? sender, EventArgs e)
     {
         // The timer is stopped first so one tick gives exactly one refresh; it runs again only
         // when restarted elsewhere.
@@ -115,7 +115,7 @@ public partial class MainForm : Form
         }
     }
 
-    private void OnFilterChanged(object? sender, EventArgs __)
+    private void OnFilterChanged(object? sender, EventArgs e)
     {
         // An empty filter shows every row again.
         viewersView.RowFilter = ((CheckBox)sender!).Checked
@@ -123,7 +123,7 @@ public partial class MainForm : Form
                               : string.Empty;
     }
 
-    private void OnIgnoredChanged(object? sender, EventArgs __)
+    private void OnIgnoredChanged(object? sender, EventArgs e)
     {
         ViewerInfo2? viewerInfo = GetSelectedViewer();
         if(viewerInfo != null)
@@ -132,7 +132,7 @@ public partial class MainForm : Form
         }
     }
 
-    private void OnRegularChanged(object? sender, EventArgs __)
+    private void OnRegularChanged(object? sender, EventArgs e)
     {
         ViewerInfo2? viewerInfo = GetSelectedViewer();
         if(viewerInfo != null)
@@ -141,7 +141,7 @@ public partial class MainForm : Form
         }
     }
 
-    private void OnForcedChanged(object? sender, EventArgs __)
+    private void OnForcedChanged(object? sender, EventArgs e)
     {
         ViewerInfo2? viewerInfo = GetSelectedViewer();
         if(viewerInfo != null)
@@ -150,7 +150,7 @@ public partial class MainForm : Form
         }
     }
 
-    private void OnVoiceChanged(object? sender, EventArgs __)
+    private void OnVoiceChanged(object? sender, EventArgs e)
     {
         ViewerInfo2? viewerInfo = GetSelectedViewer();
         if(viewerInfo == null)
@@ -175,7 +175,7 @@ public partial class MainForm : Form
         viewerInfo.Voice = item.AudioDevice;
     }
 
-    private void OnViewerListMouseUp(object? _, MouseEventArgs eventArgs)
+    private void OnViewerListMouseUp(object? sender, MouseEventArgs eventArgs)
     {
         if(eventArgs.Button != MouseButtons.Right)
         {
