@@ -12,93 +12,93 @@ public partial class MainForm : System.Windows.Forms.Form
     private sealed partial class CollectionChangeClosure
     {
         internal void AddNewNodes ( ) {
-            System.Windows.Forms.TreeNode x ;
-            System.Collections.IEnumerator b ;
-            System.IDisposable y ;
+            System.Windows.Forms.TreeNode node ;
+            System.Collections.IEnumerator enumerator ;
+            System.IDisposable disposable ;
             // Only Add notifications are mirrored. Remove, Replace, Move and Reset leave the tree
             // as it is, so nodes can outlive the items they were made from.
             if ( GetAction ( Args ) != NotifyCollectionChangedAction.Add ) {
                 return ;
             }
-            b = Enumerate ( GetNewItems ( Args ) ) ;
+            enumerator = Enumerate ( GetNewItems ( Args ) ) ;
             try {
-                while ( MoveNextItem ( b ) )
+                while ( MoveNextItem ( enumerator ) )
                 {
                     // Each new item must be an EventRecord. Any other type in NewItems throws an
                     // InvalidCastException here.
-                    x = CreateNode ( ( ( EventRecord ) ReadCurrent ( b ) ) . Description ) ;
-                    AddNode ( GetNodes ( Owner . logTreeView ) , x ) ;
+                    node = CreateNode ( ( ( EventRecord ) ReadCurrent ( enumerator ) ) . Description ) ;
+                    AddNode ( GetNodes ( Owner . logTreeView ) , node ) ;
                     // The new node is scrolled into view, so the tree follows the newest entry.
-                    ShowNode ( x ) ;
+                    ShowNode ( node ) ;
                     // Rows whose new count is odd (index 0, 2, 4...) get the default colour and
                     // the others keep the colour they were created with, so rows alternate. Adding
                     // a first node gives count 1, so it takes defaultBackColor.
-                    SetBackColor ( x , CountNodes ( GetNodes ( Owner . logTreeView ) ) % 2 == 1 ? defaultBackColor : GetBackColor ( x ) ) ;
+                    SetBackColor ( node , CountNodes ( GetNodes ( Owner . logTreeView ) ) % 2 == 1 ? defaultBackColor : GetBackColor ( node ) ) ;
                 }
             }
             finally {
                 // The enumerator is disposed even if building a node throws, but only when it
                 // implements IDisposable.
-                y = b as System.IDisposable ;
-                if ( y != null ) {
-                    DisposeItem ( y ) ;
+                disposable = enumerator as System.IDisposable ;
+                if ( disposable != null ) {
+                    DisposeItem ( disposable ) ;
                 }
             }
         }
 
         internal static System.Collections.Specialized.NotifyCollectionChangedAction GetAction (
-        System.Collections.Specialized.NotifyCollectionChangedEventArgs b ) {
-            return b.Action ;
+        System.Collections.Specialized.NotifyCollectionChangedEventArgs args ) {
+            return args.Action ;
         }
 
         internal static System.Collections.IList GetNewItems (
-        System.Collections.Specialized.NotifyCollectionChangedEventArgs b ) {
-            return b.NewItems ;
+        System.Collections.Specialized.NotifyCollectionChangedEventArgs args ) {
+            return args.NewItems ;
         }
 
-        internal static System.Collections.IEnumerator Enumerate ( System.Collections.IEnumerable b ) {
-            return b.GetEnumerator ( ) ;
+        internal static System.Collections.IEnumerator Enumerate ( System.Collections.IEnumerable items ) {
+            return items.GetEnumerator ( ) ;
         }
 
-        internal static object ReadCurrent ( System.Collections.IEnumerator b ) {
-            return b.Current ;
+        internal static object ReadCurrent ( System.Collections.IEnumerator enumerator ) {
+            return enumerator.Current ;
         }
 
-        internal static System.Windows.Forms.TreeNode CreateNode ( string b ) {
-            return new System.Windows.Forms.TreeNode ( b ) ;
+        internal static System.Windows.Forms.TreeNode CreateNode ( string text ) {
+            return new System.Windows.Forms.TreeNode ( text ) ;
         }
 
         internal static System.Windows.Forms.TreeNodeCollection GetNodes (
-        System.Windows.Forms.TreeView b ) {
-            return b.Nodes ;
+        System.Windows.Forms.TreeView tree ) {
+            return tree.Nodes ;
         }
 
-        internal static int CountNodes ( System.Windows.Forms.TreeNodeCollection b ) {
-            return b.Count ;
+        internal static int CountNodes ( System.Windows.Forms.TreeNodeCollection nodes ) {
+            return nodes.Count ;
         }
 
-        internal static System.Drawing.Color GetBackColor ( System.Windows.Forms.TreeNode b ) {
-            return b.BackColor ;
+        internal static System.Drawing.Color GetBackColor ( System.Windows.Forms.TreeNode node ) {
+            return node.BackColor ;
         }
 
-        internal static void SetBackColor ( System.Windows.Forms.TreeNode b , System.Drawing.Color x ) {
-            b.BackColor = x ;
+        internal static void SetBackColor ( System.Windows.Forms.TreeNode node , System.Drawing.Color color ) {
+            node.BackColor = color ;
         }
 
-        internal static int AddNode ( System.Windows.Forms.TreeNodeCollection b , System.Windows.Forms.TreeNode x ) {
-            return b.Add ( x ) ;
+        internal static int AddNode ( System.Windows.Forms.TreeNodeCollection nodes , System.Windows.Forms.TreeNode node ) {
+            return nodes.Add ( node ) ;
         }
 
-        internal static void ShowNode ( System.Windows.Forms.TreeNode b ) {
-            b.EnsureVisible ( ) ;
+        internal static void ShowNode ( System.Windows.Forms.TreeNode node ) {
+            node.EnsureVisible ( ) ;
         }
 
-        internal static bool MoveNextItem ( System.Collections.IEnumerator b ) {
-            return b.MoveNext ( ) ;
+        internal static bool MoveNextItem ( System.Collections.IEnumerator enumerator ) {
+            return enumerator.MoveNext ( ) ;
         }
 
-        internal static void DisposeItem ( System.IDisposable b ) {
-            b.Dispose ( ) ;
+        internal static void DisposeItem ( System.IDisposable disposable ) {
+            disposable.Dispose ( ) ;
         }
     }
 
@@ -115,12 +115,10 @@ public partial class MainForm : System.Windows.Forms.Form
             .OnSettingsPropertyChanged ( Sender , ChangedArgs ) ;
         }
 
-        internal bool MatchesIgnoredVoice ( ItemViewModel b ) {
-            System.Nullable<System.Guid> x = Owner . settings . IgnoredVoicesProfile ;
-            System.Nullable<System.Guid> y = b . Id ;
+        internal bool MatchesIgnoredVoice ( ItemViewModel choice ) {
             // This is a lifted Guid? comparison, so two nulls count as a match. With no ignored
             // profile set, a view model whose Id is null matches.
-            return x == y ;
+            return Owner . settings . IgnoredVoicesProfile == choice . Id ;
         }
     }
 
@@ -128,12 +126,10 @@ public partial class MainForm : System.Windows.Forms.Form
     {
         public System.Nullable<System.Guid> VoiceId ;
 
-        internal bool HasSameVoice ( VoiceProfileSnapshot b ) {
-            System.Nullable<System.Guid> x = VoiceId ;
-            System.Nullable<System.Guid> y = b . AudioDevice ;
+        internal bool HasSameVoice ( VoiceProfileSnapshot snapshot ) {
             // The voice id is compared against the snapshot's AudioDevice field, not an Id. Two
             // nulls are equal.
-            return x == y ;
+            return VoiceId == snapshot . AudioDevice ;
         }
     }
 
@@ -150,17 +146,17 @@ public partial class MainForm : System.Windows.Forms.Form
             .InitializeVoices ( Sender , EventData ) ;
         }
 
-        internal void DisableVoice ( VoiceType b ) {
+        internal void DisableVoice ( VoiceType voiceType ) {
             // The voice type is recorded as disabled before its button is disabled. The button is
             // looked up by the same key in engineButtons.
             Owner
-            .enabledVoiceTypes . Add ( b ) ;
+            .enabledVoiceTypes . Add ( voiceType ) ;
             SetControlEnabled ( Owner
-            .engineButtons [ b ] , false ) ;
+            .engineButtons [ voiceType ] , false ) ;
         }
 
-        internal static void SetControlEnabled ( System.Windows.Forms.Control b , bool x ) {
-            b.Enabled = x ;
+        internal static void SetControlEnabled ( System.Windows.Forms.Control control , bool enabled ) {
+            control.Enabled = enabled ;
         }
     }
 
@@ -183,37 +179,37 @@ public partial class MainForm : System.Windows.Forms.Form
         public SpeechRequest Item ;
 
         internal void AddNodeToTree ( ) {
-            SpeechRequest2 y ;
+            SpeechRequest2 speechRequest ;
             // Audio is saved for every item, before its type is checked, so items of no known type
             // are saved too.
             Owner
             .SaveVoiceAudio ( Item ) ;
             // Only a VoiceAssignment supplies a voice id here. Every item is still registered
             // below, whatever its type.
-            string b = string.Empty ;
-            VoiceAssignment x = GetItem ( Item ) as VoiceAssignment ;
-            if ( x != null ) {
-                b = x . User . Id ;
+            string userId = string.Empty ;
+            VoiceAssignment assignment = GetItem ( Item ) as VoiceAssignment ;
+            if ( assignment != null ) {
+                userId = assignment . User . Id ;
                 // Args is set before the entry joins spokenHistory, so a pending entry never
                 // lacks its originating event.
-                x . Args = Item ;
+                assignment . Args = Item ;
                 Owner
-                .spokenHistory . Add ( ( EventDetails ) x ) ;
+                .spokenHistory . Add ( assignment ) ;
             }
             else {
-                y = GetItem ( Item ) as SpeechRequest2 ;
-                if ( y != null ) {
-                    y . Source = Item ;
+                speechRequest = GetItem ( Item ) as SpeechRequest2 ;
+                if ( speechRequest != null ) {
+                    speechRequest . Source = Item ;
                     Owner
-                    .spokenHistory . Add ( ( EventDetails ) y ) ;
+                    .spokenHistory . Add ( speechRequest ) ;
                 }
             }
             Owner . usageTracker
-            . LogUsage ( b , Item ) ;
+            . LogUsage ( userId , Item ) ;
         }
 
-        internal static object GetItem ( SpeechRequest b ) {
-            return b.Metadata ;
+        internal static object GetItem ( SpeechRequest request ) {
+            return request.Metadata ;
         }
     }
 
@@ -225,17 +221,17 @@ public partial class MainForm : System.Windows.Forms.Form
 
         [ MethodImpl ( MethodImplOptions . NoInlining ) ]
         internal void RemoveNode ( ) {
-            VoiceAssignment b ;
-            LogContext x ;
-            SpeechRequest2 y ;
+            VoiceAssignment assignment ;
+            LogContext logContext ;
+            SpeechRequest2 speechRequest ;
             // The selection is cleared before the item is removed from the queue.
             ClearSelection ( Owner . queueListBox ) ;
             Owner
             .messageQueue . Remove ( Node ) ;
             // The checks run in this order and the first match logs and returns. A removed item of
             // any other type leaves no log entry.
-            b = GetNodeItem ( Node ) as VoiceAssignment ;
-            if ( b != null ) {
+            assignment = GetNodeItem ( Node ) as VoiceAssignment ;
+            if ( assignment != null ) {
                 // The format gets seven arguments here but six in the LogContext branch below,
                 // which has no voice name. Each format string must match its own count, or
                 // string.Format throws.
@@ -243,78 +239,78 @@ public partial class MainForm : System.Windows.Forms.Form
                 FormatMessage ( Module . r < string > ( 1094559034 ) , new object [ ]
                 {
                     GetKey ( Node ) ,
-                    ( object ) GetRate ( Node ) ,
-                    ( object ) GetVolume ( Node ) ,
-                    ( object ) GetPitch ( Node ) ,
+                    GetRate ( Node ) ,
+                    GetVolume ( Node ) ,
+                    GetPitch ( Node ) ,
                     IsActive ( Node ) ? Module . t < string > ( 1881670173 ) : string . Empty ,
-                    b . User . Display ,
-                    b . Message
+                    assignment . User . Display ,
+                    assignment . Message
                 } ) ,
-                b ) ;
+                assignment ) ;
                 return ;
             }
-            x = GetNodeItem ( Node ) as LogContext ;
-            if ( x != null ) {
+            logContext = GetNodeItem ( Node ) as LogContext ;
+            if ( logContext != null ) {
                 Owner . AddLogEntry ( Module . r < string > ( - 1638714972 ) ,
                 FormatMessage ( Module . p < string > ( - 77806582 ) , new object [ ]
                 {
                     GetKey ( Node ) ,
-                    ( object ) GetRate ( Node ) ,
-                    ( object ) GetVolume ( Node ) ,
-                    ( object ) GetPitch ( Node ) ,
+                    GetRate ( Node ) ,
+                    GetVolume ( Node ) ,
+                    GetPitch ( Node ) ,
                     IsActive ( Node ) ? Module . q < string > ( - 1917471467 ) : string . Empty ,
-                    x . Message
+                    logContext . Message
                 } ) ,
-                x ) ;
+                logContext ) ;
                 return ;
             }
-            y = GetNodeItem ( Node ) as SpeechRequest2 ;
-            if ( y != null ) {
+            speechRequest = GetNodeItem ( Node ) as SpeechRequest2 ;
+            if ( speechRequest != null ) {
                 Owner . AddLogEntry ( Module . p < string > ( 775208168 ) ,
                 FormatMessage ( Module . s < string > ( 1964058686 ) , new object [ ]
                 {
                     GetKey ( Node ) ,
-                    ( object ) GetRate ( Node ) ,
-                    ( object ) GetVolume ( Node ) ,
-                    ( object ) GetPitch ( Node ) ,
+                    GetRate ( Node ) ,
+                    GetVolume ( Node ) ,
+                    GetPitch ( Node ) ,
                     IsActive ( Node ) ? Module . p < string > ( - 2011582993 ) : string . Empty ,
-                    y . Voice . Name ,
-                    y . Text
+                    speechRequest . Voice . Name ,
+                    speechRequest . Text
                 } ) ,
-                y ) ;
+                speechRequest ) ;
             }
         }
 
-        internal static void ClearSelection ( System.Windows.Forms.ListBox b ) {
-            b.ClearSelected ( ) ;
+        internal static void ClearSelection ( System.Windows.Forms.ListBox listBox ) {
+            listBox.ClearSelected ( ) ;
         }
 
-        internal static object GetNodeItem ( SpeechRequest b ) {
-            return b.Metadata ;
+        internal static object GetNodeItem ( SpeechRequest request ) {
+            return request.Metadata ;
         }
 
-        internal static string GetKey ( SpeechRequest b ) {
-            return b.VoiceName ;
+        internal static string GetKey ( SpeechRequest request ) {
+            return request.VoiceName ;
         }
 
-        internal static double GetRate ( SpeechRequest b ) {
-            return b.SpeakingRate ;
+        internal static double GetRate ( SpeechRequest request ) {
+            return request.SpeakingRate ;
         }
 
-        internal static double GetVolume ( SpeechRequest b ) {
-            return b.Volume ;
+        internal static double GetVolume ( SpeechRequest request ) {
+            return request.Volume ;
         }
 
-        internal static float GetPitch ( SpeechRequest b ) {
-            return ( float ) b.Pitch ;
+        internal static float GetPitch ( SpeechRequest request ) {
+            return ( float ) request.Pitch ;
         }
 
-        internal static bool IsActive ( SpeechRequest b ) {
-            return b.IsSsml ;
+        internal static bool IsActive ( SpeechRequest request ) {
+            return request.IsSsml ;
         }
 
-        internal static string FormatMessage ( string b , object [ ] x ) {
-            return string . Format ( b , x ) ;
+        internal static string FormatMessage ( string format , object [ ] args ) {
+            return string . Format ( format , args ) ;
         }
     }
 
@@ -322,12 +318,9 @@ public partial class MainForm : System.Windows.Forms.Form
     {
         public VoiceListItem Owner ;
 
-        internal bool MatchesVoice ( VoiceProfileSnapshot b ) {
-            System.Nullable<System.Guid> x =
-            Owner . Model . Voice ;
-            System.Nullable<System.Guid> y = b . AudioDevice ;
+        internal bool MatchesVoice ( VoiceProfileSnapshot snapshot ) {
             // Nulls on both sides match, as in the other lifted comparisons.
-            return x == y ;
+            return Owner . Model . Voice == snapshot . AudioDevice ;
         }
     }
 
@@ -335,13 +328,10 @@ public partial class MainForm : System.Windows.Forms.Form
     {
         public ItemViewModel Profile ;
 
-        internal bool MatchesId ( VoiceProfile2 b ) {
-            System.Guid x = b . Id ;
-            System.Nullable<System.Guid> y =
-            Profile . Id ;
+        internal bool MatchesId ( VoiceProfile2 candidate ) {
             // A non-null Guid against a null Profile.Id is always false, so a profile with no Id
             // matches nothing.
-            return x == y ;
+            return candidate . Id == Profile . Id ;
         }
     }
 
@@ -349,15 +339,15 @@ public partial class MainForm : System.Windows.Forms.Form
     {
         public string Name ;
 
-        internal bool MatchesName ( VoiceProfile2 b ) {
-            return NamesEqual ( b . Name ,
+        internal bool MatchesName ( VoiceProfile2 profile ) {
+            return NamesEqual ( profile . Name ,
             Name ) ;
         }
 
-        internal static bool NamesEqual ( string b , string x ) {
+        internal static bool NamesEqual ( string left , string right ) {
             // string.Equals is ordinal and case-sensitive. Two nulls are equal, and null against a
             // value is not.
-            return string . Equals ( b , x ) ;
+            return string . Equals ( left , right ) ;
         }
     }
 
@@ -365,10 +355,10 @@ public partial class MainForm : System.Windows.Forms.Form
     {
         public System.Guid Id ;
 
-        internal bool MatchesIdentifier ( VoiceProfile2 b ) {
+        internal bool MatchesIdentifier ( VoiceProfile2 profile ) {
             // This is exact Guid equality. Guid.Empty matches only profiles whose Id is also
             // Guid.Empty.
-            return b . Id == Id ;
+            return profile . Id == Id ;
         }
     }
 
@@ -395,12 +385,12 @@ public partial class MainForm : System.Windows.Forms.Form
             // LoadImage throws.
             Owner . AddLogEntry ( Module . r < string > ( - 131639699 ) , Module .
                 t < string > ( - 411108449 ) , null ) ;
-            System.Drawing.Bitmap b =
+            System.Drawing.Bitmap avatar =
                 Owner . LoadAvatar ( GetDisplayText ( Profile ) ) ;
             // Normal mode draws the image unscaled from the top-left corner, so a large picture is
             // clipped, not shrunk.
             SetSizeMode ( Owner . profilePictureBox , PictureBoxSizeMode . Normal ) ;
-            SetImage ( Owner . profilePictureBox , b ) ;
+            SetImage ( Owner . profilePictureBox , avatar ) ;
             SetText ( Owner . descriptionBox , GetDescription ( Profile ) ) ;
             // After a preview loads, replay is offered and stop is disabled, because nothing is
             // playing yet.
@@ -409,34 +399,34 @@ public partial class MainForm : System.Windows.Forms.Form
             SetEnabledState ( Owner . stopButton , false ) ;
         }
 
-        internal static string GetDisplayText ( CacheItemArgs b )
+        internal static string GetDisplayText ( CacheItemArgs args )
         {
-            return b . GetFilePath ( ) ;
+            return args . GetFilePath ( ) ;
         }
 
-        internal static void SetSizeMode ( System.Windows.Forms.PictureBox b , System.Windows.Forms.PictureBoxSizeMode x )
+        internal static void SetSizeMode ( System.Windows.Forms.PictureBox pictureBox , System.Windows.Forms.PictureBoxSizeMode mode )
         {
-            b . SizeMode = x ;
+            pictureBox . SizeMode = mode ;
         }
 
-        internal static void SetImage ( System.Windows.Forms.PictureBox b , System.Drawing.Image x )
+        internal static void SetImage ( System.Windows.Forms.PictureBox pictureBox , System.Drawing.Image image )
         {
-            b . Image = x ;
+            pictureBox . Image = image ;
         }
 
-        internal static string GetDescription ( CacheItemArgs b )
+        internal static string GetDescription ( CacheItemArgs args )
         {
-            return b . GetDisplayName ( ) ;
+            return args . GetDisplayName ( ) ;
         }
 
-        internal static void SetText ( System.Windows.Forms.Control b , string x )
+        internal static void SetText ( System.Windows.Forms.Control control , string text )
         {
-            b . Text = x ;
+            control . Text = text ;
         }
 
-        internal static void SetEnabledState ( System.Windows.Forms.Control b , bool x )
+        internal static void SetEnabledState ( System.Windows.Forms.Control control , bool enabled )
         {
-            b . Enabled = x ;
+            control . Enabled = enabled ;
         }
     }
 
