@@ -98,26 +98,26 @@ public partial class MainForm : Form
 				Builder.SetStateMachine(stateMachine);
 			}
 
-			internal static string GetControlText(Control b)
+			internal static string GetControlText(Control control)
 			{
-				return b.Text;
+				return control.Text;
 			}
 
-			internal static Task DelayAsync(int b)
+			internal static Task DelayAsync(int milliseconds)
 			{
-				return Task.Delay(b);
+				return Task.Delay(milliseconds);
 			}
 
-			internal static TaskAwaiter GetTaskAwaiter(Task b)
+			internal static TaskAwaiter GetTaskAwaiter(Task task)
 			{
-				return b.GetAwaiter();
+				return task.GetAwaiter();
 			}
 
-			internal static bool IsTextDifferent(string b, string x)
+			internal static bool IsTextDifferent(string before, string after)
 			{
 				// This uses an ordinal equality check, so null and an empty string count as
 				// different.
-				return b != x;
+				return before != after;
 			}
 		}
 	}
@@ -128,9 +128,9 @@ public partial class MainForm : Form
 
 		public Func<EventEntry, bool> Predicate;
 
-		internal bool MatchesEventType(EventEntry b)
+		internal bool MatchesEventType(EventEntry entry)
 		{
-			return b.Type == EventType;
+			return entry.Type == EventType;
 		}
 	}
 
@@ -193,44 +193,44 @@ public partial class MainForm : Form
 			SetControlEnabled(Owner.clearButton, false);
 		}
 
-		internal static string GetItemText(CacheItemArgs b)
+		internal static string GetItemText(CacheItemArgs args)
 		{
-			return b.GetFilePath();
+			return args.GetFilePath();
 		}
 
-		internal static void SetPictureSizeMode(PictureBox b, PictureBoxSizeMode x)
+		internal static void SetPictureSizeMode(PictureBox pictureBox, PictureBoxSizeMode mode)
 		{
-			b.SizeMode = x;
+			pictureBox.SizeMode = mode;
 		}
 
-		internal static void SetPictureImage(PictureBox b, Image x)
+		internal static void SetPictureImage(PictureBox pictureBox, Image image)
 		{
-			b.Image = x;
+			pictureBox.Image = image;
 		}
 
-		internal static string GetSourceText(ConfigSource b)
+		internal static string GetSourceText(ConfigSource source)
 		{
-			return b.GetName();
+			return source.GetName();
 		}
 
-		internal static void SetControlText(Control b, string x)
+		internal static void SetControlText(Control control, string text)
 		{
-			b.Text = x;
+			control.Text = text;
 		}
 
-		internal static bool IsItemReady(CacheItemArgs b)
+		internal static bool IsItemReady(CacheItemArgs args)
 		{
-			return b.IsReady();
+			return args.IsReady();
 		}
 
-		internal static bool IsItemVisible(CacheItemArgs b)
+		internal static bool IsItemVisible(CacheItemArgs args)
 		{
-			return b.IsVisible();
+			return args.IsVisible();
 		}
 
-		internal static void SetControlEnabled(Control b, bool x)
+		internal static void SetControlEnabled(Control control, bool enabled)
 		{
-			b.Enabled = x;
+			control.Enabled = enabled;
 		}
 	}
 
@@ -274,34 +274,34 @@ public partial class MainForm : Form
 			return new Timer();
 		}
 
-		internal static void SetTimerInterval(Timer b, int x)
+		internal static void SetTimerInterval(Timer timer, int interval)
 		{
-			b.Interval = x;
+			timer.Interval = interval;
 		}
 
-		internal static void AddTimerTick(Timer b, EventHandler x)
+		internal static void AddTimerTick(Timer timer, EventHandler handler)
 		{
-			b.Tick += x;
+			timer.Tick += handler;
 		}
 
-		internal static void StartTimer(Timer b)
+		internal static void StartTimer(Timer timer)
 		{
-			b.Start();
+			timer.Start();
 		}
 
-		internal static string FormatText(string b, object x)
+		internal static string FormatText(string format, object arg)
 		{
-			return string.Format(b, x);
+			return string.Format(format, arg);
 		}
 
-		internal static void SetControlText(Control b, string x)
+		internal static void SetControlText(Control control, string text)
 		{
-			b.Text = x;
+			control.Text = text;
 		}
 
-		internal static void SetControlEnabled(Control b, bool x)
+		internal static void SetControlEnabled(Control control, bool enabled)
 		{
-			b.Enabled = x;
+			control.Enabled = enabled;
 		}
 	}
 
@@ -380,9 +380,9 @@ public partial class MainForm : Form
 			Builder.SetStateMachine(stateMachine);
 		}
 
-		internal static void DisposeComponent(Component b)
+		internal static void DisposeComponent(Component component)
 		{
-			b.Dispose();
+			component.Dispose();
 		}
 	}
 
