@@ -31,8 +31,7 @@ public partial class MainForm : Form
         // FindIndex gives -1 when no option matches the stored voice, and SelectedIndex -1 clears
         // the combo. The combo handler then sees a null item and leaves the model's voice
         // unchanged.
-        int index = voiceOptions.ToList().FindIndex(option => Equals(option.AudioDevice, item.Model.Voice));
-        voiceComboBox.SelectedIndex = index;
+        voiceComboBox.SelectedIndex = voiceOptions.ToList().FindIndex(option => Equals(option.AudioDevice, item.Model.Voice));
         addButton2.Enabled = !string.IsNullOrWhiteSpace(nameTextBox4.Text);
         removeButton2.Enabled = true;
     }

@@ -110,9 +110,7 @@ public partial class MainForm : Form
         comboBox.DataSource = voiceOptions;
 
         // FindIndex returns -1 when no profile matches, which leaves the combo with no selection.
-        var index = voiceOptions.ToList().FindIndex(new Predicate<VoiceProfileSnapshot>(context.HasSameVoice));
-
-        comboBox.SelectedIndex = index;
+        comboBox.SelectedIndex = voiceOptions.ToList().FindIndex(context.HasSameVoice);
     }
 
     private void ResetVoiceOptions(ComboBox comboBox)
@@ -156,9 +154,9 @@ public partial class MainForm : Form
     {
         sortedDevices.Clear();
 
-        sortedDevices.AddRange(((IEnumerable<AudioDevice>)deviceNotifier.Devices)
-            .OrderBy(new Func<AudioDevice, bool>(DelegateCache.Instance.IsNotDisconnected))
-            .ThenBy(new Func<AudioDevice, string>(DelegateCache.Instance.GetDisplayNameOf)));
+        sortedDevices.AddRange(deviceNotifier.Devices
+            .OrderBy(DelegateCache.Instance.IsNotDisconnected)
+            .ThenBy(DelegateCache.Instance.GetDisplayNameOf));
     }
 
     #endregion Accounts
@@ -253,8 +251,7 @@ public partial class MainForm : Form
         else if (handler.ChangedArgs.PropertyName == Module.p<string>(1412859453))
         {
             // -1 from FindIndex clears the preset selection when no choice matches.
-            var index = ignoredProfileChoices.ToList().FindIndex(new Predicate<ItemViewModel>(handler.MatchesIgnoredVoice));
-            presetComboBox.SelectedIndex = index;
+            presetComboBox.SelectedIndex = ignoredProfileChoices.ToList().FindIndex(handler.MatchesIgnoredVoice);
         }
         else if (handler.ChangedArgs.PropertyName == Module.r<string>(-764680197))
         {

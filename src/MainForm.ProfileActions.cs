@@ -102,8 +102,7 @@ public partial class MainForm : Form
 
         // Selects the device whose entry matches the profile; FindIndex returns -1 when none
         // matches, and SelectedIndex -1 leaves the combo box with no selection.
-        var deviceIndex = this.profileDevices.FindIndex(selection.MatchesDeviceVoice);
-        this.profileDeviceComboBox.SelectedIndex = deviceIndex;
+        this.profileDeviceComboBox.SelectedIndex = this.profileDevices.FindIndex(selection.MatchesDeviceVoice);
     }
 
     private void OnProfileDeviceChanged(object sender, EventArgs e)

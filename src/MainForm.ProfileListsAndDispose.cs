@@ -17,8 +17,8 @@ public partial class MainForm : Form
             return;
         }
 
-        List<string> list2 = new List<string>();
-        List<string> list = new List<string>();
+        List<string> profileUsers = new List<string>();
+        List<string> profileVoices = new List<string>();
         Guid? ignoredVoicesProfile = settings.IgnoredVoicesProfile;
         if (ignoredVoicesProfile.HasValue)
         {
@@ -30,33 +30,33 @@ public partial class MainForm : Form
             {
                 throw new InvalidOperationException();
             }
-            list = profile.Voices.ToList();
-            list2 = profile.Users.ToList();
+            profileVoices = profile.Voices.ToList();
+            profileUsers = profile.Users.ToList();
         }
 
         // Voices listed in the profile's second list are left out of the first box and shown
         // sorted in the second, so each voice appears in only one of the pair. With no profile
         // both lists are empty and every voice lands in the first box.
-        IEnumerable<string> available = speechEngine.VoiceOptions.Select(voice => voice.DisplayName).Except(list2);
+        IEnumerable<string> available = speechEngine.VoiceOptions.Select(voice => voice.DisplayName).Except(profileUsers);
         filteredListBox.Items.Clear();
         filteredListBox.Items.AddRange(available.OrderBy(name => name).Cast<object>().ToArray());
         profileUsersListBox.Items.Clear();
-        profileUsersListBox.Items.AddRange(list2.OrderBy(name => name).Cast<object>().ToArray());
+        profileUsersListBox.Items.AddRange(profileUsers.OrderBy(name => name).Cast<object>().ToArray());
         // This pair keeps the order of the voice options and of the profile's first list, unlike
         // the sorted pair above.
-        IEnumerable<string> remaining = speechEngine.VoiceOptions.Select(voice => voice.DisplayName).Except(list);
+        IEnumerable<string> remaining = speechEngine.VoiceOptions.Select(voice => voice.DisplayName).Except(profileVoices);
         activeListBox.Items.Clear();
         activeListBox.Items.AddRange(remaining.Cast<object>().ToArray());
         primaryList.Items.Clear();
-        primaryList.Items.AddRange(list.Cast<object>().ToArray());
+        primaryList.Items.AddRange(profileVoices.Cast<object>().ToArray());
     }
 
     private void OnVolumeChanged(object sender, EventArgs e)
     {
         // Maps the slider value to a fraction, e.g. 75 becomes 0.75.
-        float num = (float)volumeSlider.Value / 100f;
-        volumeLabel.Text = string.Format("{0}", num);
-        settings.Volume = num;
+        float volume = volumeSlider.Value / 100f;
+        volumeLabel.Text = string.Format("{0}", volume);
+        settings.Volume = volume;
     }
 
     private void AppendLogItem(object sender, VoiceProfile profile)

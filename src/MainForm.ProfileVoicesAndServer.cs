@@ -134,9 +134,8 @@ public partial class MainForm : Form
 
     void UpdateValueLabel(object sender, EventArgs e)
     {
-        var value = levelTrackBar.Value / 100f;
         // Shows the fraction, so a track bar at 50 reads 0.5.
-        valueLabel.Text = string.Format("{0}", value);
+        valueLabel.Text = string.Format("{0}", levelTrackBar.Value / 100f);
     }
 
     #endregion

@@ -39,7 +39,8 @@ public partial class MainForm : Form
 			items.Add(new ReplaceRuleListItem(rule));
 		}
 		// The combo index is taken directly as the enum value, so the combo entries must keep the
-		// enum's order. The same applies when reading it back on line 33.
+		// enum's order. The same applies when reading it back in
+		// comboBadWordFilter_SelectedIndexChanged.
 		filterModeComboBox.SelectedIndex=(int)settings.BadWordFilter;
 		badWordsListBox.Items.Clear();
 		foreach (string word in settings.badWords)

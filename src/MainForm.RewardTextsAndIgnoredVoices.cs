@@ -84,9 +84,7 @@ public partial class MainForm : Form {
 	}
 
 	private void ShowSelectedProfile(object sender, EventArgs e) {
-		var selectedObject = presetComboBox.SelectedItem;
-
-		var selectedItem = selectedObject as ItemViewModel;
+		var selectedItem = presetComboBox.SelectedItem as ItemViewModel;
 		if (selectedItem == null)
 			throw new ApplicationException("Cannot be null");
 

@@ -257,8 +257,7 @@ public partial class MainForm : Form
 				SetTimerInterval(Owner.refreshTimer, 1000);
 				AddTimerTick(Owner.refreshTimer, Owner.OnCountdownTick);
 				StartTimer(Owner.refreshTimer);
-				string text = FormatText(Module.t<string>(-1454865439), Owner.retryCount);
-				SetControlText(Owner.cancelButton2, text);
+				SetControlText(Owner.cancelButton2, FormatText(Module.t<string>(-1454865439), Owner.retryCount));
 			}
 			else
 			{

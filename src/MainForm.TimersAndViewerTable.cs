@@ -13,7 +13,7 @@ public partial class MainForm : Form
 		if (!pollTimerRunning)
 			return;
 		--pollCountdown;
-		nextButton.Text = string.Format(Module.q<string>(-361140711), (object) pollCountdown);
+		nextButton.Text = string.Format(Module.q<string>(-361140711), pollCountdown);
 		// Uses <= rather than == so a count that is already zero or below still stops the timer
 		// instead of going negative.
 		if (pollCountdown <= 0)
@@ -47,7 +47,7 @@ public partial class MainForm : Form
 		if (!retryTimerRunning)
 			return;
 		--tickCount;
-		connectButton.Text = string.Format(Module.p<string>(40384955), (object) tickCount);
+		connectButton.Text = string.Format(Module.p<string>(40384955), tickCount);
 		if (tickCount <= 0)
 		{
 			StopRetryTimer();

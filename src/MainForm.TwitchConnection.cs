@@ -156,8 +156,7 @@ public partial class MainForm : Form
 			Invoke(new Action(closure.InvokeHandler));
 			return;
 		}
-		VoiceListViewItem value = new VoiceListViewItem(closure.Args);
-		itemList.Items.Add(value);
+		itemList.Items.Add(new VoiceListViewItem(closure.Args));
 	}
 
 	private void OnUserLeft(object sender, Character e)
@@ -233,7 +232,7 @@ public partial class MainForm : Form
 			return;
 		}
 		retryCount--;
-		cancelButton2.Text = string.Format(Strings.r<string>(219548791), (object)retryCount);
+		cancelButton2.Text = string.Format(Strings.r<string>(219548791), retryCount);
 		// The check is "<= 0" rather than "== 0", so the elapsed handler still runs if the counter
 		// starts at zero or below; with a start of 3 it runs on the third tick, once the button
 		// shows 0.

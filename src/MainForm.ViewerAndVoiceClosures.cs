@@ -88,11 +88,9 @@ public partial class MainForm : Form
 
         internal bool IsSameVoice(VoiceProfileSnapshot snapshot)
         {
-            Guid? voice = Participant.Voice;
-            Guid? device = snapshot.AudioDevice;
             // Compares the viewer's Voice with the snapshot's AudioDevice; two nulls count as
             // equal under Guid? comparison.
-            return voice == device;
+            return Participant.Voice == snapshot.AudioDevice;
         }
     }
 
@@ -138,10 +136,9 @@ public partial class MainForm : Form
 
         internal bool MatchesDeviceVoice(AudioDevice device)
         {
-            Guid? voice = device.Identifier;
             // Compares against the selected item's profile device rather than Id, unlike the other
             // matchers here.
-            return voice == Context.Profile.AudioDevice;
+            return device.Identifier == Context.Profile.AudioDevice;
         }
     }
 

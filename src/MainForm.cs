@@ -61,10 +61,9 @@ public partial class MainForm : Form
 
         // FindIndex returns -1 when no voice option matches the stored voice, and setting
         // SelectedIndex to -1 leaves the combo box with no selection.
-        int index = voiceOptions.ToList().FindIndex(voice => Equals(voice.AudioDevice, selected.User.Voice));
         // Changing the index raises SpeakerComboBox_SelectedIndexChanged, which writes the chosen
         // voice back to this same entry; with no selection that handler returns early.
-        speakerComboBox.SelectedIndex = index;
+        speakerComboBox.SelectedIndex = voiceOptions.ToList().FindIndex(voice => Equals(voice.AudioDevice, selected.User.Voice));
         deleteRewardButton.Enabled = true;
         ignoredCheckBox.Checked = selected.User.Ignored;
         ignoredCheckBox.Enabled = true;
