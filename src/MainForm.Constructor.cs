@@ -89,10 +89,10 @@ public partial class MainForm : Form
         queueListBox.DataSource = messageQueue;
         spokenHistoryListBox.DataSource = spokenHistory;
         Log.Debug("Initializing speech engine");
-        speechEngine.SpeechStarted += UpdateVoiceStatus;
-        speechEngine.SpeechPaused += ShowVoiceDetails;
+        speechEngine.SpeechStarted += RemoveFromQueueList;
+        speechEngine.SpeechPaused += AddToSpokenHistory;
         speechEngine.SpeechFinished += LogVoiceMessage;
-        speechEngine.SpeechStopped += ApplyVoiceOnUi;
+        speechEngine.SpeechStopped += AddToQueueList;
 
         speechEngine.StateChanged += OnStateChanged;
         speechEngine.ErrorOccurred += LogMessage;
@@ -124,7 +124,7 @@ public partial class MainForm : Form
             voiceOptions.Add(new VoiceProfileSnapshot(profile));
             profileList.Items.Add(new VoiceListItem2(profile));
         }
-        profileRepository.ProfileAdded += AppendLogItem;
+        profileRepository.ProfileAdded += OnProfileAdded;
         profileRepository.ProfileRemoved += RemoveVoiceOption;
         InitializeAlerts();
         LoadProfiles();

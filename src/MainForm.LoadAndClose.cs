@@ -188,10 +188,10 @@ public partial class MainForm : Form
 
         UnwireEvents();
 
-        speechEngine.SpeechStarted -= UpdateVoiceStatus;
-        speechEngine.SpeechPaused -= ShowVoiceDetails;
+        speechEngine.SpeechStarted -= RemoveFromQueueList;
+        speechEngine.SpeechPaused -= AddToSpokenHistory;
         speechEngine.SpeechFinished -= LogVoiceMessage;
-        speechEngine.SpeechStopped -= ApplyVoiceOnUi;
+        speechEngine.SpeechStopped -= AddToQueueList;
         speechEngine.StateChanged -= OnStateChanged;
         speechEngine.ErrorOccurred -= LogMessage;
 

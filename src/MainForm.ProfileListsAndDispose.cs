@@ -59,11 +59,11 @@ public partial class MainForm : Form
         settings.Volume = volume;
     }
 
-    private void AppendLogItem(object sender, VoiceProfile profile)
+    private void OnProfileAdded(object sender, VoiceProfile profile)
     {
         if (InvokeRequired)
         {
-            BeginInvoke(new Action(() => AppendLogItem(sender, profile)));
+            BeginInvoke(new Action(() => OnProfileAdded(sender, profile)));
             return;
         }
 

@@ -160,25 +160,25 @@ public partial class MainForm : System.Windows.Forms.Form
         }
     }
 
-    private sealed class ListAddHandler
+    private sealed class QueueAddClosure
     {
         public MainForm Owner ;
 
         public SpeechRequest Item ;
 
-        internal void AddNodeToList ( ) {
+        internal void AddToQueue ( ) {
             Owner
             .messageQueue . Add ( Item ) ;
         }
     }
 
-    private sealed class TreeNodeBuilder
+    private sealed class SpokenHistoryClosure
     {
         public MainForm Owner ;
 
         public SpeechRequest Item ;
 
-        internal void AddNodeToTree ( ) {
+        internal void AddToHistory ( ) {
             SpeechRequest2 speechRequest ;
             // Audio is saved for every item, before its type is checked, so items of no known type
             // are saved too.
@@ -213,14 +213,14 @@ public partial class MainForm : System.Windows.Forms.Form
         }
     }
 
-    private sealed class NodeRemover
+    private sealed class QueueRemoveClosure
     {
         public MainForm Owner ;
 
         public SpeechRequest Node ;
 
         [ MethodImpl ( MethodImplOptions . NoInlining ) ]
-        internal void RemoveNode ( ) {
+        internal void RemoveFromQueue ( ) {
             VoiceAssignment assignment ;
             LogContext logContext ;
             SpeechRequest2 speechRequest ;
@@ -370,7 +370,7 @@ public partial class MainForm : System.Windows.Forms.Form
         internal void InvokeChanged ( )
         {
             Owner
-                .AppendLogItem ( Sender , Arguments ) ;
+                .OnProfileAdded ( Sender , Arguments ) ;
         }
     }
 

@@ -39,25 +39,25 @@ public partial class MainForm
 	/// </summary>
 	private void OnStateChanged ( object sender, State state ) => SetTTSButtonInfo( state );
 
-	private void ApplyVoiceOnUi ( object sender, SpeechRequest request )
+	private void AddToQueueList ( object sender, SpeechRequest request )
 		{
-		var handler = new ListAddHandler();
+		var handler = new QueueAddClosure();
 		handler.Owner = this;
 		handler.Item = request;
-		// Invoke blocks the raising thread until the UI thread has added the node.
-		Invoke( new Action( handler.AddNodeToList ) );
+		// Invoke blocks the raising thread until the UI thread has added the request.
+		Invoke( new Action( handler.AddToQueue ) );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
 	private void LogVoiceMessage ( object sender, SpeechRequest request ) =>
 		AddLogEntry( "Voice", "Speaking: " + request.ToString() );
 
-	private void ShowVoiceDetails ( object sender, SpeechRequest request )
+	private void AddToSpokenHistory ( object sender, SpeechRequest request )
 		{
-		var builder = new TreeNodeBuilder();
+		var builder = new SpokenHistoryClosure();
 		builder.Owner = this;
 		builder.Item = request;
-		Invoke( new Action( builder.AddNodeToTree ) );
+		Invoke( new Action( builder.AddToHistory ) );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
@@ -130,12 +130,12 @@ public partial class MainForm
 		request.OutputFormat = null;
 		}
 
-	private void UpdateVoiceStatus ( object sender, SpeechRequest request )
+	private void RemoveFromQueueList ( object sender, SpeechRequest request )
 		{
-		var remover = new NodeRemover();
+		var remover = new QueueRemoveClosure();
 		remover.Owner = this;
 		remover.Node = request;
-		Invoke( new Action( remover.RemoveNode ) );
+		Invoke( new Action( remover.RemoveFromQueue ) );
 		}
 
 	/// <summary>
