@@ -26,22 +26,22 @@ public partial class MainForm : Form
     private TabPage hiddenTabPage = new TabPage();
 
     // Log
-    private TreeView voiceTree2 = new TreeView();
+    private TreeView logTreeView = new TreeView();
     private ListBox queueListBox = new ListBox();
-    private ListBox itemListBox2 = new ListBox();
+    private ListBox spokenHistoryListBox = new ListBox();
 
     // Twitch account
     private Label statusLabel = new Label();
 
     // Channel-point rewards
-    private ListView eventListView = new ListView();
-    private TextBox templateTextBox = new TextBox();
-    private CheckBox enableEffectsCheckBox = new CheckBox();
-    private TextBox nameTextBox2 = new TextBox();
+    private ListView rewardTextListView = new ListView();
+    private TextBox rewardWeightTextBox = new TextBox();
+    private CheckBox rewardTextEnabledCheckBox = new CheckBox();
+    private TextBox rewardStringTextBox = new TextBox();
     private Button addButton3 = new Button();
-    private Button cancelButton = new Button();
-    private Button confirmButton = new Button();
-    private Button editButton = new Button();
+    private Button updateRewardTextButton = new Button();
+    private Button removeRewardTextButton = new Button();
+    private Button deleteRewardButton = new Button();
     private CheckBox sayInputCheckBox = new CheckBox();
     private CheckBox ignoredCheckBox = new CheckBox();
     private ComboBox speakerComboBox = new ComboBox();
@@ -53,7 +53,7 @@ public partial class MainForm : Form
     private CheckBox subscribeCheckBox = new CheckBox();
     private CheckBox followCheckBox = new CheckBox();
     private CheckBox raidCheckBox = new CheckBox();
-    private CheckBox _Eh2BMo0s7hWofah7GMc0oMedhTc = new CheckBox();
+    private CheckBox alertCheckBox = new CheckBox();
     private NumericUpDown bitsThresholdNumeric = new NumericUpDown();
     private CheckBox cheerCheckBox = new CheckBox();
     private NumericUpDown raidThresholdNumeric = new NumericUpDown();
@@ -69,7 +69,7 @@ public partial class MainForm : Form
     private TextBox weightTextBox = new TextBox();
     private CheckBox enabledCheckBox = new CheckBox();
     private Button addButton4 = new Button();
-    private Button _eeUV81TNidm9mBR8TatDU9cT3DF = new Button();
+    private Button updateButton = new Button();
     private Button removeButton = new Button();
 
     // Settings
@@ -115,18 +115,18 @@ public partial class MainForm : Form
     private CheckBox vipCheckBox = new CheckBox();
     private CheckBox regularCheckBox = new CheckBox();
     private CheckBox viewerCheckBox = new CheckBox();
-    private ListBox ignoredListBox = new ListBox();
-    private TextBox ignoreTextBox = new TextBox();
-    private Button addIgnoredButton = new Button();
-    private Button removeIgnoredButton = new Button();
+    private ListBox allowedEmotesListBox = new ListBox();
+    private TextBox allowedEmoteTextBox = new TextBox();
+    private Button addAllowedEmoteButton = new Button();
+    private Button removeAllowedEmoteButton = new Button();
     private Button audioFolderButton = new Button();
     private FolderBrowserDialog audioFolderDialog = new FolderBrowserDialog();
     private TrackBar volumeSlider = new TrackBar();
     private Label volumeLabel = new Label();
     private ComboBox logLevelComboBox = new ComboBox();
     private ComboBox categoryComboBox = new ComboBox();
-    private TextBox nameTextBox3 = new TextBox();
-    private Button browseButton = new Button();
+    private TextBox instanceNameTextBox = new TextBox();
+    private Button newInstanceIdButton = new Button();
     private Button saveNameButton = new Button();
 
     // Text replacements and bad words
@@ -162,7 +162,7 @@ public partial class MainForm : Form
     private CheckBox checkBoxMonitorAutoConnect = new CheckBox();
     private CheckBox checkBoxMonitorAutoReconnect = new CheckBox();
     private TextBox textBoxToken = new TextBox();
-    private TextBox _7zsc4rgEc1GTQ7l2210xAwgmpeDA = new TextBox();
+    private TextBox textBoxMonitor = new TextBox();
     private Button startButton = new Button();
 
     // Viewers
@@ -172,32 +172,32 @@ public partial class MainForm : Form
     private TextBox displayTextBox = new TextBox();
     private TextBox roleTextBox = new TextBox();
     private TextBox lastActiveTextBox = new TextBox();
-    private CheckBox autoRefreshCheckBox = new CheckBox();
-    private CheckBox filterCheckBox = new CheckBox();
+    private CheckBox ignoredViewerCheckBox = new CheckBox();
+    private CheckBox regularViewerCheckBox = new CheckBox();
     private CheckBox forcedCheckBox = new CheckBox();
     private CheckBox subscribedCheckBox = new CheckBox();
     private TextBox nicknameTextBox = new TextBox();
     private ComboBox selectorComboBox = new ComboBox();
     private ListView itemListView = new ListView();
     private ContextMenuStrip listContextMenu = new ContextMenuStrip();
-    private ToolStripMenuItem activateItem = new ToolStripMenuItem();
-    private ToolStripMenuItem playItem = new ToolStripMenuItem();
+    private ToolStripMenuItem ignoredMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem regularMenuItem = new ToolStripMenuItem();
     private ToolStripMenuItem forcedMenuItem = new ToolStripMenuItem();
     private ToolStripMenuItem editViewerMenuItem = new ToolStripMenuItem();
     private ToolStripMenuItem nicknameMenuItem = new ToolStripMenuItem();
     private ToolStripMenuItem resetNicknameMenuItem = new ToolStripMenuItem();
     private ContextMenuStrip listViewContextMenu = new ContextMenuStrip();
-    private ToolStripMenuItem fileMenuItem = new ToolStripMenuItem();
-    private ToolStripMenuItem clearItem = new ToolStripMenuItem();
+    private ToolStripMenuItem addToProfileMenuItem = new ToolStripMenuItem();
+    private ToolStripMenuItem newProfileMenuItem = new ToolStripMenuItem();
     private ToolStripSeparator menuSeparator = new ToolStripSeparator();
-    private ToolStripMenuItem _O020ZxVPiFO32HSidbmaeinBf0i = new ToolStripMenuItem();
+    private ToolStripMenuItem clearPastMenuItem = new ToolStripMenuItem();
 
     // Voice profiles
-    private ComboBox _Rr1y2lVAaNff61O19IAskRerkQO = new ComboBox();
+    private ComboBox profileDeviceComboBox = new ComboBox();
     private TreeView voiceTree = new TreeView();
-    private TextBox nameTextBox = new TextBox();
-    private TextBox startTextBox = new TextBox();
-    private TextBox _y9mFzcEZ4vWb5M3XncalUlvnize = new TextBox();
+    private TextBox testMessageTextBox = new TextBox();
+    private TextBox pitchTextBox = new TextBox();
+    private TextBox rateTextBox = new TextBox();
     private Label valueLabel = new Label();
     private ContextMenuStrip voiceContextMenu = new ContextMenuStrip();
 
@@ -216,19 +216,19 @@ public partial class MainForm : Form
     private ComboBox presetComboBox = new ComboBox();
     private TextBox newNameTextBox = new TextBox();
     private Button createButton = new Button();
-    private Button _3NXnt5zaxATHny1iIaib9xOdm0f = new Button();
+    private Button deleteProfileButton = new Button();
     private ListBox primaryList = new ListBox();
     private ListBox activeListBox = new ListBox();
     private ListBox filteredListBox = new ListBox();
-    private ListBox _G7ivDjKSWf2SeDSWz8guaPhevtH = new ListBox();
+    private ListBox profileUsersListBox = new ListBox();
 
     // Voice engines and output device
     private ComboBox deviceComboBox = new ComboBox();
     private Button refreshButton = new Button();
-    private ListBox historyListBox = new ListBox();
+    private ListBox enabledEnginesListBox = new ListBox();
     private Button speakButton2 = new Button();
-    private TextBox welderiaPasswordBox = new TextBox();
-    private TextBox allaVelPasswordBox = new TextBox();
+    private TextBox awsAccessKeyBox = new TextBox();
+    private TextBox awsSecretKeyBox = new TextBox();
     private Button amazonEngineButton = new Button();
     private TextBox configPathTextBox = new TextBox();
     private Button configBrowseButton = new Button();
@@ -241,31 +241,31 @@ public partial class MainForm : Form
     private TextBox azureRegionBox = new TextBox();
     private Button azureEngineButton = new Button();
     private Button windowsEngineButton = new Button();
-    private TextBox mideMexSecretBox = new TextBox();
-    private TextBox ttsMonsterKeyBox = new TextBox();
-    private Button toggleVoiceButton = new Button();
+    private TextBox welderiaUsernameBox = new TextBox();
+    private TextBox welderiaPasswordBox = new TextBox();
+    private Button toggleWelderiaButton = new Button();
     private Button welderiaEngineButton = new Button();
     private TextBox allaVelUsernameBox = new TextBox();
-    private TextBox welderiaUsernameBox = new TextBox();
+    private TextBox allaVelPasswordBox = new TextBox();
     private Button toggleAllaVelButton = new Button();
     private Button allaVelEngineButton = new Button();
     private TextBox mideMexClientIdBox = new TextBox();
-    private TextBox mideMexClientBox = new TextBox();
+    private TextBox mideMexSecretBox = new TextBox();
     private TextBox minimumQualityBox = new TextBox();
     private Button toggleMideMexButton = new Button();
     private Button mideMexEngineButton = new Button();
-    private TextBox ttsMonsterApiKeyBox = new TextBox();
     private TextBox ttsMonsterUserIdBox = new TextBox();
+    private TextBox ttsMonsterApiKeyBox = new TextBox();
     private Button toggleTtsMonsterButton = new Button();
     private Button ttsMonsterEngineButton = new Button();
 
     // Local WebSocket server
     private CheckBox autoStartCheckBox = new CheckBox();
     private TextBox tokenTextBox = new TextBox();
-    private TextBox userTextBox = new TextBox();
+    private TextBox portTextBox = new TextBox();
     private TextBox hostTextBox = new TextBox();
-    private Button deleteButton = new Button();
-    private Button saveButton = new Button();
+    private Button startServerButton = new Button();
+    private Button stopServerButton = new Button();
 
     private void InitializeComponent()
     {
@@ -279,20 +279,20 @@ public partial class MainForm : Form
         cancelButton2 = new Button();
         clearButton = new Button();
         closeButton = new Button();
-        languageList = new ListView();
+        profileList = new ListView();
         contextMenu = new ContextMenuStrip();
-        menuItemSetDefault = new ToolStripMenuItem();
-        menuItemClearSelection = new ToolStripMenuItem();
-        deviceList = new ListView();
-        okButton = new Button();
-        cancelButton3 = new Button();
-        languageComboBox = new ComboBox();
-        clearListButton = new Button();
-        defaultVoiceMenuItem = new ToolStripMenuItem();
-        menuItemEdit = new ToolStripMenuItem();
-        addButton = new Button();
-        searchTextBox = new TextBox();
-        addButton5 = new Button();
+        deleteProfileMenuItem = new ToolStripMenuItem();
+        duplicateProfileMenuItem = new ToolStripMenuItem();
+        profileVoiceList = new ListView();
+        addVoiceButton = new Button();
+        resetVoiceButton = new Button();
+        voiceNameComboBox = new ComboBox();
+        testVoiceButton = new Button();
+        removeVoiceMenuItem = new ToolStripMenuItem();
+        clearVoicesMenuItem = new ToolStripMenuItem();
+        renameProfileButton = new Button();
+        profileNameTextBox = new TextBox();
+        addProfileButton = new Button();
         voiceComboBox = new ComboBox();
         levelTrackBar = new TrackBar();
         SuspendLayout();
@@ -300,52 +300,52 @@ public partial class MainForm : Form
         speechDropDown.DropDownItems.AddRange(new ToolStripItem[] { showMenuItem, stopMenuItem, statusMenuItem, connectedMenuItem, pausedMenuItem, resourcesMenuItem });
         toolStrip.Items.Add(speechDropDown);
         trayContextMenu.Items.AddRange(new ToolStripItem[] { trayShowMenuItem, trayStopMenuItem, closeMenuItem, exitMenuItem });
-        listContextMenu.Items.AddRange(new ToolStripItem[] { activateItem, playItem, forcedMenuItem, editViewerMenuItem, nicknameMenuItem, resetNicknameMenuItem });
-        listViewContextMenu.Items.AddRange(new ToolStripItem[] { fileMenuItem, clearItem, menuSeparator, _O020ZxVPiFO32HSidbmaeinBf0i });
-        contextMenu.Items.AddRange(new ToolStripItem[] { menuItemSetDefault, menuItemClearSelection });
-        voiceContextMenu.Items.AddRange(new ToolStripItem[] { defaultVoiceMenuItem, menuItemEdit });
+        listContextMenu.Items.AddRange(new ToolStripItem[] { ignoredMenuItem, regularMenuItem, forcedMenuItem, editViewerMenuItem, nicknameMenuItem, resetNicknameMenuItem });
+        listViewContextMenu.Items.AddRange(new ToolStripItem[] { addToProfileMenuItem, newProfileMenuItem, menuSeparator, clearPastMenuItem });
+        contextMenu.Items.AddRange(new ToolStripItem[] { deleteProfileMenuItem, duplicateProfileMenuItem });
+        voiceContextMenu.Items.AddRange(new ToolStripItem[] { removeVoiceMenuItem, clearVoicesMenuItem });
 
         mainTabControl.Dock = DockStyle.Fill;
         mainTabControl.TabPages.AddRange(new[]
         {
-            AddPage("Log", voiceTree2, queueListBox, itemListBox2),
+            AddPage("Log", logTreeView, queueListBox, spokenHistoryListBox),
             AddPage("Twitch", previewBox, titleLabel, subtitleLabel, statusLabel, connectButton, nextButton, cancelButton2, clearButton, closeButton),
-            AddPage("Rewards", itemList, speakerComboBox, editButton, ignoredCheckBox, sayInputCheckBox,
-                eventListView, templateTextBox, nameTextBox2, enableEffectsCheckBox, addButton3, cancelButton, confirmButton),
+            AddPage("Rewards", itemList, speakerComboBox, deleteRewardButton, ignoredCheckBox, sayInputCheckBox,
+                rewardTextListView, rewardWeightTextBox, rewardStringTextBox, rewardTextEnabledCheckBox, addButton3, updateRewardTextButton, removeRewardTextButton),
             AddPage("Events", speakCheckBox, voiceComboBox2, subscribeCheckBox, followCheckBox, raidCheckBox, raidThresholdNumeric,
-                cheerCheckBox, cheerThresholdNumeric, bitsCheckBox, bitsThresholdNumeric, giftCheckBox, _Eh2BMo0s7hWofah7GMc0oMedhTc,
+                cheerCheckBox, cheerThresholdNumeric, bitsCheckBox, bitsThresholdNumeric, giftCheckBox, alertCheckBox,
                 autoReplyCheckBox, ttsCheckBox, overrideCheckBox, speakerCheckBox, eventTree, eventListView2, stringTextBox, weightTextBox,
-                enabledCheckBox, addButton4, _eeUV81TNidm9mBR8TatDU9cT3DF, removeButton),
+                enabledCheckBox, addButton4, updateButton, removeButton),
             AddPage("Settings", enabledCheckBox3, stickyCheckBox, defaultVoiceComboBox, highlightVoiceComboBox, urlFilterComboBox,
-                volumeSlider, volumeLabel, logLevelComboBox, categoryComboBox, nameTextBox3, browseButton, saveNameButton,
+                volumeSlider, volumeLabel, logLevelComboBox, categoryComboBox, instanceNameTextBox, newInstanceIdButton, saveNameButton,
                 boundControl1, boundControl2, boundControl3, boundControl4, boundControl5, boundControl6, boundControl7, boundControl8,
                 boundControl9, boundControl10, boundControl11, boundControl12, boundControl13, boundControl14, boundControl15, boundControl16,
                 boundControl17, boundControl18, boundControl19, boundControl20, boundControl21, boundControl22, boundControl23, boundControl24,
                 commandsListBox, commandTextBox, addCommandButton, removeCommandButton, prefixesListBox, prefixTextBox, addPrefixButton,
                 removePrefixButton, moderatorCheckBox, subscriberCheckBox, vipCheckBox, regularCheckBox, viewerCheckBox,
-                ignoredListBox, ignoreTextBox, addIgnoredButton, removeIgnoredButton, audioFolderButton),
+                allowedEmotesListBox, allowedEmoteTextBox, addAllowedEmoteButton, removeAllowedEmoteButton, audioFolderButton),
             AddPage("Replacements", entryListView, matchTextBox, replacementTextBox, enabledCheckBox2, addRuleButton, updateRuleButton,
                 deleteRuleButton, errorLabel, inputTextBox, previewTextBox, filterModeComboBox, badWordsListBox, textBoxWord, addWordButton,
                 deleteWordButton),
             AddPage("Integrations", checkBoxChatAutoConnect, checkBoxChatAutoReconnect, speakButton, stopButton,
                 pictureBoxLogo, labelTitle, profilePictureBox, descriptionBox, statusPictureBox, buttonSignIn, secondaryButton, replayButton,
-                checkBoxMonitorAutoConnect, checkBoxMonitorAutoReconnect, textBoxToken, _7zsc4rgEc1GTQ7l2210xAwgmpeDA, startButton),
+                checkBoxMonitorAutoConnect, checkBoxMonitorAutoReconnect, textBoxToken, textBoxMonitor, startButton),
             AddPage("Viewers", showHiddenCheckBox, itemListBox, idTextBox, displayTextBox, roleTextBox, lastActiveTextBox,
-                autoRefreshCheckBox, filterCheckBox, forcedCheckBox, subscribedCheckBox, nicknameTextBox, selectorComboBox, itemListView),
-            AddPage("Voices", languageList, searchTextBox, addButton5, addButton, _Rr1y2lVAaNff61O19IAskRerkQO, voiceTree, deviceList,
-                languageComboBox, startTextBox, _y9mFzcEZ4vWb5M3XncalUlvnize, levelTrackBar, valueLabel, nameTextBox, clearListButton,
-                okButton, cancelButton3),
+                ignoredViewerCheckBox, regularViewerCheckBox, forcedCheckBox, subscribedCheckBox, nicknameTextBox, selectorComboBox, itemListView),
+            AddPage("Voices", profileList, profileNameTextBox, addProfileButton, renameProfileButton, profileDeviceComboBox, voiceTree, profileVoiceList,
+                voiceNameComboBox, pitchTextBox, rateTextBox, levelTrackBar, valueLabel, testMessageTextBox, testVoiceButton,
+                addVoiceButton, resetVoiceButton),
             AddPage("Commands", voiceList, nameTextBox4, voiceComboBox, addButton2, removeButton2, commandModeratorCheckBox,
                 commandSubscriberCheckBox, commandVipCheckBox, commandRegularCheckBox, commandViewerCheckBox),
-            AddPage("Ignored voices", presetComboBox, newNameTextBox, createButton, _3NXnt5zaxATHny1iIaib9xOdm0f, filteredListBox,
-                _G7ivDjKSWf2SeDSWz8guaPhevtH, activeListBox, primaryList),
-            AddPage("Engines", deviceComboBox, refreshButton, historyListBox, speakButton2, windowsEngineButton,
-                welderiaPasswordBox, allaVelPasswordBox, amazonEngineButton, configPathTextBox, configBrowseButton, googleEngineButton,
+            AddPage("Ignored voices", presetComboBox, newNameTextBox, createButton, deleteProfileButton, filteredListBox,
+                profileUsersListBox, activeListBox, primaryList),
+            AddPage("Engines", deviceComboBox, refreshButton, enabledEnginesListBox, speakButton2, windowsEngineButton,
+                awsAccessKeyBox, awsSecretKeyBox, amazonEngineButton, configPathTextBox, configBrowseButton, googleEngineButton,
                 serviceFileBox, watsonEngineButton, secretTextBox, revealButton, azureRegionBox, azureEngineButton,
-                mideMexSecretBox, ttsMonsterKeyBox, toggleVoiceButton, welderiaEngineButton, allaVelUsernameBox, welderiaUsernameBox,
-                toggleAllaVelButton, allaVelEngineButton, mideMexClientIdBox, mideMexClientBox, minimumQualityBox, toggleMideMexButton,
-                mideMexEngineButton, ttsMonsterApiKeyBox, ttsMonsterUserIdBox, toggleTtsMonsterButton, ttsMonsterEngineButton),
-            AddPage("Server", autoStartCheckBox, tokenTextBox, userTextBox, hostTextBox, deleteButton, saveButton),
+                welderiaUsernameBox, welderiaPasswordBox, toggleWelderiaButton, welderiaEngineButton, allaVelUsernameBox, allaVelPasswordBox,
+                toggleAllaVelButton, allaVelEngineButton, mideMexClientIdBox, mideMexSecretBox, minimumQualityBox, toggleMideMexButton,
+                mideMexEngineButton, ttsMonsterUserIdBox, ttsMonsterApiKeyBox, toggleTtsMonsterButton, ttsMonsterEngineButton),
+            AddPage("Server", autoStartCheckBox, tokenTextBox, portTextBox, hostTextBox, startServerButton, stopServerButton),
             hiddenTabPage
         });
 
@@ -368,7 +368,7 @@ public partial class MainForm : Form
             }
         }
 
-        foreach (var listView in new[] { itemList, eventListView, eventListView2, entryListView, itemListView, languageList, deviceList, voiceList })
+        foreach (var listView in new[] { itemList, rewardTextListView, eventListView2, entryListView, itemListView, profileList, profileVoiceList, voiceList })
         {
             listView.View = View.Details;
             listView.FullRowSelect = true;
@@ -378,7 +378,7 @@ public partial class MainForm : Form
                 listView.Columns.Add(string.Empty, 75);
         }
         itemList.MultiSelect = false;
-        voiceTree2.Size = new System.Drawing.Size(700, 300);
+        logTreeView.Size = new System.Drawing.Size(700, 300);
         volumeSlider.Maximum = levelTrackBar.Maximum = 200;
         bitsThresholdNumeric.Maximum = raidThresholdNumeric.Maximum = cheerThresholdNumeric.Maximum = int.MaxValue;
         urlFilterComboBox.Items.AddRange(Enum.GetNames(typeof(UrlFilterMode)));
@@ -388,20 +388,20 @@ public partial class MainForm : Form
         errorLabel.Visible = false;
 
         // Handlers the code writes and nothing in it attaches.
-        itemList.ItemSelectionChanged += EditsListView_ItemSelectionChanged;
-        editButton.Click += DeleteButton_Click;
-        ignoredCheckBox.CheckedChanged += ShortcutsBox;
-        sayInputCheckBox.CheckedChanged += ShortcutsCheck;
-        eventListView.SelectedIndexChanged += LoadVoiceDetails;
-        templateTextBox.TextChanged += UpdateButtonStates2;
-        nameTextBox2.TextChanged += UpdateButtonStates2;
-        cancelButton.Click += SaveVoiceSettings;
+        itemList.ItemSelectionChanged += OnRewardSelectionChanged;
+        deleteRewardButton.Click += DeleteRewardButton_Click;
+        ignoredCheckBox.CheckedChanged += OnRewardIgnoredChanged;
+        sayInputCheckBox.CheckedChanged += OnRewardSayInputChanged;
+        rewardTextListView.SelectedIndexChanged += OnRewardTextSelectionChanged;
+        rewardWeightTextBox.TextChanged += UpdateRewardTextButtons;
+        rewardStringTextBox.TextChanged += UpdateRewardTextButtons;
+        updateRewardTextButton.Click += OnUpdateRewardTextClick;
         eventListView2.SelectedIndexChanged += ShowEntryFields;
         stringTextBox.TextChanged += UpdateButtonStates;
         weightTextBox.TextChanged += UpdateButtonStates;
         addButton4.Click += AddEntry;
-        _eeUV81TNidm9mBR8TatDU9cT3DF.Click += ApplyFieldsToEntry;
-        removeButton.Click += LoadSelectedEntry;
+        updateButton.Click += ApplyFieldsToEntry;
+        removeButton.Click += RemoveSelectedEntry;
         urlFilterComboBox.SelectedIndexChanged += OnFilterModeChanged;
         commandsListBox.SelectedIndexChanged += OnCommandSelectionChanged;
         commandTextBox.TextChanged += OnCommandTextChanged;
@@ -410,40 +410,40 @@ public partial class MainForm : Form
         prefixesListBox.SelectedIndexChanged += OnPrefixSelectionChanged;
         prefixTextBox.TextChanged += OnPrefixTextChanged;
         addPrefixButton.Click += OnAddPrefix;
-        removePrefixButton.Click += RemoveSelectedUrl;
+        removePrefixButton.Click += OnRemovePrefix;
         foreach (var roleBox in new[] { moderatorCheckBox, subscriberCheckBox, vipCheckBox, regularCheckBox, viewerCheckBox })
             roleBox.Click += OnRoleCheckedChanged;
         foreach (var roleBox in new[] { commandModeratorCheckBox, commandSubscriberCheckBox, commandVipCheckBox, commandRegularCheckBox, commandViewerCheckBox })
             roleBox.Click += OnPermissionCheckedChanged;
         audioFolderButton.Click += OnBrowseAudioFolder;
         volumeSlider.ValueChanged += OnVolumeChanged;
-        voiceList.SelectedIndexChanged += OnAddVoiceClicked3;
+        voiceList.SelectedIndexChanged += OnVoiceCommandSelectionChanged;
         nameTextBox4.TextChanged += OnNameTextChanged;
         addButton2.Click += OnAddCommandClicked;
-        removeButton2.Click += OnRemoveVoiceClicked;
+        removeButton2.Click += OnRemoveCommandClicked;
         presetComboBox.SelectedIndexChanged += ShowSelectedProfile;
         newNameTextBox.TextChanged += UpdateCreateButton;
         createButton.Click += CreateProfile;
-        _3NXnt5zaxATHny1iIaib9xOdm0f.Click += DeleteProfile;
+        deleteProfileButton.Click += DeleteProfile;
         filteredListBox.MouseUp += HandleIncludedListMouseUp;
-        _G7ivDjKSWf2SeDSWz8guaPhevtH.MouseUp += HandleTagListMouseUp;
+        profileUsersListBox.MouseUp += HandleTagListMouseUp;
         activeListBox.MouseUp += HandleSecondaryListMouseUp;
         primaryList.MouseUp += HandlePrimaryListMouseUp;
-        activateItem.Click += OnActivateClick;
-        playItem.Click += OnPlayClick;
-        forcedMenuItem.Click += OnRemoveClick;
-        editViewerMenuItem.Click += OnSelectionChanged;
-        nicknameMenuItem.Click += OnRenameVoice;
+        ignoredMenuItem.Click += OnIgnoredClick;
+        regularMenuItem.Click += OnRegularClick;
+        forcedMenuItem.Click += OnForcedClick;
+        editViewerMenuItem.Click += OnEditViewerClick;
+        nicknameMenuItem.Click += OnNicknameClick;
         resetNicknameMenuItem.Click += OnResetNicknameClick;
-        _O020ZxVPiFO32HSidbmaeinBf0i.Click += OnClearPastClick;
-        itemListBox2.MouseDoubleClick += OnReplayItemClick;
-        welderiaPasswordBox.TextChanged += OnAwsAccessKeyChanged;
-        allaVelPasswordBox.TextChanged += OnAwsSecretKeyChanged;
+        clearPastMenuItem.Click += OnClearPastClick;
+        spokenHistoryListBox.MouseDoubleClick += OnReplayItemClick;
+        awsAccessKeyBox.TextChanged += OnAwsAccessKeyChanged;
+        awsSecretKeyBox.TextChanged += OnAwsSecretKeyChanged;
         secretTextBox.TextChanged += OnAzureKeyChanged;
         azureRegionBox.TextChanged += OnAzureRegionChanged;
         revealButton.Click += OnRevealSecretToggled;
         configBrowseButton.Click += OnBrowseConfigClicked;
-        historyListBox.DoubleClick += OnVoiceListSelectionChanged;
+        enabledEnginesListBox.DoubleClick += OnEnabledEngineDoubleClick;
         windowsEngineButton.Click += (sender, e) => EnableWindowsVoices();
         amazonEngineButton.Click += (sender, e) => SaveAwsCredentials();
         googleEngineButton.Click += (sender, e) => EnableGoogleVoices();

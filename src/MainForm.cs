@@ -14,20 +14,20 @@ public partial class MainForm : Form
     /// Runs on every selection change; fields are reset first so no state from the previous entry
     /// survives when the selection becomes zero or several items.
     /// </summary>
-    private void EditsListView_ItemSelectionChanged(object sender, ListViewItemSelectionChangedEventArgs e)
+    private void OnRewardSelectionChanged(object sender, ListViewItemSelectionChangedEventArgs e)
     {
-        templateTextBox.Text = "[template-text]";
-        enableEffectsCheckBox.Checked = false;
-        nameTextBox2.Text = string.Empty;
+        rewardWeightTextBox.Text = "[template-text]";
+        rewardTextEnabledCheckBox.Checked = false;
+        rewardStringTextBox.Text = string.Empty;
         addButton3.Enabled = false;
-        cancelButton.Enabled = false;
-        confirmButton.Enabled = false;
+        updateRewardTextButton.Enabled = false;
+        removeRewardTextButton.Enabled = false;
 
         // Editing needs exactly one entry; with none or several selected the per-viewer controls
         // are disabled and cleared, and the event list keeps what it showed before.
         if (itemList.SelectedItems.Count != 1)
         {
-            editButton.Enabled = false;
+            deleteRewardButton.Enabled = false;
             sayInputCheckBox.Enabled = false;
             ignoredCheckBox.Enabled = false;
             ignoredCheckBox.Checked = false;
@@ -44,7 +44,7 @@ public partial class MainForm : Form
 
         // Existing filter rows are detached from their filters before the list is cleared, so rows
         // from the previous entry stop being tied to that entry's filters.
-        foreach (FilterListItem filterItem in eventListView.Items)
+        foreach (FilterListItem filterItem in rewardTextListView.Items)
         {
             filterItem.DetachFilter();
         }
@@ -56,16 +56,15 @@ public partial class MainForm : Form
             items.Add(new FilterListItem(filter));
         }
 
-        eventListView.Items.Clear();
-        eventListView.Items.AddRange(items.ToArray());
+        rewardTextListView.Items.Clear();
+        rewardTextListView.Items.AddRange(items.ToArray());
 
         // FindIndex returns -1 when no voice option matches the stored voice, and setting
         // SelectedIndex to -1 leaves the combo box with no selection.
-        int index = voiceOptions.ToList().FindIndex(voice => Equals(voice.AudioDevice, selected.User.Voice));
         // Changing the index raises SpeakerComboBox_SelectedIndexChanged, which writes the chosen
         // voice back to this same entry; with no selection that handler returns early.
-        speakerComboBox.SelectedIndex = index;
-        editButton.Enabled = true;
+        speakerComboBox.SelectedIndex = voiceOptions.ToList().FindIndex(voice => Equals(voice.AudioDevice, selected.User.Voice));
+        deleteRewardButton.Enabled = true;
         ignoredCheckBox.Checked = selected.User.Ignored;
         ignoredCheckBox.Enabled = true;
         sayInputCheckBox.Checked = selected.User.SayInput;
@@ -102,7 +101,7 @@ public partial class MainForm : Form
         reward.User.Voice = selectedItem.AudioDevice;
     }
 
-    private void DeleteButton_Click(object sender, EventArgs e)
+    private void DeleteRewardButton_Click(object sender, EventArgs e)
     {
         if (itemList.SelectedItems.Count != 1)
         {
@@ -125,7 +124,7 @@ public partial class MainForm : Form
         settings.Save();
     }
 
-    private void ShortcutsVoice(object sender, EventArgs e)
+    private void OnAlertVoiceChanged(object sender, EventArgs e)
     {
         if (((ComboBox)sender).SelectedItem == null)
         {
@@ -142,7 +141,7 @@ public partial class MainForm : Form
         settings.events.Voice = selectedItem.AudioDevice;
     }
 
-    private void ShortcutsBox(object sender, EventArgs e)
+    private void OnRewardIgnoredChanged(object sender, EventArgs e)
     {
         if (itemList.SelectedItems.Count != 1)
         {
@@ -161,7 +160,7 @@ public partial class MainForm : Form
         settings.Save();
     }
 
-    private void ShortcutsCheck(object sender, EventArgs e)
+    private void OnRewardSayInputChanged(object sender, EventArgs e)
     {
         if (itemList.SelectedItems.Count != 1)
         {
@@ -180,7 +179,7 @@ public partial class MainForm : Form
         settings.Save();
     }
 
-    private void InitializeShortcuts()
+    private void InitializeAlerts()
     {
         // The initial value is set before the handler is attached, so loading the setting does not
         // run the change handler.
@@ -197,7 +196,7 @@ public partial class MainForm : Form
         RefreshVoiceOptions(voiceComboBox2, settings.events.Voice);
         voiceComboBox2.KeyDown += OnVoiceComboKeyDown;
         voiceComboBox2.DropDown += AdjustDropDownWidth;
-        voiceComboBox2.SelectedIndexChanged += ShortcutsVoice;
+        voiceComboBox2.SelectedIndexChanged += OnAlertVoiceChanged;
 
         // OnPropertyChanged pushes each control change into the settings object at once, not when
         // focus leaves the control.
@@ -205,7 +204,7 @@ public partial class MainForm : Form
         // subscribeCheckBox.DataBindings.Add("[binding-property-1]", settings.events, "[setting-1]", false, DataSourceUpdateMode.OnPropertyChanged);
         // followCheckBox.DataBindings.Add("[binding-property-2]", settings.events, "[setting-2]", false, DataSourceUpdateMode.OnPropertyChanged);
         // raidCheckBox.DataBindings.Add("[binding-property-3]", settings.events, "[setting-3]", false, DataSourceUpdateMode.OnPropertyChanged);
-        // _Eh2BMo0s7hWofah7GMc0oMedhTc.DataBindings.Add("[binding-property-4]", settings.events, "[setting-4]", false, DataSourceUpdateMode.OnPropertyChanged);
+        // alertCheckBox.DataBindings.Add("[binding-property-4]", settings.events, "[setting-4]", false, DataSourceUpdateMode.OnPropertyChanged);
         // bitsThresholdNumeric.DataBindings.Add("[binding-property-5]", settings.events, "[setting-5]", false, DataSourceUpdateMode.OnPropertyChanged);
         // cheerCheckBox.DataBindings.Add("[binding-property-3]", settings.events, "[setting-6]", false, DataSourceUpdateMode.OnPropertyChanged);
         // raidThresholdNumeric.DataBindings.Add("[binding-property-6]", settings.events, "[setting-7]", false, DataSourceUpdateMode.OnPropertyChanged);

@@ -28,7 +28,7 @@ public class MainWindowTests
         {
             var tabs = form.Controls.OfType<TabControl>().Single();
             Assert.Equal(13, tabs.TabPages.Count);
-            Assert.Equal(instanceName, form.Controls.Find("nameTextBox3", true).Single().Text);
+            Assert.Equal(instanceName, form.Controls.Find("instanceNameTextBox", true).Single().Text);
 
             // The tray menu shows the voice tester, and its close item closes the window,
             // which keeps a change made in it.
@@ -58,7 +58,7 @@ public class MainWindowTests
                 CoreTests.Send(1711905599, (-1400746950, "Ann"), (1966988985, profile.Name), (1456654994, text));
                 Assert.True(SignInServer.Eventually(() => spoken.Count(s => s.Text == text) == 1));
             }
-            var history = MainWindowTestWindow.Find<ListBox>(form, "itemListBox2");
+            var history = MainWindowTestWindow.Find<ListBox>(form, "spokenHistoryListBox");
             Assert.Equal(new[] { "Ann: first words", "Ann: second words" }, history.Items.Cast<object>().Select(history.GetItemText));
 
             history.SelectedIndex = 0;

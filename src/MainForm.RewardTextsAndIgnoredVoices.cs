@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 
 public partial class MainForm : Form {
-	private void SaveVoiceSettings(object sender, EventArgs e) {
+	private void OnUpdateRewardTextClick(object sender, EventArgs e) {
 		if (itemList.SelectedIndices.Count != 1)
 			return;
 
@@ -11,82 +11,80 @@ public partial class MainForm : Form {
 		if (voiceItem == null)
 			throw new ApplicationException("Cannot be null");
 
-		if (eventListView.SelectedIndices.Count == 1) {
-			var filterItem = eventListView.SelectedItems[0] as FilterListItem;
+		if (rewardTextListView.SelectedIndices.Count == 1) {
+			var filterItem = rewardTextListView.SelectedItems[0] as FilterListItem;
 			if (filterItem == null)
 				throw new ApplicationException("Cannot be null");
 			
 			// A failed parse leaves weight at 0, so text that is not a number is saved as weight
 			// 0.
-			float.TryParse(templateTextBox.Text, out var weight);
+			float.TryParse(rewardWeightTextBox.Text, out var weight);
 			
 			filterItem.Filter.Weight  = weight;
-			filterItem.Filter.Enabled = enableEffectsCheckBox.Checked;
-			filterItem.Filter.String  = nameTextBox2.Text;
+			filterItem.Filter.Enabled = rewardTextEnabledCheckBox.Checked;
+			filterItem.Filter.String  = rewardStringTextBox.Text;
 			voiceItem.User.Invalidate();
 			
 			settings.Save();
 		}
 	}
 
-	private void UpdateButtonStates2(object sender, EventArgs e) {
+	private void UpdateRewardTextButtons(object sender, EventArgs e) {
 		// Saving needs a non-blank filter string; an empty weight is accepted because the parse in
-		// SaveVoiceSettings then stores 0.
+		// OnUpdateRewardTextClick then stores 0.
 		addButton3.Enabled =
-			!string.IsNullOrWhiteSpace(nameTextBox2.Text) &&
-			(string.IsNullOrWhiteSpace(templateTextBox.Text) ||
-			 float.TryParse(templateTextBox.Text, out _));
+			!string.IsNullOrWhiteSpace(rewardStringTextBox.Text) &&
+			(string.IsNullOrWhiteSpace(rewardWeightTextBox.Text) ||
+			 float.TryParse(rewardWeightTextBox.Text, out _));
 
-		cancelButton.Enabled =
-			eventListView.SelectedItems.Count == 1 &&
+		updateRewardTextButton.Enabled =
+			rewardTextListView.SelectedItems.Count == 1 &&
 			addButton3.Enabled;
 	}
 
-	private void LoadVoiceDetails(object sender, EventArgs e) {
-		if (eventListView.SelectedItems.Count != 1) {
-			cancelButton.Enabled  = false;
-			confirmButton.Enabled = false;
+	private void OnRewardTextSelectionChanged(object sender, EventArgs e) {
+		if (rewardTextListView.SelectedItems.Count != 1) {
+			updateRewardTextButton.Enabled = false;
+			removeRewardTextButton.Enabled = false;
 			return;
 		}
 		
-		var filterItem = eventListView.SelectedItems[0] as FilterListItem;
+		var filterItem = rewardTextListView.SelectedItems[0] as FilterListItem;
 		if (filterItem == null)
 			throw new ApplicationException("Cannot be null");
 
-		nameTextBox2.Text             = filterItem.Filter.String;
-		cancelButton.Enabled          = true;
-		confirmButton.Enabled         = true;
-		enableEffectsCheckBox.Checked = filterItem.Filter.Enabled;
+		rewardStringTextBox.Text          = filterItem.Filter.String;
+		updateRewardTextButton.Enabled    = true;
+		removeRewardTextButton.Enabled    = true;
+		rewardTextEnabledCheckBox.Checked = filterItem.Filter.Enabled;
 		// Weight is shown with one decimal, so 0.25 is displayed as "0.3" and saving it back
 		// without an edit stores 0.3.
-		templateTextBox.Text          = filterItem.Filter.Weight.ToString("0.0");
+		rewardWeightTextBox.Text          = filterItem.Filter.Weight.ToString("0.0");
 	}
 
 	void LoadProfileItems() {
 		// The "Default" entry has a null Id and is always at index 0; DeleteProfile relies on that
 		// position.
-		speakerChoices.Add(new ItemViewModel {
+		ignoredProfileChoices.Add(new ItemViewModel {
 			Name = "Default",
 			Id   = null
 		});
 
 		foreach (var profile in settings.ignoredVoicesProfiles)
-			speakerChoices.Add(new ItemViewModel(profile));
+			ignoredProfileChoices.Add(new ItemViewModel(profile));
 
 		// With no selected profile, null == null matches "Default"; if nothing matches, the index
 		// is -1 and the combo box is left with no selection.
-		var selectedIndex = speakerChoices.ToList().FindIndex(item =>
+		var selectedIndex = ignoredProfileChoices.ToList().FindIndex(item =>
 			item.Id == selectedProfile?.Id);
 			
 		presetComboBox.Items.Clear();
-		presetComboBox.Items.AddRange(speakerChoices.ToArray());
+		presetComboBox.Items.AddRange(ignoredProfileChoices.ToArray());
 		presetComboBox.SelectedIndex = selectedIndex;
 	}
 
 	private void ShowSelectedProfile(object sender, EventArgs e) {
-		var selectedObject = presetComboBox.SelectedItem;
-
-		var selectedItem = selectedObject as ItemViewModel;
+		var selectedItem = presetComboBox.SelectedItem as ItemViewModel;
 		if (selectedItem == null)
 			throw new ApplicationException("Cannot be null");
 
@@ -97,15 +95,15 @@ public partial class MainForm : Form {
 		// the edit lists are hidden below.
 		selectedProfile = settings.ignoredVoicesProfiles.FirstOrDefault(profile => profile.Id == selectedItem.Id);
 
-		changeNotifier.ApplyIgnoredVoices(selectedProfile);
+		speechEngine.ApplyIgnoredVoices(selectedProfile);
 
 		primaryList.Visible                  = profileId != null;
 		activeListBox.Visible                = profileId != null;
 		filteredListBox.Visible              = profileId != null;
-		_G7ivDjKSWf2SeDSWz8guaPhevtH.Visible = profileId != null;
+		profileUsersListBox.Visible = profileId != null;
 
 		newNameTextBox.Text                  = profileId != null ? selectedItem.Name : string.Empty;
-		_3NXnt5zaxATHny1iIaib9xOdm0f.Visible = profileId != null;
+		deleteProfileButton.Visible = profileId != null;
 		RefreshVoiceLists();
 	}
 
@@ -129,7 +127,7 @@ public partial class MainForm : Form {
 
 		var newItem = new ItemViewModel(newProfile);
 		
-		speakerChoices.Add(newItem);
+		ignoredProfileChoices.Add(newItem);
 		presetComboBox.Items.Add(newItem);
 		createButton.Enabled = false;
 	}
@@ -145,7 +143,7 @@ public partial class MainForm : Form {
 		presetComboBox.SelectedIndex = 0;
 		
 		selectedItem.Detach();
-		speakerChoices.Remove(selectedItem);
+		ignoredProfileChoices.Remove(selectedItem);
 		presetComboBox.Items.Remove(selectedItem);
 	}
 	
@@ -156,28 +154,28 @@ public partial class MainForm : Form {
 		// Only the first selected entry is moved on each mouse-up.
 		var entry = filteredListBox.SelectedItems[0] as string;
 
-		_G7ivDjKSWf2SeDSWz8guaPhevtH.Items.Add(entry);
+		profileUsersListBox.Items.Add(entry);
 		// The list boxes and the profile's Tags are changed together so the view matches what is
 		// saved and applied.
 		selectedProfile.Users.Add(entry);
 		filteredListBox.Items.Remove(entry);
 		
 		settings.Save();
-		changeNotifier.ApplyIgnoredVoices(selectedProfile);
+		speechEngine.ApplyIgnoredVoices(selectedProfile);
 	}
 	
 	private void HandleTagListMouseUp(object sender, MouseEventArgs e) {
-		if (_G7ivDjKSWf2SeDSWz8guaPhevtH.SelectedIndex == -1)
+		if (profileUsersListBox.SelectedIndex == -1)
 			return;
 
-		var entry = _G7ivDjKSWf2SeDSWz8guaPhevtH.SelectedItems[0] as string;
+		var entry = profileUsersListBox.SelectedItems[0] as string;
 		
 		filteredListBox.Items.Add(entry);
-		_G7ivDjKSWf2SeDSWz8guaPhevtH.Items.Remove(entry);
+		profileUsersListBox.Items.Remove(entry);
 		selectedProfile.Users.Remove(entry);
 		
 		settings.Save();
-		changeNotifier.ApplyIgnoredVoices(selectedProfile);
+		speechEngine.ApplyIgnoredVoices(selectedProfile);
 	}
 
 	private void HandleSecondaryListMouseUp(object sender, MouseEventArgs e) {
@@ -192,7 +190,7 @@ public partial class MainForm : Form {
 		selectedProfile.Voices.Add(entry);
 		
 		settings.Save();
-		changeNotifier.ApplyIgnoredVoices(selectedProfile);
+		speechEngine.ApplyIgnoredVoices(selectedProfile);
 	}
 	
 	private void HandlePrimaryListMouseUp(object sender, MouseEventArgs e) {
@@ -207,6 +205,6 @@ public partial class MainForm : Form {
 		activeListBox.Items.Add(entry);
 		
 		settings.Save();
-		changeNotifier.ApplyIgnoredVoices(selectedProfile);
+		speechEngine.ApplyIgnoredVoices(selectedProfile);
 	}
 }

@@ -22,21 +22,21 @@ public partial class MainForm : Form
     {
         // A service already in this collection has been accepted before, so a repeat click does
         // nothing and saves nothing.
-        if (voiceTypes.Contains(VoiceType.WelderiaCloud))
+        if (enabledVoiceTypes.Contains(VoiceType.WelderiaCloud))
         {
             return;
         }
 
-        // The Welderia username is read from mideMexSecretBox and the password from
-        // ttsMonsterKeyBox; both must be non-empty before anything is stored.
-        if (string.IsNullOrEmpty(mideMexSecretBox.Text))
+        // The Welderia username is read from welderiaUsernameBox and the password from
+        // welderiaPasswordBox; both must be non-empty before anything is stored.
+        if (string.IsNullOrEmpty(welderiaUsernameBox.Text))
         {
             MessageBox.Show(Module.p<string>(1581254099), Module.q<string>(-1519543713), MessageBoxButtons.OK,
                 MessageBoxIcon.Hand);
             return;
         }
 
-        if (string.IsNullOrEmpty(ttsMonsterKeyBox.Text))
+        if (string.IsNullOrEmpty(welderiaPasswordBox.Text))
         {
             MessageBox.Show(Module.p<string>(1581254099), Module.q<string>(-1519543713), MessageBoxButtons.OK,
                 MessageBoxIcon.Hand);
@@ -45,20 +45,20 @@ public partial class MainForm : Form
 
         // Credentials are stored before the check so the awaited call can read them; they stay
         // stored even if the check fails or throws.
-        settings.textToSpeech.WelderiaUsername = mideMexSecretBox.Text;
-        settings.textToSpeech.WelderiaPassword = ttsMonsterKeyBox.Text;
+        settings.textToSpeech.WelderiaUsername = welderiaUsernameBox.Text;
+        settings.textToSpeech.WelderiaPassword = welderiaPasswordBox.Text;
 
         try
         {
             // A false result leaves the service disabled without any message; only
             // ServiceException is caught, so other exceptions skip the save below.
-            if (await changeNotifier.InitializeWelderiaAsync())
+            if (await speechEngine.InitializeWelderiaAsync())
             {
                 // Recorded in both the settings and the in-memory collection so the guard at the
                 // top holds now and after a restart.
                 settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.WelderiaCloud);
                 welderiaEngineButton.Enabled = false;
-                voiceTypes.Add(VoiceType.WelderiaCloud);
+                enabledVoiceTypes.Add(VoiceType.WelderiaCloud);
                 speakButton2.Enabled = true;
             }
         }
@@ -76,36 +76,36 @@ public partial class MainForm : Form
 
     private async void SaveAwsCredentials()
     {
-        if (voiceTypes.Contains(VoiceType.AmazonPolly))
+        if (enabledVoiceTypes.Contains(VoiceType.AmazonPolly))
         {
             return;
         }
 
-        // AWS keys come from welderiaPasswordBox and allaVelPasswordBox.
-        if (string.IsNullOrEmpty(welderiaPasswordBox.Text))
-        {
-            MessageBox.Show(Module.r<string>(1352878787), Module.s<string>(-919664492), MessageBoxButtons.OK,
-                MessageBoxIcon.Hand);
-            return;
-        }
-
-        if (string.IsNullOrEmpty(allaVelPasswordBox.Text))
+        // AWS keys come from awsAccessKeyBox and awsSecretKeyBox.
+        if (string.IsNullOrEmpty(awsAccessKeyBox.Text))
         {
             MessageBox.Show(Module.r<string>(1352878787), Module.s<string>(-919664492), MessageBoxButtons.OK,
                 MessageBoxIcon.Hand);
             return;
         }
 
-        settings.textToSpeech.AwsAccessKeyId = welderiaPasswordBox.Text;
-        settings.textToSpeech.AwsSecretAccessKey = allaVelPasswordBox.Text;
+        if (string.IsNullOrEmpty(awsSecretKeyBox.Text))
+        {
+            MessageBox.Show(Module.r<string>(1352878787), Module.s<string>(-919664492), MessageBoxButtons.OK,
+                MessageBoxIcon.Hand);
+            return;
+        }
+
+        settings.textToSpeech.AwsAccessKeyId = awsAccessKeyBox.Text;
+        settings.textToSpeech.AwsSecretAccessKey = awsSecretKeyBox.Text;
 
         try
         {
-            if (await changeNotifier.InitializeAwsAsync())
+            if (await speechEngine.InitializeAwsAsync())
             {
                 settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.AmazonPolly);
                 amazonEngineButton.Enabled = false;
-                voiceTypes.Add(VoiceType.AmazonPolly);
+                enabledVoiceTypes.Add(VoiceType.AmazonPolly);
                 speakButton2.Enabled = true;
             }
         }
@@ -122,12 +122,12 @@ public partial class MainForm : Form
 
     private async void SaveAllaVelCredentials()
     {
-        if (voiceTypes.Contains(VoiceType.CereVoiceCloud))
+        if (enabledVoiceTypes.Contains(VoiceType.CereVoiceCloud))
         {
             return;
         }
 
-        // The AllaVel password comes from welderiaUsernameBox.
+        // The AllaVel password comes from allaVelPasswordBox.
         if (string.IsNullOrEmpty(allaVelUsernameBox.Text))
         {
             MessageBox.Show(Module.s<string>(2090246117), Module.s<string>(-919664492), MessageBoxButtons.OK,
@@ -135,7 +135,7 @@ public partial class MainForm : Form
             return;
         }
 
-        if (string.IsNullOrEmpty(welderiaUsernameBox.Text))
+        if (string.IsNullOrEmpty(allaVelPasswordBox.Text))
         {
             MessageBox.Show(Module.s<string>(2090246117), Module.s<string>(-919664492), MessageBoxButtons.OK,
                 MessageBoxIcon.Hand);
@@ -143,15 +143,15 @@ public partial class MainForm : Form
         }
 
         settings.textToSpeech.AllaVelUsername = allaVelUsernameBox.Text;
-        settings.textToSpeech.AllaVelPassword = welderiaUsernameBox.Text;
+        settings.textToSpeech.AllaVelPassword = allaVelPasswordBox.Text;
 
         try
         {
-            if (await changeNotifier.InitializeAllaVelAsync())
+            if (await speechEngine.InitializeAllaVelAsync())
             {
                 settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.CereVoiceCloud);
                 allaVelEngineButton.Enabled = false;
-                voiceTypes.Add(VoiceType.CereVoiceCloud);
+                enabledVoiceTypes.Add(VoiceType.CereVoiceCloud);
                 speakButton2.Enabled = true;
             }
         }

@@ -18,21 +18,21 @@ public partial class MainForm : Form
 
         InitializeForm();
 
-        ConfigureTree(voiceTree2, GetTreeOptions());
+        ConfigureTree(logTreeView, GetTreeOptions());
 
-        foreach (var record in voiceItems)
+        foreach (var record in logEntries)
         {
             var node = new TreeNode(record.Description);
 
             // Nodes.Count is read before the add, so every second row (index 1, 3, 5...) gets the
             // alternate background colour.
-            node.BackColor = voiceTree2.Nodes.Count % 2 == 1 ? defaultBackColor : node.BackColor;
+            node.BackColor = logTreeView.Nodes.Count % 2 == 1 ? defaultBackColor : node.BackColor;
 
-            voiceTree2.Nodes.Add(node);
+            logTreeView.Nodes.Add(node);
             node.EnsureVisible();
         }
 
-        voiceItems.CollectionChanged += OnVoicesChanged;
+        logEntries.CollectionChanged += OnLogEntriesChanged;
 
         // Invoke from the UI thread runs synchronously, so loaded state is applied before the
         // background load starts.
@@ -56,14 +56,14 @@ public partial class MainForm : Form
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void ShowUpdateLabel(object sender, string version)
     {
-        toolStrip.Items.Remove(statusLabel2);
+        toolStrip.Items.Remove(updateLabel);
 
         if (!String.IsNullOrWhiteSpace(version))
         {
-            statusLabel2 = new ToolStripLabel($"Update: v{version}");
-            statusLabel2.Alignment = ToolStripItemAlignment.Right;
-            statusLabel2.Padding = new Padding(0, 0, 10, 0);
-            toolStrip.Items.Add(statusLabel2);
+            updateLabel = new ToolStripLabel($"Update: v{version}");
+            updateLabel.Alignment = ToolStripItemAlignment.Right;
+            updateLabel.Padding = new Padding(0, 0, 10, 0);
+            toolStrip.Items.Add(updateLabel);
         }
     }
 
@@ -71,7 +71,7 @@ public partial class MainForm : Form
     /// Re-raised by the log collection on whatever thread modifies it; the closure captures the
     /// change arguments so the node update runs on the UI thread through Invoke.
     /// </summary>
-    private void OnVoicesChanged(object sender, NotifyCollectionChangedEventArgs e)
+    private void OnLogEntriesChanged(object sender, NotifyCollectionChangedEventArgs e)
     {
         var closure = new CollectionChangeClosure();
         closure.Args = e;
@@ -110,9 +110,7 @@ public partial class MainForm : Form
         comboBox.DataSource = voiceOptions;
 
         // FindIndex returns -1 when no profile matches, which leaves the combo with no selection.
-        var index = voiceOptions.ToList().FindIndex(new Predicate<VoiceProfileSnapshot>(context.HasSameVoice));
-
-        comboBox.SelectedIndex = index;
+        comboBox.SelectedIndex = voiceOptions.ToList().FindIndex(context.HasSameVoice);
     }
 
     private void ResetVoiceOptions(ComboBox comboBox)
@@ -121,10 +119,10 @@ public partial class MainForm : Form
         comboBox.DataSource = voiceOptions;
     }
 
-    private void ResetUserOptions(ComboBox comboBox)
+    private void ResetDeviceOptions(ComboBox comboBox)
     {
         comboBox.BindingContext = new BindingContext();
-        comboBox.DataSource = availableUsers;
+        comboBox.DataSource = availableDevices;
     }
 
     private void AdjustDropDownWidth(object sender, EventArgs e)
@@ -149,16 +147,16 @@ public partial class MainForm : Form
     }
 
     /// <summary>
-    /// The sorted devices replace the content of sortedUsers. Connected devices sort before
+    /// The sorted devices replace the content of sortedDevices. Connected devices sort before
     /// disconnected ones because false orders before true, then by display name.
     /// </summary>
-    private void SortUsers(object sender, EventArgs e)
+    private void SortDevices(object sender, EventArgs e)
     {
-        sortedUsers.Clear();
+        sortedDevices.Clear();
 
-        sortedUsers.AddRange(((IEnumerable<AudioDevice>)reloadSource.Devices)
-            .OrderBy(new Func<AudioDevice, bool>(DelegateCache.Instance.IsNotDisconnected))
-            .ThenBy(new Func<AudioDevice, string>(DelegateCache.Instance.GetDisplayNameOf)));
+        sortedDevices.AddRange(deviceNotifier.Devices
+            .OrderBy(DelegateCache.Instance.IsNotDisconnected)
+            .ThenBy(DelegateCache.Instance.GetDisplayNameOf));
     }
 
     #endregion Accounts
@@ -180,24 +178,24 @@ public partial class MainForm : Form
 
         // The Elapsed handler is only detached when the timer is running; a stopped timer keeps
         // its subscription.
-        if (pollTimer2.Enabled)
+        if (updateCheckTimer.Enabled)
         {
-            pollTimer2.Stop();
-            pollTimer2.Elapsed -= OnPollTimerElapsed;
+            updateCheckTimer.Stop();
+            updateCheckTimer.Elapsed -= OnUpdateCheckTimerElapsed;
         }
 
-        voiceItems.CollectionChanged -= OnVoicesChanged;
+        logEntries.CollectionChanged -= OnLogEntriesChanged;
 
         UnwireEvents();
 
-        changeNotifier.SpeechStarted -= UpdateVoiceStatus;
-        changeNotifier.SpeechPaused -= ShowVoiceDetails;
-        changeNotifier.SpeechFinished -= LogVoiceMessage;
-        changeNotifier.SpeechStopped -= ApplyVoiceOnUi;
-        changeNotifier.StateChanged -= OnStateChanged;
-        changeNotifier.ErrorOccurred -= LogMessage;
+        speechEngine.SpeechStarted -= RemoveFromQueueList;
+        speechEngine.SpeechPaused -= AddToSpokenHistory;
+        speechEngine.SpeechFinished -= LogVoiceMessage;
+        speechEngine.SpeechStopped -= AddToQueueList;
+        speechEngine.StateChanged -= OnStateChanged;
+        speechEngine.ErrorOccurred -= LogMessage;
 
-        messageBus.LogMessage -= LogPair;
+        eventSocketClient.LogMessage -= LogPair;
 
         StopSpeech();
 
@@ -213,7 +211,7 @@ public partial class MainForm : Form
 
     #region Description
 
-    private void HandleStopClicked(object sender, EventArgs e)
+    private void OnVoiceOptionsChanged(object sender, EventArgs e)
     {
         RefreshVoiceLists();
     }
@@ -253,8 +251,7 @@ public partial class MainForm : Form
         else if (handler.ChangedArgs.PropertyName == Module.p<string>(1412859453))
         {
             // -1 from FindIndex clears the preset selection when no choice matches.
-            var index = speakerChoices.ToList().FindIndex(new Predicate<ItemViewModel>(handler.MatchesIgnoredVoice));
-            presetComboBox.SelectedIndex = index;
+            presetComboBox.SelectedIndex = ignoredProfileChoices.ToList().FindIndex(handler.MatchesIgnoredVoice);
         }
         else if (handler.ChangedArgs.PropertyName == Module.r<string>(-764680197))
         {

@@ -10,7 +10,7 @@ public partial class MainForm : Form
     private const string ConfigFileFilter = "JSON files (*.json)|*.json";
     private const string ConfigFileTitle = "Select configuration file";
 
-    private void OnAddVoiceClicked3(object sender, EventArgs e)
+    private void OnVoiceCommandSelectionChanged(object sender, EventArgs e)
     {
         // Without exactly one selected entry, the add button follows only the typed name and
         // nothing can be removed.
@@ -31,8 +31,7 @@ public partial class MainForm : Form
         // FindIndex gives -1 when no option matches the stored voice, and SelectedIndex -1 clears
         // the combo. The combo handler then sees a null item and leaves the model's voice
         // unchanged.
-        int index = voiceOptions.ToList().FindIndex(option => Equals(option.AudioDevice, item.Model.Voice));
-        voiceComboBox.SelectedIndex = index;
+        voiceComboBox.SelectedIndex = voiceOptions.ToList().FindIndex(option => Equals(option.AudioDevice, item.Model.Voice));
         addButton2.Enabled = !string.IsNullOrWhiteSpace(nameTextBox4.Text);
         removeButton2.Enabled = true;
     }
@@ -67,7 +66,7 @@ public partial class MainForm : Form
         item.Model.Voice = snapshot.AudioDevice;
     }
 
-    private void OnRemoveVoiceClicked(object sender, EventArgs e)
+    private void OnRemoveCommandClicked(object sender, EventArgs e)
     {
         if (voiceList.SelectedItems.Count != 1)
         {
@@ -159,26 +158,26 @@ public partial class MainForm : Form
             : ShowSecretText;
     }
 
-    private void OnVoiceListSelectionChanged(object sender, EventArgs e)
+    private void OnEnabledEngineDoubleClick(object sender, EventArgs e)
     {
         // A double-click with nothing selected (an empty list) turns no engine off.
-        if (historyListBox.SelectedItem == null)
+        if (enabledEnginesListBox.SelectedItem == null)
         {
             return;
         }
 
-        var voiceType = (VoiceType)historyListBox.SelectedItem;
+        var voiceType = (VoiceType)enabledEnginesListBox.SelectedItem;
 
-        if (voiceTypes.Count != 0)
+        if (enabledVoiceTypes.Count != 0)
         {
-            voiceTypes.Remove(voiceType);
+            enabledVoiceTypes.Remove(voiceType);
         }
 
         settings.textToSpeech.EnabledVoiceTypes.Remove(voiceType);
         // Speaking stays disabled until OnVoiceReady signals that the voice has loaded.
-        changeNotifier.LoadVoiceAsync(voiceType);
+        speechEngine.LoadVoiceAsync(voiceType);
         speakButton2.Enabled = false;
-        voiceButtons[voiceType].Enabled = true;
+        engineButtons[voiceType].Enabled = true;
         settings.Save();
     }
 

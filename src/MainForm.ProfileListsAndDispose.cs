@@ -17,8 +17,8 @@ public partial class MainForm : Form
             return;
         }
 
-        List<string> list2 = new List<string>();
-        List<string> list = new List<string>();
+        List<string> profileUsers = new List<string>();
+        List<string> profileVoices = new List<string>();
         Guid? ignoredVoicesProfile = settings.IgnoredVoicesProfile;
         if (ignoredVoicesProfile.HasValue)
         {
@@ -30,48 +30,48 @@ public partial class MainForm : Form
             {
                 throw new InvalidOperationException();
             }
-            list = profile.Voices.ToList();
-            list2 = profile.Users.ToList();
+            profileVoices = profile.Voices.ToList();
+            profileUsers = profile.Users.ToList();
         }
 
         // Voices listed in the profile's second list are left out of the first box and shown
         // sorted in the second, so each voice appears in only one of the pair. With no profile
         // both lists are empty and every voice lands in the first box.
-        IEnumerable<string> available = changeNotifier.VoiceOptions.Select(voice => voice.DisplayName).Except(list2);
+        IEnumerable<string> available = speechEngine.VoiceOptions.Select(voice => voice.DisplayName).Except(profileUsers);
         filteredListBox.Items.Clear();
         filteredListBox.Items.AddRange(available.OrderBy(name => name).Cast<object>().ToArray());
-        _G7ivDjKSWf2SeDSWz8guaPhevtH.Items.Clear();
-        _G7ivDjKSWf2SeDSWz8guaPhevtH.Items.AddRange(list2.OrderBy(name => name).Cast<object>().ToArray());
+        profileUsersListBox.Items.Clear();
+        profileUsersListBox.Items.AddRange(profileUsers.OrderBy(name => name).Cast<object>().ToArray());
         // This pair keeps the order of the voice options and of the profile's first list, unlike
         // the sorted pair above.
-        IEnumerable<string> remaining = changeNotifier.VoiceOptions.Select(voice => voice.DisplayName).Except(list);
+        IEnumerable<string> remaining = speechEngine.VoiceOptions.Select(voice => voice.DisplayName).Except(profileVoices);
         activeListBox.Items.Clear();
         activeListBox.Items.AddRange(remaining.Cast<object>().ToArray());
         primaryList.Items.Clear();
-        primaryList.Items.AddRange(list.Cast<object>().ToArray());
+        primaryList.Items.AddRange(profileVoices.Cast<object>().ToArray());
     }
 
     private void OnVolumeChanged(object sender, EventArgs e)
     {
         // Maps the slider value to a fraction, e.g. 75 becomes 0.75.
-        float num = (float)volumeSlider.Value / 100f;
-        volumeLabel.Text = string.Format("{0}", num);
-        settings.Volume = num;
+        float volume = volumeSlider.Value / 100f;
+        volumeLabel.Text = string.Format("{0}", volume);
+        settings.Volume = volume;
     }
 
-    private void AppendLogItem(object sender, VoiceProfile profile)
+    private void OnProfileAdded(object sender, VoiceProfile profile)
     {
         if (InvokeRequired)
         {
-            BeginInvoke(new Action(() => AppendLogItem(sender, profile)));
+            BeginInvoke(new Action(() => OnProfileAdded(sender, profile)));
             return;
         }
 
         voiceOptions.Add(new VoiceProfileSnapshot(profile));
         VoiceListItem2 item = new VoiceListItem2(profile);
-        languageList.Items.Add(item);
+        profileList.Items.Add(item);
         // Clears the old selection so only the newest entry is selected and scrolled into view.
-        languageList.SelectedItems.Clear();
+        profileList.SelectedItems.Clear();
         item.Selected = true;
         item.EnsureVisible();
     }
@@ -88,22 +88,22 @@ public partial class MainForm : Form
         voiceOptions.ResetBindings();
     }
 
-    private void EnsureNotifierShown(object sender, EventArgs e)
+    private void EnsureDeviceFormShown(object sender, EventArgs e)
     {
-        if (notifier == null)
+        if (deviceForm == null)
         {
-            notifier = serviceResolver.GetDeviceForm();
-            notifier.Disposed += OnNotifierClosed;
+            deviceForm = serviceResolver.GetDeviceForm();
+            deviceForm.Disposed += OnDeviceFormClosed;
         }
-        notifier.ShowAsChildOf(this);
+        deviceForm.ShowAsChildOf(this);
     }
 
-    private void OnNotifierClosed(object sender, EventArgs e)
+    private void OnDeviceFormClosed(object sender, EventArgs e)
     {
         // Unhooks and clears the reference so the next request creates a new window instead of
         // reusing a disposed one.
-        notifier.Disposed -= OnNotifierClosed;
-        notifier = null;
+        deviceForm.Disposed -= OnDeviceFormClosed;
+        deviceForm = null;
     }
 
     protected override void Dispose(bool disposing)

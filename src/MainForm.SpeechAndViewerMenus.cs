@@ -29,42 +29,42 @@ public partial class MainForm
 			}
 
 		// Every supported voice type starts disabled before the history list is bound.
-		changeNotifier.SupportedVoiceTypes.ForEach( handler.DisableVoice );
-		historyListBox.DataSource = voiceTypes;
+		speechEngine.SupportedVoiceTypes.ForEach( handler.DisableVoice );
+		enabledEnginesListBox.DataSource = enabledVoiceTypes;
 		}
 
 	/// <summary>
 	/// This happens, when a Voice has changed state.
 	/// It may start to speak or is finished with speaking
 	/// </summary>
-	private void OnStateChanged ( object b, State x ) => SetTTSButtonInfo( x );
+	private void OnStateChanged ( object sender, State state ) => SetTTSButtonInfo( state );
 
-	private void ApplyVoiceOnUi ( object b, SpeechRequest x )
+	private void AddToQueueList ( object sender, SpeechRequest request )
 		{
-		var handler = new ListAddHandler();
+		var handler = new QueueAddClosure();
 		handler.Owner = this;
-		handler.Item = x;
-		// Invoke blocks the raising thread until the UI thread has added the node.
-		Invoke( new Action( handler.AddNodeToList ) );
+		handler.Item = request;
+		// Invoke blocks the raising thread until the UI thread has added the request.
+		Invoke( new Action( handler.AddToQueue ) );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void LogVoiceMessage ( object b, SpeechRequest x ) =>
-		AddLogEntry( "Voice", "Speaking: " + x.ToString() );
+	private void LogVoiceMessage ( object sender, SpeechRequest request ) =>
+		AddLogEntry( "Voice", "Speaking: " + request.ToString() );
 
-	private void ShowVoiceDetails ( object b, SpeechRequest x )
+	private void AddToSpokenHistory ( object sender, SpeechRequest request )
 		{
-		var builder = new TreeNodeBuilder();
+		var builder = new SpokenHistoryClosure();
 		builder.Owner = this;
-		builder.Item = x;
-		Invoke( new Action( builder.AddNodeToTree ) );
+		builder.Item = request;
+		Invoke( new Action( builder.AddToHistory ) );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void LogMessage ( object b, string x ) => AddLogEntry( "ShowMessageBox", x );
+	private void LogMessage ( object sender, string message ) => AddLogEntry( "ShowMessageBox", message );
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void SaveVoiceAudio ( SpeechRequest x )
+	private void SaveVoiceAudio ( SpeechRequest request )
 		{
 		// Save audio to local directory if 'AppConfig.SaveAudio' is enabled
 		if ( !settings.SaveAudio )
@@ -80,17 +80,17 @@ public partial class MainForm
 
 		// Sender type name with "Event" removed and lower-cased; a null sender gives null here and
 		// falls back to "Anonymous".
-		var name = x.Metadata?.GetType().Name.Replace( "Event", "" ).ToLower();
+		var name = request.Metadata?.GetType().Name.Replace( "Event", "" ).ToLower();
 		if ( name == null )
 			name = "Anonymous";
 
 		// e.g  `20211231_#Sender_@Receiver_Message~Variant`
 		var fileName = Path.Combine( settings.AudioFolder, string.Format( "{0}_#{1}_@{2}_{3}~{4}",
-			DateTime.Now.ToString( "yyyyMMdd" ), name, x.VoiceName, x.RequestId, x.Provider ) );
+			DateTime.Now.ToString( "yyyyMMdd" ), name, request.VoiceName, request.RequestId, request.Provider ) );
 
 		// These replacements only match when the lower-cased type name equals the searched text,
 		// so the type part is swapped for the user name or context id.
-		var sender = x.Metadata;
+		var sender = request.Metadata;
 		if ( sender is VoiceAssignment chatSource )
 			fileName = fileName.Replace( "voiceassignment", chatSource.User.Name );
 		else if ( sender is LogContext context )
@@ -112,36 +112,36 @@ public partial class MainForm
 			}
 
 		// 1) Buffer
-		var provider = new BufferedWaveProvider( x.OutputFormat );
+		var provider = new BufferedWaveProvider( request.OutputFormat );
 		// The buffer is sized to exactly one message, so all samples fit and AddSamples never
 		// drops data.
-		provider.BufferLength = x.AudioData.Length;
+		provider.BufferLength = request.AudioData.Length;
 		// With ReadFully off, reads stop once the buffer is drained, which lets CreateWaveFile
 		// finish instead of writing silence forever.
 		provider.ReadFully = false;
-		provider.AddSamples( x.AudioData, 0, x.AudioData.Length );
+		provider.AddSamples( request.AudioData, 0, request.AudioData.Length );
 
 		// Save .wav file
 		WaveFileWriter.CreateWaveFile( fileName + ".wav", provider );
 
 		// Clearing the audio after saving frees the buffer; later code that reads Buffer or
 		// WaveFormat on this same args object will see null.
-		x.AudioData = null;
-		x.OutputFormat = null;
+		request.AudioData = null;
+		request.OutputFormat = null;
 		}
 
-	private void UpdateVoiceStatus ( object b, SpeechRequest x )
+	private void RemoveFromQueueList ( object sender, SpeechRequest request )
 		{
-		var remover = new NodeRemover();
+		var remover = new QueueRemoveClosure();
 		remover.Owner = this;
-		remover.Node = x;
-		Invoke( new Action( remover.RemoveNode ) );
+		remover.Node = request;
+		Invoke( new Action( remover.RemoveFromQueue ) );
 		}
 
 	/// <summary>
 	/// Adds a log entry
 	/// </summary>
-	private void LogPair ( object b, Tuple<string, string> x ) => AddLogEntry( x.Item1, x.Item2 );
+	private void LogPair ( object sender, Tuple<string, string> entry ) => AddLogEntry( entry.Item1, entry.Item2 );
 
 	/// <summary>
 	/// Logs the message and adds it to the entries
@@ -154,42 +154,42 @@ public partial class MainForm
 		Log.Information( "{Title}: {Message}", title, message );
 
 		// Every entry goes to both the Serilog log and the in-memory list, in that order.
-		voiceItems.Add( new EventRecord( title, message, mBoxStyle ) );
+		logEntries.Add( new EventRecord( title, message, mBoxStyle ) );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void OnActivateClick ( object b, EventArgs x )
+	private void OnIgnoredClick ( object sender, EventArgs e )
 		{
 		// Wir gehen mal vom null fall aus
 		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// The menu item shows the current state, so passing its negation toggles it.
-		deviceCatalog.SetIgnored( ourTag, !activateItem.Checked );
+		viewerCache.SetIgnored( ourTag, !ignoredMenuItem.Checked );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void OnPlayClick ( object b, EventArgs x )
+	private void OnRegularClick ( object sender, EventArgs e )
 		{
 		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
-		// Negating the checked state toggles playback for the tagged viewer.
-		deviceCatalog.TrySetRegular( ourTag, !playItem.Checked );
+		// Negating the checked state toggles the regular flag of the tagged viewer.
+		viewerCache.TrySetRegular( ourTag, !regularMenuItem.Checked );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void OnRemoveClick ( object b, EventArgs x )
+	private void OnForcedClick ( object sender, EventArgs e )
 		{
 		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// Negating the checked state toggles forcing for the tagged viewer.
-		deviceCatalog.TrySetForced( ourTag, !forcedMenuItem.Checked );
+		viewerCache.TrySetForced( ourTag, !forcedMenuItem.Checked );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void OnSelectionChanged ( object sender, EventArgs e )
+	private void OnEditViewerClick ( object sender, EventArgs e )
 		{
 		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
@@ -201,7 +201,7 @@ public partial class MainForm
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void OnRenameVoice ( object sender, EventArgs e )
+	private void OnNicknameClick ( object sender, EventArgs e )
 		{
 		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
@@ -210,7 +210,7 @@ public partial class MainForm
 		if ( !( new InputDialog().Prompt( this, "Audio Save Folder", ourTag.Nickname ) is string nickname ) )
 			return;
 
-		deviceCatalog.SetNickname( ourTag, nickname );
+		viewerCache.SetNickname( ourTag, nickname );
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
@@ -220,7 +220,7 @@ public partial class MainForm
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// Null clears the nickname back to its default.
-		deviceCatalog.SetNickname( ourTag, null );
+		viewerCache.SetNickname( ourTag, null );
 		}
 
 	#region Voices Control Right Buttons
@@ -229,7 +229,7 @@ public partial class MainForm
 	/// Give the selected viewer a new voice profile with the selected voice
 	/// </summary>
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void OnListViewItemChanged ( object sender, EventArgs e )
+	private void OnNewProfileClick ( object sender, EventArgs e )
 		{
 		// Voice actions need exactly one selected voice; none or several are ignored.
 		if ( itemListView.SelectedItems.Count != 1 )
@@ -241,8 +241,8 @@ public partial class MainForm
 		var user = GetSelectedViewer();
 
 		// A fresh profile is always created, replacing any voice the viewer already had.
-		var profile = deviceRegistry.AddProfile( "Voice of " + user.Name );
-		deviceRegistry.AddVoice( profile, voice.Session.ToSettings() );
+		var profile = profileRepository.AddProfile( "Voice of " + user.Name );
+		profileRepository.AddVoice( profile, voice.Session.ToSettings() );
 
 		user.Voice = profile.Id;
 		}
@@ -251,7 +251,7 @@ public partial class MainForm
 	/// Add the selected voice to the voice profile of the selected viewer
 	/// </summary>
 	[MethodImpl( MethodImplOptions.NoInlining )]
-	private void SyncVoiceState ( object sender, EventArgs e )
+	private void OnAddToProfileClick ( object sender, EventArgs e )
 		{
 		if ( itemListView.SelectedItems.Count != 1 )
 			return;
@@ -261,15 +261,15 @@ public partial class MainForm
 
 		var user = GetSelectedViewer();
 		// An existing profile gets the voice added; otherwise one is created as in
-		// OnListViewItemChanged.
+		// OnNewProfileClick.
 		if ( user.Voice.HasValue )
 			{
-			deviceRegistry.AddVoiceById( user.Voice, voice.Session.ToSettings() );
+			profileRepository.AddVoiceById( user.Voice, voice.Session.ToSettings() );
 			return;
 			}
 
-		var profile = deviceRegistry.AddProfile( "Voice of " + user.Name );
-		deviceRegistry.AddVoice( profile, voice.Session.ToSettings() );
+		var profile = profileRepository.AddProfile( "Voice of " + user.Name );
+		profileRepository.AddVoice( profile, voice.Session.ToSettings() );
 
 		user.Voice = profile.Id;
 		}
@@ -303,36 +303,36 @@ public partial class MainForm
 	/// Right click -> Opens Context Menu
 	/// </summary>
 	/// <param name="sender"></param>
-	/// <param name="x">Mouse Info</param>
-	private void OnVoiceListMouseDown ( object sender, MouseEventArgs x )
+	/// <param name="e">Mouse Info</param>
+	private void OnPastVoicesMouseUp ( object sender, MouseEventArgs e )
 		{
 		// Not allowed?
-		if ( x.Button != MouseButtons.Right )
+		if ( e.Button != MouseButtons.Right )
 			return;
 
 		// Find out the clicked item
-		var info = itemListView.HitTest( x.X, x.Y );
+		var info = itemListView.HitTest( e.X, e.Y );
 
 		var user = GetSelectedViewer();
 
 		// Item-specific entries are hidden first and shown again only when a voice was hit.
-		fileMenuItem.Visible = false;
-		clearItem.Visible = false;
+		addToProfileMenuItem.Visible = false;
+		newProfileMenuItem.Visible = false;
 		menuSeparator.Visible = false;
 
 		var pastVoices = pastVoiceStore.GetPastVoicesCountFor( user );
 		// Shown only when the viewer has at least one past voice.
-		_O020ZxVPiFO32HSidbmaeinBf0i.Visible = pastVoices > 0;
+		clearPastMenuItem.Visible = pastVoices > 0;
 
 		// Get the item in question
 		if ( info.Item is SessionListViewItem voice )
 			{
 			// The clicked voice is stored on the menu so its handlers know their target.
 			listViewContextMenu.Tag = voice;
-			fileMenuItem.Visible = true;
-			clearItem.Visible = true;
+			addToProfileMenuItem.Visible = true;
+			newProfileMenuItem.Visible = true;
 			menuSeparator.Visible = true;
-			_O020ZxVPiFO32HSidbmaeinBf0i.Enabled = true;
+			clearPastMenuItem.Enabled = true;
 			}
 
 		listViewContextMenu.Show( Cursor.Position );
@@ -343,10 +343,10 @@ public partial class MainForm
 	private void OnReplayItemClick ( object sender, MouseEventArgs e )
 		{
 		// An entry keeps the request it was spoken as.
-		var item = ( itemListBox2.SelectedItem as VoiceAssignment )?.Args ?? ( itemListBox2.SelectedItem as SpeechRequest2 )?.Source;
+		var item = ( spokenHistoryListBox.SelectedItem as VoiceAssignment )?.Args ?? ( spokenHistoryListBox.SelectedItem as SpeechRequest2 )?.Source;
 		if ( item == null )
 			return;
 
-		changeNotifier.EnqueueSpeech( item );
+		speechEngine.EnqueueSpeech( item );
 		}
 	}

@@ -5,23 +5,23 @@ public partial class MainForm : Form
 {
     #region Voices
 
-    void ShowSelectedVoice(object sender, EventArgs x)
+    void ShowSelectedVoice(object sender, EventArgs e)
     {
-        if (deviceList.SelectedItems.Count != 1)
+        if (profileVoiceList.SelectedItems.Count != 1)
             return;
 
-        var item = deviceList.SelectedItems[0] as ScoreListViewItem;
+        var item = profileVoiceList.SelectedItems[0] as ScoreListViewItem;
         if (item == null)
             return;
 
-        startTextBox.Text = item.Modifier.Pitch.ToString();
-        _y9mFzcEZ4vWb5M3XncalUlvnize.Text = item.Modifier.Rate.ToString();
+        pitchTextBox.Text = item.Modifier.Pitch.ToString();
+        rateTextBox.Text = item.Modifier.Rate.ToString();
         // Volume is stored as a fraction and the track bar as a whole percent, so 0.75 shows as
         // 75; the cast truncates any remainder.
         levelTrackBar.Value = (int)(item.Modifier.Volume * 100f);
         // FindIndex returns -1 when the saved name is not listed, which leaves the combo box
         // with no selection.
-        languageComboBox.SelectedIndex = pendingActions.FindIndex(option => (option as VoiceDescriptor)?.DisplayName == item.Modifier.Name);
+        voiceNameComboBox.SelectedIndex = voiceNameOptions.FindIndex(option => (option as VoiceDescriptor)?.DisplayName == item.Modifier.Name);
     }
 
     void HandleDeleteKey2(object sender, KeyEventArgs e)
@@ -30,113 +30,112 @@ public partial class MainForm : Form
             RemoveSelectedItem();
     }
 
-    void OnDeleteClicked(object sender, EventArgs x)
+    void OnRemoveVoiceMenuClick(object sender, EventArgs e)
     {
         RemoveSelectedItem();
     }
 
     void RemoveSelectedItem()
     {
-        if (deviceList.SelectedItems.Count != 1)
+        if (profileVoiceList.SelectedItems.Count != 1)
             return;
 
-        var item = deviceList.SelectedItems[0] as ScoreListViewItem;
+        var item = profileVoiceList.SelectedItems[0] as ScoreListViewItem;
         if (item == null)
             return;
 
-        if (languageList.SelectedItems.Count != 1)
+        if (profileList.SelectedItems.Count != 1)
             return;
 
-        var profileItem = languageList.SelectedItems[0] as VoiceListItem2;
+        var profileItem = profileList.SelectedItems[0] as VoiceListItem2;
         if (profileItem == null)
             return;
 
         // The voice is removed from the registry before the row, since the row's item is what
         // identifies it; both lists must have exactly one selection or nothing happens.
-        deviceRegistry.RemoveVoice(profileItem.Profile, item.Modifier);
+        profileRepository.RemoveVoice(profileItem.Profile, item.Modifier);
 
-        deviceList.Items.Remove(item);
+        profileVoiceList.Items.Remove(item);
     }
 
-    void DeleteSelectedDevice(object sender, EventArgs x)
+    void OnClearVoicesClick(object sender, EventArgs e)
     {
-        if (languageList.SelectedItems.Count != 1)
+        if (profileList.SelectedItems.Count != 1)
             return;
 
-        var profileItem = languageList.SelectedItems[0] as VoiceListItem2;
+        var profileItem = profileList.SelectedItems[0] as VoiceListItem2;
         if (profileItem == null)
             return;
 
         // Clears every voice of the selected profile, not only the highlighted row, and then
         // empties the list to match.
-        deviceRegistry.ClearVoices(profileItem.Profile);
-        deviceList.Items.Clear();
+        profileRepository.ClearVoices(profileItem.Profile);
+        profileVoiceList.Items.Clear();
     }
 
-    void SaveProfile(object sender, EventArgs x)
+    void OnTestVoiceClick(object sender, EventArgs e)
     {
         // Builds the same voice as the add handler but only speaks it as a preview; nothing is
         // stored.
         var voice = new SpeechMarker
         {
-            Pitch = DoubleParsingExtensions.ParseDouble(startTextBox.Text),
-            Rate = DoubleParsingExtensions.ParseDouble(_y9mFzcEZ4vWb5M3XncalUlvnize.Text),
+            Pitch = DoubleParsingExtensions.ParseDouble(pitchTextBox.Text),
+            Rate = DoubleParsingExtensions.ParseDouble(rateTextBox.Text),
             Volume = levelTrackBar.Value / 100f
         };
 
         // Without a chosen voice the name falls back to "Default".
-        var selectedVoice = languageComboBox.SelectedItem as VoiceDescriptor;
+        var selectedVoice = voiceNameComboBox.SelectedItem as VoiceDescriptor;
         if (selectedVoice != null)
             voice.Name = selectedVoice.DisplayName;
         else
             voice.Name = "Default";
 
-        var request = new DeviceRequest { Settings = voice, Text = nameTextBox.Text };
-        changeNotifier.SpeakText(nameTextBox.Text, voice, settings.textToSpeech.DeviceGuid, request);
+        var request = new DeviceRequest { Settings = voice, Text = testMessageTextBox.Text };
+        speechEngine.SpeakText(testMessageTextBox.Text, voice, settings.textToSpeech.DeviceGuid, request);
     }
 
-    void ResetFormFields(object sender, EventArgs x)
+    void ResetFormFields(object sender, EventArgs e)
     {
-        nameTextBox.Text = "This is a test message.";
-        startTextBox.Text = "0";
-        _y9mFzcEZ4vWb5M3XncalUlvnize.Text = "0";
+        testMessageTextBox.Text = "This is a test message.";
+        pitchTextBox.Text = "0";
+        rateTextBox.Text = "0";
         // 100 on the track bar means full volume, a fraction of 1.
         levelTrackBar.Value = 100;
-        languageComboBox.SelectedIndex = 0;
+        voiceNameComboBox.SelectedIndex = 0;
     }
 
-    void UpdateSelectedProfile(object sender, EventArgs x)
+    void OnAddVoiceClick(object sender, EventArgs e)
     {
-        if (languageList.SelectedItems.Count != 1)
+        if (profileList.SelectedItems.Count != 1)
             return;
 
-        var profileItem = languageList.SelectedItems[0] as VoiceListItem2;
+        var profileItem = profileList.SelectedItems[0] as VoiceListItem2;
         if (profileItem == null)
             return;
 
         var voice = new SpeechMarker
         {
-            Pitch = DoubleParsingExtensions.ParseDouble(startTextBox.Text),
-            Rate = DoubleParsingExtensions.ParseDouble(_y9mFzcEZ4vWb5M3XncalUlvnize.Text),
+            Pitch = DoubleParsingExtensions.ParseDouble(pitchTextBox.Text),
+            Rate = DoubleParsingExtensions.ParseDouble(rateTextBox.Text),
             Volume = levelTrackBar.Value / 100f
         };
 
-        var selectedVoice = languageComboBox.SelectedItem as VoiceDescriptor;
+        var selectedVoice = voiceNameComboBox.SelectedItem as VoiceDescriptor;
         if (selectedVoice != null)
             voice.Name = selectedVoice.DisplayName;
         else
             voice.Name = "Default";
 
         // Each call adds a new entry; the same settings added twice appear twice.
-        deviceRegistry.AddVoice(profileItem.Profile, voice);
-        deviceList.Items.Add(new ScoreListViewItem(voice));
+        profileRepository.AddVoice(profileItem.Profile, voice);
+        profileVoiceList.Items.Add(new ScoreListViewItem(voice));
     }
 
-    void UpdateValueLabel(object sender, EventArgs x)
+    void UpdateValueLabel(object sender, EventArgs e)
     {
-        var value = levelTrackBar.Value / 100f;
         // Shows the fraction, so a track bar at 50 reads 0.5.
-        valueLabel.Text = string.Format("{0}", value);
+        valueLabel.Text = string.Format("{0}", levelTrackBar.Value / 100f);
     }
 
     #endregion
@@ -150,25 +149,25 @@ public partial class MainForm : Form
         // for focus to leave the control.
         autoStartCheckBox.DataBindings.Add("Checked", settings.websockets, "AutoStart", false, DataSourceUpdateMode.OnPropertyChanged);
         tokenTextBox.DataBindings.Add("Text", settings.websockets, "Token", false, DataSourceUpdateMode.OnPropertyChanged);
-        userTextBox.DataBindings.Add("Text", settings.websockets, "Port", false, DataSourceUpdateMode.OnPropertyChanged);
+        portTextBox.DataBindings.Add("Text", settings.websockets, "Port", false, DataSourceUpdateMode.OnPropertyChanged);
         hostTextBox.DataBindings.Add("Text", settings.websockets, "Address", false, DataSourceUpdateMode.OnPropertyChanged);
 
         // Stop stays disabled until a start succeeds.
-        saveButton.Enabled = false;
+        stopServerButton.Enabled = false;
 
-        deleteButton.Click += UpdateControlStates;
-        saveButton.Click += OnSessionChanged;
-        userTextBox.TextChanged += ValidateTextInput;
-        userTextBox.KeyPress += FilterDigitKeys;
-        userSession.Notification += LogPair;
+        startServerButton.Click += OnStartServerClick;
+        stopServerButton.Click += OnStopServerClick;
+        portTextBox.TextChanged += ValidateTextInput;
+        portTextBox.KeyPress += FilterDigitKeys;
+        webSocketServer.Notification += LogPair;
 
         // Auto-start runs the start handler directly, with no sender, once the bindings are in
         // place.
         if (settings.websockets.AutoStart)
-            UpdateControlStates(null, EventArgs.Empty);
+            OnStartServerClick(null, EventArgs.Empty);
     }
 
-    void ValidateTextInput(object sender, EventArgs x)
+    void ValidateTextInput(object sender, EventArgs e)
     {
         var textBox = sender as TextBox;
         if (textBox == null)
@@ -191,38 +190,38 @@ public partial class MainForm : Form
             e.Handled = true;
     }
 
-    void UpdateControlStates(object sender, EventArgs x)
+    void OnStartServerClick(object sender, EventArgs e)
     {
         // Start is disabled first so it cannot be pressed again while the server is starting; it
         // comes back only on failure.
-        deleteButton.Enabled = false;
+        startServerButton.Enabled = false;
 
-        if (!userSession.StartServer())
+        if (!webSocketServer.StartServer())
         {
             MessageBox.Show("The server could not be started.", "TwitchSpeaker", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-            deleteButton.Enabled = true;
+            startServerButton.Enabled = true;
             return;
         }
 
-        saveButton.Enabled = true;
+        stopServerButton.Enabled = true;
         // Token, port and host are locked while the server runs, so the running server matches the
         // shown settings.
         tokenTextBox.Enabled = false;
-        userTextBox.Enabled = false;
+        portTextBox.Enabled = false;
         hostTextBox.Enabled = false;
     }
 
-    void OnSessionChanged(object sender, EventArgs x)
+    void OnStopServerClick(object sender, EventArgs e)
     {
         // Stopping does nothing unless the server is listening.
-        if (!userSession.IsListening)
+        if (!webSocketServer.IsListening)
             return;
 
-        saveButton.Enabled = false;
-        userSession.StopServer();
-        deleteButton.Enabled = true;
+        stopServerButton.Enabled = false;
+        webSocketServer.StopServer();
+        startServerButton.Enabled = true;
         tokenTextBox.Enabled = true;
-        userTextBox.Enabled = true;
+        portTextBox.Enabled = true;
         hostTextBox.Enabled = true;
     }
 

@@ -9,7 +9,7 @@ using System.Windows.Forms;
 
 public partial class MainForm : Form
 {
-	private bool isSpeaking;
+	private bool refreshTimerRunning;
 
 	private readonly ConnectionHandler connectionManager;
 
@@ -156,8 +156,7 @@ public partial class MainForm : Form
 			Invoke(new Action(closure.InvokeHandler));
 			return;
 		}
-		VoiceListViewItem value = new VoiceListViewItem(closure.Args);
-		itemList.Items.Add(value);
+		itemList.Items.Add(new VoiceListViewItem(closure.Args));
 	}
 
 	private void OnUserLeft(object sender, Character e)
@@ -227,13 +226,13 @@ public partial class MainForm : Form
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void OnCountdownTick(object sender, EventArgs e)
 	{
-		// Ticks arriving while not speaking leave the counter and button text unchanged.
-		if (!isSpeaking)
+		// Ticks arriving while the countdown is not running leave the counter and button text unchanged.
+		if (!refreshTimerRunning)
 		{
 			return;
 		}
 		retryCount--;
-		cancelButton2.Text = string.Format(Strings.r<string>(219548791), (object)retryCount);
+		cancelButton2.Text = string.Format(Strings.r<string>(219548791), retryCount);
 		// The check is "<= 0" rather than "== 0", so the elapsed handler still runs if the counter
 		// starts at zero or below; with a start of 3 it runs on the third tick, once the button
 		// shows 0.

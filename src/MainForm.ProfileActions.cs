@@ -8,33 +8,33 @@ public partial class MainForm : Form
     {
         // Everything below describes exactly one profile; with zero or several selected, the voice
         // list is emptied and confirming is disabled.
-        if (this.languageList.SelectedItems.Count != 1)
+        if (this.profileList.SelectedItems.Count != 1)
         {
-            this.okButton.Enabled = false;
-            this.deviceList.Items.Clear();
+            this.addVoiceButton.Enabled = false;
+            this.profileVoiceList.Items.Clear();
             return;
         }
 
         var selection = new SelectionState();
-        selection.Context = this.languageList.SelectedItems[0] as VoiceListItem2;
+        selection.Context = this.profileList.SelectedItems[0] as VoiceListItem2;
         if (selection.Context == null)
         {
             throw new ArgumentNullException(Module.q<string>(36787043));
         }
 
         // Clears before BeginUpdate so the list is emptied even if filling it fails part way.
-        this.deviceList.Items.Clear();
-        this.deviceList.BeginUpdate();
+        this.profileVoiceList.Items.Clear();
+        this.profileVoiceList.BeginUpdate();
 
         foreach (var voice in selection.Context.Profile.Voices)
         {
-            this.deviceList.Items.Add(new ScoreListViewItem(voice));
+            this.profileVoiceList.Items.Add(new ScoreListViewItem(voice));
         }
 
-        this.deviceList.EndUpdate();
+        this.profileVoiceList.EndUpdate();
 
-        this.searchTextBox.Text = selection.Context.Profile.Name;
-        this.okButton.Enabled = true;
+        this.profileNameTextBox.Text = selection.Context.Profile.Name;
+        this.addVoiceButton.Enabled = true;
 
         this.voiceTree.BeginUpdate();
         this.voiceTree.Nodes.Clear();
@@ -80,7 +80,7 @@ public partial class MainForm : Form
         }
 
         var viewersTree = new TreeNode(Module.s<string>(1626389410));
-        viewersTree.Nodes.AddRange(this.deviceCatalog.GetViewers()
+        viewersTree.Nodes.AddRange(this.viewerCache.GetViewers()
             .Where(selection.MatchesParticipantVoice)
             .Select(DelegateCache.Instance.GetItemNode)
             .ToArray());
@@ -102,37 +102,36 @@ public partial class MainForm : Form
 
         // Selects the device whose entry matches the profile; FindIndex returns -1 when none
         // matches, and SelectedIndex -1 leaves the combo box with no selection.
-        var deviceIndex = this.userBuffer.FindIndex(selection.MatchesDeviceVoice);
-        this._Rr1y2lVAaNff61O19IAskRerkQO.SelectedIndex = deviceIndex;
+        this.profileDeviceComboBox.SelectedIndex = this.profileDevices.FindIndex(selection.MatchesDeviceVoice);
     }
 
     private void OnProfileDeviceChanged(object sender, EventArgs e)
     {
-        if (this.languageList.SelectedItems.Count != 1)
+        if (this.profileList.SelectedItems.Count != 1)
         {
             return;
         }
 
-        var item = this.languageList.SelectedItems[0] as VoiceListItem2;
+        var item = this.profileList.SelectedItems[0] as VoiceListItem2;
         if (item == null)
         {
             throw new ArgumentNullException(Module.t<string>(-739433717));
         }
 
-        if (this._Rr1y2lVAaNff61O19IAskRerkQO.SelectedItem is AudioDevice device)
+        if (this.profileDeviceComboBox.SelectedItem is AudioDevice device)
         {
-            this.deviceRegistry.SetAudioDevice(item.Profile, device.Identifier);
+            this.profileRepository.SetAudioDevice(item.Profile, device.Identifier);
         }
     }
 
-    private void OnLanguageSelectionChanged(object sender, EventArgs e)
+    private void OnDeleteProfileClick(object sender, EventArgs e)
     {
-        if (this.languageList.SelectedItems.Count != 1)
+        if (this.profileList.SelectedItems.Count != 1)
         {
             return;
         }
 
-        var item = this.languageList.SelectedItems[0] as VoiceListItem2;
+        var item = this.profileList.SelectedItems[0] as VoiceListItem2;
         if (item == null)
         {
             throw new ArgumentNullException(Module.q<string>(36787043));
@@ -140,20 +139,20 @@ public partial class MainForm : Form
 
         // The profile is removed from the registry before its list item, and the selection is
         // cleared first so the removal does not leave a stale selected item.
-        this.deviceRegistry.RemoveProfile(item.Profile);
+        this.profileRepository.RemoveProfile(item.Profile);
 
-        this.languageList.SelectedItems.Clear();
-        this.languageList.Items.Remove(item);
+        this.profileList.SelectedItems.Clear();
+        this.profileList.Items.Remove(item);
     }
 
-    private void PopulateVoices(object sender, EventArgs e)
+    private void OnDuplicateProfileClick(object sender, EventArgs e)
     {
-        if (this.languageList.SelectedItems.Count != 1)
+        if (this.profileList.SelectedItems.Count != 1)
         {
             return;
         }
 
-        var item = this.languageList.SelectedItems[0] as VoiceListItem2;
+        var item = this.profileList.SelectedItems[0] as VoiceListItem2;
         if (item == null)
         {
             throw new ArgumentNullException(Module.s<string>(-484754264));
@@ -164,94 +163,94 @@ public partial class MainForm : Form
         var name    = string.Concat(item.Profile.Name, Module.p<string>(208976654));
         var counter = 1;
 
-        while (this.deviceRegistry.ProfileNameExists(name))
+        while (this.profileRepository.ProfileNameExists(name))
         {
             name = string.Format(Module.t<string>(-1382812193), item.Profile.Name, ++counter);
         }
 
-        var profile = this.deviceRegistry.AddProfile(name);
+        var profile = this.profileRepository.AddProfile(name);
 
         foreach (var voice in item.Profile.Voices)
         {
             // Copies each voice of the source profile into the new one, so the copy starts with
             // the same voice list.
-            this.deviceRegistry.AddVoice(profile, voice);
+            this.profileRepository.AddVoice(profile, voice);
         }
     }
 
-    private void OnSearchTextChanged(object sender, EventArgs e)
+    private void OnProfileNameTextChanged(object sender, EventArgs e)
     {
-        var nameExists = this.deviceRegistry.ProfileNameExists(this.searchTextBox.Text);
+        var nameExists = this.profileRepository.ProfileNameExists(this.profileNameTextBox.Text);
 
-        if (this.languageList.SelectedItems.Count == 1)
+        if (this.profileList.SelectedItems.Count == 1)
         {
-            var item = this.languageList.SelectedItems[0] as VoiceListItem2;
+            var item = this.profileList.SelectedItems[0] as VoiceListItem2;
             if (item == null)
             {
                 throw new ArgumentNullException(Module.r<string>(-1071393899));
             }
 
-            var nameChanged = item.Profile.Name != this.searchTextBox.Text;
+            var nameChanged = item.Profile.Name != this.profileNameTextBox.Text;
             // Renaming is blocked only when the text differs from the current name and already
             // belongs to another profile; keeping the same name leaves the button enabled.
-            this.addButton.Enabled = !(nameChanged & nameExists);
+            this.renameProfileButton.Enabled = !(nameChanged & nameExists);
         }
 
         // Adding a profile is allowed only for a name no profile uses yet, whether or not a
         // profile is selected.
-        this.addButton5.Enabled = !nameExists;
+        this.addProfileButton.Enabled = !nameExists;
     }
 
-    private void OnAddVoiceClicked(object sender, EventArgs e)
+    private void OnAddProfileClick(object sender, EventArgs e)
     {
-        this.deviceRegistry.AddProfile(this.searchTextBox.Text);
+        this.profileRepository.AddProfile(this.profileNameTextBox.Text);
     }
 
     private void OnRenameClicked(object sender, EventArgs e)
     {
-        if (this.languageList.SelectedItems.Count != 1)
+        if (this.profileList.SelectedItems.Count != 1)
         {
             return;
         }
 
-        var item = this.languageList.SelectedItems[0] as VoiceListItem2;
+        var item = this.profileList.SelectedItems[0] as VoiceListItem2;
         if (item == null)
         {
             throw new ArgumentNullException(Module.q<string>(36787043));
         }
 
-        this.deviceRegistry.RenameProfile(item.Profile, this.searchTextBox.Text);
+        this.profileRepository.RenameProfile(item.Profile, this.profileNameTextBox.Text);
 
         // After a rename the text equals an existing profile name, so both add and rename stay
         // disabled until the text changes again.
-        this.addButton.Enabled  = false;
-        this.addButton5.Enabled = false;
+        this.renameProfileButton.Enabled = false;
+        this.addProfileButton.Enabled    = false;
     }
 
-    private void OnVoiceListMouseUp2(object sender, MouseEventArgs e)
+    private void OnProfileVoiceListMouseUp(object sender, MouseEventArgs e)
     {
         if (e.Button != MouseButtons.Right)
         {
             return;
         }
 
-        if (this.languageList.SelectedItems.Count != 1)
+        if (this.profileList.SelectedItems.Count != 1)
         {
             return;
         }
 
-        var hitTest = this.deviceList.HitTest(e.X, e.Y);
+        var hitTest = this.profileVoiceList.HitTest(e.X, e.Y);
 
-        // The default-voice item is enabled only when the right click lands on a voice row; the
+        // The remove item is enabled only when the right click lands on a voice row; the
         // menu's Tag then holds that row for the handler.
-        this.defaultVoiceMenuItem.Enabled = false;
-        this.menuItemEdit.Enabled         = true;
+        this.removeVoiceMenuItem.Enabled = false;
+        this.clearVoicesMenuItem.Enabled = true;
 
         var voiceItem = hitTest.Item as ScoreListViewItem;
         if (voiceItem != null)
         {
-            this.voiceContextMenu.Tag         = voiceItem;
-            this.defaultVoiceMenuItem.Enabled = true;
+            this.voiceContextMenu.Tag        = voiceItem;
+            this.removeVoiceMenuItem.Enabled = true;
         }
 
         this.voiceContextMenu.Show(Cursor.Position);

@@ -13,7 +13,7 @@ public partial class MainForm : Form
 		if (!pollTimerRunning)
 			return;
 		--pollCountdown;
-		nextButton.Text = string.Format(Module.q<string>(-361140711), (object) pollCountdown);
+		nextButton.Text = string.Format(Module.q<string>(-361140711), pollCountdown);
 		// Uses <= rather than == so a count that is already zero or below still stops the timer
 		// instead of going negative.
 		if (pollCountdown <= 0)
@@ -47,7 +47,7 @@ public partial class MainForm : Form
 		if (!retryTimerRunning)
 			return;
 		--tickCount;
-		connectButton.Text = string.Format(Module.p<string>(40384955), (object) tickCount);
+		connectButton.Text = string.Format(Module.p<string>(40384955), tickCount);
 		if (tickCount <= 0)
 		{
 			StopRetryTimer();
@@ -66,7 +66,7 @@ public partial class MainForm : Form
 			refreshTimer = null;
 		}
 		// Cleared even when no timer existed, so the flag never stays set after a stop.
-		isSpeaking = false;
+		refreshTimerRunning = false;
 	}
 
 	private void StopPollTimer()
@@ -112,9 +112,9 @@ public partial class MainForm : Form
 	private void InitializeInstancePanel()
 	{
 		statusLabel.Text = settings.InstanceId.ToString();
-		nameTextBox3.Text = settings.InstanceName;
-		browseButton.Click += OnBrowseClick;
-		nameTextBox3.TextChanged += OnInstanceNameChanged;
+		instanceNameTextBox.Text = settings.InstanceName;
+		newInstanceIdButton.Click += OnNewInstanceIdClick;
+		instanceNameTextBox.TextChanged += OnInstanceNameChanged;
 		saveNameButton.Click += OnSaveNameClick;
 		saveNameButton.Enabled = false;
 	}
@@ -122,8 +122,8 @@ public partial class MainForm : Form
 	private void OnInstanceNameChanged(object sender, EventArgs e)
 	{
 		// The exact, case-sensitive comparison means a change in letter case alone enables Save.
-		bool unchanged = nameTextBox3.Text.Equals(settings.InstanceName);
-		bool empty = string.IsNullOrWhiteSpace(nameTextBox3.Text);
+		bool unchanged = instanceNameTextBox.Text.Equals(settings.InstanceName);
+		bool empty = string.IsNullOrWhiteSpace(instanceNameTextBox.Text);
 		// Save is offered only for a name that differs from the stored one and is not blank or
 		// whitespace.
 		saveNameButton.Enabled = !unchanged & !empty;
@@ -131,7 +131,7 @@ public partial class MainForm : Form
 
 	private void OnSaveNameClick(object sender, EventArgs e)
 	{
-		settings.InstanceName = nameTextBox3.Text;
+		settings.InstanceName = instanceNameTextBox.Text;
 		settings.Save();
 		// After saving, the box matches the stored name again, so the button stays off until the
 		// next edit.
@@ -141,8 +141,8 @@ public partial class MainForm : Form
 	private void InitializeViewerList()
 	{
 		showHiddenCheckBox.CheckedChanged += OnFilterChanged;
-		filterCheckBox.Click += OnIgnoredChanged;
-		autoRefreshCheckBox.Click += OnRegularChanged;
+		regularViewerCheckBox.Click += OnRegularChanged;
+		ignoredViewerCheckBox.Click += OnIgnoredChanged;
 		forcedCheckBox.Click += OnForcedChanged;
 		itemListBox.DoubleClick += OnRefreshTimerTick;
 		itemListBox.MouseUp += OnViewerListMouseUp;
@@ -150,31 +150,31 @@ public partial class MainForm : Form
 		selectorComboBox.DropDownClosed += OnVoiceChanged;
 		selectorComboBox.KeyDown += OnVoiceComboKeyDown;
 		selectorComboBox.DropDown += AdjustDropDownWidth;
-		itemListView.MouseUp += OnVoiceListMouseDown;
-		fileMenuItem.Click += SyncVoiceState;
-		clearItem.Click += OnListViewItemChanged;
-		deviceCatalog.LoadCache();
-		itemsTable = new DataTable(Module.q<string>(1511981413));
-		itemsTable.Columns.Add(Module.t<string>(-1708240282), typeof (string));
-		itemsTable.Columns.Add(Module.p<string>(-387029519), typeof (DateTime));
-		itemsTable.Columns.Add(Module.q<string>(-2120786345), typeof (bool));
-		itemsTable.Columns.Add(Module.p<string>(-169851856), typeof (ViewerInfo2));
-		itemsTable.Columns.Add(Module.r<string>(698256970), typeof (int));
+		itemListView.MouseUp += OnPastVoicesMouseUp;
+		addToProfileMenuItem.Click += OnAddToProfileClick;
+		newProfileMenuItem.Click += OnNewProfileClick;
+		viewerCache.LoadCache();
+		viewersTable = new DataTable(Module.q<string>(1511981413));
+		viewersTable.Columns.Add(Module.t<string>(-1708240282), typeof (string));
+		viewersTable.Columns.Add(Module.p<string>(-387029519), typeof (DateTime));
+		viewersTable.Columns.Add(Module.q<string>(-2120786345), typeof (bool));
+		viewersTable.Columns.Add(Module.p<string>(-169851856), typeof (ViewerInfo2));
+		viewersTable.Columns.Add(Module.r<string>(698256970), typeof (int));
 		// The view sorts and filters the table; the list box binds to the view, not to the table
 		// itself.
-		itemsView = new DataView(itemsTable);
+		viewersView = new DataView(viewersTable);
 		// The sort and filter below name columns by hidden strings that match none of the columns above; setting them throws, so they are left out.
-		// itemsView.Sort = Module.r<string>(1045189617);
-		// itemsView.RowFilter = Module.s<string>(528755096);
-		deviceCatalog.ViewerChanged += OnViewerChanged;
-		deviceCatalog.NewViewers += OnNewViewers;
+		// viewersView.Sort = Module.r<string>(1045189617);
+		// viewersView.RowFilter = Module.s<string>(528755096);
+		viewerCache.ViewerChanged += OnViewerChanged;
+		viewerCache.NewViewers += OnNewViewers;
 		// The viewers LoadCache announced came before the handlers above were attached; they are listed here.
 		RefreshViewers();
-		itemsView.ListChanged += OnItemsViewListChanged;
+		viewersView.ListChanged += OnItemsViewListChanged;
 		itemListBox.DisplayMember = Module.s<string>(-1360631187);
 		// DisplayMember is set before DataSource so the list box shows the chosen column from the
 		// first binding.
-		itemListBox.DataSource = itemsView;
+		itemListBox.DataSource = viewersView;
 	}
 
 	private void OnViewerChanged(object sender, ViewerInfo2 e)

@@ -12,7 +12,7 @@ public partial class MainForm : Form
         RowBinding binding = new RowBinding();
         binding.Owner = this;
         binding.Participant = viewer;
-        binding.Row = itemsTable.NewRow();
+        binding.Row = viewersTable.NewRow();
         // The column names below are hidden strings that match none of the table's columns; setting them throws, so they are left out.
         // binding.Row[Module.r<string>(781638553)] = viewer.Present;
         // binding.Row[Module.q<string>(301058827)] = viewer.LastActive;
@@ -22,7 +22,7 @@ public partial class MainForm : Form
         // The row's binding stays reachable through this handler for as long as the viewer holds
         // it.
         viewer.PropertyChanged += binding.OnPropertyChanged;
-        itemsTable.Rows.Add(binding.Row);
+        viewersTable.Rows.Add(binding.Row);
     }
 
     private ViewerInfo2? GetSelectedViewer()
@@ -45,7 +45,7 @@ public partial class MainForm : Form
         return viewerInfo;
     }
 
-    private void OnRefreshTimerTick(object? _, EventArgs __)
+    private void OnRefreshTimerTick(object? sender, EventArgs e)
     {
         // The timer is stopped first so one tick gives exactly one refresh; it runs again only
         // when restarted elsewhere.
@@ -74,15 +74,15 @@ public partial class MainForm : Form
             displayTextBox.Text = viewerInfo?.Display ?? string.Empty;
             roleTextBox.Text = viewerInfo?.Role.ToString() ?? string.Empty;
             lastActiveTextBox.Text = viewerInfo?.LastActive.ToString(Module.s<string>(1385459554)) ?? string.Empty;
-            autoRefreshCheckBox.Checked = viewerInfo?.Ignored ?? false;
-            filterCheckBox.Checked = viewerInfo?.Regular ?? false;
+            ignoredViewerCheckBox.Checked = viewerInfo?.Ignored ?? false;
+            regularViewerCheckBox.Checked = viewerInfo?.Regular ?? false;
             forcedCheckBox.Checked = viewerInfo?.Forced ?? false;
             subscribedCheckBox.Checked = viewerInfo?.Subscribed ?? false;
             // The handler is detached while the box is filled so that loading a viewer's nickname
-            // does not count as an edit and restart the poll timer.
-            nicknameTextBox.TextChanged -= ResetPollTimer;
+            // does not count as an edit.
+            nicknameTextBox.TextChanged -= OnNicknameTextChanged;
             nicknameTextBox.Text = viewerInfo?.Nickname ?? string.Empty;
-            nicknameTextBox.TextChanged += ResetPollTimer;
+            nicknameTextBox.TextChanged += OnNicknameTextChanged;
             // FindIndex returns -1 when no voice option matches, and an index of -1 leaves the
             // combo box with no selection.
             selectorComboBox.SelectedIndex = voiceOptions.ToList().FindIndex(holder.IsSameVoice);
@@ -115,42 +115,42 @@ public partial class MainForm : Form
         }
     }
 
-    private void OnFilterChanged(object? sender, EventArgs __)
+    private void OnFilterChanged(object? sender, EventArgs e)
     {
         // An empty filter shows every row again.
-        itemsView.RowFilter = ((CheckBox)sender!).Checked
+        viewersView.RowFilter = ((CheckBox)sender!).Checked
                               ? Module.q<string>(-965841965)
                               : string.Empty;
     }
 
-    private void OnRegularChanged(object? sender, EventArgs __)
+    private void OnIgnoredChanged(object? sender, EventArgs e)
     {
         ViewerInfo2? viewerInfo = GetSelectedViewer();
         if(viewerInfo != null)
         {
-            deviceCatalog.SetIgnored(viewerInfo, ((CheckBox)sender!).Checked);
+            viewerCache.SetIgnored(viewerInfo, ((CheckBox)sender!).Checked);
         }
     }
 
-    private void OnIgnoredChanged(object? sender, EventArgs __)
+    private void OnRegularChanged(object? sender, EventArgs e)
     {
         ViewerInfo2? viewerInfo = GetSelectedViewer();
         if(viewerInfo != null)
         {
-            deviceCatalog.TrySetRegular(viewerInfo, ((CheckBox)sender!).Checked);
+            viewerCache.TrySetRegular(viewerInfo, ((CheckBox)sender!).Checked);
         }
     }
 
-    private void OnForcedChanged(object? sender, EventArgs __)
+    private void OnForcedChanged(object? sender, EventArgs e)
     {
         ViewerInfo2? viewerInfo = GetSelectedViewer();
         if(viewerInfo != null)
         {
-            deviceCatalog.TrySetForced(viewerInfo, ((CheckBox)sender!).Checked);
+            viewerCache.TrySetForced(viewerInfo, ((CheckBox)sender!).Checked);
         }
     }
 
-    private void OnVoiceChanged(object? sender, EventArgs __)
+    private void OnVoiceChanged(object? sender, EventArgs e)
     {
         ViewerInfo2? viewerInfo = GetSelectedViewer();
         if(viewerInfo == null)
@@ -175,7 +175,7 @@ public partial class MainForm : Form
         viewerInfo.Voice = item.AudioDevice;
     }
 
-    private void OnViewerListMouseUp(object? _, MouseEventArgs eventArgs)
+    private void OnViewerListMouseUp(object? sender, MouseEventArgs eventArgs)
     {
         if(eventArgs.Button != MouseButtons.Right)
         {
@@ -196,8 +196,8 @@ public partial class MainForm : Form
         ViewerInfo2? info = GetSelectedViewer();
         listContextMenu.Tag = info;
         forcedMenuItem.Checked = info!.Forced;
-        playItem.Checked = info.Regular;
-        activateItem.Checked = info.Ignored;
+        regularMenuItem.Checked = info.Regular;
+        ignoredMenuItem.Checked = info.Ignored;
         listContextMenu.Show(Cursor.Position);
     }
 }

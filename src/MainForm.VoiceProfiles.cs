@@ -6,45 +6,45 @@ using System.Windows.Forms;
 
 public partial class MainForm : Form
 {
-	private BindingList<object> stringBindings;
+	private BindingList<object> voiceNameBindings;
 
-	private BindingList<AudioDevice> voiceBindings;
+	private BindingList<AudioDevice> profileDeviceBindings;
 
 	private readonly BotSettings settings;
 
-	private readonly ViewerCache deviceCatalog;
+	private readonly ViewerCache viewerCache;
 
-	private readonly SpeechEngine changeNotifier;
+	private readonly SpeechEngine speechEngine;
 
-	private readonly AudioDeviceNotifier reloadSource;
+	private readonly AudioDeviceNotifier deviceNotifier;
 
-	private ListView languageList;
+	private ListView profileList;
 
 	private ContextMenuStrip contextMenu;
 
-	private ToolStripMenuItem menuItemSetDefault;
+	private ToolStripMenuItem deleteProfileMenuItem;
 
-	private ToolStripMenuItem menuItemClearSelection;
+	private ToolStripMenuItem duplicateProfileMenuItem;
 
-	private ListView deviceList;
+	private ListView profileVoiceList;
 
-	private Button okButton;
+	private Button addVoiceButton;
 
-	private Button cancelButton3;
+	private Button resetVoiceButton;
 
-	private ComboBox languageComboBox;
+	private ComboBox voiceNameComboBox;
 
-	private Button clearListButton;
+	private Button testVoiceButton;
 
-	private ToolStripMenuItem defaultVoiceMenuItem;
+	private ToolStripMenuItem removeVoiceMenuItem;
 
-	private ToolStripMenuItem menuItemEdit;
+	private ToolStripMenuItem clearVoicesMenuItem;
 
-	private Button addButton;
+	private Button renameProfileButton;
 
-	private TextBox searchTextBox;
+	private TextBox profileNameTextBox;
 
-	private Button addButton5;
+	private Button addProfileButton;
 
 	private ComboBox voiceComboBox;
 
@@ -57,71 +57,71 @@ public partial class MainForm : Form
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void InitializeControls()
 	{
-		pendingActions.Add("(none)");
-		stringBindings = new BindingList<object>(pendingActions);
-		languageComboBox.DataSource = stringBindings;
+		voiceNameOptions.Add("(none)");
+		voiceNameBindings = new BindingList<object>(voiceNameOptions);
+		voiceNameComboBox.DataSource = voiceNameBindings;
 		AudioDevice defaultDevice = new AudioDevice();
 		defaultDevice.Name = "(default)";
 		defaultDevice.Identifier = null;
 		defaultDevice.IsActive = true;
-		userBuffer.Add(defaultDevice);
+		profileDevices.Add(defaultDevice);
 		// Sorting keys are applied in order, so the device name only breaks ties after the three
 		// flag keys; false sorts before true for each flag.
-		userBuffer.AddRange(reloadSource.GetRenderDevices()
+		profileDevices.AddRange(deviceNotifier.GetRenderDevices()
 			.OrderBy(DelegateCache.Instance.IsVoiceAbsent)
 			.ThenBy(DelegateCache.Instance.HasVoiceValue)
 			.ThenBy(DelegateCache.Instance.IsNotEnabled)
 			.ThenBy(DelegateCache.Instance.GetNameOf));
-		voiceBindings = new BindingList<AudioDevice>(userBuffer);
-		_Rr1y2lVAaNff61O19IAskRerkQO.DataSource = voiceBindings;
-		_Rr1y2lVAaNff61O19IAskRerkQO.DropDown += AdjustDropDownWidth;
-		_Rr1y2lVAaNff61O19IAskRerkQO.SelectedIndexChanged += OnProfileDeviceChanged;
-		reloadSource.RenderDevicesChanged += ReloadDevices;
-		languageList.MouseUp += OnVoiceListMouseUp;
-		languageList.SelectedIndexChanged += RefreshVoiceTree;
-		searchTextBox.TextChanged += OnSearchTextChanged;
-		deviceList.MouseUp += OnVoiceListMouseUp2;
-		deviceList.MouseDoubleClick += ShowSelectedVoice;
-		deviceList.KeyDown += HandleDeleteKey2;
-		menuItemSetDefault.Click += OnLanguageSelectionChanged;
-		menuItemClearSelection.Click += PopulateVoices;
-		menuItemEdit.Click += DeleteSelectedDevice;
-		defaultVoiceMenuItem.Click += OnDeleteClicked;
-		clearListButton.Click += SaveProfile;
-		addButton.Click += OnRenameClicked;
-		addButton.Enabled = false;
-		addButton5.Click += OnAddVoiceClicked;
-		addButton5.Enabled = false;
+		profileDeviceBindings = new BindingList<AudioDevice>(profileDevices);
+		profileDeviceComboBox.DataSource = profileDeviceBindings;
+		profileDeviceComboBox.DropDown += AdjustDropDownWidth;
+		profileDeviceComboBox.SelectedIndexChanged += OnProfileDeviceChanged;
+		deviceNotifier.RenderDevicesChanged += ReloadDevices;
+		profileList.MouseUp += OnProfileListMouseUp;
+		profileList.SelectedIndexChanged += RefreshVoiceTree;
+		profileNameTextBox.TextChanged += OnProfileNameTextChanged;
+		profileVoiceList.MouseUp += OnProfileVoiceListMouseUp;
+		profileVoiceList.MouseDoubleClick += ShowSelectedVoice;
+		profileVoiceList.KeyDown += HandleDeleteKey2;
+		deleteProfileMenuItem.Click += OnDeleteProfileClick;
+		duplicateProfileMenuItem.Click += OnDuplicateProfileClick;
+		clearVoicesMenuItem.Click += OnClearVoicesClick;
+		removeVoiceMenuItem.Click += OnRemoveVoiceMenuClick;
+		testVoiceButton.Click += OnTestVoiceClick;
+		renameProfileButton.Click += OnRenameClicked;
+		renameProfileButton.Enabled = false;
+		addProfileButton.Click += OnAddProfileClick;
+		addProfileButton.Enabled = false;
 		// Runs once before subscribing so the list is filled even if VoiceOptionsChanged never
 		// fires.
 		RefreshVoiceList(null, EventArgs.Empty);
-		changeNotifier.VoiceOptionsChanged += RefreshVoiceList;
-		cancelButton3.Click += ResetFormFields;
-		okButton.Click += UpdateSelectedProfile;
-		okButton.Enabled = false;
+		speechEngine.VoiceOptionsChanged += RefreshVoiceList;
+		resetVoiceButton.Click += ResetFormFields;
+		addVoiceButton.Click += OnAddVoiceClick;
+		addVoiceButton.Enabled = false;
 		levelTrackBar.ValueChanged += UpdateValueLabel;
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void ReloadDevices(object sender, EventArgs e)
 	{
-		// Rebuilds the same list that voiceBindings wraps, keeping the "(default)" row first, and
+		// Rebuilds the same list that profileDeviceBindings wraps, keeping the "(default)" row first, and
 		// resets the binding list so the combo box shows the new list; the reset does not choose a
 		// device for the selected profile, which then gets its own device selected again.
-		userBuffer.Clear();
+		profileDevices.Clear();
 		AudioDevice defaultDevice = new AudioDevice();
 		defaultDevice.Name = "(default)";
 		defaultDevice.Identifier = null;
 		defaultDevice.IsActive = true;
-		userBuffer.Add(defaultDevice);
-		userBuffer.AddRange(reloadSource.GetRenderDevices()
+		profileDevices.Add(defaultDevice);
+		profileDevices.AddRange(deviceNotifier.GetRenderDevices()
 			.OrderBy(DelegateCache.Instance.IsVoiceMissing)
 			.ThenBy(DelegateCache.Instance.HasVoiceSet)
 			.ThenBy(DelegateCache.Instance.IsNotActive)
 			.ThenBy(DelegateCache.Instance.GetLabelOf));
-		_Rr1y2lVAaNff61O19IAskRerkQO.SelectedIndexChanged -= OnProfileDeviceChanged;
-		voiceBindings.ResetBindings();
-		_Rr1y2lVAaNff61O19IAskRerkQO.SelectedIndexChanged += OnProfileDeviceChanged;
+		profileDeviceComboBox.SelectedIndexChanged -= OnProfileDeviceChanged;
+		profileDeviceBindings.ResetBindings();
+		profileDeviceComboBox.SelectedIndexChanged += OnProfileDeviceChanged;
 		RefreshVoiceTree(sender, e);
 	}
 
@@ -130,15 +130,15 @@ public partial class MainForm : Form
 	{
 		// The "(none)" row is re-added first so index 0 keeps meaning no option after every
 		// refresh.
-		pendingActions.Clear();
-		pendingActions.Add("(none)");
-		pendingActions.AddRange(changeNotifier.VoiceOptions.ToArray());
-		stringBindings.ResetBindings();
+		voiceNameOptions.Clear();
+		voiceNameOptions.Add("(none)");
+		voiceNameOptions.AddRange(speechEngine.VoiceOptions.ToArray());
+		voiceNameBindings.ResetBindings();
 		// Enabled only when at least one real option exists beyond the "(none)" placeholder.
-		clearListButton.Enabled = pendingActions.Count > 1;
+		testVoiceButton.Enabled = voiceNameOptions.Count > 1;
 	}
 
-	private void OnVoiceListMouseUp(object sender, MouseEventArgs e)
+	private void OnProfileListMouseUp(object sender, MouseEventArgs e)
 	{
 		VoiceListItem2 item = default(VoiceListItem2);
 		if (e.Button != MouseButtons.Right)
@@ -146,7 +146,7 @@ public partial class MainForm : Form
 			return;
 		}
 		// A click on empty space shows no menu.
-		item = languageList.GetItemAt(e.X, e.Y) as VoiceListItem2;
+		item = profileList.GetItemAt(e.X, e.Y) as VoiceListItem2;
 		if (item == null)
 		{
 			return;
@@ -155,8 +155,8 @@ public partial class MainForm : Form
 		contextMenu.Tag = item;
 		// A voice still in use cannot be removed, so this item is disabled whenever MatchesVoice
 		// finds a reference to the profile.
-		menuItemSetDefault.Enabled = !MatchesVoice(item.Profile);
-		menuItemClearSelection.Enabled = true;
+		deleteProfileMenuItem.Enabled = !MatchesVoice(item.Profile);
+		duplicateProfileMenuItem.Enabled = true;
 		contextMenu.Show(Cursor.Position);
 	}
 
@@ -189,7 +189,7 @@ public partial class MainForm : Form
 		{
 			return true;
 		}
-		if (deviceCatalog.GetViewers().Any(matcher.MatchesParticipant))
+		if (viewerCache.GetViewers().Any(matcher.MatchesParticipant))
 		{
 			return true;
 		}

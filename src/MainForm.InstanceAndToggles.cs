@@ -34,16 +34,16 @@ public partial class MainForm : Form
         this.stopButton.Enabled = false;
 
         // Both buttons stay disabled on either path; this method never re-enables them.
-        if (this.changeNotifier.IsPaused)
+        if (this.speechEngine.IsPaused)
         {
             Log.Information("");
-            this.changeNotifier.Resume();
+            this.speechEngine.Resume();
             return;
         }
 
         this.speakButton.Text = "";
         Log.Information("");
-        this.changeNotifier.Pause();
+        this.speechEngine.Pause();
     }
 
     private async void StartSession()
@@ -61,23 +61,23 @@ public partial class MainForm : Form
 
         // Once the bus is initialized, later starts only re-enable it instead of initializing
         // again.
-        if (this.messageBus.IsInitialized)
+        if (this.eventSocketClient.IsInitialized)
         {
-            this.messageBus.Enable(true);
+            this.eventSocketClient.Enable(true);
             return;
         }
 
         this.startButton.Text = "";
-        await this.messageBus.InitializeAsync();
+        await this.eventSocketClient.InitializeAsync();
     }
 
     private async void ToggleConnection()
     {
         this.cancelButton2.Enabled = false;
 
-        // When no speech is in progress, the button toggles the connection; otherwise it stops
-        // speech and clears the queue without disconnecting.
-        if (!this.isSpeaking)
+        // When no countdown is running, the button toggles the connection; otherwise it stops
+        // the countdown and cancels the reconnect without disconnecting.
+        if (!this.refreshTimerRunning)
         {
             if (!this.connectionManager.IsRequestActive)
                 await this.connectionManager.ConnectAsync();
