@@ -85,8 +85,7 @@ public partial class ConnectionHandler
 }
 
 /// <summary>
-/// A viewer's contribution to a creator goal (AppCore.SpeakGoalContribution, which nothing raises
-/// in the first commit).
+/// A viewer's contribution to a creator goal (SpeakGoalContribution, which nothing raises).
 /// </summary>
 public class SpeakerInfo
 {
