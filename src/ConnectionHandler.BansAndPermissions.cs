@@ -22,23 +22,23 @@ public partial class ConnectionHandler
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void OnUserTimedOut(object sender, TimeoutRequest request)
 	{
-		ConnectionHandler._QEz4kCuIpjLB2o0RHMpmdkYpumM closure = new ConnectionHandler._QEz4kCuIpjLB2o0RHMpmdkYpumM();
-		closure._Pst9O3VshrhYwXq8wgTdvlqeeVo = request;
+		TimeoutCooldown cooldown = new TimeoutCooldown();
+		cooldown.request = request;
 		// The cooldown is recorded even when StopAndSkipOnTimeout is off; only the speech-stopping
 		// step below depends on that setting.
-		ViewerInfo2 viewer = this.cache.TimeoutViewerByName(bfm(closure._Pst9O3VshrhYwXq8wgTdvlqeeVo));
+		ViewerInfo2 viewer = this.cache.TimeoutViewerByName(bfm(cooldown.request));
 		if (viewer != null)
 		{
 			// AddOrUpdate keeps one expiry per viewer id; a repeat timeout replaces the stored
-			// time via the closure's update function, so the cooldown always reflects the latest
+			// time via the cooldown's Renew, so the cooldown always reflects the latest
 			// timeout.
-			this.cooldowns.AddOrUpdate(viewer.Id, DateTime.Now.AddSeconds(bfo(closure._Pst9O3VshrhYwXq8wgTdvlqeeVo)), new Func<string, DateTime, DateTime>(closure._5AbYpmgbA8qpf9rIzzBobTMGTTH));
+			this.cooldowns.AddOrUpdate(viewer.Id, DateTime.Now.AddSeconds(bfo(cooldown.request)), new Func<string, DateTime, DateTime>(cooldown.Renew));
 		}
 
 		if (this.settings.StopAndSkipOnTimeout)
 		{
-			PlaybackFlags voice = this.heartbeat.FindVoice(bfm(closure._Pst9O3VshrhYwXq8wgTdvlqeeVo), null);
-			this.RaiseMessageReceived(Module.t<string>(-1944456162), bey(Module.r<string>(1513098492), closure._Pst9O3VshrhYwXq8wgTdvlqeeVo, beo(voice) ? Module.q<string>(550052938) : string.Empty, bep(voice) ? bes(Module.p<string>(-1571193914), ber(voice)) : string.Empty));
+			PlaybackFlags voice = this.heartbeat.FindVoice(bfm(cooldown.request), null);
+			this.RaiseMessageReceived(Module.t<string>(-1944456162), bey(Module.r<string>(1513098492), cooldown.request, beo(voice) ? Module.q<string>(550052938) : string.Empty, bep(voice) ? bes(Module.p<string>(-1571193914), ber(voice)) : string.Empty));
 		}
 	}
 

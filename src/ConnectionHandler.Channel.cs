@@ -84,11 +84,11 @@ public partial class ConnectionHandler
     }
 
     /// <summary>A timeout's cooldown: a repeat timeout ends at its own duration from now.</summary>
-    private sealed class _QEz4kCuIpjLB2o0RHMpmdkYpumM
+    private sealed class TimeoutCooldown
     {
-        public TimeoutRequest _Pst9O3VshrhYwXq8wgTdvlqeeVo;
+        public TimeoutRequest request;
 
-        public DateTime _5AbYpmgbA8qpf9rIzzBobTMGTTH(string id, DateTime until) => DateTime.Now.AddSeconds(bfo(_Pst9O3VshrhYwXq8wgTdvlqeeVo));
+        public DateTime Renew(string id, DateTime until) => DateTime.Now.AddSeconds(bfo(request));
     }
 }
 

@@ -72,25 +72,25 @@ public static class TextExtractor
 }
 
 /// <summary>Alert template values: each property is a %name% of the alert texts.</summary>
-public class _9mj7f36p6snrRFKE5voRbTeelZq<TBits, TMessage>
+public class AnonymousCheerPayload<TBits, TMessage>
 {
     public TBits Bits { get; }
     public TMessage Message { get; }
 
-    public _9mj7f36p6snrRFKE5voRbTeelZq(TBits bits, TMessage message)
+    public AnonymousCheerPayload(TBits bits, TMessage message)
     {
         Bits = bits;
         Message = message;
     }
 }
 
-public class _mJ81SsnXLboxS3ra4vFx0abG5nH<TUser, TBits, TMessage>
+public class CheerPayload<TUser, TBits, TMessage>
 {
     public TUser User { get; }
     public TBits Bits { get; }
     public TMessage Message { get; }
 
-    public _mJ81SsnXLboxS3ra4vFx0abG5nH(TUser user, TBits bits, TMessage message)
+    public CheerPayload(TUser user, TBits bits, TMessage message)
     {
         User = user;
         Bits = bits;

@@ -8,7 +8,7 @@ public partial class ConnectionHandler
 	/// body, so the sender gets back control at the first await and any exception inside goes to
 	/// the captured context, not to the caller.
 	/// </summary>
-	private void HandleRedemptionAsync(object sender, _ryuvlEscsAxHh22eS5PJh1t9g9F e)
+	private void HandleRedemptionAsync(object sender, RedemptionEventArgs e)
 	{
 		RedemptionDispatchStateMachine stateMachine = default(RedemptionDispatchStateMachine);
 		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
@@ -113,18 +113,18 @@ public partial class ConnectionHandler
 		// unguarded, so it expects a non-null viewer.
 		if (bfh(bew(alert)))
 		{
-			_9mj7f36p6snrRFKE5voRbTeelZq<int, string> @is = new _9mj7f36p6snrRFKE5voRbTeelZq<int, string>(bex(bew(alert)), message);
+			AnonymousCheerPayload<int, string> anonymousCheer = new AnonymousCheerPayload<int, string>(bex(bew(alert)), message);
 			message = TemplateFormatter.Format(settings.events.GetRandomEventString(TwitchSpeaker.Enums.EventString.CheerAnon), new object[]
 			{
-				@is
+				anonymousCheer
 			});
 		}
 		else
 		{
-			_mJ81SsnXLboxS3ra4vFx0abG5nH<string, int, string> lc = new _mJ81SsnXLboxS3ra4vFx0abG5nH<string, int, string>(viewer.Display, bex(bew(alert)), message);
+			CheerPayload<string, int, string> cheer = new CheerPayload<string, int, string>(viewer.Display, bex(bew(alert)), message);
 			message = TemplateFormatter.Format(settings.events.GetRandomEventString(TwitchSpeaker.Enums.EventString.Cheer), new object[]
 			{
-				lc
+				cheer
 			});
 		}
 		// Uses the events voice, falling back to the default voice; with neither profile nor voice

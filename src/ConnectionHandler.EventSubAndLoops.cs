@@ -102,10 +102,10 @@ public partial class ConnectionHandler
 		return stateMachine.Builder.Task;
 	}
 
-	[AsyncStateMachine(typeof(_QzAlAvdgIeO8jVhRVcec5tJAx5v))]
+	[AsyncStateMachine(typeof(SendLoopStateMachine))]
 	private Task SendLoopAsync(CancellationToken token)
 	{
-		_QzAlAvdgIeO8jVhRVcec5tJAx5v stateMachine = default(_QzAlAvdgIeO8jVhRVcec5tJAx5v);
+		SendLoopStateMachine stateMachine = default(SendLoopStateMachine);
 		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
 		stateMachine.Owner = this;
 		stateMachine.State = -1;

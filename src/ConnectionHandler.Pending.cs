@@ -22,7 +22,7 @@ public partial class ConnectionHandler
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine machine) => Builder.SetStateMachine(machine);
     }
 
-    private struct _QzAlAvdgIeO8jVhRVcec5tJAx5v : IAsyncStateMachine
+    private struct SendLoopStateMachine : IAsyncStateMachine
     {
         public AsyncTaskMethodBuilder Builder;
         public ConnectionHandler Owner;
@@ -80,7 +80,7 @@ public partial class ConnectionHandler
     {
         public AsyncVoidMethodBuilder Builder;
         public ConnectionHandler Owner;
-        public _ryuvlEscsAxHh22eS5PJh1t9g9F Redemption;
+        public RedemptionEventArgs Redemption;
         public int State;
         void IAsyncStateMachine.MoveNext() => Builder.SetResult();
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine machine) => Builder.SetStateMachine(machine);
@@ -88,7 +88,7 @@ public partial class ConnectionHandler
 }
 
 /// <summary>The argument of the unwired redemption handler (HandleRedemptionAsync); nothing reads it.</summary>
-public class _ryuvlEscsAxHh22eS5PJh1t9g9F { }
+public class RedemptionEventArgs { }
 
 /// <summary>The operation SendMessageAsync hands its state machine; nothing reads it.</summary>
 public enum CacheAction { }
