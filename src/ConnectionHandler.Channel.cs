@@ -93,35 +93,35 @@ public partial class ConnectionHandler
 }
 
 /// <summary>Template values: each property is a %name% of the alert texts.</summary>
-public class TemplateValue<TUser>
+public class FollowPayload<TUser>
 {
     public TUser User { get; }
 
-    public TemplateValue(TUser user)
+    public FollowPayload(TUser user)
     {
         User = user;
     }
 }
 
-public class IdMessage<TLevel, TProgress>
+public class HypeTrainLevelPayload<TLevel, TProgress>
 {
     public TLevel Level { get; }
     public TProgress Progress { get; }
 
-    public IdMessage(TLevel level, TProgress progress)
+    public HypeTrainLevelPayload(TLevel level, TProgress progress)
     {
         Level = level;
         Progress = progress;
     }
 }
 
-public class ProgressEvent<TLevel, TContributors, TProgress>
+public class HypeTrainEndPayload<TLevel, TContributors, TProgress>
 {
     public TLevel Level { get; }
     public TContributors Contributors { get; }
     public TProgress Progress { get; }
 
-    public ProgressEvent(TLevel level, TContributors contributors, TProgress progress)
+    public HypeTrainEndPayload(TLevel level, TContributors contributors, TProgress progress)
     {
         Level = level;
         Contributors = contributors;
@@ -129,14 +129,14 @@ public class ProgressEvent<TLevel, TContributors, TProgress>
     }
 }
 
-public class PricedItem<TPoints, TUser, TReward, TMessage>
+public class RewardRedemptionPayload<TPoints, TUser, TReward, TMessage>
 {
     public TPoints Points { get; }
     public TUser User { get; }
     public TReward Reward { get; }
     public TMessage Message { get; }
 
-    public PricedItem(TPoints points, TUser user, TReward reward, TMessage message)
+    public RewardRedemptionPayload(TPoints points, TUser user, TReward reward, TMessage message)
     {
         Points = points;
         User = user;
@@ -145,13 +145,13 @@ public class PricedItem<TPoints, TUser, TReward, TMessage>
     }
 }
 
-public class GoalProgress<TTitle, TProgress, TTarget>
+public class GoalFinishedPayload<TTitle, TProgress, TTarget>
 {
     public TTitle Title { get; }
     public TProgress Progress { get; }
     public TTarget Target { get; }
 
-    public GoalProgress(TTitle title, TProgress progress, TTarget target)
+    public GoalFinishedPayload(TTitle title, TProgress progress, TTarget target)
     {
         Title = title;
         Progress = progress;

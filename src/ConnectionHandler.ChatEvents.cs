@@ -98,12 +98,12 @@ public class CheerPayload<TUser, TBits, TMessage>
     }
 }
 
-public class EventPayload<TUser, TViewers>
+public class RaidPayload<TUser, TViewers>
 {
     public TUser User { get; }
     public TViewers Viewers { get; }
 
-    public EventPayload(TUser user, TViewers viewers)
+    public RaidPayload(TUser user, TViewers viewers)
     {
         User = user;
         Viewers = viewers;
@@ -126,7 +126,7 @@ public class GiftBombPayload<TUser, TCount, TTotal, TTier>
     }
 }
 
-public class EventPayload2<TUser, TMonths, TStreak, TTier, TMessage>
+public class ResubPayload<TUser, TMonths, TStreak, TTier, TMessage>
 {
     public TUser User { get; }
     public TMonths Months { get; }
@@ -134,7 +134,7 @@ public class EventPayload2<TUser, TMonths, TStreak, TTier, TMessage>
     public TTier Tier { get; }
     public TMessage Message { get; }
 
-    public EventPayload2(TUser user, TMonths months, TStreak streak, TTier tier, TMessage message)
+    public ResubPayload(TUser user, TMonths months, TStreak streak, TTier tier, TMessage message)
     {
         User = user;
         Months = months;
@@ -144,14 +144,14 @@ public class EventPayload2<TUser, TMonths, TStreak, TTier, TMessage>
     }
 }
 
-public class FormatArguments<TUser, TTier, TPlan, TRecipient>
+public class GiftSubPayload<TUser, TTier, TPlan, TRecipient>
 {
     public TUser User { get; }
     public TTier Tier { get; }
     public TPlan Plan { get; }
     public TRecipient Recipient { get; }
 
-    public FormatArguments(TUser user, TTier tier, TPlan plan, TRecipient recipient)
+    public GiftSubPayload(TUser user, TTier tier, TPlan plan, TRecipient recipient)
     {
         User = user;
         Tier = tier;
@@ -160,13 +160,13 @@ public class FormatArguments<TUser, TTier, TPlan, TRecipient>
     }
 }
 
-public class SpeechRequest<TUser, TTier, TMessage>
+public class SubPayload<TUser, TTier, TMessage>
 {
     public TUser User { get; }
     public TTier Tier { get; }
     public TMessage Message { get; }
 
-    public SpeechRequest(TUser user, TTier tier, TMessage message)
+    public SubPayload(TUser user, TTier tier, TMessage message)
     {
         User = user;
         Tier = tier;

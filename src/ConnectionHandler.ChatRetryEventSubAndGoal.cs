@@ -74,7 +74,7 @@ public partial class ConnectionHandler
 
     RaiseMessageReceived(Module.p<string>(1162081682), string.Format(Module.p<string>(509838647), contribution.GetDescription(), contribution.GetUserName(), contribution.GetAmount()));
 
-    LogRecord<string, string, string, int, int, string> record = new LogRecord<string, string, string, int, int, string>(
+    GoalContributionPayload<string, string, string, int, int, string> record = new GoalContributionPayload<string, string, string, int, int, string>(
       GetDisplayName(viewer),
       string.Format(Module.q<string>(-1625419813), contribution.GetAmount()),
       contribution.GetDescription(),

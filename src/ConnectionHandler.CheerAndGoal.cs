@@ -207,7 +207,7 @@ public partial class ConnectionHandler
 		}
 		RaiseMessageReceived(Module.t<string>(-1944456162), bfk(Module.r<string>(-568497390), bfi(finished), bfj(finished)));
 		// Built from e, which is the same object as finished.
-		GoalProgress<string, string, int> progress = new GoalProgress<string, string, int>(bfi(e), bes(Module.q<string>(-1625419813), bfj(e)), bfl(e));
+		GoalFinishedPayload<string, string, int> progress = new GoalFinishedPayload<string, string, int>(bfi(e), bes(Module.q<string>(-1625419813), bfj(e)), bfl(e));
 		string text = TemplateFormatter.Format(settings.events.GetRandomEventString(TwitchSpeaker.Enums.EventString.GoalFinished), new object[]
 		{
 			progress

@@ -57,7 +57,7 @@ public partial class ConnectionHandler
 
         string text = TemplateFormatter.Format(
                             settings.events.GetRandomEventString(EventString.Follow),
-                            new object[] { new TemplateValue<string>(GetDisplayName(follower)) });
+                            new object[] { new FollowPayload<string>(GetDisplayName(follower)) });
 
         VoiceProfile voice = clock.FindProfile(settings.events.Voice,
                                              new Guid?[] { settings.DefaultVoice });
@@ -126,7 +126,7 @@ public partial class ConnectionHandler
         if (!settings.events.Speak)
             return;
 
-        var level = new IdMessage<int, string>(data.GetAmount(),
+        var level = new HypeTrainLevelPayload<int, string>(data.GetAmount(),
                                                _queueTime.ToString(""));
 
         string text = TemplateFormatter.Format(

@@ -36,7 +36,7 @@ public partial class ConnectionHandler
 
         string recipientName = GetDisplayName(recipient);
         // The message fills both the second and third format slots, so a template may use either.
-        var arguments = new FormatArguments<string, string, string, string>(gifterName, message, message, recipientName);
+        var arguments = new GiftSubPayload<string, string, string, string>(gifterName, message, message, recipientName);
 
         string template = chatEvent.IsAnonymous()
             ? settings.events.GetRandomEventString(EventString.GiftSubAnon)

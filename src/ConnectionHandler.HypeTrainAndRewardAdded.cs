@@ -31,7 +31,7 @@ public partial class ConnectionHandler
 
 		// The level, contributor count and fraction (for example 0.5) are captured before the
 		// reset below, so the end template sees final values.
-		var progress = new ProgressEvent<int, int, string>(_messagesPlaying, pendingRequests.Count, _queueTime.ToString("0.####"));
+		var progress = new HypeTrainEndPayload<int, int, string>(_messagesPlaying, pendingRequests.Count, _queueTime.ToString("0.####"));
 		var speakMessage = TemplateFormatter.Format(settings.events.GetRandomEventString(EventString.HypeTrainEnded), new object[] { progress });
 
 		// Counters reset once the end announcement is made, even when nothing is spoken (no
@@ -116,7 +116,7 @@ public partial class ConnectionHandler
 			Interlocked.Exchange(ref _messagesPlaying, chat.GetLevel());
 			RaiseMessageReceived("", string.Format("", _queueTime, _messagesPlaying));
 
-			var level = new IdMessage<int, string>(_messagesPlaying, _queueTime.ToString("0.####"));
+			var level = new HypeTrainLevelPayload<int, string>(_messagesPlaying, _queueTime.ToString("0.####"));
 			speakMessage = TemplateFormatter.Format(settings.events.GetRandomEventString(EventString.HypeTrainLevelUp), new object[] { level });
 		}
 		else

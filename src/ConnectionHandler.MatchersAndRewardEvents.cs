@@ -111,7 +111,7 @@ public class SpeakerInfo
 }
 
 /// <summary>Template values of a goal contribution: each property is a %name% of the alert text.</summary>
-public class LogRecord<TUser, TAmount, TGoal, TCurrent, TTarget, TPercent>
+public class GoalContributionPayload<TUser, TAmount, TGoal, TCurrent, TTarget, TPercent>
 {
     public TUser User { get; }
     public TAmount Amount { get; }
@@ -120,7 +120,7 @@ public class LogRecord<TUser, TAmount, TGoal, TCurrent, TTarget, TPercent>
     public TTarget Target { get; }
     public TPercent Percent { get; }
 
-    public LogRecord(TUser user, TAmount amount, TGoal goal, TCurrent current, TTarget target, TPercent percent)
+    public GoalContributionPayload(TUser user, TAmount amount, TGoal goal, TCurrent current, TTarget target, TPercent percent)
     {
         User = user;
         Amount = amount;

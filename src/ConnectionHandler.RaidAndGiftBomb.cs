@@ -22,7 +22,7 @@ public partial class ConnectionHandler
         if (settings.events.RaidMinRaiders > 0 && settings.events.RaidMinRaiders > raid.GetViewerCount())
             return;
 
-        var payload = new EventPayload<string, int>(GetDisplayName(viewer), raid.GetViewerCount());
+        var payload = new RaidPayload<string, int>(GetDisplayName(viewer), raid.GetViewerCount());
         var raidMessage = TemplateFormatter.Format(settings.events.GetRandomEventString(EventString.Raid), new object[] { payload });
         RaiseMessageReceived(Module.t<string>(-1944456162), string.Format(Module.p<string>(-1710523947), viewer.Display, raid.GetViewerCount()));
         RaiseMessageReceived(Module.r<string>(-1638714972), Module.q<string>(1670718670) + raidMessage + Module.t<string>(-493363171));

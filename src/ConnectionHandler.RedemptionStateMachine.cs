@@ -171,7 +171,7 @@ public partial class ConnectionHandler
             // line. The return statements prevent double speech.
             if (!reward.HasMessages && owner.settings.channelPoints.SpeakGeneric)
             {
-                var item = new PricedItem<int, string, string, string>(
+                var item = new RewardRedemptionPayload<int, string, string, string>(
                     GetPayloadCount(GetPayload(redemption)),
                     SecondText(redemption),
                     GetPayloadText(GetPayload(redemption)),
@@ -266,7 +266,7 @@ public partial class ConnectionHandler
             {
                 // Unlike the generic path, which passes SecondText, this path passes key (the name
                 // from GetViewerName) to the template.
-                var item = new PricedItem<int, string, string, string>(
+                var item = new RewardRedemptionPayload<int, string, string, string>(
                     GetPayloadCount(GetPayload(redemption)),
                     key,
                     GetPayloadText(GetPayload(redemption)),

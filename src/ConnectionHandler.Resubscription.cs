@@ -75,7 +75,7 @@ public partial class ConnectionHandler
             message = string.Empty;
         }
 
-        var payload = new EventPayload2<string, int, int, string, string>(spokenName, e.GetCumulativeMonths(), e.GetStreakMonths(), tier, message);
+        var payload = new ResubPayload<string, int, int, string, string>(spokenName, e.GetCumulativeMonths(), e.GetStreakMonths(), tier, message);
 
         string template;
         // The template is chosen from the raw message, so a message emptied by the filters still

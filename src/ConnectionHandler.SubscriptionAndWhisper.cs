@@ -68,7 +68,7 @@ public partial class ConnectionHandler
 			RaiseMessageReceived(Module.s<string>(-840426545), string.Format(Module.s<string>(1662395420), viewer.Display, wordCount, message));
 			message = string.Empty;
 		}
-		SpeechRequest<string, string, string> request = new SpeechRequest<string, string, string>(viewerName, tier, message);
+		SubPayload<string, string, string> payload = new SubPayload<string, string, string>(viewerName, tier, message);
 
 		string template;
 		// The template is chosen from the original message, not the filtered one. A message that
@@ -83,7 +83,7 @@ public partial class ConnectionHandler
 		}
 		string text = TemplateFormatter.Format(template, new object[]
 		{
-			request
+			payload
 		});
 
 		RaiseMessageReceived(Module.t<string>(-1944456162), string.Concat(new string[]
