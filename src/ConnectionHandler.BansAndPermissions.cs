@@ -15,8 +15,8 @@ public partial class ConnectionHandler
 			return;
 		}
 
-		voice = heartbeat.FindVoice(bfm(request), null);
-		this.RaiseMessageReceived(Module.s<string>(869557189), bet(bfn(request), Module.q<string>(493314693), beo(voice) ? Module.q<string>(550052938) : string.Empty, bep(voice) ? bes(Module.p<string>(-1571193914), ber(voice)) : string.Empty));
+		voice = heartbeat.FindVoice(GetTargetLogin(request), null);
+		this.RaiseMessageReceived(Module.s<string>(869557189), Concatenate(GetTargetLogin(request), Module.q<string>(493314693), IsPlaying(voice) ? Module.q<string>(550052938) : string.Empty, IsPaused(voice) ? FormatText(Module.p<string>(-1571193914), GetLoopCount(voice)) : string.Empty));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -26,19 +26,19 @@ public partial class ConnectionHandler
 		cooldown.request = request;
 		// The cooldown is recorded even when StopAndSkipOnTimeout is off; only the speech-stopping
 		// step below depends on that setting.
-		ViewerInfo2 viewer = this.cache.TimeoutViewerByName(bfm(cooldown.request));
+		ViewerInfo2 viewer = this.cache.TimeoutViewerByName(GetTargetLogin(cooldown.request));
 		if (viewer != null)
 		{
 			// AddOrUpdate keeps one expiry per viewer id; a repeat timeout replaces the stored
 			// time via the cooldown's Renew, so the cooldown always reflects the latest
 			// timeout.
-			this.cooldowns.AddOrUpdate(viewer.Id, DateTime.Now.AddSeconds(bfo(cooldown.request)), new Func<string, DateTime, DateTime>(cooldown.Renew));
+			this.cooldowns.AddOrUpdate(viewer.Id, DateTime.Now.AddSeconds(GetDuration(cooldown.request)), new Func<string, DateTime, DateTime>(cooldown.Renew));
 		}
 
 		if (this.settings.StopAndSkipOnTimeout)
 		{
-			PlaybackFlags voice = this.heartbeat.FindVoice(bfm(cooldown.request), null);
-			this.RaiseMessageReceived(Module.t<string>(-1944456162), bey(Module.r<string>(1513098492), cooldown.request, beo(voice) ? Module.q<string>(550052938) : string.Empty, bep(voice) ? bes(Module.p<string>(-1571193914), ber(voice)) : string.Empty));
+			PlaybackFlags voice = this.heartbeat.FindVoice(GetTargetLogin(cooldown.request), null);
+			this.RaiseMessageReceived(Module.t<string>(-1944456162), FormatText(Module.r<string>(1513098492), cooldown.request, IsPlaying(voice) ? Module.q<string>(550052938) : string.Empty, IsPaused(voice) ? FormatText(Module.p<string>(-1571193914), GetLoopCount(voice)) : string.Empty));
 		}
 	}
 
@@ -55,7 +55,7 @@ public partial class ConnectionHandler
 		string text = viewer.Display;
 		// The nickname is used only when one is set and swapping is enabled; otherwise the display
 		// name is spoken.
-		if (!bfc(viewer.Nickname) && settings.SwapNameWithNickname)
+		if (!IsEmpty(viewer.Nickname) && settings.SwapNameWithNickname)
 		{
 			text = viewer.Nickname;
 		}
@@ -68,27 +68,27 @@ public partial class ConnectionHandler
 	/// </summary>
 	private bool HasPermission(ViewerInfo2 viewer)
 	{
-		if (viewer.Role == ViewerRole.Broadcaster && bfp(settings.customCommands.Permissions, UserRole.Broadcaster))
+		if (viewer.Role == ViewerRole.Broadcaster && HasRole(settings.customCommands.Permissions, UserRole.Broadcaster))
 		{
 			return true;
 		}
-		if (viewer.Role == ViewerRole.Moderator && bfp(settings.customCommands.Permissions, UserRole.Moderator))
+		if (viewer.Role == ViewerRole.Moderator && HasRole(settings.customCommands.Permissions, UserRole.Moderator))
 		{
 			return true;
 		}
-		if (viewer.Subscribed && bfp(settings.customCommands.Permissions, UserRole.Subscriber))
+		if (viewer.Subscribed && HasRole(settings.customCommands.Permissions, UserRole.Subscriber))
 		{
 			return true;
 		}
-		if (viewer.Role == ViewerRole.Vip && bfp(settings.customCommands.Permissions, UserRole.Vip))
+		if (viewer.Role == ViewerRole.Vip && HasRole(settings.customCommands.Permissions, UserRole.Vip))
 		{
 			return true;
 		}
-		if (viewer.Regular && bfp(settings.customCommands.Permissions, UserRole.Regular))
+		if (viewer.Regular && HasRole(settings.customCommands.Permissions, UserRole.Regular))
 		{
 			return true;
 		}
-		return bfp(settings.customCommands.Permissions, UserRole.Viewer);
+		return HasRole(settings.customCommands.Permissions, UserRole.Viewer);
 	}
 
 	private void IgnoreEvent3(object sender, string value)

@@ -32,15 +32,14 @@ public partial class ConnectionHandler
     private void OnTimeoutRequested(object sender, TimeoutRequest request) => OnUserTimedOut(sender, request);
 
     /// <summary>The viewer's login: speech finds a viewer's messages by it (ShortName).</summary>
-    internal static string bfm(ModerationEventData request) => request.TargetUserLogin;
-    internal static string bfn(ModerationEventData request) => request.TargetUserLogin;
-    internal static long bfo(ModerationEventData request) => request.Duration;
-    internal static bool beo(PlaybackFlags voice) => voice.IsPlaying;
-    internal static bool bep(PlaybackFlags voice) => voice.IsPaused;
-    internal static int ber(PlaybackFlags voice) => voice.LoopCount;
-    internal static string bfi(GoalEventArgs goal) => goal.Title;
-    internal static int bfj(GoalEventArgs goal) => goal.ContributedAmount;
-    internal static int bfl(GoalEventArgs goal) => goal.TargetAmount;
+    internal static string GetTargetLogin(ModerationEventData request) => request.TargetUserLogin;
+    internal static long GetDuration(ModerationEventData request) => request.Duration;
+    internal static bool IsPlaying(PlaybackFlags voice) => voice.IsPlaying;
+    internal static bool IsPaused(PlaybackFlags voice) => voice.IsPaused;
+    internal static int GetLoopCount(PlaybackFlags voice) => voice.LoopCount;
+    internal static string GetTitle(GoalEventArgs goal) => goal.Title;
+    internal static int GetContributedAmount(GoalEventArgs goal) => goal.ContributedAmount;
+    internal static int GetTargetAmount(GoalEventArgs goal) => goal.TargetAmount;
 
     private partial struct ConfiguredAwaitRunner
     {
@@ -60,12 +59,12 @@ public partial class ConnectionHandler
         public ConnectionHandler owner;
         public RedemptionContext redemption;
 
-        public bool IsSameReward(Character reward) => reward.Id == GetDetail(GetPayload(redemption));
+        public bool IsSameReward(Character reward) => reward.Id == GetRewardId(GetReward(redemption));
 
         /// <summary>The redeemed reward as the channel lists it.</summary>
         public async Task<ChannelResponse> FetchRewardAsync()
         {
-            return (await owner.requestSink.GetRewardsAsync(owner.LastEnvelope.Login, false, GetDetail(GetPayload(redemption))).ConfigureAwait(false)).FirstOrDefault();
+            return (await owner.requestSink.GetRewardsAsync(owner.LastEnvelope.Login, false, GetRewardId(GetReward(redemption))).ConfigureAwait(false)).FirstOrDefault();
         }
     }
 
@@ -88,7 +87,7 @@ public partial class ConnectionHandler
     {
         public TimeoutRequest request;
 
-        public DateTime Renew(string id, DateTime until) => DateTime.Now.AddSeconds(bfo(request));
+        public DateTime Renew(string id, DateTime until) => DateTime.Now.AddSeconds(GetDuration(request));
     }
 }
 

@@ -53,14 +53,14 @@ public partial class ConnectionHandler
 
     private void OnCheerEvent(object sender, CheerEvent bomb) => OnGiftBomb(bomb);
 
-    private static ChatContext bew(AlertSink alert) => alert._KmDedscD2d2MTIqRMMaWDLOdgGS();
-    private static int bex(ChatContext message) => message.Bits;
-    private static string bez(ChatContext message) => message.Message;
-    private static List<Emote> bfd(ChatContext message) => message.Emotes;
-    private static List<BannedWord> bfe(ChatContext message) => message.CheerEmotes;
-    private static bool bfh(ChatContext message) => message._suSLeid7dYuKUov3HFGxBQnKwjl();
-    private static bool bgj(ChatContext message) => message.IsAction;
-    private static bool bgm(ChatContext message) => message.IsHighlighted;
+    private static ChatContext GetContext(AlertSink alert) => alert._KmDedscD2d2MTIqRMMaWDLOdgGS();
+    private static int GetBits(ChatContext message) => message.Bits;
+    private static string GetMessageText(ChatContext message) => message.Message;
+    private static List<Emote> GetEmotes(ChatContext message) => message.Emotes;
+    private static List<BannedWord> GetCheerEmotes(ChatContext message) => message.CheerEmotes;
+    private static bool IsAnonymous(ChatContext message) => message._suSLeid7dYuKUov3HFGxBQnKwjl();
+    private static bool IsAction(ChatContext message) => message.IsAction;
+    private static bool IsHighlighted(ChatContext message) => message.IsHighlighted;
 }
 
 /// <summary>A subscription plan as it is spoken: Prime, or Tier 1 to 3 for 1000, 2000 and 3000.</summary>

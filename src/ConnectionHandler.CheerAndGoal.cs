@@ -58,62 +58,62 @@ public partial class ConnectionHandler
 		}
 		// A positive minimum rejects a cheer whose amount is below it; zero or less turns the
 		// check off and an amount equal to the minimum passes.
-		if (settings.events.CheerMinAmount > 0 && settings.events.CheerMinAmount > bex(bew(alert)))
+		if (settings.events.CheerMinAmount > 0 && settings.events.CheerMinAmount > GetBits(GetContext(alert)))
 		{
-			RaiseMessageReceived(Module.r<string>(-1638714972), bey(Module.s<string>(2132893324), viewer != null ? bbv(Module.t<string>(2082701102), viewer.Display) : string.Empty, bex(bew(alert)), settings.events.CheerMinAmount));
+			RaiseMessageReceived(Module.r<string>(-1638714972), FormatText(Module.s<string>(2132893324), viewer != null ? Concatenate(Module.t<string>(2082701102), viewer.Display) : string.Empty, GetBits(GetContext(alert)), settings.events.CheerMinAmount));
 			return;
 		}
 		// Each later filter runs only while the message is still non-empty, so one that clears the
 		// text skips the rest, yet the cheer is still announced with its amount.
 		// The emotes' places count from the start of the message as sent, so they are taken out
 		// before it is trimmed or a word is removed.
-		string message = bez(bew(alert));
-		if (!bfc(message))
+		string message = GetMessageText(GetContext(alert));
+		if (!IsEmpty(message))
 		{
-			ApplyEmoteFilters(bfd(bew(alert)), bfe(bew(alert)), ref message);
+			ApplyEmoteFilters(GetEmotes(GetContext(alert)), GetCheerEmotes(GetContext(alert)), ref message);
 		}
-		message = bfa(message);
+		message = Trim(message);
 		// A bad-word hit drops the whole text instead of masking it.
 		if (TryFilterBadWords(ref message))
 		{
-			RaiseMessageReceived(Module.q<string>(1285788472), bfb(Module.s<string>(1432993768), viewer != null ? bbv(Module.q<string>(228282870), viewer.Display) : string.Empty, Module.p<string>(159286538)));
+			RaiseMessageReceived(Module.q<string>(1285788472), Concatenate(Module.s<string>(1432993768), viewer != null ? Concatenate(Module.q<string>(228282870), viewer.Display) : string.Empty, Module.p<string>(159286538)));
 			message = string.Empty;
 		}
-		if (!bfc(message) && settings.UrlFilter != UrlFilterMode.None)
+		if (!IsEmpty(message) && settings.UrlFilter != UrlFilterMode.None)
 		{
 			// Nothing is done when the search returns -1; any other index counts as a link.
-			int index = bff(message, Module.p<string>(872380096));
+			int index = IndexOf(message, Module.p<string>(872380096));
 			if (index > -1)
 			{
 				// Every mode other than None and Strip drops the whole text; Strip keeps only what
 				// comes before the link.
 				if (settings.UrlFilter != UrlFilterMode.Strip)
 				{
-					RaiseMessageReceived(Module.p<string>(775208168), bfb(Module.r<string>(1679861658), viewer != null ? bbv(Module.q<string>(228282870), viewer.Display) : string.Empty, Module.p<string>(-2126462074)));
+					RaiseMessageReceived(Module.p<string>(775208168), Concatenate(Module.r<string>(1679861658), viewer != null ? Concatenate(Module.q<string>(228282870), viewer.Display) : string.Empty, Module.p<string>(-2126462074)));
 					message = string.Empty;
 				}
 				else
 				{
-					RaiseMessageReceived(Module.p<string>(775208168), bfb(Module.p<string>(444965622), viewer != null ? bbv(Module.s<string>(-792892331), viewer.Display) : string.Empty, Module.q<string>(172304664)));
+					RaiseMessageReceived(Module.p<string>(775208168), Concatenate(Module.p<string>(444965622), viewer != null ? Concatenate(Module.s<string>(-792892331), viewer.Display) : string.Empty, Module.q<string>(172304664)));
 					// The link and all text after it are cut, so a link at index 0 leaves an empty
 					// message.
-					message = bfg(message, 0, index);
+					message = Substring(message, 0, index);
 				}
 			}
 		}
 		int wordCount;
 		// The text is dropped whole rather than cut to the limit; wordCount is only reported.
-		if (!bfc(message) && ExceedsWordLimit(message, out wordCount))
+		if (!IsEmpty(message) && ExceedsWordLimit(message, out wordCount))
 		{
-			RaiseMessageReceived(Module.s<string>(-840426545), bey(Module.s<string>(-73820310), viewer != null ? bbv(Module.s<string>(-792892331), viewer.Display) : string.Empty, wordCount, message));
+			RaiseMessageReceived(Module.s<string>(-840426545), FormatText(Module.s<string>(-73820310), viewer != null ? Concatenate(Module.s<string>(-792892331), viewer.Display) : string.Empty, wordCount, message));
 			message = string.Empty;
 		}
-		RaiseMessageReceived(Module.r<string>(657381950), bey(Module.r<string>(-928836352), viewer == null ? Module.t<string>(1056796695) : (viewer.Display ?? ""), bex(bew(alert)), message));
+		RaiseMessageReceived(Module.r<string>(657381950), FormatText(Module.r<string>(-928836352), viewer == null ? Module.t<string>(1056796695) : (viewer.Display ?? ""), GetBits(GetContext(alert)), message));
 		// The anonymous branch never reads viewer, while the named branch reads viewer.Display
 		// unguarded, so it expects a non-null viewer.
-		if (bfh(bew(alert)))
+		if (IsAnonymous(GetContext(alert)))
 		{
-			AnonymousCheerPayload<int, string> anonymousCheer = new AnonymousCheerPayload<int, string>(bex(bew(alert)), message);
+			AnonymousCheerPayload<int, string> anonymousCheer = new AnonymousCheerPayload<int, string>(GetBits(GetContext(alert)), message);
 			message = TemplateFormatter.Format(settings.events.GetRandomEventString(TwitchSpeaker.Enums.EventString.CheerAnon), new object[]
 			{
 				anonymousCheer
@@ -121,7 +121,7 @@ public partial class ConnectionHandler
 		}
 		else
 		{
-			CheerPayload<string, int, string> cheer = new CheerPayload<string, int, string>(viewer.Display, bex(bew(alert)), message);
+			CheerPayload<string, int, string> cheer = new CheerPayload<string, int, string>(viewer.Display, GetBits(GetContext(alert)), message);
 			message = TemplateFormatter.Format(settings.events.GetRandomEventString(TwitchSpeaker.Enums.EventString.Cheer), new object[]
 			{
 				cheer
@@ -158,8 +158,8 @@ public partial class ConnectionHandler
 		}
 		catch (SpeechMessageException)
 		{
-			bea(bfb(voice.Name, Module.t<string>(-1412376191), viewer?.Display));
-			RaiseMessageReceived(Module.p<string>(775208168), bfb(voice.Name, Module.r<string>(-783654505), viewer?.Display));
+			LogDebug(Concatenate(voice.Name, Module.t<string>(-1412376191), viewer?.Display));
+			RaiseMessageReceived(Module.p<string>(775208168), Concatenate(voice.Name, Module.r<string>(-783654505), viewer?.Display));
 		}
 	}
 
@@ -205,9 +205,9 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		RaiseMessageReceived(Module.t<string>(-1944456162), bfk(Module.r<string>(-568497390), bfi(finished), bfj(finished)));
+		RaiseMessageReceived(Module.t<string>(-1944456162), FormatText(Module.r<string>(-568497390), GetTitle(finished), GetContributedAmount(finished)));
 		// Built from e, which is the same object as finished.
-		GoalFinishedPayload<string, string, int> progress = new GoalFinishedPayload<string, string, int>(bfi(e), bes(Module.q<string>(-1625419813), bfj(e)), bfl(e));
+		GoalFinishedPayload<string, string, int> progress = new GoalFinishedPayload<string, string, int>(GetTitle(e), FormatText(Module.q<string>(-1625419813), GetContributedAmount(e)), GetTargetAmount(e));
 		string text = TemplateFormatter.Format(settings.events.GetRandomEventString(TwitchSpeaker.Enums.EventString.GoalFinished), new object[]
 		{
 			progress
@@ -228,7 +228,7 @@ public partial class ConnectionHandler
 		Guid? id = RandomTokenGenerator.FirstNonEmptyGuid(audioDevice.AudioDevice, settings.textToSpeech.DeviceGuid);
 		LogContext context = new LogContext
 		{
-			Type = bbv(Module.p<string>(-858100356), bfi(e)),
+			Type = Concatenate(Module.p<string>(-858100356), GetTitle(e)),
 			Source = e,
 			Voice = voice,
 			Text = text
@@ -240,8 +240,8 @@ public partial class ConnectionHandler
 		}
 		catch (SpeechMessageException)
 		{
-			bea(bbv(voice.Name, Module.s<string>(-219180206)));
-			RaiseMessageReceived(Module.r<string>(-1638714972), bbv(voice.Name, Module.t<string>(-398876819)));
+			LogDebug(Concatenate(voice.Name, Module.s<string>(-219180206)));
+			RaiseMessageReceived(Module.r<string>(-1638714972), Concatenate(voice.Name, Module.t<string>(-398876819)));
 		}
 	}
 }

@@ -31,11 +31,11 @@ public partial class ConnectionHandler
 			{
 				// A role absent from the payload is left unchanged; only roles the message names
 				// are touched.
-				if (!bgn(payload, role.Key))
+				if (!HasKey(payload, role.Key))
 				{
 					continue;
 				}
-				var state = bgp(payload[role.Key]);
+				var state = ToText(payload[role.Key]);
 				if (state == Module.t<string>(-719377575))
 				{
 					// Removing a role's permission is skipped entirely, for all remaining roles
@@ -66,11 +66,11 @@ public partial class ConnectionHandler
 
 		if (messageType == Module.r<string>(1394729275))
 		{
-			if (!bgn(payload, Module.t<string>(1749795311)))
+			if (!HasKey(payload, Module.t<string>(1749795311)))
 			{
 				return;
 			}
-			var state = bgp(payload[Module.p<string>(202942901)]);
+			var state = ToText(payload[Module.p<string>(202942901)]);
 			if (state == Module.r<string>(1699155359))
 			{
 				// The checks make a repeated on or off message a no-op that raises no second
@@ -112,8 +112,8 @@ public partial class ConnectionHandler
 
 		if (messageType == Module.t<string>(537641974))
 		{
-			var state = bgp(payload[Module.r<string>(-1901946643)]);
-			var name = bgk(payload[Module.p<string>(1866026084)]);
+			var state = ToText(payload[Module.r<string>(-1901946643)]);
+			var name = ToText(payload[Module.p<string>(1866026084)]);
 			var userId = payload[Module.r<string>(596557154)]?.Value<int?>();
 			ViewerInfo2 viewer = null;
 			// An id takes precedence over a name; the name is only used when no id came with the
@@ -169,7 +169,7 @@ public partial class ConnectionHandler
 
 		if (messageType == Module.s<string>(-941969774))
 		{
-			command.Name = bgp(payload[Module.s<string>(-941969774)]);
+			command.Name = ToText(payload[Module.s<string>(-941969774)]);
 			// This one name clears the ignored-voices profile; an unknown name leaves the current
 			// profile in place.
 			if (string.Equals(command.Name, Module.s<string>(-1270742131), StringComparison.CurrentCultureIgnoreCase))
@@ -187,11 +187,11 @@ public partial class ConnectionHandler
 
 		if (messageType == Module.p<string>(-651886047))
 		{
-			if (!bgn(payload, Module.p<string>(-651886047)))
+			if (!HasKey(payload, Module.p<string>(-651886047)))
 			{
 				return;
 			}
-			var state = bgp(payload[Module.t<string>(2087628435)]);
+			var state = ToText(payload[Module.t<string>(2087628435)]);
 			if (state == Module.r<string>(-1603407945))
 			{
 				if (!settings.SayEverything)
@@ -213,11 +213,11 @@ public partial class ConnectionHandler
 
 		if (messageType == Module.r<string>(1711905599))
 		{
-			var user = bgp(payload[Module.q<string>(-1400746950)]);
-			var voiceName = bgp(payload[Module.q<string>(1966988985)]);
-			var text = bgp(payload[Module.t<string>(1456654994)]);
+			var user = ToText(payload[Module.q<string>(-1400746950)]);
+			var voiceName = ToText(payload[Module.q<string>(1966988985)]);
+			var text = ToText(payload[Module.t<string>(1456654994)]);
 			// Filtering is off unless the message carries the flag and it is true.
-			var filter = bgn(payload, Module.p<string>(-196708165)) && payload.Value<bool>(Module.q<string>(-227903207));
+			var filter = HasKey(payload, Module.p<string>(-196708165)) && payload.Value<bool>(Module.q<string>(-227903207));
 			if (string.IsNullOrEmpty(user) || string.IsNullOrEmpty(voiceName) || string.IsNullOrEmpty(text))
 			{
 				return;
@@ -253,7 +253,7 @@ public partial class ConnectionHandler
 			}
 			catch (SpeechMessageException)
 			{
-				bea(string.Concat(voice.Name, Module.q<string>(-33708797), user));
+				LogDebug(string.Concat(voice.Name, Module.q<string>(-33708797), user));
 				RaiseMessageReceived(Module.t<string>(-381717856), string.Concat(voice.Name, Module.r<string>(684513973), user));
 			}
 			return;

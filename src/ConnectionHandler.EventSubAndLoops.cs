@@ -15,7 +15,7 @@ public partial class ConnectionHandler
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void OnConnected(object sender, EventArgs e)
 	{
-		bec(Module.t<string>(-197672485));
+		LogInformation(Module.t<string>(-197672485));
 		// A successful connect resets the reconnect delay to 2 seconds, so the next drop starts
 		// its backoff from the short interval again.
 		retryTimer.Interval = TimeSpan.FromSeconds(2.0).TotalMilliseconds;
@@ -38,7 +38,7 @@ public partial class ConnectionHandler
 				RetryCount = (int)TimeSpan.FromMilliseconds(retryTimer.Interval).TotalSeconds
 			});
 		}
-		bec(Module.s<string>(1777221043));
+		LogInformation(Module.s<string>(1777221043));
 		// Neither a deliberate close nor the flag tested here may schedule a reconnect; only an
 		// unexpected drop reaches the timer below.
 		if (stopRequested || isClosing)
@@ -74,10 +74,10 @@ public partial class ConnectionHandler
 		// straight to the current connection.
 		if (queued)
 		{
-			bei(outgoingQueue, text);
+			SendChat(outgoingQueue, text);
 			return;
 		}
-		bej(connection, text);
+		SendToPubSub(connection, text);
 	}
 
 	[AsyncStateMachine(typeof(CancellableRunStateMachine))]
@@ -150,7 +150,7 @@ public partial class ConnectionHandler
 
 	private void Enqueue(string text)
 	{
-		bel(bek(outgoingQueue, text), 1);
+		WaitFor(SendChatAsync(outgoingQueue, text), 1);
 	}
 
 	[AsyncStateMachine(typeof(SendTextStateMachine))]

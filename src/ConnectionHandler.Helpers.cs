@@ -44,31 +44,25 @@ public partial class ConnectionHandler
         stateMachine.builder.Start(ref stateMachine);
     }
 
-    private static void bea(string text) => Serilog.Log.Debug(text);
-    private static void bec(string text) => Serilog.Log.Information(text);
 
-    private static string bbv(string a, string b) => a + b;
-    private static string bfb(string a, string b, string c) => a + b + c;
-    private static string bet(string a, string b, string c, string d) => a + b + c + d;
-    private static string bes(string format, object a) => string.Format(format, a);
-    private static string bfk(string format, object a, object b) => string.Format(format, a, b);
-    private static string bey(string format, params object[] args) => string.Format(format, args);
-    private static bool bfc(string text) => string.IsNullOrEmpty(text);
-    private static bool bgl(string a, string b) => a != b;
-    private static int bff(string text, string value) => text.IndexOf(value);
-    private static string bfg(string text, int start, int length) => text.Substring(start, length);
-    private static string bgg(string text, int start) => text.Substring(start);
-    private static int bgd(string text) => text.Length;
-    private static string bfa(string text) => text.Trim();
-    private static StringBuilder bgh() => new StringBuilder();
-    private static void bgi(StringBuilder builder, string text) => builder.Append(text);
-    private static string bgk(StringBuilder builder) => builder.ToString();
-    private static bool bfp(UserRole roles, UserRole role) => roles.HasFlag(role);
+    private static string Concatenate(string a, string b, string c) => a + b + c;
+    private static string Concatenate(string a, string b, string c, string d) => a + b + c + d;
+    private static string FormatText(string format, object a) => string.Format(format, a);
+    private static string FormatText(string format, object a, object b) => string.Format(format, a, b);
+    private static string FormatText(string format, params object[] args) => string.Format(format, args);
+    private static bool Differs(string a, string b) => a != b;
+    private static int IndexOf(string text, string value) => text.IndexOf(value);
+    private static string Substring(string text, int start, int length) => text.Substring(start, length);
+    private static string Substring(string text, int start) => text.Substring(start);
+    private static int GetLength(string text) => text.Length;
+    private static string Trim(string text) => text.Trim();
+    private static StringBuilder NewBuilder() => new StringBuilder();
+    private static void Append(StringBuilder builder, string text) => builder.Append(text);
+    private static bool HasRole(UserRole roles, UserRole role) => roles.HasFlag(role);
     private static string ToText(object value) => value.ToString();
 
-    private static bool bgn(JObject json, string key) => json.ContainsKey(key);
-    private static string bgp(JToken token) => (string)token;
-    private static string bgk(JToken token) => (string)token;
+    private static bool HasKey(JObject json, string key) => json.ContainsKey(key);
+    private static string ToText(JToken token) => (string)token;
 
     private static Delegate CombineHandlers(Delegate a, Delegate b) => Delegate.Combine(a, b);
     private static Delegate RemoveHandler(Delegate a, Delegate b) => Delegate.Remove(a, b);
@@ -81,19 +75,19 @@ public partial class ConnectionHandler
     private static double GetTimerInterval(Timer timer) => timer.Interval;
     private static void LogInformation(string text) => Serilog.Log.Information(text);
 
-    private static void EmitSourceMessage(IWorker pubSub, string id) => pubSub.LogDebug(id);
-    private static void EmitSourceNotice(IWorker pubSub, string id) => pubSub.LogNotice(id);
-    private static void EmitSourceStatus(IWorker pubSub, string token) => pubSub.SendStatusReport(token);
+    private static void ListenToWhispers(IWorker pubSub, string id) => pubSub.LogDebug(id);
+    private static void ListenToModeratorActions(IWorker pubSub, string id) => pubSub.LogNotice(id);
+    private static void SendListen(IWorker pubSub, string token) => pubSub.SendStatusReport(token);
     private static string GetViewerId(CacheItemArgs account) => account.UserId;
     /// <summary>A chat member not yet known has only a login: Twitch is asked by that.</summary>
-    private static string GetViewerId(ViewerInfo2 viewer) => viewer.Name;
-    private static string GetMessageText(CacheSession session) => session.AccessToken;
+    private static string GetViewerLogin(ViewerInfo2 viewer) => viewer.Name;
+    private static string GetAccessToken(CacheSession session) => session.AccessToken;
 
-    private static void bei(ChatClient2 chat, string text) => chat.SendAsync(text);
-    private static Task bek(ChatClient2 chat, string text) => chat.SendAsync(text);
-    private static void bel(Task sending, int milliseconds) => sending.Wait(milliseconds);
+    private static void SendChat(ChatClient2 chat, string text) => chat.SendAsync(text);
+    private static Task SendChatAsync(ChatClient2 chat, string text) => chat.SendAsync(text);
+    private static void WaitFor(Task sending, int milliseconds) => sending.Wait(milliseconds);
     /// <summary>Send's unqueued branch: the PubSub connection takes no text (nothing calls Send).</summary>
-    private static void bej(IWorker pubSub, string text) => throw new NotSupportedException(text);
+    private static void SendToPubSub(IWorker pubSub, string text) => throw new NotSupportedException(text);
 
     private static bool IsConnected(ChatClient2 chat) => chat.IsConnected();
     private static bool IsEventSourceOpen(IWorker pubSub) => pubSub.IsConnected;

@@ -73,10 +73,10 @@ public partial class ConnectionHandler {
 
     private void OnOpened(object sender, EventArgs e) {
         LogDebug("Twitch: Chat opened");
-        EmitSourceMessage(connection, GetViewerId(LastEnvelope));
-        EmitSourceNotice(connection, GetViewerId(LastEnvelope));
+        ListenToWhispers(connection, GetViewerId(LastEnvelope));
+        ListenToModeratorActions(connection, GetViewerId(LastEnvelope));
         connection.LogGoals(GetViewerId(LastEnvelope));
-        EmitSourceStatus(connection, GetMessageText(activeSession));
+        SendListen(connection, GetAccessToken(activeSession));
     }
 
     public void StartTimeout() {

@@ -56,7 +56,7 @@ public partial class ConnectionHandler
                     context.redemption = Input;
 
                     string userId = GetUserId(context.redemption);
-                    viewerAwaiter = owner.GetViewerAsync(userId, FirstText(context.redemption), SecondText(context.redemption), default(ViewerRole), null)
+                    viewerAwaiter = owner.GetViewerAsync(userId, GetUserLogin(context.redemption), GetUserName(context.redemption), default(ViewerRole), null)
                         .ConfigureAwait(false)
                         .GetAwaiter();
                     // The state and awaiter must be stored before AwaitUnsafeOnCompleted, because
@@ -79,8 +79,8 @@ public partial class ConnectionHandler
 
                     owner.RaiseMessageReceived(Module.p<string>(1162081682),
                         FormatText(Module.t<string>(-1247866747), result.Display,
-                            GetPayloadText(GetPayload(context.redemption)),
-                            GetPayloadCount(GetPayload(context.redemption))));
+                            GetRewardTitle(GetReward(context.redemption)),
+                            GetRewardCost(GetReward(context.redemption))));
 
                     // The message above is raised even when speech is off. Tracking and reward
                     // lookup only happen when the bot, speech and channel-point events are all
@@ -89,10 +89,10 @@ public partial class ConnectionHandler
                     {
                         reward = owner.settings.channelPoints.Rewards.FirstOrDefault(context.IsSameReward);
                         owner.retryPolicy.Redeem(result,
-                            GetLabel(context.redemption),
-                            GetDetail(GetPayload(context.redemption)),
-                            GetPayloadText(GetPayload(context.redemption)),
-                            GetPayloadCount(GetPayload(context.redemption)));
+                            GetRedemptionId(context.redemption),
+                            GetRewardId(GetReward(context.redemption)),
+                            GetRewardTitle(GetReward(context.redemption)),
+                            GetRewardCost(GetReward(context.redemption)));
 
                         // An unknown reward is fetched and stored, even if it ends up silent. A
                         // reward that is already known never causes a fetch.
@@ -120,10 +120,10 @@ public partial class ConnectionHandler
                     ChannelResponse response = fetchAwaiter.GetResult();
                     reward = new Character
                     {
-                        Id = GetTitle(response),
-                        Name = GetSubtitle(response),
-                        Cost = GetOrdinal(response),
-                        UserInput = IsActive(response),
+                        Id = GetId(response),
+                        Name = GetName(response),
+                        Cost = GetCost(response),
+                        UserInput = HasUserInput(response),
                         Ignored = false,
                         SayInput = false,
                         Voice = Guid.Empty
@@ -172,10 +172,10 @@ public partial class ConnectionHandler
             if (!reward.HasMessages && owner.settings.channelPoints.SpeakGeneric)
             {
                 var item = new RewardRedemptionPayload<int, string, string, string>(
-                    GetPayloadCount(GetPayload(redemption)),
-                    SecondText(redemption),
-                    GetPayloadText(GetPayload(redemption)),
-                    GetIdentifier(redemption));
+                    GetRewardCost(GetReward(redemption)),
+                    GetUserName(redemption),
+                    GetRewardTitle(GetReward(redemption)),
+                    GetUserInput(redemption));
                 string text = TemplateFormatter.Format(owner.settings.events.GetRandomEventString(EventString.ChannelPoints), new object[] { item });
 
                 // The generic path prefers the event voice, then the default voice. A missing
@@ -220,12 +220,12 @@ public partial class ConnectionHandler
             {
                 // An empty viewer input speaks nothing. It does not fall back to the configured
                 // messages.
-                if (IsEmpty(GetIdentifier(redemption)))
+                if (IsEmpty(GetUserInput(redemption)))
                 {
                     return;
                 }
 
-                string input = GetIdentifier(redemption);
+                string input = GetUserInput(redemption);
                 // The per-reward voice wins. After it come the event voice and then the default
                 // voice.
                 VoiceProfile voice = owner.clock.FindProfile(reward.Voice, new Guid?[] { owner.settings.events.Voice, owner.settings.DefaultVoice });
@@ -264,13 +264,13 @@ public partial class ConnectionHandler
 
             if (reward.HasMessages)
             {
-                // Unlike the generic path, which passes SecondText, this path passes key (the name
+                // Unlike the generic path, which passes GetUserName, this path passes key (the name
                 // from GetViewerName) to the template.
                 var item = new RewardRedemptionPayload<int, string, string, string>(
-                    GetPayloadCount(GetPayload(redemption)),
+                    GetRewardCost(GetReward(redemption)),
                     key,
-                    GetPayloadText(GetPayload(redemption)),
-                    GetIdentifier(redemption));
+                    GetRewardTitle(GetReward(redemption)),
+                    GetUserInput(redemption));
                 string text = TemplateFormatter.Format(reward.PickLine(), new object[] { item });
 
                 VoiceProfile voice = owner.clock.FindProfile(reward.Voice, new Guid?[] { owner.settings.events.Voice, owner.settings.DefaultVoice });

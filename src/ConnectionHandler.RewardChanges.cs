@@ -3,27 +3,27 @@ using System.Linq;
 
 public partial class ConnectionHandler
 {
-    internal static string FirstText(RedemptionContext context)
+    internal static string GetUserLogin(RedemptionContext context)
     {
         return context.GetFirstText();
     }
 
-    internal static string SecondText(RedemptionContext context)
+    internal static string GetUserName(RedemptionContext context)
     {
         return context.GetSecondText();
     }
 
-    internal static RedemptionPayload GetPayload(RedemptionContext context)
+    internal static RedemptionPayload GetReward(RedemptionContext context)
     {
         return context.GetPayload();
     }
 
-    internal static string GetPayloadText(RedemptionPayload payload)
+    internal static string GetRewardTitle(RedemptionPayload payload)
     {
         return payload.GetText();
     }
 
-    internal static int GetPayloadCount(RedemptionPayload payload)
+    internal static int GetRewardCost(RedemptionPayload payload)
     {
         return payload.GetCount();
     }
@@ -33,37 +33,37 @@ public partial class ConnectionHandler
         return string.Format(format, arg0, arg1, arg2);
     }
 
-    internal static string GetLabel(RedemptionContext context)
+    internal static string GetRedemptionId(RedemptionContext context)
     {
         return context.GetLabel();
     }
 
-    internal static string GetDetail(RedemptionPayload payload)
+    internal static string GetRewardId(RedemptionPayload payload)
     {
         return payload.GetDetail();
     }
 
-    internal static string GetTitle(ChannelResponse response)
+    internal static string GetId(ChannelResponse response)
     {
         return response.Id;
     }
 
-    internal static string GetSubtitle(ChannelResponse response)
+    internal static string GetName(ChannelResponse response)
     {
         return response.Name;
     }
 
-    internal static int GetOrdinal(ChannelResponse response)
+    internal static int GetCost(ChannelResponse response)
     {
         return response.Cost;
     }
 
-    internal static bool IsActive(ChannelResponse response)
+    internal static bool HasUserInput(ChannelResponse response)
     {
         return response.UserInput;
     }
 
-    internal static string GetIdentifier(RedemptionContext context)
+    internal static string GetUserInput(RedemptionContext context)
     {
         return context.GetIdentifier();
     }

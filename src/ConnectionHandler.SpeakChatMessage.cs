@@ -12,45 +12,45 @@ public partial class ConnectionHandler {
     private void SpeakChatMessage(ChatContext context, ViewerInfo2 viewer, string commandPrefix = null, SpeechMarker voiceOverride = null, bool skipUserName = true) {
         // The emotes' places count from the start of the message as sent, so they are taken out
         // before it is trimmed or a word is removed.
-        string message = bez(context);
-        ApplyEmoteFilters(bfd(context), bfe(context), ref message);
-        message = bfa(message);
+        string message = GetMessageText(context);
+        ApplyEmoteFilters(GetEmotes(context), GetCheerEmotes(context), ref message);
+        message = Trim(message);
 
         if (TryFilterBadWords(ref message))
             return;
 
-        if (!bfc(commandPrefix)) {
+        if (!IsEmpty(commandPrefix)) {
             // The command prefix plus one following character is skipped; if nothing remains after
             // that, the message is dropped.
-            int start = bgd(commandPrefix) + 1;
-            if (start >= bgd(message))
+            int start = GetLength(commandPrefix) + 1;
+            if (start >= GetLength(message))
                 return;
-            message = bgg(message, start);
+            message = Substring(message, start);
         }
 
         if (settings.UrlFilter != UrlFilterMode.None) {
-            int linkIndex = bff(message, Module.p<string>(872380096));
+            int linkIndex = IndexOf(message, Module.p<string>(872380096));
             if (linkIndex > -1) {
                 // Any filter mode other than Strip drops the whole message; Strip keeps only the
                 // text before the first link.
                 if (settings.UrlFilter != UrlFilterMode.Strip)
                     return;
-                message = bfg(message, 0, linkIndex);
+                message = Substring(message, 0, linkIndex);
             }
         }
 
         if (ExceedsWordLimit(message, out int wordCount)) {
-            RaiseMessageReceived(Module.s<string>(-840426545), bey(Module.q<string>(-753406619), viewer.Display, wordCount, message));
+            RaiseMessageReceived(Module.s<string>(-840426545), FormatText(Module.q<string>(-753406619), viewer.Display, wordCount, message));
             return;
         }
 
         // Emote, prefix and link trimming can leave an empty string, which is not spoken.
-        if (bgd(message) == 0)
+        if (GetLength(message) == 0)
             return;
 
         if (!skipUserName && settings.SayUserName) {
             string name = viewer.Display;
-            if (!bfc(viewer.Nickname))
+            if (!IsEmpty(viewer.Nickname))
                 name = viewer.Nickname;
 
             // With a grace period, the name is prefixed only when this viewer has been silent at
@@ -59,24 +59,24 @@ public partial class ConnectionHandler {
             if (settings.LastSpokeGraceSeconds > 0d) {
                 lastSpokeTimes.TryGetValue(viewer.Id, out DateTime lastSpoke);
                 if (DateTime.Now >= lastSpoke.AddSeconds(settings.LastSpokeGraceSeconds)) {
-                    StringBuilder builder = bgh();
-                    bgi(builder, bbv(name, Module.s<string>(1616406229)));
-                    if (!bgj(context) && !bfc(settings.UserSaidPostfix))
-                        bgi(builder, bbv(settings.UserSaidPostfix, Module.r<string>(-1063555577)));
-                    bgi(builder, message);
-                    message = bgk(builder);
+                    StringBuilder builder = NewBuilder();
+                    Append(builder, Concatenate(name, Module.s<string>(1616406229)));
+                    if (!IsAction(context) && !IsEmpty(settings.UserSaidPostfix))
+                        Append(builder, Concatenate(settings.UserSaidPostfix, Module.r<string>(-1063555577)));
+                    Append(builder, message);
+                    message = ToText(builder);
                 }
                 // The timestamp is refreshed even when the name was skipped, so a viewer who keeps
                 // talking never hears the name again until they pause for the full grace period.
                 lastSpokeTimes[viewer.Id] = DateTime.Now;
             }
-            else if (!settings.SayUsernameLastDifferent || bgl(lastSpokerId, viewer.Id)) {
-                StringBuilder builder = bgh();
-                bgi(builder, bbv(name, Module.r<string>(-1783577426)));
-                if (!bgj(context) && !bfc(settings.UserSaidPostfix))
-                    bgi(builder, bbv(settings.UserSaidPostfix, Module.r<string>(-1063555577)));
-                bgi(builder, message);
-                message = bgk(builder);
+            else if (!settings.SayUsernameLastDifferent || Differs(lastSpokerId, viewer.Id)) {
+                StringBuilder builder = NewBuilder();
+                Append(builder, Concatenate(name, Module.r<string>(-1783577426)));
+                if (!IsAction(context) && !IsEmpty(settings.UserSaidPostfix))
+                    Append(builder, Concatenate(settings.UserSaidPostfix, Module.r<string>(-1063555577)));
+                Append(builder, message);
+                message = ToText(builder);
                 lastSpokerId = viewer.Id;
             }
         }
@@ -98,7 +98,7 @@ public partial class ConnectionHandler {
             device = RandomTokenGenerator.FirstNonEmptyGuid(viewer.LastVoiceDevice, settings.textToSpeech.DeviceGuid);
         }
 
-        if (settings.HighlightVoiceOverride && bgm(context)) {
+        if (settings.HighlightVoiceOverride && IsHighlighted(context)) {
             VoiceProfile highlightProfile = clock.FindProfile(settings.HighlightVoice);
             if (highlightProfile != null) {
                 voice = highlightProfile.GetRandomVoice();
@@ -135,8 +135,8 @@ public partial class ConnectionHandler {
             heartbeat.SpeakText(message, voice, device, request);
         }
         catch (SpeechMessageException) {
-            bea(bfb(voice.Name, Module.t<string>(-215004853), viewer.Display));
-            RaiseMessageReceived(Module.p<string>(775208168), bfb(voice.Name, Module.r<string>(-369690283), viewer.Display));
+            LogDebug(Concatenate(voice.Name, Module.t<string>(-215004853), viewer.Display));
+            RaiseMessageReceived(Module.p<string>(775208168), Concatenate(voice.Name, Module.r<string>(-369690283), viewer.Display));
         }
     }
 }

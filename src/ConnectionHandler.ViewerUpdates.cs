@@ -21,7 +21,7 @@ public partial class ConnectionHandler
 
         // Splits pending ids into groups of at most 100, so 250 ids become three requests of 100,
         // 100 and 50.
-        var batches = StringBatcher.Batch(pending.Select(GetViewerId), 100);
+        var batches = StringBatcher.Batch(pending.Select(GetViewerLogin), 100);
         var fetched = new List<ConfigSource>();
         foreach (var batch in batches)
         {
