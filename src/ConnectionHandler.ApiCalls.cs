@@ -12,13 +12,13 @@ public partial class ConnectionHandler
     public void Shutdown()
     {
         SessionReceived -= OnMessageReceived;
-        dispatcher2.MessageReceived -= OnDiscoveryMessage;
-        dispatcher2.Stop();
+        discoveryListener.MessageReceived -= OnDiscoveryMessage;
+        discoveryListener.Stop();
 
         #region timers
 
-        keepAliveTimer.Elapsed -= OnKeepAliveElapsed;
-        keepAliveTimer.Stop();
+        tokenRenewalTimer.Elapsed -= OnKeepAliveElapsed;
+        tokenRenewalTimer.Stop();
 
         purgeTimer.Elapsed -= PurgeExpired;
         purgeTimer.Stop();
@@ -63,29 +63,29 @@ public partial class ConnectionHandler
     }
 
     private Task<List<ConfigSource>> GetViewersAsync() => 
-        QueryItemsAsync(requestSink, LastEnvelope);
+        QueryItemsAsync(api, Account);
 
-    private Task<CacheItemArgs> GetChannelInfoAsync() => GetStatusAsync(requestSink);
+    private Task<CacheItemArgs> GetChannelInfoAsync() => GetStatusAsync(api);
     
     private Task<List<ConfigSource>> GetViewerListAsync() => 
-        FindItemsAsync(requestSink, LastEnvelope.UserLogin());
+        FindItemsAsync(api, Account.UserLogin());
 
-    private void MarkViewerProcessed(ConfigSource user) => subscribedChannels.Add(user.UserId);
+    private void MarkViewerProcessed(ConfigSource user) => subscriberIds.Add(user.UserId);
 
     private Task<IEnumerable<ConfigSource>> GetFollowersAsync() => 
-        FindItemsLazyAsync(requestSink, LastEnvelope.UserLogin());
+        FindItemsLazyAsync(api, Account.UserLogin());
 
     private Task<IEnumerable<ConfigSource>> GetModeratorsAsync() => 
-        ListItemsAsync(requestSink, LastEnvelope.UserLogin());
+        ListItemsAsync(api, Account.UserLogin());
 
     private Task<List<ConfigSource>> QueryViewersAsync() =>
-        QueryItemsAsync(requestSink, LastEnvelope);
+        QueryItemsAsync(api, Account);
 
     private Task<Dictionary<string, CachedValue>> GetViewerStatsAsync() =>
-        GetItemMapAsync(requestSink, LastEnvelope.UserLogin());
+        GetItemMapAsync(api, Account.UserLogin());
 
     private Task<List<ChannelResponse>> GetSubscribersAsync() =>
-         FetchItemsAsync(requestSink, LastEnvelope.UserLogin(), true);
+         FetchItemsAsync(api, Account.UserLogin(), true);
 
     private bool IsIgnoredVoice(VoiceProfile2 b) =>
         b.Id == settings.IgnoredVoicesProfile;

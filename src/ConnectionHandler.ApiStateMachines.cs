@@ -203,13 +203,13 @@ public partial class ConnectionHandler
 					// The bool passed into the state machine is reused as the processor's
 					// StopOnError flag before it becomes the result.
 					processor.StopOnError = result;
-					// processingTask is set before the continuation is attached so other members
+					// sessionCheckTask is set before the continuation is attached so other members
 					// can see that processing is running; it is cleared only on a normal finish.
-					service.processingTask = Task.Run(new Func<Task<bool>>(processor.ProcessAsync));
+					service.sessionCheckTask = Task.Run(new Func<Task<bool>>(processor.ProcessAsync));
 					// The continuation runs asynchronously on the default scheduler, and Unwrap
 					// makes the awaited bool come from the continuation's own task rather than
 					// from the processor's.
-					continuationAwaiter = service.processingTask.ContinueWith<Task<bool>>(EmoteSortCache.Instance.ContinueProcessing, default(CancellationToken), TaskContinuationOptions.RunContinuationsAsynchronously, GetDefaultScheduler()).Unwrap()
+					continuationAwaiter = service.sessionCheckTask.ContinueWith<Task<bool>>(EmoteSortCache.Instance.ContinueProcessing, default(CancellationToken), TaskContinuationOptions.RunContinuationsAsynchronously, GetDefaultScheduler()).Unwrap()
 						.GetAwaiter();
 					if (!continuationAwaiter.IsCompleted)
 					{
@@ -226,9 +226,9 @@ public partial class ConnectionHandler
 					num = (state = -1);
 				}
 				bool taskResult = continuationAwaiter.GetResult();
-				// If the continuation throws, this line is skipped and processingTask keeps
+				// If the continuation throws, this line is skipped and sessionCheckTask keeps
 				// pointing at the finished task.
-				service.processingTask = null;
+				service.sessionCheckTask = null;
 				processed = taskResult;
 			}
 			catch (Exception exception)
@@ -276,7 +276,7 @@ public partial class ConnectionHandler
 			{
 				if (num != 0)
 				{
-					ConfiguredTaskAwaitable configuredTaskAwaitable = ConfigureAwait2(SendTextAsync(service.outgoingQueue, FormatText(Module.r<string>(1743949540), (object)'\u0001', text, (object)'\u0001')), continueOnCapturedContext: false);
+					ConfiguredTaskAwaitable configuredTaskAwaitable = ConfigureAwait2(SendTextAsync(service.chatClient, FormatText(Module.r<string>(1743949540), (object)'\u0001', text, (object)'\u0001')), continueOnCapturedContext: false);
 					sendAwaiter = configuredTaskAwaitable.GetAwaiter();
 					if (!sendAwaiter.IsCompleted)
 					{

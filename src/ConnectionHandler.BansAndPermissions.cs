@@ -15,7 +15,7 @@ public partial class ConnectionHandler
 			return;
 		}
 
-		voice = heartbeat.FindVoice(GetTargetLogin(request), null);
+		voice = speechEngine.FindVoice(GetTargetLogin(request), null);
 		this.RaiseMessageReceived(Module.s<string>(869557189), Concatenate(GetTargetLogin(request), Module.q<string>(493314693), IsPlaying(voice) ? Module.q<string>(550052938) : string.Empty, IsPaused(voice) ? FormatText(Module.p<string>(-1571193914), GetLoopCount(voice)) : string.Empty));
 	}
 
@@ -32,12 +32,12 @@ public partial class ConnectionHandler
 			// AddOrUpdate keeps one expiry per viewer id; a repeat timeout replaces the stored
 			// time via the cooldown's Renew, so the cooldown always reflects the latest
 			// timeout.
-			this.cooldowns.AddOrUpdate(viewer.Id, DateTime.Now.AddSeconds(GetDuration(cooldown.request)), new Func<string, DateTime, DateTime>(cooldown.Renew));
+			this.timeoutEnds.AddOrUpdate(viewer.Id, DateTime.Now.AddSeconds(GetDuration(cooldown.request)), new Func<string, DateTime, DateTime>(cooldown.Renew));
 		}
 
 		if (this.settings.StopAndSkipOnTimeout)
 		{
-			PlaybackFlags voice = this.heartbeat.FindVoice(GetTargetLogin(cooldown.request), null);
+			PlaybackFlags voice = this.speechEngine.FindVoice(GetTargetLogin(cooldown.request), null);
 			this.RaiseMessageReceived(Module.t<string>(-1944456162), FormatText(Module.r<string>(1513098492), cooldown.request, IsPlaying(voice) ? Module.q<string>(550052938) : string.Empty, IsPaused(voice) ? FormatText(Module.p<string>(-1571193914), GetLoopCount(voice)) : string.Empty));
 		}
 	}

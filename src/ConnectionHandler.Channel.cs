@@ -10,8 +10,8 @@ using System.Threading.Tasks;
 public partial class ConnectionHandler
 {
     /// <summary>The hype train's level and the fraction of the next level reached.</summary>
-    private int _messagesPlaying;
-    private double _queueTime;
+    private int hypeTrainLevel;
+    private double hypeTrainProgress;
 
     /// <summary>
     /// StartAsync's step (its one call passes true): the channel's events and PubSub are started,
@@ -64,7 +64,7 @@ public partial class ConnectionHandler
         /// <summary>The redeemed reward as the channel lists it.</summary>
         public async Task<ChannelResponse> FetchRewardAsync()
         {
-            return (await owner.requestSink.GetRewardsAsync(owner.LastEnvelope.Login, false, GetRewardId(GetReward(redemption))).ConfigureAwait(false)).FirstOrDefault();
+            return (await owner.api.GetRewardsAsync(owner.Account.Login, false, GetRewardId(GetReward(redemption))).ConfigureAwait(false)).FirstOrDefault();
         }
     }
 

@@ -82,8 +82,8 @@ public partial class ConnectionHandler
             {
                 // The queue is emptied before the current message is stopped, so stopping has no
                 // queued message to move on to.
-                heartbeat.ClearQueue();
-                heartbeat.Stop();
+                speechEngine.ClearQueue();
+                speechEngine.Stop();
                 settings.Enabled = false;
 
                 if (reply)
@@ -159,8 +159,8 @@ public partial class ConnectionHandler
                     return;
                 }
 
-                var device = heartbeat.DeviceName.Trim();
-                var count = heartbeat.QueuedSpeechCount;
+                var device = speechEngine.DeviceName.Trim();
+                var count = speechEngine.QueuedSpeechCount;
                 // Builds the grammar for the status reply. A count of 1 gives "There is 1 message
                 // queued on X." and a count of 0 gives "There are 0 messages queued on X."
                 var verb = count == 1 ? "is" : "are";
@@ -197,7 +197,7 @@ public partial class ConnectionHandler
 
             case "pause":
             {
-                heartbeat.Pause();
+                speechEngine.Pause();
 
                 if (reply)
                 {
@@ -263,9 +263,9 @@ public partial class ConnectionHandler
                         return;
                     }
 
-                    var profile = clock.AddProfile("Voice of " + target.Name);
+                    var profile = profiles.AddProfile("Voice of " + target.Name);
 
-                    clock.AddVoice(profile, target.LastVoice);
+                    profiles.AddVoice(profile, target.LastVoice);
                     // The viewer refers to the new profile by its Id, not by the voice object.
                     target.Voice = profile.Id;
 
@@ -318,7 +318,7 @@ public partial class ConnectionHandler
 
                 // Voices are counted per type. For example, 3 of one type and 2 of another give "5
                 // voices: 3 A, 2 B". With no voices at all the text reads "0 voice: ".
-                var groups = heartbeat.VoiceOptions.GroupBy(v => v.Provider, v => v, (type, voices) => new VoiceCount<VoiceType, int>(type, voices.Count()));
+                var groups = speechEngine.VoiceOptions.GroupBy(v => v.Provider, v => v, (type, voices) => new VoiceCount<VoiceType, int>(type, voices.Count()));
                 var summary = string.Join(", ", groups.Select(g => g.Value + " " + g.Key));
                 var total = groups.Sum(g => g.Value);
 
@@ -404,7 +404,7 @@ public partial class ConnectionHandler
 
             case "resume":
             {
-                heartbeat.Resume();
+                speechEngine.Resume();
 
                 if (reply)
                 {
@@ -522,7 +522,7 @@ public partial class ConnectionHandler
 
             case "clear":
             {
-                heartbeat.ClearQueue();
+                speechEngine.ClearQueue();
 
                 if (reply)
                 {
@@ -587,7 +587,7 @@ public partial class ConnectionHandler
             {
                 // Skip only acts while something is being spoken. It only stops the current
                 // message and leaves the queue as it is.
-                if (!heartbeat.IsAvailable)
+                if (!speechEngine.IsAvailable)
                 {
                     if (reply)
                     {
@@ -597,7 +597,7 @@ public partial class ConnectionHandler
                     return;
                 }
 
-                heartbeat.Stop();
+                speechEngine.Stop();
                 return;
             }
 

@@ -10,7 +10,7 @@ public partial class ConnectionHandler
 {
     private void OnChatConnected(object sender, EventArgs e)
     {
-        isConnected = true;
+        isChatConnected = true;
         started?.Invoke(this, EventArgs.Empty);
     }
 
@@ -20,8 +20,8 @@ public partial class ConnectionHandler
     /// </summary>
     private void OnChatClosed(object sender, EventArgs e)
     {
-        isConnected = false;
-        if (!isQueueClosing)
+        isChatConnected = false;
+        if (!isChatClosing)
             RestartReconnectTimer();
         else if (!stopRequested)
             valueChanged?.Invoke(this, new ElapsedArgs());

@@ -15,11 +15,11 @@ public partial class ConnectionHandler
 		{
 			// Subscription membership is updated before any early return, so even skipped messages
 			// keep the set current.
-			this.subscribedChannels.Add(context._Qm3JcJqbaAlfNvwg2mgK0Ojy9WP().ToString());
+			this.subscriberIds.Add(context._Qm3JcJqbaAlfNvwg2mgK0Ojy9WP().ToString());
 		}
 		else
 		{
-			this.subscribedChannels.Remove(context._Qm3JcJqbaAlfNvwg2mgK0Ojy9WP().ToString());
+			this.subscriberIds.Remove(context._Qm3JcJqbaAlfNvwg2mgK0Ojy9WP().ToString());
 		}
 		if (context._bQXUfkub1kc1QTJbTep89aazoOO())
 		{
@@ -72,7 +72,7 @@ public partial class ConnectionHandler
 					}
 					// The command's own voice is tried first, with the default voice as the
 					// fallback.
-					var voice = this.clock.FindVoice(command.Voice, new Guid?[]
+					var voice = this.profiles.FindVoice(command.Voice, new Guid?[]
 					{
 						this.settings.DefaultVoice
 					});
@@ -116,7 +116,7 @@ public partial class ConnectionHandler
 			{
 				return;
 			}
-			await this.outgoingQueue.SendAsync(this.settings.NotAllowedText).ConfigureAwait(continueOnCapturedContext: false);
+			await this.chatClient.SendAsync(this.settings.NotAllowedText).ConfigureAwait(continueOnCapturedContext: false);
 			return;
 		}
 		if (this.settings.IgnoreExclamation)
@@ -147,7 +147,7 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		await this.outgoingQueue.SendAsync(this.settings.NotAllowedText).ConfigureAwait(continueOnCapturedContext: false);
+		await this.chatClient.SendAsync(this.settings.NotAllowedText).ConfigureAwait(continueOnCapturedContext: false);
 	}
 
 	private async void FlushQueue(List<ChannelMember> pending)

@@ -12,29 +12,29 @@ public partial class ConnectionHandler
   {
     valueChanged?.Invoke(this, new ElapsedArgs
     {
-      IsEnabled = !isConnected,
-      RetryCount = (int)TimeSpan.FromMilliseconds(reconnectTimer.Interval).TotalSeconds
+      IsEnabled = !isChatConnected,
+      RetryCount = (int)TimeSpan.FromMilliseconds(chatReconnectTimer.Interval).TotalSeconds
     });
 
     Serilog.Log.Information(Module.p<string>(-1213700953));
 
     // The interval is reported even when the timer is not re-armed, so listeners always see the
     // current state.
-    if (disposed || isConnected)
+    if (disposed || isChatConnected)
     {
       return;
     }
 
     // Detach before stopping so the later += leaves exactly one handler attached; re-arming an
     // enabled timer without this would fire the callback twice per tick.
-    if (reconnectTimer.Enabled)
+    if (chatReconnectTimer.Enabled)
     {
-      reconnectTimer.Elapsed -= OnReconnectTimerElapsed;
-      reconnectTimer.Stop();
+      chatReconnectTimer.Elapsed -= OnReconnectTimerElapsed;
+      chatReconnectTimer.Stop();
     }
 
-    reconnectTimer.Elapsed += OnReconnectTimerElapsed;
-    reconnectTimer.Start();
+    chatReconnectTimer.Elapsed += OnReconnectTimerElapsed;
+    chatReconnectTimer.Start();
   }
 
   /// <summary>
@@ -43,7 +43,7 @@ public partial class ConnectionHandler
   private async void LoadMessageItems()
   {
     List<MessageItem> items = new List<MessageItem>();
-    string sourceText = lastEnvelope.UserId.ToString();
+    string sourceText = account.UserId.ToString();
 
     // Every item type is built from the same source text, which is read only once.
     items.Add(new KeywordItem(sourceText));
@@ -93,7 +93,7 @@ public partial class ConnectionHandler
 
     // The default voice is passed as a fallback for the alert voice; with no profile or voice,
     // nothing is spoken.
-    VoiceProfile profile = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
+    VoiceProfile profile = profiles.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
     if (profile == null)
     {
       return;
@@ -118,7 +118,7 @@ public partial class ConnectionHandler
     // A speech failure is logged and shown as a message rather than ending the async void method.
     try
     {
-      heartbeat.SpeakText(text, voice, deviceGuid, request);
+      speechEngine.SpeakText(text, voice, deviceGuid, request);
     }
     catch (SpeechMessageException)
     {

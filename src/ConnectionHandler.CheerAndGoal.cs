@@ -129,7 +129,7 @@ public partial class ConnectionHandler
 		}
 		// Uses the events voice, falling back to the default voice; with neither profile nor voice
 		// the cheer is skipped silently after it has been logged above.
-		VoiceProfile audioDevice = clock.FindProfile(settings.events.Voice, new Guid?[]
+		VoiceProfile audioDevice = profiles.FindProfile(settings.events.Voice, new Guid?[]
 		{
 			settings.DefaultVoice
 		});
@@ -154,7 +154,7 @@ public partial class ConnectionHandler
 		// Only SpeechMessageException is caught and reported; any other exception leaves this method.
 		try
 		{
-			heartbeat.SpeakText(message, voice, id, context);
+			speechEngine.SpeakText(message, voice, id, context);
 		}
 		catch (SpeechMessageException)
 		{
@@ -212,7 +212,7 @@ public partial class ConnectionHandler
 		{
 			progress
 		});
-		VoiceProfile audioDevice = clock.FindProfile(settings.events.Voice, new Guid?[]
+		VoiceProfile audioDevice = profiles.FindProfile(settings.events.Voice, new Guid?[]
 		{
 			settings.DefaultVoice
 		});
@@ -236,7 +236,7 @@ public partial class ConnectionHandler
 		// As with cheers, a speech failure is logged and reported rather than thrown.
 		try
 		{
-			heartbeat.SpeakText(text, voice, id, context);
+			speechEngine.SpeakText(text, voice, id, context);
 		}
 		catch (SpeechMessageException)
 		{

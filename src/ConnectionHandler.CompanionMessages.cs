@@ -97,8 +97,8 @@ public partial class ConnectionHandler
 			RaiseMessageReceived(Module.r<string>(-848398462), Module.q<string>(1248051202));
 			// The queue is cleared before the current item stops, so nothing queued starts playing
 			// in the gap before Enabled turns false.
-			heartbeat.ClearQueue();
-			heartbeat.Stop();
+			speechEngine.ClearQueue();
+			speechEngine.Stop();
 			settings.Enabled = false;
 			return;
 		}
@@ -138,10 +138,10 @@ public partial class ConnectionHandler
 
 		if (messageType == Module.q<string>(-1454445039))
 		{
-			if (heartbeat.IsAvailable)
+			if (speechEngine.IsAvailable)
 			{
 				RaiseMessageReceived(Module.t<string>(-299463134), Module.r<string>(-1054724498));
-				heartbeat.Stop();
+				speechEngine.Stop();
 			}
 			return;
 		}
@@ -149,21 +149,21 @@ public partial class ConnectionHandler
 		if (messageType == Module.q<string>(305200595))
 		{
 			RaiseMessageReceived(Module.t<string>(-299463134), Module.s<string>(-223190118));
-			heartbeat.Pause();
+			speechEngine.Pause();
 			return;
 		}
 
 		if (messageType == Module.t<string>(368725412))
 		{
 			RaiseMessageReceived(Module.s<string>(-234342759), Module.s<string>(-1482808706));
-			heartbeat.ClearQueue();
+			speechEngine.ClearQueue();
 			return;
 		}
 
 		if (messageType == Module.t<string>(-1119235874))
 		{
 			RaiseMessageReceived(Module.s<string>(-234342759), Module.r<string>(-624410268));
-			heartbeat.Resume();
+			speechEngine.Resume();
 			return;
 		}
 
@@ -228,7 +228,7 @@ public partial class ConnectionHandler
 			{
 				return;
 			}
-			var profile = clock.FindProfileByName(voiceName);
+			var profile = profiles.FindProfileByName(voiceName);
 			if (profile == null)
 			{
 				return;
@@ -249,7 +249,7 @@ public partial class ConnectionHandler
 			};
 			try
 			{
-				heartbeat.SpeakText(text, voice, device, request);
+				speechEngine.SpeakText(text, voice, device, request);
 			}
 			catch (SpeechMessageException)
 			{
@@ -287,7 +287,7 @@ public partial class ConnectionHandler
 			{
 				return;
 			}
-			viewer.Voice = clock.FindProfileByName(voiceName)?.Id;
+			viewer.Voice = profiles.FindProfileByName(voiceName)?.Id;
 			return;
 		}
 
@@ -314,8 +314,8 @@ public partial class ConnectionHandler
 				{
 					// The profile name is derived from the viewer's name, so repeating this for
 					// the same viewer reuses one profile instead of adding another.
-					var profile = clock.FindProfileByName(string.Concat(Module.s<string>(505865084), viewer.Name)) ?? clock.AddProfile(string.Concat(Module.s<string>(505865084), viewer.Name));
-					clock.AddVoice(profile, viewer.LastVoice);
+					var profile = profiles.FindProfileByName(string.Concat(Module.s<string>(505865084), viewer.Name)) ?? profiles.AddProfile(string.Concat(Module.s<string>(505865084), viewer.Name));
+					profiles.AddVoice(profile, viewer.LastVoice);
 					viewer.Voice = profile.Id;
 					RaiseMessageReceived(Module.s<string>(-840426545), string.Concat(Module.p<string>(625427774), viewer.Name, Module.r<string>(2142219829), profile.Name));
 					cache.Save();

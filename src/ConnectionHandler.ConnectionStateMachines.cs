@@ -60,7 +60,7 @@ public partial class ConnectionHandler
 						// touching a disposed timer.
 						obj.refreshTimer = null;
 					}
-					if (IsReady(obj.outgoingQueue))
+					if (IsReady(obj.chatClient))
 					{
 						taskAwaiter = GetTaskAwaiter(obj.StopQueueAsync(isStopping));
 						if (!taskAwaiter.IsCompleted)
@@ -265,18 +265,18 @@ public partial class ConnectionHandler
 			ConnectionHandler obj = owner;
 			try
 			{
-				// The ping timer is only unsubscribed and stopped, not disposed, so it can be
+				// The PubSub reconnect timer is only unsubscribed and stopped, not disposed, so it can be
 				// restarted later.
-				if (IsTimerEnabled(obj.pingTimer))
+				if (IsTimerEnabled(obj.pubSubReconnectTimer))
 				{
-					UnsubscribeElapsed(obj.pingTimer, new ElapsedEventHandler(obj.OnPingTimerElapsed));
-					StopTimer(obj.pingTimer);
+					UnsubscribeElapsed(obj.pubSubReconnectTimer, new ElapsedEventHandler(obj.OnPingTimerElapsed));
+					StopTimer(obj.pubSubReconnectTimer);
 				}
 				if (IsRunning(obj.connection))
 				{
-					// pingStopRequested is set before Halt so that code reacting to the halt can
+					// pubSubStopRequested is set before Halt so that code reacting to the halt can
 					// see why it stopped.
-					obj.pingStopRequested = stopping;
+					obj.pubSubStopRequested = stopping;
 					Halt(obj.connection);
 				}
 			}

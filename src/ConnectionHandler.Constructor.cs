@@ -10,12 +10,12 @@ using System.Timers;
 /// Wires the chat, channel and alert connections to their handlers.
 /// </summary>
 public partial class ConnectionHandler {
-    private readonly HashSet<string> subscribedChannels = new HashSet<string>();
+    private readonly HashSet<string> subscriberIds = new HashSet<string>();
     private readonly ConnectionSettings credentials = new ConnectionSettings() {
         Endpoint = Module.p<string>(-799655190),
         Token = Module.p<string>(706706747)
     };
-    private readonly List<string> eventNames = new List<string>() {
+    private readonly List<string> scopes = new List<string>() {
         Module.p<string>(-365299864),
         Module.t<string>(80512428),
         Module.t<string>(671720395),
@@ -34,10 +34,10 @@ public partial class ConnectionHandler {
     /// Concurrent because purge-timer callbacks and connection events can touch it from different
     /// threads.
     /// </summary>
-    private readonly ConcurrentDictionary<string, DateTime> cooldowns = new ConcurrentDictionary<string, DateTime>();
+    private readonly ConcurrentDictionary<string, DateTime> timeoutEnds = new ConcurrentDictionary<string, DateTime>();
     private readonly System.Timers.Timer purgeTimer = new System.Timers.Timer();
-    private readonly HashSet<string> ignoredEvents = new HashSet<string>();
-    private readonly ConcurrentDictionary<string, ViewerInfo2> pendingRequests = new ConcurrentDictionary<string, ViewerInfo2>();
+    private readonly HashSet<string> announcedFollowers = new HashSet<string>();
+    private readonly ConcurrentDictionary<string, ViewerInfo2> hypeTrainContributors = new ConcurrentDictionary<string, ViewerInfo2>();
     /// <summary>
     /// Lock object for the plain collections below, which are not thread-safe on their own.
     /// </summary>
@@ -50,19 +50,19 @@ public partial class ConnectionHandler {
             // Lock-free add: the combined delegate is written only if the field still holds the
             // value read; if another thread changed it in between, the loop retries with the newer
             // value, so concurrent subscribers are not lost.
-            EventHandler<Character> current = bbb, previous;
+            EventHandler<Character> current = connected, previous;
             do {
                 previous = current;
-                current = Interlocked.CompareExchange(ref bbb, (EventHandler<Character>)Delegate.Combine(previous, value), previous);
+                current = Interlocked.CompareExchange(ref connected, (EventHandler<Character>)Delegate.Combine(previous, value), previous);
             } while (current != previous);
         }
         remove {
             // Same compare-and-swap retry as add, so a concurrent subscribe or unsubscribe is not
             // overwritten.
-            EventHandler<Character> current = bbb, previous;
+            EventHandler<Character> current = connected, previous;
             do {
                 previous = current;
-                current = Interlocked.CompareExchange(ref bbb, (EventHandler<Character>)Delegate.Remove(previous, value), previous);
+                current = Interlocked.CompareExchange(ref connected, (EventHandler<Character>)Delegate.Remove(previous, value), previous);
             } while (current != previous);
         }
     }
@@ -86,17 +86,17 @@ public partial class ConnectionHandler {
 
     public event EventHandler<CacheSession> SessionReceived {
         add {
-            EventHandler<CacheSession> current = bbd, previous;
+            EventHandler<CacheSession> current = sessionReceived, previous;
             do {
                 previous = current;
-                current = Interlocked.CompareExchange(ref bbd, (EventHandler<CacheSession>)Delegate.Combine(previous, value), previous);
+                current = Interlocked.CompareExchange(ref sessionReceived, (EventHandler<CacheSession>)Delegate.Combine(previous, value), previous);
             } while (current != previous);
         }
         remove {
-            EventHandler<CacheSession> current = bbd, previous;
+            EventHandler<CacheSession> current = sessionReceived, previous;
             do {
                 previous = current;
-                current = Interlocked.CompareExchange(ref bbd, (EventHandler<CacheSession>)Delegate.Remove(previous, value), previous);
+                current = Interlocked.CompareExchange(ref sessionReceived, (EventHandler<CacheSession>)Delegate.Remove(previous, value), previous);
             } while (current != previous);
         }
     }
@@ -119,16 +119,16 @@ public partial class ConnectionHandler {
         UdpDiscoveryListener discoveryListener
     ) {
         this.settings = settings;
-        dispatcher = tokenStore;
+        this.tokenStore = tokenStore;
         cache = viewerCache;
-        retryPolicy = rewardStore;
-        clock = profileRepository;
-        heartbeat = speechEngine;
-        dispatcher2 = discoveryListener;
+        redemptionStore = rewardStore;
+        profiles = profileRepository;
+        this.speechEngine = speechEngine;
+        this.discoveryListener = discoveryListener;
         // This instance subscribes to its own SessionReceived, so every raised session also saves
         // the token and reschedules renewal.
         SessionReceived += OnMessageReceived;
-        dispatcher2.MessageReceived += OnDiscoveryMessage;
+        discoveryListener.MessageReceived += OnDiscoveryMessage;
 
         var options = new SocketOptions();
         options.ApplicationName = Module.t<string>(1133777274);
@@ -140,22 +140,22 @@ public partial class ConnectionHandler {
         options.RedirectUri = Module.q<string>(-301780776);
         options.ResponseType = Module.r<string>(-148645782);
         options.UserAgent = Module.s<string>(1872791003);
-        sessionInfo = new Fetcher(options);
+        sessionFetcher = new Fetcher(options);
 
-        requestSink = new ApiClient(credentials.Endpoint);
-        outgoingQueue = new ChatClient2(Module.s<string>(316186989), requestSink);
-        outgoingQueue.Connected += OnChatConnected;
-        outgoingQueue.Closed += OnChatClosed;
-        outgoingQueue.AlertReceived += OnAlertReceived;
-        outgoingQueue.GiftReceived += OnGiftReceived;
-        outgoingQueue.MembersJoined += OnMembersJoined;
-        outgoingQueue.MembersLeft += OnMembersLeft;
-        outgoingQueue.MessageEventReceived += OnChatMessageEvent;
-        outgoingQueue.SourceChanged += OnChatEventSource;
-        outgoingQueue.HostReceived += OnHostEvent;
-        outgoingQueue.ChatEventReceived += OnChatEvent;
-        outgoingQueue.CheerReceived += OnCheerEvent;
-        outgoingQueue.ChatMessageReceived += HandleMessage;
+        api = new ApiClient(credentials.Endpoint);
+        chatClient = new ChatClient2(Module.s<string>(316186989), api);
+        chatClient.Connected += OnChatConnected;
+        chatClient.Closed += OnChatClosed;
+        chatClient.AlertReceived += OnAlertReceived;
+        chatClient.GiftReceived += OnGiftReceived;
+        chatClient.MembersJoined += OnMembersJoined;
+        chatClient.MembersLeft += OnMembersLeft;
+        chatClient.MessageEventReceived += OnChatMessageEvent;
+        chatClient.SourceChanged += OnChatEventSource;
+        chatClient.HostReceived += OnHostEvent;
+        chatClient.ChatEventReceived += OnChatEvent;
+        chatClient.CheerReceived += OnCheerEvent;
+        chatClient.ChatMessageReceived += HandleMessage;
 
         connection = new ConnectionKeeper();
         connection.Connected += OnOpened;
@@ -166,7 +166,7 @@ public partial class ConnectionHandler {
         connection.BanRequested += OnBanRequested;
         connection.TimeoutRequested += OnTimeoutRequested;
 
-        channel = new IPauseState(requestSink);
+        channel = new IPauseState(api);
         channel.Connected += OnChannelConnected;
         channel.Closed += OnClosed;
         channel.Started += OnStartedAsync;
@@ -179,20 +179,20 @@ public partial class ConnectionHandler {
         channel.GiftReceived += HandleGiftAsync;
         channel.HostReceived += HandleHostAsync;
 
-        keepAliveTimer = new System.Timers.Timer();
+        tokenRenewalTimer = new System.Timers.Timer();
         // Single-shot: it fires once per session and is rearmed only when the next session
         // arrives.
-        keepAliveTimer.AutoReset = false;
+        tokenRenewalTimer.AutoReset = false;
 
-        reconnectTimer = new System.Timers.Timer();
-        // The reconnect, ping and retry timers are each single-shot with a two-second delay; they
-        // fire only after an explicit Start.
-        reconnectTimer.Interval = TimeSpan.FromSeconds(2d).TotalMilliseconds;
-        reconnectTimer.AutoReset = false;
+        chatReconnectTimer = new System.Timers.Timer();
+        // The chat, PubSub and channel reconnect timers are each single-shot with a two-second
+        // delay; they fire only after an explicit Start.
+        chatReconnectTimer.Interval = TimeSpan.FromSeconds(2d).TotalMilliseconds;
+        chatReconnectTimer.AutoReset = false;
 
-        pingTimer = new System.Timers.Timer();
-        pingTimer.Interval = TimeSpan.FromSeconds(2d).TotalMilliseconds;
-        pingTimer.AutoReset = false;
+        pubSubReconnectTimer = new System.Timers.Timer();
+        pubSubReconnectTimer.Interval = TimeSpan.FromSeconds(2d).TotalMilliseconds;
+        pubSubReconnectTimer.AutoReset = false;
 
         retryTimer = new System.Timers.Timer();
         retryTimer.AutoReset = false;
@@ -206,20 +206,20 @@ public partial class ConnectionHandler {
     }
 
     private void OnMessageReceived(object sender, CacheSession session) {
-        lastMessageTime = DateTime.Now;
+        lastSessionTime = DateTime.Now;
         // The token is stored and handed to the API client before the renewal timer is rearmed, so
         // later calls use the new session.
-        dispatcher.SaveToken(KnownGuids.SecondKey, session);
-        requestSink.SetAccessToken(session.AccessToken);
+        tokenStore.SaveToken(KnownGuids.SecondKey, session);
+        api.SetAccessToken(session.AccessToken);
         // The handler is detached and the timer stopped before the interval changes, so a new
         // session replaces the pending renewal instead of adding a second Elapsed subscription.
-        keepAliveTimer.Elapsed -= OnKeepAliveElapsed;
-        keepAliveTimer.Stop();
+        tokenRenewalTimer.Elapsed -= OnKeepAliveElapsed;
+        tokenRenewalTimer.Stop();
         // Interval is the token lifetime minus ten minutes, in milliseconds, so renewal fires
         // before expiry. Example: ExpiresIn 14400 s gives (14400 - 600) * 1000 = 13,800,000 ms,
         // about 3 h 50 min. A lifetime of ten minutes or less is renewed at half of it.
-        keepAliveTimer.Interval = Math.Max(session.ExpiresIn - TimeSpan.FromMinutes(10d).TotalSeconds, session.ExpiresIn / 2d) * 1000d;
-        keepAliveTimer.Elapsed += OnKeepAliveElapsed;
-        keepAliveTimer.Start();
+        tokenRenewalTimer.Interval = Math.Max(session.ExpiresIn - TimeSpan.FromMinutes(10d).TotalSeconds, session.ExpiresIn / 2d) * 1000d;
+        tokenRenewalTimer.Elapsed += OnKeepAliveElapsed;
+        tokenRenewalTimer.Start();
     }
 }

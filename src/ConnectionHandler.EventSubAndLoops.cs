@@ -34,14 +34,14 @@ public partial class ConnectionHandler
 			// is the current retry interval in whole seconds, e.g. 2000 ms gives 2.
 			obj(this, new ElapsedArgs
 			{
-				IsEnabled = !isClosing,
+				IsEnabled = !isChannelClosing,
 				RetryCount = (int)TimeSpan.FromMilliseconds(retryTimer.Interval).TotalSeconds
 			});
 		}
 		LogInformation(Module.s<string>(1777221043));
 		// Neither a deliberate close nor the flag tested here may schedule a reconnect; only an
 		// unexpected drop reaches the timer below.
-		if (stopRequested || isClosing)
+		if (stopRequested || isChannelClosing)
 		{
 			return;
 		}
@@ -74,7 +74,7 @@ public partial class ConnectionHandler
 		// straight to the current connection.
 		if (queued)
 		{
-			SendChat(outgoingQueue, text);
+			SendChat(chatClient, text);
 			return;
 		}
 		SendToPubSub(connection, text);
@@ -150,7 +150,7 @@ public partial class ConnectionHandler
 
 	private void Enqueue(string text)
 	{
-		WaitFor(SendChatAsync(outgoingQueue, text), 1);
+		WaitFor(SendChatAsync(chatClient, text), 1);
 	}
 
 	[AsyncStateMachine(typeof(SendTextStateMachine))]
@@ -205,7 +205,7 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		viewer = heartbeat.FindVoice(message.Username, message.StreamerUsername);
+		viewer = speechEngine.FindVoice(message.Username, message.StreamerUsername);
 		// Reported only when speech was stopped: the message being spoken, and the queued ones with
 		// their count.
 		if (viewer.IsPlaying || viewer.IsPaused)
@@ -218,14 +218,14 @@ public partial class ConnectionHandler
 	{
 		// Returns early when there is nothing to expire, which skips reading the clock and walking
 		// the collection on every tick.
-		if (cooldowns.IsEmpty)
+		if (timeoutEnds.IsEmpty)
 		{
 			return;
 		}
 		// Entries are removed from the same dictionary while it is being enumerated; the
 		// enumeration does not throw on concurrent changes, so expired entries can be dropped
 		// inside the loop.
-		foreach (KeyValuePair<string, DateTime> item in cooldowns)
+		foreach (KeyValuePair<string, DateTime> item in timeoutEnds)
 		{
 			// An entry expires once the current local time reaches its stored time, so a cooldown
 			// stamped at 12:00:05 is cleared on the first tick at or after that moment.
@@ -234,7 +234,7 @@ public partial class ConnectionHandler
 				// The cache timeout is cleared before the entry is removed, so a viewer is never
 				// dropped from tracking while the cache still holds their timeout.
 				cache.ClearTimeout(item.Key);
-				cooldowns.TryRemove(item.Key, out var _);
+				timeoutEnds.TryRemove(item.Key, out var _);
 			}
 		}
 	}

@@ -81,7 +81,7 @@ public partial class ConnectionHandler
     {
         WriteLog("");
         activeSession = null;
-        dispatcher.DeleteToken(KnownGuids.SecondKey);
+        tokenStore.DeleteToken(KnownGuids.SecondKey);
     }
 
     /// <summary>

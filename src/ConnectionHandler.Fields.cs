@@ -5,24 +5,24 @@ using System.Threading.Tasks;
 public partial class ConnectionHandler
 {
     private readonly BotSettings settings;
-    private readonly TokenStore dispatcher;
+    private readonly TokenStore tokenStore;
     private readonly ViewerCache cache;
-    private readonly RewardRedemptionStore retryPolicy;
-    private readonly ProfileRepository clock;
-    private readonly SpeechEngine heartbeat;
-    private readonly ChatClient2 outgoingQueue;
-    private readonly ApiClient requestSink;
+    private readonly RewardRedemptionStore redemptionStore;
+    private readonly ProfileRepository profiles;
+    private readonly SpeechEngine speechEngine;
+    private readonly ChatClient2 chatClient;
+    private readonly ApiClient api;
     private readonly IWorker connection;
     private readonly IPauseState channel;
     /// <summary>
     /// Not readonly, unlike the other timers, so this one can be reassigned after construction.
     /// </summary>
     private System.Timers.Timer keepAliveTimer2;
-    private readonly System.Timers.Timer keepAliveTimer;
-    private readonly UdpDiscoveryListener dispatcher2;
+    private readonly System.Timers.Timer tokenRenewalTimer;
+    private readonly UdpDiscoveryListener discoveryListener;
     private CacheSession activeSession;
-    private readonly Fetcher sessionInfo;
-    private CacheItemArgs lastEnvelope;
+    private readonly Fetcher sessionFetcher;
+    private CacheItemArgs account;
 
     private EventHandler connectedHandler;
     private EventHandler disconnectedHandler;
@@ -35,21 +35,21 @@ public partial class ConnectionHandler
     private EventHandler<Character> acknowledgedHandler;
     private EventHandler<Tuple<string, string>> messageHandler;
 
-    private bool isConnected;
+    private bool isChatConnected;
 
     private EventHandler<CacheSession> connectionInfoHandler;
     private EventHandler<string> messagePosted;
 
     /// <summary>
-    /// Static, so every TwitchClient instance shares this one timestamp.
+    /// Static, so every instance shares this one timestamp.
     /// </summary>
-    private static DateTime lastMessageTime;
+    private static DateTime lastSessionTime;
     private System.Threading.Tasks.Task<bool> startupTask;
     private const string ApplicationId = "YOUR_CLIENT_ID";
     private const string SharedSecret = "YOUR_CLIENT_SECRET";
     private const string BaseAddress = "http://localhost:8942/";
-    private readonly System.Timers.Timer reconnectTimer;
-    private readonly System.Timers.Timer pingTimer;
+    private readonly System.Timers.Timer chatReconnectTimer;
+    private readonly System.Timers.Timer pubSubReconnectTimer;
     private readonly System.Timers.Timer retryTimer;
 
     private bool isBusy;
@@ -71,7 +71,7 @@ public partial class ConnectionHandler
     private EventHandler saved;
     private EventHandler<ElapsedArgs> closedHandler;
 
-    private bool isClosing;
+    private bool isChannelClosing;
 
     private readonly System.Timers.Timer watchdogTimer;
     private Task runTask;
@@ -81,8 +81,8 @@ public partial class ConnectionHandler
 
     public bool IsRequestActive
     {
-        // False rather than throwing when outgoingQueue is null; otherwise IsConnected decides.
-        get => outgoingQueue != null && IsConnected(outgoingQueue);
+        // False rather than throwing when chatClient is null; otherwise IsConnected decides.
+        get => chatClient != null && IsConnected(chatClient);
     }
 
     public bool IsReconnecting
@@ -97,11 +97,11 @@ public partial class ConnectionHandler
         get => channel != null && IsChatSourceClosed(channel);
     }
 
-    public CacheItemArgs LastEnvelope
+    public CacheItemArgs Account
     {
-        get => lastEnvelope;
-        // Only this class may replace the last envelope; callers can read it but not set it.
-        private set => lastEnvelope = value;
+        get => account;
+        // Only this class may replace the account; callers can read it but not set it.
+        private set => account = value;
     }
 
     /// <summary>

@@ -35,10 +35,10 @@ public partial class ConnectionHandler
         string viewerName = viewer.GetName();
 
         // every follower is announced only once
-        if (ignoredEvents.Contains(viewerName))
+        if (announcedFollowers.Contains(viewerName))
             return;
 
-        ignoredEvents.Add(viewerName);
+        announcedFollowers.Add(viewerName);
 
         // The name is recorded before the lookup awaits, so a second follow event for the same
         // name arriving meanwhile is already skipped; if the lookup throws, the follower stays
@@ -59,7 +59,7 @@ public partial class ConnectionHandler
                             settings.events.GetRandomEventString(EventString.Follow),
                             new object[] { new FollowPayload<string>(GetDisplayName(follower)) });
 
-        VoiceProfile voice = clock.FindProfile(settings.events.Voice,
+        VoiceProfile voice = profiles.FindProfile(settings.events.Voice,
                                              new Guid?[] { settings.DefaultVoice });
         if (voice == null)
             return;
@@ -75,7 +75,7 @@ public partial class ConnectionHandler
 
         try
         {
-            heartbeat.SpeakText(text, speaker, device, null);
+            speechEngine.SpeakText(text, speaker, device, null);
         }
         catch (SpeechMessageException)
         {
@@ -110,30 +110,30 @@ public partial class ConnectionHandler
                                                      null);
 
         // A new train counts its contributors afresh, its conductor first.
-        pendingRequests.Clear();
-        pendingRequests.TryAdd(conductor.Id, conductor);
+        hypeTrainContributors.Clear();
+        hypeTrainContributors.TryAdd(conductor.Id, conductor);
 
         // Fraction of the level already complete, e.g. duration 30 over source length 120 gives
         // 0.25; a zero source length yields Infinity or NaN rather than an exception, because this
         // is double division.
-        _queueTime = (double)data.GetDuration() / (double)data.GetSourceLength();
+        hypeTrainProgress = (double)data.GetDuration() / (double)data.GetSourceLength();
 
         // Interlocked keeps the level write atomic for readers on other threads.
-        Interlocked.Exchange(ref _messagesPlaying, data.GetAmount());
+        Interlocked.Exchange(ref hypeTrainLevel, data.GetAmount());
 
-        RaiseMessageReceived("", string.Format("", (object)_queueTime, (object)data.GetAmount()));
+        RaiseMessageReceived("", string.Format("", (object)hypeTrainProgress, (object)data.GetAmount()));
 
         if (!settings.events.Speak)
             return;
 
         var level = new HypeTrainLevelPayload<int, string>(data.GetAmount(),
-                                               _queueTime.ToString(""));
+                                               hypeTrainProgress.ToString(""));
 
         string text = TemplateFormatter.Format(
                             settings.events.GetRandomEventString(EventString.HypeTrainStarted),
                             new object[] { level });
 
-        VoiceProfile voice = clock.FindProfile(settings.events.Voice,
+        VoiceProfile voice = profiles.FindProfile(settings.events.Voice,
                                              new Guid?[] { settings.DefaultVoice });
         if (voice == null)
             return;
@@ -160,7 +160,7 @@ public partial class ConnectionHandler
 
         try
         {
-            heartbeat.SpeakText(text, speaker, device, context);
+            speechEngine.SpeakText(text, speaker, device, context);
         }
         catch (SpeechMessageException)
         {

@@ -9,7 +9,7 @@ public partial class ConnectionHandler
     {
         // The recipient is added before any settings check, so it is recorded even when alerts are
         // disabled or suppressed.
-        subscribedChannels.Add(chatEvent.GetRecipientId());
+        subscriberIds.Add(chatEvent.GetRecipientId());
 
         // The recipient lookup also runs before the settings checks, and recipient.Display is read
         // below without a null check.
@@ -49,7 +49,7 @@ public partial class ConnectionHandler
             chatEvent.IsAnonymous() ? Module.q<string>(-694388257) : gifter.Display, message, recipient.Display, chatEvent.GetGiftCount()));
 
         RaiseMessageReceived(Module.s<string>(-840426545), Module.s<string>(1631777949) + text + Module.t<string>(-493363171));
-        VoiceProfile profile = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
+        VoiceProfile profile = profiles.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
 
         if (profile == null) return;
 
@@ -70,7 +70,7 @@ public partial class ConnectionHandler
 
         try
         {
-            heartbeat.SpeakText(text, voice, deviceGuid, context);
+            speechEngine.SpeakText(text, voice, deviceGuid, context);
         }
         catch (SpeechMessageException)
         {

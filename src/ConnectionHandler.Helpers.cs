@@ -11,16 +11,16 @@ using Twitch.Common.Enums;
 /// </summary>
 public partial class ConnectionHandler
 {
-    private EventHandler<Character> bbb;
-    private EventHandler<CacheSession> bbd;
+    private EventHandler<Character> connected;
+    private EventHandler<CacheSession> sessionReceived;
     /// <summary>Set when a close is asked for, so the close handlers schedule no reconnect.</summary>
     private bool stopRequested;
-    private bool pingStopRequested;
-    private bool isQueueClosing;
+    private bool pubSubStopRequested;
+    private bool isChatClosing;
     private System.Threading.CancellationTokenSource loopCancellation;
     private Timer refreshTimer;
-    private Task disconnectTask;
-    private Task<bool> processingTask;
+    private Task loopsTask;
+    private Task<bool> sessionCheckTask;
     private bool disposed;
     /// <summary>The query part of GatewayUrl; its text is the encoded name=value pairs.</summary>
     private readonly System.Collections.Specialized.NameValueCollection gatewayQuery = System.Web.HttpUtility.ParseQueryString(string.Empty);
@@ -31,10 +31,10 @@ public partial class ConnectionHandler
     /// </summary>
     private Task<ViewerInfo2> GetViewerAsync(string id, string login, string name, ViewerRole role = default(ViewerRole), object state = null)
     {
-        return Task.FromResult(cache.UpsertViewer(new ConfigSource { UserId = id, Login = login, DisplayName = name, Role = role, IsSubscribed = subscribedChannels.Contains(id) }));
+        return Task.FromResult(cache.UpsertViewer(new ConfigSource { UserId = id, Login = login, DisplayName = name, Role = role, IsSubscribed = subscriberIds.Contains(id) }));
     }
 
-    /// <summary>A dropped PubSub connection is retried when the ping timer fires (RaiseReconnecting).</summary>
+    /// <summary>A dropped PubSub connection is retried when the PubSub reconnect timer fires (RaiseReconnecting).</summary>
     private void OnPingTimerElapsed(object sender, ElapsedEventArgs e)
     {
         NotifyStateMachine stateMachine = default(NotifyStateMachine);

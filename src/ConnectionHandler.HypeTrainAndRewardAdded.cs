@@ -27,22 +27,22 @@ public partial class ConnectionHandler
 			return;
 		}
 
-		RaiseMessageReceived("", string.Format("", _messagesPlaying, _queueTime, pendingRequests.Count));
+		RaiseMessageReceived("", string.Format("", hypeTrainLevel, hypeTrainProgress, hypeTrainContributors.Count));
 
 		// The level, contributor count and fraction (for example 0.5) are captured before the
 		// reset below, so the end template sees final values.
-		var progress = new HypeTrainEndPayload<int, int, string>(_messagesPlaying, pendingRequests.Count, _queueTime.ToString("0.####"));
+		var progress = new HypeTrainEndPayload<int, int, string>(hypeTrainLevel, hypeTrainContributors.Count, hypeTrainProgress.ToString("0.####"));
 		var speakMessage = TemplateFormatter.Format(settings.events.GetRandomEventString(EventString.HypeTrainEnded), new object[] { progress });
 
 		// Counters reset once the end announcement is made, even when nothing is spoken (no
 		// text, voice or speaker), so the next train starts from level zero.
-		_messagesPlaying = 0;
-		_queueTime = 0d;
-		pendingRequests.Clear();
+		hypeTrainLevel = 0;
+		hypeTrainProgress = 0d;
+		hypeTrainContributors.Clear();
 
 		if (!string.IsNullOrEmpty(speakMessage))
 		{
-			VoiceProfile speakMessageVoice = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
+			VoiceProfile speakMessageVoice = profiles.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
 
 			if (speakMessageVoice is null)
 			{
@@ -70,7 +70,7 @@ public partial class ConnectionHandler
 
 			try
 			{
-				heartbeat.SpeakText(speakMessage, speaker, mixerEndpointDeviceGuid, id);
+				speechEngine.SpeakText(speakMessage, speaker, mixerEndpointDeviceGuid, id);
 			}
 			catch (SpeechMessageException)
 			{
@@ -102,26 +102,26 @@ public partial class ConnectionHandler
 
 		// TryAdd keeps the first entry per viewer id, so the count read elsewhere is distinct
 		// contributors, not events.
-		pendingRequests.TryAdd(viewer.Id, viewer);
+		hypeTrainContributors.TryAdd(viewer.Id, viewer);
 		// Integer progress is cast to double before dividing, so 250 of 500 gives 0.5 rather than
 		// 0; a goal of zero gives infinity or NaN instead of throwing.
-		_queueTime = (double)chat.GetProgress() / chat.GetGoal();
+		hypeTrainProgress = (double)chat.GetProgress() / chat.GetGoal();
 
 		var speakMessage = string.Empty;
 
 		// Only a level above the last recorded one is spoken; repeated or lower levels are
 		// reported to listeners but stay silent.
-		if (chat.GetLevel() > _messagesPlaying)
+		if (chat.GetLevel() > hypeTrainLevel)
 		{
-			Interlocked.Exchange(ref _messagesPlaying, chat.GetLevel());
-			RaiseMessageReceived("", string.Format("", _queueTime, _messagesPlaying));
+			Interlocked.Exchange(ref hypeTrainLevel, chat.GetLevel());
+			RaiseMessageReceived("", string.Format("", hypeTrainProgress, hypeTrainLevel));
 
-			var level = new HypeTrainLevelPayload<int, string>(_messagesPlaying, _queueTime.ToString("0.####"));
+			var level = new HypeTrainLevelPayload<int, string>(hypeTrainLevel, hypeTrainProgress.ToString("0.####"));
 			speakMessage = TemplateFormatter.Format(settings.events.GetRandomEventString(EventString.HypeTrainLevelUp), new object[] { level });
 		}
 		else
 		{
-			RaiseMessageReceived("", string.Format("", _queueTime, _messagesPlaying, pendingRequests.Count));
+			RaiseMessageReceived("", string.Format("", hypeTrainProgress, hypeTrainLevel, hypeTrainContributors.Count));
 		}
 
 		if (string.IsNullOrEmpty(speakMessage))
@@ -129,7 +129,7 @@ public partial class ConnectionHandler
 			return;
 		}
 
-		VoiceProfile speakMessageVoice = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
+		VoiceProfile speakMessageVoice = profiles.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
 
 		if (speakMessageVoice is null)
 		{
@@ -155,7 +155,7 @@ public partial class ConnectionHandler
 
 		try
 		{
-			heartbeat.SpeakText(speakMessage, speaker, mixerEndpointDeviceGuid, id);
+			speechEngine.SpeakText(speakMessage, speaker, mixerEndpointDeviceGuid, id);
 		}
 		catch (SpeechMessageException)
 		{

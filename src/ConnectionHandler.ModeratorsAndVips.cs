@@ -19,33 +19,33 @@ public partial class ConnectionHandler
         var list3 =
             (await ExecuteAsync<IEnumerable<ConfigSource>>(GetModeratorsAsync).ConfigureAwait(false)).ToList();
         Serilog.Log.Information(
-            $"{LastEnvelope.GetDisplayName()} - Retrieved total {list3.Count} messages.");
+            $"{Account.GetDisplayName()} - Retrieved total {list3.Count} messages.");
         RaiseMessageReceived("Messages",
-            $"{LastEnvelope.GetDisplayName()} - Retrieved total {list3.Count} messages.");
+            $"{Account.GetDisplayName()} - Retrieved total {list3.Count} messages.");
 
         // When the source is neither enabled nor stale, this stays empty and Merge gets only the
         // first set.
         var list = new List<ConfigSource>();
-        if (LastEnvelope.IsReady() || LastEnvelope.IsVisible())
+        if (Account.IsReady() || Account.IsVisible())
         {
             list.AddRange(await ExecuteAsync<IEnumerable<ConfigSource>>(GetFollowersAsync).ConfigureAwait(false));
             Serilog.Log.Information(
-                $"{LastEnvelope.GetDisplayName()} - Retrieved total {list.Count} updated messages.");
+                $"{Account.GetDisplayName()} - Retrieved total {list.Count} updated messages.");
             RaiseMessageReceived("Messages",
-                $"{LastEnvelope.GetDisplayName()} - Retrieved total {list.Count} updated messages.");
+                $"{Account.GetDisplayName()} - Retrieved total {list.Count} updated messages.");
         }
 
         cache.ApplyViewerSnapshot(list3, list);
         stopWatch.Stop();
         Serilog.Log.Debug(
-            $"{LastEnvelope.GetDisplayName()} - Finished retrieving messages. Elapsed: {stopWatch.Elapsed.TotalMilliseconds}ms.");
+            $"{Account.GetDisplayName()} - Finished retrieving messages. Elapsed: {stopWatch.Elapsed.TotalMilliseconds}ms.");
     }
 
     public async Task CloseAsync()
     {
         Serilog.Log.Debug("Closing.");
         var tasks = new List<Task>();
-        if (LastEnvelope.IsReady() || LastEnvelope.IsVisible())
+        if (Account.IsReady() || Account.IsVisible())
         {
             tasks.Add(FlushAsync());
         }

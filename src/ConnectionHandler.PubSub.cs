@@ -27,55 +27,55 @@ public partial class ConnectionHandler {
     }
 
     public void CancelReconnect() {
-        if (IsTimerEnabled(reconnectTimer)) {
-            RemoveElapsedHandler(reconnectTimer, OnReconnectTimerElapsed);
-            StopTimer(reconnectTimer);
+        if (IsTimerEnabled(chatReconnectTimer)) {
+            RemoveElapsedHandler(chatReconnectTimer, OnReconnectTimerElapsed);
+            StopTimer(chatReconnectTimer);
         }
     }
 
     public void StartHeartbeat() {
-        if (IsTimerEnabled(pingTimer)) {
-            RemoveElapsedHandler(pingTimer, OnPingTimerElapsed);
-            StopTimer(pingTimer);
+        if (IsTimerEnabled(pubSubReconnectTimer)) {
+            RemoveElapsedHandler(pubSubReconnectTimer, OnPingTimerElapsed);
+            StopTimer(pubSubReconnectTimer);
         }
     }
 
     private void OnConnectionRestored(object sender, EventArgs e) {
         LogInformation("Twitch: Chat connection restored");
         // Resets the wait so the next drop reports 2 seconds.
-        SetInterval(pingTimer, TimeSpan.FromSeconds(2).TotalMilliseconds);
+        SetInterval(pubSubReconnectTimer, TimeSpan.FromSeconds(2).TotalMilliseconds);
         flushed?.Invoke(this, EventArgs.Empty);
     }
 
     private void RaiseReconnecting(object sender, WebSocketCloseStatus e) {
-        // Listeners hear of every drop, even when no retry follows. RetryCount is the ping timer
-        // interval in whole seconds, truncated: 2000 ms gives 2.
+        // Listeners hear of every drop, even when no retry follows. RetryCount is the PubSub
+        // reconnect timer interval in whole seconds, truncated: 2000 ms gives 2.
         loaded?.Invoke(this, new ElapsedArgs() {
-            IsEnabled = !pingStopRequested,
-            RetryCount = (int)TimeSpan.FromMilliseconds(GetTimerInterval(pingTimer)).TotalSeconds
+            IsEnabled = !pubSubStopRequested,
+            RetryCount = (int)TimeSpan.FromMilliseconds(GetTimerInterval(pubSubReconnectTimer)).TotalSeconds
         });
         LogInformation("Twitch: Chat disconnected, reconnecting...");
 
         // Either flag set means no retry is scheduled.
-        if (stopRequested || pingStopRequested) {
+        if (stopRequested || pubSubStopRequested) {
             return;
         }
 
         // Detaching before attaching keeps repeated drops from stacking the handler.
-        if (IsTimerEnabled(pingTimer)) {
-            RemoveElapsedHandler(pingTimer, OnPingTimerElapsed);
-            StopTimer(pingTimer);
+        if (IsTimerEnabled(pubSubReconnectTimer)) {
+            RemoveElapsedHandler(pubSubReconnectTimer, OnPingTimerElapsed);
+            StopTimer(pubSubReconnectTimer);
         }
 
-        AddElapsedHandler(pingTimer, OnPingTimerElapsed);
-        StartTimer(pingTimer);
+        AddElapsedHandler(pubSubReconnectTimer, OnPingTimerElapsed);
+        StartTimer(pubSubReconnectTimer);
     }
 
     private void OnOpened(object sender, EventArgs e) {
         LogDebug("Twitch: Chat opened");
-        ListenToWhispers(connection, GetViewerId(LastEnvelope));
-        ListenToModeratorActions(connection, GetViewerId(LastEnvelope));
-        connection.LogGoals(GetViewerId(LastEnvelope));
+        ListenToWhispers(connection, GetViewerId(Account));
+        ListenToModeratorActions(connection, GetViewerId(Account));
+        connection.LogGoals(GetViewerId(Account));
         SendListen(connection, GetAccessToken(activeSession));
     }
 

@@ -28,7 +28,7 @@ public partial class ConnectionHandler
         RaiseMessageReceived(Module.r<string>(-1638714972), Module.q<string>(1670718670) + raidMessage + Module.t<string>(-493363171));
         // The alert voice is tried first and the default voice is the fallback; with neither found
         // the alert is reported but not spoken.
-        var profile = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
+        var profile = profiles.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
         if (profile == null)
             return;
         var voice = profile.GetRandomVoice();
@@ -42,7 +42,7 @@ public partial class ConnectionHandler
         };
         try
         {
-            heartbeat.SpeakText(raidMessage, voice, device, args);
+            speechEngine.SpeakText(raidMessage, voice, device, args);
         }
         catch (SpeechMessageException)
         {
@@ -77,7 +77,7 @@ public partial class ConnectionHandler
         var alert = TemplateFormatter.Format(eventStr, new object[] { payload });
         RaiseMessageReceived(Module.r<string>(657381950), string.Format(Module.t<string>(-547390429), gift.GetCount(), subType, name, gift.GetTotal()));
         RaiseMessageReceived(Module.s<string>(-840426545), Module.p<string>(-1920760758) + alert + Module.q<string>(358138645));
-        var profile = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
+        var profile = profiles.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
         if (profile == null)
             return;
         var voice = profile.GetRandomVoice();
@@ -90,7 +90,7 @@ public partial class ConnectionHandler
         };
         try
         {
-            heartbeat.SpeakText(alert, voice, device, args);
+            speechEngine.SpeakText(alert, voice, device, args);
         }
         catch (SpeechMessageException)
         {

@@ -88,7 +88,7 @@ public partial class ConnectionHandler
                     if (owner.settings.Enabled && owner.settings.events.Speak && owner.settings.events.ChannelPoints)
                     {
                         reward = owner.settings.channelPoints.Rewards.FirstOrDefault(context.IsSameReward);
-                        owner.retryPolicy.Redeem(result,
+                        owner.redemptionStore.Redeem(result,
                             GetRedemptionId(context.redemption),
                             GetRewardId(GetReward(context.redemption)),
                             GetRewardTitle(GetReward(context.redemption)),
@@ -180,7 +180,7 @@ public partial class ConnectionHandler
 
                 // The generic path prefers the event voice, then the default voice. A missing
                 // voice or engine silently skips speech.
-                VoiceProfile voice = owner.clock.FindProfile(owner.settings.events.Voice, new Guid?[] { owner.settings.DefaultVoice });
+                VoiceProfile voice = owner.profiles.FindProfile(owner.settings.events.Voice, new Guid?[] { owner.settings.DefaultVoice });
                 if (voice == null)
                 {
                     return;
@@ -205,7 +205,7 @@ public partial class ConnectionHandler
 
                 try
                 {
-                    owner.heartbeat.SpeakText(text, engine, device, logContext);
+                    owner.speechEngine.SpeakText(text, engine, device, logContext);
                 }
                 catch (SpeechMessageException)
                 {
@@ -228,7 +228,7 @@ public partial class ConnectionHandler
                 string input = GetUserInput(redemption);
                 // The per-reward voice wins. After it come the event voice and then the default
                 // voice.
-                VoiceProfile voice = owner.clock.FindProfile(reward.Voice, new Guid?[] { owner.settings.events.Voice, owner.settings.DefaultVoice });
+                VoiceProfile voice = owner.profiles.FindProfile(reward.Voice, new Guid?[] { owner.settings.events.Voice, owner.settings.DefaultVoice });
                 if (voice == null)
                 {
                     return;
@@ -251,7 +251,7 @@ public partial class ConnectionHandler
 
                 try
                 {
-                    owner.heartbeat.SpeakText(input, engine, device, logContext);
+                    owner.speechEngine.SpeakText(input, engine, device, logContext);
                 }
                 catch (SpeechMessageException)
                 {
@@ -273,7 +273,7 @@ public partial class ConnectionHandler
                     GetUserInput(redemption));
                 string text = TemplateFormatter.Format(reward.PickLine(), new object[] { item });
 
-                VoiceProfile voice = owner.clock.FindProfile(reward.Voice, new Guid?[] { owner.settings.events.Voice, owner.settings.DefaultVoice });
+                VoiceProfile voice = owner.profiles.FindProfile(reward.Voice, new Guid?[] { owner.settings.events.Voice, owner.settings.DefaultVoice });
                 if (voice == null)
                 {
                     return;
@@ -296,7 +296,7 @@ public partial class ConnectionHandler
 
                 try
                 {
-                    owner.heartbeat.SpeakText(text, engine, device, logContext);
+                    owner.speechEngine.SpeakText(text, engine, device, logContext);
                 }
                 catch (SpeechMessageException)
                 {

@@ -19,7 +19,7 @@ public partial class ConnectionHandler
     {
         // The channel is recorded before the settings checks, so it is added even when alerts or
         // speech are turned off.
-        subscribedChannels.Add(e.GetUserId());
+        subscriberIds.Add(e.GetUserId());
 
         var viewer = await GetViewerAsync(e.GetUserId(), e.GetLogin(), e.GetDisplayName(), default(ViewerRole), null).ConfigureAwait(false);
 
@@ -92,7 +92,7 @@ public partial class ConnectionHandler
 
         // The alert voice is tried first, then the default voice. With neither resolved, nothing
         // is spoken.
-        var profile = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
+        var profile = profiles.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
         if (profile == null)
             return;
 
@@ -115,7 +115,7 @@ public partial class ConnectionHandler
         // escaping an async void method cannot be caught by the caller.
         try
         {
-            heartbeat.SpeakText(text, voice, device, logContext);
+            speechEngine.SpeakText(text, voice, device, logContext);
         }
         catch (SpeechMessageException)
         {

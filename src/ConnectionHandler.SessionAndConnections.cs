@@ -9,7 +9,7 @@ public partial class ConnectionHandler
 		string error = null;
 		try
 		{
-			CacheSession session = await sessionInfo.FetchSessionAsync(eventNames, true, null);
+			CacheSession session = await sessionFetcher.FetchSessionAsync(scopes, true, null);
 			// Stored before the checks, so a null or invalid session is what remains in
 			// activeSession until Reset runs.
 			activeSession = session;
@@ -19,13 +19,13 @@ public partial class ConnectionHandler
 				failedHandler?.Invoke(this, new ChatMessageArgs(Module.s<string>(-58365392), Module.s<string>(924526497), true));
 				return false;
 			}
-			if (!sessionInfo.ValidateSession(activeSession, ref error, eventNames))
+			if (!sessionFetcher.ValidateSession(activeSession, ref error, scopes))
 			{
 				Reset();
 				failedHandler?.Invoke(this, new ChatMessageArgs(Module.q<string>(1517643259), error, true));
 				return false;
 			}
-			bbd?.Invoke(this, activeSession);
+			sessionReceived?.Invoke(this, activeSession);
 			return true;
 		}
 		catch (FetchException2 ex)
@@ -43,31 +43,31 @@ public partial class ConnectionHandler
 
 	private async Task StartQueueAsync()
 	{
-		if (!outgoingQueue.IsConnected())
+		if (!chatClient.IsConnected())
 		{
 			// Cleared before connecting so a later drop is treated as unexpected.
-			isQueueClosing = false;
+			isChatClosing = false;
 			Log.Information(Module.q<string>(-1055757246));
 			stopped?.Invoke(this, EventArgs.Empty);
-			await outgoingQueue.ConnectAsync(credentials.Endpoint, activeSession.AccessToken).ConfigureAwait(false);
+			await chatClient.ConnectAsync(credentials.Endpoint, activeSession.AccessToken).ConfigureAwait(false);
 		}
 	}
 
 	private async Task StopQueueAsync(bool closing)
 	{
-		if (reconnectTimer.Enabled)
+		if (chatReconnectTimer.Enabled)
 		{
 			// Unhooking before stopping means a tick raised while stopping no longer starts a
 			// reconnect; the handler is only detached when the timer was enabled.
-			reconnectTimer.Elapsed -= OnReconnectTimerElapsed;
-			reconnectTimer.Stop();
+			chatReconnectTimer.Elapsed -= OnReconnectTimerElapsed;
+			chatReconnectTimer.Stop();
 		}
-		if (outgoingQueue.IsConnected())
+		if (chatClient.IsConnected())
 		{
 			// Set before disconnecting so the disconnect handling can tell a requested close from
 			// a dropped link.
-			isQueueClosing = closing;
-			outgoingQueue.Disconnect();
+			isChatClosing = closing;
+			chatClient.Disconnect();
 		}
 	}
 
@@ -85,14 +85,14 @@ public partial class ConnectionHandler
 	{
 		if (retryTimer.Enabled)
 		{
-			// Unhooked before stopping, matching the queue timer, so a pending tick cannot retry a
+			// Unhooked before stopping, matching the chat timer, so a pending tick cannot retry a
 			// channel being closed.
 			retryTimer.Elapsed -= OnCheckTimerElapsedAsync;
 			retryTimer.Stop();
 		}
 		if (channel.IsConnected())
 		{
-			isClosing = closing;
+			isChannelClosing = closing;
 			channel.Disconnect();
 		}
 	}

@@ -40,7 +40,7 @@ public partial class ConnectionHandler
     private static Task<List<ChannelResponse>> FetchItemsAsync(ApiClient api, string login, bool onlyManageable) => api.GetRewardsAsync(login, onlyManageable);
 
     /// <summary>Chat members not yet known, looked up by login, at most 100 at a time.</summary>
-    private Task<List<ConfigSource>> FetchViewersAsync(IEnumerable<string> logins) => requestSink.FindUsersAsync(logins);
+    private Task<List<ConfigSource>> FetchViewersAsync(IEnumerable<string> logins) => api.FindUsersAsync(logins);
 
     /// <summary>A chat member: JOIN and PART name only the login, so a viewer already known keeps its id.</summary>
     private ConfigSource CreateViewer(ChannelMember member) => new ConfigSource { UserId = cache.FindViewerByName(member.Login)?.Id, Login = member.Login };
@@ -135,11 +135,11 @@ public partial class ConnectionHandler
         public async Task<bool> ProcessAsync()
         {
             CacheSession session = Owner.activeSession;
-            if (StopOnError || !await Owner.sessionInfo.CheckSessionAsync(session).ConfigureAwait(false))
+            if (StopOnError || !await Owner.sessionFetcher.CheckSessionAsync(session).ConfigureAwait(false))
             {
                 try
                 {
-                    session = await Owner.sessionInfo.RefreshSessionAsync(session).ConfigureAwait(false);
+                    session = await Owner.sessionFetcher.RefreshSessionAsync(session).ConfigureAwait(false);
                 }
                 catch (FetchException2 ex)
                 {
@@ -149,7 +149,7 @@ public partial class ConnectionHandler
                 }
                 Owner.activeSession = session;
             }
-            Owner.bbd?.Invoke(Owner, session);
+            Owner.sessionReceived?.Invoke(Owner, session);
             return true;
         }
     }

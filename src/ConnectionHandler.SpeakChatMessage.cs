@@ -84,7 +84,7 @@ public partial class ConnectionHandler {
         SpeechMarker voice = null;
         Guid? device = null;
 
-        VoiceProfile viewerProfile = clock.FindProfile(viewer.Voice);
+        VoiceProfile viewerProfile = profiles.FindProfile(viewer.Voice);
         if (viewerProfile != null) {
             voice = viewerProfile.GetRandomVoice();
             device = RandomTokenGenerator.FirstNonEmptyGuid(viewerProfile.AudioDevice, settings.textToSpeech.DeviceGuid);
@@ -99,7 +99,7 @@ public partial class ConnectionHandler {
         }
 
         if (settings.HighlightVoiceOverride && IsHighlighted(context)) {
-            VoiceProfile highlightProfile = clock.FindProfile(settings.HighlightVoice);
+            VoiceProfile highlightProfile = profiles.FindProfile(settings.HighlightVoice);
             if (highlightProfile != null) {
                 voice = highlightProfile.GetRandomVoice();
                 device = RandomTokenGenerator.FirstNonEmptyGuid(highlightProfile.AudioDevice, settings.textToSpeech.DeviceGuid);
@@ -107,7 +107,7 @@ public partial class ConnectionHandler {
         }
 
         if (voice == null) {
-            VoiceProfile defaultProfile = clock.FindProfile(settings.DefaultVoice);
+            VoiceProfile defaultProfile = profiles.FindProfile(settings.DefaultVoice);
             if (defaultProfile != null) {
                 voice = defaultProfile.GetRandomVoice();
                 device = RandomTokenGenerator.FirstNonEmptyGuid(defaultProfile.AudioDevice, settings.textToSpeech.DeviceGuid);
@@ -132,7 +132,7 @@ public partial class ConnectionHandler {
             Message = message
         };
         try {
-            heartbeat.SpeakText(message, voice, device, request);
+            speechEngine.SpeakText(message, voice, device, request);
         }
         catch (SpeechMessageException) {
             LogDebug(Concatenate(voice.Name, Module.t<string>(-215004853), viewer.Display));

@@ -14,7 +14,7 @@ public partial class ConnectionHandler
 	public async Task ResetAsync(bool skipValidation)
 	{
 		stopRequested = false;
-		if (!dispatcher.TryGetToken(KnownGuids.SecondKey, out activeSession))
+		if (!tokenStore.TryGetToken(KnownGuids.SecondKey, out activeSession))
 		{
 			activeSession = new CacheSession();
 		}
@@ -36,20 +36,20 @@ public partial class ConnectionHandler
 			return;
 		}
 		Log.Information("");
-		LastEnvelope = await ExecuteAsync<CacheItemArgs>(GetChannelInfoAsync).ConfigureAwait(false);
-		if (LastEnvelope != null)
+		Account = await ExecuteAsync<CacheItemArgs>(GetChannelInfoAsync).ConfigureAwait(false);
+		if (Account != null)
 		{
-			Log.Information("" + LastEnvelope.GetDisplayName() + "");
+			Log.Information("" + Account.GetDisplayName() + "");
 			IsBusy = true;
-			itemAdded?.Invoke(this, LastEnvelope);
+			itemAdded?.Invoke(this, Account);
 		}
-		if (disconnectTask == null)
+		if (loopsTask == null)
 		{
-			disconnectTask = Task.Run(DisconnectAsync);
+			loopsTask = Task.Run(DisconnectAsync);
 		}
 		// Awaited on every refresh, but created only once, so later refreshes await the already
 		// finished task.
-		await disconnectTask;
+		await loopsTask;
 		await Task.WhenAll(new List<Task>
 		{
 			StartFirstServiceAsync(),

@@ -9,7 +9,7 @@ public partial class ConnectionHandler
 	{
 		// The channel is recorded and the viewer looked up before any settings check, so this
 		// happens even when speaking subscriptions is turned off.
-		subscribedChannels.Add(source.UserId);
+		subscriberIds.Add(source.UserId);
 		// ConfigureAwait(false) means everything after this may run off the UI thread, including
 		// the RaiseMessageReceived handlers.
 		ViewerInfo2 viewer = await GetViewerAsync(source.UserId, source.UserLogin, source.UserName).ConfigureAwait(false);
@@ -96,7 +96,7 @@ public partial class ConnectionHandler
 		}));
 		RaiseMessageReceived(Module.t<string>(-381717856), Module.s<string>(1631777949) + text + Module.q<string>(358138645));
 
-		VoiceProfile profile = clock.FindProfile(settings.events.Voice, new Guid?[]
+		VoiceProfile profile = profiles.FindProfile(settings.events.Voice, new Guid?[]
 		{
 			settings.DefaultVoice
 		});
@@ -123,7 +123,7 @@ public partial class ConnectionHandler
 		};
 		try
 		{
-			heartbeat.SpeakText(text, voice, targetGuid, context);
+			speechEngine.SpeakText(text, voice, targetGuid, context);
 		}
 		catch (SpeechMessageException)
 		{

@@ -42,7 +42,7 @@ public partial class ConnectionHandler
             var match = pending.FirstOrDefault(p => IsSameViewer(p, viewer));
             viewer.Role = match?.Role ?? ViewerRole.Viewer;
             if (viewer.IsTracked)
-                viewer.IsSubscribed = subscribedChannels.Contains(viewer.UserId.ToString());
+                viewer.IsSubscribed = subscriberIds.Contains(viewer.UserId.ToString());
         }
 
         var stored = cache.ConvertViewers(viewersToStore);
