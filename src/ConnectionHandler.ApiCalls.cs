@@ -11,13 +11,13 @@ public partial class ConnectionHandler
     /// </summary>
     public void Shutdown()
     {
-        SessionReceived -= OnMessageReceived;
+        SessionReceived -= OnSessionReceived;
         discoveryListener.MessageReceived -= OnDiscoveryMessage;
         discoveryListener.Stop();
 
         #region timers
 
-        tokenRenewalTimer.Elapsed -= OnKeepAliveElapsed;
+        tokenRenewalTimer.Elapsed -= OnTokenRenewalElapsed;
         tokenRenewalTimer.Stop();
 
         purgeTimer.Elapsed -= PurgeExpired;
@@ -39,7 +39,7 @@ public partial class ConnectionHandler
     /// <summary>
     /// The handler gets the cache's returned record, and only after the cache has updated it.
     /// </summary>
-    private ViewerInfo2 NotifyViewer(ViewerInfo2 userStateChange)
+    private ViewerInfo2 MarkViewerAbsent(ViewerInfo2 userStateChange)
     {
         var p = cache.MarkViewerAbsent(userStateChange);
         statusChangedHandler?.Invoke(this, p);
@@ -55,37 +55,37 @@ public partial class ConnectionHandler
         
         if (parti == default) return null;
 
-        // The role is written to the cached record first, so the record handed to NotifyViewer
+        // The role is written to the cached record first, so the record handed to MarkViewerAbsent
         // carries it.
         parti.Role = role;
         
-        return NotifyViewer(parti);
+        return MarkViewerAbsent(parti);
     }
 
-    private Task<List<ConfigSource>> GetViewersAsync() => 
-        QueryItemsAsync(api, Account);
+    private Task<List<ConfigSource>> GetChattersAsync() => 
+        FetchChattersAsync(api, Account);
 
-    private Task<CacheItemArgs> GetChannelInfoAsync() => GetStatusAsync(api);
+    private Task<CacheItemArgs> GetAccountAsync() => FetchAccountAsync(api);
     
-    private Task<List<ConfigSource>> GetViewerListAsync() => 
-        FindItemsAsync(api, Account.UserLogin());
+    private Task<List<ConfigSource>> FindBroadcasterAsync() => 
+        FindUserAsync(api, Account.UserLogin());
 
-    private void MarkViewerProcessed(ConfigSource user) => subscriberIds.Add(user.UserId);
+    private void MarkSubscribed(ConfigSource user) => subscriberIds.Add(user.UserId);
 
-    private Task<IEnumerable<ConfigSource>> GetFollowersAsync() => 
-        FindItemsLazyAsync(api, Account.UserLogin());
+    private Task<IEnumerable<ConfigSource>> GetVipsAsync() => 
+        FetchVipsAsync(api, Account.UserLogin());
 
     private Task<IEnumerable<ConfigSource>> GetModeratorsAsync() => 
-        ListItemsAsync(api, Account.UserLogin());
+        FetchModeratorsAsync(api, Account.UserLogin());
 
     private Task<List<ConfigSource>> QueryViewersAsync() =>
-        QueryItemsAsync(api, Account);
+        FetchChattersAsync(api, Account);
 
-    private Task<Dictionary<string, CachedValue>> GetViewerStatsAsync() =>
-        GetItemMapAsync(api, Account.UserLogin());
+    private Task<Dictionary<string, CachedValue>> GetBannedAsync() =>
+        FetchBannedAsync(api, Account.UserLogin());
 
-    private Task<List<ChannelResponse>> GetSubscribersAsync() =>
-         FetchItemsAsync(api, Account.UserLogin(), true);
+    private Task<List<ChannelResponse>> GetManageableRewardsAsync() =>
+         FetchRewardsAsync(api, Account.UserLogin(), true);
 
     private bool IsIgnoredVoice(VoiceProfile2 b) =>
         b.Id == settings.IgnoredVoicesProfile;

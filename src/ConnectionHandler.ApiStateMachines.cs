@@ -61,7 +61,7 @@ public partial class ConnectionHandler
 					// The fetch goes through ExecuteAsync and ConfigureAwait(false), so the rest
 					// of the merge and the event handlers may run off the UI thread; UI
 					// subscribers must marshal themselves.
-					ConfiguredTaskAwaitable<List<ChannelResponse>> rewardsTask = service.ExecuteAsync<List<ChannelResponse>>(new Func<Task<List<ChannelResponse>>>(service.GetSubscribersAsync)).ConfigureAwait(continueOnCapturedContext: false);
+					ConfiguredTaskAwaitable<List<ChannelResponse>> rewardsTask = service.ExecuteAsync<List<ChannelResponse>>(new Func<Task<List<ChannelResponse>>>(service.GetManageableRewardsAsync)).ConfigureAwait(continueOnCapturedContext: false);
 					rewardsAwaiter = rewardsTask.GetAwaiter();
 					if (!rewardsAwaiter.IsCompleted)
 					{
@@ -175,7 +175,7 @@ public partial class ConnectionHandler
 	}
 
 	[StructLayout(LayoutKind.Auto)]
-	private struct ProcessStateMachine : IAsyncStateMachine
+	private struct CheckSessionStateMachine : IAsyncStateMachine
 	{
 		public int state;
 
@@ -190,7 +190,7 @@ public partial class ConnectionHandler
 		void IAsyncStateMachine.MoveNext()
 		{
 			bool processed;
-			MessageProcessor2 processor;
+			SessionCheck processor;
 			TaskAwaiter<bool> continuationAwaiter;
 			int num = state;
 			ConnectionHandler service = owner;
@@ -198,18 +198,18 @@ public partial class ConnectionHandler
 			{
 				if (num != 0)
 				{
-					processor = new MessageProcessor2();
+					processor = new SessionCheck();
 					processor.Owner = owner;
 					// The bool passed into the state machine is reused as the processor's
-					// StopOnError flag before it becomes the result.
-					processor.StopOnError = result;
+					// Renew flag before it becomes the result.
+					processor.Renew = result;
 					// sessionCheckTask is set before the continuation is attached so other members
 					// can see that processing is running; it is cleared only on a normal finish.
-					service.sessionCheckTask = Task.Run(new Func<Task<bool>>(processor.ProcessAsync));
+					service.sessionCheckTask = Task.Run(new Func<Task<bool>>(processor.CheckSessionAsync));
 					// The continuation runs asynchronously on the default scheduler, and Unwrap
 					// makes the awaited bool come from the continuation's own task rather than
 					// from the processor's.
-					continuationAwaiter = service.sessionCheckTask.ContinueWith<Task<bool>>(EmoteSortCache.Instance.ContinueProcessing, default(CancellationToken), TaskContinuationOptions.RunContinuationsAsynchronously, GetDefaultScheduler()).Unwrap()
+					continuationAwaiter = service.sessionCheckTask.ContinueWith<Task<bool>>(SessionCheckContinuation.Instance.ContinueProcessing, default(CancellationToken), TaskContinuationOptions.RunContinuationsAsynchronously, GetDefaultScheduler()).Unwrap()
 						.GetAwaiter();
 					if (!continuationAwaiter.IsCompleted)
 					{

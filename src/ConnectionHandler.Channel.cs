@@ -17,15 +17,15 @@ public partial class ConnectionHandler
     /// StartAsync's step (its one call passes true): the channel's events and PubSub are started,
     /// PubSub as its retry starts it (NotifyStateMachine).
     /// </summary>
-    private async void SetActive(bool active)
+    private async void StartPubSubAndChannel(bool active)
     {
-        OnPingTimerElapsed(this, null);
+        OnPubSubReconnectTimerElapsed(this, null);
         await StartChannelAsync().ConfigureAwait(false);
     }
 
     private void OnChannelConnected(object sender, EventArgs e) => OnConnected(sender, e);
 
-    private void OnChannelUpdated(object sender, RewardRemoval removal) => OnRewardRemoved(removal);
+    private void OnChannelRewardRemoved(object sender, RewardRemoval removal) => OnRewardRemoved(removal);
 
     private void OnBanRequested(object sender, BanRequest request) => OnUserBanned(sender, request);
 

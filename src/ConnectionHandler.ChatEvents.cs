@@ -28,30 +28,30 @@ public partial class ConnectionHandler
     }
 
     /// <summary>The main window's connect button closes the chat; closing tells whether the close was asked for.</summary>
-    public Task DisconnectAsync(bool closing) => StopQueueAsync(closing);
+    public Task DisconnectAsync(bool closing) => DisconnectChatAsync(closing);
 
     private async void OnReconnectTimerElapsed(object sender, ElapsedEventArgs e)
     {
-        await StartQueueAsync().ConfigureAwait(false);
+        await ConnectChatAsync().ConfigureAwait(false);
     }
 
-    private void OnAlertReceived(object sender, AlertSink message) => ProcessCommand(message);
+    private void OnChatMessage(object sender, AlertSink message) => HandleChatMessage(message);
 
-    private void OnGiftReceived(object sender, AlertSink message) => ProcessCommand(message);
+    private void OnChatCheer(object sender, AlertSink message) => HandleChatMessage(message);
 
-    private void OnMembersJoined(object sender, List<ChannelMember> members) => FlushQueue(members);
+    private void OnMembersJoined(object sender, List<ChannelMember> members) => UpdateJoinedViewers(members);
 
-    private void OnMembersLeft(object sender, List<ChannelMember> members) => DrainQueue(members);
+    private void OnMembersLeft(object sender, List<ChannelMember> members) => UpdateLeftViewers(members);
 
-    private void OnChatMessageEvent(object sender, MessageEvent raid) => OnRaid(raid);
+    private void OnChatRaid(object sender, MessageEvent raid) => OnRaid(raid);
 
-    private void OnChatEventSource(object sender, ChatEventSource sub) => OnSubscription(sub);
+    private void OnChatSubscription(object sender, ChatEventSource sub) => OnSubscription(sub);
 
-    private void OnHostEvent(object sender, HostEvent resub) => OnResubscribe(resub);
+    private void OnChatResubscription(object sender, HostEvent resub) => OnResubscribe(resub);
 
-    private void OnChatEvent(object sender, ChatEvent gift) => SpeakGiftSubscription(gift);
+    private void OnChatGiftSubscription(object sender, ChatEvent gift) => SpeakGiftSubscription(gift);
 
-    private void OnCheerEvent(object sender, CheerEvent bomb) => OnGiftBomb(bomb);
+    private void OnChatGiftBomb(object sender, CheerEvent bomb) => OnGiftBomb(bomb);
 
     private static ChatContext GetContext(AlertSink alert) => alert._KmDedscD2d2MTIqRMMaWDLOdgGS();
     private static int GetBits(ChatContext message) => message.Bits;

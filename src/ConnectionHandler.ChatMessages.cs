@@ -8,7 +8,7 @@ public partial class ConnectionHandler
 	/// Handles one incoming chat message in a fixed order: subscription tracking, viewer lookup,
 	/// chat commands, voice commands, then reading aloud or a not-allowed reply.
 	/// </summary>
-	private async void ProcessCommand(AlertSink message)
+	private async void HandleChatMessage(AlertSink message)
 	{
 		ChatContext context = message._KmDedscD2d2MTIqRMMaWDLOdgGS();
 		if (context._LoeoDtXL6iyIT2BEIgM0a1hOlW7())
@@ -150,7 +150,7 @@ public partial class ConnectionHandler
 		await this.chatClient.SendAsync(this.settings.NotAllowedText).ConfigureAwait(continueOnCapturedContext: false);
 	}
 
-	private async void FlushQueue(List<ChannelMember> pending)
+	private async void UpdateJoinedViewers(List<ChannelMember> pending)
 	{
 		// An empty list returns without awaiting anything.
 		if (pending.Count == 0)

@@ -38,25 +38,25 @@ public partial class ConnectionHandler
   }
 
   /// <summary>
-  /// Builds the message items from the configured source text and hands them to the processor
+  /// Subscribes the channel's EventSub session to the events the core hooks, then starts its keepalive watch
   /// </summary>
-  private async void LoadMessageItems()
+  private async void SubscribeChannelEvents()
   {
-    List<MessageItem> items = new List<MessageItem>();
-    string sourceText = account.UserId.ToString();
+    List<MessageItem> subscriptions = new List<MessageItem>();
+    string broadcasterId = account.UserId.ToString();
 
-    // Every item type is built from the same source text, which is read only once.
-    items.Add(new KeywordItem(sourceText));
-    items.Add(new PhraseItem(sourceText));
-    items.Add(new PrefixItem(sourceText));
-    items.Add(new SuffixItem(sourceText));
-    items.Add(new EmoteItem(sourceText));
-    items.Add(new MentionItem(sourceText));
-    items.Add(new LinkItem(sourceText));
-    items.Add(new CommandItem(sourceText));
+    // Every subscription is for the same broadcaster id, which is read only once.
+    subscriptions.Add(new KeywordItem(broadcasterId));
+    subscriptions.Add(new PhraseItem(broadcasterId));
+    subscriptions.Add(new PrefixItem(broadcasterId));
+    subscriptions.Add(new SuffixItem(broadcasterId));
+    subscriptions.Add(new EmoteItem(broadcasterId));
+    subscriptions.Add(new MentionItem(broadcasterId));
+    subscriptions.Add(new LinkItem(broadcasterId));
+    subscriptions.Add(new CommandItem(broadcasterId));
 
-    // Items are handed over before processing starts, so processing begins with the full set.
-    await channel.ProcessItemsAsync(items);
+    // The subscriptions are made before the keepalive watch starts.
+    await channel.ProcessItemsAsync(subscriptions);
     await channel.StartProcessing();
   }
 

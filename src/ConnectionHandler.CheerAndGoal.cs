@@ -18,12 +18,12 @@ public partial class ConnectionHandler
 		stateMachine.Builder.Start(ref stateMachine);
 	}
 
-	private void HandleSubscriptionAsync(object sender, RewardSelection e)
+	private void OnChannelRewardAdded(object sender, RewardSelection e)
 	{
 		OnRewardAdded(e);
 	}
 
-	private void HandleRaidAsync(object sender, RedemptionContext e)
+	private void OnChannelRedemption(object sender, RedemptionContext e)
 	{
 		ConfiguredAwaitRunner stateMachine = default(ConfiguredAwaitRunner);
 		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
@@ -163,22 +163,22 @@ public partial class ConnectionHandler
 		}
 	}
 
-	private void HandleBitsAsync(object sender, AlertData e)
+	private void OnChannelHypeTrainBegin(object sender, AlertData e)
 	{
 		HypeTrainStarted(e);
 	}
 
-	private void HandleGiftAsync(object sender, ChatContext2 e)
+	private void OnChannelHypeTrainProgress(object sender, ChatContext2 e)
 	{
 		OnHypeTrainProgress(e);
 	}
 
-	private void HandleHostAsync(object sender, AlertRequest e)
+	private void OnChannelHypeTrainEnd(object sender, AlertRequest e)
 	{
 		OnHypeTrainEnded(e);
 	}
 
-	private void HandleWhisperAsync(object sender, WhisperEventArgs e)
+	private void OnPubSubWhisper(object sender, WhisperEventArgs e)
 	{
 		OnWhisper(e);
 	}

@@ -52,8 +52,8 @@ public partial class ConnectionHandler
 					if (obj.refreshTimer != null)
 					{
 						// The handler is removed before Stop so that an Elapsed already queued
-						// cannot reach OnTimerElapsed once teardown has begun.
-						UnsubscribeElapsed(obj.refreshTimer, new ElapsedEventHandler(obj.OnTimerElapsed));
+						// cannot reach OnRefreshTimerElapsed once teardown has begun.
+						UnsubscribeElapsed(obj.refreshTimer, new ElapsedEventHandler(obj.OnRefreshTimerElapsed));
 						StopTimer(obj.refreshTimer);
 						DisposeComponent(obj.refreshTimer);
 						// Nulling the field makes a repeated teardown skip this block instead of
@@ -62,7 +62,7 @@ public partial class ConnectionHandler
 					}
 					if (IsReady(obj.chatClient))
 					{
-						taskAwaiter = GetTaskAwaiter(obj.StopQueueAsync(isStopping));
+						taskAwaiter = GetTaskAwaiter(obj.DisconnectChatAsync(isStopping));
 						if (!taskAwaiter.IsCompleted)
 						{
 							state = 0;
@@ -269,7 +269,7 @@ public partial class ConnectionHandler
 				// restarted later.
 				if (IsTimerEnabled(obj.pubSubReconnectTimer))
 				{
-					UnsubscribeElapsed(obj.pubSubReconnectTimer, new ElapsedEventHandler(obj.OnPingTimerElapsed));
+					UnsubscribeElapsed(obj.pubSubReconnectTimer, new ElapsedEventHandler(obj.OnPubSubReconnectTimerElapsed));
 					StopTimer(obj.pubSubReconnectTimer);
 				}
 				if (IsRunning(obj.connection))

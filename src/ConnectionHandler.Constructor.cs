@@ -127,7 +127,7 @@ public partial class ConnectionHandler {
         this.discoveryListener = discoveryListener;
         // This instance subscribes to its own SessionReceived, so every raised session also saves
         // the token and reschedules renewal.
-        SessionReceived += OnMessageReceived;
+        SessionReceived += OnSessionReceived;
         discoveryListener.MessageReceived += OnDiscoveryMessage;
 
         var options = new SocketOptions();
@@ -146,38 +146,38 @@ public partial class ConnectionHandler {
         chatClient = new ChatClient2(Module.s<string>(316186989), api);
         chatClient.Connected += OnChatConnected;
         chatClient.Closed += OnChatClosed;
-        chatClient.AlertReceived += OnAlertReceived;
-        chatClient.GiftReceived += OnGiftReceived;
+        chatClient.AlertReceived += OnChatMessage;
+        chatClient.GiftReceived += OnChatCheer;
         chatClient.MembersJoined += OnMembersJoined;
         chatClient.MembersLeft += OnMembersLeft;
-        chatClient.MessageEventReceived += OnChatMessageEvent;
-        chatClient.SourceChanged += OnChatEventSource;
-        chatClient.HostReceived += OnHostEvent;
-        chatClient.ChatEventReceived += OnChatEvent;
-        chatClient.CheerReceived += OnCheerEvent;
-        chatClient.ChatMessageReceived += HandleMessage;
+        chatClient.MessageEventReceived += OnChatRaid;
+        chatClient.SourceChanged += OnChatSubscription;
+        chatClient.HostReceived += OnChatResubscription;
+        chatClient.ChatEventReceived += OnChatGiftSubscription;
+        chatClient.CheerReceived += OnChatGiftBomb;
+        chatClient.ChatMessageReceived += OnChatMessageDeleted;
 
         connection = new ConnectionKeeper();
-        connection.Connected += OnOpened;
-        connection.Closed += RaiseReconnecting;
-        connection.Reconnected += OnConnectionRestored;
-        connection.WhisperReceived += HandleWhisperAsync;
+        connection.Connected += OnPubSubConnected;
+        connection.Closed += OnPubSubClosed;
+        connection.Reconnected += OnPubSubReconnected;
+        connection.WhisperReceived += OnPubSubWhisper;
         connection.GoalProgress += SpeakGoalProgress;
         connection.BanRequested += OnBanRequested;
         connection.TimeoutRequested += OnTimeoutRequested;
 
         channel = new IPauseState(api);
         channel.Connected += OnChannelConnected;
-        channel.Closed += OnClosed;
-        channel.Started += OnStartedAsync;
-        channel.MessageReceived += OnMessageAsync;
-        channel.SubscriptionReceived += HandleSubscriptionAsync;
-        channel.Deleted += OnDeletedAsync;
-        channel.ChannelUpdated += OnChannelUpdated;
-        channel.RaidReceived += HandleRaidAsync;
-        channel.BitsReceived += HandleBitsAsync;
-        channel.GiftReceived += HandleGiftAsync;
-        channel.HostReceived += HandleHostAsync;
+        channel.Closed += OnChannelClosed;
+        channel.Started += OnChannelStarted;
+        channel.MessageReceived += OnChannelFollow;
+        channel.SubscriptionReceived += OnChannelRewardAdded;
+        channel.Deleted += OnChannelRewardUpdated;
+        channel.ChannelUpdated += OnChannelRewardRemoved;
+        channel.RaidReceived += OnChannelRedemption;
+        channel.BitsReceived += OnChannelHypeTrainBegin;
+        channel.GiftReceived += OnChannelHypeTrainProgress;
+        channel.HostReceived += OnChannelHypeTrainEnd;
 
         tokenRenewalTimer = new System.Timers.Timer();
         // Single-shot: it fires once per session and is rearmed only when the next session
@@ -205,7 +205,7 @@ public partial class ConnectionHandler {
         purgeTimer.Start();
     }
 
-    private void OnMessageReceived(object sender, CacheSession session) {
+    private void OnSessionReceived(object sender, CacheSession session) {
         lastSessionTime = DateTime.Now;
         // The token is stored and handed to the API client before the renewal timer is rearmed, so
         // later calls use the new session.
@@ -213,13 +213,13 @@ public partial class ConnectionHandler {
         api.SetAccessToken(session.AccessToken);
         // The handler is detached and the timer stopped before the interval changes, so a new
         // session replaces the pending renewal instead of adding a second Elapsed subscription.
-        tokenRenewalTimer.Elapsed -= OnKeepAliveElapsed;
+        tokenRenewalTimer.Elapsed -= OnTokenRenewalElapsed;
         tokenRenewalTimer.Stop();
         // Interval is the token lifetime minus ten minutes, in milliseconds, so renewal fires
         // before expiry. Example: ExpiresIn 14400 s gives (14400 - 600) * 1000 = 13,800,000 ms,
         // about 3 h 50 min. A lifetime of ten minutes or less is renewed at half of it.
         tokenRenewalTimer.Interval = Math.Max(session.ExpiresIn - TimeSpan.FromMinutes(10d).TotalSeconds, session.ExpiresIn / 2d) * 1000d;
-        tokenRenewalTimer.Elapsed += OnKeepAliveElapsed;
+        tokenRenewalTimer.Elapsed += OnTokenRenewalElapsed;
         tokenRenewalTimer.Start();
     }
 }

@@ -9,7 +9,7 @@ public partial class ConnectionHandler
 {
 	public async Task ConnectAsync(bool reconnect = false)
 	{
-		await StartQueueAsync().ConfigureAwait(false);
+		await ConnectChatAsync().ConfigureAwait(false);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -23,7 +23,7 @@ public partial class ConnectionHandler
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void OnClosed(object sender, WebSocketCloseStatus status)
+	private void OnChannelClosed(object sender, WebSocketCloseStatus status)
 	{
 		// The handler is copied to a local before the null check, so a listener removed on another
 		// thread cannot leave a null delegate to be invoked.
@@ -49,23 +49,23 @@ public partial class ConnectionHandler
 		{
 			// Detaching before reattaching keeps exactly one elapsed handler on the timer; without
 			// it, repeated drops would stack handlers and run several reconnect attempts per tick.
-			retryTimer.Elapsed -= OnCheckTimerElapsedAsync;
+			retryTimer.Elapsed -= OnRetryTimerElapsed;
 			retryTimer.Stop();
 		}
-		retryTimer.Elapsed += OnCheckTimerElapsedAsync;
+		retryTimer.Elapsed += OnRetryTimerElapsed;
 		retryTimer.Start();
 	}
 
-	private async void OnCheckTimerElapsedAsync(object sender, System.Timers.ElapsedEventArgs e)
+	private async void OnRetryTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
 	{
 		// Each retry waits twice as long as the one before, until a connect sets it back (OnConnected).
 		retryTimer.Interval *= 2;
 		await StartChannelAsync().ConfigureAwait(false);
 	}
 
-	private void OnStartedAsync(object sender, EventArgs e)
+	private void OnChannelStarted(object sender, EventArgs e)
 	{
-		LoadMessageItems();
+		SubscribeChannelEvents();
 	}
 
 	public void Send(string text, bool queued)
@@ -81,7 +81,7 @@ public partial class ConnectionHandler
 	}
 
 	[AsyncStateMachine(typeof(CancellableRunStateMachine))]
-	private Task DisconnectAsync()
+	private Task RunLoopsAsync()
 	{
 		CancellableRunStateMachine stateMachine = default(CancellableRunStateMachine);
 		stateMachine.builder = AsyncTaskMethodBuilder.Create();
@@ -196,7 +196,7 @@ public partial class ConnectionHandler
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void HandleMessage(object sender, _J75Dww7L8mnm2koigCOJN2B7EAZ message)
+	private void OnChatMessageDeleted(object sender, _J75Dww7L8mnm2koigCOJN2B7EAZ message)
 	{
 		PlaybackFlags viewer = default(PlaybackFlags);
 		// Deleted messages are ignored entirely unless the stop-and-skip setting is on; no viewer
@@ -239,12 +239,12 @@ public partial class ConnectionHandler
 		}
 	}
 
-	private void OnMessageAsync(object sender, ViewerInfo info)
+	private void OnChannelFollow(object sender, ViewerInfo info)
 	{
-		Follows(info);
+		SpeakFollow(info);
 	}
 
-	private void OnDeletedAsync(object sender, RedemptionSource source)
+	private void OnChannelRewardUpdated(object sender, RedemptionSource source)
 	{
 		OnRewardUpdated(source);
 	}

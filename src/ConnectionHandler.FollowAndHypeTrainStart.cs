@@ -22,7 +22,7 @@ public partial class ConnectionHandler
     /// <param name="viewer">
     /// The user followed the channel.
     /// </param>
-    private async void Follows(ViewerInfo viewer)
+    private async void SpeakFollow(ViewerInfo viewer)
     {
         // Disabled speaker or disabled follow alerts drop the event before the follower is
         // recorded, so a later follow can still be announced once alerts are on.

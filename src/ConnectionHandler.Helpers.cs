@@ -34,8 +34,8 @@ public partial class ConnectionHandler
         return Task.FromResult(cache.UpsertViewer(new ConfigSource { UserId = id, Login = login, DisplayName = name, Role = role, IsSubscribed = subscriberIds.Contains(id) }));
     }
 
-    /// <summary>A dropped PubSub connection is retried when the PubSub reconnect timer fires (RaiseReconnecting).</summary>
-    private void OnPingTimerElapsed(object sender, ElapsedEventArgs e)
+    /// <summary>A dropped PubSub connection is retried when the PubSub reconnect timer fires (OnPubSubClosed).</summary>
+    private void OnPubSubReconnectTimerElapsed(object sender, ElapsedEventArgs e)
     {
         NotifyStateMachine stateMachine = default(NotifyStateMachine);
         stateMachine.builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();

@@ -8,10 +8,10 @@ public partial class ConnectionHandler
 {
     public async Task StartAsync()
     {
-        SetActive(true);
+        StartPubSubAndChannel(true);
     }
 
-    private async Task RefreshPagesAsync()
+    private async Task RefreshModeratorsAndVipsAsync()
     {
         var stopWatch = Stopwatch.StartNew();
         // ToList runs the sequence once, so the count that is logged and the set that is merged
@@ -28,7 +28,7 @@ public partial class ConnectionHandler
         var list = new List<ConfigSource>();
         if (Account.IsReady() || Account.IsVisible())
         {
-            list.AddRange(await ExecuteAsync<IEnumerable<ConfigSource>>(GetFollowersAsync).ConfigureAwait(false));
+            list.AddRange(await ExecuteAsync<IEnumerable<ConfigSource>>(GetVipsAsync).ConfigureAwait(false));
             Serilog.Log.Information(
                 $"{Account.GetDisplayName()} - Retrieved total {list.Count} updated messages.");
             RaiseMessageReceived("Messages",

@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 /// </summary>
 public partial class ConnectionHandler
 {
-    /// <summary>The receive loop DisconnectAsync starts beside its other loops; no body either.</summary>
+    /// <summary>The receive loop RunLoopsAsync starts beside its other loops; no body either.</summary>
     private Task ProcessIncomingAsync() => Task.CompletedTask;
 
     /// <summary>CloseAsync's flush; no body either.</summary>

@@ -33,21 +33,21 @@ public partial class ConnectionHandler {
         }
     }
 
-    public void StartHeartbeat() {
+    public void CancelPubSubReconnect() {
         if (IsTimerEnabled(pubSubReconnectTimer)) {
-            RemoveElapsedHandler(pubSubReconnectTimer, OnPingTimerElapsed);
+            RemoveElapsedHandler(pubSubReconnectTimer, OnPubSubReconnectTimerElapsed);
             StopTimer(pubSubReconnectTimer);
         }
     }
 
-    private void OnConnectionRestored(object sender, EventArgs e) {
+    private void OnPubSubReconnected(object sender, EventArgs e) {
         LogInformation("Twitch: Chat connection restored");
         // Resets the wait so the next drop reports 2 seconds.
         SetInterval(pubSubReconnectTimer, TimeSpan.FromSeconds(2).TotalMilliseconds);
         flushed?.Invoke(this, EventArgs.Empty);
     }
 
-    private void RaiseReconnecting(object sender, WebSocketCloseStatus e) {
+    private void OnPubSubClosed(object sender, WebSocketCloseStatus e) {
         // Listeners hear of every drop, even when no retry follows. RetryCount is the PubSub
         // reconnect timer interval in whole seconds, truncated: 2000 ms gives 2.
         loaded?.Invoke(this, new ElapsedArgs() {
@@ -63,15 +63,15 @@ public partial class ConnectionHandler {
 
         // Detaching before attaching keeps repeated drops from stacking the handler.
         if (IsTimerEnabled(pubSubReconnectTimer)) {
-            RemoveElapsedHandler(pubSubReconnectTimer, OnPingTimerElapsed);
+            RemoveElapsedHandler(pubSubReconnectTimer, OnPubSubReconnectTimerElapsed);
             StopTimer(pubSubReconnectTimer);
         }
 
-        AddElapsedHandler(pubSubReconnectTimer, OnPingTimerElapsed);
+        AddElapsedHandler(pubSubReconnectTimer, OnPubSubReconnectTimerElapsed);
         StartTimer(pubSubReconnectTimer);
     }
 
-    private void OnOpened(object sender, EventArgs e) {
+    private void OnPubSubConnected(object sender, EventArgs e) {
         LogDebug("Twitch: Chat opened");
         ListenToWhispers(connection, GetViewerId(Account));
         ListenToModeratorActions(connection, GetViewerId(Account));
@@ -79,9 +79,9 @@ public partial class ConnectionHandler {
         SendListen(connection, GetAccessToken(activeSession));
     }
 
-    public void StartTimeout() {
+    public void CancelChannelReconnect() {
         if (IsTimerEnabled(retryTimer)) {
-            RemoveElapsedHandler(retryTimer, OnCheckTimerElapsedAsync);
+            RemoveElapsedHandler(retryTimer, OnRetryTimerElapsed);
             StopTimer(retryTimer);
         }
     }

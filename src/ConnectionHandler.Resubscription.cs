@@ -6,7 +6,7 @@ using TwitchSpeaker.Enums;
 
 public partial class ConnectionHandler
 {
-    private async void DrainQueue(List<ChannelMember> queue)
+    private async void UpdateLeftViewers(List<ChannelMember> queue)
     {
         // An empty queue returns before any async work starts.
         if (queue.Count == 0)

@@ -41,7 +41,7 @@ public partial class ConnectionHandler
 		return false;
 	}
 
-	private async Task StartQueueAsync()
+	private async Task ConnectChatAsync()
 	{
 		if (!chatClient.IsConnected())
 		{
@@ -53,7 +53,7 @@ public partial class ConnectionHandler
 		}
 	}
 
-	private async Task StopQueueAsync(bool closing)
+	private async Task DisconnectChatAsync(bool closing)
 	{
 		if (chatReconnectTimer.Enabled)
 		{
@@ -87,7 +87,7 @@ public partial class ConnectionHandler
 		{
 			// Unhooked before stopping, matching the chat timer, so a pending tick cannot retry a
 			// channel being closed.
-			retryTimer.Elapsed -= OnCheckTimerElapsedAsync;
+			retryTimer.Elapsed -= OnRetryTimerElapsed;
 			retryTimer.Stop();
 		}
 		if (channel.IsConnected())

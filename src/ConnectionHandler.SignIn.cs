@@ -13,10 +13,10 @@ using Twitch.Common.Enums;
 /// </summary>
 public partial class ConnectionHandler
 {
-    private static Task<CacheItemArgs> GetStatusAsync(ApiClient api) => api.GetAccountAsync();
+    private static Task<CacheItemArgs> FetchAccountAsync(ApiClient api) => api.GetAccountAsync();
 
     /// <summary>Who is in the broadcaster's chat, each with their role in the channel.</summary>
-    private static async Task<List<ConfigSource>> QueryItemsAsync(ApiClient api, CacheItemArgs broadcaster)
+    private static async Task<List<ConfigSource>> FetchChattersAsync(ApiClient api, CacheItemArgs broadcaster)
     {
         var moderators = (await api.GetModeratorsAsync(broadcaster.Login).ConfigureAwait(false)).Select(m => m.UserId).ToList();
         // Only affiliates and partners have VIPs.
@@ -29,15 +29,15 @@ public partial class ConnectionHandler
         return chatters;
     }
 
-    private static Task<List<ConfigSource>> FindItemsAsync(ApiClient api, string login) => api.FindUsersAsync(new[] { login });
+    private static Task<List<ConfigSource>> FindUserAsync(ApiClient api, string login) => api.FindUsersAsync(new[] { login });
 
-    private static Task<IEnumerable<ConfigSource>> ListItemsAsync(ApiClient api, string login) => api.GetModeratorsAsync(login);
+    private static Task<IEnumerable<ConfigSource>> FetchModeratorsAsync(ApiClient api, string login) => api.GetModeratorsAsync(login);
 
-    private static Task<IEnumerable<ConfigSource>> FindItemsLazyAsync(ApiClient api, string login) => api.GetVipsAsync(login);
+    private static Task<IEnumerable<ConfigSource>> FetchVipsAsync(ApiClient api, string login) => api.GetVipsAsync(login);
 
-    private static Task<Dictionary<string, CachedValue>> GetItemMapAsync(ApiClient api, string login) => api.GetBannedAsync(login);
+    private static Task<Dictionary<string, CachedValue>> FetchBannedAsync(ApiClient api, string login) => api.GetBannedAsync(login);
 
-    private static Task<List<ChannelResponse>> FetchItemsAsync(ApiClient api, string login, bool onlyManageable) => api.GetRewardsAsync(login, onlyManageable);
+    private static Task<List<ChannelResponse>> FetchRewardsAsync(ApiClient api, string login, bool onlyManageable) => api.GetRewardsAsync(login, onlyManageable);
 
     /// <summary>Chat members not yet known, looked up by login, at most 100 at a time.</summary>
     private Task<List<ConfigSource>> FetchViewersAsync(IEnumerable<string> logins) => api.FindUsersAsync(logins);
@@ -65,7 +65,7 @@ public partial class ConnectionHandler
             }
             catch (HttpStatusException ex) when (attempt == 0 && KeepAliveStateMachine.GetStatusCode(ex) == HttpStatusCode.Unauthorized)
             {
-                if (!await ProcessAsync(true).ConfigureAwait(false))
+                if (!await CheckSessionAsync(true).ConfigureAwait(false))
                     return default(T);
             }
             catch (Exception ex)
@@ -77,7 +77,7 @@ public partial class ConnectionHandler
     }
 
     /// <summary>After sign-in: the channel's rewards, then its moderators and VIPs and who is in chat.</summary>
-    private Task StartFirstServiceAsync()
+    private Task LoadRewardsAsync()
     {
         LoadRewardsStateMachine stateMachine = default(LoadRewardsStateMachine);
         stateMachine.builder = AsyncTaskMethodBuilder.Create();
@@ -88,36 +88,36 @@ public partial class ConnectionHandler
     }
 
     /// <summary>The moderators and VIPs, then who is in chat: the viewer cache takes one writer at a time.</summary>
-    private async Task StartSecondServiceAsync()
+    private async Task LoadViewersAsync()
     {
-        await RefreshPagesAsync().ConfigureAwait(false);
+        await RefreshModeratorsAndVipsAsync().ConfigureAwait(false);
         RefreshViewers();
     }
 
     /// <summary>The channel's events and PubSub, then chat.</summary>
-    private async Task StartThirdServiceAsync()
+    private async Task ConnectAllAsync()
     {
         await StartAsync().ConfigureAwait(false);
         await ConnectAsync().ConfigureAwait(false);
     }
 
     /// <summary>Every five minutes: who is in chat.</summary>
-    private void OnTimerElapsed(object sender, ElapsedEventArgs e) => RefreshViewers();
+    private void OnRefreshTimerElapsed(object sender, ElapsedEventArgs e) => RefreshViewers();
 
     /// <summary>Renews the token before it expires, while signed in.</summary>
-    private async void OnKeepAliveElapsed(object sender, ElapsedEventArgs e)
+    private async void OnTokenRenewalElapsed(object sender, ElapsedEventArgs e)
     {
         if (activeSession != null)
-            await ProcessAsync(true).ConfigureAwait(false);
+            await CheckSessionAsync(true).ConfigureAwait(false);
     }
 
     /// <summary>
     /// A kept session checked with Twitch (renew false) and, when refused or when renewing,
     /// refreshed; the session then goes out on SessionReceived. A refused refresh ends it (Reset).
     /// </summary>
-    private Task<bool> ProcessAsync(bool renew)
+    private Task<bool> CheckSessionAsync(bool renew)
     {
-        ProcessStateMachine stateMachine = default(ProcessStateMachine);
+        CheckSessionStateMachine stateMachine = default(CheckSessionStateMachine);
         stateMachine.builder = AsyncTaskMethodBuilder<bool>.Create();
         stateMachine.owner = this;
         stateMachine.result = renew;
@@ -126,16 +126,16 @@ public partial class ConnectionHandler
         return stateMachine.builder.Task;
     }
 
-    private sealed class MessageProcessor2
+    private sealed class SessionCheck
     {
         public ConnectionHandler Owner;
         /// <summary>Refresh the token without first asking whether it still holds.</summary>
-        public bool StopOnError;
+        public bool Renew;
 
-        public async Task<bool> ProcessAsync()
+        public async Task<bool> CheckSessionAsync()
         {
             CacheSession session = Owner.activeSession;
-            if (StopOnError || !await Owner.sessionFetcher.CheckSessionAsync(session).ConfigureAwait(false))
+            if (Renew || !await Owner.sessionFetcher.CheckSessionAsync(session).ConfigureAwait(false))
             {
                 try
                 {
@@ -154,9 +154,9 @@ public partial class ConnectionHandler
         }
     }
 
-    private sealed class EmoteSortCache
+    private sealed class SessionCheckContinuation
     {
-        public static readonly EmoteSortCache Instance = new EmoteSortCache();
+        public static readonly SessionCheckContinuation Instance = new SessionCheckContinuation();
 
         public Task<bool> ContinueProcessing(Task<bool> processing) => processing;
     }

@@ -11,7 +11,7 @@ public partial class ConnectionHandler
 	/// one, applies endpoint and token, checks the login and announces the current item. When
 	/// skipValidation is true and no token is set, it returns before any service starts.
 	/// </summary>
-	public async Task ResetAsync(bool skipValidation)
+	public async Task SignInAsync(bool skipValidation)
 	{
 		stopRequested = false;
 		if (!tokenStore.TryGetToken(KnownGuids.SecondKey, out activeSession))
@@ -31,12 +31,12 @@ public partial class ConnectionHandler
 				return;
 			}
 		}
-		else if (!await ProcessAsync(false))
+		else if (!await CheckSessionAsync(false))
 		{
 			return;
 		}
 		Log.Information("");
-		Account = await ExecuteAsync<CacheItemArgs>(GetChannelInfoAsync).ConfigureAwait(false);
+		Account = await ExecuteAsync<CacheItemArgs>(GetAccountAsync).ConfigureAwait(false);
 		if (Account != null)
 		{
 			Log.Information("" + Account.GetDisplayName() + "");
@@ -45,21 +45,21 @@ public partial class ConnectionHandler
 		}
 		if (loopsTask == null)
 		{
-			loopsTask = Task.Run(DisconnectAsync);
+			loopsTask = Task.Run(RunLoopsAsync);
 		}
 		// Awaited on every refresh, but created only once, so later refreshes await the already
 		// finished task.
 		await loopsTask;
 		await Task.WhenAll(new List<Task>
 		{
-			StartFirstServiceAsync(),
-			StartSecondServiceAsync(),
-			StartThirdServiceAsync()
+			LoadRewardsAsync(),
+			LoadViewersAsync(),
+			ConnectAllAsync()
 		}).ConfigureAwait(false);
 		refreshTimer = new Timer();
 		// 5 minutes is 300000 ms.
 		refreshTimer.Interval = TimeSpan.FromMinutes(5.0).TotalMilliseconds;
-		refreshTimer.Elapsed += OnTimerElapsed;
+		refreshTimer.Elapsed += OnRefreshTimerElapsed;
 		refreshTimer.Start();
 	}
 }

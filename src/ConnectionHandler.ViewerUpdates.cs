@@ -6,15 +6,15 @@ using Twitch.Common.Enums;
 
 public partial class ConnectionHandler
 {
-    private async Task UpdateViewersAsync(List<ChannelMember> members, bool includeAll)
+    private async Task UpdateViewersAsync(List<ChannelMember> members, bool present)
     {
         // An empty member list returns before any logging or fetching.
         if (members.Count == 0)
             return;
 
         var viewers = members.Select(CreateViewer).ToList();
-        var (active, pending) = cache.DiffPresentViewers(viewers, includeAll);
-        Log.Debug(string.Format("Checking {0} viewers ({1}): {2} cached, {3} to fetch", viewers.Count, includeAll ? "all" : "filtered", active.Count, pending.Count));
+        var (active, pending) = cache.DiffPresentViewers(viewers, present);
+        Log.Debug(string.Format("Checking {0} viewers ({1}): {2} cached, {3} to fetch", viewers.Count, present ? "all" : "filtered", active.Count, pending.Count));
 
         if (pending.Count <= 0)
             return;
@@ -46,7 +46,7 @@ public partial class ConnectionHandler
         }
 
         var stored = cache.ConvertViewers(viewersToStore);
-        Log.Debug(string.Format("Stored {0} fetched viewers ({1})", stored.Count, includeAll ? "all" : "filtered"));
+        Log.Debug(string.Format("Stored {0} fetched viewers ({1})", stored.Count, present ? "all" : "filtered"));
         active.AddRange(stored);
     }
 
@@ -56,7 +56,7 @@ public partial class ConnectionHandler
         {
             // async void: callers cannot await this, so HttpStatusException is caught here; it and a
             // null load log an error and leave the cache unchanged.
-            var viewers = await ExecuteAsync<List<ConfigSource>>(GetViewersAsync).ConfigureAwait(false);
+            var viewers = await ExecuteAsync<List<ConfigSource>>(GetChattersAsync).ConfigureAwait(false);
             if (viewers != null)
             {
                 Log.Debug("Loaded {Count} viewers", viewers.Count);

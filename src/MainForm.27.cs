@@ -39,7 +39,7 @@ public partial class MainForm : Form
 		if (this.pollTimerRunning)
 		{
 			this.StopPollTimer();
-			this.connectionManager.StartTimeout();
+			this.connectionManager.CancelChannelReconnect();
 			this.nextButton.Text = Module.s<string>(-751999314);
 			this.nextButton.Enabled = this.connectionManager.IsBusy;
 			return;
@@ -63,7 +63,7 @@ public partial class MainForm : Form
 		// When not ready, only a reset runs and every button stays disabled.
 		if (!this.connectionManager.IsBusy)
 		{
-			await this.connectionManager.ResetAsync(false);
+			await this.connectionManager.SignInAsync(false);
 		}
 		else
 		{

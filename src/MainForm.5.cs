@@ -197,7 +197,7 @@ public partial class MainForm : Form
     private void OnSignInClick(object sender, EventArgs e)
     {
         if (!connectionManager.IsBusy)
-            connectionManager.ResetAsync(false);
+            connectionManager.SignInAsync(false);
     }
 
     #endregion

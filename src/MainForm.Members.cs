@@ -95,7 +95,7 @@ public partial class MainForm : Form
     private Task LoadInBackgroundAsync() => ConnectAsync(true);
 
     // A kept Twitch token signs in at start; with none, nothing starts until the sign-in button.
-    private Task FinishLoadingAsync() => connectionManager.ResetAsync(true);
+    private Task FinishLoadingAsync() => connectionManager.SignInAsync(true);
 
     private void ResetSession()
     {

@@ -119,7 +119,7 @@ public class ChatCore : SignedInCore
     {
         // Signed in, the core loads who is in chat: zed. Chat joins and parts are tested once that is done.
         Post("twitch-api", "{\"chat/chatters\": [{\"user_id\": \"2\", \"user_login\": \"zed\", \"user_name\": \"Zed\"}]}");
-        Core.ResetAsync(false).Wait();
+        Core.SignInAsync(false).Wait();
         for (int i = 0; i < 100 && Viewers.FindViewerByName("zed") == null; i++)
             Thread.Sleep(100);
         Assert.NotNull(Viewers.FindViewerByName("zed"));

@@ -93,7 +93,7 @@ public class EventSubCore : SignedInCore
         settings.channelPoints.Rewards.Add(new Character { Id = "w1", Name = "Say it", Cost = 50, UserInput = true, SayInput = true });
     })
     {
-        Core.ResetAsync(false).Wait();
+        Core.SignInAsync(false).Wait();
         // Started: the session subscribed to its eight events, PubSub listening to whispers, moderation and goals.
         using (var web = new WebClient())
             for (int i = 0; i < 100; i++, Thread.Sleep(100))

@@ -75,7 +75,7 @@ public class MainWindowAlertsTests
             Assert.Equal(2, list.Items.Count);
 
             // A follow, handed to the core as its channel client hands it on, speaks the one text left on.
-            MainWindowAlertsSpeech.Hand(services, "OnMessageAsync", new ViewerInfo(JObject.Parse("{'user_id':'71','user_login':'ann','user_name':'Ann'}")));
+            MainWindowAlertsSpeech.Hand(services, "OnChannelFollow", new ViewerInfo(JObject.Parse("{'user_id':'71','user_login':'ann','user_name':'Ann'}")));
             var request = MainWindowAlertsSpeech.Spoken(services, spoken, "Ann is here");
             Assert.Equal("English_(Great_Britain)", request.VoiceName);
         }, settings =>
@@ -126,14 +126,14 @@ public class MainWindowAlertsTests
             MainWindowTestWindow.Find<Button>(form, "cancelButton").PerformClick();
 
             // A redemption, handed to the core as its channel client hands it on, speaks the text with the reward's voice.
-            MainWindowAlertsSpeech.Hand(services, "HandleRaidAsync", MainWindowAlertsSpeech.Redemption("r-1", ""));
+            MainWindowAlertsSpeech.Hand(services, "OnChannelRedemption", MainWindowAlertsSpeech.Redemption("r-1", ""));
             Assert.Equal("English_(Great_Britain)", MainWindowAlertsSpeech.Spoken(services, spoken, "time to drink water").VoiceName);
 
             // The second says the viewer's input, with the alert voice; then it is ignored.
             rewards.Items[1].Selected = true;
             Application.DoEvents();
             MainWindowTestWindow.Find<CheckBox>(form, "sayInputCheckBox").Checked = true;
-            MainWindowAlertsSpeech.Hand(services, "HandleRaidAsync", MainWindowAlertsSpeech.Redemption("r-2", "hello from the chat"));
+            MainWindowAlertsSpeech.Hand(services, "OnChannelRedemption", MainWindowAlertsSpeech.Redemption("r-2", "hello from the chat"));
             Assert.Equal("English_(America)", MainWindowAlertsSpeech.Spoken(services, spoken, "hello from the chat").VoiceName);
             MainWindowTestWindow.Find<CheckBox>(form, "ignoredCheckBox").Checked = true;
 

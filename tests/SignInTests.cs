@@ -101,7 +101,7 @@ public class SignInTests : IClassFixture<SignInServer>
             CacheItemArgs shown = null;
             core.ItemAdded += (sender, account) => shown = account;
 
-            var signIn = core.ResetAsync(false);
+            var signIn = core.SignInAsync(false);
             Assert.StartsWith("Signed in", server.Visit());
             signIn.Wait();
             Assert.Equal("Streamer", shown.GetName());
@@ -135,7 +135,7 @@ public class SignInTests : IClassFixture<SignInServer>
             // The viewer was known from an earlier stream under another display name.
             cache.UpsertViewer(new ConfigSource { UserId = "4", Login = "viewer", DisplayName = "Old name" });
 
-            var signIn = core.ResetAsync(false);
+            var signIn = core.SignInAsync(false);
             server.Visit();
             signIn.Wait();
 
@@ -162,7 +162,7 @@ public class SignInTests : IClassFixture<SignInServer>
             CacheSession first;
             try
             {
-                var signIn = core.ResetAsync(false);
+                var signIn = core.SignInAsync(false);
                 server.Visit();
                 signIn.Wait();
                 Assert.True(tokens.TryGetToken(KnownGuids.SecondKey, out first));
@@ -187,7 +187,7 @@ public class SignInTests : IClassFixture<SignInServer>
             ChatMessageArgs error = null;
             core.Failed += (sender, e) => error = e;
 
-            core.ResetAsync(true).Wait();
+            core.SignInAsync(true).Wait();
 
             Assert.NotNull(error);
             Assert.False(core.IsBusy);
