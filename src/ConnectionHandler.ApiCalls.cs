@@ -32,7 +32,7 @@ public partial class ConnectionHandler
     private ViewerInfo2 PublishViewer(ConfigSource user)
     {
         var userStateChange = cache.UpsertViewer(user);
-        statusChangedHandler?.Invoke(this, userStateChange);
+        viewerChanged?.Invoke(this, userStateChange);
         return userStateChange;
     }
 
@@ -42,7 +42,7 @@ public partial class ConnectionHandler
     private ViewerInfo2 MarkViewerAbsent(ViewerInfo2 userStateChange)
     {
         var p = cache.MarkViewerAbsent(userStateChange);
-        statusChangedHandler?.Invoke(this, p);
+        viewerChanged?.Invoke(this, p);
         return p;
     }
 

@@ -11,7 +11,7 @@ public partial class ConnectionHandler
     private void OnChatConnected(object sender, EventArgs e)
     {
         isChatConnected = true;
-        started?.Invoke(this, EventArgs.Empty);
+        chatConnected?.Invoke(this, EventArgs.Empty);
     }
 
     /// <summary>
@@ -24,7 +24,7 @@ public partial class ConnectionHandler
         if (!isChatClosing)
             RestartReconnectTimer();
         else if (!stopRequested)
-            valueChanged?.Invoke(this, new ElapsedArgs());
+            chatDisconnected?.Invoke(this, new ReconnectArgs());
     }
 
     /// <summary>The main window's connect button closes the chat; closing tells whether the close was asked for.</summary>

@@ -10,10 +10,10 @@ public partial class ConnectionHandler
   /// </summary>
   private async void RestartReconnectTimer()
   {
-    valueChanged?.Invoke(this, new ElapsedArgs
+    chatDisconnected?.Invoke(this, new ReconnectArgs
     {
-      IsEnabled = !isChatConnected,
-      RetryCount = (int)TimeSpan.FromMilliseconds(chatReconnectTimer.Interval).TotalSeconds
+      WillRetry = !isChatConnected,
+      RetrySeconds = (int)TimeSpan.FromMilliseconds(chatReconnectTimer.Interval).TotalSeconds
     });
 
     Serilog.Log.Information(Module.p<string>(-1213700953));

@@ -21,24 +21,24 @@ public partial class ConnectionHandler
         }
     }
 
-    public class ElapsedArgs
+    public class ReconnectArgs
     {
-        private bool isEnabled;
-        private int retryCount;
+        private bool willRetry;
+        private int retrySeconds;
 
-        public bool IsEnabled
+        public bool WillRetry
         {
-            get { return isEnabled; }
-            set { isEnabled = value; }
+            get { return willRetry; }
+            set { willRetry = value; }
         }
 
         /// <summary>
-        /// Stored as given, negatives included; a new instance starts at zero with IsEnabled false.
+        /// Stored as given, negatives included; a new instance starts at zero with WillRetry false.
         /// </summary>
-        public int RetryCount
+        public int RetrySeconds
         {
-            get { return retryCount; }
-            set { retryCount = value; }
+            get { return retrySeconds; }
+            set { retrySeconds = value; }
         }
     }
 }

@@ -13,7 +13,7 @@ public partial class ConnectionHandler
 	/// <summary>
 	/// Async state machine for a teardown: stop and dispose the refresh timer, flush the outgoing
 	/// queue, close the connection, then stop the channel's events, and finally clear
-	/// IsBusy and activeSession.
+	/// IsSignedIn and activeSession.
 	/// </summary>
 	[StructLayout(LayoutKind.Auto)]
 	private struct DelayStateMachine : IAsyncStateMachine
@@ -101,9 +101,9 @@ public partial class ConnectionHandler
 					}
 					taskAwaiter.GetResult();
 				}
-				// These are reset only on success; if any step throws, IsBusy stays true and
+				// These are reset only on success; if any step throws, IsSignedIn stays true and
 				// activeSession is kept.
-				obj.IsBusy = false;
+				obj.IsSignedIn = false;
 				obj.activeSession = null;
 			}
 			catch (Exception exception)
@@ -193,7 +193,7 @@ public partial class ConnectionHandler
 						// The handler is copied to a local first so that an unsubscribe on another
 						// thread between the null check and the call cannot cause a null
 						// dereference.
-						EventHandler eventHandler = obj.refreshed;
+						EventHandler eventHandler = obj.pubSubConnecting;
 						if (eventHandler != null)
 						{
 							eventHandler(obj, EventArgs.Empty);

@@ -67,19 +67,19 @@ public partial class ConnectionHandler {
         }
     }
 
-    public event EventHandler<Tuple<string, string>> StatusChanged {
+    public event EventHandler<Tuple<string, string>> MessageLogged {
         add {
-            EventHandler<Tuple<string, string>> current = messageHandler, previous;
+            EventHandler<Tuple<string, string>> current = messageLogged, previous;
             do {
                 previous = current;
-                current = Interlocked.CompareExchange(ref messageHandler, (EventHandler<Tuple<string, string>>)Delegate.Combine(previous, value), previous);
+                current = Interlocked.CompareExchange(ref messageLogged, (EventHandler<Tuple<string, string>>)Delegate.Combine(previous, value), previous);
             } while (current != previous);
         }
         remove {
-            EventHandler<Tuple<string, string>> current = messageHandler, previous;
+            EventHandler<Tuple<string, string>> current = messageLogged, previous;
             do {
                 previous = current;
-                current = Interlocked.CompareExchange(ref messageHandler, (EventHandler<Tuple<string, string>>)Delegate.Remove(previous, value), previous);
+                current = Interlocked.CompareExchange(ref messageLogged, (EventHandler<Tuple<string, string>>)Delegate.Remove(previous, value), previous);
             } while (current != previous);
         }
     }

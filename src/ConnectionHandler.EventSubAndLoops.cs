@@ -19,7 +19,7 @@ public partial class ConnectionHandler
 		// A successful connect resets the reconnect delay to 2 seconds, so the next drop starts
 		// its backoff from the short interval again.
 		retryTimer.Interval = TimeSpan.FromSeconds(2.0).TotalMilliseconds;
-		this.closing?.Invoke(this, EventArgs.Empty);
+		this.channelConnected?.Invoke(this, EventArgs.Empty);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -27,15 +27,15 @@ public partial class ConnectionHandler
 	{
 		// The handler is copied to a local before the null check, so a listener removed on another
 		// thread cannot leave a null delegate to be invoked.
-		EventHandler<ElapsedArgs> obj = this.closedHandler;
+		EventHandler<ReconnectArgs> obj = this.channelDisconnected;
 		if (obj != null)
 		{
 			// The first field is true only when the close was not requested here, and the second
 			// is the current retry interval in whole seconds, e.g. 2000 ms gives 2.
-			obj(this, new ElapsedArgs
+			obj(this, new ReconnectArgs
 			{
-				IsEnabled = !isChannelClosing,
-				RetryCount = (int)TimeSpan.FromMilliseconds(retryTimer.Interval).TotalSeconds
+				WillRetry = !isChannelClosing,
+				RetrySeconds = (int)TimeSpan.FromMilliseconds(retryTimer.Interval).TotalSeconds
 			});
 		}
 		LogInformation(Module.s<string>(1777221043));
@@ -192,7 +192,7 @@ public partial class ConnectionHandler
 
 	private void RaiseMessageReceived(string type, string text)
 	{
-		this.messageHandler?.Invoke(this, new Tuple<string, string>(type, text));
+		this.messageLogged?.Invoke(this, new Tuple<string, string>(type, text));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]

@@ -13,64 +13,64 @@ public partial class ConnectionHandler
         remove { RemoveHandler(ref messagePosted, value); }
     }
 
-    public event EventHandler<CacheItemArgs> ItemAdded
+    public event EventHandler<CacheItemArgs> SignedIn
     {
-        add { AddHandler(ref itemAdded, value); }
-        remove { RemoveHandler(ref itemAdded, value); }
+        add { AddHandler(ref signedIn, value); }
+        remove { RemoveHandler(ref signedIn, value); }
     }
 
-    public event EventHandler Started
+    public event EventHandler ChatConnected
     {
-        add { AddHandler(ref started, value); }
-        remove { RemoveHandler(ref started, value); }
+        add { AddHandler(ref chatConnected, value); }
+        remove { RemoveHandler(ref chatConnected, value); }
     }
 
-    public event EventHandler Stopped
+    public event EventHandler ChatConnecting
     {
-        add { AddHandler(ref stopped, value); }
-        remove { RemoveHandler(ref stopped, value); }
+        add { AddHandler(ref chatConnecting, value); }
+        remove { RemoveHandler(ref chatConnecting, value); }
     }
 
-    public event EventHandler<ElapsedArgs> ValueChanged
+    public event EventHandler<ReconnectArgs> ChatDisconnected
     {
-        add { AddHandler(ref valueChanged, value); }
-        remove { RemoveHandler(ref valueChanged, value); }
+        add { AddHandler(ref chatDisconnected, value); }
+        remove { RemoveHandler(ref chatDisconnected, value); }
     }
 
-    public event EventHandler Flushed
+    public event EventHandler PubSubReconnected
     {
-        add { AddHandler(ref flushed, value); }
-        remove { RemoveHandler(ref flushed, value); }
+        add { AddHandler(ref pubSubReconnected, value); }
+        remove { RemoveHandler(ref pubSubReconnected, value); }
     }
 
-    public event EventHandler Refreshed
+    public event EventHandler PubSubConnecting
     {
-        add { AddHandler(ref refreshed, value); }
-        remove { RemoveHandler(ref refreshed, value); }
+        add { AddHandler(ref pubSubConnecting, value); }
+        remove { RemoveHandler(ref pubSubConnecting, value); }
     }
 
-    public event EventHandler<ElapsedArgs> Loaded
+    public event EventHandler<ReconnectArgs> PubSubDisconnected
     {
-        add { AddHandler(ref loaded, value); }
-        remove { RemoveHandler(ref loaded, value); }
+        add { AddHandler(ref pubSubDisconnected, value); }
+        remove { RemoveHandler(ref pubSubDisconnected, value); }
     }
 
-    public event EventHandler Closing
+    public event EventHandler ChannelConnected
     {
-        add { AddHandler(ref closing, value); }
-        remove { RemoveHandler(ref closing, value); }
+        add { AddHandler(ref channelConnected, value); }
+        remove { RemoveHandler(ref channelConnected, value); }
     }
 
-    public event EventHandler Saved
+    public event EventHandler ChannelConnecting
     {
-        add { AddHandler(ref saved, value); }
-        remove { RemoveHandler(ref saved, value); }
+        add { AddHandler(ref channelConnecting, value); }
+        remove { RemoveHandler(ref channelConnecting, value); }
     }
 
-    public bool IsBusy
+    public bool IsSignedIn
     {
-        get { return isBusy; }
-        private set { isBusy = value; }
+        get { return isSignedIn; }
+        private set { isSignedIn = value; }
     }
 
     /// <summary>

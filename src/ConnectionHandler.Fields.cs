@@ -28,12 +28,12 @@ public partial class ConnectionHandler
     private EventHandler disconnectedHandler;
     private EventHandler reconnectingHandler;
     private EventHandler<ChatMessageArgs> failedHandler;
-    private EventHandler<ViewerInfo2> statusChangedHandler;
+    private EventHandler<ViewerInfo2> viewerChanged;
     private EventHandler<ViewerInfo2> dataReceivedHandler;
     private EventHandler<Character> messageReceivedHandler;
     private EventHandler<Character> messageSentHandler;
     private EventHandler<Character> acknowledgedHandler;
-    private EventHandler<Tuple<string, string>> messageHandler;
+    private EventHandler<Tuple<string, string>> messageLogged;
 
     private bool isChatConnected;
 
@@ -52,24 +52,24 @@ public partial class ConnectionHandler
     private readonly System.Timers.Timer pubSubReconnectTimer;
     private readonly System.Timers.Timer retryTimer;
 
-    private bool isBusy;
+    private bool isSignedIn;
 
-    private EventHandler<CacheItemArgs> itemAdded;
-    private EventHandler started;
-    private EventHandler stopped;
-    private EventHandler<ElapsedArgs> valueChanged;
+    private EventHandler<CacheItemArgs> signedIn;
+    private EventHandler chatConnected;
+    private EventHandler chatConnecting;
+    private EventHandler<ReconnectArgs> chatDisconnected;
 
     private bool isSending;
 
-    private EventHandler flushed;
-    private EventHandler refreshed;
-    private EventHandler<ElapsedArgs> loaded;
+    private EventHandler pubSubReconnected;
+    private EventHandler pubSubConnecting;
+    private EventHandler<ReconnectArgs> pubSubDisconnected;
 
     private bool isLoading;
 
-    private EventHandler closing;
-    private EventHandler saved;
-    private EventHandler<ElapsedArgs> closedHandler;
+    private EventHandler channelConnected;
+    private EventHandler channelConnecting;
+    private EventHandler<ReconnectArgs> channelDisconnected;
 
     private bool isChannelClosing;
 
@@ -79,22 +79,22 @@ public partial class ConnectionHandler
     private int attemptCount;
     private double delaySeconds;
 
-    public bool IsRequestActive
+    public bool IsChatConnected
     {
         // False rather than throwing when chatClient is null; otherwise IsConnected decides.
         get => chatClient != null && IsConnected(chatClient);
     }
 
-    public bool IsReconnecting
+    public bool IsPubSubConnected
     {
-        // False when connection is null; otherwise the value comes from IsEventSourceOpen.
-        get => connection != null && IsEventSourceOpen(connection);
+        // False when connection is null; otherwise the value comes from IsConnected.
+        get => connection != null && IsConnected(connection);
     }
 
-    public bool IsHeartbeatAlive
+    public bool IsChannelConnected
     {
-        // True only when channel is set and IsChatSourceClosed reports true for it.
-        get => channel != null && IsChatSourceClosed(channel);
+        // True only when channel is set and IsConnected reports true for it.
+        get => channel != null && IsConnected(channel);
     }
 
     public CacheItemArgs Account
@@ -133,10 +133,10 @@ public partial class ConnectionHandler
         remove => failedHandler -= value;
     }
 
-    public event EventHandler<ViewerInfo2> StatusChanged3
+    public event EventHandler<ViewerInfo2> ViewerChanged
     {
-        add => statusChangedHandler += value;
-        remove => statusChangedHandler -= value;
+        add => viewerChanged += value;
+        remove => viewerChanged -= value;
     }
 
     public event EventHandler<ViewerInfo2> DataReceived

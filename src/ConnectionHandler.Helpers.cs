@@ -90,6 +90,6 @@ public partial class ConnectionHandler
     private static void SendToPubSub(IWorker pubSub, string text) => throw new NotSupportedException(text);
 
     private static bool IsConnected(ChatClient2 chat) => chat.IsConnected();
-    private static bool IsEventSourceOpen(IWorker pubSub) => pubSub.IsConnected;
-    private static bool IsChatSourceClosed(IPauseState events) => events.IsConnected();
+    private static bool IsConnected(IWorker pubSub) => pubSub.IsConnected;
+    private static bool IsConnected(IPauseState events) => events.IsConnected();
 }

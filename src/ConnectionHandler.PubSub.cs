@@ -3,25 +3,25 @@ using System.Net.WebSockets;
 using System.Threading;
 
 public partial class ConnectionHandler {
-    public event EventHandler<ElapsedArgs> Reconnecting {
+    public event EventHandler<ReconnectArgs> ChannelDisconnected {
         add {
-            EventHandler<ElapsedArgs> current = closedHandler;
-            EventHandler<ElapsedArgs> previous;
+            EventHandler<ReconnectArgs> current = channelDisconnected;
+            EventHandler<ReconnectArgs> previous;
             // Lock-free update: if another thread swaps the handler list between the read and the
             // exchange, the loop retries on the fresh value so no subscription is lost.
             do {
                 previous = current;
-                EventHandler<ElapsedArgs> combined = (EventHandler<ElapsedArgs>)CombineHandlers(previous, value);
-                current = Interlocked.CompareExchange(ref closedHandler, combined, previous);
+                EventHandler<ReconnectArgs> combined = (EventHandler<ReconnectArgs>)CombineHandlers(previous, value);
+                current = Interlocked.CompareExchange(ref channelDisconnected, combined, previous);
             } while (current != previous);
         }
         remove {
-            EventHandler<ElapsedArgs> current = closedHandler;
-            EventHandler<ElapsedArgs> previous;
+            EventHandler<ReconnectArgs> current = channelDisconnected;
+            EventHandler<ReconnectArgs> previous;
             do {
                 previous = current;
-                EventHandler<ElapsedArgs> remaining = (EventHandler<ElapsedArgs>)RemoveHandler(previous, value);
-                current = Interlocked.CompareExchange(ref closedHandler, remaining, previous);
+                EventHandler<ReconnectArgs> remaining = (EventHandler<ReconnectArgs>)RemoveHandler(previous, value);
+                current = Interlocked.CompareExchange(ref channelDisconnected, remaining, previous);
             } while (current != previous);
         }
     }
@@ -44,15 +44,15 @@ public partial class ConnectionHandler {
         LogInformation("Twitch: Chat connection restored");
         // Resets the wait so the next drop reports 2 seconds.
         SetInterval(pubSubReconnectTimer, TimeSpan.FromSeconds(2).TotalMilliseconds);
-        flushed?.Invoke(this, EventArgs.Empty);
+        pubSubReconnected?.Invoke(this, EventArgs.Empty);
     }
 
     private void OnPubSubClosed(object sender, WebSocketCloseStatus e) {
-        // Listeners hear of every drop, even when no retry follows. RetryCount is the PubSub
+        // Listeners hear of every drop, even when no retry follows. RetrySeconds is the PubSub
         // reconnect timer interval in whole seconds, truncated: 2000 ms gives 2.
-        loaded?.Invoke(this, new ElapsedArgs() {
-            IsEnabled = !pubSubStopRequested,
-            RetryCount = (int)TimeSpan.FromMilliseconds(GetTimerInterval(pubSubReconnectTimer)).TotalSeconds
+        pubSubDisconnected?.Invoke(this, new ReconnectArgs() {
+            WillRetry = !pubSubStopRequested,
+            RetrySeconds = (int)TimeSpan.FromMilliseconds(GetTimerInterval(pubSubReconnectTimer)).TotalSeconds
         });
         LogInformation("Twitch: Chat disconnected, reconnecting...");
 

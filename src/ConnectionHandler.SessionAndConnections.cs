@@ -48,7 +48,7 @@ public partial class ConnectionHandler
 			// Cleared before connecting so a later drop is treated as unexpected.
 			isChatClosing = false;
 			Log.Information(Module.q<string>(-1055757246));
-			stopped?.Invoke(this, EventArgs.Empty);
+			chatConnecting?.Invoke(this, EventArgs.Empty);
 			await chatClient.ConnectAsync(credentials.Endpoint, activeSession.AccessToken).ConfigureAwait(false);
 		}
 	}
@@ -76,7 +76,7 @@ public partial class ConnectionHandler
 		if (!channel.IsConnected())
 		{
 			Log.Information(Module.p<string>(-1652472887));
-			saved?.Invoke(this, EventArgs.Empty);
+			channelConnecting?.Invoke(this, EventArgs.Empty);
 			await channel.ConnectAsync().ConfigureAwait(false);
 		}
 	}

@@ -40,8 +40,8 @@ public partial class ConnectionHandler
 		if (Account != null)
 		{
 			Log.Information("" + Account.GetDisplayName() + "");
-			IsBusy = true;
-			itemAdded?.Invoke(this, Account);
+			IsSignedIn = true;
+			signedIn?.Invoke(this, Account);
 		}
 		if (loopsTask == null)
 		{

@@ -236,14 +236,14 @@ public partial class MainForm : Form
 
 	private sealed class SelectionContext
 	{
-		public ConnectionHandler.ElapsedArgs Options;
+		public ConnectionHandler.ReconnectArgs Options;
 
 		public MainForm Owner;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void InitializeTimer()
 		{
-			if (Options.IsEnabled)
+			if (Options.WillRetry)
 			{
 				// The old timer is stopped before a new one is created so that only one countdown
 				// ticks at a time.
@@ -251,7 +251,7 @@ public partial class MainForm : Form
 				Owner.isSpeaking = true;
 				// The countdown starts at the configured delay. For example, with DelaySeconds 5
 				// the button shows 5, and the tick handler counts down from there.
-				Owner.retryCount = Options.RetryCount;
+				Owner.retryCount = Options.RetrySeconds;
 				Owner.refreshTimer = CreateTimer();
 				// A 1000 ms interval makes each tick equal one second of the countdown.
 				SetTimerInterval(Owner.refreshTimer, 1000);
@@ -266,7 +266,7 @@ public partial class MainForm : Form
 			}
 			// The cancel button is enabled only while the connection manager reports that it is
 			// busy, whichever branch ran above.
-			SetControlEnabled(Owner.cancelButton2, Owner.connectionManager.IsBusy);
+			SetControlEnabled(Owner.cancelButton2, Owner.connectionManager.IsSignedIn);
 		}
 
 		internal static Timer CreateTimer()

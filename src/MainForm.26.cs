@@ -79,7 +79,7 @@ public partial class MainForm : Form
         // speech and clears the queue without disconnecting.
         if (!this.isSpeaking)
         {
-            if (!this.connectionManager.IsRequestActive)
+            if (!this.connectionManager.IsChatConnected)
                 await this.connectionManager.ConnectAsync();
             else
                 await this.connectionManager.DisconnectAsync(true);
@@ -89,6 +89,6 @@ public partial class MainForm : Form
         this.StopRefreshTimer();
         this.connectionManager.CancelReconnect();
         this.cancelButton2.Text = "";
-        this.cancelButton2.Enabled = this.connectionManager.IsBusy;
+        this.cancelButton2.Enabled = this.connectionManager.IsSignedIn;
     }
 }

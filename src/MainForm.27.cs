@@ -16,10 +16,10 @@ public partial class MainForm : Form
 			this.StopRetryTimer();
 			this.connectionManager.CancelReconnect();
 			this.connectButton.Text = Module.s<string>(-751999314);
-			this.connectButton.Enabled = this.connectionManager.IsBusy;
+			this.connectButton.Enabled = this.connectionManager.IsSignedIn;
 			return;
 		}
-		if (!this.connectionManager.IsRequestActive)
+		if (!this.connectionManager.IsChatConnected)
 		{
 			await this.connectionManager.ConnectAsync();
 		}
@@ -41,10 +41,10 @@ public partial class MainForm : Form
 			this.StopPollTimer();
 			this.connectionManager.CancelChannelReconnect();
 			this.nextButton.Text = Module.s<string>(-751999314);
-			this.nextButton.Enabled = this.connectionManager.IsBusy;
+			this.nextButton.Enabled = this.connectionManager.IsSignedIn;
 			return;
 		}
-		if (!this.connectionManager.IsHeartbeatAlive)
+		if (!this.connectionManager.IsChannelConnected)
 		{
 			await this.connectionManager.StartAsync();
 		}
@@ -61,7 +61,7 @@ public partial class MainForm : Form
 		this.cancelButton2.Enabled = false;
 		this.closeButton.Enabled = false;
 		// When not ready, only a reset runs and every button stays disabled.
-		if (!this.connectionManager.IsBusy)
+		if (!this.connectionManager.IsSignedIn)
 		{
 			await this.connectionManager.SignInAsync(false);
 		}

@@ -8,7 +8,7 @@ public partial class MainForm : Form
 		// Disabled first so a second click cannot act while the awaited call runs; only the stop
 		// branch re-enables it here.
 		replayButton.Enabled = false;
-		if (connectionManager.IsHeartbeatAlive)
+		if (connectionManager.IsChannelConnected)
 		{
 			await connectionManager.StopChannelAsync(true);
 			replayButton.Text = Module.p<string>(-1457931978);

@@ -159,7 +159,7 @@ public partial class MainForm : Form
 
     public void OnShown_Session()
     {
-        connectionManager.ItemAdded += OnProfileLoaded;
+        connectionManager.SignedIn += OnProfileLoaded;
         connectionManager.Failed += OnSessionMessageReceived;
         pictureBoxLogo.Image = LocalizedResources.ImageThird;
         pictureBoxLogo.Refresh();
@@ -180,7 +180,7 @@ public partial class MainForm : Form
 
     public void OnClosing_Session()
     {
-        connectionManager.ItemAdded -= OnProfileLoaded;
+        connectionManager.SignedIn -= OnProfileLoaded;
         connectionManager.Failed -= OnSessionMessageReceived;
     }
 
@@ -196,7 +196,7 @@ public partial class MainForm : Form
 
     private void OnSignInClick(object sender, EventArgs e)
     {
-        if (!connectionManager.IsBusy)
+        if (!connectionManager.IsSignedIn)
             connectionManager.SignInAsync(false);
     }
 

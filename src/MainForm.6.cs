@@ -34,20 +34,20 @@ public partial class MainForm : Form
 	private void WireEvents()
 	{
 		connectionManager.Failed += OnError;
-		connectionManager.ItemAdded += OnItemAdded;
-		connectionManager.StatusChanged += LogPair;
-		connectionManager.Closing += OnClosing;
-		connectionManager.Saved += OnItemsRefreshRequested;
-		connectionManager.Started += OnStarted;
-		connectionManager.Flushed += OnFlushed;
+		connectionManager.SignedIn += OnItemAdded;
+		connectionManager.MessageLogged += LogPair;
+		connectionManager.ChannelConnected += OnClosing;
+		connectionManager.ChannelConnecting += OnItemsRefreshRequested;
+		connectionManager.ChatConnected += OnStarted;
+		connectionManager.PubSubReconnected += OnFlushed;
 		connectionManager.Connected2 += OnStatusRefreshRequested;
-		connectionManager.ValueChanged += OnValueChanged;
-		connectionManager.ValueChanged += OnConnectionElapsed;
+		connectionManager.ChatDisconnected += OnValueChanged;
+		connectionManager.ChatDisconnected += OnConnectionElapsed;
 		connectionManager.RewardAdded += OnUserJoined;
 		connectionManager.RewardRemoved += OnUserLeft;
-		connectionManager.Refreshed += OnRefreshed;
-		connectionManager.Loaded += OnLoaded;
-		connectionManager.Stopped += OnStopped;
+		connectionManager.PubSubConnecting += OnRefreshed;
+		connectionManager.PubSubDisconnected += OnLoaded;
+		connectionManager.ChatConnecting += OnStopped;
 		subtitleLabel.Font = new Font(DefaultFont.FontFamily, 8f);
 		titleLabel.Font = new Font(DefaultFont.FontFamily, 12f, FontStyle.Bold);
 		closeButton.Click += CloseButton_Click;
@@ -69,19 +69,19 @@ public partial class MainForm : Form
 	/// </summary>
 	private void UnwireEvents()
 	{
-		connectionManager.ItemAdded -= OnItemAdded;
-		connectionManager.StatusChanged -= LogPair;
-		connectionManager.Started -= OnStarted;
-		connectionManager.Flushed -= OnFlushed;
-		connectionManager.ValueChanged -= OnValueChanged;
-		connectionManager.ValueChanged -= OnConnectionElapsed;
+		connectionManager.SignedIn -= OnItemAdded;
+		connectionManager.MessageLogged -= LogPair;
+		connectionManager.ChatConnected -= OnStarted;
+		connectionManager.PubSubReconnected -= OnFlushed;
+		connectionManager.ChatDisconnected -= OnValueChanged;
+		connectionManager.ChatDisconnected -= OnConnectionElapsed;
 		connectionManager.RewardAdded -= OnUserJoined;
 		connectionManager.RewardRemoved -= OnUserLeft;
-		connectionManager.Refreshed -= OnRefreshed;
-		connectionManager.Loaded -= OnLoaded;
-		connectionManager.Stopped -= OnStopped;
-		connectionManager.Closing -= OnClosing;
-		connectionManager.Saved -= OnItemsRefreshRequested;
+		connectionManager.PubSubConnecting -= OnRefreshed;
+		connectionManager.PubSubDisconnected -= OnLoaded;
+		connectionManager.ChatConnecting -= OnStopped;
+		connectionManager.ChannelConnected -= OnClosing;
+		connectionManager.ChannelConnecting -= OnItemsRefreshRequested;
 		connectionManager.Connected2 -= OnStatusRefreshRequested;
 		connectionManager.Failed -= OnError;
 	}
@@ -216,7 +216,7 @@ public partial class MainForm : Form
 		Invoke(new Action(SetDisconnected));
 	}
 
-	private void OnValueChanged(object sender, ConnectionHandler.ElapsedArgs e)
+	private void OnValueChanged(object sender, ConnectionHandler.ReconnectArgs e)
 	{
 		SelectionContext context = new SelectionContext();
 		context.Owner = this;
@@ -253,7 +253,7 @@ public partial class MainForm : Form
 		Invoke(new Action(EnableNext));
 	}
 
-	private void OnLoaded(object sender, ConnectionHandler.ElapsedArgs e)
+	private void OnLoaded(object sender, ConnectionHandler.ReconnectArgs e)
 	{
 		LoadedClosure closure = new LoadedClosure();
 		closure.Host = this;

@@ -34,7 +34,7 @@ public partial class MainForm : Form
 		Invoke(new Action(ResetCancelButton));
 	}
 
-	private void OnConnectionElapsed(object sender, ConnectionHandler.ElapsedArgs e)
+	private void OnConnectionElapsed(object sender, ConnectionHandler.ReconnectArgs e)
 	{
 		DataChangedContext context = new DataChangedContext();
 		context.Args = e;
@@ -97,7 +97,7 @@ public partial class MainForm : Form
 	{
 		// A reset is ignored while the connection manager is busy, so a second click during one
 		// never starts another.
-		if (connectionManager.IsBusy)
+		if (connectionManager.IsSignedIn)
 			return;
 		connectionManager.Reset();
 	}

@@ -315,15 +315,15 @@ public partial class MainForm : Form
     private sealed class LoadedClosure
     {
         public MainForm Host;
-        public ConnectionHandler.ElapsedArgs Options;
+        public ConnectionHandler.ReconnectArgs Options;
 
         internal void RunTimerSetup()
         {
             Host.StopPollTimer();
-            if (!Options.IsEnabled)
+            if (!Options.WillRetry)
                 return;
             Host.pollTimerRunning = true;
-            Host.pollCountdown = Options.RetryCount;
+            Host.pollCountdown = Options.RetrySeconds;
             Host.pollTimer = new Timer();
             Host.pollTimer.Interval = 1000;
             Host.pollTimer.Tick += Host.OnPollTimerTick;
@@ -334,17 +334,17 @@ public partial class MainForm : Form
     private sealed class DataChangedContext
     {
         public MainForm Host;
-        public ConnectionHandler.ElapsedArgs Args;
+        public ConnectionHandler.ReconnectArgs Args;
 
         internal void RunStatusTimerSetup()
         {
             Host.StopRetryTimer();
             // As the chat's other button (SelectionContext): a countdown while a retry waits,
             // otherwise ready to connect again.
-            if (Args.IsEnabled)
+            if (Args.WillRetry)
             {
                 Host.retryTimerRunning = true;
-                Host.tickCount = Args.RetryCount;
+                Host.tickCount = Args.RetrySeconds;
                 Host.retryTimer = new Timer();
                 Host.retryTimer.Interval = 1000;
                 Host.retryTimer.Tick += Host.OnRetryTimerTick;
@@ -352,7 +352,7 @@ public partial class MainForm : Form
             }
             else
                 Host.connectButton.Text = Module.s<string>(-751999314);
-            Host.connectButton.Enabled = Host.connectionManager.IsBusy;
+            Host.connectButton.Enabled = Host.connectionManager.IsSignedIn;
         }
     }
 

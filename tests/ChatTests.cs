@@ -123,7 +123,7 @@ public class ChatCore : SignedInCore
         for (int i = 0; i < 100 && Viewers.FindViewerByName("zed") == null; i++)
             Thread.Sleep(100);
         Assert.NotNull(Viewers.FindViewerByName("zed"));
-        Assert.True(Core.IsRequestActive);
+        Assert.True(Core.IsChatConnected);
     }
 }
 
@@ -243,7 +243,7 @@ public class ChatTests : SpokenTexts
     public void ADeletedMessageStopsItsSpeech()
     {
         var reported = new ManualResetEventSlim();
-        chat.Core.StatusChanged += (s, e) => { if (e.Item2.StartsWith("dan")) reported.Set(); };
+        chat.Core.MessageLogged += (s, e) => { if (e.Item2.StartsWith("dan")) reported.Set(); };
         var spoke = new System.Diagnostics.Stopwatch();
         var ended = new ManualResetEventSlim();
         chat.Engine.SpeechPaused += (s, e) => { if (e.Text.Contains("long story")) ended.Set(); };

@@ -210,7 +210,7 @@ public class EventSubJobTests : SpokenTexts
         var ended = new ManualResetEventSlim();
         EventHandler<Tuple<string, string>> reported = (s, e) => ended.Set();
         core.Settings.DefaultVoice = null;
-        core.Core.StatusChanged += reported;
+        core.Core.MessageLogged += reported;
         try
         {
             Notify("channel.hype_train.end", "{'level':3}");
@@ -220,7 +220,7 @@ public class EventSubJobTests : SpokenTexts
         }
         finally
         {
-            core.Core.StatusChanged -= reported;
+            core.Core.MessageLogged -= reported;
             core.Settings.DefaultVoice = core.Voice;
         }
 

@@ -99,17 +99,17 @@ public class SignInTests : IClassFixture<SignInServer>
             var core = program.Services.GetRequiredService<ConnectionHandler>();
             var tokens = program.Services.GetRequiredService<TokenStore>();
             CacheItemArgs shown = null;
-            core.ItemAdded += (sender, account) => shown = account;
+            core.SignedIn += (sender, account) => shown = account;
 
             var signIn = core.SignInAsync(false);
             Assert.StartsWith("Signed in", server.Visit());
             signIn.Wait();
             Assert.Equal("Streamer", shown.GetName());
-            Assert.True(core.IsBusy);
+            Assert.True(core.IsSignedIn);
             Assert.True(tokens.TryGetToken(KnownGuids.SecondKey, out CacheSession kept) && !string.IsNullOrEmpty(kept.AccessToken));
 
             core.ShutdownAsync(true).Wait();
-            Assert.False(core.IsBusy);
+            Assert.False(core.IsSignedIn);
             core.Reset();
             Assert.False(tokens.TryGetToken(KnownGuids.SecondKey, out _));
         }
@@ -190,7 +190,7 @@ public class SignInTests : IClassFixture<SignInServer>
             core.SignInAsync(true).Wait();
 
             Assert.NotNull(error);
-            Assert.False(core.IsBusy);
+            Assert.False(core.IsSignedIn);
             Assert.False(tokens.TryGetToken(KnownGuids.SecondKey, out _));
         }
     }

@@ -37,16 +37,16 @@ public class SignInWindowTests : IClassFixture<ChatServer>
             // Signed in, chat and the channel's events start by themselves; the connect button
             // then closes chat and opens it again.
             var connect = (Button)Find("connectButton");
-            Assert.True(SignInServer.Eventually(() => core.IsRequestActive && core.IsHeartbeatAlive && connect.Enabled));
+            Assert.True(SignInServer.Eventually(() => core.IsChatConnected && core.IsChannelConnected && connect.Enabled));
             connect.PerformClick();
-            Assert.True(SignInServer.Eventually(() => !core.IsRequestActive && connect.Enabled));
+            Assert.True(SignInServer.Eventually(() => !core.IsChatConnected && connect.Enabled));
             connect.PerformClick();
-            Assert.True(SignInServer.Eventually(() => core.IsRequestActive && connect.Enabled));
+            Assert.True(SignInServer.Eventually(() => core.IsChatConnected && connect.Enabled));
 
             // Signing out stops them all.
             ((Button)Find("closeButton")).PerformClick();
-            Assert.True(SignInServer.Eventually(() => !core.IsBusy && Find("clearButton").Enabled));
-            Assert.False(core.IsRequestActive || core.IsHeartbeatAlive || core.IsReconnecting);
+            Assert.True(SignInServer.Eventually(() => !core.IsSignedIn && Find("clearButton").Enabled));
+            Assert.False(core.IsChatConnected || core.IsChannelConnected || core.IsPubSubConnected);
             ((Button)Find("clearButton")).PerformClick();
             Assert.False(tokens.TryGetToken(KnownGuids.SecondKey, out _));
         });
@@ -59,9 +59,9 @@ public class SignInWindowTests : IClassFixture<ChatServer>
         {
             Assert.True(SignInServer.Eventually(() => MainWindowTestWindow.Find<Label>(form, "titleLabel").Text == "Streamer"));
             var core = services.GetRequiredService<ConnectionHandler>();
-            Assert.True(SignInServer.Eventually(() => core.IsRequestActive));
+            Assert.True(SignInServer.Eventually(() => core.IsChatConnected));
             MainWindowTestWindow.Find<Button>(form, "closeButton").PerformClick();
-            Assert.True(SignInServer.Eventually(() => !core.IsBusy));
+            Assert.True(SignInServer.Eventually(() => !core.IsSignedIn));
         }, settings =>
         {
             using (var kept = AppBootstrap.CreateServices(settings))
