@@ -183,7 +183,7 @@ public partial class ConnectionHandler
 
 		public ConnectionHandler owner;
 
-		public bool result;
+		public bool renew;
 
 		private TaskAwaiter<bool> awaiter;
 
@@ -200,9 +200,8 @@ public partial class ConnectionHandler
 				{
 					processor = new SessionCheck();
 					processor.Owner = owner;
-					// The bool passed into the state machine is reused as the processor's
-					// Renew flag before it becomes the result.
-					processor.Renew = result;
+					// The bool passed into the state machine is the processor's Renew flag.
+					processor.Renew = renew;
 					// sessionCheckTask is set before the continuation is attached so other members
 					// can see that processing is running; it is cleared only on a normal finish.
 					service.sessionCheckTask = Task.Run(new Func<Task<bool>>(processor.CheckSessionAsync));
@@ -276,7 +275,7 @@ public partial class ConnectionHandler
 			{
 				if (num != 0)
 				{
-					ConfiguredTaskAwaitable configuredTaskAwaitable = ConfigureAwait2(SendTextAsync(service.chatClient, FormatText(Module.r<string>(1743949540), (object)'\u0001', text, (object)'\u0001')), continueOnCapturedContext: false);
+					ConfiguredTaskAwaitable configuredTaskAwaitable = ConfigureAwait(SendTextAsync(service.chatClient, FormatText(Module.r<string>(1743949540), (object)'\u0001', text, (object)'\u0001')), continueOnCapturedContext: false);
 					sendAwaiter = configuredTaskAwaitable.GetAwaiter();
 					if (!sendAwaiter.IsCompleted)
 					{
@@ -320,14 +319,14 @@ public partial class ConnectionHandler
 			return client.SendAsync(message);
 		}
 
-		internal static ConfiguredTaskAwaitable ConfigureAwait2(Task task, bool continueOnCapturedContext)
+		internal static ConfiguredTaskAwaitable ConfigureAwait(Task task, bool continueOnCapturedContext)
 		{
 			return task.ConfigureAwait(continueOnCapturedContext);
 		}
 	}
 
 	[StructLayout(LayoutKind.Auto)]
-	private partial struct FetchPageStateMachine : IAsyncStateMachine
+	private partial struct SendMessageStateMachine : IAsyncStateMachine
 	{
 		public int State;
 
@@ -335,7 +334,7 @@ public partial class ConnectionHandler
 
 		public CacheAction Operation;
 
-		public ConnectionHandler Cache;
+		public ConnectionHandler Owner;
 
 		public string Key;
 

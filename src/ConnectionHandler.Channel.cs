@@ -15,7 +15,7 @@ public partial class ConnectionHandler
 
     /// <summary>
     /// StartAsync's step (its one call passes true): the channel's events and PubSub are started,
-    /// PubSub as its retry starts it (NotifyStateMachine).
+    /// PubSub as its retry starts it (ConnectPubSubStateMachine).
     /// </summary>
     private async void StartPubSubAndChannel(bool active)
     {
@@ -41,20 +41,20 @@ public partial class ConnectionHandler
     internal static int GetContributedAmount(GoalEventArgs goal) => goal.ContributedAmount;
     internal static int GetTargetAmount(GoalEventArgs goal) => goal.TargetAmount;
 
-    private partial struct ConfiguredAwaitRunner
+    private partial struct RedemptionStateMachine
     {
         public int State;
         public AsyncVoidMethodBuilder Builder;
         public ConnectionHandler Owner;
-        public RedemptionContext Input;
-        private LoadStep context;
-        private ViewerInfo2 result;
-        private string key;
-        private ConfiguredTaskAwaitable<ViewerInfo2>.ConfiguredTaskAwaiter channelAwaiter;
+        public RedemptionContext Redemption;
+        private RedemptionLookup context;
+        private ViewerInfo2 viewer;
+        private string spokenName;
+        private ConfiguredTaskAwaitable<ViewerInfo2>.ConfiguredTaskAwaiter viewerLookupAwaiter;
         private ConfiguredTaskAwaitable<ChannelResponse>.ConfiguredTaskAwaiter responseAwaiter;
     }
 
-    private sealed class LoadStep
+    private sealed class RedemptionLookup
     {
         public ConnectionHandler owner;
         public RedemptionContext redemption;

@@ -64,7 +64,7 @@ public partial class ConnectionHandler
 }
 
 /// <summary>A subscription plan as it is spoken: Prime, or Tier 1 to 3 for 1000, 2000 and 3000.</summary>
-public static class TextExtractor
+public static class SpokenPlan
 {
     public static string Extract(string plan) => plan == "Prime" ? plan : "Tier " + plan.TrimEnd('0');
 

@@ -63,7 +63,7 @@ public partial class ConnectionHandler
   /// <summary>
   /// Announces a community goal contribution and reads it out with the configured voice
   /// </summary>
-  private async void SpeakGoalContribution(SpeakerInfo contribution)
+  private async void SpeakGoalContribution(GoalContributionEvent contribution)
   {
     if (!settings.Enabled || !settings.events.CommunityGoal)
     {
@@ -107,7 +107,7 @@ public partial class ConnectionHandler
 
     // The profile's own device takes precedence over the output device setting.
     Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
-    LogContext request = new LogContext
+    AlertContext request = new AlertContext
     {
       Source = Module.t<string>(-1565817134) + contribution.GetDescription(),
       Payload = contribution,

@@ -25,10 +25,10 @@ public partial class ConnectionHandler
 
 	private void OnChannelRedemption(object sender, RedemptionContext e)
 	{
-		ConfiguredAwaitRunner stateMachine = default(ConfiguredAwaitRunner);
+		RedemptionStateMachine stateMachine = default(RedemptionStateMachine);
 		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
 		stateMachine.Owner = this;
-		stateMachine.Input = e;
+		stateMachine.Redemption = e;
 		stateMachine.State = -1;
 		stateMachine.Builder.Start(ref stateMachine);
 	}
@@ -144,7 +144,7 @@ public partial class ConnectionHandler
 		}
 		// The device comes from the profile first, then from the global device setting.
 		Guid? id = RandomTokenGenerator.FirstNonEmptyGuid(audioDevice.AudioDevice, settings.textToSpeech.DeviceGuid);
-		LogContext context = new LogContext
+		AlertContext context = new AlertContext
 		{
 			Type = Module.r<string>(2110175888),
 			Source = alert,
@@ -226,7 +226,7 @@ public partial class ConnectionHandler
 			return;
 		}
 		Guid? id = RandomTokenGenerator.FirstNonEmptyGuid(audioDevice.AudioDevice, settings.textToSpeech.DeviceGuid);
-		LogContext context = new LogContext
+		AlertContext context = new AlertContext
 		{
 			Type = Concatenate(Module.p<string>(-858100356), GetTitle(e)),
 			Source = e,

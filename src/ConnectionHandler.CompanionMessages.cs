@@ -13,7 +13,7 @@ public partial class ConnectionHandler
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void OnDiscoveryMessage(object sender, DiscoveryMessageEventArgs e)
 	{
-		var command = new CommandState();
+		var command = new ProfileNameMatcher();
 		var messageType = e.PayloadText;
 		var payload = e.PayloadJson;
 
@@ -241,7 +241,7 @@ public partial class ConnectionHandler
 			// The profile's own audio device wins; the global output device is the fallback when
 			// the profile's is empty.
 			var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
-			var request = new SpeechRequest2
+			var request = new CompanionSpeechRequest
 			{
 				Voice = voice,
 				User = user,

@@ -16,7 +16,7 @@ public partial class ConnectionHandler
 	/// IsSignedIn and activeSession.
 	/// </summary>
 	[StructLayout(LayoutKind.Auto)]
-	private struct DelayStateMachine : IAsyncStateMachine
+	private struct ShutdownStateMachine : IAsyncStateMachine
 	{
 		public int state;
 
@@ -77,7 +77,7 @@ public partial class ConnectionHandler
 				// resume from state 1 or 2 skips it.
 				if (num < 1 && IsRunning(obj.connection))
 				{
-					taskAwaiter = GetTaskAwaiter(obj.CloseConnectionAsync(isStopping));
+					taskAwaiter = GetTaskAwaiter(obj.ClosePubSubAsync(isStopping));
 					if (!taskAwaiter.IsCompleted)
 					{
 						state = 1;
@@ -159,7 +159,7 @@ public partial class ConnectionHandler
 	}
 
 	[StructLayout(LayoutKind.Auto)]
-	private struct NotifyStateMachine : IAsyncStateMachine
+	private struct ConnectPubSubStateMachine : IAsyncStateMachine
 	{
 		public int state;
 
@@ -246,7 +246,7 @@ public partial class ConnectionHandler
 	}
 
 	[StructLayout(LayoutKind.Auto)]
-	private struct TimerStopStateMachine : IAsyncStateMachine
+	private struct ClosePubSubStateMachine : IAsyncStateMachine
 	{
 		public int state;
 
@@ -323,7 +323,7 @@ public partial class ConnectionHandler
 	}
 
 	[StructLayout(LayoutKind.Auto)]
-	private struct CancellableRunStateMachine : IAsyncStateMachine
+	private struct RunLoopsStateMachine : IAsyncStateMachine
 	{
 		public int state;
 

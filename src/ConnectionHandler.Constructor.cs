@@ -11,9 +11,9 @@ using System.Timers;
 /// </summary>
 public partial class ConnectionHandler {
     private readonly HashSet<string> subscriberIds = new HashSet<string>();
-    private readonly ConnectionSettings credentials = new ConnectionSettings() {
-        Endpoint = Module.p<string>(-799655190),
-        Token = Module.p<string>(706706747)
+    private readonly ClientCredentials credentials = new ClientCredentials() {
+        ClientId = Module.p<string>(-799655190),
+        ClientSecret = Module.p<string>(706706747)
     };
     private readonly List<string> scopes = new List<string>() {
         Module.p<string>(-365299864),
@@ -133,8 +133,8 @@ public partial class ConnectionHandler {
         var options = new SocketOptions();
         options.ApplicationName = Module.t<string>(1133777274);
         options.ApplicationVersion = Module.q<string>(799123942);
-        options.Endpoint = credentials.Endpoint;
-        options.Token = credentials.Token;
+        options.Endpoint = credentials.ClientId;
+        options.Token = credentials.ClientSecret;
         options.BaseAddress = Module.s<string>(1088766493);
         options.Scope = Module.r<string>(1919543785);
         options.RedirectUri = Module.q<string>(-301780776);
@@ -142,7 +142,7 @@ public partial class ConnectionHandler {
         options.UserAgent = Module.s<string>(1872791003);
         sessionFetcher = new Fetcher(options);
 
-        api = new ApiClient(credentials.Endpoint);
+        api = new ApiClient(credentials.ClientId);
         chatClient = new ChatClient2(Module.s<string>(316186989), api);
         chatClient.Connected += OnChatConnected;
         chatClient.Closed += OnChatClosed;

@@ -80,10 +80,10 @@ public partial class ConnectionHandler
 		SendToPubSub(connection, text);
 	}
 
-	[AsyncStateMachine(typeof(CancellableRunStateMachine))]
+	[AsyncStateMachine(typeof(RunLoopsStateMachine))]
 	private Task RunLoopsAsync()
 	{
-		CancellableRunStateMachine stateMachine = default(CancellableRunStateMachine);
+		RunLoopsStateMachine stateMachine = default(RunLoopsStateMachine);
 		stateMachine.builder = AsyncTaskMethodBuilder.Create();
 		stateMachine.owner = this;
 		stateMachine.state = -1;
@@ -91,10 +91,10 @@ public partial class ConnectionHandler
 		return stateMachine.builder.Task;
 	}
 
-	[AsyncStateMachine(typeof(LoadPagesStateMachine))]
+	[AsyncStateMachine(typeof(ReceiveLoopStateMachine))]
 	private Task ReceiveLoopAsync(CancellationToken token)
 	{
-		LoadPagesStateMachine stateMachine = default(LoadPagesStateMachine);
+		ReceiveLoopStateMachine stateMachine = default(ReceiveLoopStateMachine);
 		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
 		stateMachine.Owner = this;
 		stateMachine.State = -1;
@@ -117,11 +117,11 @@ public partial class ConnectionHandler
 	private Task KeepAliveAsync(CancellationToken token)
 	{
 		KeepAliveStateMachine stateMachine = default(KeepAliveStateMachine);
-		stateMachine.detailBuilder = AsyncTaskMethodBuilder.Create();
-		stateMachine.cache = this;
-		stateMachine.detailStep = -1;
-		stateMachine.detailBuilder.Start(ref stateMachine);
-		return stateMachine.detailBuilder.Task;
+		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+		stateMachine.Owner = this;
+		stateMachine.State = -1;
+		stateMachine.Builder.Start(ref stateMachine);
+		return stateMachine.Builder.Task;
 	}
 
 	[AsyncStateMachine(typeof(CloseStateMachine))]
@@ -135,12 +135,12 @@ public partial class ConnectionHandler
 		return stateMachine.Builder.Task;
 	}
 
-	[AsyncStateMachine(typeof(FetchPageStateMachine))]
+	[AsyncStateMachine(typeof(SendMessageStateMachine))]
 	private Task SendMessageAsync(CacheAction action, string key)
 	{
-		FetchPageStateMachine stateMachine = default(FetchPageStateMachine);
+		SendMessageStateMachine stateMachine = default(SendMessageStateMachine);
 		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-		stateMachine.Cache = this;
+		stateMachine.Owner = this;
 		stateMachine.Operation = action;
 		stateMachine.Key = key;
 		stateMachine.State = -1;
@@ -158,8 +158,8 @@ public partial class ConnectionHandler
 	{
 		SendTextStateMachine stateMachine = default(SendTextStateMachine);
 		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-		stateMachine.Cache = this;
-		stateMachine.Key = text;
+		stateMachine.Owner = this;
+		stateMachine.Text = text;
 		stateMachine.State = -1;
 		stateMachine.Builder.Start(ref stateMachine);
 		return stateMachine.Builder.Task;
@@ -182,7 +182,7 @@ public partial class ConnectionHandler
 	{
 		RefreshEntryStateMachine stateMachine = default(RefreshEntryStateMachine);
 		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-		stateMachine.Cache = this;
+		stateMachine.Owner = this;
 		stateMachine.Request = request;
 		stateMachine.ExpirySeconds = expirySeconds;
 		stateMachine.State = -1;

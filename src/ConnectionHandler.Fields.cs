@@ -27,7 +27,7 @@ public partial class ConnectionHandler
     private EventHandler connectedHandler;
     private EventHandler disconnectedHandler;
     private EventHandler reconnectingHandler;
-    private EventHandler<ChatMessageArgs> failedHandler;
+    private EventHandler<NoticeArgs> failedHandler;
     private EventHandler<ViewerInfo2> viewerChanged;
     private EventHandler<ViewerInfo2> dataReceivedHandler;
     private EventHandler<Character> messageReceivedHandler;
@@ -127,7 +127,7 @@ public partial class ConnectionHandler
         remove => reconnectingHandler -= value;
     }
 
-    public event EventHandler<ChatMessageArgs> Failed
+    public event EventHandler<NoticeArgs> Failed
     {
         add => failedHandler += value;
         remove => failedHandler -= value;

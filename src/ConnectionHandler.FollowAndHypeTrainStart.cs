@@ -150,7 +150,7 @@ public partial class ConnectionHandler
         if (string.IsNullOrEmpty(text))
             return;
 
-        LogContext context = new LogContext
+        AlertContext context = new AlertContext
         {
             Source = "",
             Alert = data,

@@ -21,7 +21,7 @@ public partial class ConnectionHandler
         if (!settings.events.Subscriptions) return;
         if (chatEvent.IsSuppressed()) return;
 
-        string message = TextExtractor.GetText(chatEvent.GetChatLog());
+        string message = SpokenPlan.GetText(chatEvent.GetChatLog());
 
         ViewerInfo2 gifter = null;
         string gifterName;
@@ -60,7 +60,7 @@ public partial class ConnectionHandler
         // is used only when that one is empty.
         Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 
-        var context = new LogContext
+        var context = new AlertContext
         {
             Category = Module.p<string>(-303345189),
             Event = chatEvent,

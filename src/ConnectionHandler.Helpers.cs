@@ -37,7 +37,7 @@ public partial class ConnectionHandler
     /// <summary>A dropped PubSub connection is retried when the PubSub reconnect timer fires (OnPubSubClosed).</summary>
     private void OnPubSubReconnectTimerElapsed(object sender, ElapsedEventArgs e)
     {
-        NotifyStateMachine stateMachine = default(NotifyStateMachine);
+        ConnectPubSubStateMachine stateMachine = default(ConnectPubSubStateMachine);
         stateMachine.builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
         stateMachine.owner = this;
         stateMachine.state = -1;

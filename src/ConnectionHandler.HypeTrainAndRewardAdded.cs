@@ -60,7 +60,7 @@ public partial class ConnectionHandler
 			// empty.
 			Guid? mixerEndpointDeviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(speakMessageVoice.AudioDevice, settings.textToSpeech.DeviceGuid);
 
-			var id = new LogContext()
+			var id = new AlertContext()
 			{
 				Type = "",
 				Source = request,
@@ -145,7 +145,7 @@ public partial class ConnectionHandler
 
 		Guid? mixerEndpointDeviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(speakMessageVoice.AudioDevice, settings.textToSpeech.DeviceGuid);
 
-		var id = new LogContext()
+		var id = new AlertContext()
 		{
 			Type = "",
 			Source = chat,

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 /// What an alert was spoken for, handed to the speech engine with its text and kept with the
 /// played item; each alert fills the members it has.
 /// </summary>
-public class LogContext : EventDetails
+public class AlertContext : EventDetails
 {
     public Guid Id { get; } = Guid.NewGuid();
     public string Type { get; set; }
@@ -27,7 +27,7 @@ public class LogContext : EventDetails
 }
 
 /// <summary>A text the companion tool asked to be spoken, with its voice and the user it names.</summary>
-public class SpeechRequest2 : EventDetails
+public class CompanionSpeechRequest : EventDetails
 {
     public SpeechMarker Voice { get; set; }
     public string User { get; set; }
@@ -39,13 +39,13 @@ public class SpeechRequest2 : EventDetails
 }
 
 /// <summary>An error or notice for the main window; a fatal one is also shown in a dialog.</summary>
-public class ChatMessageArgs : EventArgs
+public class NoticeArgs : EventArgs
 {
     public string Caption { get; }
     public string Message { get; }
     public bool IsFatal { get; }
 
-    public ChatMessageArgs(string caption, string message, bool isFatal)
+    public NoticeArgs(string caption, string message, bool isFatal)
     {
         Caption = caption;
         Message = message;
@@ -56,7 +56,7 @@ public class ChatMessageArgs : EventArgs
 public partial class ConnectionHandler
 {
     /// <summary>Finds the ignored-voices profile a companion message names.</summary>
-    private sealed class CommandState
+    private sealed class ProfileNameMatcher
     {
         public string Name;
 
@@ -87,7 +87,7 @@ public partial class ConnectionHandler
 /// <summary>
 /// A viewer's contribution to a creator goal (SpeakGoalContribution, which nothing raises).
 /// </summary>
-public class SpeakerInfo
+public class GoalContributionEvent
 {
     public string Login { get; set; }
     public string UserId { get; set; }

@@ -13,7 +13,7 @@ public partial class ConnectionHandler
     /// <summary>CloseAsync's flush; no body either.</summary>
     private Task FlushAsync() => Task.CompletedTask;
 
-    private struct LoadPagesStateMachine : IAsyncStateMachine
+    private struct ReceiveLoopStateMachine : IAsyncStateMachine
     {
         public AsyncTaskMethodBuilder Builder;
         public ConnectionHandler Owner;
@@ -33,11 +33,11 @@ public partial class ConnectionHandler
 
     private partial struct KeepAliveStateMachine : IAsyncStateMachine
     {
-        public AsyncTaskMethodBuilder detailBuilder;
-        public ConnectionHandler cache;
-        public int detailStep;
-        void IAsyncStateMachine.MoveNext() => detailBuilder.SetResult();
-        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine machine) => detailBuilder.SetStateMachine(machine);
+        public AsyncTaskMethodBuilder Builder;
+        public ConnectionHandler Owner;
+        public int State;
+        void IAsyncStateMachine.MoveNext() => Builder.SetResult();
+        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine machine) => Builder.SetStateMachine(machine);
     }
 
     private struct CloseStateMachine : IAsyncStateMachine
@@ -49,7 +49,7 @@ public partial class ConnectionHandler
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine machine) => Builder.SetStateMachine(machine);
     }
 
-    private partial struct FetchPageStateMachine
+    private partial struct SendMessageStateMachine
     {
         void IAsyncStateMachine.MoveNext() => Builder.SetResult();
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine machine) => Builder.SetStateMachine(machine);
@@ -58,8 +58,8 @@ public partial class ConnectionHandler
     private struct SendTextStateMachine : IAsyncStateMachine
     {
         public AsyncTaskMethodBuilder Builder;
-        public ConnectionHandler Cache;
-        public string Key;
+        public ConnectionHandler Owner;
+        public string Text;
         public int State;
         void IAsyncStateMachine.MoveNext() => Builder.SetResult();
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine machine) => Builder.SetStateMachine(machine);
@@ -68,7 +68,7 @@ public partial class ConnectionHandler
     private struct RefreshEntryStateMachine : IAsyncStateMachine
     {
         public AsyncTaskMethodBuilder Builder;
-        public ConnectionHandler Cache;
+        public ConnectionHandler Owner;
         public ViewerInfo2 Request;
         public int ExpirySeconds;
         public int State;

@@ -36,7 +36,7 @@ public partial class ConnectionHandler
             return;
         // The profile's own audio device wins over the global output device when it is non-empty.
         var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
-        var args = new LogContext()
+        var args = new AlertContext()
         {
             Type = Module.q<string>(-2018787333), Source = raid, Voice = voice, Text = raidMessage
         };
@@ -60,7 +60,7 @@ public partial class ConnectionHandler
         if (!settings.Enabled || !settings.events.Speak || !settings.events.GiftBomb)
             return;
 
-        var subType = TextExtractor.GetText(gift.GetTier());
+        var subType = SpokenPlan.GetText(gift.GetTier());
         var name = gift.IsAnonymous() ? Module.r<string>(1063490561) : GetDisplayName(viewer);
         var payload = new GiftBombPayload<string, int, int, string>(name, gift.GetCount(), gift.GetTotal(), subType);
         string eventStr;
@@ -84,7 +84,7 @@ public partial class ConnectionHandler
         if (voice == null)
             return;
         var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
-        var args = new LogContext()
+        var args = new AlertContext()
         {
             Type = Module.r<string>(-1711970615), Source = gift, Voice = voice, Text = alert
         };

@@ -8,7 +8,7 @@ using TwitchSpeaker.Enums;
 
 public partial class ConnectionHandler
 {
-    private partial struct ConfiguredAwaitRunner : IAsyncStateMachine
+    private partial struct RedemptionStateMachine : IAsyncStateMachine
     {
         /// <summary>
         /// Hand-written async state machine. State -1 means running or not yet started, 0 means
@@ -32,8 +32,8 @@ public partial class ConnectionHandler
                 // GetResult.
                 if (state == 0)
                 {
-                    viewerAwaiter = channelAwaiter;
-                    channelAwaiter = default(ConfiguredTaskAwaitable<ViewerInfo2>.ConfiguredTaskAwaiter);
+                    viewerAwaiter = viewerLookupAwaiter;
+                    viewerLookupAwaiter = default(ConfiguredTaskAwaitable<ViewerInfo2>.ConfiguredTaskAwaiter);
                     State = state = -1;
                 }
                 else if (state == 1)
@@ -48,12 +48,12 @@ public partial class ConnectionHandler
                 }
                 else
                 {
-                    // First entry. The redemption and owner are copied into a LoadStep because its
-                    // IsSameReward and FetchRewardAsync are passed as delegates and need that data
-                    // after the method has suspended.
-                    context = new LoadStep();
+                    // First entry. The redemption and owner are copied into a RedemptionLookup
+                    // because its IsSameReward and FetchRewardAsync are passed as delegates and need
+                    // that data after the method has suspended.
+                    context = new RedemptionLookup();
                     context.owner = Owner;
-                    context.redemption = Input;
+                    context.redemption = Redemption;
 
                     string userId = GetUserId(context.redemption);
                     viewerAwaiter = owner.GetViewerAsync(userId, GetUserLogin(context.redemption), GetUserName(context.redemption), default(ViewerRole), null)
@@ -64,7 +64,7 @@ public partial class ConnectionHandler
                     if (!viewerAwaiter.IsCompleted)
                     {
                         State = state = 0;
-                        channelAwaiter = viewerAwaiter;
+                        viewerLookupAwaiter = viewerAwaiter;
                         Builder.AwaitUnsafeOnCompleted(ref viewerAwaiter, ref this);
                         return;
                     }
@@ -72,13 +72,13 @@ public partial class ConnectionHandler
 
                 if (!rewardFetched)
                 {
-                    // result and key are fields, not locals, because SpeakReward reads them after
+                    // viewer and spokenName are fields, not locals, because SpeakReward reads them after
                     // a possible second suspension.
-                    result = viewerAwaiter.GetResult();
-                    key = owner.GetDisplayName(result);
+                    viewer = viewerAwaiter.GetResult();
+                    spokenName = owner.GetDisplayName(viewer);
 
                     owner.RaiseMessageReceived(Module.p<string>(1162081682),
-                        FormatText(Module.t<string>(-1247866747), result.Display,
+                        FormatText(Module.t<string>(-1247866747), viewer.Display,
                             GetRewardTitle(GetReward(context.redemption)),
                             GetRewardCost(GetReward(context.redemption))));
 
@@ -88,7 +88,7 @@ public partial class ConnectionHandler
                     if (owner.settings.Enabled && owner.settings.events.Speak && owner.settings.events.ChannelPoints)
                     {
                         reward = owner.settings.channelPoints.Rewards.FirstOrDefault(context.IsSameReward);
-                        owner.redemptionStore.Redeem(result,
+                        owner.redemptionStore.Redeem(viewer,
                             GetRedemptionId(context.redemption),
                             GetRewardId(GetReward(context.redemption)),
                             GetRewardTitle(GetReward(context.redemption)),
@@ -149,16 +149,16 @@ public partial class ConnectionHandler
                 // resumption.
                 State = -2;
                 context = null;
-                result = null;
-                key = null;
+                viewer = null;
+                spokenName = null;
                 Builder.SetException(ex);
                 return;
             }
 
             State = -2;
             context = null;
-            result = null;
-            key = null;
+            viewer = null;
+            spokenName = null;
             Builder.SetResult();
         }
 
@@ -195,7 +195,7 @@ public partial class ConnectionHandler
                 // The audio device comes from the voice's own device first, then the global
                 // setting.
                 Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice, owner.settings.textToSpeech.DeviceGuid);
-                var logContext = new LogContext
+                var logContext = new AlertContext
                 {
                     Source = Module.r<string>(-437377933),
                     Redemption = redemption,
@@ -209,9 +209,9 @@ public partial class ConnectionHandler
                 }
                 catch (SpeechMessageException)
                 {
-                    LogDebug(JoinStrings(new string[] { engine.Name, Module.q<string>(2032087659), reward.Name, Module.s<string>(-1393295213), result.Display }));
+                    LogDebug(JoinStrings(new string[] { engine.Name, Module.q<string>(2032087659), reward.Name, Module.s<string>(-1393295213), viewer.Display }));
                     owner.RaiseMessageReceived(Module.q<string>(1285788472),
-                        JoinStrings(new string[] { engine.Name, Module.p<string>(172655249), reward.Name, Module.t<string>(1176613332), result.Display }));
+                        JoinStrings(new string[] { engine.Name, Module.p<string>(172655249), reward.Name, Module.t<string>(1176613332), viewer.Display }));
                 }
                 return;
             }
@@ -241,7 +241,7 @@ public partial class ConnectionHandler
                 }
 
                 Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice, owner.settings.textToSpeech.DeviceGuid);
-                var logContext = new LogContext
+                var logContext = new AlertContext
                 {
                     Source = Concatenate(Module.q<string>(934641563), reward.Name),
                     Redemption = redemption,
@@ -255,20 +255,20 @@ public partial class ConnectionHandler
                 }
                 catch (SpeechMessageException)
                 {
-                    LogDebug(JoinStrings(new string[] { engine.Name, Module.r<string>(1644217949), reward.Name, Module.r<string>(-652535048), result.Display }));
+                    LogDebug(JoinStrings(new string[] { engine.Name, Module.r<string>(1644217949), reward.Name, Module.r<string>(-652535048), viewer.Display }));
                     owner.RaiseMessageReceived(Module.r<string>(-1638714972),
-                        JoinStrings(new string[] { engine.Name, Module.s<string>(-1351232736), reward.Name, Module.q<string>(-333019268), result.Display }));
+                        JoinStrings(new string[] { engine.Name, Module.s<string>(-1351232736), reward.Name, Module.q<string>(-333019268), viewer.Display }));
                 }
                 return;
             }
 
             if (reward.HasMessages)
             {
-                // Unlike the generic path, which passes GetUserName, this path passes key (the name
-                // from GetViewerName) to the template.
+                // Unlike the generic path, which passes GetUserName, this path passes spokenName (the
+                // name from GetDisplayName) to the template.
                 var item = new RewardRedemptionPayload<int, string, string, string>(
                     GetRewardCost(GetReward(redemption)),
-                    key,
+                    spokenName,
                     GetRewardTitle(GetReward(redemption)),
                     GetUserInput(redemption));
                 string text = TemplateFormatter.Format(reward.PickLine(), new object[] { item });
@@ -286,7 +286,7 @@ public partial class ConnectionHandler
                 }
 
                 Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice, owner.settings.textToSpeech.DeviceGuid);
-                var logContext = new LogContext
+                var logContext = new AlertContext
                 {
                     Source = Concatenate(Module.p<string>(1896194849), reward.Name),
                     Redemption = redemption,
@@ -300,9 +300,9 @@ public partial class ConnectionHandler
                 }
                 catch (SpeechMessageException)
                 {
-                    LogDebug(JoinStrings(new string[] { engine.Name, Module.p<string>(172655249), reward.Name, Module.q<string>(-333019268), result.Display }));
+                    LogDebug(JoinStrings(new string[] { engine.Name, Module.p<string>(172655249), reward.Name, Module.q<string>(-333019268), viewer.Display }));
                     owner.RaiseMessageReceived(Module.q<string>(1285788472),
-                        JoinStrings(new string[] { engine.Name, Module.s<string>(-1351232736), reward.Name, Module.r<string>(-652535048), result.Display }));
+                        JoinStrings(new string[] { engine.Name, Module.s<string>(-1351232736), reward.Name, Module.r<string>(-652535048), viewer.Display }));
                 }
             }
         }

@@ -32,7 +32,7 @@ public partial class ConnectionHandler
         if (!settings.events.Subscriptions)
             return;
 
-        var tier = TextExtractor.Extract(e.GetChatLog());
+        var tier = SpokenPlan.Extract(e.GetChatLog());
         string spokenName = GetDisplayName(viewer);
         // The emotes' places count from the start of the message as sent, so they are taken out
         // before it is trimmed or a word is removed.
@@ -103,7 +103,7 @@ public partial class ConnectionHandler
         // The profile's own audio device takes precedence over the global device setting.
         var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 
-        var logContext = new LogContext
+        var logContext = new AlertContext
         {
             Category = Module.r<string>(566144756),
             Event = e,

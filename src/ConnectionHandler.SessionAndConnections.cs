@@ -16,13 +16,13 @@ public partial class ConnectionHandler
 			if (activeSession == null)
 			{
 				Reset();
-				failedHandler?.Invoke(this, new ChatMessageArgs(Module.s<string>(-58365392), Module.s<string>(924526497), true));
+				failedHandler?.Invoke(this, new NoticeArgs(Module.s<string>(-58365392), Module.s<string>(924526497), true));
 				return false;
 			}
 			if (!sessionFetcher.ValidateSession(activeSession, ref error, scopes))
 			{
 				Reset();
-				failedHandler?.Invoke(this, new ChatMessageArgs(Module.q<string>(1517643259), error, true));
+				failedHandler?.Invoke(this, new NoticeArgs(Module.q<string>(1517643259), error, true));
 				return false;
 			}
 			sessionReceived?.Invoke(this, activeSession);
@@ -30,11 +30,11 @@ public partial class ConnectionHandler
 		}
 		catch (FetchException2 ex)
 		{
-			failedHandler?.Invoke(this, new ChatMessageArgs(Module.r<string>(1676917965), ex.Message, true));
+			failedHandler?.Invoke(this, new NoticeArgs(Module.r<string>(1676917965), ex.Message, true));
 		}
 		catch (TimeoutException ex)
 		{
-			failedHandler?.Invoke(this, new ChatMessageArgs(Module.t<string>(1312721907), ex.Message, true));
+			failedHandler?.Invoke(this, new NoticeArgs(Module.t<string>(1312721907), ex.Message, true));
 		}
 		// Reached only after a fetch or timeout failure; other exceptions propagate without Reset.
 		Reset();
@@ -49,7 +49,7 @@ public partial class ConnectionHandler
 			isChatClosing = false;
 			Log.Information(Module.q<string>(-1055757246));
 			chatConnecting?.Invoke(this, EventArgs.Empty);
-			await chatClient.ConnectAsync(credentials.Endpoint, activeSession.AccessToken).ConfigureAwait(false);
+			await chatClient.ConnectAsync(credentials.ClientId, activeSession.AccessToken).ConfigureAwait(false);
 		}
 	}
 

@@ -120,7 +120,7 @@ public partial class ConnectionHandler
         CheckSessionStateMachine stateMachine = default(CheckSessionStateMachine);
         stateMachine.builder = AsyncTaskMethodBuilder<bool>.Create();
         stateMachine.owner = this;
-        stateMachine.result = renew;
+        stateMachine.renew = renew;
         stateMachine.state = -1;
         stateMachine.builder.Start(ref stateMachine);
         return stateMachine.builder.Task;
@@ -144,7 +144,7 @@ public partial class ConnectionHandler
                 catch (FetchException2 ex)
                 {
                     Owner.Reset();
-                    Owner.failedHandler?.Invoke(Owner, new ChatMessageArgs("Twitch", ex.Message, false));
+                    Owner.failedHandler?.Invoke(Owner, new NoticeArgs("Twitch", ex.Message, false));
                     return false;
                 }
                 Owner.activeSession = session;
@@ -167,7 +167,7 @@ public partial class ConnectionHandler
     /// </summary>
     public Task ShutdownAsync(bool isStopping)
     {
-        DelayStateMachine stateMachine = default(DelayStateMachine);
+        ShutdownStateMachine stateMachine = default(ShutdownStateMachine);
         stateMachine.builder = AsyncTaskMethodBuilder.Create();
         stateMachine.owner = this;
         stateMachine.isStopping = isStopping;
@@ -176,9 +176,9 @@ public partial class ConnectionHandler
         return stateMachine.builder.Task;
     }
 
-    private Task CloseConnectionAsync(bool stopping)
+    private Task ClosePubSubAsync(bool stopping)
     {
-        TimerStopStateMachine stateMachine = default(TimerStopStateMachine);
+        ClosePubSubStateMachine stateMachine = default(ClosePubSubStateMachine);
         stateMachine.builder = AsyncTaskMethodBuilder.Create();
         stateMachine.owner = this;
         stateMachine.stopping = stopping;

@@ -18,8 +18,8 @@ public partial class ConnectionHandler
 		{
 			activeSession = new CacheSession();
 		}
-		activeSession.SetEndpoint(credentials.Endpoint);
-		activeSession.SetToken(credentials.Token);
+		activeSession.SetEndpoint(credentials.ClientId);
+		activeSession.SetToken(credentials.ClientSecret);
 		if (string.IsNullOrEmpty(activeSession.AccessToken))
 		{
 			if (skipValidation)

@@ -26,7 +26,7 @@ public partial class ConnectionHandler
 			return;
 		}
 
-		string tier = TextExtractor.Extract(source.Log);
+		string tier = SpokenPlan.Extract(source.Log);
 		string viewerName = GetDisplayName(viewer);
 		// The emotes' places count from the start of the message as sent, so they are taken out
 		// before it is trimmed or a word is removed.
@@ -114,7 +114,7 @@ public partial class ConnectionHandler
 		// The profile's own audio device takes precedence over the global output device.
 		Guid? targetGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 
-		LogContext context = new LogContext
+		AlertContext context = new AlertContext
 		{
 			EventType = Module.q<string>(1595321023),
 			Event = source,

@@ -39,7 +39,7 @@ public partial class EventSocketClient
         // Plays on the profile's device if one is set, otherwise on the main audio device.
         var audioDevice = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, _settings.textToSpeech.DeviceGuid);
 
-        var messageInfo = new LogContext
+        var messageInfo = new AlertContext
         {
             Username = e.User,
             Voice = ttsVoice,
@@ -87,7 +87,7 @@ public partial class EventSocketClient
 
         var audioDevice = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, _settings.textToSpeech.DeviceGuid);
 
-        var messageInfo = new LogContext
+        var messageInfo = new AlertContext
         {
             Username = e.User,
             Voice = ttsVoice,

@@ -183,7 +183,7 @@ public partial class MainForm : System.Windows.Forms.Form
         public SpeechRequest Item ;
 
         internal void AddNodeToTree ( ) {
-            SpeechRequest2 y ;
+            CompanionSpeechRequest y ;
             // Audio is saved for every item, before its type is checked, so items of no known type
             // are saved too.
             Owner
@@ -201,7 +201,7 @@ public partial class MainForm : System.Windows.Forms.Form
                 .pendingItems . Add ( ( EventDetails ) x ) ;
             }
             else {
-                y = GetItem ( Item ) as SpeechRequest2 ;
+                y = GetItem ( Item ) as CompanionSpeechRequest ;
                 if ( y != null ) {
                     y . Source = Item ;
                     Owner
@@ -226,8 +226,8 @@ public partial class MainForm : System.Windows.Forms.Form
         [ MethodImpl ( MethodImplOptions . NoInlining ) ]
         internal void RemoveNode ( ) {
             VoiceAssignment b ;
-            LogContext x ;
-            SpeechRequest2 y ;
+            AlertContext x ;
+            CompanionSpeechRequest y ;
             // The selection is cleared before the item is removed from the queue.
             ClearSelection ( Owner . queueListBox ) ;
             Owner
@@ -236,7 +236,7 @@ public partial class MainForm : System.Windows.Forms.Form
             // any other type leaves no log entry.
             b = GetNodeItem ( Node ) as VoiceAssignment ;
             if ( b != null ) {
-                // The format gets seven arguments here but six in the LogContext branch below,
+                // The format gets seven arguments here but six in the AlertContext branch below,
                 // which has no voice name. Each format string must match its own count, or
                 // string.Format throws.
                 Owner . AddLogEntry ( Module . q < string > ( 1285788472 ) ,
@@ -253,7 +253,7 @@ public partial class MainForm : System.Windows.Forms.Form
                 b ) ;
                 return ;
             }
-            x = GetNodeItem ( Node ) as LogContext ;
+            x = GetNodeItem ( Node ) as AlertContext ;
             if ( x != null ) {
                 Owner . AddLogEntry ( Module . r < string > ( - 1638714972 ) ,
                 FormatMessage ( Module . p < string > ( - 77806582 ) , new object [ ]
@@ -268,7 +268,7 @@ public partial class MainForm : System.Windows.Forms.Form
                 x ) ;
                 return ;
             }
-            y = GetNodeItem ( Node ) as SpeechRequest2 ;
+            y = GetNodeItem ( Node ) as CompanionSpeechRequest ;
             if ( y != null ) {
                 Owner . AddLogEntry ( Module . p < string > ( 775208168 ) ,
                 FormatMessage ( Module . s < string > ( 1964058686 ) , new object [ ]

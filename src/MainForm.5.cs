@@ -169,7 +169,7 @@ public partial class MainForm : Form
         buttonSignIn.Click += OnSignInClick;
     }
 
-    private void OnSessionMessageReceived(object sender, ChatMessageArgs e)
+    private void OnSessionMessageReceived(object sender, NoticeArgs e)
     {
         Log.Error(e.Message);
         // MessageBox.Show blocks this thread, so the error is logged first and the UI update waits

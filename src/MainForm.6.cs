@@ -192,7 +192,7 @@ public partial class MainForm : Form
 		Invoke(new Action(loader.LoadPicture));
 	}
 
-	private void OnError(object sender, ChatMessageArgs e)
+	private void OnError(object sender, NoticeArgs e)
 	{
 		WriteLog(e.Message);
 		// Non-fatal errors are only logged.

@@ -93,7 +93,7 @@ public partial class MainForm
 		var sender = x.Metadata;
 		if ( sender is VoiceAssignment chatSource )
 			fileName = fileName.Replace( "voiceassignment", chatSource.User.Name );
-		else if ( sender is LogContext context )
+		else if ( sender is AlertContext context )
 			fileName = fileName.Replace( "logcontext", context.Id.ToString() );
 
 		// If the File exists, get a new file Name
@@ -343,7 +343,7 @@ public partial class MainForm
 	private void OnReplayItemClick ( object sender, MouseEventArgs e )
 		{
 		// An entry keeps the request it was spoken as.
-		var item = ( itemListBox2.SelectedItem as VoiceAssignment )?.Args ?? ( itemListBox2.SelectedItem as SpeechRequest2 )?.Source;
+		var item = ( itemListBox2.SelectedItem as VoiceAssignment )?.Args ?? ( itemListBox2.SelectedItem as CompanionSpeechRequest )?.Source;
 		if ( item == null )
 			return;
 

@@ -96,7 +96,7 @@ public class TipSpeakerClient
             return;
 
         var audioDevice = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, _settings.textToSpeech.DeviceGuid);
-        var messageInfo = new LogContext { Username = tip.User, Voice = ttsVoice, Message = ttsString, EventArgs = e };
+        var messageInfo = new AlertContext { Username = tip.User, Voice = ttsVoice, Message = ttsString, EventArgs = e };
 
         try
         {

@@ -184,7 +184,7 @@ public class SignInTests : IClassFixture<SignInServer>
             var core = program.Services.GetRequiredService<ConnectionHandler>();
             var tokens = program.Services.GetRequiredService<TokenStore>();
             tokens.SaveTokens(KnownGuids.SecondKey, "unknown", "unknown", 14400);
-            ChatMessageArgs error = null;
+            NoticeArgs error = null;
             core.Failed += (sender, e) => error = e;
 
             core.SignInAsync(true).Wait();

@@ -1,23 +1,23 @@
 public partial class ConnectionHandler
 {
-    internal class ConnectionSettings
+    internal class ClientCredentials
     {
         /// <summary>
         /// Both texts stay null until set, and nothing here validates them.
         /// </summary>
-        private string firstText;
-        private string secondText;
+        private string clientId;
+        private string clientSecret;
 
-        public string Endpoint
+        public string ClientId
         {
-            get { return firstText; }
-            set { firstText = value; }
+            get { return clientId; }
+            set { clientId = value; }
         }
 
-        public string Token
+        public string ClientSecret
         {
-            get { return secondText; }
-            set { secondText = value; }
+            get { return clientSecret; }
+            set { clientSecret = value; }
         }
     }
 
