@@ -31,19 +31,19 @@ public partial class ConnectionHandler
     /// </summary>
     private ViewerInfo2 PublishViewer(ConfigSource user)
     {
-        var userStateChange = cache.UpsertViewer(user);
-        viewerChanged?.Invoke(this, userStateChange);
-        return userStateChange;
+        var viewer = cache.UpsertViewer(user);
+        viewerChanged?.Invoke(this, viewer);
+        return viewer;
     }
 
     /// <summary>
     /// The handler gets the cache's returned record, and only after the cache has updated it.
     /// </summary>
-    private ViewerInfo2 MarkViewerAbsent(ViewerInfo2 userStateChange)
+    private ViewerInfo2 MarkViewerAbsent(ViewerInfo2 viewer)
     {
-        var p = cache.MarkViewerAbsent(userStateChange);
-        viewerChanged?.Invoke(this, p);
-        return p;
+        var absent = cache.MarkViewerAbsent(viewer);
+        viewerChanged?.Invoke(this, absent);
+        return absent;
     }
 
     /// <summary>
@@ -51,15 +51,15 @@ public partial class ConnectionHandler
     /// </summary>
     private ViewerInfo2 SetViewerRole(string user, ViewerRole role)
     {
-        var parti = cache.FindViewerByDisplayName(user);
+        var viewer = cache.FindViewerByDisplayName(user);
         
-        if (parti == default) return null;
+        if (viewer == default) return null;
 
         // The role is written to the cached record first, so the record handed to MarkViewerAbsent
         // carries it.
-        parti.Role = role;
+        viewer.Role = role;
         
-        return MarkViewerAbsent(parti);
+        return MarkViewerAbsent(viewer);
     }
 
     private Task<List<ConfigSource>> GetChattersAsync() => 

@@ -49,10 +49,10 @@ public partial class ConnectionHandler
 		{
 			List<ChannelResponse> rewards;
 			ConfiguredTaskAwaitable<List<ChannelResponse>>.ConfiguredTaskAwaiter rewardsAwaiter;
-			IdMatcher id;
-			Character character;
+			IdMatcher matcher;
+			Character reward;
 			int num = state;
-			ConnectionHandler service = owner;
+			ConnectionHandler handler = owner;
 			List<ChannelResponse>.Enumerator enumerator;
 			try
 			{
@@ -61,7 +61,7 @@ public partial class ConnectionHandler
 					// The fetch goes through ExecuteAsync and ConfigureAwait(false), so the rest
 					// of the merge and the event handlers may run off the UI thread; UI
 					// subscribers must marshal themselves.
-					ConfiguredTaskAwaitable<List<ChannelResponse>> rewardsTask = service.ExecuteAsync<List<ChannelResponse>>(new Func<Task<List<ChannelResponse>>>(service.GetManageableRewardsAsync)).ConfigureAwait(continueOnCapturedContext: false);
+					ConfiguredTaskAwaitable<List<ChannelResponse>> rewardsTask = handler.ExecuteAsync<List<ChannelResponse>>(new Func<Task<List<ChannelResponse>>>(handler.GetManageableRewardsAsync)).ConfigureAwait(continueOnCapturedContext: false);
 					rewardsAwaiter = rewardsTask.GetAwaiter();
 					if (!rewardsAwaiter.IsCompleted)
 					{
@@ -88,42 +88,42 @@ public partial class ConnectionHandler
 					{
 						while (enumerator.MoveNext())
 						{
-							id = new IdMatcher();
-							id.Target = enumerator.Current;
+							matcher = new IdMatcher();
+							matcher.Target = enumerator.Current;
 							// Matching is by IdMatcher against the fetched reward, so a saved
 							// reward whose Id is absent from the fetch is left in settings
 							// untouched, not removed.
-							character = service.settings.channelPoints.Rewards.FirstOrDefault(new Func<Character, bool>(id.Matches));
-							if (character != null)
+							reward = handler.settings.channelPoints.Rewards.FirstOrDefault(new Func<Character, bool>(matcher.Matches));
+							if (reward != null)
 							{
 								// Only Cost, Name and UserInput are refreshed from the channel;
 								// Ignored, SayInput and Voice stay as the user set them.
-								character.Cost = GetCost(id.Target);
-								character.Name = GetName(id.Target);
-								character.UserInput = GetUserInput(id.Target);
+								reward.Cost = GetCost(matcher.Target);
+								reward.Name = GetName(matcher.Target);
+								reward.UserInput = GetUserInput(matcher.Target);
 								// UserInputChanged fires for every matched reward, whether or not
 								// any field actually changed.
-								EventHandler<Character> eventHandler = service.UserInputChanged;
-								eventHandler?.Invoke(service, character);
+								EventHandler<Character> eventHandler = handler.UserInputChanged;
+								eventHandler?.Invoke(handler, reward);
 							}
 							else
 							{
 								// New rewards start with no voice (Guid.Empty) and neither ignored
 								// nor reading their input aloud, so the user has to configure
 								// them.
-								character = new Character
+								reward = new Character
 								{
-									Id = GetId(id.Target),
-									Name = GetName(id.Target),
-									Cost = GetCost(id.Target),
-									UserInput = GetUserInput(id.Target),
+									Id = GetId(matcher.Target),
+									Name = GetName(matcher.Target),
+									Cost = GetCost(matcher.Target),
+									UserInput = GetUserInput(matcher.Target),
 									Ignored = false,
 									SayInput = false,
 									Voice = Guid.Empty
 								};
-								service.settings.channelPoints.Rewards.Add(character);
-								EventHandler<Character> eventHandler2 = service.RewardAdded;
-								eventHandler2?.Invoke(service, character);
+								handler.settings.channelPoints.Rewards.Add(reward);
+								EventHandler<Character> eventHandler = handler.RewardAdded;
+								eventHandler?.Invoke(handler, reward);
 							}
 						}
 					}
@@ -134,7 +134,7 @@ public partial class ConnectionHandler
 					// Settings are saved once after the whole merge, not per reward; if any
 					// handler or lookup throws mid-loop, nothing is saved but the in-memory list
 					// keeps the rewards added so far.
-					service.settings.Save();
+					handler.settings.Save();
 				}
 			}
 			catch (Exception exception)
@@ -193,7 +193,7 @@ public partial class ConnectionHandler
 			SessionCheck processor;
 			TaskAwaiter<bool> continuationAwaiter;
 			int num = state;
-			ConnectionHandler service = owner;
+			ConnectionHandler handler = owner;
 			try
 			{
 				if (num != 0)
@@ -204,11 +204,11 @@ public partial class ConnectionHandler
 					processor.Renew = renew;
 					// sessionCheckTask is set before the continuation is attached so other members
 					// can see that processing is running; it is cleared only on a normal finish.
-					service.sessionCheckTask = Task.Run(new Func<Task<bool>>(processor.CheckSessionAsync));
+					handler.sessionCheckTask = Task.Run(new Func<Task<bool>>(processor.CheckSessionAsync));
 					// The continuation runs asynchronously on the default scheduler, and Unwrap
 					// makes the awaited bool come from the continuation's own task rather than
 					// from the processor's.
-					continuationAwaiter = service.sessionCheckTask.ContinueWith<Task<bool>>(SessionCheckContinuation.Instance.ContinueProcessing, default(CancellationToken), TaskContinuationOptions.RunContinuationsAsynchronously, GetDefaultScheduler()).Unwrap()
+					continuationAwaiter = handler.sessionCheckTask.ContinueWith<Task<bool>>(SessionCheckContinuation.Instance.ContinueProcessing, default(CancellationToken), TaskContinuationOptions.RunContinuationsAsynchronously, GetDefaultScheduler()).Unwrap()
 						.GetAwaiter();
 					if (!continuationAwaiter.IsCompleted)
 					{
@@ -227,7 +227,7 @@ public partial class ConnectionHandler
 				bool taskResult = continuationAwaiter.GetResult();
 				// If the continuation throws, this line is skipped and sessionCheckTask keeps
 				// pointing at the finished task.
-				service.sessionCheckTask = null;
+				handler.sessionCheckTask = null;
 				processed = taskResult;
 			}
 			catch (Exception exception)
@@ -270,12 +270,12 @@ public partial class ConnectionHandler
 		{
 			ConfiguredTaskAwaitable.ConfiguredTaskAwaiter sendAwaiter;
 			int num = state;
-			ConnectionHandler service = owner;
+			ConnectionHandler handler = owner;
 			try
 			{
 				if (num != 0)
 				{
-					ConfiguredTaskAwaitable configuredTaskAwaitable = ConfigureAwait(SendTextAsync(service.chatClient, FormatText(Module.r<string>(1743949540), (object)'\u0001', text, (object)'\u0001')), continueOnCapturedContext: false);
+					ConfiguredTaskAwaitable configuredTaskAwaitable = ConfigureAwait(SendTextAsync(handler.chatClient, FormatText(Module.r<string>(1743949540), (object)'\u0001', text, (object)'\u0001')), continueOnCapturedContext: false);
 					sendAwaiter = configuredTaskAwaitable.GetAwaiter();
 					if (!sendAwaiter.IsCompleted)
 					{

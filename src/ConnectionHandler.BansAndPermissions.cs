@@ -7,7 +7,6 @@ public partial class ConnectionHandler
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void OnUserBanned(object sender, BanRequest request)
 	{
-		PlaybackFlags voice = default;
 		// When the setting is off, bans are ignored entirely and no voice lookup or message
 		// happens.
 		if (!settings.StopAndSkipOnBan)
@@ -15,8 +14,8 @@ public partial class ConnectionHandler
 			return;
 		}
 
-		voice = speechEngine.FindVoice(GetTargetLogin(request), null);
-		this.RaiseMessageReceived(Module.s<string>(869557189), Concatenate(GetTargetLogin(request), Module.q<string>(493314693), IsPlaying(voice) ? Module.q<string>(550052938) : string.Empty, IsPaused(voice) ? FormatText(Module.p<string>(-1571193914), GetLoopCount(voice)) : string.Empty));
+		PlaybackFlags playback = speechEngine.FindVoice(GetTargetLogin(request), null);
+		this.RaiseMessageReceived(Module.s<string>(869557189), Concatenate(GetTargetLogin(request), Module.q<string>(493314693), IsPlaying(playback) ? Module.q<string>(550052938) : string.Empty, IsPaused(playback) ? FormatText(Module.p<string>(-1571193914), GetLoopCount(playback)) : string.Empty));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -37,8 +36,8 @@ public partial class ConnectionHandler
 
 		if (this.settings.StopAndSkipOnTimeout)
 		{
-			PlaybackFlags voice = this.speechEngine.FindVoice(GetTargetLogin(cooldown.request), null);
-			this.RaiseMessageReceived(Module.t<string>(-1944456162), FormatText(Module.r<string>(1513098492), cooldown.request, IsPlaying(voice) ? Module.q<string>(550052938) : string.Empty, IsPaused(voice) ? FormatText(Module.p<string>(-1571193914), GetLoopCount(voice)) : string.Empty));
+			PlaybackFlags playback = this.speechEngine.FindVoice(GetTargetLogin(cooldown.request), null);
+			this.RaiseMessageReceived(Module.t<string>(-1944456162), FormatText(Module.r<string>(1513098492), cooldown.request, IsPlaying(playback) ? Module.q<string>(550052938) : string.Empty, IsPaused(playback) ? FormatText(Module.p<string>(-1571193914), GetLoopCount(playback)) : string.Empty));
 		}
 	}
 

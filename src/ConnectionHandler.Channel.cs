@@ -34,9 +34,9 @@ public partial class ConnectionHandler
     /// <summary>The viewer's login: speech finds a viewer's messages by it (ShortName).</summary>
     internal static string GetTargetLogin(ModerationEventData request) => request.TargetUserLogin;
     internal static long GetDuration(ModerationEventData request) => request.Duration;
-    internal static bool IsPlaying(PlaybackFlags voice) => voice.IsPlaying;
-    internal static bool IsPaused(PlaybackFlags voice) => voice.IsPaused;
-    internal static int GetLoopCount(PlaybackFlags voice) => voice.LoopCount;
+    internal static bool IsPlaying(PlaybackFlags playback) => playback.IsPlaying;
+    internal static bool IsPaused(PlaybackFlags playback) => playback.IsPaused;
+    internal static int GetLoopCount(PlaybackFlags playback) => playback.LoopCount;
     internal static string GetTitle(GoalEventArgs goal) => goal.Title;
     internal static int GetContributedAmount(GoalEventArgs goal) => goal.ContributedAmount;
     internal static int GetTargetAmount(GoalEventArgs goal) => goal.TargetAmount;

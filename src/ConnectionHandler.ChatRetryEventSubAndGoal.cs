@@ -74,7 +74,7 @@ public partial class ConnectionHandler
 
     RaiseMessageReceived(Module.p<string>(1162081682), string.Format(Module.p<string>(509838647), contribution.GetDescription(), contribution.GetUserName(), contribution.GetAmount()));
 
-    GoalContributionPayload<string, string, string, int, int, string> record = new GoalContributionPayload<string, string, string, int, int, string>(
+    GoalContributionPayload<string, string, string, int, int, string> payload = new GoalContributionPayload<string, string, string, int, int, string>(
       GetDisplayName(viewer),
       string.Format(Module.q<string>(-1625419813), contribution.GetAmount()),
       contribution.GetDescription(),
@@ -84,7 +84,7 @@ public partial class ConnectionHandler
 
     // The message is raised and the text is formatted even when speaking is off; only playback is
     // skipped.
-    string text = TemplateFormatter.Format(settings.events.GetRandomEventString(EventString.GoalContribution), new object[] { record });
+    string text = TemplateFormatter.Format(settings.events.GetRandomEventString(EventString.GoalContribution), new object[] { payload });
 
     if (!settings.events.Speak)
     {
@@ -107,7 +107,7 @@ public partial class ConnectionHandler
 
     // The profile's own device takes precedence over the output device setting.
     Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
-    AlertContext request = new AlertContext
+    AlertContext context = new AlertContext
     {
       Source = Module.t<string>(-1565817134) + contribution.GetDescription(),
       Payload = contribution,
@@ -118,7 +118,7 @@ public partial class ConnectionHandler
     // A speech failure is logged and shown as a message rather than ending the async void method.
     try
     {
-      speechEngine.SpeakText(text, voice, deviceGuid, request);
+      speechEngine.SpeakText(text, voice, deviceGuid, context);
     }
     catch (SpeechMessageException)
     {

@@ -129,21 +129,21 @@ public partial class ConnectionHandler
 		}
 		// Uses the events voice, falling back to the default voice; with neither profile nor voice
 		// the cheer is skipped silently after it has been logged above.
-		VoiceProfile audioDevice = profiles.FindProfile(settings.events.Voice, new Guid?[]
+		VoiceProfile profile = profiles.FindProfile(settings.events.Voice, new Guid?[]
 		{
 			settings.DefaultVoice
 		});
-		if (audioDevice == null)
+		if (profile == null)
 		{
 			return;
 		}
-		SpeechMarker voice = audioDevice.GetRandomVoice();
+		SpeechMarker voice = profile.GetRandomVoice();
 		if (voice == null)
 		{
 			return;
 		}
 		// The device comes from the profile first, then from the global device setting.
-		Guid? id = RandomTokenGenerator.FirstNonEmptyGuid(audioDevice.AudioDevice, settings.textToSpeech.DeviceGuid);
+		Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 		AlertContext context = new AlertContext
 		{
 			Type = Module.r<string>(2110175888),
@@ -154,7 +154,7 @@ public partial class ConnectionHandler
 		// Only SpeechMessageException is caught and reported; any other exception leaves this method.
 		try
 		{
-			speechEngine.SpeakText(message, voice, id, context);
+			speechEngine.SpeakText(message, voice, device, context);
 		}
 		catch (SpeechMessageException)
 		{
@@ -212,20 +212,20 @@ public partial class ConnectionHandler
 		{
 			progress
 		});
-		VoiceProfile audioDevice = profiles.FindProfile(settings.events.Voice, new Guid?[]
+		VoiceProfile profile = profiles.FindProfile(settings.events.Voice, new Guid?[]
 		{
 			settings.DefaultVoice
 		});
-		if (audioDevice == null)
+		if (profile == null)
 		{
 			return;
 		}
-		SpeechMarker voice = audioDevice.GetRandomVoice();
+		SpeechMarker voice = profile.GetRandomVoice();
 		if (voice == null)
 		{
 			return;
 		}
-		Guid? id = RandomTokenGenerator.FirstNonEmptyGuid(audioDevice.AudioDevice, settings.textToSpeech.DeviceGuid);
+		Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 		AlertContext context = new AlertContext
 		{
 			Type = Concatenate(Module.p<string>(-858100356), GetTitle(e)),
@@ -236,7 +236,7 @@ public partial class ConnectionHandler
 		// As with cheers, a speech failure is logged and reported rather than thrown.
 		try
 		{
-			speechEngine.SpeakText(text, voice, id, context);
+			speechEngine.SpeakText(text, voice, device, context);
 		}
 		catch (SpeechMessageException)
 		{

@@ -13,7 +13,7 @@ public partial class ConnectionHandler
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void OnDiscoveryMessage(object sender, DiscoveryMessageEventArgs e)
 	{
-		var command = new ProfileNameMatcher();
+		var matcher = new ProfileNameMatcher();
 		var messageType = e.PayloadText;
 		var payload = e.PayloadJson;
 
@@ -169,15 +169,15 @@ public partial class ConnectionHandler
 
 		if (messageType == Module.s<string>(-941969774))
 		{
-			command.Name = ToText(payload[Module.s<string>(-941969774)]);
+			matcher.Name = ToText(payload[Module.s<string>(-941969774)]);
 			// This one name clears the ignored-voices profile; an unknown name leaves the current
 			// profile in place.
-			if (string.Equals(command.Name, Module.s<string>(-1270742131), StringComparison.CurrentCultureIgnoreCase))
+			if (string.Equals(matcher.Name, Module.s<string>(-1270742131), StringComparison.CurrentCultureIgnoreCase))
 			{
 				settings.IgnoredVoicesProfile = null;
 				return;
 			}
-			var ignoredProfile = settings.ignoredVoicesProfiles.FirstOrDefault(command.Matches);
+			var ignoredProfile = settings.ignoredVoicesProfiles.FirstOrDefault(matcher.Matches);
 			if (ignoredProfile != null)
 			{
 				settings.IgnoredVoicesProfile = ignoredProfile.Id;

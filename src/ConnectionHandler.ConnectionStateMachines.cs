@@ -31,7 +31,7 @@ public partial class ConnectionHandler
 		void IAsyncStateMachine.MoveNext()
 		{
 			int num = state;
-			ConnectionHandler obj = owner;
+			ConnectionHandler handler = owner;
 			try
 			{
 				TaskAwaiter taskAwaiter;
@@ -48,21 +48,21 @@ public partial class ConnectionHandler
 				{
 					// stopRequested is set before any await, so code running during the flush
 					// already sees it.
-					obj.stopRequested = isStopping;
-					if (obj.refreshTimer != null)
+					handler.stopRequested = isStopping;
+					if (handler.refreshTimer != null)
 					{
 						// The handler is removed before Stop so that an Elapsed already queued
 						// cannot reach OnRefreshTimerElapsed once teardown has begun.
-						UnsubscribeElapsed(obj.refreshTimer, new ElapsedEventHandler(obj.OnRefreshTimerElapsed));
-						StopTimer(obj.refreshTimer);
-						DisposeComponent(obj.refreshTimer);
+						UnsubscribeElapsed(handler.refreshTimer, new ElapsedEventHandler(handler.OnRefreshTimerElapsed));
+						StopTimer(handler.refreshTimer);
+						DisposeComponent(handler.refreshTimer);
 						// Nulling the field makes a repeated teardown skip this block instead of
 						// touching a disposed timer.
-						obj.refreshTimer = null;
+						handler.refreshTimer = null;
 					}
-					if (IsReady(obj.chatClient))
+					if (IsReady(handler.chatClient))
 					{
-						taskAwaiter = GetTaskAwaiter(obj.DisconnectChatAsync(isStopping));
+						taskAwaiter = GetTaskAwaiter(handler.DisconnectChatAsync(isStopping));
 						if (!taskAwaiter.IsCompleted)
 						{
 							state = 0;
@@ -75,9 +75,9 @@ public partial class ConnectionHandler
 				}
 				// "num < 1" lets a resume from state 0 fall through to the close step, while a
 				// resume from state 1 or 2 skips it.
-				if (num < 1 && IsRunning(obj.connection))
+				if (num < 1 && IsRunning(handler.connection))
 				{
-					taskAwaiter = GetTaskAwaiter(obj.ClosePubSubAsync(isStopping));
+					taskAwaiter = GetTaskAwaiter(handler.ClosePubSubAsync(isStopping));
 					if (!taskAwaiter.IsCompleted)
 					{
 						state = 1;
@@ -89,9 +89,9 @@ public partial class ConnectionHandler
 				}
 				// The channel's events stop while open or waiting to reconnect; otherwise teardown
 				// ends with the connection left closed.
-				if (num < 2 && IsPaused(obj.channel))
+				if (num < 2 && IsPaused(handler.channel))
 				{
-					taskAwaiter = GetTaskAwaiter(obj.StopChannelAsync(isStopping));
+					taskAwaiter = GetTaskAwaiter(handler.StopChannelAsync(isStopping));
 					if (!taskAwaiter.IsCompleted)
 					{
 						state = 2;
@@ -103,8 +103,8 @@ public partial class ConnectionHandler
 				}
 				// These are reset only on success; if any step throws, IsSignedIn stays true and
 				// activeSession is kept.
-				obj.IsSignedIn = false;
-				obj.activeSession = null;
+				handler.IsSignedIn = false;
+				handler.activeSession = null;
 			}
 			catch (Exception exception)
 			{
@@ -122,39 +122,39 @@ public partial class ConnectionHandler
 			builder.SetStateMachine(stateMachine);
 		}
 
-		internal static void UnsubscribeElapsed(Timer b, ElapsedEventHandler x)
+		internal static void UnsubscribeElapsed(Timer timer, ElapsedEventHandler handler)
 		{
-			b.Elapsed -= x;
+			timer.Elapsed -= handler;
 		}
 
-		internal static void StopTimer(Timer b)
+		internal static void StopTimer(Timer timer)
 		{
-			b.Stop();
+			timer.Stop();
 		}
 
-		internal static void DisposeComponent(Component b)
+		internal static void DisposeComponent(Component component)
 		{
-			b.Dispose();
+			component.Dispose();
 		}
 
-		internal static bool IsReady(ChatClient2 b)
+		internal static bool IsReady(ChatClient2 chat)
 		{
-			return b.IsReady();
+			return chat.IsReady();
 		}
 
-		internal static TaskAwaiter GetTaskAwaiter(Task b)
+		internal static TaskAwaiter GetTaskAwaiter(Task task)
 		{
-			return b.GetAwaiter();
+			return task.GetAwaiter();
 		}
 
-		internal static bool IsRunning(IWorker b)
+		internal static bool IsRunning(IWorker pubSub)
 		{
-			return b.IsRunning();
+			return pubSub.IsRunning();
 		}
 
-		internal static bool IsPaused(IPauseState b)
+		internal static bool IsPaused(IPauseState channel)
 		{
-			return b.IsPaused();
+			return channel.IsPaused();
 		}
 	}
 
@@ -173,12 +173,12 @@ public partial class ConnectionHandler
 		void IAsyncStateMachine.MoveNext()
 		{
 			int num = state;
-			ConnectionHandler obj = owner;
+			ConnectionHandler handler = owner;
 			try
 			{
 				// The refresh notice and ExecuteAsync happen only when the connection is not
 				// running; a running connection completes the task at once with no log or event.
-				if (num == 0 || !IsRunning(obj.connection))
+				if (num == 0 || !IsRunning(handler.connection))
 				{
 					ConfiguredTaskAwaitable<bool>.ConfiguredTaskAwaiter configuredAwaiter;
 					if (num == 0)
@@ -193,14 +193,14 @@ public partial class ConnectionHandler
 						// The handler is copied to a local first so that an unsubscribe on another
 						// thread between the null check and the call cannot cause a null
 						// dereference.
-						EventHandler eventHandler = obj.pubSubConnecting;
+						EventHandler eventHandler = handler.pubSubConnecting;
 						if (eventHandler != null)
 						{
-							eventHandler(obj, EventArgs.Empty);
+							eventHandler(handler, EventArgs.Empty);
 						}
 						// ConfigureAwait(false) means the continuation does not return to the UI
 						// context, so nothing after this await may touch controls.
-						ConfiguredTaskAwaitable<bool> configuredTaskAwaitable = ExecuteAsync(obj.connection).ConfigureAwait(continueOnCapturedContext: false);
+						ConfiguredTaskAwaitable<bool> configuredTaskAwaitable = ExecuteAsync(handler.connection).ConfigureAwait(continueOnCapturedContext: false);
 						configuredAwaiter = configuredTaskAwaitable.GetAwaiter();
 						if (!configuredAwaiter.IsCompleted)
 						{
@@ -229,19 +229,19 @@ public partial class ConnectionHandler
 			builder.SetStateMachine(stateMachine);
 		}
 
-		internal static bool IsRunning(IWorker b)
+		internal static bool IsRunning(IWorker pubSub)
 		{
-			return b.IsRunning();
+			return pubSub.IsRunning();
 		}
 
-		internal static void LogInformation(string b)
+		internal static void LogInformation(string text)
 		{
-			Serilog.Log.Information(b);
+			Serilog.Log.Information(text);
 		}
 
-		internal static Task<bool> ExecuteAsync(IWorker b)
+		internal static Task<bool> ExecuteAsync(IWorker pubSub)
 		{
-			return b.ExecuteAsync();
+			return pubSub.ExecuteAsync();
 		}
 	}
 
@@ -262,22 +262,22 @@ public partial class ConnectionHandler
 		/// </summary>
 		void IAsyncStateMachine.MoveNext()
 		{
-			ConnectionHandler obj = owner;
+			ConnectionHandler handler = owner;
 			try
 			{
 				// The PubSub reconnect timer is only unsubscribed and stopped, not disposed, so it can be
 				// restarted later.
-				if (IsTimerEnabled(obj.pubSubReconnectTimer))
+				if (IsTimerEnabled(handler.pubSubReconnectTimer))
 				{
-					UnsubscribeElapsed(obj.pubSubReconnectTimer, new ElapsedEventHandler(obj.OnPubSubReconnectTimerElapsed));
-					StopTimer(obj.pubSubReconnectTimer);
+					UnsubscribeElapsed(handler.pubSubReconnectTimer, new ElapsedEventHandler(handler.OnPubSubReconnectTimerElapsed));
+					StopTimer(handler.pubSubReconnectTimer);
 				}
-				if (IsRunning(obj.connection))
+				if (IsRunning(handler.connection))
 				{
 					// pubSubStopRequested is set before Halt so that code reacting to the halt can
 					// see why it stopped.
-					obj.pubSubStopRequested = stopping;
-					Halt(obj.connection);
+					handler.pubSubStopRequested = stopping;
+					Halt(handler.connection);
 				}
 			}
 			catch (Exception exception)
@@ -296,29 +296,29 @@ public partial class ConnectionHandler
 			builder.SetStateMachine(stateMachine);
 		}
 
-		internal static bool IsTimerEnabled(Timer b)
+		internal static bool IsTimerEnabled(Timer timer)
 		{
-			return b.Enabled;
+			return timer.Enabled;
 		}
 
-		internal static void UnsubscribeElapsed(Timer b, ElapsedEventHandler x)
+		internal static void UnsubscribeElapsed(Timer timer, ElapsedEventHandler handler)
 		{
-			b.Elapsed -= x;
+			timer.Elapsed -= handler;
 		}
 
-		internal static void StopTimer(Timer b)
+		internal static void StopTimer(Timer timer)
 		{
-			b.Stop();
+			timer.Stop();
 		}
 
-		internal static bool IsRunning(IWorker b)
+		internal static bool IsRunning(IWorker pubSub)
 		{
-			return b.IsRunning();
+			return pubSub.IsRunning();
 		}
 
-		internal static void Halt(IWorker b)
+		internal static void Halt(IWorker pubSub)
 		{
-			b.Halt();
+			pubSub.Halt();
 		}
 	}
 
@@ -340,7 +340,7 @@ public partial class ConnectionHandler
 		void IAsyncStateMachine.MoveNext()
 		{
 			int num = state;
-			ConnectionHandler obj = owner;
+			ConnectionHandler handler = owner;
 			try
 			{
 				TaskAwaiter taskAwaiter;
@@ -355,9 +355,9 @@ public partial class ConnectionHandler
 				{
 					// A new source replaces loopCancellation on every start; the previous source
 					// is not cancelled or disposed here.
-					obj.loopCancellation = CreateCancellationSource();
-					RunTask(new Func<Task>(obj.ProcessIncomingAsync));
-					taskAwaiter = GetTaskAwaiter(obj.KeepAliveAsync(GetToken(obj.loopCancellation)));
+					handler.loopCancellation = CreateCancellationSource();
+					RunTask(new Func<Task>(handler.ProcessIncomingAsync));
+					taskAwaiter = GetTaskAwaiter(handler.KeepAliveAsync(GetToken(handler.loopCancellation)));
 					if (!taskAwaiter.IsCompleted)
 					{
 						state = 0;
@@ -371,7 +371,7 @@ public partial class ConnectionHandler
 				{
 					// SendLoopAsync starts only after KeepAliveAsync completes, so a keep-alive
 					// loop that runs until cancellation holds back both later loops.
-					taskAwaiter = GetTaskAwaiter(obj.SendLoopAsync(GetToken(obj.loopCancellation)));
+					taskAwaiter = GetTaskAwaiter(handler.SendLoopAsync(GetToken(handler.loopCancellation)));
 					if (!taskAwaiter.IsCompleted)
 					{
 						state = 1;
@@ -383,7 +383,7 @@ public partial class ConnectionHandler
 				}
 				if (num < 2)
 				{
-					taskAwaiter = GetTaskAwaiter(obj.ReceiveLoopAsync(GetToken(obj.loopCancellation)));
+					taskAwaiter = GetTaskAwaiter(handler.ReceiveLoopAsync(GetToken(handler.loopCancellation)));
 					if (!taskAwaiter.IsCompleted)
 					{
 						state = 2;
@@ -415,19 +415,19 @@ public partial class ConnectionHandler
 			return new CancellationTokenSource();
 		}
 
-		internal static Task RunTask(Func<Task> b)
+		internal static Task RunTask(Func<Task> loop)
 		{
-			return Task.Run(b);
+			return Task.Run(loop);
 		}
 
-		internal static CancellationToken GetToken(CancellationTokenSource b)
+		internal static CancellationToken GetToken(CancellationTokenSource source)
 		{
-			return b.Token;
+			return source.Token;
 		}
 
-		internal static TaskAwaiter GetTaskAwaiter(Task b)
+		internal static TaskAwaiter GetTaskAwaiter(Task task)
 		{
-			return b.GetAwaiter();
+			return task.GetAwaiter();
 		}
 	}
 }

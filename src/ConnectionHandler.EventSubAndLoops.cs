@@ -27,12 +27,12 @@ public partial class ConnectionHandler
 	{
 		// The handler is copied to a local before the null check, so a listener removed on another
 		// thread cannot leave a null delegate to be invoked.
-		EventHandler<ReconnectArgs> obj = this.channelDisconnected;
-		if (obj != null)
+		EventHandler<ReconnectArgs> handler = this.channelDisconnected;
+		if (handler != null)
 		{
 			// The first field is true only when the close was not requested here, and the second
 			// is the current retry interval in whole seconds, e.g. 2000 ms gives 2.
-			obj(this, new ReconnectArgs
+			handler(this, new ReconnectArgs
 			{
 				WillRetry = !isChannelClosing,
 				RetrySeconds = (int)TimeSpan.FromMilliseconds(retryTimer.Interval).TotalSeconds
@@ -198,19 +198,18 @@ public partial class ConnectionHandler
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void OnChatMessageDeleted(object sender, _J75Dww7L8mnm2koigCOJN2B7EAZ message)
 	{
-		PlaybackFlags viewer = default(PlaybackFlags);
 		// Deleted messages are ignored entirely unless the stop-and-skip setting is on; no viewer
 		// lookup happens in that case.
 		if (!settings.StopAndSkipOnMessageDeleted)
 		{
 			return;
 		}
-		viewer = speechEngine.FindVoice(message.Username, message.StreamerUsername);
+		PlaybackFlags playback = speechEngine.FindVoice(message.Username, message.StreamerUsername);
 		// Reported only when speech was stopped: the message being spoken, and the queued ones with
 		// their count.
-		if (viewer.IsPlaying || viewer.IsPaused)
+		if (playback.IsPlaying || playback.IsPaused)
 		{
-			RaiseMessageReceived(Module.p<string>(1162081682), message.Username + Module.t<string>(-1991179123) + (viewer.IsPlaying ? Module.p<string>(1862003582) : string.Empty) + (viewer.IsPaused ? (Module.s<string>(-1733721743) + viewer.LoopCount) : string.Empty));
+			RaiseMessageReceived(Module.p<string>(1162081682), message.Username + Module.t<string>(-1991179123) + (playback.IsPlaying ? Module.p<string>(1862003582) : string.Empty) + (playback.IsPaused ? (Module.s<string>(-1733721743) + playback.LoopCount) : string.Empty));
 		}
 	}
 

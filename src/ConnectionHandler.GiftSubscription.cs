@@ -36,12 +36,12 @@ public partial class ConnectionHandler
 
         string recipientName = GetDisplayName(recipient);
         // The message fills both the second and third format slots, so a template may use either.
-        var arguments = new GiftSubPayload<string, string, string, string>(gifterName, message, message, recipientName);
+        var payload = new GiftSubPayload<string, string, string, string>(gifterName, message, message, recipientName);
 
         string template = chatEvent.IsAnonymous()
             ? settings.events.GetRandomEventString(EventString.GiftSubAnon)
             : settings.events.GetRandomEventString(EventString.GiftSub);
-        string text = TemplateFormatter.Format(template, new object[] { arguments });
+        string text = TemplateFormatter.Format(template, new object[] { payload });
 
         // When the gift is anonymous gifter stays null, so the gifter's display name is read only
         // on the non-anonymous branch.

@@ -42,14 +42,14 @@ public partial class ConnectionHandler
 
 		if (!string.IsNullOrEmpty(speakMessage))
 		{
-			VoiceProfile speakMessageVoice = profiles.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
+			VoiceProfile profile = profiles.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
 
-			if (speakMessageVoice is null)
+			if (profile is null)
 			{
 				return;
 			}
 
-			var speaker = speakMessageVoice.GetRandomVoice();
+			var speaker = profile.GetRandomVoice();
 
 			if (speaker == null)
 			{
@@ -58,9 +58,9 @@ public partial class ConnectionHandler
 
 			// The voice's own audio device wins; the global device is used only when that one is
 			// empty.
-			Guid? mixerEndpointDeviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(speakMessageVoice.AudioDevice, settings.textToSpeech.DeviceGuid);
+			Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 
-			var id = new AlertContext()
+			var context = new AlertContext()
 			{
 				Type = "",
 				Source = request,
@@ -70,7 +70,7 @@ public partial class ConnectionHandler
 
 			try
 			{
-				speechEngine.SpeakText(speakMessage, speaker, mixerEndpointDeviceGuid, id);
+				speechEngine.SpeakText(speakMessage, speaker, device, context);
 			}
 			catch (SpeechMessageException)
 			{
@@ -129,23 +129,23 @@ public partial class ConnectionHandler
 			return;
 		}
 
-		VoiceProfile speakMessageVoice = profiles.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
+		VoiceProfile profile = profiles.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
 
-		if (speakMessageVoice is null)
+		if (profile is null)
 		{
 			return;
 		}
 
-		var speaker = speakMessageVoice.GetRandomVoice();
+		var speaker = profile.GetRandomVoice();
 
 		if (speaker == null)
 		{
 			return;
 		}
 
-		Guid? mixerEndpointDeviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(speakMessageVoice.AudioDevice, settings.textToSpeech.DeviceGuid);
+		Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 
-		var id = new AlertContext()
+		var context = new AlertContext()
 		{
 			Type = "",
 			Source = chat,
@@ -155,7 +155,7 @@ public partial class ConnectionHandler
 
 		try
 		{
-			speechEngine.SpeakText(speakMessage, speaker, mixerEndpointDeviceGuid, id);
+			speechEngine.SpeakText(speakMessage, speaker, device, context);
 		}
 		catch (SpeechMessageException)
 		{
@@ -166,13 +166,13 @@ public partial class ConnectionHandler
 
 	private async void OnRewardAdded(RewardSelection e)
 	{
-		var xD = settings.channelPoints.Rewards.FirstOrDefault(x => x.Id == e.Id);
+		var stored = settings.channelPoints.Rewards.FirstOrDefault(x => x.Id == e.Id);
 
 		// Only unknown reward ids are added and saved, so a repeated event never duplicates an
 		// entry.
-		if (xD is null)
+		if (stored is null)
 		{
-			var message = new Character()
+			var reward = new Character()
 			{
 				Id = e.Id,
 				Name = e.Title,
@@ -182,11 +182,11 @@ public partial class ConnectionHandler
 				SayInput = false,
 				Voice = Guid.Empty
 			};
-			settings.channelPoints.Rewards.Add(message);
+			settings.channelPoints.Rewards.Add(reward);
 
 			settings.Save();
 
-			RewardAdded?.Invoke(this, message);
+			RewardAdded?.Invoke(this, reward);
 		}
 	}
 }

@@ -16,26 +16,26 @@ public partial class ConnectionHandler
         var stopWatch = Stopwatch.StartNew();
         // ToList runs the sequence once, so the count that is logged and the set that is merged
         // come from the same items.
-        var list3 =
+        var moderators =
             (await ExecuteAsync<IEnumerable<ConfigSource>>(GetModeratorsAsync).ConfigureAwait(false)).ToList();
         Serilog.Log.Information(
-            $"{Account.GetDisplayName()} - Retrieved total {list3.Count} messages.");
+            $"{Account.GetDisplayName()} - Retrieved total {moderators.Count} messages.");
         RaiseMessageReceived("Messages",
-            $"{Account.GetDisplayName()} - Retrieved total {list3.Count} messages.");
+            $"{Account.GetDisplayName()} - Retrieved total {moderators.Count} messages.");
 
         // When the source is neither enabled nor stale, this stays empty and Merge gets only the
         // first set.
-        var list = new List<ConfigSource>();
+        var vips = new List<ConfigSource>();
         if (Account.IsReady() || Account.IsVisible())
         {
-            list.AddRange(await ExecuteAsync<IEnumerable<ConfigSource>>(GetVipsAsync).ConfigureAwait(false));
+            vips.AddRange(await ExecuteAsync<IEnumerable<ConfigSource>>(GetVipsAsync).ConfigureAwait(false));
             Serilog.Log.Information(
-                $"{Account.GetDisplayName()} - Retrieved total {list.Count} updated messages.");
+                $"{Account.GetDisplayName()} - Retrieved total {vips.Count} updated messages.");
             RaiseMessageReceived("Messages",
-                $"{Account.GetDisplayName()} - Retrieved total {list.Count} updated messages.");
+                $"{Account.GetDisplayName()} - Retrieved total {vips.Count} updated messages.");
         }
 
-        cache.ApplyViewerSnapshot(list3, list);
+        cache.ApplyViewerSnapshot(moderators, vips);
         stopWatch.Stop();
         Serilog.Log.Debug(
             $"{Account.GetDisplayName()} - Finished retrieving messages. Elapsed: {stopWatch.Elapsed.TotalMilliseconds}ms.");

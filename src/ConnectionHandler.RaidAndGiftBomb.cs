@@ -36,13 +36,13 @@ public partial class ConnectionHandler
             return;
         // The profile's own audio device wins over the global output device when it is non-empty.
         var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
-        var args = new AlertContext()
+        var context = new AlertContext()
         {
             Type = Module.q<string>(-2018787333), Source = raid, Voice = voice, Text = raidMessage
         };
         try
         {
-            speechEngine.SpeakText(raidMessage, voice, device, args);
+            speechEngine.SpeakText(raidMessage, voice, device, context);
         }
         catch (SpeechMessageException)
         {
@@ -60,22 +60,22 @@ public partial class ConnectionHandler
         if (!settings.Enabled || !settings.events.Speak || !settings.events.GiftBomb)
             return;
 
-        var subType = SpokenPlan.GetText(gift.GetTier());
+        var tier = SpokenPlan.GetText(gift.GetTier());
         var name = gift.IsAnonymous() ? Module.r<string>(1063490561) : GetDisplayName(viewer);
-        var payload = new GiftBombPayload<string, int, int, string>(name, gift.GetCount(), gift.GetTotal(), subType);
-        string eventStr;
+        var payload = new GiftBombPayload<string, int, int, string>(name, gift.GetCount(), gift.GetTotal(), tier);
+        string template;
         // A positive total selects the template that includes the gifter's running total; zero or
         // less uses the plain template.
         if (gift.GetTotal() > 0)
         {
-            eventStr = settings.events.GetRandomEventString(EventString.GiftBombWithTotal);
+            template = settings.events.GetRandomEventString(EventString.GiftBombWithTotal);
         }
         else
         {
-            eventStr = settings.events.GetRandomEventString(EventString.GiftBomb);
+            template = settings.events.GetRandomEventString(EventString.GiftBomb);
         }
-        var alert = TemplateFormatter.Format(eventStr, new object[] { payload });
-        RaiseMessageReceived(Module.r<string>(657381950), string.Format(Module.t<string>(-547390429), gift.GetCount(), subType, name, gift.GetTotal()));
+        var alert = TemplateFormatter.Format(template, new object[] { payload });
+        RaiseMessageReceived(Module.r<string>(657381950), string.Format(Module.t<string>(-547390429), gift.GetCount(), tier, name, gift.GetTotal()));
         RaiseMessageReceived(Module.s<string>(-840426545), Module.p<string>(-1920760758) + alert + Module.q<string>(358138645));
         var profile = profiles.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
         if (profile == null)
@@ -84,13 +84,13 @@ public partial class ConnectionHandler
         if (voice == null)
             return;
         var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
-        var args = new AlertContext()
+        var context = new AlertContext()
         {
             Type = Module.r<string>(-1711970615), Source = gift, Voice = voice, Text = alert
         };
         try
         {
-            speechEngine.SpeakText(alert, voice, device, args);
+            speechEngine.SpeakText(alert, voice, device, context);
         }
         catch (SpeechMessageException)
         {

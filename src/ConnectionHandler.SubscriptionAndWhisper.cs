@@ -112,7 +112,7 @@ public partial class ConnectionHandler
 			return;
 		}
 		// The profile's own audio device takes precedence over the global output device.
-		Guid? targetGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
+		Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 
 		AlertContext context = new AlertContext
 		{
@@ -123,7 +123,7 @@ public partial class ConnectionHandler
 		};
 		try
 		{
-			speechEngine.SpeakText(text, voice, targetGuid, context);
+			speechEngine.SpeakText(text, voice, device, context);
 		}
 		catch (SpeechMessageException)
 		{
