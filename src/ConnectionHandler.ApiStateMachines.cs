@@ -61,8 +61,7 @@ public partial class ConnectionHandler
 					// The fetch goes through ExecuteAsync and ConfigureAwait(false), so the rest
 					// of the merge and the event handlers may run off the UI thread; UI
 					// subscribers must marshal themselves.
-					ConfiguredTaskAwaitable<List<ChannelResponse>> rewardsTask = handler.ExecuteAsync<List<ChannelResponse>>(new Func<Task<List<ChannelResponse>>>(handler.GetManageableRewardsAsync)).ConfigureAwait(continueOnCapturedContext: false);
-					rewardsAwaiter = rewardsTask.GetAwaiter();
+					rewardsAwaiter = handler.ExecuteAsync<List<ChannelResponse>>(handler.GetManageableRewardsAsync).ConfigureAwait(continueOnCapturedContext: false).GetAwaiter();
 					if (!rewardsAwaiter.IsCompleted)
 					{
 						// State 0 marks "suspended on the fetch"; on resume the awaiter field is
@@ -93,7 +92,7 @@ public partial class ConnectionHandler
 							// Matching is by IdMatcher against the fetched reward, so a saved
 							// reward whose Id is absent from the fetch is left in settings
 							// untouched, not removed.
-							reward = handler.settings.channelPoints.Rewards.FirstOrDefault(new Func<Character, bool>(matcher.Matches));
+							reward = handler.settings.channelPoints.Rewards.FirstOrDefault(matcher.Matches);
 							if (reward != null)
 							{
 								// Only Cost, Name and UserInput are refreshed from the channel;
@@ -129,7 +128,7 @@ public partial class ConnectionHandler
 					}
 					finally
 					{
-						((IDisposable)enumerator).Dispose();
+						enumerator.Dispose();
 					}
 					// Settings are saved once after the whole merge, not per reward; if any
 					// handler or lookup throws mid-loop, nothing is saved but the in-memory list
@@ -224,11 +223,10 @@ public partial class ConnectionHandler
 					awaiter = default(TaskAwaiter<bool>);
 					num = (state = -1);
 				}
-				bool taskResult = continuationAwaiter.GetResult();
+				processed = continuationAwaiter.GetResult();
 				// If the continuation throws, this line is skipped and sessionCheckTask keeps
 				// pointing at the finished task.
 				handler.sessionCheckTask = null;
-				processed = taskResult;
 			}
 			catch (Exception exception)
 			{
@@ -275,8 +273,7 @@ public partial class ConnectionHandler
 			{
 				if (num != 0)
 				{
-					ConfiguredTaskAwaitable configuredTaskAwaitable = ConfigureAwait(SendTextAsync(handler.chatClient, FormatText(Module.r<string>(1743949540), (object)'\u0001', text, (object)'\u0001')), continueOnCapturedContext: false);
-					sendAwaiter = configuredTaskAwaitable.GetAwaiter();
+					sendAwaiter = ConfigureAwait(SendTextAsync(handler.chatClient, FormatText(Module.r<string>(1743949540), '\u0001', text, '\u0001')), continueOnCapturedContext: false).GetAwaiter();
 					if (!sendAwaiter.IsCompleted)
 					{
 						num = (state = 0);

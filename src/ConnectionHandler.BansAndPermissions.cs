@@ -31,7 +31,7 @@ public partial class ConnectionHandler
 			// AddOrUpdate keeps one expiry per viewer id; a repeat timeout replaces the stored
 			// time via the cooldown's Renew, so the cooldown always reflects the latest
 			// timeout.
-			this.timeoutEnds.AddOrUpdate(viewer.Id, DateTime.Now.AddSeconds(GetDuration(cooldown.request)), new Func<string, DateTime, DateTime>(cooldown.Renew));
+			this.timeoutEnds.AddOrUpdate(viewer.Id, DateTime.Now.AddSeconds(GetDuration(cooldown.request)), cooldown.Renew);
 		}
 
 		if (this.settings.StopAndSkipOnTimeout)

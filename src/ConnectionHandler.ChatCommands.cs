@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Speaker.Enums;
+using Twitch.Common.Enums;
 
 public partial class ConnectionHandler
 {
@@ -13,9 +14,9 @@ public partial class ConnectionHandler
     /// </summary>
     private void HandleCommand(ViewerInfo2 user, string message, bool reply = true)
     {
-        // Roles are compared by their numeric value, so only roles numbered 3 or higher may run
+        // Roles are compared by their numeric value, so only moderators and the broadcaster may run
         // subcommands. Lower roles are dropped before anything is logged.
-        if ((int)user.Role < 3)
+        if (user.Role < ViewerRole.Moderator)
         {
             return;
         }

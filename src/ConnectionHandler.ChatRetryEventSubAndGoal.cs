@@ -80,7 +80,7 @@ public partial class ConnectionHandler
       contribution.GetDescription(),
       contribution.GetCurrentAmount(),
       contribution.GetTargetAmount(),
-      string.Format(Module.s<string>(1396904560), (decimal)contribution.GetProgress() / (decimal)contribution.GetProgressTotal()));
+      string.Format(Module.s<string>(1396904560), (decimal)contribution.GetProgress() / contribution.GetProgressTotal()));
 
     // The message is raised and the text is formatted even when speaking is off; only playback is
     // skipped.

@@ -200,8 +200,7 @@ public partial class ConnectionHandler
 						}
 						// ConfigureAwait(false) means the continuation does not return to the UI
 						// context, so nothing after this await may touch controls.
-						ConfiguredTaskAwaitable<bool> configuredTaskAwaitable = ExecuteAsync(handler.connection).ConfigureAwait(continueOnCapturedContext: false);
-						configuredAwaiter = configuredTaskAwaitable.GetAwaiter();
+						configuredAwaiter = ExecuteAsync(handler.connection).ConfigureAwait(continueOnCapturedContext: false).GetAwaiter();
 						if (!configuredAwaiter.IsCompleted)
 						{
 							state = 0;

@@ -116,12 +116,12 @@ public partial class ConnectionHandler
         // Fraction of the level already complete, e.g. duration 30 over source length 120 gives
         // 0.25; a zero source length yields Infinity or NaN rather than an exception, because this
         // is double division.
-        hypeTrainProgress = (double)data.GetDuration() / (double)data.GetSourceLength();
+        hypeTrainProgress = (double)data.GetDuration() / data.GetSourceLength();
 
         // Interlocked keeps the level write atomic for readers on other threads.
         Interlocked.Exchange(ref hypeTrainLevel, data.GetAmount());
 
-        RaiseMessageReceived("", string.Format("", (object)hypeTrainProgress, (object)data.GetAmount()));
+        RaiseMessageReceived("", string.Format("", hypeTrainProgress, data.GetAmount()));
 
         if (!settings.events.Speak)
             return;

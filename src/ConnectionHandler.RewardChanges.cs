@@ -113,7 +113,7 @@ public partial class ConnectionHandler
         filter.redemption = removal;
         // FirstOrDefault takes only the first match, so if two stored rewards match, only one is
         // removed per notice.
-        Character reward = settings.channelPoints.Rewards.FirstOrDefault(new Func<Character, bool>(filter.Matches));
+        Character reward = settings.channelPoints.Rewards.FirstOrDefault(filter.Matches);
         // A removal for a reward that was never stored changes nothing: no save and no event.
         if (reward == null)
         {
@@ -140,7 +140,7 @@ public partial class ConnectionHandler
         filter.source = source;
         // Only the first matching reward is refreshed; an unknown reward is ignored without
         // saving.
-        Character reward = settings.channelPoints.Rewards.FirstOrDefault(new Func<Character, bool>(filter.Matches));
+        Character reward = settings.channelPoints.Rewards.FirstOrDefault(filter.Matches);
         if (reward == null)
         {
             return;

@@ -25,11 +25,8 @@ public partial class ConnectionHandler
         var fetched = new List<ConfigSource>();
         foreach (var batch in batches)
         {
-            var page = batch;
-            // Copies the loop variable into page so the lambda passed to ExecuteAsync captures
-            // this batch only; a null result skips the batch and the remaining batches are still
-            // fetched.
-            var result = await ExecuteAsync(() => FetchViewersAsync(page)).ConfigureAwait(false);
+            // A null result skips the batch and the remaining batches are still fetched.
+            var result = await ExecuteAsync(() => FetchViewersAsync(batch)).ConfigureAwait(false);
             if (result != null)
                 fetched.AddRange(result);
         }
