@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 
 /// <summary>
 /// The channel-event and PubSub handlers the constructor hooks, handed to the bodies that speak or
-/// apply them, and the parts of those bodies no fragment declares.
+/// apply them, and the fields and helpers of those bodies.
 /// </summary>
 public partial class ConnectionHandler
 {

@@ -6,8 +6,8 @@ using Newtonsoft.Json.Linq;
 using Twitch.Common.Enums;
 
 /// <summary>
-/// The parts of the Twitch core that its fragments use but none declares: the backing fields of
-/// two events, the viewer lookup, and the one-line helpers the fragments call by short names.
+/// What the Twitch core's files share: the backing fields of two events, the viewer lookup, and
+/// one-line helpers.
 /// </summary>
 public partial class ConnectionHandler
 {

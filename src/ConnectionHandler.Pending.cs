@@ -2,8 +2,8 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 /// <summary>
-/// State machines the fragments start whose bodies are not in the first commit. Each has the
-/// fields its starter sets and finishes at once, doing nothing, until its job is written.
+/// State machines whose bodies are not written. Each has the fields its starter sets and finishes
+/// at once, doing nothing.
 /// </summary>
 public partial class ConnectionHandler
 {

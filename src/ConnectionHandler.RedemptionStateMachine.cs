@@ -11,7 +11,7 @@ public partial class ConnectionHandler
     private partial struct RedemptionStateMachine : IAsyncStateMachine
     {
         /// <summary>
-        /// Hand-written async state machine. State -1 means running or not yet started, 0 means
+        /// State -1 means running or not yet started, 0 means
         /// suspended on the viewer lookup, 1 means suspended on the reward fetch, and -2 means
         /// finished. Each resume re-enters here, so a field that must outlive an await has to be a
         /// field, not a local.
