@@ -68,14 +68,14 @@ public partial class ConnectionHandler
         }
     }
 
-    private sealed class RedemptionFilter
+    private sealed class RemovedRewardMatcher
     {
-        public RewardRemoval redemption;
+        public RewardRemoval removal;
 
-        public bool Matches(Character reward) => reward.Id == redemption.GetId();
+        public bool Matches(Character reward) => reward.Id == removal.GetId();
     }
 
-    private sealed class RedemptionSourceFilter
+    private sealed class UpdatedRewardMatcher
     {
         public RedemptionSource source;
 

@@ -165,7 +165,7 @@ public partial class ConnectionHandler
 
 	private void OnChannelHypeTrainBegin(object sender, AlertData e)
 	{
-		HypeTrainStarted(e);
+		OnHypeTrainStarted(e);
 	}
 
 	private void OnChannelHypeTrainProgress(object sender, ChatContext2 e)

@@ -178,12 +178,12 @@ public partial class ConnectionHandler
 	}
 
 	[AsyncStateMachine(typeof(RefreshEntryStateMachine))]
-	internal Task RequestAsync(ViewerInfo2 request, int expirySeconds)
+	internal Task RequestAsync(ViewerInfo2 viewer, int expirySeconds)
 	{
 		RefreshEntryStateMachine stateMachine = default(RefreshEntryStateMachine);
 		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
 		stateMachine.Owner = this;
-		stateMachine.Request = request;
+		stateMachine.Viewer = viewer;
 		stateMachine.ExpirySeconds = expirySeconds;
 		stateMachine.State = -1;
 		stateMachine.Builder.Start(ref stateMachine);

@@ -93,7 +93,7 @@ public partial class ConnectionHandler
     /// <param name="data">
     /// The hype train started info.
     /// </param>
-    private async void HypeTrainStarted(AlertData data)
+    private async void OnHypeTrainStarted(AlertData data)
     {
         if (!settings.Enabled)
             return;

@@ -69,7 +69,7 @@ public partial class ConnectionHandler
     {
         public AsyncTaskMethodBuilder Builder;
         public ConnectionHandler Owner;
-        public ViewerInfo2 Request;
+        public ViewerInfo2 Viewer;
         public int ExpirySeconds;
         public int State;
         void IAsyncStateMachine.MoveNext() => Builder.SetResult();

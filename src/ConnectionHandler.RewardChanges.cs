@@ -109,8 +109,8 @@ public partial class ConnectionHandler
     /// </summary>
     private async void OnRewardRemoved(RewardRemoval removal)
     {
-        RedemptionFilter filter = new RedemptionFilter();
-        filter.redemption = removal;
+        RemovedRewardMatcher filter = new RemovedRewardMatcher();
+        filter.removal = removal;
         // FirstOrDefault takes only the first match, so if two stored rewards match, only one is
         // removed per notice.
         Character reward = settings.channelPoints.Rewards.FirstOrDefault(filter.Matches);
@@ -136,7 +136,7 @@ public partial class ConnectionHandler
     /// </summary>
     private async void OnRewardUpdated(RedemptionSource source)
     {
-        RedemptionSourceFilter filter = new RedemptionSourceFilter();
+        UpdatedRewardMatcher filter = new UpdatedRewardMatcher();
         filter.source = source;
         // Only the first matching reward is refreshed; an unknown reward is ignored without
         // saving.
