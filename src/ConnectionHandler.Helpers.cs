@@ -44,7 +44,6 @@ public partial class ConnectionHandler
         stateMachine.builder.Start(ref stateMachine);
     }
 
-
     private static string Concatenate(string a, string b, string c) => a + b + c;
     private static string Concatenate(string a, string b, string c, string d) => a + b + c + d;
     private static string FormatText(string format, object a) => string.Format(format, a);
