@@ -5,78 +5,77 @@ using System.Threading.Tasks;
 
 /// <summary>
 /// The channel-event and PubSub handlers the constructor hooks, handed to the bodies that speak or
-/// apply them, and the parts of those bodies no fragment declares.
+/// apply them, and the fields and helpers of those bodies.
 /// </summary>
 public partial class ConnectionHandler
 {
     /// <summary>The hype train's level and the fraction of the next level reached.</summary>
-    private int _messagesPlaying;
-    private double _queueTime;
+    private int hypeTrainLevel;
+    private double hypeTrainProgress;
 
     /// <summary>
     /// StartAsync's step (its one call passes true): the channel's events and PubSub are started,
-    /// PubSub as its retry starts it (NotifyStateMachine).
+    /// PubSub as its retry starts it (ConnectPubSubStateMachine).
     /// </summary>
-    private async void SetActive(bool active)
+    private async void StartPubSubAndChannel(bool active)
     {
-        OnPingTimerElapsed(this, null);
+        OnPubSubReconnectTimerElapsed(this, null);
         await StartChannelAsync().ConfigureAwait(false);
     }
 
     private void OnChannelConnected(object sender, EventArgs e) => OnConnected(sender, e);
 
-    private void OnChannelUpdated(object sender, RewardRemoval removal) => OnRewardRemoved(removal);
+    private void OnChannelRewardRemoved(object sender, RewardRemoval removal) => OnRewardRemoved(removal);
 
     private void OnBanRequested(object sender, BanRequest request) => OnUserBanned(sender, request);
 
     private void OnTimeoutRequested(object sender, TimeoutRequest request) => OnUserTimedOut(sender, request);
 
     /// <summary>The viewer's login: speech finds a viewer's messages by it (ShortName).</summary>
-    internal static string bfm(ModerationEventData request) => request.TargetUserLogin;
-    internal static string bfn(ModerationEventData request) => request.TargetUserLogin;
-    internal static long bfo(ModerationEventData request) => request.Duration;
-    internal static bool beo(PlaybackFlags voice) => voice.CurrentStopped;
-    internal static bool bep(PlaybackFlags voice) => voice.AnySkipped;
-    internal static int ber(PlaybackFlags voice) => voice.SkippedCount;
-    internal static string bfi(GoalEventArgs goal) => goal.Title;
-    internal static int bfj(GoalEventArgs goal) => goal.ContributedAmount;
-    internal static int bfl(GoalEventArgs goal) => goal.TargetAmount;
+    internal static string GetTargetLogin(ModerationEventData request) => request.TargetUserLogin;
+    internal static long GetDuration(ModerationEventData request) => request.Duration;
+    internal static bool IsCurrentStopped(PlaybackFlags playback) => playback.CurrentStopped;
+    internal static bool IsAnySkipped(PlaybackFlags playback) => playback.AnySkipped;
+    internal static int GetSkippedCount(PlaybackFlags playback) => playback.SkippedCount;
+    internal static string GetTitle(GoalEventArgs goal) => goal.Title;
+    internal static int GetContributedAmount(GoalEventArgs goal) => goal.ContributedAmount;
+    internal static int GetTargetAmount(GoalEventArgs goal) => goal.TargetAmount;
 
-    private partial struct ConfiguredAwaitRunner
+    private partial struct RedemptionStateMachine
     {
         public int State;
         public AsyncVoidMethodBuilder Builder;
         public ConnectionHandler Owner;
-        public RedemptionContext Input;
-        private LoadStep context;
-        private ViewerInfo2 result;
-        private string key;
-        private ConfiguredTaskAwaitable<ViewerInfo2>.ConfiguredTaskAwaiter channelAwaiter;
+        public RedemptionContext Redemption;
+        private RedemptionLookup context;
+        private ViewerInfo2 viewer;
+        private string spokenName;
+        private ConfiguredTaskAwaitable<ViewerInfo2>.ConfiguredTaskAwaiter viewerLookupAwaiter;
         private ConfiguredTaskAwaitable<ChannelResponse>.ConfiguredTaskAwaiter responseAwaiter;
     }
 
-    private sealed class LoadStep
+    private sealed class RedemptionLookup
     {
         public ConnectionHandler owner;
         public RedemptionContext redemption;
 
-        public bool IsSameReward(Character reward) => reward.Id == GetDetail(GetPayload(redemption));
+        public bool IsSameReward(Character reward) => reward.Id == GetRewardId(GetReward(redemption));
 
         /// <summary>The redeemed reward as the channel lists it.</summary>
         public async Task<ChannelResponse> FetchRewardAsync()
         {
-            return (await owner.requestSink.GetRewardsAsync(owner.LastEnvelope.Login, false, GetDetail(GetPayload(redemption))).ConfigureAwait(false)).FirstOrDefault();
+            return (await owner.api.GetRewardsAsync(owner.Account.Login, false, GetRewardId(GetReward(redemption))).ConfigureAwait(false)).FirstOrDefault();
         }
     }
 
-    private sealed class RedemptionFilter
+    private sealed class RemovedRewardMatcher
     {
-        public RewardRemoval redemption;
+        public RewardRemoval removal;
 
-        public bool Matches(Character reward) => reward.Id == redemption.GetId();
+        public bool Matches(Character reward) => reward.Id == removal.GetId();
     }
 
-    private sealed class RedemptionSourceFilter
+    private sealed class UpdatedRewardMatcher
     {
         public RedemptionSource source;
 
@@ -84,44 +83,44 @@ public partial class ConnectionHandler
     }
 
     /// <summary>A timeout's cooldown: a repeat timeout ends at its own duration from now.</summary>
-    private sealed class _QEz4kCuIpjLB2o0RHMpmdkYpumM
+    private sealed class TimeoutCooldown
     {
-        public TimeoutRequest _Pst9O3VshrhYwXq8wgTdvlqeeVo;
+        public TimeoutRequest request;
 
-        public DateTime _5AbYpmgbA8qpf9rIzzBobTMGTTH(string id, DateTime until) => DateTime.Now.AddSeconds(bfo(_Pst9O3VshrhYwXq8wgTdvlqeeVo));
+        public DateTime Renew(string id, DateTime until) => DateTime.Now.AddSeconds(GetDuration(request));
     }
 }
 
 /// <summary>Template values: each property is a %name% of the alert texts.</summary>
-public class TemplateValue<TUser>
+public class FollowPayload<TUser>
 {
     public TUser User { get; }
 
-    public TemplateValue(TUser user)
+    public FollowPayload(TUser user)
     {
         User = user;
     }
 }
 
-public class IdMessage<TLevel, TProgress>
+public class HypeTrainLevelPayload<TLevel, TProgress>
 {
     public TLevel Level { get; }
     public TProgress Progress { get; }
 
-    public IdMessage(TLevel level, TProgress progress)
+    public HypeTrainLevelPayload(TLevel level, TProgress progress)
     {
         Level = level;
         Progress = progress;
     }
 }
 
-public class ProgressEvent<TLevel, TContributors, TProgress>
+public class HypeTrainEndPayload<TLevel, TContributors, TProgress>
 {
     public TLevel Level { get; }
     public TContributors Contributors { get; }
     public TProgress Progress { get; }
 
-    public ProgressEvent(TLevel level, TContributors contributors, TProgress progress)
+    public HypeTrainEndPayload(TLevel level, TContributors contributors, TProgress progress)
     {
         Level = level;
         Contributors = contributors;
@@ -129,14 +128,14 @@ public class ProgressEvent<TLevel, TContributors, TProgress>
     }
 }
 
-public class PricedItem<TPoints, TUser, TReward, TMessage>
+public class RewardRedemptionPayload<TPoints, TUser, TReward, TMessage>
 {
     public TPoints Points { get; }
     public TUser User { get; }
     public TReward Reward { get; }
     public TMessage Message { get; }
 
-    public PricedItem(TPoints points, TUser user, TReward reward, TMessage message)
+    public RewardRedemptionPayload(TPoints points, TUser user, TReward reward, TMessage message)
     {
         Points = points;
         User = user;
@@ -145,13 +144,13 @@ public class PricedItem<TPoints, TUser, TReward, TMessage>
     }
 }
 
-public class GoalProgress<TTitle, TProgress, TTarget>
+public class GoalFinishedPayload<TTitle, TProgress, TTarget>
 {
     public TTitle Title { get; }
     public TProgress Progress { get; }
     public TTarget Target { get; }
 
-    public GoalProgress(TTitle title, TProgress progress, TTarget target)
+    public GoalFinishedPayload(TTitle title, TProgress progress, TTarget target)
     {
         Title = title;
         Progress = progress;

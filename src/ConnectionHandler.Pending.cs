@@ -2,18 +2,18 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 
 /// <summary>
-/// State machines the fragments start whose bodies are not in the first commit. Each has the
-/// fields its starter sets and finishes at once, doing nothing, until its job is written.
+/// State machines whose bodies are not written. Each has the fields its starter sets and finishes
+/// at once, doing nothing.
 /// </summary>
 public partial class ConnectionHandler
 {
-    /// <summary>The receive loop DisconnectAsync starts beside its other loops; no body either.</summary>
+    /// <summary>The receive loop RunLoopsAsync starts beside its other loops; no body either.</summary>
     private Task ProcessIncomingAsync() => Task.CompletedTask;
 
     /// <summary>CloseAsync's flush; no body either.</summary>
     private Task FlushAsync() => Task.CompletedTask;
 
-    private struct LoadPagesStateMachine : IAsyncStateMachine
+    private struct ReceiveLoopStateMachine : IAsyncStateMachine
     {
         public AsyncTaskMethodBuilder Builder;
         public ConnectionHandler Owner;
@@ -22,7 +22,7 @@ public partial class ConnectionHandler
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine machine) => Builder.SetStateMachine(machine);
     }
 
-    private struct _QzAlAvdgIeO8jVhRVcec5tJAx5v : IAsyncStateMachine
+    private struct SendLoopStateMachine : IAsyncStateMachine
     {
         public AsyncTaskMethodBuilder Builder;
         public ConnectionHandler Owner;
@@ -33,11 +33,11 @@ public partial class ConnectionHandler
 
     private partial struct KeepAliveStateMachine : IAsyncStateMachine
     {
-        public AsyncTaskMethodBuilder detailBuilder;
-        public ConnectionHandler cache;
-        public int detailStep;
-        void IAsyncStateMachine.MoveNext() => detailBuilder.SetResult();
-        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine machine) => detailBuilder.SetStateMachine(machine);
+        public AsyncTaskMethodBuilder Builder;
+        public ConnectionHandler Owner;
+        public int State;
+        void IAsyncStateMachine.MoveNext() => Builder.SetResult();
+        void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine machine) => Builder.SetStateMachine(machine);
     }
 
     private struct CloseStateMachine : IAsyncStateMachine
@@ -49,7 +49,7 @@ public partial class ConnectionHandler
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine machine) => Builder.SetStateMachine(machine);
     }
 
-    private partial struct FetchPageStateMachine
+    private partial struct SendMessageStateMachine
     {
         void IAsyncStateMachine.MoveNext() => Builder.SetResult();
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine machine) => Builder.SetStateMachine(machine);
@@ -58,8 +58,8 @@ public partial class ConnectionHandler
     private struct SendTextStateMachine : IAsyncStateMachine
     {
         public AsyncTaskMethodBuilder Builder;
-        public ConnectionHandler Cache;
-        public string Key;
+        public ConnectionHandler Owner;
+        public string Text;
         public int State;
         void IAsyncStateMachine.MoveNext() => Builder.SetResult();
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine machine) => Builder.SetStateMachine(machine);
@@ -68,8 +68,8 @@ public partial class ConnectionHandler
     private struct RefreshEntryStateMachine : IAsyncStateMachine
     {
         public AsyncTaskMethodBuilder Builder;
-        public ConnectionHandler Cache;
-        public ViewerInfo2 Request;
+        public ConnectionHandler Owner;
+        public ViewerInfo2 Viewer;
         public int ExpirySeconds;
         public int State;
         void IAsyncStateMachine.MoveNext() => Builder.SetResult();
@@ -80,7 +80,7 @@ public partial class ConnectionHandler
     {
         public AsyncVoidMethodBuilder Builder;
         public ConnectionHandler Owner;
-        public _ryuvlEscsAxHh22eS5PJh1t9g9F Redemption;
+        public RedemptionEventArgs Redemption;
         public int State;
         void IAsyncStateMachine.MoveNext() => Builder.SetResult();
         void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine machine) => Builder.SetStateMachine(machine);
@@ -88,7 +88,7 @@ public partial class ConnectionHandler
 }
 
 /// <summary>The argument of the unwired redemption handler (HandleRedemptionAsync); nothing reads it.</summary>
-public class _ryuvlEscsAxHh22eS5PJh1t9g9F { }
+public class RedemptionEventArgs { }
 
 /// <summary>The operation SendMessageAsync hands its state machine; nothing reads it.</summary>
 public enum CacheAction { }

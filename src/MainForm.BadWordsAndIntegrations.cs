@@ -159,7 +159,7 @@ public partial class MainForm : Form
 
     public void OnShown_Session()
     {
-        connectionManager.ItemAdded += OnProfileLoaded;
+        connectionManager.SignedIn += OnProfileLoaded;
         connectionManager.Failed += OnSessionMessageReceived;
         pictureBoxLogo.Image = LocalizedResources.ImageThird;
         pictureBoxLogo.Refresh();
@@ -169,7 +169,7 @@ public partial class MainForm : Form
         buttonSignIn.Click += OnSignInClick;
     }
 
-    private void OnSessionMessageReceived(object sender, ChatMessageArgs e)
+    private void OnSessionMessageReceived(object sender, NoticeArgs e)
     {
         Log.Error(e.Message);
         // MessageBox.Show blocks this thread, so the error is logged first and the UI update waits
@@ -180,7 +180,7 @@ public partial class MainForm : Form
 
     public void OnClosing_Session()
     {
-        connectionManager.ItemAdded -= OnProfileLoaded;
+        connectionManager.SignedIn -= OnProfileLoaded;
         connectionManager.Failed -= OnSessionMessageReceived;
     }
 
@@ -196,8 +196,8 @@ public partial class MainForm : Form
 
     private void OnSignInClick(object sender, EventArgs e)
     {
-        if (!connectionManager.IsBusy)
-            connectionManager.ResetAsync(false);
+        if (!connectionManager.IsSignedIn)
+            connectionManager.SignInAsync(false);
     }
 
     #endregion

@@ -179,7 +179,7 @@ public partial class MainForm : System.Windows.Forms.Form
         public SpeechRequest Item ;
 
         internal void AddToHistory ( ) {
-            SpeechRequest2 speechRequest ;
+            CompanionSpeechRequest speechRequest ;
             // Audio is saved for every item, before its type is checked, so items of no known type
             // are saved too.
             Owner
@@ -197,7 +197,7 @@ public partial class MainForm : System.Windows.Forms.Form
                 .spokenHistory . Add ( assignment ) ;
             }
             else {
-                speechRequest = GetItem ( Item ) as SpeechRequest2 ;
+                speechRequest = GetItem ( Item ) as CompanionSpeechRequest ;
                 if ( speechRequest != null ) {
                     speechRequest . Source = Item ;
                     Owner
@@ -222,8 +222,8 @@ public partial class MainForm : System.Windows.Forms.Form
         [ MethodImpl ( MethodImplOptions . NoInlining ) ]
         internal void RemoveFromQueue ( ) {
             VoiceAssignment assignment ;
-            LogContext logContext ;
-            SpeechRequest2 speechRequest ;
+            AlertContext logContext ;
+            CompanionSpeechRequest speechRequest ;
             // The selection is cleared before the item is removed from the queue.
             ClearSelection ( Owner . queueListBox ) ;
             Owner
@@ -232,7 +232,7 @@ public partial class MainForm : System.Windows.Forms.Form
             // any other type leaves no log entry.
             assignment = GetNodeItem ( Node ) as VoiceAssignment ;
             if ( assignment != null ) {
-                // The format gets seven arguments here but six in the LogContext branch below,
+                // The format gets seven arguments here but six in the AlertContext branch below,
                 // which has no voice name. Each format string must match its own count, or
                 // string.Format throws.
                 Owner . AddLogEntry ( Module . q < string > ( 1285788472 ) ,
@@ -249,7 +249,7 @@ public partial class MainForm : System.Windows.Forms.Form
                 assignment ) ;
                 return ;
             }
-            logContext = GetNodeItem ( Node ) as LogContext ;
+            logContext = GetNodeItem ( Node ) as AlertContext ;
             if ( logContext != null ) {
                 Owner . AddLogEntry ( Module . r < string > ( - 1638714972 ) ,
                 FormatMessage ( Module . p < string > ( - 77806582 ) , new object [ ]
@@ -264,7 +264,7 @@ public partial class MainForm : System.Windows.Forms.Form
                 logContext ) ;
                 return ;
             }
-            speechRequest = GetNodeItem ( Node ) as SpeechRequest2 ;
+            speechRequest = GetNodeItem ( Node ) as CompanionSpeechRequest ;
             if ( speechRequest != null ) {
                 Owner . AddLogEntry ( Module . p < string > ( 775208168 ) ,
                 FormatMessage ( Module . s < string > ( 1964058686 ) , new object [ ]

@@ -93,7 +93,7 @@ public class EventSubCore : SignedInCore
         settings.channelPoints.Rewards.Add(new Character { Id = "w1", Name = "Say it", Cost = 50, UserInput = true, SayInput = true });
     })
     {
-        Core.ResetAsync(false).Wait();
+        Core.SignInAsync(false).Wait();
         // Started: the session subscribed to its eight events, PubSub listening to whispers, moderation and goals.
         using (var web = new WebClient())
             for (int i = 0; i < 100; i++, Thread.Sleep(100))
@@ -210,7 +210,7 @@ public class EventSubJobTests : SpokenTexts
         var ended = new ManualResetEventSlim();
         EventHandler<Tuple<string, string>> reported = (s, e) => ended.Set();
         core.Settings.DefaultVoice = null;
-        core.Core.StatusChanged += reported;
+        core.Core.MessageLogged += reported;
         try
         {
             Notify("channel.hype_train.end", "{'level':3}");
@@ -220,7 +220,7 @@ public class EventSubJobTests : SpokenTexts
         }
         finally
         {
-            core.Core.StatusChanged -= reported;
+            core.Core.MessageLogged -= reported;
             core.Settings.DefaultVoice = core.Voice;
         }
 

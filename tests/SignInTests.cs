@@ -99,17 +99,17 @@ public class SignInTests : IClassFixture<SignInServer>
             var core = program.Services.GetRequiredService<ConnectionHandler>();
             var tokens = program.Services.GetRequiredService<TokenStore>();
             CacheItemArgs shown = null;
-            core.ItemAdded += (sender, account) => shown = account;
+            core.SignedIn += (sender, account) => shown = account;
 
-            var signIn = core.ResetAsync(false);
+            var signIn = core.SignInAsync(false);
             Assert.StartsWith("Signed in", server.Visit());
             signIn.Wait();
             Assert.Equal("Streamer", shown.GetName());
-            Assert.True(core.IsBusy);
+            Assert.True(core.IsSignedIn);
             Assert.True(tokens.TryGetToken(KnownGuids.SecondKey, out CacheSession kept) && !string.IsNullOrEmpty(kept.AccessToken));
 
             core.ShutdownAsync(true).Wait();
-            Assert.False(core.IsBusy);
+            Assert.False(core.IsSignedIn);
             core.Reset();
             Assert.False(tokens.TryGetToken(KnownGuids.SecondKey, out _));
         }
@@ -135,7 +135,7 @@ public class SignInTests : IClassFixture<SignInServer>
             // The viewer was known from an earlier stream under another display name.
             cache.UpsertViewer(new ConfigSource { UserId = "4", Login = "viewer", DisplayName = "Old name" });
 
-            var signIn = core.ResetAsync(false);
+            var signIn = core.SignInAsync(false);
             server.Visit();
             signIn.Wait();
 
@@ -162,7 +162,7 @@ public class SignInTests : IClassFixture<SignInServer>
             CacheSession first;
             try
             {
-                var signIn = core.ResetAsync(false);
+                var signIn = core.SignInAsync(false);
                 server.Visit();
                 signIn.Wait();
                 Assert.True(tokens.TryGetToken(KnownGuids.SecondKey, out first));
@@ -184,13 +184,13 @@ public class SignInTests : IClassFixture<SignInServer>
             var core = program.Services.GetRequiredService<ConnectionHandler>();
             var tokens = program.Services.GetRequiredService<TokenStore>();
             tokens.SaveTokens(KnownGuids.SecondKey, "unknown", "unknown", 14400);
-            ChatMessageArgs error = null;
+            NoticeArgs error = null;
             core.Failed += (sender, e) => error = e;
 
-            core.ResetAsync(true).Wait();
+            core.SignInAsync(true).Wait();
 
             Assert.NotNull(error);
-            Assert.False(core.IsBusy);
+            Assert.False(core.IsSignedIn);
             Assert.False(tokens.TryGetToken(KnownGuids.SecondKey, out _));
         }
     }

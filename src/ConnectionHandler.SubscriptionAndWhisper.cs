@@ -9,7 +9,7 @@ public partial class ConnectionHandler
 	{
 		// The channel is recorded and the viewer looked up before any settings check, so this
 		// happens even when speaking subscriptions is turned off.
-		subscribedChannels.Add(source.UserId);
+		subscriberIds.Add(source.UserId);
 		// ConfigureAwait(false) means everything after this may run off the UI thread, including
 		// the RaiseMessageReceived handlers.
 		ViewerInfo2 viewer = await GetViewerAsync(source.UserId, source.UserLogin, source.UserName).ConfigureAwait(false);
@@ -26,7 +26,7 @@ public partial class ConnectionHandler
 			return;
 		}
 
-		string tier = TextExtractor.Extract(source.Log);
+		string tier = SpokenPlan.Extract(source.Log);
 		string viewerName = GetDisplayName(viewer);
 		// The emotes' places count from the start of the message as sent, so they are taken out
 		// before it is trimmed or a word is removed.
@@ -68,7 +68,7 @@ public partial class ConnectionHandler
 			RaiseMessageReceived(Module.s<string>(-840426545), string.Format(Module.s<string>(1662395420), viewer.Display, wordCount, message));
 			message = string.Empty;
 		}
-		SpeechRequest<string, string, string> request = new SpeechRequest<string, string, string>(viewerName, tier, message);
+		SubPayload<string, string, string> payload = new SubPayload<string, string, string>(viewerName, tier, message);
 
 		string template;
 		// The template is chosen from the original message, not the filtered one. A message that
@@ -83,7 +83,7 @@ public partial class ConnectionHandler
 		}
 		string text = TemplateFormatter.Format(template, new object[]
 		{
-			request
+			payload
 		});
 
 		RaiseMessageReceived(Module.t<string>(-1944456162), string.Concat(new string[]
@@ -96,7 +96,7 @@ public partial class ConnectionHandler
 		}));
 		RaiseMessageReceived(Module.t<string>(-381717856), Module.s<string>(1631777949) + text + Module.q<string>(358138645));
 
-		VoiceProfile profile = clock.FindProfile(settings.events.Voice, new Guid?[]
+		VoiceProfile profile = profiles.FindProfile(settings.events.Voice, new Guid?[]
 		{
 			settings.DefaultVoice
 		});
@@ -112,9 +112,9 @@ public partial class ConnectionHandler
 			return;
 		}
 		// The profile's own audio device takes precedence over the global output device.
-		Guid? targetGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
+		Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 
-		LogContext context = new LogContext
+		AlertContext context = new AlertContext
 		{
 			EventType = Module.q<string>(1595321023),
 			Event = source,
@@ -123,7 +123,7 @@ public partial class ConnectionHandler
 		};
 		try
 		{
-			heartbeat.SpeakText(text, voice, targetGuid, context);
+			speechEngine.SpeakText(text, voice, device, context);
 		}
 		catch (VoiceNotFoundException)
 		{

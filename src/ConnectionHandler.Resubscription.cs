@@ -6,7 +6,7 @@ using TwitchSpeaker.Enums;
 
 public partial class ConnectionHandler
 {
-    private async void DrainQueue(List<ChannelMember> queue)
+    private async void UpdateLeftViewers(List<ChannelMember> queue)
     {
         // An empty queue returns before any async work starts.
         if (queue.Count == 0)
@@ -19,7 +19,7 @@ public partial class ConnectionHandler
     {
         // The channel is recorded before the settings checks, so it is added even when alerts or
         // speech are turned off.
-        subscribedChannels.Add(e.GetUserId());
+        subscriberIds.Add(e.GetUserId());
 
         var viewer = await GetViewerAsync(e.GetUserId(), e.GetLogin(), e.GetDisplayName(), default(ViewerRole), null).ConfigureAwait(false);
 
@@ -32,7 +32,7 @@ public partial class ConnectionHandler
         if (!settings.events.Subscriptions)
             return;
 
-        var tier = TextExtractor.Extract(e.GetChatLog());
+        var tier = SpokenPlan.Extract(e.GetChatLog());
         string spokenName = GetDisplayName(viewer);
         // The emotes' places count from the start of the message as sent, so they are taken out
         // before it is trimmed or a word is removed.
@@ -75,7 +75,7 @@ public partial class ConnectionHandler
             message = string.Empty;
         }
 
-        var payload = new EventPayload2<string, int, int, string, string>(spokenName, e.GetCumulativeMonths(), e.GetStreakMonths(), tier, message);
+        var payload = new ResubPayload<string, int, int, string, string>(spokenName, e.GetCumulativeMonths(), e.GetStreakMonths(), tier, message);
 
         string template;
         // The template is chosen from the raw message, so a message emptied by the filters still
@@ -92,7 +92,7 @@ public partial class ConnectionHandler
 
         // The alert voice is tried first, then the default voice. With neither resolved, nothing
         // is spoken.
-        var profile = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
+        var profile = profiles.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
         if (profile == null)
             return;
 
@@ -103,7 +103,7 @@ public partial class ConnectionHandler
         // The profile's own audio device takes precedence over the global device setting.
         var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 
-        var logContext = new LogContext
+        var logContext = new AlertContext
         {
             Category = Module.r<string>(566144756),
             Event = e,
@@ -115,7 +115,7 @@ public partial class ConnectionHandler
         // escaping an async void method cannot be caught by the caller.
         try
         {
-            heartbeat.SpeakText(text, voice, device, logContext);
+            speechEngine.SpeakText(text, voice, device, logContext);
         }
         catch (VoiceNotFoundException)
         {

@@ -49,10 +49,10 @@ public partial class ConnectionHandler
 		{
 			List<ChannelResponse> rewards;
 			ConfiguredTaskAwaitable<List<ChannelResponse>>.ConfiguredTaskAwaiter rewardsAwaiter;
-			IdMatcher id;
-			Character character;
+			IdMatcher matcher;
+			Character reward;
 			int num = state;
-			ConnectionHandler service = owner;
+			ConnectionHandler handler = owner;
 			List<ChannelResponse>.Enumerator enumerator;
 			try
 			{
@@ -61,8 +61,7 @@ public partial class ConnectionHandler
 					// The fetch goes through ExecuteAsync and ConfigureAwait(false), so the rest
 					// of the merge and the event handlers may run off the UI thread; UI
 					// subscribers must marshal themselves.
-					ConfiguredTaskAwaitable<List<ChannelResponse>> rewardsTask = service.ExecuteAsync<List<ChannelResponse>>(new Func<Task<List<ChannelResponse>>>(service.GetSubscribersAsync)).ConfigureAwait(continueOnCapturedContext: false);
-					rewardsAwaiter = rewardsTask.GetAwaiter();
+					rewardsAwaiter = handler.ExecuteAsync<List<ChannelResponse>>(handler.GetManageableRewardsAsync).ConfigureAwait(continueOnCapturedContext: false).GetAwaiter();
 					if (!rewardsAwaiter.IsCompleted)
 					{
 						// State 0 marks "suspended on the fetch"; on resume the awaiter field is
@@ -88,53 +87,53 @@ public partial class ConnectionHandler
 					{
 						while (enumerator.MoveNext())
 						{
-							id = new IdMatcher();
-							id.Target = enumerator.Current;
+							matcher = new IdMatcher();
+							matcher.Target = enumerator.Current;
 							// Matching is by IdMatcher against the fetched reward, so a saved
 							// reward whose Id is absent from the fetch is left in settings
 							// untouched, not removed.
-							character = service.settings.channelPoints.Rewards.FirstOrDefault(new Func<Character, bool>(id.Matches));
-							if (character != null)
+							reward = handler.settings.channelPoints.Rewards.FirstOrDefault(matcher.Matches);
+							if (reward != null)
 							{
 								// Only Cost, Name and UserInput are refreshed from the channel;
 								// Ignored, SayInput and Voice stay as the user set them.
-								character.Cost = GetCost(id.Target);
-								character.Name = GetName(id.Target);
-								character.UserInput = GetUserInput(id.Target);
+								reward.Cost = GetCost(matcher.Target);
+								reward.Name = GetName(matcher.Target);
+								reward.UserInput = GetUserInput(matcher.Target);
 								// UserInputChanged fires for every matched reward, whether or not
 								// any field actually changed.
-								EventHandler<Character> eventHandler = service.UserInputChanged;
-								eventHandler?.Invoke(service, character);
+								EventHandler<Character> eventHandler = handler.UserInputChanged;
+								eventHandler?.Invoke(handler, reward);
 							}
 							else
 							{
 								// New rewards start with no voice (Guid.Empty) and neither ignored
 								// nor reading their input aloud, so the user has to configure
 								// them.
-								character = new Character
+								reward = new Character
 								{
-									Id = GetId(id.Target),
-									Name = GetName(id.Target),
-									Cost = GetCost(id.Target),
-									UserInput = GetUserInput(id.Target),
+									Id = GetId(matcher.Target),
+									Name = GetName(matcher.Target),
+									Cost = GetCost(matcher.Target),
+									UserInput = GetUserInput(matcher.Target),
 									Ignored = false,
 									SayInput = false,
 									Voice = Guid.Empty
 								};
-								service.settings.channelPoints.Rewards.Add(character);
-								EventHandler<Character> eventHandler2 = service.RewardAdded;
-								eventHandler2?.Invoke(service, character);
+								handler.settings.channelPoints.Rewards.Add(reward);
+								EventHandler<Character> eventHandler = handler.RewardAdded;
+								eventHandler?.Invoke(handler, reward);
 							}
 						}
 					}
 					finally
 					{
-						((IDisposable)enumerator).Dispose();
+						enumerator.Dispose();
 					}
 					// Settings are saved once after the whole merge, not per reward; if any
 					// handler or lookup throws mid-loop, nothing is saved but the in-memory list
 					// keeps the rewards added so far.
-					service.settings.Save();
+					handler.settings.Save();
 				}
 			}
 			catch (Exception exception)
@@ -175,7 +174,7 @@ public partial class ConnectionHandler
 	}
 
 	[StructLayout(LayoutKind.Auto)]
-	private struct ProcessStateMachine : IAsyncStateMachine
+	private struct CheckSessionStateMachine : IAsyncStateMachine
 	{
 		public int state;
 
@@ -183,33 +182,32 @@ public partial class ConnectionHandler
 
 		public ConnectionHandler owner;
 
-		public bool result;
+		public bool renew;
 
 		private TaskAwaiter<bool> awaiter;
 
 		void IAsyncStateMachine.MoveNext()
 		{
 			bool processed;
-			MessageProcessor2 processor;
+			SessionCheck processor;
 			TaskAwaiter<bool> continuationAwaiter;
 			int num = state;
-			ConnectionHandler service = owner;
+			ConnectionHandler handler = owner;
 			try
 			{
 				if (num != 0)
 				{
-					processor = new MessageProcessor2();
+					processor = new SessionCheck();
 					processor.Owner = owner;
-					// The bool passed into the state machine is reused as the processor's
-					// StopOnError flag before it becomes the result.
-					processor.StopOnError = result;
-					// processingTask is set before the continuation is attached so other members
+					// The bool passed into the state machine is the processor's Renew flag.
+					processor.Renew = renew;
+					// sessionCheckTask is set before the continuation is attached so other members
 					// can see that processing is running; it is cleared only on a normal finish.
-					service.processingTask = Task.Run(new Func<Task<bool>>(processor.ProcessAsync));
+					handler.sessionCheckTask = Task.Run(new Func<Task<bool>>(processor.CheckSessionAsync));
 					// The continuation runs asynchronously on the default scheduler, and Unwrap
 					// makes the awaited bool come from the continuation's own task rather than
 					// from the processor's.
-					continuationAwaiter = service.processingTask.ContinueWith<Task<bool>>(EmoteSortCache.Instance.ContinueProcessing, default(CancellationToken), TaskContinuationOptions.RunContinuationsAsynchronously, GetDefaultScheduler()).Unwrap()
+					continuationAwaiter = handler.sessionCheckTask.ContinueWith<Task<bool>>(SessionCheckContinuation.Instance.ContinueProcessing, default(CancellationToken), TaskContinuationOptions.RunContinuationsAsynchronously, GetDefaultScheduler()).Unwrap()
 						.GetAwaiter();
 					if (!continuationAwaiter.IsCompleted)
 					{
@@ -225,11 +223,10 @@ public partial class ConnectionHandler
 					awaiter = default(TaskAwaiter<bool>);
 					num = (state = -1);
 				}
-				bool taskResult = continuationAwaiter.GetResult();
-				// If the continuation throws, this line is skipped and processingTask keeps
+				processed = continuationAwaiter.GetResult();
+				// If the continuation throws, this line is skipped and sessionCheckTask keeps
 				// pointing at the finished task.
-				service.processingTask = null;
-				processed = taskResult;
+				handler.sessionCheckTask = null;
 			}
 			catch (Exception exception)
 			{
@@ -271,13 +268,12 @@ public partial class ConnectionHandler
 		{
 			ConfiguredTaskAwaitable.ConfiguredTaskAwaiter sendAwaiter;
 			int num = state;
-			ConnectionHandler service = owner;
+			ConnectionHandler handler = owner;
 			try
 			{
 				if (num != 0)
 				{
-					ConfiguredTaskAwaitable configuredTaskAwaitable = ConfigureAwait2(SendTextAsync(service.outgoingQueue, FormatText(Module.r<string>(1743949540), (object)'\u0001', text, (object)'\u0001')), continueOnCapturedContext: false);
-					sendAwaiter = configuredTaskAwaitable.GetAwaiter();
+					sendAwaiter = ConfigureAwait(SendTextAsync(handler.chatClient, FormatText(Module.r<string>(1743949540), '\u0001', text, '\u0001')), continueOnCapturedContext: false).GetAwaiter();
 					if (!sendAwaiter.IsCompleted)
 					{
 						num = (state = 0);
@@ -320,14 +316,14 @@ public partial class ConnectionHandler
 			return client.SendAsync(message);
 		}
 
-		internal static ConfiguredTaskAwaitable ConfigureAwait2(Task task, bool continueOnCapturedContext)
+		internal static ConfiguredTaskAwaitable ConfigureAwait(Task task, bool continueOnCapturedContext)
 		{
 			return task.ConfigureAwait(continueOnCapturedContext);
 		}
 	}
 
 	[StructLayout(LayoutKind.Auto)]
-	private partial struct FetchPageStateMachine : IAsyncStateMachine
+	private partial struct SendMessageStateMachine : IAsyncStateMachine
 	{
 		public int State;
 
@@ -335,7 +331,7 @@ public partial class ConnectionHandler
 
 		public CacheAction Operation;
 
-		public ConnectionHandler Cache;
+		public ConnectionHandler Owner;
 
 		public string Key;
 

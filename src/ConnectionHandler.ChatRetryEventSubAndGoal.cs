@@ -10,60 +10,60 @@ public partial class ConnectionHandler
   /// </summary>
   private async void RestartReconnectTimer()
   {
-    valueChanged?.Invoke(this, new ElapsedArgs
+    chatDisconnected?.Invoke(this, new ReconnectArgs
     {
-      IsEnabled = !isConnected,
-      RetryCount = (int)TimeSpan.FromMilliseconds(reconnectTimer.Interval).TotalSeconds
+      WillRetry = !isChatConnected,
+      RetrySeconds = (int)TimeSpan.FromMilliseconds(chatReconnectTimer.Interval).TotalSeconds
     });
 
     Serilog.Log.Information(Module.p<string>(-1213700953));
 
     // The interval is reported even when the timer is not re-armed, so listeners always see the
     // current state.
-    if (disposed || isConnected)
+    if (disposed || isChatConnected)
     {
       return;
     }
 
     // Detach before stopping so the later += leaves exactly one handler attached; re-arming an
     // enabled timer without this would fire the callback twice per tick.
-    if (reconnectTimer.Enabled)
+    if (chatReconnectTimer.Enabled)
     {
-      reconnectTimer.Elapsed -= OnReconnectTimerElapsed;
-      reconnectTimer.Stop();
+      chatReconnectTimer.Elapsed -= OnReconnectTimerElapsed;
+      chatReconnectTimer.Stop();
     }
 
-    reconnectTimer.Elapsed += OnReconnectTimerElapsed;
-    reconnectTimer.Start();
+    chatReconnectTimer.Elapsed += OnReconnectTimerElapsed;
+    chatReconnectTimer.Start();
   }
 
   /// <summary>
-  /// Builds the message items from the configured source text and hands them to the processor
+  /// Subscribes the channel's EventSub session to the events the core hooks, then starts its keepalive watch
   /// </summary>
-  private async void LoadMessageItems()
+  private async void SubscribeChannelEvents()
   {
-    List<MessageItem> items = new List<MessageItem>();
-    string sourceText = lastEnvelope.UserId.ToString();
+    List<MessageItem> subscriptions = new List<MessageItem>();
+    string broadcasterId = account.UserId.ToString();
 
-    // Every item type is built from the same source text, which is read only once.
-    items.Add(new KeywordItem(sourceText));
-    items.Add(new PhraseItem(sourceText));
-    items.Add(new PrefixItem(sourceText));
-    items.Add(new SuffixItem(sourceText));
-    items.Add(new EmoteItem(sourceText));
-    items.Add(new MentionItem(sourceText));
-    items.Add(new LinkItem(sourceText));
-    items.Add(new CommandItem(sourceText));
+    // Every subscription is for the same broadcaster id, which is read only once.
+    subscriptions.Add(new KeywordItem(broadcasterId));
+    subscriptions.Add(new PhraseItem(broadcasterId));
+    subscriptions.Add(new PrefixItem(broadcasterId));
+    subscriptions.Add(new SuffixItem(broadcasterId));
+    subscriptions.Add(new EmoteItem(broadcasterId));
+    subscriptions.Add(new MentionItem(broadcasterId));
+    subscriptions.Add(new LinkItem(broadcasterId));
+    subscriptions.Add(new CommandItem(broadcasterId));
 
-    // Items are handed over before processing starts, so processing begins with the full set.
-    await channel.ProcessItemsAsync(items);
+    // The subscriptions are made before the keepalive watch starts.
+    await channel.ProcessItemsAsync(subscriptions);
     await channel.StartProcessing();
   }
 
   /// <summary>
   /// Announces a community goal contribution and reads it out with the configured voice
   /// </summary>
-  private async void SpeakGoalContribution(SpeakerInfo contribution)
+  private async void SpeakGoalContribution(GoalContributionEvent contribution)
   {
     if (!settings.Enabled || !settings.events.CommunityGoal)
     {
@@ -74,17 +74,17 @@ public partial class ConnectionHandler
 
     RaiseMessageReceived(Module.p<string>(1162081682), string.Format(Module.p<string>(509838647), contribution.GetDescription(), contribution.GetUserName(), contribution.GetAmount()));
 
-    LogRecord<string, string, string, int, int, string> record = new LogRecord<string, string, string, int, int, string>(
+    GoalContributionPayload<string, string, string, int, int, string> payload = new GoalContributionPayload<string, string, string, int, int, string>(
       GetDisplayName(viewer),
       string.Format(Module.q<string>(-1625419813), contribution.GetAmount()),
       contribution.GetDescription(),
       contribution.GetCurrentAmount(),
       contribution.GetTargetAmount(),
-      string.Format(Module.s<string>(1396904560), (decimal)contribution.GetProgress() / (decimal)contribution.GetProgressTotal()));
+      string.Format(Module.s<string>(1396904560), (decimal)contribution.GetProgress() / contribution.GetProgressTotal()));
 
     // The message is raised and the text is formatted even when speaking is off; only playback is
     // skipped.
-    string text = TemplateFormatter.Format(settings.events.GetRandomEventString(EventString.GoalContribution), new object[] { record });
+    string text = TemplateFormatter.Format(settings.events.GetRandomEventString(EventString.GoalContribution), new object[] { payload });
 
     if (!settings.events.Speak)
     {
@@ -93,7 +93,7 @@ public partial class ConnectionHandler
 
     // The default voice is passed as a fallback for the alert voice; with no profile or voice,
     // nothing is spoken.
-    VoiceProfile profile = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
+    VoiceProfile profile = profiles.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
     if (profile == null)
     {
       return;
@@ -107,7 +107,7 @@ public partial class ConnectionHandler
 
     // The profile's own device takes precedence over the output device setting.
     Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
-    LogContext request = new LogContext
+    AlertContext context = new AlertContext
     {
       Source = Module.t<string>(-1565817134) + contribution.GetDescription(),
       Payload = contribution,
@@ -118,7 +118,7 @@ public partial class ConnectionHandler
     // A speech failure is logged and shown as a message rather than ending the async void method.
     try
     {
-      heartbeat.SpeakText(text, voice, deviceGuid, request);
+      speechEngine.SpeakText(text, voice, deviceGuid, context);
     }
     catch (VoiceNotFoundException)
     {

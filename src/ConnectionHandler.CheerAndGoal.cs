@@ -8,7 +8,7 @@ public partial class ConnectionHandler
 	/// body, so the sender gets back control at the first await and any exception inside goes to
 	/// the captured context, not to the caller.
 	/// </summary>
-	private void HandleRedemptionAsync(object sender, _ryuvlEscsAxHh22eS5PJh1t9g9F e)
+	private void HandleRedemptionAsync(object sender, RedemptionEventArgs e)
 	{
 		RedemptionDispatchStateMachine stateMachine = default(RedemptionDispatchStateMachine);
 		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
@@ -18,17 +18,17 @@ public partial class ConnectionHandler
 		stateMachine.Builder.Start(ref stateMachine);
 	}
 
-	private void HandleSubscriptionAsync(object sender, RewardSelection e)
+	private void OnChannelRewardAdded(object sender, RewardSelection e)
 	{
 		OnRewardAdded(e);
 	}
 
-	private void HandleRaidAsync(object sender, RedemptionContext e)
+	private void OnChannelRedemption(object sender, RedemptionContext e)
 	{
-		ConfiguredAwaitRunner stateMachine = default(ConfiguredAwaitRunner);
+		RedemptionStateMachine stateMachine = default(RedemptionStateMachine);
 		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
 		stateMachine.Owner = this;
-		stateMachine.Input = e;
+		stateMachine.Redemption = e;
 		stateMachine.State = -1;
 		stateMachine.Builder.Start(ref stateMachine);
 	}
@@ -58,93 +58,93 @@ public partial class ConnectionHandler
 		}
 		// A positive minimum rejects a cheer whose amount is below it; zero or less turns the
 		// check off and an amount equal to the minimum passes.
-		if (settings.events.CheerMinAmount > 0 && settings.events.CheerMinAmount > bex(bew(alert)))
+		if (settings.events.CheerMinAmount > 0 && settings.events.CheerMinAmount > GetBits(GetContext(alert)))
 		{
-			RaiseMessageReceived(Module.r<string>(-1638714972), bey(Module.s<string>(2132893324), viewer != null ? bbv(Module.t<string>(2082701102), viewer.Display) : string.Empty, bex(bew(alert)), settings.events.CheerMinAmount));
+			RaiseMessageReceived(Module.r<string>(-1638714972), FormatText(Module.s<string>(2132893324), viewer != null ? Concatenate(Module.t<string>(2082701102), viewer.Display) : string.Empty, GetBits(GetContext(alert)), settings.events.CheerMinAmount));
 			return;
 		}
 		// Each later filter runs only while the message is still non-empty, so one that clears the
 		// text skips the rest, yet the cheer is still announced with its amount.
 		// The emotes' places count from the start of the message as sent, so they are taken out
 		// before it is trimmed or a word is removed.
-		string message = bez(bew(alert));
-		if (!bfc(message))
+		string message = GetMessageText(GetContext(alert));
+		if (!IsEmpty(message))
 		{
-			ApplyEmoteFilters(bfd(bew(alert)), bfe(bew(alert)), ref message);
+			ApplyEmoteFilters(GetEmotes(GetContext(alert)), GetCheerEmotes(GetContext(alert)), ref message);
 		}
-		message = bfa(message);
+		message = Trim(message);
 		// A bad-word hit drops the whole text instead of masking it.
 		if (TryFilterBadWords(ref message))
 		{
-			RaiseMessageReceived(Module.q<string>(1285788472), bfb(Module.s<string>(1432993768), viewer != null ? bbv(Module.q<string>(228282870), viewer.Display) : string.Empty, Module.p<string>(159286538)));
+			RaiseMessageReceived(Module.q<string>(1285788472), Concatenate(Module.s<string>(1432993768), viewer != null ? Concatenate(Module.q<string>(228282870), viewer.Display) : string.Empty, Module.p<string>(159286538)));
 			message = string.Empty;
 		}
-		if (!bfc(message) && settings.UrlFilter != UrlFilterMode.None)
+		if (!IsEmpty(message) && settings.UrlFilter != UrlFilterMode.None)
 		{
 			// Nothing is done when the search returns -1; any other index counts as a link.
-			int index = bff(message, Module.p<string>(872380096));
+			int index = IndexOf(message, Module.p<string>(872380096));
 			if (index > -1)
 			{
 				// Every mode other than None and Strip drops the whole text; Strip keeps only what
 				// comes before the link.
 				if (settings.UrlFilter != UrlFilterMode.Strip)
 				{
-					RaiseMessageReceived(Module.p<string>(775208168), bfb(Module.r<string>(1679861658), viewer != null ? bbv(Module.q<string>(228282870), viewer.Display) : string.Empty, Module.p<string>(-2126462074)));
+					RaiseMessageReceived(Module.p<string>(775208168), Concatenate(Module.r<string>(1679861658), viewer != null ? Concatenate(Module.q<string>(228282870), viewer.Display) : string.Empty, Module.p<string>(-2126462074)));
 					message = string.Empty;
 				}
 				else
 				{
-					RaiseMessageReceived(Module.p<string>(775208168), bfb(Module.p<string>(444965622), viewer != null ? bbv(Module.s<string>(-792892331), viewer.Display) : string.Empty, Module.q<string>(172304664)));
+					RaiseMessageReceived(Module.p<string>(775208168), Concatenate(Module.p<string>(444965622), viewer != null ? Concatenate(Module.s<string>(-792892331), viewer.Display) : string.Empty, Module.q<string>(172304664)));
 					// The link and all text after it are cut, so a link at index 0 leaves an empty
 					// message.
-					message = bfg(message, 0, index);
+					message = Substring(message, 0, index);
 				}
 			}
 		}
 		int wordCount;
 		// The text is dropped whole rather than cut to the limit; wordCount is only reported.
-		if (!bfc(message) && ExceedsWordLimit(message, out wordCount))
+		if (!IsEmpty(message) && ExceedsWordLimit(message, out wordCount))
 		{
-			RaiseMessageReceived(Module.s<string>(-840426545), bey(Module.s<string>(-73820310), viewer != null ? bbv(Module.s<string>(-792892331), viewer.Display) : string.Empty, wordCount, message));
+			RaiseMessageReceived(Module.s<string>(-840426545), FormatText(Module.s<string>(-73820310), viewer != null ? Concatenate(Module.s<string>(-792892331), viewer.Display) : string.Empty, wordCount, message));
 			message = string.Empty;
 		}
-		RaiseMessageReceived(Module.r<string>(657381950), bey(Module.r<string>(-928836352), viewer == null ? Module.t<string>(1056796695) : (viewer.Display ?? ""), bex(bew(alert)), message));
+		RaiseMessageReceived(Module.r<string>(657381950), FormatText(Module.r<string>(-928836352), viewer == null ? Module.t<string>(1056796695) : (viewer.Display ?? ""), GetBits(GetContext(alert)), message));
 		// The anonymous branch never reads viewer, while the named branch reads viewer.Display
 		// unguarded, so it expects a non-null viewer.
-		if (bfh(bew(alert)))
+		if (IsAnonymous(GetContext(alert)))
 		{
-			_9mj7f36p6snrRFKE5voRbTeelZq<int, string> @is = new _9mj7f36p6snrRFKE5voRbTeelZq<int, string>(bex(bew(alert)), message);
+			AnonymousCheerPayload<int, string> anonymousCheer = new AnonymousCheerPayload<int, string>(GetBits(GetContext(alert)), message);
 			message = TemplateFormatter.Format(settings.events.GetRandomEventString(TwitchSpeaker.Enums.EventString.CheerAnon), new object[]
 			{
-				@is
+				anonymousCheer
 			});
 		}
 		else
 		{
-			_mJ81SsnXLboxS3ra4vFx0abG5nH<string, int, string> lc = new _mJ81SsnXLboxS3ra4vFx0abG5nH<string, int, string>(viewer.Display, bex(bew(alert)), message);
+			CheerPayload<string, int, string> cheer = new CheerPayload<string, int, string>(viewer.Display, GetBits(GetContext(alert)), message);
 			message = TemplateFormatter.Format(settings.events.GetRandomEventString(TwitchSpeaker.Enums.EventString.Cheer), new object[]
 			{
-				lc
+				cheer
 			});
 		}
 		// Uses the events voice, falling back to the default voice; with neither profile nor voice
 		// the cheer is skipped silently after it has been logged above.
-		VoiceProfile audioDevice = clock.FindProfile(settings.events.Voice, new Guid?[]
+		VoiceProfile profile = profiles.FindProfile(settings.events.Voice, new Guid?[]
 		{
 			settings.DefaultVoice
 		});
-		if (audioDevice == null)
+		if (profile == null)
 		{
 			return;
 		}
-		SpeechMarker voice = audioDevice.GetRandomVoice();
+		SpeechMarker voice = profile.GetRandomVoice();
 		if (voice == null)
 		{
 			return;
 		}
 		// The device comes from the profile first, then from the global device setting.
-		Guid? id = RandomTokenGenerator.FirstNonEmptyGuid(audioDevice.AudioDevice, settings.textToSpeech.DeviceGuid);
-		LogContext context = new LogContext
+		Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
+		AlertContext context = new AlertContext
 		{
 			Type = Module.r<string>(2110175888),
 			Source = alert,
@@ -154,31 +154,31 @@ public partial class ConnectionHandler
 		// Only VoiceNotFoundException is caught and reported; any other exception leaves this method.
 		try
 		{
-			heartbeat.SpeakText(message, voice, id, context);
+			speechEngine.SpeakText(message, voice, device, context);
 		}
 		catch (VoiceNotFoundException)
 		{
-			bea(bfb(voice.Name, Module.t<string>(-1412376191), viewer?.Display));
-			RaiseMessageReceived(Module.p<string>(775208168), bfb(voice.Name, Module.r<string>(-783654505), viewer?.Display));
+			LogDebug(Concatenate(voice.Name, Module.t<string>(-1412376191), viewer?.Display));
+			RaiseMessageReceived(Module.p<string>(775208168), Concatenate(voice.Name, Module.r<string>(-783654505), viewer?.Display));
 		}
 	}
 
-	private void HandleBitsAsync(object sender, AlertData e)
+	private void OnChannelHypeTrainBegin(object sender, AlertData e)
 	{
-		HypeTrainStarted(e);
+		OnHypeTrainStarted(e);
 	}
 
-	private void HandleGiftAsync(object sender, ChatContext2 e)
+	private void OnChannelHypeTrainProgress(object sender, ChatContext2 e)
 	{
 		OnHypeTrainProgress(e);
 	}
 
-	private void HandleHostAsync(object sender, AlertRequest e)
+	private void OnChannelHypeTrainEnd(object sender, AlertRequest e)
 	{
 		OnHypeTrainEnded(e);
 	}
 
-	private void HandleWhisperAsync(object sender, WhisperEventArgs e)
+	private void OnPubSubWhisper(object sender, WhisperEventArgs e)
 	{
 		OnWhisper(e);
 	}
@@ -205,30 +205,30 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		RaiseMessageReceived(Module.t<string>(-1944456162), bfk(Module.r<string>(-568497390), bfi(finished), bfj(finished)));
+		RaiseMessageReceived(Module.t<string>(-1944456162), FormatText(Module.r<string>(-568497390), GetTitle(finished), GetContributedAmount(finished)));
 		// Built from e, which is the same object as finished.
-		GoalProgress<string, string, int> progress = new GoalProgress<string, string, int>(bfi(e), bes(Module.q<string>(-1625419813), bfj(e)), bfl(e));
+		GoalFinishedPayload<string, string, int> progress = new GoalFinishedPayload<string, string, int>(GetTitle(e), FormatText(Module.q<string>(-1625419813), GetContributedAmount(e)), GetTargetAmount(e));
 		string text = TemplateFormatter.Format(settings.events.GetRandomEventString(TwitchSpeaker.Enums.EventString.GoalFinished), new object[]
 		{
 			progress
 		});
-		VoiceProfile audioDevice = clock.FindProfile(settings.events.Voice, new Guid?[]
+		VoiceProfile profile = profiles.FindProfile(settings.events.Voice, new Guid?[]
 		{
 			settings.DefaultVoice
 		});
-		if (audioDevice == null)
+		if (profile == null)
 		{
 			return;
 		}
-		SpeechMarker voice = audioDevice.GetRandomVoice();
+		SpeechMarker voice = profile.GetRandomVoice();
 		if (voice == null)
 		{
 			return;
 		}
-		Guid? id = RandomTokenGenerator.FirstNonEmptyGuid(audioDevice.AudioDevice, settings.textToSpeech.DeviceGuid);
-		LogContext context = new LogContext
+		Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
+		AlertContext context = new AlertContext
 		{
-			Type = bbv(Module.p<string>(-858100356), bfi(e)),
+			Type = Concatenate(Module.p<string>(-858100356), GetTitle(e)),
 			Source = e,
 			Voice = voice,
 			Text = text
@@ -236,12 +236,12 @@ public partial class ConnectionHandler
 		// As with cheers, a speech failure is logged and reported rather than thrown.
 		try
 		{
-			heartbeat.SpeakText(text, voice, id, context);
+			speechEngine.SpeakText(text, voice, device, context);
 		}
 		catch (VoiceNotFoundException)
 		{
-			bea(bbv(voice.Name, Module.s<string>(-219180206)));
-			RaiseMessageReceived(Module.r<string>(-1638714972), bbv(voice.Name, Module.t<string>(-398876819)));
+			LogDebug(Concatenate(voice.Name, Module.s<string>(-219180206)));
+			RaiseMessageReceived(Module.r<string>(-1638714972), Concatenate(voice.Name, Module.t<string>(-398876819)));
 		}
 	}
 }

@@ -9,39 +9,39 @@ public partial class ConnectionHandler
 {
 	public async Task ConnectAsync(bool reconnect = false)
 	{
-		await StartQueueAsync().ConfigureAwait(false);
+		await ConnectChatAsync().ConfigureAwait(false);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void OnConnected(object sender, EventArgs e)
 	{
-		bec(Module.t<string>(-197672485));
+		LogInformation(Module.t<string>(-197672485));
 		// A successful connect resets the reconnect delay to 2 seconds, so the next drop starts
 		// its backoff from the short interval again.
 		retryTimer.Interval = TimeSpan.FromSeconds(2.0).TotalMilliseconds;
-		this.closing?.Invoke(this, EventArgs.Empty);
+		this.channelConnected?.Invoke(this, EventArgs.Empty);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void OnClosed(object sender, WebSocketCloseStatus status)
+	private void OnChannelClosed(object sender, WebSocketCloseStatus status)
 	{
 		// The handler is copied to a local before the null check, so a listener removed on another
 		// thread cannot leave a null delegate to be invoked.
-		EventHandler<ElapsedArgs> obj = this.closedHandler;
-		if (obj != null)
+		EventHandler<ReconnectArgs> handler = this.channelDisconnected;
+		if (handler != null)
 		{
 			// The first field is true only when the close was not requested here, and the second
 			// is the current retry interval in whole seconds, e.g. 2000 ms gives 2.
-			obj(this, new ElapsedArgs
+			handler(this, new ReconnectArgs
 			{
-				IsEnabled = !isClosing,
-				RetryCount = (int)TimeSpan.FromMilliseconds(retryTimer.Interval).TotalSeconds
+				WillRetry = !isChannelClosing,
+				RetrySeconds = (int)TimeSpan.FromMilliseconds(retryTimer.Interval).TotalSeconds
 			});
 		}
-		bec(Module.s<string>(1777221043));
+		LogInformation(Module.s<string>(1777221043));
 		// Neither a deliberate close nor the flag tested here may schedule a reconnect; only an
 		// unexpected drop reaches the timer below.
-		if (stopRequested || isClosing)
+		if (stopRequested || isChannelClosing)
 		{
 			return;
 		}
@@ -49,23 +49,23 @@ public partial class ConnectionHandler
 		{
 			// Detaching before reattaching keeps exactly one elapsed handler on the timer; without
 			// it, repeated drops would stack handlers and run several reconnect attempts per tick.
-			retryTimer.Elapsed -= OnCheckTimerElapsedAsync;
+			retryTimer.Elapsed -= OnRetryTimerElapsed;
 			retryTimer.Stop();
 		}
-		retryTimer.Elapsed += OnCheckTimerElapsedAsync;
+		retryTimer.Elapsed += OnRetryTimerElapsed;
 		retryTimer.Start();
 	}
 
-	private async void OnCheckTimerElapsedAsync(object sender, System.Timers.ElapsedEventArgs e)
+	private async void OnRetryTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
 	{
 		// Each retry waits twice as long as the one before, until a connect sets it back (OnConnected).
 		retryTimer.Interval *= 2;
 		await StartChannelAsync().ConfigureAwait(false);
 	}
 
-	private void OnStartedAsync(object sender, EventArgs e)
+	private void OnChannelStarted(object sender, EventArgs e)
 	{
-		LoadMessageItems();
+		SubscribeChannelEvents();
 	}
 
 	public void Send(string text, bool queued)
@@ -74,16 +74,16 @@ public partial class ConnectionHandler
 		// straight to the current connection.
 		if (queued)
 		{
-			bei(outgoingQueue, text);
+			SendChat(chatClient, text);
 			return;
 		}
-		bej(connection, text);
+		SendToPubSub(connection, text);
 	}
 
-	[AsyncStateMachine(typeof(CancellableRunStateMachine))]
-	private Task DisconnectAsync()
+	[AsyncStateMachine(typeof(RunLoopsStateMachine))]
+	private Task RunLoopsAsync()
 	{
-		CancellableRunStateMachine stateMachine = default(CancellableRunStateMachine);
+		RunLoopsStateMachine stateMachine = default(RunLoopsStateMachine);
 		stateMachine.builder = AsyncTaskMethodBuilder.Create();
 		stateMachine.owner = this;
 		stateMachine.state = -1;
@@ -91,10 +91,10 @@ public partial class ConnectionHandler
 		return stateMachine.builder.Task;
 	}
 
-	[AsyncStateMachine(typeof(LoadPagesStateMachine))]
+	[AsyncStateMachine(typeof(ReceiveLoopStateMachine))]
 	private Task ReceiveLoopAsync(CancellationToken token)
 	{
-		LoadPagesStateMachine stateMachine = default(LoadPagesStateMachine);
+		ReceiveLoopStateMachine stateMachine = default(ReceiveLoopStateMachine);
 		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
 		stateMachine.Owner = this;
 		stateMachine.State = -1;
@@ -102,10 +102,10 @@ public partial class ConnectionHandler
 		return stateMachine.Builder.Task;
 	}
 
-	[AsyncStateMachine(typeof(_QzAlAvdgIeO8jVhRVcec5tJAx5v))]
+	[AsyncStateMachine(typeof(SendLoopStateMachine))]
 	private Task SendLoopAsync(CancellationToken token)
 	{
-		_QzAlAvdgIeO8jVhRVcec5tJAx5v stateMachine = default(_QzAlAvdgIeO8jVhRVcec5tJAx5v);
+		SendLoopStateMachine stateMachine = default(SendLoopStateMachine);
 		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
 		stateMachine.Owner = this;
 		stateMachine.State = -1;
@@ -117,11 +117,11 @@ public partial class ConnectionHandler
 	private Task KeepAliveAsync(CancellationToken token)
 	{
 		KeepAliveStateMachine stateMachine = default(KeepAliveStateMachine);
-		stateMachine.detailBuilder = AsyncTaskMethodBuilder.Create();
-		stateMachine.cache = this;
-		stateMachine.detailStep = -1;
-		stateMachine.detailBuilder.Start(ref stateMachine);
-		return stateMachine.detailBuilder.Task;
+		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+		stateMachine.Owner = this;
+		stateMachine.State = -1;
+		stateMachine.Builder.Start(ref stateMachine);
+		return stateMachine.Builder.Task;
 	}
 
 	[AsyncStateMachine(typeof(CloseStateMachine))]
@@ -135,12 +135,12 @@ public partial class ConnectionHandler
 		return stateMachine.Builder.Task;
 	}
 
-	[AsyncStateMachine(typeof(FetchPageStateMachine))]
+	[AsyncStateMachine(typeof(SendMessageStateMachine))]
 	private Task SendMessageAsync(CacheAction action, string key)
 	{
-		FetchPageStateMachine stateMachine = default(FetchPageStateMachine);
+		SendMessageStateMachine stateMachine = default(SendMessageStateMachine);
 		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-		stateMachine.Cache = this;
+		stateMachine.Owner = this;
 		stateMachine.Operation = action;
 		stateMachine.Key = key;
 		stateMachine.State = -1;
@@ -150,7 +150,7 @@ public partial class ConnectionHandler
 
 	private void Enqueue(string text)
 	{
-		bel(bek(outgoingQueue, text), 1);
+		WaitFor(SendChatAsync(chatClient, text), 1);
 	}
 
 	[AsyncStateMachine(typeof(SendTextStateMachine))]
@@ -158,8 +158,8 @@ public partial class ConnectionHandler
 	{
 		SendTextStateMachine stateMachine = default(SendTextStateMachine);
 		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-		stateMachine.Cache = this;
-		stateMachine.Key = text;
+		stateMachine.Owner = this;
+		stateMachine.Text = text;
 		stateMachine.State = -1;
 		stateMachine.Builder.Start(ref stateMachine);
 		return stateMachine.Builder.Task;
@@ -178,12 +178,12 @@ public partial class ConnectionHandler
 	}
 
 	[AsyncStateMachine(typeof(RefreshEntryStateMachine))]
-	internal Task RequestAsync(ViewerInfo2 request, int expirySeconds)
+	internal Task RequestAsync(ViewerInfo2 viewer, int expirySeconds)
 	{
 		RefreshEntryStateMachine stateMachine = default(RefreshEntryStateMachine);
 		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-		stateMachine.Cache = this;
-		stateMachine.Request = request;
+		stateMachine.Owner = this;
+		stateMachine.Viewer = viewer;
 		stateMachine.ExpirySeconds = expirySeconds;
 		stateMachine.State = -1;
 		stateMachine.Builder.Start(ref stateMachine);
@@ -192,25 +192,24 @@ public partial class ConnectionHandler
 
 	private void RaiseMessageReceived(string type, string text)
 	{
-		this.messageHandler?.Invoke(this, new Tuple<string, string>(type, text));
+		this.messageLogged?.Invoke(this, new Tuple<string, string>(type, text));
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void HandleMessage(object sender, _J75Dww7L8mnm2koigCOJN2B7EAZ message)
+	private void OnChatMessageDeleted(object sender, _J75Dww7L8mnm2koigCOJN2B7EAZ message)
 	{
-		PlaybackFlags viewer = default(PlaybackFlags);
 		// Deleted messages are ignored entirely unless the stop-and-skip setting is on; no viewer
 		// lookup happens in that case.
 		if (!settings.StopAndSkipOnMessageDeleted)
 		{
 			return;
 		}
-		viewer = heartbeat.FindVoice(message.Username, message.StreamerUsername);
+		PlaybackFlags playback = speechEngine.FindVoice(message.Username, message.StreamerUsername);
 		// Reported only when speech was stopped: the message being spoken, and the queued ones with
 		// their count.
-		if (viewer.CurrentStopped || viewer.AnySkipped)
+		if (playback.CurrentStopped || playback.AnySkipped)
 		{
-			RaiseMessageReceived(Module.p<string>(1162081682), message.Username + Module.t<string>(-1991179123) + (viewer.CurrentStopped ? Module.p<string>(1862003582) : string.Empty) + (viewer.AnySkipped ? (Module.s<string>(-1733721743) + viewer.SkippedCount) : string.Empty));
+			RaiseMessageReceived(Module.p<string>(1162081682), message.Username + Module.t<string>(-1991179123) + (playback.CurrentStopped ? Module.p<string>(1862003582) : string.Empty) + (playback.AnySkipped ? (Module.s<string>(-1733721743) + playback.SkippedCount) : string.Empty));
 		}
 	}
 
@@ -218,14 +217,14 @@ public partial class ConnectionHandler
 	{
 		// Returns early when there is nothing to expire, which skips reading the clock and walking
 		// the collection on every tick.
-		if (cooldowns.IsEmpty)
+		if (timeoutEnds.IsEmpty)
 		{
 			return;
 		}
 		// Entries are removed from the same dictionary while it is being enumerated; the
 		// enumeration does not throw on concurrent changes, so expired entries can be dropped
 		// inside the loop.
-		foreach (KeyValuePair<string, DateTime> item in cooldowns)
+		foreach (KeyValuePair<string, DateTime> item in timeoutEnds)
 		{
 			// An entry expires once the current local time reaches its stored time, so a cooldown
 			// stamped at 12:00:05 is cleared on the first tick at or after that moment.
@@ -234,17 +233,17 @@ public partial class ConnectionHandler
 				// The cache timeout is cleared before the entry is removed, so a viewer is never
 				// dropped from tracking while the cache still holds their timeout.
 				cache.ClearTimeout(item.Key);
-				cooldowns.TryRemove(item.Key, out var _);
+				timeoutEnds.TryRemove(item.Key, out var _);
 			}
 		}
 	}
 
-	private void OnMessageAsync(object sender, ViewerInfo info)
+	private void OnChannelFollow(object sender, ViewerInfo info)
 	{
-		Follows(info);
+		SpeakFollow(info);
 	}
 
-	private void OnDeletedAsync(object sender, RedemptionSource source)
+	private void OnChannelRewardUpdated(object sender, RedemptionSource source)
 	{
 		OnRewardUpdated(source);
 	}

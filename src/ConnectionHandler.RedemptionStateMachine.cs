@@ -8,10 +8,10 @@ using TwitchSpeaker.Enums;
 
 public partial class ConnectionHandler
 {
-    private partial struct ConfiguredAwaitRunner : IAsyncStateMachine
+    private partial struct RedemptionStateMachine : IAsyncStateMachine
     {
         /// <summary>
-        /// Hand-written async state machine. State -1 means running or not yet started, 0 means
+        /// State -1 means running or not yet started, 0 means
         /// suspended on the viewer lookup, 1 means suspended on the reward fetch, and -2 means
         /// finished. Each resume re-enters here, so a field that must outlive an await has to be a
         /// field, not a local.
@@ -32,8 +32,8 @@ public partial class ConnectionHandler
                 // GetResult.
                 if (state == 0)
                 {
-                    viewerAwaiter = channelAwaiter;
-                    channelAwaiter = default(ConfiguredTaskAwaitable<ViewerInfo2>.ConfiguredTaskAwaiter);
+                    viewerAwaiter = viewerLookupAwaiter;
+                    viewerLookupAwaiter = default(ConfiguredTaskAwaitable<ViewerInfo2>.ConfiguredTaskAwaiter);
                     State = state = -1;
                 }
                 else if (state == 1)
@@ -48,15 +48,15 @@ public partial class ConnectionHandler
                 }
                 else
                 {
-                    // First entry. The redemption and owner are copied into a LoadStep because its
-                    // IsSameReward and FetchRewardAsync are passed as delegates and need that data
-                    // after the method has suspended.
-                    context = new LoadStep();
+                    // First entry. The redemption and owner are copied into a RedemptionLookup
+                    // because its IsSameReward and FetchRewardAsync are passed as delegates and need
+                    // that data after the method has suspended.
+                    context = new RedemptionLookup();
                     context.owner = Owner;
-                    context.redemption = Input;
+                    context.redemption = Redemption;
 
                     string userId = GetUserId(context.redemption);
-                    viewerAwaiter = owner.GetViewerAsync(userId, FirstText(context.redemption), SecondText(context.redemption), default(ViewerRole), null)
+                    viewerAwaiter = owner.GetViewerAsync(userId, GetUserLogin(context.redemption), GetUserName(context.redemption), default(ViewerRole), null)
                         .ConfigureAwait(false)
                         .GetAwaiter();
                     // The state and awaiter must be stored before AwaitUnsafeOnCompleted, because
@@ -64,7 +64,7 @@ public partial class ConnectionHandler
                     if (!viewerAwaiter.IsCompleted)
                     {
                         State = state = 0;
-                        channelAwaiter = viewerAwaiter;
+                        viewerLookupAwaiter = viewerAwaiter;
                         Builder.AwaitUnsafeOnCompleted(ref viewerAwaiter, ref this);
                         return;
                     }
@@ -72,15 +72,15 @@ public partial class ConnectionHandler
 
                 if (!rewardFetched)
                 {
-                    // result and key are fields, not locals, because SpeakReward reads them after
+                    // viewer and spokenName are fields, not locals, because SpeakReward reads them after
                     // a possible second suspension.
-                    result = viewerAwaiter.GetResult();
-                    key = owner.GetDisplayName(result);
+                    viewer = viewerAwaiter.GetResult();
+                    spokenName = owner.GetDisplayName(viewer);
 
                     owner.RaiseMessageReceived(Module.p<string>(1162081682),
-                        FormatText(Module.t<string>(-1247866747), result.Display,
-                            GetPayloadText(GetPayload(context.redemption)),
-                            GetPayloadCount(GetPayload(context.redemption))));
+                        FormatText(Module.t<string>(-1247866747), viewer.Display,
+                            GetRewardTitle(GetReward(context.redemption)),
+                            GetRewardCost(GetReward(context.redemption))));
 
                     // The message above is raised even when speech is off. Tracking and reward
                     // lookup only happen when the bot, speech and channel-point events are all
@@ -88,11 +88,11 @@ public partial class ConnectionHandler
                     if (owner.settings.Enabled && owner.settings.events.Speak && owner.settings.events.ChannelPoints)
                     {
                         reward = owner.settings.channelPoints.Rewards.FirstOrDefault(context.IsSameReward);
-                        owner.retryPolicy.Redeem(result,
-                            GetLabel(context.redemption),
-                            GetDetail(GetPayload(context.redemption)),
-                            GetPayloadText(GetPayload(context.redemption)),
-                            GetPayloadCount(GetPayload(context.redemption)));
+                        owner.redemptionStore.Redeem(viewer,
+                            GetRedemptionId(context.redemption),
+                            GetRewardId(GetReward(context.redemption)),
+                            GetRewardTitle(GetReward(context.redemption)),
+                            GetRewardCost(GetReward(context.redemption)));
 
                         // An unknown reward is fetched and stored, even if it ends up silent. A
                         // reward that is already known never causes a fetch.
@@ -120,10 +120,10 @@ public partial class ConnectionHandler
                     ChannelResponse response = fetchAwaiter.GetResult();
                     reward = new Character
                     {
-                        Id = GetTitle(response),
-                        Name = GetSubtitle(response),
-                        Cost = GetOrdinal(response),
-                        UserInput = IsActive(response),
+                        Id = GetId(response),
+                        Name = GetName(response),
+                        Cost = GetCost(response),
+                        UserInput = HasUserInput(response),
                         Ignored = false,
                         SayInput = false,
                         Voice = Guid.Empty
@@ -149,16 +149,16 @@ public partial class ConnectionHandler
                 // resumption.
                 State = -2;
                 context = null;
-                result = null;
-                key = null;
+                viewer = null;
+                spokenName = null;
                 Builder.SetException(ex);
                 return;
             }
 
             State = -2;
             context = null;
-            result = null;
-            key = null;
+            viewer = null;
+            spokenName = null;
             Builder.SetResult();
         }
 
@@ -171,16 +171,16 @@ public partial class ConnectionHandler
             // line. The return statements prevent double speech.
             if (!reward.HasMessages && owner.settings.channelPoints.SpeakGeneric)
             {
-                var item = new PricedItem<int, string, string, string>(
-                    GetPayloadCount(GetPayload(redemption)),
-                    SecondText(redemption),
-                    GetPayloadText(GetPayload(redemption)),
-                    GetIdentifier(redemption));
+                var item = new RewardRedemptionPayload<int, string, string, string>(
+                    GetRewardCost(GetReward(redemption)),
+                    GetUserName(redemption),
+                    GetRewardTitle(GetReward(redemption)),
+                    GetUserInput(redemption));
                 string text = TemplateFormatter.Format(owner.settings.events.GetRandomEventString(EventString.ChannelPoints), new object[] { item });
 
                 // The generic path prefers the event voice, then the default voice. A missing
                 // voice or engine silently skips speech.
-                VoiceProfile voice = owner.clock.FindProfile(owner.settings.events.Voice, new Guid?[] { owner.settings.DefaultVoice });
+                VoiceProfile voice = owner.profiles.FindProfile(owner.settings.events.Voice, new Guid?[] { owner.settings.DefaultVoice });
                 if (voice == null)
                 {
                     return;
@@ -195,7 +195,7 @@ public partial class ConnectionHandler
                 // The audio device comes from the voice's own device first, then the global
                 // setting.
                 Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice, owner.settings.textToSpeech.DeviceGuid);
-                var logContext = new LogContext
+                var logContext = new AlertContext
                 {
                     Source = Module.r<string>(-437377933),
                     Redemption = redemption,
@@ -205,13 +205,13 @@ public partial class ConnectionHandler
 
                 try
                 {
-                    owner.heartbeat.SpeakText(text, engine, device, logContext);
+                    owner.speechEngine.SpeakText(text, engine, device, logContext);
                 }
                 catch (VoiceNotFoundException)
                 {
-                    LogDebug(JoinStrings(new string[] { engine.Name, Module.q<string>(2032087659), reward.Name, Module.s<string>(-1393295213), result.Display }));
+                    LogDebug(JoinStrings(new string[] { engine.Name, Module.q<string>(2032087659), reward.Name, Module.s<string>(-1393295213), viewer.Display }));
                     owner.RaiseMessageReceived(Module.q<string>(1285788472),
-                        JoinStrings(new string[] { engine.Name, Module.p<string>(172655249), reward.Name, Module.t<string>(1176613332), result.Display }));
+                        JoinStrings(new string[] { engine.Name, Module.p<string>(172655249), reward.Name, Module.t<string>(1176613332), viewer.Display }));
                 }
                 return;
             }
@@ -220,15 +220,15 @@ public partial class ConnectionHandler
             {
                 // An empty viewer input speaks nothing. It does not fall back to the configured
                 // messages.
-                if (IsEmpty(GetIdentifier(redemption)))
+                if (IsEmpty(GetUserInput(redemption)))
                 {
                     return;
                 }
 
-                string input = GetIdentifier(redemption);
+                string input = GetUserInput(redemption);
                 // The per-reward voice wins. After it come the event voice and then the default
                 // voice.
-                VoiceProfile voice = owner.clock.FindProfile(reward.Voice, new Guid?[] { owner.settings.events.Voice, owner.settings.DefaultVoice });
+                VoiceProfile voice = owner.profiles.FindProfile(reward.Voice, new Guid?[] { owner.settings.events.Voice, owner.settings.DefaultVoice });
                 if (voice == null)
                 {
                     return;
@@ -241,7 +241,7 @@ public partial class ConnectionHandler
                 }
 
                 Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice, owner.settings.textToSpeech.DeviceGuid);
-                var logContext = new LogContext
+                var logContext = new AlertContext
                 {
                     Source = Concatenate(Module.q<string>(934641563), reward.Name),
                     Redemption = redemption,
@@ -251,29 +251,29 @@ public partial class ConnectionHandler
 
                 try
                 {
-                    owner.heartbeat.SpeakText(input, engine, device, logContext);
+                    owner.speechEngine.SpeakText(input, engine, device, logContext);
                 }
                 catch (VoiceNotFoundException)
                 {
-                    LogDebug(JoinStrings(new string[] { engine.Name, Module.r<string>(1644217949), reward.Name, Module.r<string>(-652535048), result.Display }));
+                    LogDebug(JoinStrings(new string[] { engine.Name, Module.r<string>(1644217949), reward.Name, Module.r<string>(-652535048), viewer.Display }));
                     owner.RaiseMessageReceived(Module.r<string>(-1638714972),
-                        JoinStrings(new string[] { engine.Name, Module.s<string>(-1351232736), reward.Name, Module.q<string>(-333019268), result.Display }));
+                        JoinStrings(new string[] { engine.Name, Module.s<string>(-1351232736), reward.Name, Module.q<string>(-333019268), viewer.Display }));
                 }
                 return;
             }
 
             if (reward.HasMessages)
             {
-                // Unlike the generic path, which passes SecondText, this path passes key (the name
-                // from GetViewerName) to the template.
-                var item = new PricedItem<int, string, string, string>(
-                    GetPayloadCount(GetPayload(redemption)),
-                    key,
-                    GetPayloadText(GetPayload(redemption)),
-                    GetIdentifier(redemption));
+                // Unlike the generic path, which passes GetUserName, this path passes spokenName (the
+                // name from GetDisplayName) to the template.
+                var item = new RewardRedemptionPayload<int, string, string, string>(
+                    GetRewardCost(GetReward(redemption)),
+                    spokenName,
+                    GetRewardTitle(GetReward(redemption)),
+                    GetUserInput(redemption));
                 string text = TemplateFormatter.Format(reward.PickLine(), new object[] { item });
 
-                VoiceProfile voice = owner.clock.FindProfile(reward.Voice, new Guid?[] { owner.settings.events.Voice, owner.settings.DefaultVoice });
+                VoiceProfile voice = owner.profiles.FindProfile(reward.Voice, new Guid?[] { owner.settings.events.Voice, owner.settings.DefaultVoice });
                 if (voice == null)
                 {
                     return;
@@ -286,7 +286,7 @@ public partial class ConnectionHandler
                 }
 
                 Guid? device = RandomTokenGenerator.FirstNonEmptyGuid(voice.AudioDevice, owner.settings.textToSpeech.DeviceGuid);
-                var logContext = new LogContext
+                var logContext = new AlertContext
                 {
                     Source = Concatenate(Module.p<string>(1896194849), reward.Name),
                     Redemption = redemption,
@@ -296,13 +296,13 @@ public partial class ConnectionHandler
 
                 try
                 {
-                    owner.heartbeat.SpeakText(text, engine, device, logContext);
+                    owner.speechEngine.SpeakText(text, engine, device, logContext);
                 }
                 catch (VoiceNotFoundException)
                 {
-                    LogDebug(JoinStrings(new string[] { engine.Name, Module.p<string>(172655249), reward.Name, Module.q<string>(-333019268), result.Display }));
+                    LogDebug(JoinStrings(new string[] { engine.Name, Module.p<string>(172655249), reward.Name, Module.q<string>(-333019268), viewer.Display }));
                     owner.RaiseMessageReceived(Module.q<string>(1285788472),
-                        JoinStrings(new string[] { engine.Name, Module.s<string>(-1351232736), reward.Name, Module.r<string>(-652535048), result.Display }));
+                        JoinStrings(new string[] { engine.Name, Module.s<string>(-1351232736), reward.Name, Module.r<string>(-652535048), viewer.Display }));
                 }
             }
         }

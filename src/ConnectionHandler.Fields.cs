@@ -5,73 +5,73 @@ using System.Threading.Tasks;
 public partial class ConnectionHandler
 {
     private readonly BotSettings settings;
-    private readonly TokenStore dispatcher;
+    private readonly TokenStore tokenStore;
     private readonly ViewerCache cache;
-    private readonly RewardRedemptionStore retryPolicy;
-    private readonly ProfileRepository clock;
-    private readonly SpeechEngine heartbeat;
-    private readonly ChatClient2 outgoingQueue;
-    private readonly ApiClient requestSink;
+    private readonly RewardRedemptionStore redemptionStore;
+    private readonly ProfileRepository profiles;
+    private readonly SpeechEngine speechEngine;
+    private readonly ChatClient2 chatClient;
+    private readonly ApiClient api;
     private readonly IPubSubConnection connection;
     private readonly IPauseState channel;
     /// <summary>
     /// Not readonly, unlike the other timers, so this one can be reassigned after construction.
     /// </summary>
     private System.Timers.Timer keepAliveTimer2;
-    private readonly System.Timers.Timer keepAliveTimer;
-    private readonly UdpDiscoveryListener dispatcher2;
+    private readonly System.Timers.Timer tokenRenewalTimer;
+    private readonly UdpDiscoveryListener discoveryListener;
     private CacheSession activeSession;
-    private readonly Fetcher sessionInfo;
-    private CacheItemArgs lastEnvelope;
+    private readonly Fetcher sessionFetcher;
+    private CacheItemArgs account;
 
     private EventHandler connectedHandler;
     private EventHandler disconnectedHandler;
     private EventHandler reconnectingHandler;
-    private EventHandler<ChatMessageArgs> failedHandler;
-    private EventHandler<ViewerInfo2> statusChangedHandler;
+    private EventHandler<NoticeArgs> failedHandler;
+    private EventHandler<ViewerInfo2> viewerChanged;
     private EventHandler<ViewerInfo2> dataReceivedHandler;
     private EventHandler<Character> messageReceivedHandler;
     private EventHandler<Character> messageSentHandler;
     private EventHandler<Character> acknowledgedHandler;
-    private EventHandler<Tuple<string, string>> messageHandler;
+    private EventHandler<Tuple<string, string>> messageLogged;
 
-    private bool isConnected;
+    private bool isChatConnected;
 
     private EventHandler<CacheSession> connectionInfoHandler;
     private EventHandler<string> messagePosted;
 
     /// <summary>
-    /// Static, so every TwitchClient instance shares this one timestamp.
+    /// Static, so every instance shares this one timestamp.
     /// </summary>
-    private static DateTime lastMessageTime;
+    private static DateTime lastSessionTime;
     private System.Threading.Tasks.Task<bool> startupTask;
     private const string ApplicationId = "YOUR_CLIENT_ID";
     private const string SharedSecret = "YOUR_CLIENT_SECRET";
     private const string BaseAddress = "http://localhost:8942/";
-    private readonly System.Timers.Timer reconnectTimer;
-    private readonly System.Timers.Timer pingTimer;
+    private readonly System.Timers.Timer chatReconnectTimer;
+    private readonly System.Timers.Timer pubSubReconnectTimer;
     private readonly System.Timers.Timer retryTimer;
 
-    private bool isBusy;
+    private bool isSignedIn;
 
-    private EventHandler<CacheItemArgs> itemAdded;
-    private EventHandler started;
-    private EventHandler stopped;
-    private EventHandler<ElapsedArgs> valueChanged;
+    private EventHandler<CacheItemArgs> signedIn;
+    private EventHandler chatConnected;
+    private EventHandler chatConnecting;
+    private EventHandler<ReconnectArgs> chatDisconnected;
 
     private bool isSending;
 
-    private EventHandler flushed;
-    private EventHandler refreshed;
-    private EventHandler<ElapsedArgs> loaded;
+    private EventHandler pubSubReconnected;
+    private EventHandler pubSubConnecting;
+    private EventHandler<ReconnectArgs> pubSubDisconnected;
 
     private bool isLoading;
 
-    private EventHandler closing;
-    private EventHandler saved;
-    private EventHandler<ElapsedArgs> closedHandler;
+    private EventHandler channelConnected;
+    private EventHandler channelConnecting;
+    private EventHandler<ReconnectArgs> channelDisconnected;
 
-    private bool isClosing;
+    private bool isChannelClosing;
 
     private readonly System.Timers.Timer watchdogTimer;
     private Task runTask;
@@ -79,29 +79,29 @@ public partial class ConnectionHandler
     private int attemptCount;
     private double delaySeconds;
 
-    public bool IsRequestActive
+    public bool IsChatConnected
     {
-        // False rather than throwing when outgoingQueue is null; otherwise IsConnected decides.
-        get => outgoingQueue != null && IsConnected(outgoingQueue);
+        // False rather than throwing when chatClient is null; otherwise IsConnected decides.
+        get => chatClient != null && IsConnected(chatClient);
     }
 
-    public bool IsReconnecting
+    public bool IsPubSubConnected
     {
-        // False when connection is null; otherwise the value comes from IsEventSourceOpen.
-        get => connection != null && IsEventSourceOpen(connection);
+        // False when connection is null; otherwise the value comes from IsConnected.
+        get => connection != null && IsConnected(connection);
     }
 
-    public bool IsHeartbeatAlive
+    public bool IsChannelConnected
     {
-        // True only when channel is set and IsChatSourceClosed reports true for it.
-        get => channel != null && IsChatSourceClosed(channel);
+        // True only when channel is set and IsConnected reports true for it.
+        get => channel != null && IsConnected(channel);
     }
 
-    public CacheItemArgs LastEnvelope
+    public CacheItemArgs Account
     {
-        get => lastEnvelope;
-        // Only this class may replace the last envelope; callers can read it but not set it.
-        private set => lastEnvelope = value;
+        get => account;
+        // Only this class may replace the account; callers can read it but not set it.
+        private set => account = value;
     }
 
     /// <summary>
@@ -127,16 +127,16 @@ public partial class ConnectionHandler
         remove => reconnectingHandler -= value;
     }
 
-    public event EventHandler<ChatMessageArgs> Failed
+    public event EventHandler<NoticeArgs> Failed
     {
         add => failedHandler += value;
         remove => failedHandler -= value;
     }
 
-    public event EventHandler<ViewerInfo2> StatusChanged3
+    public event EventHandler<ViewerInfo2> ViewerChanged
     {
-        add => statusChangedHandler += value;
-        remove => statusChangedHandler -= value;
+        add => viewerChanged += value;
+        remove => viewerChanged -= value;
     }
 
     public event EventHandler<ViewerInfo2> DataReceived

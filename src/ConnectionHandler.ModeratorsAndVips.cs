@@ -8,44 +8,44 @@ public partial class ConnectionHandler
 {
     public async Task StartAsync()
     {
-        SetActive(true);
+        StartPubSubAndChannel(true);
     }
 
-    private async Task RefreshPagesAsync()
+    private async Task RefreshModeratorsAndVipsAsync()
     {
         var stopWatch = Stopwatch.StartNew();
         // ToList runs the sequence once, so the count that is logged and the set that is merged
         // come from the same items.
-        var list3 =
+        var moderators =
             (await ExecuteAsync<IEnumerable<ConfigSource>>(GetModeratorsAsync).ConfigureAwait(false)).ToList();
         Serilog.Log.Information(
-            $"{LastEnvelope.GetDisplayName()} - Retrieved total {list3.Count} messages.");
+            $"{Account.GetDisplayName()} - Retrieved total {moderators.Count} messages.");
         RaiseMessageReceived("Messages",
-            $"{LastEnvelope.GetDisplayName()} - Retrieved total {list3.Count} messages.");
+            $"{Account.GetDisplayName()} - Retrieved total {moderators.Count} messages.");
 
         // When the source is neither enabled nor stale, this stays empty and Merge gets only the
         // first set.
-        var list = new List<ConfigSource>();
-        if (LastEnvelope.IsReady() || LastEnvelope.IsVisible())
+        var vips = new List<ConfigSource>();
+        if (Account.IsReady() || Account.IsVisible())
         {
-            list.AddRange(await ExecuteAsync<IEnumerable<ConfigSource>>(GetFollowersAsync).ConfigureAwait(false));
+            vips.AddRange(await ExecuteAsync<IEnumerable<ConfigSource>>(GetVipsAsync).ConfigureAwait(false));
             Serilog.Log.Information(
-                $"{LastEnvelope.GetDisplayName()} - Retrieved total {list.Count} updated messages.");
+                $"{Account.GetDisplayName()} - Retrieved total {vips.Count} updated messages.");
             RaiseMessageReceived("Messages",
-                $"{LastEnvelope.GetDisplayName()} - Retrieved total {list.Count} updated messages.");
+                $"{Account.GetDisplayName()} - Retrieved total {vips.Count} updated messages.");
         }
 
-        cache.ApplyViewerSnapshot(list3, list);
+        cache.ApplyViewerSnapshot(moderators, vips);
         stopWatch.Stop();
         Serilog.Log.Debug(
-            $"{LastEnvelope.GetDisplayName()} - Finished retrieving messages. Elapsed: {stopWatch.Elapsed.TotalMilliseconds}ms.");
+            $"{Account.GetDisplayName()} - Finished retrieving messages. Elapsed: {stopWatch.Elapsed.TotalMilliseconds}ms.");
     }
 
     public async Task CloseAsync()
     {
         Serilog.Log.Debug("Closing.");
         var tasks = new List<Task>();
-        if (LastEnvelope.IsReady() || LastEnvelope.IsVisible())
+        if (Account.IsReady() || Account.IsVisible())
         {
             tasks.Add(FlushAsync());
         }

@@ -6,30 +6,27 @@ using Twitch.Common.Enums;
 
 public partial class ConnectionHandler
 {
-    private async Task UpdateViewersAsync(List<ChannelMember> members, bool includeAll)
+    private async Task UpdateViewersAsync(List<ChannelMember> members, bool present)
     {
         // An empty member list returns before any logging or fetching.
         if (members.Count == 0)
             return;
 
         var viewers = members.Select(CreateViewer).ToList();
-        var (active, pending) = cache.DiffPresentViewers(viewers, includeAll);
-        Log.Debug(string.Format("Checking {0} viewers ({1}): {2} cached, {3} to fetch", viewers.Count, includeAll ? "all" : "filtered", active.Count, pending.Count));
+        var (active, pending) = cache.DiffPresentViewers(viewers, present);
+        Log.Debug(string.Format("Checking {0} viewers ({1}): {2} cached, {3} to fetch", viewers.Count, present ? "all" : "filtered", active.Count, pending.Count));
 
         if (pending.Count <= 0)
             return;
 
         // Splits pending ids into groups of at most 100, so 250 ids become three requests of 100,
         // 100 and 50.
-        var batches = StringBatcher.Batch(pending.Select(GetViewerId), 100);
+        var batches = StringBatcher.Batch(pending.Select(GetViewerLogin), 100);
         var fetched = new List<ConfigSource>();
         foreach (var batch in batches)
         {
-            var page = batch;
-            // Copies the loop variable into page so the lambda passed to ExecuteAsync captures
-            // this batch only; a null result skips the batch and the remaining batches are still
-            // fetched.
-            var result = await ExecuteAsync(() => FetchViewersAsync(page)).ConfigureAwait(false);
+            // A null result skips the batch and the remaining batches are still fetched.
+            var result = await ExecuteAsync(() => FetchViewersAsync(batch)).ConfigureAwait(false);
             if (result != null)
                 fetched.AddRange(result);
         }
@@ -42,11 +39,11 @@ public partial class ConnectionHandler
             var match = pending.FirstOrDefault(p => IsSameViewer(p, viewer));
             viewer.Role = match?.Role ?? ViewerRole.Viewer;
             if (viewer.IsTracked)
-                viewer.IsSubscribed = subscribedChannels.Contains(viewer.UserId.ToString());
+                viewer.IsSubscribed = subscriberIds.Contains(viewer.UserId.ToString());
         }
 
         var stored = cache.ConvertViewers(viewersToStore);
-        Log.Debug(string.Format("Stored {0} fetched viewers ({1})", stored.Count, includeAll ? "all" : "filtered"));
+        Log.Debug(string.Format("Stored {0} fetched viewers ({1})", stored.Count, present ? "all" : "filtered"));
         active.AddRange(stored);
     }
 
@@ -56,7 +53,7 @@ public partial class ConnectionHandler
         {
             // async void: callers cannot await this, so HttpStatusException is caught here; it and a
             // null load log an error and leave the cache unchanged.
-            var viewers = await ExecuteAsync<List<ConfigSource>>(GetViewersAsync).ConfigureAwait(false);
+            var viewers = await ExecuteAsync<List<ConfigSource>>(GetChattersAsync).ConfigureAwait(false);
             if (viewers != null)
             {
                 Log.Debug("Loaded {Count} viewers", viewers.Count);

@@ -9,7 +9,7 @@ public partial class ConnectionHandler
     {
         // The recipient is added before any settings check, so it is recorded even when alerts are
         // disabled or suppressed.
-        subscribedChannels.Add(chatEvent.GetRecipientId());
+        subscriberIds.Add(chatEvent.GetRecipientId());
 
         // The recipient lookup also runs before the settings checks, and recipient.Display is read
         // below without a null check.
@@ -21,7 +21,7 @@ public partial class ConnectionHandler
         if (!settings.events.Subscriptions) return;
         if (chatEvent.IsSuppressed()) return;
 
-        string message = TextExtractor.GetText(chatEvent.GetChatLog());
+        string message = SpokenPlan.GetText(chatEvent.GetChatLog());
 
         ViewerInfo2 gifter = null;
         string gifterName;
@@ -36,12 +36,12 @@ public partial class ConnectionHandler
 
         string recipientName = GetDisplayName(recipient);
         // The message fills both the second and third format slots, so a template may use either.
-        var arguments = new FormatArguments<string, string, string, string>(gifterName, message, message, recipientName);
+        var payload = new GiftSubPayload<string, string, string, string>(gifterName, message, message, recipientName);
 
         string template = chatEvent.IsAnonymous()
             ? settings.events.GetRandomEventString(EventString.GiftSubAnon)
             : settings.events.GetRandomEventString(EventString.GiftSub);
-        string text = TemplateFormatter.Format(template, new object[] { arguments });
+        string text = TemplateFormatter.Format(template, new object[] { payload });
 
         // When the gift is anonymous gifter stays null, so the gifter's display name is read only
         // on the non-anonymous branch.
@@ -49,7 +49,7 @@ public partial class ConnectionHandler
             chatEvent.IsAnonymous() ? Module.q<string>(-694388257) : gifter.Display, message, recipient.Display, chatEvent.GetGiftCount()));
 
         RaiseMessageReceived(Module.s<string>(-840426545), Module.s<string>(1631777949) + text + Module.t<string>(-493363171));
-        VoiceProfile profile = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
+        VoiceProfile profile = profiles.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
 
         if (profile == null) return;
 
@@ -60,7 +60,7 @@ public partial class ConnectionHandler
         // is used only when that one is empty.
         Guid? deviceGuid = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
 
-        var context = new LogContext
+        var context = new AlertContext
         {
             Category = Module.p<string>(-303345189),
             Event = chatEvent,
@@ -70,7 +70,7 @@ public partial class ConnectionHandler
 
         try
         {
-            heartbeat.SpeakText(text, voice, deviceGuid, context);
+            speechEngine.SpeakText(text, voice, deviceGuid, context);
         }
         catch (VoiceNotFoundException)
         {

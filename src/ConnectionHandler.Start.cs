@@ -11,15 +11,15 @@ public partial class ConnectionHandler
 	/// one, applies endpoint and token, checks the login and announces the current item. When
 	/// skipValidation is true and no token is set, it returns before any service starts.
 	/// </summary>
-	public async Task ResetAsync(bool skipValidation)
+	public async Task SignInAsync(bool skipValidation)
 	{
 		stopRequested = false;
-		if (!dispatcher.TryGetToken(KnownGuids.SecondKey, out activeSession))
+		if (!tokenStore.TryGetToken(KnownGuids.SecondKey, out activeSession))
 		{
 			activeSession = new CacheSession();
 		}
-		activeSession.SetEndpoint(credentials.Endpoint);
-		activeSession.SetToken(credentials.Token);
+		activeSession.SetEndpoint(credentials.ClientId);
+		activeSession.SetToken(credentials.ClientSecret);
 		if (string.IsNullOrEmpty(activeSession.AccessToken))
 		{
 			if (skipValidation)
@@ -31,35 +31,35 @@ public partial class ConnectionHandler
 				return;
 			}
 		}
-		else if (!await ProcessAsync(false))
+		else if (!await CheckSessionAsync(false))
 		{
 			return;
 		}
 		Log.Information("");
-		LastEnvelope = await ExecuteAsync<CacheItemArgs>(GetChannelInfoAsync).ConfigureAwait(false);
-		if (LastEnvelope != null)
+		Account = await ExecuteAsync<CacheItemArgs>(GetAccountAsync).ConfigureAwait(false);
+		if (Account != null)
 		{
-			Log.Information("" + LastEnvelope.GetDisplayName() + "");
-			IsBusy = true;
-			itemAdded?.Invoke(this, LastEnvelope);
+			Log.Information("" + Account.GetDisplayName() + "");
+			IsSignedIn = true;
+			signedIn?.Invoke(this, Account);
 		}
-		if (disconnectTask == null)
+		if (loopsTask == null)
 		{
-			disconnectTask = Task.Run(DisconnectAsync);
+			loopsTask = Task.Run(RunLoopsAsync);
 		}
 		// Awaited on every refresh, but created only once, so later refreshes await the already
 		// finished task.
-		await disconnectTask;
+		await loopsTask;
 		await Task.WhenAll(new List<Task>
 		{
-			StartFirstServiceAsync(),
-			StartSecondServiceAsync(),
-			StartThirdServiceAsync()
+			LoadRewardsAsync(),
+			LoadViewersAsync(),
+			ConnectAllAsync()
 		}).ConfigureAwait(false);
 		refreshTimer = new Timer();
 		// 5 minutes is 300000 ms.
 		refreshTimer.Interval = TimeSpan.FromMinutes(5.0).TotalMilliseconds;
-		refreshTimer.Elapsed += OnTimerElapsed;
+		refreshTimer.Elapsed += OnRefreshTimerElapsed;
 		refreshTimer.Start();
 	}
 }

@@ -3,27 +3,27 @@ using System.Linq;
 
 public partial class ConnectionHandler
 {
-    internal static string FirstText(RedemptionContext context)
+    internal static string GetUserLogin(RedemptionContext context)
     {
         return context.GetFirstText();
     }
 
-    internal static string SecondText(RedemptionContext context)
+    internal static string GetUserName(RedemptionContext context)
     {
         return context.GetSecondText();
     }
 
-    internal static RedemptionPayload GetPayload(RedemptionContext context)
+    internal static RedemptionPayload GetReward(RedemptionContext context)
     {
         return context.GetPayload();
     }
 
-    internal static string GetPayloadText(RedemptionPayload payload)
+    internal static string GetRewardTitle(RedemptionPayload payload)
     {
         return payload.GetText();
     }
 
-    internal static int GetPayloadCount(RedemptionPayload payload)
+    internal static int GetRewardCost(RedemptionPayload payload)
     {
         return payload.GetCount();
     }
@@ -33,37 +33,37 @@ public partial class ConnectionHandler
         return string.Format(format, arg0, arg1, arg2);
     }
 
-    internal static string GetLabel(RedemptionContext context)
+    internal static string GetRedemptionId(RedemptionContext context)
     {
         return context.GetLabel();
     }
 
-    internal static string GetDetail(RedemptionPayload payload)
+    internal static string GetRewardId(RedemptionPayload payload)
     {
         return payload.GetDetail();
     }
 
-    internal static string GetTitle(ChannelResponse response)
+    internal static string GetId(ChannelResponse response)
     {
         return response.Id;
     }
 
-    internal static string GetSubtitle(ChannelResponse response)
+    internal static string GetName(ChannelResponse response)
     {
         return response.Name;
     }
 
-    internal static int GetOrdinal(ChannelResponse response)
+    internal static int GetCost(ChannelResponse response)
     {
         return response.Cost;
     }
 
-    internal static bool IsActive(ChannelResponse response)
+    internal static bool HasUserInput(ChannelResponse response)
     {
         return response.UserInput;
     }
 
-    internal static string GetIdentifier(RedemptionContext context)
+    internal static string GetUserInput(RedemptionContext context)
     {
         return context.GetIdentifier();
     }
@@ -109,11 +109,11 @@ public partial class ConnectionHandler
     /// </summary>
     private async void OnRewardRemoved(RewardRemoval removal)
     {
-        RedemptionFilter filter = new RedemptionFilter();
-        filter.redemption = removal;
+        RemovedRewardMatcher filter = new RemovedRewardMatcher();
+        filter.removal = removal;
         // FirstOrDefault takes only the first match, so if two stored rewards match, only one is
         // removed per notice.
-        Character reward = settings.channelPoints.Rewards.FirstOrDefault(new Func<Character, bool>(filter.Matches));
+        Character reward = settings.channelPoints.Rewards.FirstOrDefault(filter.Matches);
         // A removal for a reward that was never stored changes nothing: no save and no event.
         if (reward == null)
         {
@@ -136,11 +136,11 @@ public partial class ConnectionHandler
     /// </summary>
     private async void OnRewardUpdated(RedemptionSource source)
     {
-        RedemptionSourceFilter filter = new RedemptionSourceFilter();
+        UpdatedRewardMatcher filter = new UpdatedRewardMatcher();
         filter.source = source;
         // Only the first matching reward is refreshed; an unknown reward is ignored without
         // saving.
-        Character reward = settings.channelPoints.Rewards.FirstOrDefault(new Func<Character, bool>(filter.Matches));
+        Character reward = settings.channelPoints.Rewards.FirstOrDefault(filter.Matches);
         if (reward == null)
         {
             return;

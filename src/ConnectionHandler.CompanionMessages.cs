@@ -13,7 +13,7 @@ public partial class ConnectionHandler
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void OnDiscoveryMessage(object sender, DiscoveryMessageEventArgs e)
 	{
-		var command = new CommandState();
+		var matcher = new ProfileNameMatcher();
 		var messageType = e.PayloadText;
 		var payload = e.PayloadJson;
 
@@ -31,11 +31,11 @@ public partial class ConnectionHandler
 			{
 				// A role absent from the payload is left unchanged; only roles the message names
 				// are touched.
-				if (!bgn(payload, role.Key))
+				if (!HasKey(payload, role.Key))
 				{
 					continue;
 				}
-				var state = bgp(payload[role.Key]);
+				var state = ToText(payload[role.Key]);
 				if (state == Module.t<string>(-719377575))
 				{
 					// Removing a role's permission is skipped entirely, for all remaining roles
@@ -66,11 +66,11 @@ public partial class ConnectionHandler
 
 		if (messageType == Module.r<string>(1394729275))
 		{
-			if (!bgn(payload, Module.t<string>(1749795311)))
+			if (!HasKey(payload, Module.t<string>(1749795311)))
 			{
 				return;
 			}
-			var state = bgp(payload[Module.p<string>(202942901)]);
+			var state = ToText(payload[Module.p<string>(202942901)]);
 			if (state == Module.r<string>(1699155359))
 			{
 				// The checks make a repeated on or off message a no-op that raises no second
@@ -97,8 +97,8 @@ public partial class ConnectionHandler
 			RaiseMessageReceived(Module.r<string>(-848398462), Module.q<string>(1248051202));
 			// The queue is cleared before the current item stops, so nothing queued starts playing
 			// in the gap before Enabled turns false.
-			heartbeat.ClearQueue();
-			heartbeat.Stop();
+			speechEngine.ClearQueue();
+			speechEngine.Stop();
 			settings.Enabled = false;
 			return;
 		}
@@ -112,8 +112,8 @@ public partial class ConnectionHandler
 
 		if (messageType == Module.t<string>(537641974))
 		{
-			var state = bgp(payload[Module.r<string>(-1901946643)]);
-			var name = bgk(payload[Module.p<string>(1866026084)]);
+			var state = ToText(payload[Module.r<string>(-1901946643)]);
+			var name = ToText(payload[Module.p<string>(1866026084)]);
 			var userId = payload[Module.r<string>(596557154)]?.Value<int?>();
 			ViewerInfo2 viewer = null;
 			// An id takes precedence over a name; the name is only used when no id came with the
@@ -138,10 +138,10 @@ public partial class ConnectionHandler
 
 		if (messageType == Module.q<string>(-1454445039))
 		{
-			if (heartbeat.IsAvailable)
+			if (speechEngine.IsAvailable)
 			{
 				RaiseMessageReceived(Module.t<string>(-299463134), Module.r<string>(-1054724498));
-				heartbeat.Stop();
+				speechEngine.Stop();
 			}
 			return;
 		}
@@ -149,35 +149,35 @@ public partial class ConnectionHandler
 		if (messageType == Module.q<string>(305200595))
 		{
 			RaiseMessageReceived(Module.t<string>(-299463134), Module.s<string>(-223190118));
-			heartbeat.Pause();
+			speechEngine.Pause();
 			return;
 		}
 
 		if (messageType == Module.t<string>(368725412))
 		{
 			RaiseMessageReceived(Module.s<string>(-234342759), Module.s<string>(-1482808706));
-			heartbeat.ClearQueue();
+			speechEngine.ClearQueue();
 			return;
 		}
 
 		if (messageType == Module.t<string>(-1119235874))
 		{
 			RaiseMessageReceived(Module.s<string>(-234342759), Module.r<string>(-624410268));
-			heartbeat.Resume();
+			speechEngine.Resume();
 			return;
 		}
 
 		if (messageType == Module.s<string>(-941969774))
 		{
-			command.Name = bgp(payload[Module.s<string>(-941969774)]);
+			matcher.Name = ToText(payload[Module.s<string>(-941969774)]);
 			// This one name clears the ignored-voices profile; an unknown name leaves the current
 			// profile in place.
-			if (string.Equals(command.Name, Module.s<string>(-1270742131), StringComparison.CurrentCultureIgnoreCase))
+			if (string.Equals(matcher.Name, Module.s<string>(-1270742131), StringComparison.CurrentCultureIgnoreCase))
 			{
 				settings.IgnoredVoicesProfile = null;
 				return;
 			}
-			var ignoredProfile = settings.ignoredVoicesProfiles.FirstOrDefault(command.Matches);
+			var ignoredProfile = settings.ignoredVoicesProfiles.FirstOrDefault(matcher.Matches);
 			if (ignoredProfile != null)
 			{
 				settings.IgnoredVoicesProfile = ignoredProfile.Id;
@@ -187,11 +187,11 @@ public partial class ConnectionHandler
 
 		if (messageType == Module.p<string>(-651886047))
 		{
-			if (!bgn(payload, Module.p<string>(-651886047)))
+			if (!HasKey(payload, Module.p<string>(-651886047)))
 			{
 				return;
 			}
-			var state = bgp(payload[Module.t<string>(2087628435)]);
+			var state = ToText(payload[Module.t<string>(2087628435)]);
 			if (state == Module.r<string>(-1603407945))
 			{
 				if (!settings.SayEverything)
@@ -213,11 +213,11 @@ public partial class ConnectionHandler
 
 		if (messageType == Module.r<string>(1711905599))
 		{
-			var user = bgp(payload[Module.q<string>(-1400746950)]);
-			var voiceName = bgp(payload[Module.q<string>(1966988985)]);
-			var text = bgp(payload[Module.t<string>(1456654994)]);
+			var user = ToText(payload[Module.q<string>(-1400746950)]);
+			var voiceName = ToText(payload[Module.q<string>(1966988985)]);
+			var text = ToText(payload[Module.t<string>(1456654994)]);
 			// Filtering is off unless the message carries the flag and it is true.
-			var filter = bgn(payload, Module.p<string>(-196708165)) && payload.Value<bool>(Module.q<string>(-227903207));
+			var filter = HasKey(payload, Module.p<string>(-196708165)) && payload.Value<bool>(Module.q<string>(-227903207));
 			if (string.IsNullOrEmpty(user) || string.IsNullOrEmpty(voiceName) || string.IsNullOrEmpty(text))
 			{
 				return;
@@ -228,7 +228,7 @@ public partial class ConnectionHandler
 			{
 				return;
 			}
-			var profile = clock.FindProfileByName(voiceName);
+			var profile = profiles.FindProfileByName(voiceName);
 			if (profile == null)
 			{
 				return;
@@ -241,7 +241,7 @@ public partial class ConnectionHandler
 			// The profile's own audio device wins; the global output device is the fallback when
 			// the profile's is empty.
 			var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
-			var request = new SpeechRequest2
+			var request = new CompanionSpeechRequest
 			{
 				Voice = voice,
 				User = user,
@@ -249,11 +249,11 @@ public partial class ConnectionHandler
 			};
 			try
 			{
-				heartbeat.SpeakText(text, voice, device, request);
+				speechEngine.SpeakText(text, voice, device, request);
 			}
 			catch (VoiceNotFoundException)
 			{
-				bea(string.Concat(voice.Name, Module.q<string>(-33708797), user));
+				LogDebug(string.Concat(voice.Name, Module.q<string>(-33708797), user));
 				RaiseMessageReceived(Module.t<string>(-381717856), string.Concat(voice.Name, Module.r<string>(684513973), user));
 			}
 			return;
@@ -287,7 +287,7 @@ public partial class ConnectionHandler
 			{
 				return;
 			}
-			viewer.Voice = clock.FindProfileByName(voiceName)?.Id;
+			viewer.Voice = profiles.FindProfileByName(voiceName)?.Id;
 			return;
 		}
 
@@ -314,8 +314,8 @@ public partial class ConnectionHandler
 				{
 					// The profile name is derived from the viewer's name, so repeating this for
 					// the same viewer reuses one profile instead of adding another.
-					var profile = clock.FindProfileByName(string.Concat(Module.s<string>(505865084), viewer.Name)) ?? clock.AddProfile(string.Concat(Module.s<string>(505865084), viewer.Name));
-					clock.AddVoice(profile, viewer.LastVoice);
+					var profile = profiles.FindProfileByName(string.Concat(Module.s<string>(505865084), viewer.Name)) ?? profiles.AddProfile(string.Concat(Module.s<string>(505865084), viewer.Name));
+					profiles.AddVoice(profile, viewer.LastVoice);
 					viewer.Voice = profile.Id;
 					RaiseMessageReceived(Module.s<string>(-840426545), string.Concat(Module.p<string>(625427774), viewer.Name, Module.r<string>(2142219829), profile.Name));
 					cache.Save();

@@ -9,65 +9,65 @@ public partial class ConnectionHandler
 		string error = null;
 		try
 		{
-			CacheSession session = await sessionInfo.FetchSessionAsync(eventNames, true, null);
+			CacheSession session = await sessionFetcher.FetchSessionAsync(scopes, true, null);
 			// Stored before the checks, so a null or invalid session is what remains in
 			// activeSession until Reset runs.
 			activeSession = session;
 			if (activeSession == null)
 			{
 				Reset();
-				failedHandler?.Invoke(this, new ChatMessageArgs(Module.s<string>(-58365392), Module.s<string>(924526497), true));
+				failedHandler?.Invoke(this, new NoticeArgs(Module.s<string>(-58365392), Module.s<string>(924526497), true));
 				return false;
 			}
-			if (!sessionInfo.ValidateSession(activeSession, ref error, eventNames))
+			if (!sessionFetcher.ValidateSession(activeSession, ref error, scopes))
 			{
 				Reset();
-				failedHandler?.Invoke(this, new ChatMessageArgs(Module.q<string>(1517643259), error, true));
+				failedHandler?.Invoke(this, new NoticeArgs(Module.q<string>(1517643259), error, true));
 				return false;
 			}
-			bbd?.Invoke(this, activeSession);
+			sessionReceived?.Invoke(this, activeSession);
 			return true;
 		}
 		catch (FetchException2 ex)
 		{
-			failedHandler?.Invoke(this, new ChatMessageArgs(Module.r<string>(1676917965), ex.Message, true));
+			failedHandler?.Invoke(this, new NoticeArgs(Module.r<string>(1676917965), ex.Message, true));
 		}
 		catch (TimeoutException ex)
 		{
-			failedHandler?.Invoke(this, new ChatMessageArgs(Module.t<string>(1312721907), ex.Message, true));
+			failedHandler?.Invoke(this, new NoticeArgs(Module.t<string>(1312721907), ex.Message, true));
 		}
 		// Reached only after a fetch or timeout failure; other exceptions propagate without Reset.
 		Reset();
 		return false;
 	}
 
-	private async Task StartQueueAsync()
+	private async Task ConnectChatAsync()
 	{
-		if (!outgoingQueue.IsConnected())
+		if (!chatClient.IsConnected())
 		{
 			// Cleared before connecting so a later drop is treated as unexpected.
-			isQueueClosing = false;
+			isChatClosing = false;
 			Log.Information(Module.q<string>(-1055757246));
-			stopped?.Invoke(this, EventArgs.Empty);
-			await outgoingQueue.ConnectAsync(credentials.Endpoint, activeSession.AccessToken).ConfigureAwait(false);
+			chatConnecting?.Invoke(this, EventArgs.Empty);
+			await chatClient.ConnectAsync(credentials.ClientId, activeSession.AccessToken).ConfigureAwait(false);
 		}
 	}
 
-	private async Task StopQueueAsync(bool closing)
+	private async Task DisconnectChatAsync(bool closing)
 	{
-		if (reconnectTimer.Enabled)
+		if (chatReconnectTimer.Enabled)
 		{
 			// Unhooking before stopping means a tick raised while stopping no longer starts a
 			// reconnect; the handler is only detached when the timer was enabled.
-			reconnectTimer.Elapsed -= OnReconnectTimerElapsed;
-			reconnectTimer.Stop();
+			chatReconnectTimer.Elapsed -= OnReconnectTimerElapsed;
+			chatReconnectTimer.Stop();
 		}
-		if (outgoingQueue.IsConnected())
+		if (chatClient.IsConnected())
 		{
 			// Set before disconnecting so the disconnect handling can tell a requested close from
 			// a dropped link.
-			isQueueClosing = closing;
-			outgoingQueue.Disconnect();
+			isChatClosing = closing;
+			chatClient.Disconnect();
 		}
 	}
 
@@ -76,7 +76,7 @@ public partial class ConnectionHandler
 		if (!channel.IsConnected())
 		{
 			Log.Information(Module.p<string>(-1652472887));
-			saved?.Invoke(this, EventArgs.Empty);
+			channelConnecting?.Invoke(this, EventArgs.Empty);
 			await channel.ConnectAsync().ConfigureAwait(false);
 		}
 	}
@@ -85,14 +85,14 @@ public partial class ConnectionHandler
 	{
 		if (retryTimer.Enabled)
 		{
-			// Unhooked before stopping, matching the queue timer, so a pending tick cannot retry a
+			// Unhooked before stopping, matching the chat timer, so a pending tick cannot retry a
 			// channel being closed.
-			retryTimer.Elapsed -= OnCheckTimerElapsedAsync;
+			retryTimer.Elapsed -= OnRetryTimerElapsed;
 			retryTimer.Stop();
 		}
 		if (channel.IsConnected())
 		{
-			isClosing = closing;
+			isChannelClosing = closing;
 			channel.Disconnect();
 		}
 	}

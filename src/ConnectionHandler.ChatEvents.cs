@@ -10,8 +10,8 @@ public partial class ConnectionHandler
 {
     private void OnChatConnected(object sender, EventArgs e)
     {
-        isConnected = true;
-        started?.Invoke(this, EventArgs.Empty);
+        isChatConnected = true;
+        chatConnected?.Invoke(this, EventArgs.Empty);
     }
 
     /// <summary>
@@ -20,51 +20,51 @@ public partial class ConnectionHandler
     /// </summary>
     private void OnChatClosed(object sender, EventArgs e)
     {
-        isConnected = false;
-        if (!isQueueClosing)
+        isChatConnected = false;
+        if (!isChatClosing)
             RestartReconnectTimer();
         else if (!stopRequested)
-            valueChanged?.Invoke(this, new ElapsedArgs());
+            chatDisconnected?.Invoke(this, new ReconnectArgs());
     }
 
     /// <summary>The main window's connect button closes the chat; closing tells whether the close was asked for.</summary>
-    public Task DisconnectAsync(bool closing) => StopQueueAsync(closing);
+    public Task DisconnectAsync(bool closing) => DisconnectChatAsync(closing);
 
     private async void OnReconnectTimerElapsed(object sender, ElapsedEventArgs e)
     {
-        await StartQueueAsync().ConfigureAwait(false);
+        await ConnectChatAsync().ConfigureAwait(false);
     }
 
-    private void OnAlertReceived(object sender, AlertSink message) => ProcessCommand(message);
+    private void OnChatMessage(object sender, AlertSink message) => HandleChatMessage(message);
 
-    private void OnGiftReceived(object sender, AlertSink message) => ProcessCommand(message);
+    private void OnChatCheer(object sender, AlertSink message) => HandleChatMessage(message);
 
-    private void OnMembersJoined(object sender, List<ChannelMember> members) => FlushQueue(members);
+    private void OnMembersJoined(object sender, List<ChannelMember> members) => UpdateJoinedViewers(members);
 
-    private void OnMembersLeft(object sender, List<ChannelMember> members) => DrainQueue(members);
+    private void OnMembersLeft(object sender, List<ChannelMember> members) => UpdateLeftViewers(members);
 
-    private void OnChatMessageEvent(object sender, MessageEvent raid) => OnRaid(raid);
+    private void OnChatRaid(object sender, MessageEvent raid) => OnRaid(raid);
 
-    private void OnChatEventSource(object sender, ChatEventSource sub) => OnSubscription(sub);
+    private void OnChatSubscription(object sender, ChatEventSource sub) => OnSubscription(sub);
 
-    private void OnHostEvent(object sender, HostEvent resub) => OnResubscribe(resub);
+    private void OnChatResubscription(object sender, HostEvent resub) => OnResubscribe(resub);
 
-    private void OnChatEvent(object sender, ChatEvent gift) => SpeakGiftSubscription(gift);
+    private void OnChatGiftSubscription(object sender, ChatEvent gift) => SpeakGiftSubscription(gift);
 
-    private void OnCheerEvent(object sender, CheerEvent bomb) => OnGiftBomb(bomb);
+    private void OnChatGiftBomb(object sender, CheerEvent bomb) => OnGiftBomb(bomb);
 
-    private static ChatContext bew(AlertSink alert) => alert._KmDedscD2d2MTIqRMMaWDLOdgGS();
-    private static int bex(ChatContext message) => message.Bits;
-    private static string bez(ChatContext message) => message.Message;
-    private static List<Emote> bfd(ChatContext message) => message.Emotes;
-    private static List<BannedWord> bfe(ChatContext message) => message.CheerEmotes;
-    private static bool bfh(ChatContext message) => message._suSLeid7dYuKUov3HFGxBQnKwjl();
-    private static bool bgj(ChatContext message) => message.IsAction;
-    private static bool bgm(ChatContext message) => message.IsHighlighted;
+    private static ChatContext GetContext(AlertSink alert) => alert._KmDedscD2d2MTIqRMMaWDLOdgGS();
+    private static int GetBits(ChatContext message) => message.Bits;
+    private static string GetMessageText(ChatContext message) => message.Message;
+    private static List<Emote> GetEmotes(ChatContext message) => message.Emotes;
+    private static List<BannedWord> GetCheerEmotes(ChatContext message) => message.CheerEmotes;
+    private static bool IsAnonymous(ChatContext message) => message._suSLeid7dYuKUov3HFGxBQnKwjl();
+    private static bool IsAction(ChatContext message) => message.IsAction;
+    private static bool IsHighlighted(ChatContext message) => message.IsHighlighted;
 }
 
 /// <summary>A subscription plan as it is spoken: Prime, or Tier 1 to 3 for 1000, 2000 and 3000.</summary>
-public static class TextExtractor
+public static class SpokenPlan
 {
     public static string Extract(string plan) => plan == "Prime" ? plan : "Tier " + plan.TrimEnd('0');
 
@@ -72,25 +72,25 @@ public static class TextExtractor
 }
 
 /// <summary>Alert template values: each property is a %name% of the alert texts.</summary>
-public class _9mj7f36p6snrRFKE5voRbTeelZq<TBits, TMessage>
+public class AnonymousCheerPayload<TBits, TMessage>
 {
     public TBits Bits { get; }
     public TMessage Message { get; }
 
-    public _9mj7f36p6snrRFKE5voRbTeelZq(TBits bits, TMessage message)
+    public AnonymousCheerPayload(TBits bits, TMessage message)
     {
         Bits = bits;
         Message = message;
     }
 }
 
-public class _mJ81SsnXLboxS3ra4vFx0abG5nH<TUser, TBits, TMessage>
+public class CheerPayload<TUser, TBits, TMessage>
 {
     public TUser User { get; }
     public TBits Bits { get; }
     public TMessage Message { get; }
 
-    public _mJ81SsnXLboxS3ra4vFx0abG5nH(TUser user, TBits bits, TMessage message)
+    public CheerPayload(TUser user, TBits bits, TMessage message)
     {
         User = user;
         Bits = bits;
@@ -98,12 +98,12 @@ public class _mJ81SsnXLboxS3ra4vFx0abG5nH<TUser, TBits, TMessage>
     }
 }
 
-public class EventPayload<TUser, TViewers>
+public class RaidPayload<TUser, TViewers>
 {
     public TUser User { get; }
     public TViewers Viewers { get; }
 
-    public EventPayload(TUser user, TViewers viewers)
+    public RaidPayload(TUser user, TViewers viewers)
     {
         User = user;
         Viewers = viewers;
@@ -126,7 +126,7 @@ public class GiftBombPayload<TUser, TCount, TTotal, TTier>
     }
 }
 
-public class EventPayload2<TUser, TMonths, TStreak, TTier, TMessage>
+public class ResubPayload<TUser, TMonths, TStreak, TTier, TMessage>
 {
     public TUser User { get; }
     public TMonths Months { get; }
@@ -134,7 +134,7 @@ public class EventPayload2<TUser, TMonths, TStreak, TTier, TMessage>
     public TTier Tier { get; }
     public TMessage Message { get; }
 
-    public EventPayload2(TUser user, TMonths months, TStreak streak, TTier tier, TMessage message)
+    public ResubPayload(TUser user, TMonths months, TStreak streak, TTier tier, TMessage message)
     {
         User = user;
         Months = months;
@@ -144,14 +144,14 @@ public class EventPayload2<TUser, TMonths, TStreak, TTier, TMessage>
     }
 }
 
-public class FormatArguments<TUser, TTier, TPlan, TRecipient>
+public class GiftSubPayload<TUser, TTier, TPlan, TRecipient>
 {
     public TUser User { get; }
     public TTier Tier { get; }
     public TPlan Plan { get; }
     public TRecipient Recipient { get; }
 
-    public FormatArguments(TUser user, TTier tier, TPlan plan, TRecipient recipient)
+    public GiftSubPayload(TUser user, TTier tier, TPlan plan, TRecipient recipient)
     {
         User = user;
         Tier = tier;
@@ -160,13 +160,13 @@ public class FormatArguments<TUser, TTier, TPlan, TRecipient>
     }
 }
 
-public class SpeechRequest<TUser, TTier, TMessage>
+public class SubPayload<TUser, TTier, TMessage>
 {
     public TUser User { get; }
     public TTier Tier { get; }
     public TMessage Message { get; }
 
-    public SpeechRequest(TUser user, TTier tier, TMessage message)
+    public SubPayload(TUser user, TTier tier, TMessage message)
     {
         User = user;
         Tier = tier;

@@ -22,13 +22,13 @@ public partial class ConnectionHandler
         if (settings.events.RaidMinRaiders > 0 && settings.events.RaidMinRaiders > raid.GetViewerCount())
             return;
 
-        var payload = new EventPayload<string, int>(GetDisplayName(viewer), raid.GetViewerCount());
+        var payload = new RaidPayload<string, int>(GetDisplayName(viewer), raid.GetViewerCount());
         var raidMessage = TemplateFormatter.Format(settings.events.GetRandomEventString(EventString.Raid), new object[] { payload });
         RaiseMessageReceived(Module.t<string>(-1944456162), string.Format(Module.p<string>(-1710523947), viewer.Display, raid.GetViewerCount()));
         RaiseMessageReceived(Module.r<string>(-1638714972), Module.q<string>(1670718670) + raidMessage + Module.t<string>(-493363171));
         // The alert voice is tried first and the default voice is the fallback; with neither found
         // the alert is reported but not spoken.
-        var profile = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
+        var profile = profiles.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
         if (profile == null)
             return;
         var voice = profile.GetRandomVoice();
@@ -36,13 +36,13 @@ public partial class ConnectionHandler
             return;
         // The profile's own audio device wins over the global output device when it is non-empty.
         var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
-        var args = new LogContext()
+        var context = new AlertContext()
         {
             Type = Module.q<string>(-2018787333), Source = raid, Voice = voice, Text = raidMessage
         };
         try
         {
-            heartbeat.SpeakText(raidMessage, voice, device, args);
+            speechEngine.SpeakText(raidMessage, voice, device, context);
         }
         catch (VoiceNotFoundException)
         {
@@ -60,37 +60,37 @@ public partial class ConnectionHandler
         if (!settings.Enabled || !settings.events.Speak || !settings.events.GiftBomb)
             return;
 
-        var subType = TextExtractor.GetText(gift.GetTier());
+        var tier = SpokenPlan.GetText(gift.GetTier());
         var name = gift.IsAnonymous() ? Module.r<string>(1063490561) : GetDisplayName(viewer);
-        var payload = new GiftBombPayload<string, int, int, string>(name, gift.GetCount(), gift.GetTotal(), subType);
-        string eventStr;
+        var payload = new GiftBombPayload<string, int, int, string>(name, gift.GetCount(), gift.GetTotal(), tier);
+        string template;
         // A positive total selects the template that includes the gifter's running total; zero or
         // less uses the plain template.
         if (gift.GetTotal() > 0)
         {
-            eventStr = settings.events.GetRandomEventString(EventString.GiftBombWithTotal);
+            template = settings.events.GetRandomEventString(EventString.GiftBombWithTotal);
         }
         else
         {
-            eventStr = settings.events.GetRandomEventString(EventString.GiftBomb);
+            template = settings.events.GetRandomEventString(EventString.GiftBomb);
         }
-        var alert = TemplateFormatter.Format(eventStr, new object[] { payload });
-        RaiseMessageReceived(Module.r<string>(657381950), string.Format(Module.t<string>(-547390429), gift.GetCount(), subType, name, gift.GetTotal()));
+        var alert = TemplateFormatter.Format(template, new object[] { payload });
+        RaiseMessageReceived(Module.r<string>(657381950), string.Format(Module.t<string>(-547390429), gift.GetCount(), tier, name, gift.GetTotal()));
         RaiseMessageReceived(Module.s<string>(-840426545), Module.p<string>(-1920760758) + alert + Module.q<string>(358138645));
-        var profile = clock.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
+        var profile = profiles.FindProfile(settings.events.Voice, new Guid?[] { settings.DefaultVoice });
         if (profile == null)
             return;
         var voice = profile.GetRandomVoice();
         if (voice == null)
             return;
         var device = RandomTokenGenerator.FirstNonEmptyGuid(profile.AudioDevice, settings.textToSpeech.DeviceGuid);
-        var args = new LogContext()
+        var context = new AlertContext()
         {
             Type = Module.r<string>(-1711970615), Source = gift, Voice = voice, Text = alert
         };
         try
         {
-            heartbeat.SpeakText(alert, voice, device, args);
+            speechEngine.SpeakText(alert, voice, device, context);
         }
         catch (VoiceNotFoundException)
         {
