@@ -102,23 +102,23 @@ public class Emote
 }
 
 /// <summary>A cheer emote ("Cheer100") in a text with bits.</summary>
-public class BannedWord : Emote
+public class CheerEmote : Emote
 {
 }
 
 /// <summary>A chat message as its handlers receive it.</summary>
-public class AlertSink
+public class ChatMessageEventArgs
 {
-    private readonly ChatContext context;
+    private readonly ChatMessage message;
 
-    public AlertSink(ChatContext context)
+    public ChatMessageEventArgs(ChatMessage message)
     {
-        this.context = context;
+        this.message = message;
     }
 
-    public ChatContext _KmDedscD2d2MTIqRMMaWDLOdgGS()
+    public ChatMessage GetChatMessage()
     {
-        return context;
+        return message;
     }
 }
 
@@ -126,12 +126,12 @@ public class AlertSink
 /// A chat message: its sender, text, bits, emotes and kind. A /me message comes framed as
 /// "\u0001ACTION text\u0001"; a reply starts with "@name ".
 /// </summary>
-public class ChatContext : ChatLine
+public class ChatMessage : ChatLine
 {
     public readonly string Message;
     public readonly bool IsAction;
 
-    public ChatContext(ChatLine line) : base(line.Raw)
+    public ChatMessage(ChatLine line) : base(line.Raw)
     {
         Match action = Regex.Match(Text, "^\u0001ACTION (.*)\u0001$");
         IsAction = action.Success;
@@ -146,42 +146,42 @@ public class ChatContext : ChatLine
     public bool IsHighlighted => Tag("msg-id") == "highlighted-message";
 
     /// <summary>The cheer emotes of a message with bits: a word of letters followed by a number.</summary>
-    public List<BannedWord> CheerEmotes
+    public List<CheerEmote> CheerEmotes
     {
         get
         {
             if (Bits == 0)
-                return new List<BannedWord>();
+                return new List<CheerEmote>();
             return Regex.Matches(Message, @"(?<=^|\s)[A-Za-z]+\d+(?=\s|$)").Cast<Match>()
-                .Select(word => new BannedWord { Name = "Cheer", Start = word.Index, End = word.Index + word.Length - 1 })
+                .Select(word => new CheerEmote { Name = "Cheer", Start = word.Index, End = word.Index + word.Length - 1 })
                 .ToList();
         }
     }
 
     /// <summary>Subscriber.</summary>
-    public bool _LoeoDtXL6iyIT2BEIgM0a1hOlW7() => Tag("subscriber") == "1";
+    public bool IsSubscriber() => Tag("subscriber") == "1";
     /// <summary>The viewer's user id.</summary>
-    public string _Qm3JcJqbaAlfNvwg2mgK0Ojy9WP() => Tag("user-id");
+    public string GetUserId() => Tag("user-id");
     /// <summary>A channel-point redemption's text: the redemption speaks it, not the chat.</summary>
-    public bool _bQXUfkub1kc1QTJbTep89aazoOO() => Tag("custom-reward-id") != "";
+    public bool IsRedemption() => Tag("custom-reward-id") != "";
     /// <summary>An anonymous cheer: no viewer to look up.</summary>
-    public bool _suSLeid7dYuKUov3HFGxBQnKwjl() => Nick == "ananonymouscheerer";
+    public bool IsAnonymousCheer() => Nick == "ananonymouscheerer";
     /// <summary>The viewer's login.</summary>
-    public string _u0iHRACrvJ7RYkJCcfPK7tIqYMD() => Nick;
+    public string GetLogin() => Nick;
     /// <summary>The viewer's display name.</summary>
-    public string _f1h7SLPHQjWJquYXcbhy2Pgbc8() => Tag("display-name");
-    public ViewerRole _Uasd3D9FaePSAJ2JI4zFzVy1Zir() =>
+    public string GetDisplayName() => Tag("display-name");
+    public ViewerRole GetRole() =>
         Tag("badges").Contains("broadcaster/") ? ViewerRole.Broadcaster
         : Tag("mod") == "1" ? ViewerRole.Moderator
         : Tag("badges").Contains("vip/") ? ViewerRole.Vip
         : ViewerRole.Viewer;
     /// <summary>A cheer.</summary>
-    public bool _K4AINzkblGJzZ9oCT1MA5Z7LyXAA() => Bits > 0;
-    public string _hD7BljPEX4hXcO3L7OVdnHRvfNq() => Message;
+    public bool IsCheer() => Bits > 0;
+    public string GetMessage() => Message;
     /// <summary>A reply to another viewer's message.</summary>
-    public bool _O5JDJ2pbJJ9C7cre9xZG439hzTO() => Tag("reply-parent-display-name") != "";
+    public bool IsReply() => Tag("reply-parent-display-name") != "";
     /// <summary>The name of the viewer replied to.</summary>
-    public string _jAmiNPIDzYLenoHfJzZRk1bcs3w() => Tag("reply-parent-display-name");
+    public string GetReplyParentName() => Tag("reply-parent-display-name");
 }
 
 /// <summary>A viewer who joined or left the chat.</summary>
@@ -196,32 +196,32 @@ public class ChannelMember
 }
 
 /// <summary>A deleted message (CLEARMSG) or a viewer's cleared messages (CLEARCHAT): whose, in which channel.</summary>
-public class _J75Dww7L8mnm2koigCOJN2B7EAZ
+public class ChatClear
 {
     public string Username;
     public string StreamerUsername;
 }
 
 /// <summary>A new subscription (USERNOTICE sub).</summary>
-public class ChatEventSource : ChatLine
+public class SubNotice : ChatLine
 {
-    public ChatEventSource(ChatLine line) : base(line.Raw) { }
+    public SubNotice(ChatLine line) : base(line.Raw) { }
     public string UserId => Tag("user-id");
     public string UserLogin => Tag("login");
     public string UserName => Tag("display-name");
     /// <summary>The plan: Prime, 1000, 2000 or 3000.</summary>
-    public string Log => Tag("msg-param-sub-plan");
+    public string Plan => Tag("msg-param-sub-plan");
     public string Message => Text;
 }
 
 /// <summary>A resubscription (USERNOTICE resub).</summary>
-public class HostEvent : ChatLine
+public class ResubNotice : ChatLine
 {
-    public HostEvent(ChatLine line) : base(line.Raw) { }
+    public ResubNotice(ChatLine line) : base(line.Raw) { }
     public string GetLogin() => Tag("login");
     public string GetDisplayName() => Tag("display-name");
     public string GetUserId() => Tag("user-id");
-    public string GetChatLog() => Tag("msg-param-sub-plan");
+    public string GetPlan() => Tag("msg-param-sub-plan");
     public string GetMessage() => Text;
     public List<Emote> GetEmotes() => Emotes;
     public int GetCumulativeMonths() => Number("msg-param-cumulative-months");
@@ -229,11 +229,11 @@ public class HostEvent : ChatLine
 }
 
 /// <summary>A gifted subscription (USERNOTICE subgift); one of a gift bomb is suppressed.</summary>
-public class ChatEvent : ChatLine
+public class SubGiftNotice : ChatLine
 {
     private readonly bool suppressed;
 
-    public ChatEvent(ChatLine line, bool suppressed) : base(line.Raw)
+    public SubGiftNotice(ChatLine line, bool suppressed) : base(line.Raw)
     {
         this.suppressed = suppressed;
     }
@@ -242,7 +242,7 @@ public class ChatEvent : ChatLine
     public string GetRecipientDisplayName() => Tag("msg-param-recipient-display-name");
     public string GetRecipientId() => Tag("msg-param-recipient-id");
     public bool IsSuppressed() => suppressed;
-    public string GetChatLog() => Tag("msg-param-sub-plan");
+    public string GetPlan() => Tag("msg-param-sub-plan");
     public bool IsAnonymous() => Tag("login") == "ananonymousgifter" || Tag("msg-id") == "anonsubgift";
     public string GetLogin() => Tag("login");
     public string GetDisplayName() => Tag("display-name");
@@ -251,9 +251,9 @@ public class ChatEvent : ChatLine
 }
 
 /// <summary>A gift bomb (USERNOTICE submysterygift): the count now and the gifter's total.</summary>
-public class CheerEvent : ChatLine
+public class GiftBombNotice : ChatLine
 {
-    public CheerEvent(ChatLine line) : base(line.Raw) { }
+    public GiftBombNotice(ChatLine line) : base(line.Raw) { }
     public bool IsAnonymous() => Tag("login") == "ananonymousgifter" || Tag("msg-id") == "anonsubmysterygift";
     public string GetUserId() => Tag("user-id");
     public string GetUserLogin() => Tag("login");
@@ -264,9 +264,9 @@ public class CheerEvent : ChatLine
 }
 
 /// <summary>A raid (USERNOTICE raid): who, with how many viewers.</summary>
-public class MessageEvent : ChatLine
+public class RaidNotice : ChatLine
 {
-    public MessageEvent(ChatLine line) : base(line.Raw) { }
+    public RaidNotice(ChatLine line) : base(line.Raw) { }
     public string GetUserId() => Tag("user-id");
     public string GetUserLogin() => Tag("login");
     public string GetUserName() => Tag("display-name");

@@ -35,32 +35,32 @@ public partial class ConnectionHandler
         await StartQueueAsync().ConfigureAwait(false);
     }
 
-    private void OnAlertReceived(object sender, AlertSink message) => ProcessCommand(message);
+    private void OnAlertReceived(object sender, ChatMessageEventArgs message) => ProcessCommand(message);
 
-    private void OnGiftReceived(object sender, AlertSink message) => ProcessCommand(message);
+    private void OnGiftReceived(object sender, ChatMessageEventArgs message) => ProcessCommand(message);
 
     private void OnMembersJoined(object sender, List<ChannelMember> members) => FlushQueue(members);
 
     private void OnMembersLeft(object sender, List<ChannelMember> members) => DrainQueue(members);
 
-    private void OnChatMessageEvent(object sender, MessageEvent raid) => OnRaid(raid);
+    private void OnChatMessageEvent(object sender, RaidNotice raid) => OnRaid(raid);
 
-    private void OnChatEventSource(object sender, ChatEventSource sub) => OnSubscription(sub);
+    private void OnChatEventSource(object sender, SubNotice sub) => OnSubscription(sub);
 
-    private void OnHostEvent(object sender, HostEvent resub) => OnResubscribe(resub);
+    private void OnHostEvent(object sender, ResubNotice resub) => OnResubscribe(resub);
 
-    private void OnChatEvent(object sender, ChatEvent gift) => SpeakGiftSubscription(gift);
+    private void OnChatEvent(object sender, SubGiftNotice gift) => SpeakGiftSubscription(gift);
 
-    private void OnCheerEvent(object sender, CheerEvent bomb) => OnGiftBomb(bomb);
+    private void OnCheerEvent(object sender, GiftBombNotice bomb) => OnGiftBomb(bomb);
 
-    private static ChatContext bew(AlertSink alert) => alert._KmDedscD2d2MTIqRMMaWDLOdgGS();
-    private static int bex(ChatContext message) => message.Bits;
-    private static string bez(ChatContext message) => message.Message;
-    private static List<Emote> bfd(ChatContext message) => message.Emotes;
-    private static List<BannedWord> bfe(ChatContext message) => message.CheerEmotes;
-    private static bool bfh(ChatContext message) => message._suSLeid7dYuKUov3HFGxBQnKwjl();
-    private static bool bgj(ChatContext message) => message.IsAction;
-    private static bool bgm(ChatContext message) => message.IsHighlighted;
+    private static ChatMessage bew(ChatMessageEventArgs alert) => alert.GetChatMessage();
+    private static int bex(ChatMessage message) => message.Bits;
+    private static string bez(ChatMessage message) => message.Message;
+    private static List<Emote> bfd(ChatMessage message) => message.Emotes;
+    private static List<CheerEmote> bfe(ChatMessage message) => message.CheerEmotes;
+    private static bool bfh(ChatMessage message) => message.IsAnonymousCheer();
+    private static bool bgj(ChatMessage message) => message.IsAction;
+    private static bool bgm(ChatMessage message) => message.IsHighlighted;
 }
 
 /// <summary>A subscription plan as it is spoken: Prime, or Tier 1 to 3 for 1000, 2000 and 3000.</summary>

@@ -89,13 +89,13 @@ public partial class ConnectionHandler
     private static string GetViewerId(ViewerInfo2 viewer) => viewer.Name;
     private static string GetMessageText(CacheSession session) => session.AccessToken;
 
-    private static void bei(ChatClient2 chat, string text) => chat.SendAsync(text);
-    private static Task bek(ChatClient2 chat, string text) => chat.SendAsync(text);
+    private static void bei(TwitchChatClient chat, string text) => chat.SendAsync(text);
+    private static Task bek(TwitchChatClient chat, string text) => chat.SendAsync(text);
     private static void bel(Task sending, int milliseconds) => sending.Wait(milliseconds);
     /// <summary>Send's unqueued branch: the PubSub connection takes no text (nothing calls Send).</summary>
     private static void bej(IWorker pubSub, string text) => throw new NotSupportedException(text);
 
-    private static bool IsConnected(ChatClient2 chat) => chat.IsConnected();
+    private static bool IsConnected(TwitchChatClient chat) => chat.IsConnected();
     private static bool IsEventSourceOpen(IWorker pubSub) => pubSub.IsConnected;
     private static bool IsChatSourceClosed(IPauseState events) => events.IsConnected();
 }

@@ -10,7 +10,7 @@ public partial class ConnectionHandler
     /// Handler is async void, so an exception not caught below cannot reach any caller; only
     /// SpeechMessageException around Speak is handled here.
     /// </summary>
-    private async void OnRaid(MessageEvent raid)
+    private async void OnRaid(RaidNotice raid)
     {
         // The viewer is looked up before the enable checks, so a raid is still recorded even when
         // raid alerts are switched off.
@@ -51,7 +51,7 @@ public partial class ConnectionHandler
         }
     }
 
-    private async void OnGiftBomb(CheerEvent gift)
+    private async void OnGiftBomb(GiftBombNotice gift)
     {
         ViewerInfo2? viewer = null;
         // Anonymous gifts skip the lookup, so viewer stays null and a fixed name is used instead.

@@ -5,7 +5,7 @@ using TwitchSpeaker.Enums;
 
 public partial class ConnectionHandler
 {
-	private async void OnSubscription(ChatEventSource source)
+	private async void OnSubscription(SubNotice source)
 	{
 		// The channel is recorded and the viewer looked up before any settings check, so this
 		// happens even when speaking subscriptions is turned off.
@@ -26,14 +26,14 @@ public partial class ConnectionHandler
 			return;
 		}
 
-		string tier = TextExtractor.Extract(source.Log);
+		string tier = TextExtractor.Extract(source.Plan);
 		string viewerName = GetDisplayName(viewer);
 		// The emotes' places count from the start of the message as sent, so they are taken out
 		// before it is trimmed or a word is removed.
 		string message = source.Message;
 		if (!string.IsNullOrEmpty(message))
 		{
-			ApplyEmoteFilters(source.Emotes, new List<BannedWord>(), ref message);
+			ApplyEmoteFilters(source.Emotes, new List<CheerEmote>(), ref message);
 		}
 		message = message.Trim();
 		if (TryFilterBadWords(ref message))

@@ -49,7 +49,7 @@ public partial class ConnectionHandler
     /// Filter out any emotes
     /// We do this so we don't get charaters such as '7v' as a word and not have it emoted anymore due to the emotes being a seperate entity to the message
     /// </summary>
-    private void ApplyEmoteFilters(List<Emote> currentEmotes, List<BannedWord> cheerEmotes, ref string message)
+    private void ApplyEmoteFilters(List<Emote> currentEmotes, List<CheerEmote> cheerEmotes, ref string message)
     {
         List<Emote> foundEmotes = new List<Emote>();
 

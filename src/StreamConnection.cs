@@ -137,7 +137,7 @@ public partial class ConnectionHandler
 			b.Dispose();
 		}
 
-		internal static bool IsReady(ChatClient2 b)
+		internal static bool IsReady(TwitchChatClient b)
 		{
 			return b.IsReady();
 		}

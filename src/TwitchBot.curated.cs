@@ -5,7 +5,7 @@ using TwitchSpeaker.Enums;
 
 public partial class ConnectionHandler
 {
-    private async void SpeakGiftSubscription(ChatEvent chatEvent)
+    private async void SpeakGiftSubscription(SubGiftNotice chatEvent)
     {
         // The recipient is added before any settings check, so it is recorded even when alerts are
         // disabled or suppressed.
@@ -21,7 +21,7 @@ public partial class ConnectionHandler
         if (!settings.events.Subscriptions) return;
         if (chatEvent.IsSuppressed()) return;
 
-        string message = TextExtractor.GetText(chatEvent.GetChatLog());
+        string message = TextExtractor.GetText(chatEvent.GetPlan());
 
         ViewerInfo2 gifter = null;
         string gifterName;

@@ -143,19 +143,19 @@ public partial class ConnectionHandler {
         sessionInfo = new Fetcher(options);
 
         requestSink = new ApiClient(credentials.Endpoint);
-        outgoingQueue = new ChatClient2(Module.s<string>(316186989), requestSink);
+        outgoingQueue = new TwitchChatClient(Module.s<string>(316186989), requestSink);
         outgoingQueue.Connected += OnChatConnected;
         outgoingQueue.Closed += OnChatClosed;
-        outgoingQueue.AlertReceived += OnAlertReceived;
-        outgoingQueue.GiftReceived += OnGiftReceived;
+        outgoingQueue.MessageReceived += OnAlertReceived;
+        outgoingQueue.CheerReceived += OnGiftReceived;
         outgoingQueue.MembersJoined += OnMembersJoined;
         outgoingQueue.MembersLeft += OnMembersLeft;
-        outgoingQueue.MessageEventReceived += OnChatMessageEvent;
-        outgoingQueue.SourceChanged += OnChatEventSource;
-        outgoingQueue.HostReceived += OnHostEvent;
-        outgoingQueue.ChatEventReceived += OnChatEvent;
-        outgoingQueue.CheerReceived += OnCheerEvent;
-        outgoingQueue.ChatMessageReceived += HandleMessage;
+        outgoingQueue.RaidReceived += OnChatMessageEvent;
+        outgoingQueue.SubReceived += OnChatEventSource;
+        outgoingQueue.ResubReceived += OnHostEvent;
+        outgoingQueue.SubGiftReceived += OnChatEvent;
+        outgoingQueue.GiftBombReceived += OnCheerEvent;
+        outgoingQueue.ChatCleared += HandleMessage;
 
         connection = new ConnectionKeeper();
         connection.Connected += OnOpened;

@@ -15,7 +15,7 @@ public partial class ConnectionHandler
         await UpdateViewersAsync(queue, false);
     }
 
-    private async void OnResubscribe(HostEvent e)
+    private async void OnResubscribe(ResubNotice e)
     {
         // The channel is recorded before the settings checks, so it is added even when alerts or
         // speech are turned off.
@@ -32,13 +32,13 @@ public partial class ConnectionHandler
         if (!settings.events.Subscriptions)
             return;
 
-        var tier = TextExtractor.Extract(e.GetChatLog());
+        var tier = TextExtractor.Extract(e.GetPlan());
         string spokenName = GetDisplayName(viewer);
         // The emotes' places count from the start of the message as sent, so they are taken out
         // before it is trimmed or a word is removed.
         var message = e.GetMessage();
         if (!string.IsNullOrEmpty(message))
-            ApplyEmoteFilters(e.GetEmotes(), new List<BannedWord>(), ref message);
+            ApplyEmoteFilters(e.GetEmotes(), new List<CheerEmote>(), ref message);
         message = message.Trim();
 
         // A banned-word match empties the whole message, and every later filter is skipped once

@@ -10,7 +10,7 @@ public partial class ConnectionHandler
     private readonly RewardRedemptionStore retryPolicy;
     private readonly ProfileRepository clock;
     private readonly SpeechEngine heartbeat;
-    private readonly ChatClient2 outgoingQueue;
+    private readonly TwitchChatClient outgoingQueue;
     private readonly ApiClient requestSink;
     private readonly IWorker connection;
     private readonly IPauseState channel;

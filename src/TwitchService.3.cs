@@ -315,7 +315,7 @@ public partial class ConnectionHandler
 			return string.Format(format, arg0, arg1, arg2);
 		}
 
-		internal static Task SendTextAsync(ChatClient2 client, string message)
+		internal static Task SendTextAsync(TwitchChatClient client, string message)
 		{
 			return client.SendAsync(message);
 		}

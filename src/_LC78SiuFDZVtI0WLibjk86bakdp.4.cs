@@ -8,41 +8,41 @@ public partial class ConnectionHandler
 	/// Handles one incoming chat message in a fixed order: subscription tracking, viewer lookup,
 	/// chat commands, voice commands, then reading aloud or a not-allowed reply.
 	/// </summary>
-	private async void ProcessCommand(AlertSink message)
+	private async void ProcessCommand(ChatMessageEventArgs message)
 	{
-		ChatContext context = message._KmDedscD2d2MTIqRMMaWDLOdgGS();
-		if (context._LoeoDtXL6iyIT2BEIgM0a1hOlW7())
+		ChatMessage context = message.GetChatMessage();
+		if (context.IsSubscriber())
 		{
 			// Subscription membership is updated before any early return, so even skipped messages
 			// keep the set current.
-			this.subscribedChannels.Add(context._Qm3JcJqbaAlfNvwg2mgK0Ojy9WP().ToString());
+			this.subscribedChannels.Add(context.GetUserId().ToString());
 		}
 		else
 		{
-			this.subscribedChannels.Remove(context._Qm3JcJqbaAlfNvwg2mgK0Ojy9WP().ToString());
+			this.subscribedChannels.Remove(context.GetUserId().ToString());
 		}
-		if (context._bQXUfkub1kc1QTJbTep89aazoOO())
+		if (context.IsRedemption())
 		{
 			return;
 		}
 		ViewerInfo2 viewer = null;
-		if (!context._suSLeid7dYuKUov3HFGxBQnKwjl())
+		if (!context.IsAnonymousCheer())
 		{
 			// Viewer stays null when this lookup is skipped; every later branch that uses viewer
 			// returns earlier in that case.
-			viewer = await this.GetViewerAsync(context._Qm3JcJqbaAlfNvwg2mgK0Ojy9WP(), context._u0iHRACrvJ7RYkJCcfPK7tIqYMD(), context._f1h7SLPHQjWJquYXcbhy2Pgbc8(), context._Uasd3D9FaePSAJ2JI4zFzVy1Zir(), null).ConfigureAwait(continueOnCapturedContext: false);
+			viewer = await this.GetViewerAsync(context.GetUserId(), context.GetLogin(), context.GetDisplayName(), context.GetRole(), null).ConfigureAwait(continueOnCapturedContext: false);
 		}
-		if (context._K4AINzkblGJzZ9oCT1MA5Z7LyXAA())
+		if (context.IsCheer())
 		{
 			this.SpeakCheer(viewer, message);
 			return;
 		}
 		// From here on viewer has been looked up, so the branches below may dereference it.
-		if (context._suSLeid7dYuKUov3HFGxBQnKwjl())
+		if (context.IsAnonymousCheer())
 		{
 			return;
 		}
-		string text = context._hD7BljPEX4hXcO3L7OVdnHRvfNq().Trim();
+		string text = context.GetMessage().Trim();
 		if (text.StartsWith(Module.q<string>(309000790)))
 		{
 			// Chat commands run even when reading aloud is disabled.
@@ -122,11 +122,11 @@ public partial class ConnectionHandler
 		if (this.settings.IgnoreExclamation)
 		{
 			string firstChar = text.Substring(0, 1);
-			if (context._O5JDJ2pbJJ9C7cre9xZG439hzTO())
+			if (context.IsReply())
 			{
 				// Skips the leading name plus two separator characters; for a 5-character name,
 				// reading starts at index 7.
-				string rest = context._hD7BljPEX4hXcO3L7OVdnHRvfNq().Substring(context._jAmiNPIDzYLenoHfJzZRk1bcs3w().Length + 2);
+				string rest = context.GetMessage().Substring(context.GetReplyParentName().Length + 2);
 				if (string.IsNullOrEmpty(rest))
 				{
 					return;

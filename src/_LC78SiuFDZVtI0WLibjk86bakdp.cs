@@ -196,7 +196,7 @@ public partial class ConnectionHandler
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void HandleMessage(object sender, _J75Dww7L8mnm2koigCOJN2B7EAZ message)
+	private void HandleMessage(object sender, ChatClear message)
 	{
 		PlaybackFlags viewer = default(PlaybackFlags);
 		// Deleted messages are ignored entirely unless the stop-and-skip setting is on; no viewer

@@ -293,17 +293,17 @@ public class ChatTests : SpokenTexts
     {
         var api = new ApiClient("client");
         api.SetAccessToken(chat.Session.AccessToken);
-        var client = new ChatClient2("[316186989]", api);
-        var messages = new BlockingCollection<ChatContext>();
-        client.AlertReceived += (s, e) => messages.Add(e._KmDedscD2d2MTIqRMMaWDLOdgGS());
+        var client = new TwitchChatClient("[316186989]", api);
+        var messages = new BlockingCollection<ChatMessage>();
+        client.MessageReceived += (s, e) => messages.Add(e.GetChatMessage());
         client.ConnectAsync("client", chat.Session.AccessToken).Wait();
         try
         {
             chat.Say("@badges=vip/1;display-name=Bob;emotes=25:0-4;subscriber=1;user-id=42 :bob!bob@bob.tmi.twitch.tv PRIVMSG #streamer :\u0001ACTION Kappa waves\u0001\r\nPING :tmi.twitch.tv");
             Assert.True(messages.TryTake(out var message, 5000));
             Assert.Equal(new object[] { "42", "bob", "Bob", ViewerRole.Vip, true, true, "Kappa waves", 0 },
-                new object[] { message._Qm3JcJqbaAlfNvwg2mgK0Ojy9WP(), message._u0iHRACrvJ7RYkJCcfPK7tIqYMD(), message._f1h7SLPHQjWJquYXcbhy2Pgbc8(),
-                    message._Uasd3D9FaePSAJ2JI4zFzVy1Zir(), message._LoeoDtXL6iyIT2BEIgM0a1hOlW7(), message.IsAction, message._hD7BljPEX4hXcO3L7OVdnHRvfNq(), message.Emotes[0].Start });
+                new object[] { message.GetUserId(), message.GetLogin(), message.GetDisplayName(),
+                    message.GetRole(), message.IsSubscriber(), message.IsAction, message.GetMessage(), message.Emotes[0].Start });
             Assert.True(chat.Sent("PONG :tmi.twitch.tv"));
         }
         finally

@@ -9,7 +9,7 @@ using WebSocketSharp;
 /// account's own channel, answers PING, and raises one event for each kind of line the core
 /// handles. The address is a hidden string; the TWITCH_CHAT_URL setting overrides it.
 /// </summary>
-public class ChatClient2
+public class TwitchChatClient
 {
     private readonly string address;
     private readonly ApiClient api;
@@ -24,25 +24,25 @@ public class ChatClient2
     public event EventHandler Connected;
     public event EventHandler Closed;
     /// <summary>A chat message without bits.</summary>
-    public event EventHandler<AlertSink> AlertReceived;
+    public event EventHandler<ChatMessageEventArgs> MessageReceived;
     /// <summary>A chat message with bits (a cheer).</summary>
-    public event EventHandler<AlertSink> GiftReceived;
+    public event EventHandler<ChatMessageEventArgs> CheerReceived;
     public event EventHandler<List<ChannelMember>> MembersJoined;
     public event EventHandler<List<ChannelMember>> MembersLeft;
     /// <summary>A raid.</summary>
-    public event EventHandler<MessageEvent> MessageEventReceived;
+    public event EventHandler<RaidNotice> RaidReceived;
     /// <summary>A new subscription.</summary>
-    public event EventHandler<ChatEventSource> SourceChanged;
+    public event EventHandler<SubNotice> SubReceived;
     /// <summary>A resubscription.</summary>
-    public event EventHandler<HostEvent> HostReceived;
+    public event EventHandler<ResubNotice> ResubReceived;
     /// <summary>A gifted subscription.</summary>
-    public event EventHandler<ChatEvent> ChatEventReceived;
+    public event EventHandler<SubGiftNotice> SubGiftReceived;
     /// <summary>A gift bomb: several subscriptions gifted at once.</summary>
-    public event EventHandler<CheerEvent> CheerReceived;
+    public event EventHandler<GiftBombNotice> GiftBombReceived;
     /// <summary>A deleted message, or all of a viewer's messages cleared.</summary>
-    public event EventHandler<_J75Dww7L8mnm2koigCOJN2B7EAZ> ChatMessageReceived;
+    public event EventHandler<ChatClear> ChatCleared;
 
-    public ChatClient2(string address, ApiClient api)
+    public TwitchChatClient(string address, ApiClient api)
     {
         this.address = address;
         this.api = api;
@@ -131,19 +131,19 @@ public class ChatClient2
                 MembersJoined?.Invoke(this, line.Text.Split(' ').Select(name => new ChannelMember(name)).ToList());
                 break;
             case "PRIVMSG":
-                var message = new AlertSink(new ChatContext(line));
+                var message = new ChatMessageEventArgs(new ChatMessage(line));
                 if (line.Number("bits") > 0)
-                    GiftReceived?.Invoke(this, message);
+                    CheerReceived?.Invoke(this, message);
                 else
-                    AlertReceived?.Invoke(this, message);
+                    MessageReceived?.Invoke(this, message);
                 break;
             case "CLEARMSG":
-                ChatMessageReceived?.Invoke(this, new _J75Dww7L8mnm2koigCOJN2B7EAZ { Username = line.Tag("login"), StreamerUsername = line.Channel });
+                ChatCleared?.Invoke(this, new ChatClear { Username = line.Tag("login"), StreamerUsername = line.Channel });
                 break;
             case "CLEARCHAT":
                 // Without a viewer named the whole chat was cleared: no one viewer's speech to stop.
                 if (line.Text != "")
-                    ChatMessageReceived?.Invoke(this, new _J75Dww7L8mnm2koigCOJN2B7EAZ { Username = line.Text, StreamerUsername = line.Channel });
+                    ChatCleared?.Invoke(this, new ChatClear { Username = line.Text, StreamerUsername = line.Channel });
                 break;
             case "USERNOTICE":
                 HandleNotice(line);
@@ -157,25 +157,25 @@ public class ChatClient2
         switch (line.Tag("msg-id"))
         {
             case "sub":
-                SourceChanged?.Invoke(this, new ChatEventSource(line));
+                SubReceived?.Invoke(this, new SubNotice(line));
                 break;
             case "resub":
-                HostReceived?.Invoke(this, new HostEvent(line));
+                ResubReceived?.Invoke(this, new ResubNotice(line));
                 break;
             case "submysterygift":
             case "anonsubmysterygift":
                 bombGifts[gifter] = line.Number("msg-param-mass-gift-count");
-                CheerReceived?.Invoke(this, new CheerEvent(line));
+                GiftBombReceived?.Invoke(this, new GiftBombNotice(line));
                 break;
             case "subgift":
             case "anonsubgift":
                 bool inBomb = bombGifts.TryGetValue(gifter, out int left) && left > 0;
                 if (inBomb)
                     bombGifts[gifter] = left - 1;
-                ChatEventReceived?.Invoke(this, new ChatEvent(line, inBomb));
+                SubGiftReceived?.Invoke(this, new SubGiftNotice(line, inBomb));
                 break;
             case "raid":
-                MessageEventReceived?.Invoke(this, new MessageEvent(line));
+                RaidReceived?.Invoke(this, new RaidNotice(line));
                 break;
         }
     }
