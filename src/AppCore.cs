@@ -42,22 +42,22 @@ public partial class ConnectionHandler
   /// </summary>
   private async void LoadMessageItems()
   {
-    List<MessageItem> items = new List<MessageItem>();
+    List<EventSubSubscription> items = new List<EventSubSubscription>();
     string sourceText = lastEnvelope.UserId.ToString();
 
     // Every item type is built from the same source text, which is read only once.
-    items.Add(new KeywordItem(sourceText));
-    items.Add(new PhraseItem(sourceText));
-    items.Add(new PrefixItem(sourceText));
-    items.Add(new SuffixItem(sourceText));
-    items.Add(new EmoteItem(sourceText));
-    items.Add(new MentionItem(sourceText));
-    items.Add(new LinkItem(sourceText));
-    items.Add(new CommandItem(sourceText));
+    items.Add(new FollowSubscription(sourceText));
+    items.Add(new RewardAddSubscription(sourceText));
+    items.Add(new RewardUpdateSubscription(sourceText));
+    items.Add(new RewardRemoveSubscription(sourceText));
+    items.Add(new RedemptionAddSubscription(sourceText));
+    items.Add(new HypeTrainBeginSubscription(sourceText));
+    items.Add(new HypeTrainProgressSubscription(sourceText));
+    items.Add(new HypeTrainEndSubscription(sourceText));
 
     // Items are handed over before processing starts, so processing begins with the full set.
-    await channel.ProcessItemsAsync(items);
-    await channel.StartProcessing();
+    await channel.SubscribeAsync(items);
+    await channel.StartKeepaliveWatch();
   }
 
   /// <summary>

@@ -25,7 +25,7 @@ public partial class ConnectionHandler
 
     private void OnChannelConnected(object sender, EventArgs e) => OnConnected(sender, e);
 
-    private void OnChannelUpdated(object sender, RewardRemoval removal) => OnRewardRemoved(removal);
+    private void OnChannelUpdated(object sender, RewardRemovedEvent removal) => OnRewardRemoved(removal);
 
     private void OnBanRequested(object sender, BanRequest request) => OnUserBanned(sender, request);
 
@@ -47,7 +47,7 @@ public partial class ConnectionHandler
         public int State;
         public AsyncVoidMethodBuilder Builder;
         public ConnectionHandler Owner;
-        public RedemptionContext Input;
+        public RedemptionAddedEvent Input;
         private LoadStep context;
         private ViewerInfo2 result;
         private string key;
@@ -58,7 +58,7 @@ public partial class ConnectionHandler
     private sealed class LoadStep
     {
         public ConnectionHandler owner;
-        public RedemptionContext redemption;
+        public RedemptionAddedEvent redemption;
 
         public bool IsSameReward(Character reward) => reward.Id == GetDetail(GetPayload(redemption));
 
@@ -71,14 +71,14 @@ public partial class ConnectionHandler
 
     private sealed class RedemptionFilter
     {
-        public RewardRemoval redemption;
+        public RewardRemovedEvent redemption;
 
         public bool Matches(Character reward) => reward.Id == redemption.GetId();
     }
 
     private sealed class RedemptionSourceFilter
     {
-        public RedemptionSource source;
+        public RewardUpdatedEvent source;
 
         public bool Matches(Character reward) => reward.Id == source.GetId();
     }

@@ -97,5 +97,5 @@ public partial class ConnectionHandler
 
     private static bool IsConnected(TwitchChatClient chat) => chat.IsConnected();
     private static bool IsEventSourceOpen(IWorker pubSub) => pubSub.IsConnected;
-    private static bool IsChatSourceClosed(IPauseState events) => events.IsConnected();
+    private static bool IsChatSourceClosed(TwitchEventSubClient events) => events.IsConnected();
 }

@@ -10,7 +10,7 @@ public partial class ConnectionHandler
 	/// <summary>
 	/// Async void: exceptions thrown here cannot be awaited by the caller.
 	/// </summary>
-	private async void OnHypeTrainEnded(AlertRequest request)
+	private async void OnHypeTrainEnded(HypeTrainEndEvent request)
 	{
 		if (settings.Enabled == false)
 		{
@@ -80,7 +80,7 @@ public partial class ConnectionHandler
 		}
 	}
 
-	private async void OnHypeTrainProgress(ChatContext2 chat)
+	private async void OnHypeTrainProgress(HypeTrainProgressEvent chat)
 	{
 		if (settings.Enabled == false)
 		{
@@ -97,7 +97,7 @@ public partial class ConnectionHandler
 			return;
 		}
 
-		var user = chat.GetUser();
+		var user = chat.GetLastContributor();
 		var viewer = await GetViewerAsync(user.GetId(), user.GetLogin(), user.GetName(), default(ViewerRole), null);
 
 		// TryAdd keeps the first entry per viewer id, so the count read elsewhere is distinct
@@ -164,7 +164,7 @@ public partial class ConnectionHandler
 		}
 	}
 
-	private async void OnRewardAdded(RewardSelection e)
+	private async void OnRewardAdded(RewardAddedEvent e)
 	{
 		var xD = settings.channelPoints.Rewards.FirstOrDefault(x => x.Id == e.Id);
 

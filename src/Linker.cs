@@ -3,29 +3,29 @@ using System.Linq;
 
 public partial class ConnectionHandler
 {
-    internal static string FirstText(RedemptionContext context)
+    internal static string FirstText(RedemptionAddedEvent context)
     {
-        return context.GetFirstText();
+        return context.GetUserLogin();
     }
 
-    internal static string SecondText(RedemptionContext context)
+    internal static string SecondText(RedemptionAddedEvent context)
     {
-        return context.GetSecondText();
+        return context.GetUserName();
     }
 
-    internal static RedemptionPayload GetPayload(RedemptionContext context)
+    internal static RedeemedReward GetPayload(RedemptionAddedEvent context)
     {
-        return context.GetPayload();
+        return context.GetReward();
     }
 
-    internal static string GetPayloadText(RedemptionPayload payload)
+    internal static string GetPayloadText(RedeemedReward payload)
     {
-        return payload.GetText();
+        return payload.GetTitle();
     }
 
-    internal static int GetPayloadCount(RedemptionPayload payload)
+    internal static int GetPayloadCount(RedeemedReward payload)
     {
-        return payload.GetCount();
+        return payload.GetCost();
     }
 
     internal static string FormatText(string format, object arg0, object arg1, object arg2)
@@ -33,14 +33,14 @@ public partial class ConnectionHandler
         return string.Format(format, arg0, arg1, arg2);
     }
 
-    internal static string GetLabel(RedemptionContext context)
+    internal static string GetLabel(RedemptionAddedEvent context)
     {
-        return context.GetLabel();
+        return context.GetId();
     }
 
-    internal static string GetDetail(RedemptionPayload payload)
+    internal static string GetDetail(RedeemedReward payload)
     {
-        return payload.GetDetail();
+        return payload.GetId();
     }
 
     internal static string GetTitle(ChannelResponse response)
@@ -63,9 +63,9 @@ public partial class ConnectionHandler
         return response.UserInput;
     }
 
-    internal static string GetIdentifier(RedemptionContext context)
+    internal static string GetIdentifier(RedemptionAddedEvent context)
     {
-        return context.GetIdentifier();
+        return context.GetUserInput();
     }
 
     internal static string JoinStrings(string[] values)
@@ -88,17 +88,17 @@ public partial class ConnectionHandler
         return first + second;
     }
 
-    internal static int GetCost(RedemptionSource record)
+    internal static int GetCost(RewardUpdatedEvent record)
     {
         return record.GetCost();
     }
 
-    internal static string GetName(RedemptionSource record)
+    internal static string GetName(RewardUpdatedEvent record)
     {
-        return record.GetName();
+        return record.GetTitle();
     }
 
-    internal static bool HasUserInput(RedemptionSource record)
+    internal static bool HasUserInput(RewardUpdatedEvent record)
     {
         return record.HasUserInput();
     }
@@ -107,7 +107,7 @@ public partial class ConnectionHandler
     /// Drops the stored reward matching a removal notice. The reward is taken out of the settings
     /// and saved before RewardRemoved is raised, so listeners see the list already without it.
     /// </summary>
-    private async void OnRewardRemoved(RewardRemoval removal)
+    private async void OnRewardRemoved(RewardRemovedEvent removal)
     {
         RedemptionFilter filter = new RedemptionFilter();
         filter.redemption = removal;
@@ -134,7 +134,7 @@ public partial class ConnectionHandler
     /// Refreshes cost, name and input flag of the matching stored reward. Other fields are left as
     /// they are.
     /// </summary>
-    private async void OnRewardUpdated(RedemptionSource source)
+    private async void OnRewardUpdated(RewardUpdatedEvent source)
     {
         RedemptionSourceFilter filter = new RedemptionSourceFilter();
         filter.source = source;

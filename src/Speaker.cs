@@ -22,7 +22,7 @@ public partial class ConnectionHandler
     /// <param name="viewer">
     /// The user followed the channel.
     /// </param>
-    private async void Follows(ViewerInfo viewer)
+    private async void Follows(EventSubUser viewer)
     {
         // Disabled speaker or disabled follow alerts drop the event before the follower is
         // recorded, so a later follow can still be announced once alerts are on.
@@ -93,7 +93,7 @@ public partial class ConnectionHandler
     /// <param name="data">
     /// The hype train started info.
     /// </param>
-    private async void HypeTrainStarted(AlertData data)
+    private async void HypeTrainStarted(HypeTrainBeginEvent data)
     {
         if (!settings.Enabled)
             return;
@@ -101,7 +101,7 @@ public partial class ConnectionHandler
         if (!settings.events.HypeTrain)
             return;
 
-        ViewerInfo conductorProfile = data.GetProfile();
+        EventSubUser conductorProfile = data.GetLastContributor();
 
         ViewerInfo2 conductor = await GetViewerAsync(conductorProfile.GetId(),
                                                      conductorProfile.GetLogin(),
@@ -113,20 +113,20 @@ public partial class ConnectionHandler
         pendingRequests.Clear();
         pendingRequests.TryAdd(conductor.Id, conductor);
 
-        // Fraction of the level already complete, e.g. duration 30 over source length 120 gives
-        // 0.25; a zero source length yields Infinity or NaN rather than an exception, because this
+        // Fraction of the level already complete, e.g. progress 30 over goal 120 gives
+        // 0.25; a zero goal yields Infinity or NaN rather than an exception, because this
         // is double division.
-        _queueTime = (double)data.GetDuration() / (double)data.GetSourceLength();
+        _queueTime = (double)data.GetProgress() / (double)data.GetGoal();
 
         // Interlocked keeps the level write atomic for readers on other threads.
-        Interlocked.Exchange(ref _messagesPlaying, data.GetAmount());
+        Interlocked.Exchange(ref _messagesPlaying, data.GetLevel());
 
-        RaiseMessageReceived("", string.Format("", (object)_queueTime, (object)data.GetAmount()));
+        RaiseMessageReceived("", string.Format("", (object)_queueTime, (object)data.GetLevel()));
 
         if (!settings.events.Speak)
             return;
 
-        var level = new IdMessage<int, string>(data.GetAmount(),
+        var level = new IdMessage<int, string>(data.GetLevel(),
                                                _queueTime.ToString(""));
 
         string text = TemplateFormatter.Format(

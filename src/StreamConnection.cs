@@ -152,9 +152,9 @@ public partial class ConnectionHandler
 			return b.IsRunning();
 		}
 
-		internal static bool IsPaused(IPauseState b)
+		internal static bool IsPaused(TwitchEventSubClient b)
 		{
-			return b.IsPaused();
+			return b.IsConnectedOrDropped();
 		}
 	}
 

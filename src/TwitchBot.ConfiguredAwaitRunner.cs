@@ -312,7 +312,7 @@ public partial class ConnectionHandler
             Builder.SetStateMachine(stateMachine);
         }
 
-        internal static string GetUserId(RedemptionContext redemption)
+        internal static string GetUserId(RedemptionAddedEvent redemption)
         {
             return redemption.GetUserId();
         }

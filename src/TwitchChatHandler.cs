@@ -166,18 +166,18 @@ public partial class ConnectionHandler {
         connection.BanRequested += OnBanRequested;
         connection.TimeoutRequested += OnTimeoutRequested;
 
-        channel = new IPauseState(requestSink);
+        channel = new TwitchEventSubClient(requestSink);
         channel.Connected += OnChannelConnected;
         channel.Closed += OnClosed;
         channel.Started += OnStartedAsync;
-        channel.MessageReceived += OnMessageAsync;
-        channel.SubscriptionReceived += HandleSubscriptionAsync;
-        channel.Deleted += OnDeletedAsync;
-        channel.ChannelUpdated += OnChannelUpdated;
-        channel.RaidReceived += HandleRaidAsync;
-        channel.BitsReceived += HandleBitsAsync;
-        channel.GiftReceived += HandleGiftAsync;
-        channel.HostReceived += HandleHostAsync;
+        channel.FollowReceived += OnMessageAsync;
+        channel.RewardAdded += HandleSubscriptionAsync;
+        channel.RewardUpdated += OnDeletedAsync;
+        channel.RewardRemoved += OnChannelUpdated;
+        channel.RewardRedeemed += HandleRaidAsync;
+        channel.HypeTrainBegan += HandleBitsAsync;
+        channel.HypeTrainProgressed += HandleGiftAsync;
+        channel.HypeTrainEnded += HandleHostAsync;
 
         keepAliveTimer = new System.Timers.Timer();
         // Single-shot: it fires once per session and is rearmed only when the next session

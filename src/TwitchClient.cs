@@ -13,7 +13,7 @@ public partial class ConnectionHandler
     private readonly TwitchChatClient outgoingQueue;
     private readonly ApiClient requestSink;
     private readonly IWorker connection;
-    private readonly IPauseState channel;
+    private readonly TwitchEventSubClient channel;
     /// <summary>
     /// Not readonly, unlike the other timers, so this one can be reassigned after construction.
     /// </summary>

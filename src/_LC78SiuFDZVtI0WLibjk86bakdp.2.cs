@@ -18,12 +18,12 @@ public partial class ConnectionHandler
 		stateMachine.Builder.Start(ref stateMachine);
 	}
 
-	private void HandleSubscriptionAsync(object sender, RewardSelection e)
+	private void HandleSubscriptionAsync(object sender, RewardAddedEvent e)
 	{
 		OnRewardAdded(e);
 	}
 
-	private void HandleRaidAsync(object sender, RedemptionContext e)
+	private void HandleRaidAsync(object sender, RedemptionAddedEvent e)
 	{
 		ConfiguredAwaitRunner stateMachine = default(ConfiguredAwaitRunner);
 		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
@@ -163,17 +163,17 @@ public partial class ConnectionHandler
 		}
 	}
 
-	private void HandleBitsAsync(object sender, AlertData e)
+	private void HandleBitsAsync(object sender, HypeTrainBeginEvent e)
 	{
 		HypeTrainStarted(e);
 	}
 
-	private void HandleGiftAsync(object sender, ChatContext2 e)
+	private void HandleGiftAsync(object sender, HypeTrainProgressEvent e)
 	{
 		OnHypeTrainProgress(e);
 	}
 
-	private void HandleHostAsync(object sender, AlertRequest e)
+	private void HandleHostAsync(object sender, HypeTrainEndEvent e)
 	{
 		OnHypeTrainEnded(e);
 	}

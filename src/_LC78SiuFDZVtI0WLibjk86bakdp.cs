@@ -239,12 +239,12 @@ public partial class ConnectionHandler
 		}
 	}
 
-	private void OnMessageAsync(object sender, ViewerInfo info)
+	private void OnMessageAsync(object sender, EventSubUser info)
 	{
 		Follows(info);
 	}
 
-	private void OnDeletedAsync(object sender, RedemptionSource source)
+	private void OnDeletedAsync(object sender, RewardUpdatedEvent source)
 	{
 		OnRewardUpdated(source);
 	}

@@ -18,7 +18,7 @@ public class EventSubCollection : ICollectionFixture<ChatServer> { }
 public class EventSubTests : IDisposable
 {
     private readonly ChatServer server;
-    private readonly IPauseState channel;
+    private readonly TwitchEventSubClient channel;
     private readonly ManualResetEventSlim started = new ManualResetEventSlim();
 
     public EventSubTests(ChatServer server)
@@ -26,12 +26,12 @@ public class EventSubTests : IDisposable
         this.server = server;
         var api = new ApiClient("client");
         api.SetAccessToken(server.Session.AccessToken);
-        channel = new IPauseState(api);
+        channel = new TwitchEventSubClient(api);
         // What the core does once the session is open: subscribe it, then watch its keepalives.
         channel.Started += async (s, e) =>
         {
-            await channel.ProcessItemsAsync(new List<MessageItem> { new KeywordItem("1"), new EmoteItem("1") });
-            await channel.StartProcessing();
+            await channel.SubscribeAsync(new List<EventSubSubscription> { new FollowSubscription("1"), new RedemptionAddSubscription("1") });
+            await channel.StartKeepaliveWatch();
             started.Set();
         };
     }
@@ -50,14 +50,14 @@ public class EventSubTests : IDisposable
     [Fact]
     public void SubscribedEventsArriveWithTheirViewersAcrossAReconnect()
     {
-        var follows = new BlockingCollection<ViewerInfo>();
-        var redemptions = new BlockingCollection<RedemptionContext>();
-        channel.MessageReceived += (s, e) => follows.Add(e);
-        channel.RaidReceived += (s, e) => redemptions.Add(e);
+        var follows = new BlockingCollection<EventSubUser>();
+        var redemptions = new BlockingCollection<RedemptionAddedEvent>();
+        channel.FollowReceived += (s, e) => follows.Add(e);
+        channel.RewardRedeemed += (s, e) => redemptions.Add(e);
         Connect();
 
         server.Post("twitch-eventsub", "{'type':'channel.follow','event':{'user_id':'7','user_login':'ann','user_name':'Ann'}}".Replace('\'', '"'));
-        Assert.True(follows.TryTake(out ViewerInfo follower, 5000));
+        Assert.True(follows.TryTake(out EventSubUser follower, 5000));
         Assert.Equal(new[] { "7", "ann", "Ann" }, new[] { follower.GetId(), follower.GetLogin(), follower.GetDisplayName() });
 
         // The session moves to a new connection with its subscriptions; it is not started again.
@@ -66,9 +66,9 @@ public class EventSubTests : IDisposable
         Thread.Sleep(1000);
         server.Post("twitch-eventsub", ("{'type':'channel.channel_points_custom_reward_redemption.add','event':{'id':'r1','user_id':'7','user_login':'ann',"
             + "'user_name':'Ann','user_input':'hello there','reward':{'id':'w1','title':'Say it','cost':50}}}").Replace('\'', '"'));
-        Assert.True(redemptions.TryTake(out RedemptionContext redemption, 5000));
-        Assert.Equal(new object[] { "7", "r1", "hello there", "w1", "Say it", 50 }, new object[] { redemption.GetUserId(), redemption.GetLabel(),
-            redemption.GetIdentifier(), redemption.GetPayload().GetDetail(), redemption.GetPayload().GetText(), redemption.GetPayload().GetCount() });
+        Assert.True(redemptions.TryTake(out RedemptionAddedEvent redemption, 5000));
+        Assert.Equal(new object[] { "7", "r1", "hello there", "w1", "Say it", 50 }, new object[] { redemption.GetUserId(), redemption.GetId(),
+            redemption.GetUserInput(), redemption.GetReward().GetId(), redemption.GetReward().GetTitle(), redemption.GetReward().GetCost() });
         Assert.False(redemptions.TryTake(out _, 500));
         Assert.False(started.IsSet);
         Assert.True(channel.IsConnected());

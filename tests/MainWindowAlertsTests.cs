@@ -75,7 +75,7 @@ public class MainWindowAlertsTests
             Assert.Equal(2, list.Items.Count);
 
             // A follow, handed to the core as its channel client hands it on, speaks the one text left on.
-            MainWindowAlertsSpeech.Hand(services, "OnMessageAsync", new ViewerInfo(JObject.Parse("{'user_id':'71','user_login':'ann','user_name':'Ann'}")));
+            MainWindowAlertsSpeech.Hand(services, "OnMessageAsync", new EventSubUser(JObject.Parse("{'user_id':'71','user_login':'ann','user_name':'Ann'}")));
             var request = MainWindowAlertsSpeech.Spoken(services, spoken, "Ann is here");
             Assert.Equal("English_(Great_Britain)", request.VoiceName);
         }, settings =>
@@ -199,9 +199,9 @@ static class MainWindowAlertsSpeech
         run.Wait();
     }
 
-    public static RedemptionContext Redemption(string reward, string input)
+    public static RedemptionAddedEvent Redemption(string reward, string input)
     {
-        return new RedemptionContext(JObject.Parse("{'id':'" + Guid.NewGuid() + "','user_id':'72','user_login':'cid','user_name':'Cid','user_input':'"
+        return new RedemptionAddedEvent(JObject.Parse("{'id':'" + Guid.NewGuid() + "','user_id':'72','user_login':'cid','user_name':'Cid','user_input':'"
             + input + "','reward':{'id':'" + reward + "','title':'any','cost':1}}"));
     }
 

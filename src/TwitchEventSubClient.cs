@@ -14,7 +14,7 @@ using WebSocketCloseStatus = System.Net.WebSockets.WebSocketCloseStatus;
 /// reconnect message moves the session to a new connection, keeping its subscriptions. The
 /// address is TWITCH_EVENTSUB_URL when set.
 /// </summary>
-public class IPauseState
+public class TwitchEventSubClient
 {
     private const string Address = "wss://eventsub.wss.twitch.tv/ws";
     private readonly ApiClient api;
@@ -31,23 +31,23 @@ public class IPauseState
     /// <summary>The session is open: subscriptions may be made for it.</summary>
     public event EventHandler Started;
     /// <summary>A follow.</summary>
-    public event EventHandler<ViewerInfo> MessageReceived;
+    public event EventHandler<EventSubUser> FollowReceived;
     /// <summary>A custom reward added.</summary>
-    public event EventHandler<RewardSelection> SubscriptionReceived;
+    public event EventHandler<RewardAddedEvent> RewardAdded;
     /// <summary>A custom reward updated.</summary>
-    public event EventHandler<RedemptionSource> Deleted;
+    public event EventHandler<RewardUpdatedEvent> RewardUpdated;
     /// <summary>A custom reward removed.</summary>
-    public event EventHandler<RewardRemoval> ChannelUpdated;
+    public event EventHandler<RewardRemovedEvent> RewardRemoved;
     /// <summary>A custom reward redeemed.</summary>
-    public event EventHandler<RedemptionContext> RaidReceived;
+    public event EventHandler<RedemptionAddedEvent> RewardRedeemed;
     /// <summary>A hype train begun.</summary>
-    public event EventHandler<AlertData> BitsReceived;
+    public event EventHandler<HypeTrainBeginEvent> HypeTrainBegan;
     /// <summary>A hype train's progress.</summary>
-    public event EventHandler<ChatContext2> GiftReceived;
+    public event EventHandler<HypeTrainProgressEvent> HypeTrainProgressed;
     /// <summary>A hype train ended.</summary>
-    public event EventHandler<AlertRequest> HostReceived;
+    public event EventHandler<HypeTrainEndEvent> HypeTrainEnded;
 
-    public IPauseState(ApiClient api)
+    public TwitchEventSubClient(ApiClient api)
     {
         this.api = api;
         keepalive.Elapsed += (sender, e) => socket?.CloseAsync();
@@ -59,7 +59,7 @@ public class IPauseState
     }
 
     /// <summary>Whether the connection is open, or dropped without being asked to close.</summary>
-    public bool IsPaused()
+    public bool IsConnectedOrDropped()
     {
         return IsConnected() || dropped;
     }
@@ -79,9 +79,9 @@ public class IPauseState
     }
 
     /// <summary>Subscribes the session to each event; one refused is logged and the rest still made.</summary>
-    public async Task ProcessItemsAsync(List<MessageItem> items)
+    public async Task SubscribeAsync(List<EventSubSubscription> items)
     {
-        foreach (MessageItem item in items)
+        foreach (EventSubSubscription item in items)
         {
             var subscription = new JObject
             {
@@ -102,7 +102,7 @@ public class IPauseState
     }
 
     /// <summary>Starts the keepalive watch: from now on a silent connection is closed.</summary>
-    public Task StartProcessing()
+    public Task StartKeepaliveWatch()
     {
         watching = true;
         keepalive.Start();
@@ -171,28 +171,28 @@ public class IPauseState
         switch (type)
         {
             case "channel.follow":
-                MessageReceived?.Invoke(this, new ViewerInfo(data));
+                FollowReceived?.Invoke(this, new EventSubUser(data));
                 break;
             case "channel.channel_points_custom_reward.add":
-                SubscriptionReceived?.Invoke(this, new RewardSelection(data));
+                RewardAdded?.Invoke(this, new RewardAddedEvent(data));
                 break;
             case "channel.channel_points_custom_reward.update":
-                Deleted?.Invoke(this, new RedemptionSource(data));
+                RewardUpdated?.Invoke(this, new RewardUpdatedEvent(data));
                 break;
             case "channel.channel_points_custom_reward.remove":
-                ChannelUpdated?.Invoke(this, new RewardRemoval(data));
+                RewardRemoved?.Invoke(this, new RewardRemovedEvent(data));
                 break;
             case "channel.channel_points_custom_reward_redemption.add":
-                RaidReceived?.Invoke(this, new RedemptionContext(data));
+                RewardRedeemed?.Invoke(this, new RedemptionAddedEvent(data));
                 break;
             case "channel.hype_train.begin":
-                BitsReceived?.Invoke(this, new AlertData(data));
+                HypeTrainBegan?.Invoke(this, new HypeTrainBeginEvent(data));
                 break;
             case "channel.hype_train.progress":
-                GiftReceived?.Invoke(this, new ChatContext2(data));
+                HypeTrainProgressed?.Invoke(this, new HypeTrainProgressEvent(data));
                 break;
             case "channel.hype_train.end":
-                HostReceived?.Invoke(this, new AlertRequest());
+                HypeTrainEnded?.Invoke(this, new HypeTrainEndEvent());
                 break;
         }
     }

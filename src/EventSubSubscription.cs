@@ -4,13 +4,13 @@ using Newtonsoft.Json.Linq;
 /// A subscription the channel client asks EventSub for: its type, version and condition, the
 /// broadcaster's user id. The eight kinds below are the events the core hooks on the channel.
 /// </summary>
-public class MessageItem
+public class EventSubSubscription
 {
     public readonly string Type;
     public readonly string Version;
     public readonly JObject Condition;
 
-    public MessageItem(string type, string version, string broadcasterId)
+    public EventSubSubscription(string type, string version, string broadcasterId)
     {
         Type = type;
         Version = version;
@@ -19,58 +19,58 @@ public class MessageItem
 }
 
 /// <summary>Follows: version 2 also names a moderator of the channel, here the broadcaster.</summary>
-public class KeywordItem : MessageItem
+public class FollowSubscription : EventSubSubscription
 {
-    public KeywordItem(string broadcasterId) : base("channel.follow", "2", broadcasterId)
+    public FollowSubscription(string broadcasterId) : base("channel.follow", "2", broadcasterId)
     {
         Condition["moderator_user_id"] = broadcasterId;
     }
 }
 
-public class PhraseItem : MessageItem
+public class RewardAddSubscription : EventSubSubscription
 {
-    public PhraseItem(string broadcasterId) : base("channel.channel_points_custom_reward.add", "1", broadcasterId) { }
+    public RewardAddSubscription(string broadcasterId) : base("channel.channel_points_custom_reward.add", "1", broadcasterId) { }
 }
 
-public class PrefixItem : MessageItem
+public class RewardUpdateSubscription : EventSubSubscription
 {
-    public PrefixItem(string broadcasterId) : base("channel.channel_points_custom_reward.update", "1", broadcasterId) { }
+    public RewardUpdateSubscription(string broadcasterId) : base("channel.channel_points_custom_reward.update", "1", broadcasterId) { }
 }
 
-public class SuffixItem : MessageItem
+public class RewardRemoveSubscription : EventSubSubscription
 {
-    public SuffixItem(string broadcasterId) : base("channel.channel_points_custom_reward.remove", "1", broadcasterId) { }
+    public RewardRemoveSubscription(string broadcasterId) : base("channel.channel_points_custom_reward.remove", "1", broadcasterId) { }
 }
 
-public class EmoteItem : MessageItem
+public class RedemptionAddSubscription : EventSubSubscription
 {
-    public EmoteItem(string broadcasterId) : base("channel.channel_points_custom_reward_redemption.add", "1", broadcasterId) { }
+    public RedemptionAddSubscription(string broadcasterId) : base("channel.channel_points_custom_reward_redemption.add", "1", broadcasterId) { }
 }
 
-public class MentionItem : MessageItem
+public class HypeTrainBeginSubscription : EventSubSubscription
 {
-    public MentionItem(string broadcasterId) : base("channel.hype_train.begin", "1", broadcasterId) { }
+    public HypeTrainBeginSubscription(string broadcasterId) : base("channel.hype_train.begin", "1", broadcasterId) { }
 }
 
-public class LinkItem : MessageItem
+public class HypeTrainProgressSubscription : EventSubSubscription
 {
-    public LinkItem(string broadcasterId) : base("channel.hype_train.progress", "1", broadcasterId) { }
+    public HypeTrainProgressSubscription(string broadcasterId) : base("channel.hype_train.progress", "1", broadcasterId) { }
 }
 
-public class CommandItem : MessageItem
+public class HypeTrainEndSubscription : EventSubSubscription
 {
-    public CommandItem(string broadcasterId) : base("channel.hype_train.end", "1", broadcasterId) { }
+    public HypeTrainEndSubscription(string broadcasterId) : base("channel.hype_train.end", "1", broadcasterId) { }
 }
 
 /// <summary>
 /// A viewer named in an event by user_id, user_login and user_name (Twitch's display name): a
 /// follower, or the last contributor to a hype train.
 /// </summary>
-public class ViewerInfo
+public class EventSubUser
 {
     private readonly JToken user;
 
-    public ViewerInfo(JToken user)
+    public EventSubUser(JToken user)
     {
         this.user = user;
     }
@@ -82,14 +82,14 @@ public class ViewerInfo
 }
 
 /// <summary>A custom reward added to the channel.</summary>
-public class RewardSelection
+public class RewardAddedEvent
 {
     public string Id { get; }
     public string Title { get; }
     public int Cost { get; }
     public bool IsUserInputRequired { get; }
 
-    public RewardSelection(JToken reward)
+    public RewardAddedEvent(JToken reward)
     {
         Id = (string)reward["id"];
         Title = (string)reward["title"];
@@ -99,27 +99,27 @@ public class RewardSelection
 }
 
 /// <summary>A custom reward of the channel as it stands after an update.</summary>
-public class RedemptionSource
+public class RewardUpdatedEvent
 {
     private readonly JToken reward;
 
-    public RedemptionSource(JToken reward)
+    public RewardUpdatedEvent(JToken reward)
     {
         this.reward = reward;
     }
 
     public string GetId() => (string)reward["id"];
-    public string GetName() => (string)reward["title"];
+    public string GetTitle() => (string)reward["title"];
     public int GetCost() => (int)reward["cost"];
     public bool HasUserInput() => (bool)reward["is_user_input_required"];
 }
 
 /// <summary>A custom reward removed from the channel.</summary>
-public class RewardRemoval
+public class RewardRemovedEvent
 {
     private readonly JToken reward;
 
-    public RewardRemoval(JToken reward)
+    public RewardRemovedEvent(JToken reward)
     {
         this.reward = reward;
     }
@@ -131,71 +131,71 @@ public class RewardRemoval
 /// A viewer's redemption of a custom reward: who (user_id, user_login, user_name), its id, the
 /// viewer's input and the reward.
 /// </summary>
-public class RedemptionContext
+public class RedemptionAddedEvent
 {
     private readonly JToken redemption;
 
-    public RedemptionContext(JToken redemption)
+    public RedemptionAddedEvent(JToken redemption)
     {
         this.redemption = redemption;
     }
 
     public string GetUserId() => (string)redemption["user_id"];
-    public string GetFirstText() => (string)redemption["user_login"];
-    public string GetSecondText() => (string)redemption["user_name"];
-    public string GetLabel() => (string)redemption["id"];
-    public string GetIdentifier() => (string)redemption["user_input"];
-    public RedemptionPayload GetPayload() => new RedemptionPayload(redemption["reward"]);
+    public string GetUserLogin() => (string)redemption["user_login"];
+    public string GetUserName() => (string)redemption["user_name"];
+    public string GetId() => (string)redemption["id"];
+    public string GetUserInput() => (string)redemption["user_input"];
+    public RedeemedReward GetReward() => new RedeemedReward(redemption["reward"]);
 }
 
 /// <summary>The reward a redemption is for: id, title and cost.</summary>
-public class RedemptionPayload
+public class RedeemedReward
 {
     private readonly JToken reward;
 
-    public RedemptionPayload(JToken reward)
+    public RedeemedReward(JToken reward)
     {
         this.reward = reward;
     }
 
-    public string GetDetail() => (string)reward["id"];
-    public string GetText() => (string)reward["title"];
-    public int GetCount() => (int)reward["cost"];
+    public string GetId() => (string)reward["id"];
+    public string GetTitle() => (string)reward["title"];
+    public int GetCost() => (int)reward["cost"];
 }
 
 /// <summary>A hype train begun: its level, the points toward the next level and the goal.</summary>
-public class AlertData
+public class HypeTrainBeginEvent
 {
     private readonly JToken train;
 
-    public AlertData(JToken train)
+    public HypeTrainBeginEvent(JToken train)
     {
         this.train = train;
     }
 
-    public ViewerInfo GetProfile() => new ViewerInfo(train["last_contribution"]);
-    public int GetAmount() => (int)train["level"];
-    public int GetDuration() => (int)train["progress"];
-    public int GetSourceLength() => (int)train["goal"];
+    public EventSubUser GetLastContributor() => new EventSubUser(train["last_contribution"]);
+    public int GetLevel() => (int)train["level"];
+    public int GetProgress() => (int)train["progress"];
+    public int GetGoal() => (int)train["goal"];
 }
 
 /// <summary>A hype train's progress: its level, the points toward the next level and the goal.</summary>
-public class ChatContext2
+public class HypeTrainProgressEvent
 {
     private readonly JToken train;
 
-    public ChatContext2(JToken train)
+    public HypeTrainProgressEvent(JToken train)
     {
         this.train = train;
     }
 
-    public ViewerInfo GetUser() => new ViewerInfo(train["last_contribution"]);
+    public EventSubUser GetLastContributor() => new EventSubUser(train["last_contribution"]);
     public int GetLevel() => (int)train["level"];
     public int GetProgress() => (int)train["progress"];
     public int GetGoal() => (int)train["goal"];
 }
 
 /// <summary>A hype train ended; its handler speaks the level and contributors it counted itself.</summary>
-public class AlertRequest
+public class HypeTrainEndEvent
 {
 }
