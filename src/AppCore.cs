@@ -70,7 +70,7 @@ public partial class ConnectionHandler
       return;
     }
 
-    ViewerInfo2 viewer = await GetViewerAsync(contribution.GetUserId(), contribution.GetLogin(), contribution.GetUserName(), ViewerRole.Viewer, null).ConfigureAwait(false);
+    Viewer viewer = await GetViewerAsync(contribution.GetUserId(), contribution.GetLogin(), contribution.GetUserName(), ViewerRole.Viewer, null).ConfigureAwait(false);
 
     RaiseMessageReceived(Module.p<string>(1162081682), string.Format(Module.p<string>(509838647), contribution.GetDescription(), contribution.GetUserName(), contribution.GetAmount()));
 

@@ -11,7 +11,7 @@ public partial class ConnectionHandler
     /// command word itself and args[1] picks the subcommand. When reply is false the change is
     /// still applied, but no confirmation or usage text is queued.
     /// </summary>
-    private void HandleCommand(ViewerInfo2 user, string message, bool reply = true)
+    private void HandleCommand(Viewer user, string message, bool reply = true)
     {
         // Roles are compared by their numeric value, so only roles numbered 3 or higher may run
         // subcommands. Lower roles are dropped before anything is logged.

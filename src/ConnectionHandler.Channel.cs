@@ -49,9 +49,9 @@ public partial class ConnectionHandler
         public ConnectionHandler Owner;
         public RedemptionAddedEvent Input;
         private LoadStep context;
-        private ViewerInfo2 result;
+        private Viewer result;
         private string key;
-        private ConfiguredTaskAwaitable<ViewerInfo2>.ConfiguredTaskAwaiter channelAwaiter;
+        private ConfiguredTaskAwaitable<Viewer>.ConfiguredTaskAwaiter channelAwaiter;
         private ConfiguredTaskAwaitable<ChannelResponse>.ConfiguredTaskAwaiter responseAwaiter;
     }
 

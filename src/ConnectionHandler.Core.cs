@@ -29,7 +29,7 @@ public partial class ConnectionHandler
     /// The viewer as the cache holds them, added or refreshed from what the event carries; the
     /// subscriber flag comes from the ids seen subscribed in chat.
     /// </summary>
-    private Task<ViewerInfo2> GetViewerAsync(string id, string login, string name, ViewerRole role = default(ViewerRole), object state = null)
+    private Task<Viewer> GetViewerAsync(string id, string login, string name, ViewerRole role = default(ViewerRole), object state = null)
     {
         return Task.FromResult(cache.UpsertViewer(new ConfigSource { UserId = id, Login = login, DisplayName = name, Role = role, IsSubscribed = subscribedChannels.Contains(id) }));
     }
@@ -86,7 +86,7 @@ public partial class ConnectionHandler
     private static void EmitSourceStatus(IWorker pubSub, string token) => pubSub.SendStatusReport(token);
     private static string GetViewerId(CacheItemArgs account) => account.UserId;
     /// <summary>A chat member not yet known has only a login: Twitch is asked by that.</summary>
-    private static string GetViewerId(ViewerInfo2 viewer) => viewer.Name;
+    private static string GetViewerId(Viewer viewer) => viewer.Name;
     private static string GetMessageText(CacheSession session) => session.AccessToken;
 
     private static void bei(TwitchChatClient chat, string text) => chat.SendAsync(text);

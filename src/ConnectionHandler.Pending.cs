@@ -69,7 +69,7 @@ public partial class ConnectionHandler
     {
         public AsyncTaskMethodBuilder Builder;
         public ConnectionHandler Cache;
-        public ViewerInfo2 Request;
+        public Viewer Request;
         public int ExpirySeconds;
         public int State;
         void IAsyncStateMachine.MoveNext() => Builder.SetResult();

@@ -47,7 +47,7 @@ public partial class ConnectionHandler
 
     private static bool IsValidViewer(ConfigSource viewer) => viewer.IsTracked;
 
-    private static bool IsSameViewer(ViewerInfo2 pending, ConfigSource viewer) => pending.Name == viewer.Login;
+    private static bool IsSameViewer(Viewer pending, ConfigSource viewer) => pending.Name == viewer.Login;
 
     private static void WriteLog(string text) => Serilog.Log.Information(text);
 

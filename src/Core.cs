@@ -53,7 +53,7 @@ public partial class ConnectionHandler
 
     private async void OnGiftBomb(GiftBombNotice gift)
     {
-        ViewerInfo2? viewer = null;
+        Viewer? viewer = null;
         // Anonymous gifts skip the lookup, so viewer stays null and a fixed name is used instead.
         if (!gift.IsAnonymous())
             viewer = await GetViewerAsync(gift.GetUserId(), gift.GetUserLogin(), gift.GetUserName(), default(ViewerRole), null).ConfigureAwait(false);

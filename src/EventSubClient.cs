@@ -12,7 +12,7 @@ public partial class ConnectionHandler
 		subscribedChannels.Add(source.UserId);
 		// ConfigureAwait(false) means everything after this may run off the UI thread, including
 		// the RaiseMessageReceived handlers.
-		ViewerInfo2 viewer = await GetViewerAsync(source.UserId, source.UserLogin, source.UserName).ConfigureAwait(false);
+		Viewer viewer = await GetViewerAsync(source.UserId, source.UserLogin, source.UserName).ConfigureAwait(false);
 		if (!settings.Enabled)
 		{
 			return;
@@ -138,7 +138,7 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		ViewerInfo2 viewer = await GetViewerAsync(whisperEvent.Message.UserId, whisperEvent.Message.UserLogin, whisperEvent.Message.UserName).ConfigureAwait(false);
+		Viewer viewer = await GetViewerAsync(whisperEvent.Message.UserId, whisperEvent.Message.UserLogin, whisperEvent.Message.UserName).ConfigureAwait(false);
 		string text = whisperEvent.Message.Text.Trim();
 		if (text.StartsWith(Module.p<string>(775602274)))
 		{

@@ -15,7 +15,7 @@ public partial class MainForm : Form
             // every item in Items is bound before the lock is released.
             lock (Host.refreshLock)
             {
-                foreach (ViewerInfo2 item in Items)
+                foreach (Viewer item in Items)
                 {
                     Host.BindViewerRow(item);
                 }
@@ -49,7 +49,7 @@ public partial class MainForm : Form
     {
         public MainForm Owner;
         public DataRow Row;
-        public ViewerInfo2 Participant;
+        public Viewer Participant;
 
         internal void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -63,11 +63,11 @@ public partial class MainForm : Form
 
             Console.WriteLine(e.PropertyName + " changed");
             string propertyName = e.PropertyName;
-            if (propertyName == nameof(ViewerInfo2.LastActive))
+            if (propertyName == nameof(Viewer.LastActive))
             {
                 Row["LastActive"] = Participant.LastActive;
             }
-            else if (propertyName == nameof(ViewerInfo2.Present))
+            else if (propertyName == nameof(Viewer.Present))
             {
                 Row["SpokenLast30Minutes"] = Participant.Present;
             }
@@ -84,7 +84,7 @@ public partial class MainForm : Form
 
     private sealed class ViewerHolder
     {
-        public ViewerInfo2 Participant;
+        public Viewer Participant;
 
         internal bool IsSameVoice(VoiceProfileSnapshot snapshot)
         {
@@ -110,7 +110,7 @@ public partial class MainForm : Form
             return character.Voice == Record.Id;
         }
 
-        internal bool MatchesParticipant(ViewerInfo2 participant)
+        internal bool MatchesParticipant(Viewer participant)
         {
             return participant.Voice == Record.Id;
         }
@@ -131,7 +131,7 @@ public partial class MainForm : Form
             return character.Voice == Id;
         }
 
-        internal bool MatchesParticipantVoice(ViewerInfo2 participant)
+        internal bool MatchesParticipantVoice(Viewer participant)
         {
             return participant.Voice == Id;
         }

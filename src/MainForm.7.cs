@@ -158,7 +158,7 @@ public partial class MainForm : Form
 		itemsTable.Columns.Add(Module.t<string>(-1708240282), typeof (string));
 		itemsTable.Columns.Add(Module.p<string>(-387029519), typeof (DateTime));
 		itemsTable.Columns.Add(Module.q<string>(-2120786345), typeof (bool));
-		itemsTable.Columns.Add(Module.p<string>(-169851856), typeof (ViewerInfo2));
+		itemsTable.Columns.Add(Module.p<string>(-169851856), typeof (Viewer));
 		itemsTable.Columns.Add(Module.r<string>(698256970), typeof (int));
 		// The view sorts and filters the table; the list box binds to the view, not to the table
 		// itself.
@@ -177,7 +177,7 @@ public partial class MainForm : Form
 		itemListBox.DataSource = itemsView;
 	}
 
-	private void OnViewerChanged(object sender, ViewerInfo2 e)
+	private void OnViewerChanged(object sender, Viewer e)
 	{
 		ItemAddedContext context = new ItemAddedContext();
 		context.Host = this;
@@ -185,7 +185,7 @@ public partial class MainForm : Form
 		Invoke(new Action(context.RunLocked));
 	}
 
-	private void OnNewViewers(object sender, IList<ViewerInfo2> e)
+	private void OnNewViewers(object sender, IList<Viewer> e)
 	{
 		ItemsHolder holder = new ItemsHolder();
 		holder.Host = this;

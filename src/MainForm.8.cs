@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 public partial class MainForm : Form
 {
-    private void BindViewerRow(ViewerInfo2 viewer)
+    private void BindViewerRow(Viewer viewer)
     {
         RowBinding binding = new RowBinding();
         binding.Owner = this;
@@ -25,16 +25,16 @@ public partial class MainForm : Form
         itemsTable.Rows.Add(binding.Row);
     }
 
-    private ViewerInfo2? GetSelectedViewer()
+    private Viewer? GetSelectedViewer()
     {
-        ViewerInfo2? viewerInfo;
+        Viewer? viewerInfo;
         lock(stateLock)
         {
             try
             {
                 // This is null when nothing is selected or the item is not a DataRowView. A
                 // missing column throws IndexOutOfRangeException, which the catch turns into null.
-                viewerInfo = (itemListBox.SelectedItem as DataRowView)?[Module.q<string>(357797072)] as ViewerInfo2;
+                viewerInfo = (itemListBox.SelectedItem as DataRowView)?[Module.q<string>(357797072)] as Viewer;
             }
             catch(IndexOutOfRangeException)
             {
@@ -57,7 +57,7 @@ public partial class MainForm : Form
     {
         ViewerHolder holder = new ViewerHolder();
         holder.Participant = GetSelectedViewer();
-        ViewerInfo2? viewerInfo = holder.Participant;
+        Viewer? viewerInfo = holder.Participant;
 
         // With no selection, only the past-voice list is cleared; the detail boxes keep their last
         // values.
@@ -125,7 +125,7 @@ public partial class MainForm : Form
 
     private void OnRegularChanged(object? sender, EventArgs __)
     {
-        ViewerInfo2? viewerInfo = GetSelectedViewer();
+        Viewer? viewerInfo = GetSelectedViewer();
         if(viewerInfo != null)
         {
             deviceCatalog.SetIgnored(viewerInfo, ((CheckBox)sender!).Checked);
@@ -134,7 +134,7 @@ public partial class MainForm : Form
 
     private void OnIgnoredChanged(object? sender, EventArgs __)
     {
-        ViewerInfo2? viewerInfo = GetSelectedViewer();
+        Viewer? viewerInfo = GetSelectedViewer();
         if(viewerInfo != null)
         {
             deviceCatalog.TrySetRegular(viewerInfo, ((CheckBox)sender!).Checked);
@@ -143,7 +143,7 @@ public partial class MainForm : Form
 
     private void OnForcedChanged(object? sender, EventArgs __)
     {
-        ViewerInfo2? viewerInfo = GetSelectedViewer();
+        Viewer? viewerInfo = GetSelectedViewer();
         if(viewerInfo != null)
         {
             deviceCatalog.TrySetForced(viewerInfo, ((CheckBox)sender!).Checked);
@@ -152,7 +152,7 @@ public partial class MainForm : Form
 
     private void OnVoiceChanged(object? sender, EventArgs __)
     {
-        ViewerInfo2? viewerInfo = GetSelectedViewer();
+        Viewer? viewerInfo = GetSelectedViewer();
         if(viewerInfo == null)
         {
             return;
@@ -193,7 +193,7 @@ public partial class MainForm : Form
         // menu shows its flags.
         itemListBox.SelectedIndex = itemIndex;
 
-        ViewerInfo2? info = GetSelectedViewer();
+        Viewer? info = GetSelectedViewer();
         listContextMenu.Tag = info;
         forcedMenuItem.Checked = info!.Forced;
         playItem.Checked = info.Regular;

@@ -295,13 +295,13 @@ public partial class MainForm : Form
     private sealed partial class ItemsHolder
     {
         public MainForm Host;
-        public IList<ViewerInfo2> Items;
+        public IList<Viewer> Items;
     }
 
     private sealed class ItemAddedContext
     {
         public MainForm Host;
-        public ViewerInfo2 Item;
+        public Viewer Item;
 
         internal void RunLocked()
         {
@@ -388,6 +388,6 @@ public partial class MainForm : Form
 
         internal TreeNode GetNameNode(Character character) => new TreeNode(character.Name);
 
-        internal TreeNode GetItemNode(ViewerInfo2 viewer) => new TreeNode(viewer.Display);
+        internal TreeNode GetItemNode(Viewer viewer) => new TreeNode(viewer.Display);
     }
 }

@@ -161,7 +161,7 @@ public partial class MainForm
 	private void OnActivateClick ( object b, EventArgs x )
 		{
 		// Wir gehen mal vom null fall aus
-		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
+		if ( !( listContextMenu.Tag is Viewer ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// The menu item shows the current state, so passing its negation toggles it.
@@ -171,7 +171,7 @@ public partial class MainForm
 	[MethodImpl( MethodImplOptions.NoInlining )]
 	private void OnPlayClick ( object b, EventArgs x )
 		{
-		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
+		if ( !( listContextMenu.Tag is Viewer ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// Negating the checked state toggles playback for the tagged viewer.
@@ -181,7 +181,7 @@ public partial class MainForm
 	[MethodImpl( MethodImplOptions.NoInlining )]
 	private void OnRemoveClick ( object b, EventArgs x )
 		{
-		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
+		if ( !( listContextMenu.Tag is Viewer ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// Negating the checked state toggles forcing for the tagged viewer.
@@ -191,7 +191,7 @@ public partial class MainForm
 	[MethodImpl( MethodImplOptions.NoInlining )]
 	private void OnSelectionChanged ( object sender, EventArgs e )
 		{
-		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
+		if ( !( listContextMenu.Tag is Viewer ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		var resolver = (ServiceResolver)serviceProvider.GetService( typeof( ServiceResolver ) );
@@ -203,7 +203,7 @@ public partial class MainForm
 	[MethodImpl( MethodImplOptions.NoInlining )]
 	private void OnRenameVoice ( object sender, EventArgs e )
 		{
-		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
+		if ( !( listContextMenu.Tag is Viewer ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// A non-string result means the prompt was cancelled, and the nickname stays unchanged.
@@ -216,7 +216,7 @@ public partial class MainForm
 	[MethodImpl( MethodImplOptions.NoInlining )]
 	private void OnResetNicknameClick ( object sender, EventArgs e )
 		{
-		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
+		if ( !( listContextMenu.Tag is Viewer ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// Null clears the nickname back to its default.

@@ -25,7 +25,7 @@ public partial class RewardRedemptionStore : IDisposable
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void Redeem(ViewerInfo2? identity, string redemptionId, string rewardId, string rewardName, int cost)
+    public void Redeem(Viewer? identity, string redemptionId, string rewardId, string rewardName, int cost)
     {
         // A redemption without a known viewer is dropped silently, since UserId would have no
         // value to store.

@@ -43,7 +43,7 @@ public partial class ConnectionHandler
         // The name is recorded before the lookup awaits, so a second follow event for the same
         // name arriving meanwhile is already skipped; if the lookup throws, the follower stays
         // marked and is never announced.
-        ViewerInfo2 follower = await GetViewerAsync(viewer.GetId(),
+        Viewer follower = await GetViewerAsync(viewer.GetId(),
                                                     viewer.GetLogin(),
                                                     viewer.GetDisplayName(),
                                                     ViewerRole.Viewer,
@@ -103,7 +103,7 @@ public partial class ConnectionHandler
 
         EventSubUser conductorProfile = data.GetLastContributor();
 
-        ViewerInfo2 conductor = await GetViewerAsync(conductorProfile.GetId(),
+        Viewer conductor = await GetViewerAsync(conductorProfile.GetId(),
                                                      conductorProfile.GetLogin(),
                                                      conductorProfile.GetDisplayName(),
                                                      ViewerRole.Viewer,

@@ -115,7 +115,7 @@ public partial class ConnectionHandler
 			var state = bgp(payload[Module.r<string>(-1901946643)]);
 			var name = bgk(payload[Module.p<string>(1866026084)]);
 			var userId = payload[Module.r<string>(596557154)]?.Value<int?>();
-			ViewerInfo2 viewer = null;
+			Viewer viewer = null;
 			// An id takes precedence over a name; the name is only used when no id came with the
 			// message.
 			if (userId.HasValue)

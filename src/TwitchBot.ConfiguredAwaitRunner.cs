@@ -22,7 +22,7 @@ public partial class ConnectionHandler
             ConnectionHandler owner = Owner;
             try
             {
-                var viewerAwaiter = default(ConfiguredTaskAwaitable<ViewerInfo2>.ConfiguredTaskAwaiter);
+                var viewerAwaiter = default(ConfiguredTaskAwaitable<Viewer>.ConfiguredTaskAwaiter);
                 var fetchAwaiter = default(ConfiguredTaskAwaitable<ChannelResponse>.ConfiguredTaskAwaiter);
                 bool rewardFetched = false;
                 Character reward = null;
@@ -33,7 +33,7 @@ public partial class ConnectionHandler
                 if (state == 0)
                 {
                     viewerAwaiter = channelAwaiter;
-                    channelAwaiter = default(ConfiguredTaskAwaitable<ViewerInfo2>.ConfiguredTaskAwaiter);
+                    channelAwaiter = default(ConfiguredTaskAwaitable<Viewer>.ConfiguredTaskAwaiter);
                     State = state = -1;
                 }
                 else if (state == 1)

@@ -13,7 +13,7 @@ public partial class ConnectionHandler
 
         // The recipient lookup also runs before the settings checks, and recipient.Display is read
         // below without a null check.
-        ViewerInfo2 recipient = await GetViewerAsync(chatEvent.GetRecipientId(), chatEvent.GetRecipientLogin(),
+        Viewer recipient = await GetViewerAsync(chatEvent.GetRecipientId(), chatEvent.GetRecipientLogin(),
             chatEvent.GetRecipientDisplayName(), default(ViewerRole), null).ConfigureAwait(false);
 
         if (!settings.Enabled) return;
@@ -23,7 +23,7 @@ public partial class ConnectionHandler
 
         string message = TextExtractor.GetText(chatEvent.GetPlan());
 
-        ViewerInfo2 gifter = null;
+        Viewer gifter = null;
         string gifterName;
         if (chatEvent.IsAnonymous())
             gifterName = Module.r<string>(1063490561);

@@ -37,7 +37,7 @@ public partial class ConnectionHandler {
     private readonly ConcurrentDictionary<string, DateTime> cooldowns = new ConcurrentDictionary<string, DateTime>();
     private readonly System.Timers.Timer purgeTimer = new System.Timers.Timer();
     private readonly HashSet<string> ignoredEvents = new HashSet<string>();
-    private readonly ConcurrentDictionary<string, ViewerInfo2> pendingRequests = new ConcurrentDictionary<string, ViewerInfo2>();
+    private readonly ConcurrentDictionary<string, Viewer> pendingRequests = new ConcurrentDictionary<string, Viewer>();
     /// <summary>
     /// Lock object for the plain collections below, which are not thread-safe on their own.
     /// </summary>

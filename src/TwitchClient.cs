@@ -28,8 +28,8 @@ public partial class ConnectionHandler
     private EventHandler disconnectedHandler;
     private EventHandler reconnectingHandler;
     private EventHandler<ChatMessageArgs> failedHandler;
-    private EventHandler<ViewerInfo2> statusChangedHandler;
-    private EventHandler<ViewerInfo2> dataReceivedHandler;
+    private EventHandler<Viewer> statusChangedHandler;
+    private EventHandler<Viewer> dataReceivedHandler;
     private EventHandler<Character> messageReceivedHandler;
     private EventHandler<Character> messageSentHandler;
     private EventHandler<Character> acknowledgedHandler;
@@ -133,13 +133,13 @@ public partial class ConnectionHandler
         remove => failedHandler -= value;
     }
 
-    public event EventHandler<ViewerInfo2> StatusChanged3
+    public event EventHandler<Viewer> StatusChanged3
     {
         add => statusChangedHandler += value;
         remove => statusChangedHandler -= value;
     }
 
-    public event EventHandler<ViewerInfo2> DataReceived
+    public event EventHandler<Viewer> DataReceived
     {
         add => dataReceivedHandler += value;
         remove => dataReceivedHandler -= value;

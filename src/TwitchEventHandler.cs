@@ -26,7 +26,7 @@ public partial class ConnectionHandler
 		closure._Pst9O3VshrhYwXq8wgTdvlqeeVo = request;
 		// The cooldown is recorded even when StopAndSkipOnTimeout is off; only the speech-stopping
 		// step below depends on that setting.
-		ViewerInfo2 viewer = this.cache.TimeoutViewerByName(bfm(closure._Pst9O3VshrhYwXq8wgTdvlqeeVo));
+		Viewer viewer = this.cache.TimeoutViewerByName(bfm(closure._Pst9O3VshrhYwXq8wgTdvlqeeVo));
 		if (viewer != null)
 		{
 			// AddOrUpdate keeps one expiry per viewer id; a repeat timeout replaces the stored
@@ -50,7 +50,7 @@ public partial class ConnectionHandler
 	{
 	}
 
-	private string GetDisplayName(ViewerInfo2 viewer)
+	private string GetDisplayName(Viewer viewer)
 	{
 		string text = viewer.Display;
 		// The nickname is used only when one is set and swapping is enabled; otherwise the display
@@ -66,7 +66,7 @@ public partial class ConnectionHandler
 	/// Roles are checked in order and the first allowed match wins; a viewer matching no allowed
 	/// role still passes if plain viewers are permitted.
 	/// </summary>
-	private bool HasPermission(ViewerInfo2 viewer)
+	private bool HasPermission(Viewer viewer)
 	{
 		if (viewer.Role == ViewerRole.Broadcaster && bfp(settings.customCommands.Permissions, UserRole.Broadcaster))
 		{

@@ -29,7 +29,7 @@ public partial class ConnectionHandler
     /// <summary>
     /// Subscribers receive the record the cache returns, not the argument that was passed in.
     /// </summary>
-    private ViewerInfo2 PublishViewer(ConfigSource user)
+    private Viewer PublishViewer(ConfigSource user)
     {
         var userStateChange = cache.UpsertViewer(user);
         statusChangedHandler?.Invoke(this, userStateChange);
@@ -39,7 +39,7 @@ public partial class ConnectionHandler
     /// <summary>
     /// The handler gets the cache's returned record, and only after the cache has updated it.
     /// </summary>
-    private ViewerInfo2 NotifyViewer(ViewerInfo2 userStateChange)
+    private Viewer NotifyViewer(Viewer userStateChange)
     {
         var p = cache.MarkViewerAbsent(userStateChange);
         statusChangedHandler?.Invoke(this, p);
@@ -49,7 +49,7 @@ public partial class ConnectionHandler
     /// <summary>
     /// Returns null and notifies no one when no cached viewer has this display name.
     /// </summary>
-    private ViewerInfo2 SetViewerRole(string user, ViewerRole role)
+    private Viewer SetViewerRole(string user, ViewerRole role)
     {
         var parti = cache.FindViewerByDisplayName(user);
         

@@ -16,8 +16,8 @@ public class ViewerCache
     private int _version;
     private readonly BotSettings _settings;
     private readonly ProfileRepository _profiles;
-    public event EventHandler<ViewerInfo2> ViewerChanged;
-    public event EventHandler<System.Collections.Generic.IList<ViewerInfo2>> NewViewers;
+    public event EventHandler<Viewer> ViewerChanged;
+    public event EventHandler<System.Collections.Generic.IList<Viewer>> NewViewers;
     private static readonly object _lock;
     [JsonIgnore]
     private static bool _loaded;
@@ -26,8 +26,8 @@ public class ViewerCache
     [JsonIgnore]
     private static readonly JsonSerializer _serializer;
 
-    private readonly System.Collections.Generic.IDictionary<string, ViewerInfo2> _viewers = new System.Collections.Generic.Dictionary<string, ViewerInfo2>();
-    private readonly FuncEqualityComparer<ViewerInfo2> _comparer = new FuncEqualityComparer<ViewerInfo2>(AreSameViewer, x => string.IsNullOrEmpty(x.Id) ? StringComparer.OrdinalIgnoreCase.GetHashCode(x.Name ?? string.Empty) : x.Id.GetHashCode());
+    private readonly System.Collections.Generic.IDictionary<string, Viewer> _viewers = new System.Collections.Generic.Dictionary<string, Viewer>();
+    private readonly FuncEqualityComparer<Viewer> _comparer = new FuncEqualityComparer<Viewer>(AreSameViewer, x => string.IsNullOrEmpty(x.Id) ? StringComparer.OrdinalIgnoreCase.GetHashCode(x.Name ?? string.Empty) : x.Id.GetHashCode());
 
     public ViewerCache(BotSettings settings, ProfileRepository profiles)
     {
@@ -40,17 +40,17 @@ public class ViewerCache
     /// added.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public ViewerInfo2 UpsertViewer(ConfigSource source)
+    public Viewer UpsertViewer(ConfigSource source)
     {
         lock (_lock)
         {
-            if (_viewers.TryGetValue(source.UserId.ToString(), out ViewerInfo2 e))
+            if (_viewers.TryGetValue(source.UserId.ToString(), out Viewer e))
             {
                 // The default role means no role given and keeps the stored one.
                 if (source.Role != default(ViewerRole))
                     e.Role = source.Role;
                 e.Present = true;
-                e._r4l5ScXXL2pX0OQhUC4zELUNuNh("<viewer-source>");
+                e.SetSource("<viewer-source>");
                 e.Name = source.UserLogin();
                 e.Display = source.GetName();
                 e.LastActive = DateTime.Now;
@@ -59,7 +59,7 @@ public class ViewerCache
                 return e;
             }
 
-            var l = new ViewerInfo2(source);
+            var l = new Viewer(source);
             _viewers.Add(l.Id, l);
             ViewerChanged?.Invoke(this, l);
             return l;
@@ -67,16 +67,16 @@ public class ViewerCache
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public ViewerInfo2 AddViewer(ViewerInfo2 viewer)
+    public Viewer AddViewer(Viewer viewer)
     {
         lock (_lock)
         {
-            if (_viewers.TryGetValue(viewer.Id.ToString(), out ViewerInfo2 e))
+            if (_viewers.TryGetValue(viewer.Id.ToString(), out Viewer e))
             {
                 e.Name = viewer.Name;
                 e.Display = viewer.Display;
                 e.Role = viewer.Role;
-                e._r4l5ScXXL2pX0OQhUC4zELUNuNh("<viewer-source>");
+                e.SetSource("<viewer-source>");
                 e.Type = e.Type;
                 e.Present = true;
                 e.LastActive = DateTime.Now;
@@ -94,16 +94,16 @@ public class ViewerCache
     /// absent and never active.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public ViewerInfo2 MarkViewerAbsent(ViewerInfo2 viewer)
+    public Viewer MarkViewerAbsent(Viewer viewer)
     {
         lock (_lock)
         {
-            if (_viewers.TryGetValue(viewer.Id.ToString(), out ViewerInfo2 e))
+            if (_viewers.TryGetValue(viewer.Id.ToString(), out Viewer e))
             {
                 if (viewer.Role != default(ViewerRole))
                 {
                     e.Role = viewer.Role;
-                    e._r4l5ScXXL2pX0OQhUC4zELUNuNh("<viewer-source>");
+                    e.SetSource("<viewer-source>");
                 }
 
                 return e;
@@ -123,7 +123,7 @@ public class ViewerCache
     /// Equality for the diff methods. Viewers match by Id; when both Ids are null or empty, they
     /// match by Name ignoring case. Null on the left never matches, even null on both sides.
     /// </summary>
-    private static bool AreSameViewer(ViewerInfo2 viewer, ViewerInfo2 x)
+    private static bool AreSameViewer(Viewer viewer, Viewer x)
     {
         if (viewer != null)
         {
@@ -150,11 +150,11 @@ public class ViewerCache
     /// the cache. Cached viewers not in the list are marked absent.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public (List<ViewerInfo2>, List<ViewerInfo2>) DiffViewers(List<ConfigSource> sources)
+    public (List<Viewer>, List<Viewer>) DiffViewers(List<ConfigSource> sources)
     {
         var stopwatch = Stopwatch.StartNew();
         // Sources with an empty name are dropped before comparing.
-        var incoming = sources.Where(x => !string.IsNullOrEmpty(x.UserLogin())).Select(x => new ViewerInfo2(x)).ToList();
+        var incoming = sources.Where(x => !string.IsNullOrEmpty(x.UserLogin())).Select(x => new Viewer(x)).ToList();
         var known = GetViewers();
 
         var present = known.Intersect(incoming, _comparer).ToList();
@@ -190,10 +190,10 @@ public class ViewerCache
     /// Present value.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public (List<ViewerInfo2>, List<ViewerInfo2>) DiffPresentViewers(List<ConfigSource> sources, bool present = true)
+    public (List<Viewer>, List<Viewer>) DiffPresentViewers(List<ConfigSource> sources, bool present = true)
     {
         var stopwatch = Stopwatch.StartNew();
-        var incoming = sources.Where(x => !string.IsNullOrEmpty(x.UserLogin())).Select(x => new ViewerInfo2(x)).ToList();
+        var incoming = sources.Where(x => !string.IsNullOrEmpty(x.UserLogin())).Select(x => new Viewer(x)).ToList();
 
         var matched = GetViewers().Intersect(incoming, _comparer).ToList();
         var added = incoming.Except(matched, _comparer).ToList();
@@ -219,9 +219,9 @@ public class ViewerCache
     /// Returns viewers now subscribed (old and new) plus incoming viewers unknown to the cache.
     /// Cached subscribers not in the list lose Subscribed.
     /// </summary>
-    public (List<ViewerInfo2>, List<ViewerInfo2>) DiffSubscriptions(List<ConfigSource> sources)
+    public (List<Viewer>, List<Viewer>) DiffSubscriptions(List<ConfigSource> sources)
     {
-        var incoming = sources.Select(x => new ViewerInfo2(x)).ToList();
+        var incoming = sources.Select(x => new Viewer(x)).ToList();
         var known = GetViewers();
         var subscribed = known.Where(x => x.Subscribed).Intersect(incoming, _comparer).ToList();
         // This is computed before any flag changes, so it holds only viewers who were not
@@ -255,13 +255,13 @@ public class ViewerCache
         var stopwatch = Stopwatch.StartNew();
         lock (_lock)
         {
-            var moderators = moderatorSources.Select(x => new ViewerInfo2(x)).ToList();
+            var moderators = moderatorSources.Select(x => new Viewer(x)).ToList();
             int newModerators = 0;
             int knownModerators = 0;
 
             foreach (var moderator in moderators)
             {
-                if (!_viewers.TryGetValue(moderator.Id, out ViewerInfo2 existing))
+                if (!_viewers.TryGetValue(moderator.Id, out Viewer existing))
                 {
                     moderator.Role = ViewerRole.Moderator;
                     _viewers.Add(moderator.Id, moderator);
@@ -275,13 +275,13 @@ public class ViewerCache
             }
 
             // A null VIP list counts as empty, so all current VIPs are demoted.
-            var vips = vipSources?.Select(x => new ViewerInfo2(x)).ToList() ?? new List<ViewerInfo2>();
+            var vips = vipSources?.Select(x => new Viewer(x)).ToList() ?? new List<Viewer>();
             int newVips = 0;
             int knownVips = 0;
 
             foreach (var vip in vips)
             {
-                if (_viewers.TryGetValue(vip.Id, out ViewerInfo2 existing))
+                if (_viewers.TryGetValue(vip.Id, out Viewer existing))
                 {
                     knownVips++;
                     if (existing.Role != ViewerRole.Vip)
@@ -311,9 +311,9 @@ public class ViewerCache
         }
     }
 
-    public List<ViewerInfo2> ConvertViewers(List<ConfigSource> sources)
+    public List<Viewer> ConvertViewers(List<ConfigSource> sources)
     {
-        var incoming = sources.Select(x => new ViewerInfo2(x)).ToList();
+        var incoming = sources.Select(x => new Viewer(x)).ToList();
 
         return MergeViewers(incoming);
     }
@@ -323,20 +323,20 @@ public class ViewerCache
     /// something was added.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public List<ViewerInfo2> MergeViewers(List<ViewerInfo2> viewers)
+    public List<Viewer> MergeViewers(List<Viewer> viewers)
     {
-        var added = new List<ViewerInfo2>();
+        var added = new List<Viewer>();
 
         lock (_lock)
         {
             foreach (var j in viewers)
             {
-                if (_viewers.TryGetValue(j.Id, out ViewerInfo2 i))
+                if (_viewers.TryGetValue(j.Id, out Viewer i))
                 {
                     if (j.Role != default(ViewerRole))
                         i.Role = j.Role;
                     i.LastActive = DateTime.Now;
-                    i._r4l5ScXXL2pX0OQhUC4zELUNuNh("<merged-viewer-source>");
+                    i.SetSource("<merged-viewer-source>");
                     i.Name = j.Name;
                     i.Display = j.Display;
                     i.Present = true;
@@ -375,7 +375,7 @@ public class ViewerCache
 
             foreach (var viewer in known)
             {
-                if (_viewers.TryGetValue(viewer.Id, out ViewerInfo2 existing))
+                if (_viewers.TryGetValue(viewer.Id, out Viewer existing))
                 {
                     var source = sources.First(s => s.UserId.ToString() == viewer.Id);
                     existing.Role = source.Role;
@@ -389,11 +389,11 @@ public class ViewerCache
                 }
             }
 
-            var l = new List<ViewerInfo2>();
+            var l = new List<Viewer>();
 
             foreach (var i in newcomers)
             {
-                var j = new ViewerInfo2(i);
+                var j = new Viewer(i);
                 _viewers.Add(j.Id, j);
 
                 l.Add(j);
@@ -404,7 +404,7 @@ public class ViewerCache
 
             foreach (var viewer in missing)
             {
-                if (_viewers.TryGetValue(viewer.Id, out ViewerInfo2 existing))
+                if (_viewers.TryGetValue(viewer.Id, out Viewer existing))
                 {
                     existing.Present = false;
                 }
@@ -412,7 +412,7 @@ public class ViewerCache
         }
     }
 
-    public List<ViewerInfo2> GetViewers()
+    public List<Viewer> GetViewers()
     {
         lock (_lock)
         {
@@ -423,7 +423,7 @@ public class ViewerCache
     /// <summary>
     /// Ordering by a fresh Guid shuffles the present viewers; null when no one is present.
     /// </summary>
-    public ViewerInfo2 GetRandomPresentViewer(bool выбранный = false)
+    public Viewer GetRandomPresentViewer(bool выбранный = false)
     {
         lock (_lock)
         {
@@ -431,15 +431,15 @@ public class ViewerCache
         }
     }
 
-    public ViewerInfo2 FindViewerById(string id)
+    public Viewer FindViewerById(string id)
     {
         lock (_lock)
         {
-            return _viewers.TryGetValue(id, out ViewerInfo2 e) ? e : null;
+            return _viewers.TryGetValue(id, out Viewer e) ? e : null;
         }
     }
 
-    public ViewerInfo2 FindViewerByDisplayName(string id)
+    public Viewer FindViewerByDisplayName(string id)
     {
         lock (_lock)
         {
@@ -447,7 +447,7 @@ public class ViewerCache
         }
     }
 
-    public ViewerInfo2 FindViewerByName(string id)
+    public Viewer FindViewerByName(string id)
     {
         lock (_lock)
         {
@@ -462,7 +462,7 @@ public class ViewerCache
     {
         lock (_lock)
         {
-            if (_viewers.TryGetValue(id, out ViewerInfo2 e))
+            if (_viewers.TryGetValue(id, out Viewer e))
             {
                 e.LastActive = DateTime.Now;
                 return true;
@@ -477,7 +477,7 @@ public class ViewerCache
     {
         lock (_lock)
         {
-            if (_viewers.TryGetValue(id, out ViewerInfo2 e))
+            if (_viewers.TryGetValue(id, out Viewer e))
             {
                 Console.WriteLine(e.Name + " Снят с ограничения в чате");
                 e.TimedOut = false;
@@ -485,7 +485,7 @@ public class ViewerCache
         }
     }
 
-    public ViewerInfo2 TimeoutViewerByName(string b)
+    public Viewer TimeoutViewerByName(string b)
     {
         lock (_lock)
         {
@@ -498,11 +498,11 @@ public class ViewerCache
         }
     }
 
-    public ViewerInfo2 TimeoutViewerById(string b)
+    public Viewer TimeoutViewerById(string b)
     {
         lock (_lock)
         {
-            if (_viewers.TryGetValue(b, out ViewerInfo2 q))
+            if (_viewers.TryGetValue(b, out Viewer q))
             {
                 q.TimedOut = true;
                 return q;
@@ -516,7 +516,7 @@ public class ViewerCache
     /// Checked in order: forced (if allowed), broadcaster, moderator, subscriber, VIP, regular.
     /// Anyone else may speak only if the Viewer flag is set.
     /// </summary>
-    public bool CanSpeak(ViewerInfo2 viewer)
+    public bool CanSpeak(Viewer viewer)
     {
         if (_settings.AllowForced && viewer.Forced)
             return true;
@@ -539,7 +539,7 @@ public class ViewerCache
         return _settings.Permissions.HasFlag(UserRole.Viewer);
     }
 
-    public void ClearLastVoice(ViewerInfo2 viewer)
+    public void ClearLastVoice(Viewer viewer)
     {
         lock (_lock)
         {
@@ -547,7 +547,7 @@ public class ViewerCache
         }
     }
 
-    public void SetLastVoice(ViewerInfo2 viewer, SpeechMarker s)
+    public void SetLastVoice(Viewer viewer, SpeechMarker s)
     {
         lock (_lock)
         {
@@ -555,7 +555,7 @@ public class ViewerCache
         }
     }
 
-    public void SetLastVoiceDevice(ViewerInfo2 viewer, SpeechMarker voice, Guid? guid)
+    public void SetLastVoiceDevice(Viewer viewer, SpeechMarker voice, Guid? guid)
     {
         lock (_lock)
         {
@@ -564,7 +564,7 @@ public class ViewerCache
         }
     }
 
-    public void ResetVoice(ViewerInfo2 viewer)
+    public void ResetVoice(Viewer viewer)
     {
         lock (_lock)
         {
@@ -573,12 +573,12 @@ public class ViewerCache
         }
     }
 
-    public void SyncPoint(ViewerInfo2 viewer)
+    public void SyncPoint(Viewer viewer)
     {
         lock (_lock) { }
     }
 
-    public List<ViewerInfo2> GetIgnoredViewers()
+    public List<Viewer> GetIgnoredViewers()
     {
         lock (_lock)
         {
@@ -586,7 +586,7 @@ public class ViewerCache
         }
     }
 
-    public void ToggleIgnored(ViewerInfo2 viewer)
+    public void ToggleIgnored(Viewer viewer)
     {
         lock (_lock)
         {
@@ -594,7 +594,7 @@ public class ViewerCache
         }
     }
 
-    public void SetIgnored(ViewerInfo2 viewer, bool b)
+    public void SetIgnored(Viewer viewer, bool b)
     {
         lock (_lock)
         {
@@ -605,7 +605,7 @@ public class ViewerCache
     /// <summary>
     /// Returns whether the value changed; setting the same value returns false.
     /// </summary>
-    public bool TrySetRegular(ViewerInfo2 viewer, bool n)
+    public bool TrySetRegular(Viewer viewer, bool n)
     {
         lock (_lock)
         {
@@ -622,7 +622,7 @@ public class ViewerCache
     /// <summary>
     /// Returns whether the value changed.
     /// </summary>
-    public bool TrySetForced(ViewerInfo2 viewer, bool n)
+    public bool TrySetForced(Viewer viewer, bool n)
     {
         lock (_lock)
         {
@@ -634,7 +634,7 @@ public class ViewerCache
         }
     }
 
-    public void SyncPointWithVoice(ViewerInfo2 viewer, SpeechMarker x)
+    public void SyncPointWithVoice(Viewer viewer, SpeechMarker x)
     {
         lock (_lock) { }
     }
@@ -642,7 +642,7 @@ public class ViewerCache
     /// <summary>
     /// Drops a viewer from the cache (the chat command "user delete"); no viewer changes nothing.
     /// </summary>
-    public void RemoveViewer(ViewerInfo2 viewer)
+    public void RemoveViewer(Viewer viewer)
     {
         lock (_lock)
         {
@@ -655,7 +655,7 @@ public class ViewerCache
     /// Mutes or unmutes a viewer, whose messages are then not read (the chat command "mute");
     /// returns whether the value changed.
     /// </summary>
-    public bool SetMuted(ViewerInfo2 viewer, bool muted)
+    public bool SetMuted(Viewer viewer, bool muted)
     {
         lock (_lock)
         {
@@ -667,7 +667,7 @@ public class ViewerCache
         }
     }
 
-    public void SetNickname(ViewerInfo2 viewer, string b)
+    public void SetNickname(Viewer viewer, string b)
     {
         lock (_lock)
         {
@@ -911,7 +911,7 @@ public class ViewerCache
                     file = new ViewerCacheFile
                     {
                         Version = _version,
-                        Users = new Dictionary<string, ViewerInfo2>(_viewers)
+                        Users = new Dictionary<string, Viewer>(_viewers)
                     };
                 }
 
@@ -1007,6 +1007,6 @@ public class ViewerCache
         public DateTime Timestamp { get; set; } = DateTime.Now;
 
         [JsonProperty("users")]
-        public Dictionary<string, ViewerInfo2> Users { get; set; } = new Dictionary<string, ViewerInfo2>();
+        public Dictionary<string, Viewer> Users { get; set; } = new Dictionary<string, Viewer>();
     }
 }

@@ -4,7 +4,7 @@
 /// </summary>
 public class VoiceAssignment : EventDetails
 {
-    public ViewerInfo2 User { get; set; }
+    public Viewer User { get; set; }
 
     /// <summary>The chat message; its type comes with the chat client.</summary>
     public dynamic Context { get; set; }

@@ -76,7 +76,7 @@ public partial class VoiceHistoryStore : IDisposable
 
     }
 
-    public void SaveVoiceSettings(ViewerInfo2 user, SpeechMarker voiceSetting)
+    public void SaveVoiceSettings(Viewer user, SpeechMarker voiceSetting)
     {
         // A null viewer saves nothing; a null voiceSetting throws.
         if (user == null)
@@ -106,13 +106,13 @@ public partial class VoiceHistoryStore : IDisposable
     /// <summary>
     /// A viewer's saved voices, newest first.
     /// </summary>
-    public List<VoiceRecord> GetPastVoicesFor(ViewerInfo2 user)
+    public List<VoiceRecord> GetPastVoicesFor(Viewer user)
         => _database.GetCollection<VoiceRecord>(CollectionName).Find(x => x.UserId == user.Id).OrderByDescending(x => x.Timestamp).ToList();
 
-    public int GetPastVoicesCountFor(ViewerInfo2 user)
+    public int GetPastVoicesCountFor(Viewer user)
         => _database.GetCollection<VoiceRecord>(CollectionName).Count(x => x.UserId == user.Id);
 
-    public void ClearPastVoicesFor(ViewerInfo2 user)
+    public void ClearPastVoicesFor(Viewer user)
         => _database.GetCollection<VoiceRecord>(CollectionName).DeleteMany(x => x.UserId == user.Id);
 
     public void AddRange(List<VoiceRecord> items)

@@ -18,7 +18,7 @@ public partial class VoiceSettingsForm : Form
 	/// <summary>
 	/// Set by EditViewer before the dialog is shown.
 	/// </summary>
-	private ViewerInfo2 _viewer;
+	private Viewer _viewer;
 
 	private IContainer components;
 

@@ -53,7 +53,7 @@ public partial class VoiceSettingsForm : Form
 	}
 	
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	public bool EditViewer(Form owner, ViewerInfo2 viewer)
+	public bool EditViewer(Form owner, Viewer viewer)
 	{
 		VoiceProfile profile = default(VoiceProfile);
 		Owner = owner;

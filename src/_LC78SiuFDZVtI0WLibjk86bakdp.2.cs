@@ -38,7 +38,7 @@ public partial class ConnectionHandler
 	/// the first one that fails. The amount is read again from alert each time it is needed.
 	/// </summary>
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void SpeakCheer(ViewerInfo2 viewer, ChatMessageEventArgs alert)
+	private void SpeakCheer(Viewer viewer, ChatMessageEventArgs alert)
 	{
 		if (!settings.Enabled)
 		{

@@ -25,7 +25,7 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		ViewerInfo2 viewer = null;
+		Viewer viewer = null;
 		if (!context.IsAnonymousCheer())
 		{
 			// Viewer stays null when this lookup is skipped; every later branch that uses viewer

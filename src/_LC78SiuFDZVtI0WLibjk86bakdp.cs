@@ -178,7 +178,7 @@ public partial class ConnectionHandler
 	}
 
 	[AsyncStateMachine(typeof(RefreshEntryStateMachine))]
-	internal Task RequestAsync(ViewerInfo2 request, int expirySeconds)
+	internal Task RequestAsync(Viewer request, int expirySeconds)
 	{
 		RefreshEntryStateMachine stateMachine = default(RefreshEntryStateMachine);
 		stateMachine.Builder = AsyncTaskMethodBuilder.Create();

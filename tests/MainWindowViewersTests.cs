@@ -49,7 +49,7 @@ public class MainWindowViewersTests
             // The viewers the core fetched in an earlier run, kept in the viewer file.
             var cache = new ViewerCache(settings, new ProfileRepository());
             cache.LoadCache();
-            cache.MergeViewers(stored.Select(s => new ViewerInfo2(s)).ToList());
+            cache.MergeViewers(stored.Select(s => new Viewer(s)).ToList());
             cache.Save();
         });
     }

@@ -241,7 +241,7 @@ public class SpeechTests : IDisposable
     {
         Start();
         var played = CountPlayed(1);
-        var viewer = new ViewerInfo2 { Id = "speech-" + Guid.NewGuid(), Name = "viewer" };
+        var viewer = new Viewer { Id = "speech-" + Guid.NewGuid(), Name = "viewer" };
         _engine.ApplyIgnoredVoices(new VoiceProfile2 { Voices = new System.Collections.ObjectModel.ObservableCollection<string>(_engine.VoiceOptions.Select(v => v.DisplayName).Where(n => n != Voice)) });
         // The engine keeps the voice before it passes the start on; playback runs on meanwhile.
         var started = new ManualResetEventSlim();

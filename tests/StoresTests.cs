@@ -156,7 +156,7 @@ public class StoresTests
     [Fact]
     public void VoiceHistoryIsKeptPerViewer()
     {
-        var viewer = new ViewerInfo2 { Id = "2002", Name = "bob" };
+        var viewer = new Viewer { Id = "2002", Name = "bob" };
         var voice = new SpeechMarker { Name = "en-us", Rate = 1.1, Pitch = 1, Volume = 0.7f };
         using (var history = new VoiceHistoryStore())
             history.SaveVoiceSettings(viewer, voice);
@@ -173,7 +173,7 @@ public class StoresTests
     public void RedemptionsAreKept()
     {
         using (var store = new RewardRedemptionStore())
-            store.Redeem(new ViewerInfo2 { Id = "3003" }, "red-1", "r1", "Hydrate", 100);
+            store.Redeem(new Viewer { Id = "3003" }, "red-1", "r1", "Hydrate", 100);
 
         using (var db = new LiteDatabase(new ConnectionString { Filename = ZipExporter.GetDataPath("ChannelPointRedemptionDatabase"), Connection = ConnectionType.Shared }))
         {

@@ -6,7 +6,7 @@ using Twitch.Common.Enums;
 /// A viewer as the viewer cache keeps and saves them: who they are, presence, role, flags and
 /// voice.
 /// </summary>
-public class ViewerInfo2 : INotifyPropertyChanged
+public class Viewer : INotifyPropertyChanged
 {
     public event PropertyChangedEventHandler PropertyChanged;
 
@@ -35,14 +35,14 @@ public class ViewerInfo2 : INotifyPropertyChanged
     public Guid? LastVoiceDevice { get => _lastVoiceDevice; set => this.Set(ref _lastVoiceDevice, value, PropertyChanged); }
     public Guid? Voice { get => _voice; set => this.Set(ref _voice, value, PropertyChanged); }
 
-    public ViewerInfo2()
+    public Viewer()
     {
     }
 
     /// <summary>
     /// A viewer seen now, from an API user record.
     /// </summary>
-    public ViewerInfo2(ConfigSource source)
+    public Viewer(ConfigSource source)
     {
         Id = source.UserId;
         Name = source.UserLogin();
@@ -53,5 +53,5 @@ public class ViewerInfo2 : INotifyPropertyChanged
         LastActive = DateTime.Now;
     }
 
-    public void _r4l5ScXXL2pX0OQhUC4zELUNuNh(string source) => Source = source;
+    public void SetSource(string source) => Source = source;
 }
