@@ -397,8 +397,8 @@ public class BotSettings : INotifyPropertyChanged
 	}
 
 	[JsonProperty("ignoredVoicesProfiles")]
-	public ObservableCollection<VoiceProfile2> ignoredVoicesProfiles =
-		new ObservableCollection<VoiceProfile2>();
+	public ObservableCollection<IgnoreProfile> ignoredVoicesProfiles =
+		new ObservableCollection<IgnoreProfile>();
 
 	[JsonProperty("textToSpeech")]
 	public TextToSpeechSettings textToSpeech = new TextToSpeechSettings();
@@ -573,7 +573,7 @@ public class BotSettings : INotifyPropertyChanged
 			// Both keys are enumerated below once either one is present.
 			if (settings.ContainsKey("ignoredVoices") || settings.ContainsKey("ignoredUsers"))
 			{
-				var ignoredProfile = new VoiceProfile2();
+				var ignoredProfile = new IgnoreProfile();
 				ignoredProfile.Id = Guid.NewGuid();
 				ignoredProfile.Name = "Global";
 				foreach (var ignoredVoice in settings["ignoredVoices"] ?? new JArray())

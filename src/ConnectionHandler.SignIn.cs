@@ -141,7 +141,7 @@ public partial class ConnectionHandler
                 {
                     session = await Owner.sessionInfo.RefreshSessionAsync(session).ConfigureAwait(false);
                 }
-                catch (FetchException2 ex)
+                catch (SignInRefusedException ex)
                 {
                     Owner.Reset();
                     Owner.failedHandler?.Invoke(Owner, new ChatMessageArgs("Twitch", ex.Message, false));

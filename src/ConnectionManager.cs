@@ -28,7 +28,7 @@ public partial class ConnectionHandler
 			bbd?.Invoke(this, activeSession);
 			return true;
 		}
-		catch (FetchException2 ex)
+		catch (SignInRefusedException ex)
 		{
 			failedHandler?.Invoke(this, new ChatMessageArgs(Module.r<string>(1676917965), ex.Message, true));
 		}

@@ -60,7 +60,7 @@ public partial class ConnectionHandler
     {
         public string Name;
 
-        public bool Matches(VoiceProfile2 profile) => string.Equals(profile.Name, Name, StringComparison.CurrentCultureIgnoreCase);
+        public bool Matches(IgnoreProfile profile) => string.Equals(profile.Name, Name, StringComparison.CurrentCultureIgnoreCase);
     }
 
     /// <summary>Finds the custom voice command a chat message starts with.</summary>

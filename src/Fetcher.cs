@@ -46,7 +46,7 @@ public class Fetcher
     /// <summary>
     /// Opens the authorize page in the browser and waits for its redirect, then exchanges the code
     /// for a session. Throws TimeoutException when no redirect comes in time (five minutes when
-    /// timeout is null) and FetchException2 when the sign-in is refused.
+    /// timeout is null) and SignInRefusedException when the sign-in is refused.
     /// </summary>
     public async Task<CacheSession> FetchSessionAsync(List<string> scopes, bool forceVerify, TimeSpan? timeout)
     {
@@ -77,7 +77,7 @@ public class Fetcher
             context.Response.OutputStream.Write(page, 0, page.Length);
             context.Response.Close();
             if (code == null || context.Request.QueryString["state"] != state)
-                throw new FetchException2(error ?? "The sign-in was not granted.");
+                throw new SignInRefusedException(error ?? "The sign-in was not granted.");
             return await RequestTokenAsync(new Dictionary<string, string> { ["grant_type"] = "authorization_code", ["code"] = code, ["redirect_uri"] = redirect }).ConfigureAwait(false);
         }
         finally
@@ -111,7 +111,7 @@ public class Fetcher
                 return false;
             var json = await response.ReadJsonAsync().ConfigureAwait(false);
             if (!response.IsSuccessStatusCode)
-                throw new FetchException2((string)json["message"]);
+                throw new SignInRefusedException((string)json["message"]);
             session.ExpiresIn = (long)json["expires_in"];
             session.Scopes = json["scopes"].ToObject<List<string>>();
             return true;
@@ -119,7 +119,7 @@ public class Fetcher
     }
 
     /// <summary>
-    /// A new session from the refresh token; throws FetchException2 when Twitch refuses it.
+    /// A new session from the refresh token; throws SignInRefusedException when Twitch refuses it.
     /// </summary>
     public Task<CacheSession> RefreshSessionAsync(CacheSession session)
     {
@@ -134,7 +134,7 @@ public class Fetcher
         {
             var json = await response.ReadJsonAsync().ConfigureAwait(false);
             if (!response.IsSuccessStatusCode)
-                throw new FetchException2((string)json["message"]);
+                throw new SignInRefusedException((string)json["message"]);
             return new CacheSession
             {
                 AccessToken = (string)json["access_token"],
@@ -169,9 +169,9 @@ public class Fetcher
 /// <summary>
 /// Thrown when Twitch refuses a sign-in or a token.
 /// </summary>
-public class FetchException2 : Exception
+public class SignInRefusedException : Exception
 {
-    public FetchException2(string message) : base(message)
+    public SignInRefusedException(string message) : base(message)
     {
     }
 }

@@ -16,7 +16,7 @@ public partial class MainForm : Form
         }
 
         var selection = new SelectionState();
-        selection.Context = this.languageList.SelectedItems[0] as VoiceListItem2;
+        selection.Context = this.languageList.SelectedItems[0] as VoiceProfileListItem;
         if (selection.Context == null)
         {
             throw new ArgumentNullException(Module.q<string>(36787043));
@@ -113,7 +113,7 @@ public partial class MainForm : Form
             return;
         }
 
-        var item = this.languageList.SelectedItems[0] as VoiceListItem2;
+        var item = this.languageList.SelectedItems[0] as VoiceProfileListItem;
         if (item == null)
         {
             throw new ArgumentNullException(Module.t<string>(-739433717));
@@ -132,7 +132,7 @@ public partial class MainForm : Form
             return;
         }
 
-        var item = this.languageList.SelectedItems[0] as VoiceListItem2;
+        var item = this.languageList.SelectedItems[0] as VoiceProfileListItem;
         if (item == null)
         {
             throw new ArgumentNullException(Module.q<string>(36787043));
@@ -153,7 +153,7 @@ public partial class MainForm : Form
             return;
         }
 
-        var item = this.languageList.SelectedItems[0] as VoiceListItem2;
+        var item = this.languageList.SelectedItems[0] as VoiceProfileListItem;
         if (item == null)
         {
             throw new ArgumentNullException(Module.s<string>(-484754264));
@@ -185,7 +185,7 @@ public partial class MainForm : Form
 
         if (this.languageList.SelectedItems.Count == 1)
         {
-            var item = this.languageList.SelectedItems[0] as VoiceListItem2;
+            var item = this.languageList.SelectedItems[0] as VoiceProfileListItem;
             if (item == null)
             {
                 throw new ArgumentNullException(Module.r<string>(-1071393899));
@@ -214,7 +214,7 @@ public partial class MainForm : Form
             return;
         }
 
-        var item = this.languageList.SelectedItems[0] as VoiceListItem2;
+        var item = this.languageList.SelectedItems[0] as VoiceProfileListItem;
         if (item == null)
         {
             throw new ArgumentNullException(Module.q<string>(36787043));

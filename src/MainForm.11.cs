@@ -47,7 +47,7 @@ public partial class MainForm : Form
         if (languageList.SelectedItems.Count != 1)
             return;
 
-        var profileItem = languageList.SelectedItems[0] as VoiceListItem2;
+        var profileItem = languageList.SelectedItems[0] as VoiceProfileListItem;
         if (profileItem == null)
             return;
 
@@ -63,7 +63,7 @@ public partial class MainForm : Form
         if (languageList.SelectedItems.Count != 1)
             return;
 
-        var profileItem = languageList.SelectedItems[0] as VoiceListItem2;
+        var profileItem = languageList.SelectedItems[0] as VoiceProfileListItem;
         if (profileItem == null)
             return;
 
@@ -110,7 +110,7 @@ public partial class MainForm : Form
         if (languageList.SelectedItems.Count != 1)
             return;
 
-        var profileItem = languageList.SelectedItems[0] as VoiceListItem2;
+        var profileItem = languageList.SelectedItems[0] as VoiceProfileListItem;
         if (profileItem == null)
             return;
 

@@ -29,7 +29,7 @@ public partial class MainForm : Form
     private BindingList<EventDetails> pendingItems = new BindingList<EventDetails>();
     private Timer pollTimer2 = new Timer();
     private object timerLock = new object();
-    private BindingList<ItemViewModel> speakerChoices = new BindingList<ItemViewModel>();
+    private BindingList<IgnoreProfileItem> speakerChoices = new BindingList<IgnoreProfileItem>();
 
     /// <summary>
     /// Keeps this constructor out of inlining so it stays its own frame in stack traces and
@@ -49,7 +49,7 @@ public partial class MainForm : Form
                     EventSocketClient eventSocketClient,
                     DownloadService downloadService,
                     TipSpeakerClient tipSpeakerClient,
-                    ServiceResolver2 serviceResolver,
+                    DeviceFormResolver serviceResolver,
                     SpeakerWebSocketServer session)
     {
         InitializeComponent();
@@ -122,7 +122,7 @@ public partial class MainForm : Form
             // Each profile is added both to voiceOptions and to languageList, so the two stay in
             // the same order apart from the leading Default entry.
             voiceOptions.Add(new VoiceProfileSnapshot(profile));
-            languageList.Items.Add(new VoiceListItem2(profile));
+            languageList.Items.Add(new VoiceProfileListItem(profile));
         }
         deviceRegistry.ProfileAdded += AppendLogItem;
         deviceRegistry.ProfileRemoved += RemoveVoiceOption;

@@ -253,7 +253,7 @@ public partial class MainForm : Form
         else if (handler.ChangedArgs.PropertyName == Module.p<string>(1412859453))
         {
             // -1 from FindIndex clears the preset selection when no choice matches.
-            var index = speakerChoices.ToList().FindIndex(new Predicate<ItemViewModel>(handler.MatchesIgnoredVoice));
+            var index = speakerChoices.ToList().FindIndex(new Predicate<IgnoreProfileItem>(handler.MatchesIgnoredVoice));
             presetComboBox.SelectedIndex = index;
         }
         else if (handler.ChangedArgs.PropertyName == Module.r<string>(-764680197))

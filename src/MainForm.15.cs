@@ -65,13 +65,13 @@ public partial class MainForm : Form {
 	void LoadProfileItems() {
 		// The "Default" entry has a null Id and is always at index 0; DeleteProfile relies on that
 		// position.
-		speakerChoices.Add(new ItemViewModel {
+		speakerChoices.Add(new IgnoreProfileItem {
 			Name = "Default",
 			Id   = null
 		});
 
 		foreach (var profile in settings.ignoredVoicesProfiles)
-			speakerChoices.Add(new ItemViewModel(profile));
+			speakerChoices.Add(new IgnoreProfileItem(profile));
 
 		// With no selected profile, null == null matches "Default"; if nothing matches, the index
 		// is -1 and the combo box is left with no selection.
@@ -86,7 +86,7 @@ public partial class MainForm : Form {
 	private void ShowSelectedProfile(object sender, EventArgs e) {
 		var selectedObject = presetComboBox.SelectedItem;
 
-		var selectedItem = selectedObject as ItemViewModel;
+		var selectedItem = selectedObject as IgnoreProfileItem;
 		if (selectedItem == null)
 			throw new ApplicationException("Cannot be null");
 
@@ -121,13 +121,13 @@ public partial class MainForm : Form {
 		if (settings.ignoredVoicesProfiles.Any(profile => profile.Name == name))
 			return;
 		
-		var newProfile = new VoiceProfile2 {
+		var newProfile = new IgnoreProfile {
 			Id   = Guid.NewGuid(),
 			Name = name
 		};
 		settings.ignoredVoicesProfiles.Add(newProfile);
 
-		var newItem = new ItemViewModel(newProfile);
+		var newItem = new IgnoreProfileItem(newProfile);
 		
 		speakerChoices.Add(newItem);
 		presetComboBox.Items.Add(newItem);
@@ -135,7 +135,7 @@ public partial class MainForm : Form {
 	}
 
 	private void DeleteProfile(object sender, EventArgs e) {
-		var selectedItem = presetComboBox.SelectedItem as ItemViewModel;
+		var selectedItem = presetComboBox.SelectedItem as IgnoreProfileItem;
 		if (selectedItem == null)
 			throw new ApplicationException("Cannot be null");
 

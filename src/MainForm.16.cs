@@ -25,7 +25,7 @@ public partial class MainForm : Form
             Guid profileId = ignoredVoicesProfile.HasValue ? ignoredVoicesProfile.GetValueOrDefault() : Guid.Empty;
             // A set ignored-voices profile id must match a stored profile; an id with no match
             // throws rather than falling back to empty lists.
-            VoiceProfile2 profile = settings.ignoredVoicesProfiles.FirstOrDefault(candidate => candidate.Id == profileId);
+            IgnoreProfile profile = settings.ignoredVoicesProfiles.FirstOrDefault(candidate => candidate.Id == profileId);
             if (profile == null)
             {
                 throw new InvalidOperationException();
@@ -68,7 +68,7 @@ public partial class MainForm : Form
         }
 
         voiceOptions.Add(new VoiceProfileSnapshot(profile));
-        VoiceListItem2 item = new VoiceListItem2(profile);
+        VoiceProfileListItem item = new VoiceProfileListItem(profile);
         languageList.Items.Add(item);
         // Clears the old selection so only the newest entry is selected and scrolled into view.
         languageList.SelectedItems.Clear();

@@ -191,7 +191,7 @@ public partial class MainForm : Form {
         OnSpeakClick(speakButton, EventArgs.Empty);
     }
 
-    private bool IsIgnoredVoicesProfile(ItemViewModel b) {
+    private bool IsIgnoredVoicesProfile(IgnoreProfileItem b) {
         return settings.IgnoredVoicesProfile == b.Id;
     }
 }

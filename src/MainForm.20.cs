@@ -119,7 +119,7 @@ public partial class MainForm : Form
     private sealed class SelectionState
     {
         public Guid Id;
-        public VoiceListItem2 Context;
+        public VoiceProfileListItem Context;
 
         internal bool MatchesCommandVoice(VoiceCommand command)
         {

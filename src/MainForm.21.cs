@@ -115,7 +115,7 @@ public partial class MainForm : System.Windows.Forms.Form
             .OnSettingsPropertyChanged ( Sender , ChangedArgs ) ;
         }
 
-        internal bool MatchesIgnoredVoice ( ItemViewModel b ) {
+        internal bool MatchesIgnoredVoice ( IgnoreProfileItem b ) {
             System.Nullable<System.Guid> x = Owner . settings . IgnoredVoicesProfile ;
             System.Nullable<System.Guid> y = b . Id ;
             // This is a lifted Guid? comparison, so two nulls count as a match. With no ignored
@@ -333,9 +333,9 @@ public partial class MainForm : System.Windows.Forms.Form
 
     private sealed class EntrySelection
     {
-        public ItemViewModel Profile ;
+        public IgnoreProfileItem Profile ;
 
-        internal bool MatchesId ( VoiceProfile2 b ) {
+        internal bool MatchesId ( IgnoreProfile b ) {
             System.Guid x = b . Id ;
             System.Nullable<System.Guid> y =
             Profile . Id ;
@@ -349,7 +349,7 @@ public partial class MainForm : System.Windows.Forms.Form
     {
         public string Name ;
 
-        internal bool MatchesName ( VoiceProfile2 b ) {
+        internal bool MatchesName ( IgnoreProfile b ) {
             return NamesEqual ( b . Name ,
             Name ) ;
         }
@@ -365,7 +365,7 @@ public partial class MainForm : System.Windows.Forms.Form
     {
         public System.Guid Id ;
 
-        internal bool MatchesIdentifier ( VoiceProfile2 b ) {
+        internal bool MatchesIdentifier ( IgnoreProfile b ) {
             // This is exact Guid equality. Guid.Empty matches only profiles whose Id is also
             // Guid.Empty.
             return b . Id == Id ;

@@ -140,13 +140,13 @@ public partial class MainForm : Form
 
 	private void OnVoiceListMouseUp(object sender, MouseEventArgs e)
 	{
-		VoiceListItem2 item = default(VoiceListItem2);
+		VoiceProfileListItem item = default(VoiceProfileListItem);
 		if (e.Button != MouseButtons.Right)
 		{
 			return;
 		}
 		// A click on empty space shows no menu.
-		item = languageList.GetItemAt(e.X, e.Y) as VoiceListItem2;
+		item = languageList.GetItemAt(e.X, e.Y) as VoiceProfileListItem;
 		if (item == null)
 		{
 			return;

@@ -21,7 +21,7 @@ public partial class MainForm : Form
     private readonly UsageTracker usageTracker;
     private readonly EventSocketClient messageBus;
     private readonly TipSpeakerClient tipSpeakerClient;
-    private readonly ServiceResolver2 serviceResolver;
+    private readonly DeviceFormResolver serviceResolver;
     private readonly SpeakerWebSocketServer userSession;
 
     private static Color defaultBackColor;
@@ -41,7 +41,7 @@ public partial class MainForm : Form
     private DataTable itemsTable;
     private DataView itemsView;
     private ToolStripLabel statusLabel2;
-    private VoiceProfile2 selectedProfile;
+    private IgnoreProfile selectedProfile;
     private DeviceForm notifier;
     private string lastInputText;
     private NotifyIcon trayIcon;

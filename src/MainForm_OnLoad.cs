@@ -194,9 +194,9 @@ public partial class MainForm
 		if ( !( listContextMenu.Tag is Viewer ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
-		var resolver = (ServiceResolver)serviceProvider.GetService( typeof( ServiceResolver ) );
+		var resolver = (VoiceSettingsFormResolver)serviceProvider.GetService( typeof( VoiceSettingsFormResolver ) );
 		// The viewer list is refreshed only when the edit dialog reports a change.
-		if ( resolver.ResolveService().EditViewer( this, ourTag ) )
+		if ( resolver.GetVoiceSettingsForm().EditViewer( this, ourTag ) )
 			RefreshViewers();
 		}
 

@@ -8,5 +8,5 @@ public static class RandomHelper
     /// <summary>
     /// Both bounds are inclusive: VoiceProfile passes Count - 1 as the upper bound.
     /// </summary>
-    public static int _KunlsSkbKh4HTqIJ8XPba3DjbWL(int min, int max) => ThreadRandomProvider.Instance.Next(min, max + 1);
+    public static int NextInclusive(int min, int max) => ThreadRandomProvider.Instance.Next(min, max + 1);
 }

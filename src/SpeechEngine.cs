@@ -511,7 +511,7 @@ public class SpeechEngine : SocketClientBase
     /// Changes only the backend filter and leaves VoiceOptions and VoiceOptionsChanged untouched.
     /// Call RefreshVoiceOptions, or an Initialize method, to update the published list.
     /// </summary>
-    public void ApplyIgnoredVoices(VoiceProfile2 profile)
+    public void ApplyIgnoredVoices(IgnoreProfile profile)
     {
         if (profile != null)
         {
@@ -558,7 +558,7 @@ public class SpeechEngine : SocketClientBase
     /// Profiles are matched by Id against the selected profile id in the settings. The first
     /// profile that matches wins.
     /// </summary>
-    private bool IsSelectedIgnoredProfile(VoiceProfile2 profile)
+    private bool IsSelectedIgnoredProfile(IgnoreProfile profile)
     {
         return profile.Id == _settings.IgnoredVoicesProfile;
     }

@@ -87,7 +87,7 @@ public partial class ConnectionHandler
     private Task<List<ChannelResponse>> GetSubscribersAsync() =>
          FetchItemsAsync(requestSink, LastEnvelope.UserLogin(), true);
 
-    private bool IsIgnoredVoice(VoiceProfile2 b) =>
+    private bool IsIgnoredVoice(IgnoreProfile b) =>
         b.Id == settings.IgnoredVoicesProfile;
 
     private bool IsNotAllowedEmote(Emote a) =>

@@ -102,6 +102,6 @@ public class VoiceProfile : INotifyPropertyChanged
 		}
 		// The upper bound passed is Count - 1; whether the helper treats it as inclusive is not
 		// shown here.
-		return Voices[RandomHelper._KunlsSkbKh4HTqIJ8XPba3DjbWL(0, Voices.Count - 1)];
+		return Voices[RandomHelper.NextInclusive(0, Voices.Count - 1)];
 	}
 }

@@ -66,7 +66,7 @@ public class MainWindowProfilesTests
             MainWindowProfilesInput.RightClick(list, item);
             MainWindowTestWindow.Field<ToolStripMenuItem>(form, "menuItemClearSelection").PerformClick();
             Application.DoEvents();
-            var copy = (VoiceListItem2)list.SelectedItems.Cast<ListViewItem>().Single();
+            var copy = (VoiceProfileListItem)list.SelectedItems.Cast<ListViewItem>().Single();
             Assert.NotSame(item, copy);
             Assert.StartsWith(renamed, copy.Text);
             Assert.Equal("1", copy.SubItems[1].Text);
@@ -231,7 +231,7 @@ public class MainWindowProfilesTests
             MainWindowTestWindow.Find<TextBox>(form, "searchTextBox").Text = name;
             MainWindowTestWindow.Find<Button>(form, "addButton5").PerformClick();
             Application.DoEvents();
-            id = ((VoiceListItem2)Row(list, name)).Profile.Id;
+            id = ((VoiceProfileListItem)Row(list, name)).Profile.Id;
 
             var tree = MainWindowTestWindow.Find<TreeView>(form, "voiceTree");
             Assert.Equal(new[] { "[1925575402]" }, tree.Nodes.Cast<TreeNode>().Select(n => n.Text));
@@ -275,7 +275,7 @@ public class MainWindowProfilesTests
             var list = MainWindowTestWindow.Find<ListView>(form, "languageList");
             MainWindowTestWindow.Find<TextBox>(form, "searchTextBox").Text = NewName();
             MainWindowTestWindow.Find<Button>(form, "addButton5").PerformClick();
-            var profile = ((VoiceListItem2)list.SelectedItems[0]).Profile;
+            var profile = ((VoiceProfileListItem)list.SelectedItems[0]).Profile;
             var device = MainWindowTestWindow.Find<ComboBox>(form, "_Rr1y2lVAaNff61O19IAskRerkQO");
             Assert.StartsWith("Headphones", Texts(device)[2]);
             device.SelectedIndex = 2;

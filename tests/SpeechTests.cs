@@ -242,7 +242,7 @@ public class SpeechTests : IDisposable
         Start();
         var played = CountPlayed(1);
         var viewer = new Viewer { Id = "speech-" + Guid.NewGuid(), Name = "viewer" };
-        _engine.ApplyIgnoredVoices(new VoiceProfile2 { Voices = new System.Collections.ObjectModel.ObservableCollection<string>(_engine.VoiceOptions.Select(v => v.DisplayName).Where(n => n != Voice)) });
+        _engine.ApplyIgnoredVoices(new IgnoreProfile { Voices = new System.Collections.ObjectModel.ObservableCollection<string>(_engine.VoiceOptions.Select(v => v.DisplayName).Where(n => n != Voice)) });
         // The engine keeps the voice before it passes the start on; playback runs on meanwhile.
         var started = new ManualResetEventSlim();
         _engine.SpeechStarted += (s, e) => started.Set();

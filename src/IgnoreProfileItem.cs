@@ -1,18 +1,18 @@
 using System;
 using System.ComponentModel;
 
-public class ItemViewModel : IEquatable<ItemViewModel>
+public class IgnoreProfileItem : IEquatable<IgnoreProfileItem>
 {
-    private readonly VoiceProfile2 _voiceProfile = null!;
+    private readonly IgnoreProfile _voiceProfile = null!;
 
     public string Name { get; set; } = null!;
     public Guid? Id { get; set; }
 
-    public ItemViewModel()
+    public IgnoreProfileItem()
     {
     }
 
-    public ItemViewModel(VoiceProfile2 profile)
+    public IgnoreProfileItem(IgnoreProfile profile)
     {
         _voiceProfile = profile;
         // Detach must be called to undo this subscription, or the profile keeps a reference to
@@ -38,9 +38,9 @@ public class ItemViewModel : IEquatable<ItemViewModel>
     }
 
     public override string ToString() => Name;
-    public override bool Equals(object? obj) => Equals(obj as ItemViewModel);
+    public override bool Equals(object? obj) => Equals(obj as IgnoreProfileItem);
 
-    public bool Equals(ItemViewModel? other)
+    public bool Equals(IgnoreProfileItem? other)
     {
         if (other is null)
             return false;
@@ -61,7 +61,7 @@ public class ItemViewModel : IEquatable<ItemViewModel>
     /// </summary>
     public override int GetHashCode() => Id.GetHashCode();
 
-    public static bool operator ==(ItemViewModel? left, ItemViewModel? right)
+    public static bool operator ==(IgnoreProfileItem? left, IgnoreProfileItem? right)
     {
         if (left is null)
             return right is null;
@@ -69,7 +69,7 @@ public class ItemViewModel : IEquatable<ItemViewModel>
         return left.Equals(right);
     }
 
-    public static bool operator !=(ItemViewModel? left, ItemViewModel? right)
+    public static bool operator !=(IgnoreProfileItem? left, IgnoreProfileItem? right)
     {
         return !(left == right);
     }

@@ -2,13 +2,13 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 
-public class VoiceListItem2 : ListViewItem
+public class VoiceProfileListItem : ListViewItem
 {
 	private readonly VoiceProfile _profile;
 
 	public VoiceProfile Profile => _profile;
 
-	public VoiceListItem2(VoiceProfile profile)
+	public VoiceProfileListItem(VoiceProfile profile)
 	{
 		ListViewItem.ListViewSubItemCollection subItems = SubItems;
 		int count = profile.Voices.Count;

@@ -1,5 +1,5 @@
-public class ServiceResolver2 {
-  public ServiceResolver2(System.IServiceProvider serviceProvider) {
+public class DeviceFormResolver {
+  public DeviceFormResolver(System.IServiceProvider serviceProvider) {
     _serviceProvider = serviceProvider;
   }
 

@@ -5,7 +5,7 @@ using System.ComponentModel;
 /// <summary>
 /// A named set of ignored voices and users (BotSettings.ignoredVoicesProfiles).
 /// </summary>
-public class VoiceProfile2 : INotifyPropertyChanged
+public class IgnoreProfile : INotifyPropertyChanged
 {
     public event PropertyChangedEventHandler PropertyChanged;
 

@@ -1,11 +1,11 @@
 using System;
 using Microsoft.Extensions.DependencyInjection;
 
-public class ServiceResolver
+public class VoiceSettingsFormResolver
 {
     private readonly IServiceProvider provider;
 
-    public ServiceResolver(IServiceProvider provider)
+    public VoiceSettingsFormResolver(IServiceProvider provider)
     {
         this.provider = provider;
     }
@@ -14,7 +14,7 @@ public class ServiceResolver
     /// Returns null when no VoiceSettingsForm is registered; an object of another type throws
     /// InvalidCastException.
     /// </summary>
-    public VoiceSettingsForm ResolveService()
+    public VoiceSettingsForm GetVoiceSettingsForm()
     {
         return (VoiceSettingsForm)provider.GetService(typeof(VoiceSettingsForm));
     }
