@@ -30,47 +30,47 @@ public class ApiClient
     }
 
     /// <summary>The signed-in account.</summary>
-    public async Task<CacheItemArgs> GetAccountAsync()
+    public async Task<TwitchAccount> GetAccountAsync()
     {
-        return (await GetAsync("users", "").ConfigureAwait(false)).Select(u => new CacheItemArgs(u)).FirstOrDefault();
+        return (await GetAsync("users", "").ConfigureAwait(false)).Select(u => new TwitchAccount(u)).FirstOrDefault();
     }
 
     /// <summary>Users by login, at most 100 at a time.</summary>
-    public async Task<List<ConfigSource>> FindUsersAsync(IEnumerable<string> logins)
+    public async Task<List<TwitchUser>> FindUsersAsync(IEnumerable<string> logins)
     {
-        return (await GetAsync("users", string.Join("&", logins.Select(login => "login=" + WebUtility.UrlEncode(login)))).ConfigureAwait(false)).Select(u => new ConfigSource(u)).ToList();
+        return (await GetAsync("users", string.Join("&", logins.Select(login => "login=" + WebUtility.UrlEncode(login)))).ConfigureAwait(false)).Select(u => new TwitchUser(u)).ToList();
     }
 
     /// <summary>Who is in the broadcaster's chat.</summary>
-    public async Task<List<ConfigSource>> GetChattersAsync(ConfigSource broadcaster)
+    public async Task<List<TwitchUser>> GetChattersAsync(TwitchUser broadcaster)
     {
-        return (await GetAsync("chat/chatters", "broadcaster_id=" + broadcaster.UserId + "&moderator_id=" + broadcaster.UserId + "&first=1000").ConfigureAwait(false)).Select(u => new ConfigSource(u)).ToList();
+        return (await GetAsync("chat/chatters", "broadcaster_id=" + broadcaster.UserId + "&moderator_id=" + broadcaster.UserId + "&first=1000").ConfigureAwait(false)).Select(u => new TwitchUser(u)).ToList();
     }
 
-    public async Task<IEnumerable<ConfigSource>> GetModeratorsAsync(string login)
+    public async Task<IEnumerable<TwitchUser>> GetModeratorsAsync(string login)
     {
-        return (await GetAsync("moderation/moderators", "broadcaster_id=" + await IdOfAsync(login).ConfigureAwait(false) + "&first=100").ConfigureAwait(false)).Select(u => new ConfigSource(u));
+        return (await GetAsync("moderation/moderators", "broadcaster_id=" + await IdOfAsync(login).ConfigureAwait(false) + "&first=100").ConfigureAwait(false)).Select(u => new TwitchUser(u));
     }
 
-    public async Task<IEnumerable<ConfigSource>> GetVipsAsync(string login)
+    public async Task<IEnumerable<TwitchUser>> GetVipsAsync(string login)
     {
-        return (await GetAsync("channels/vips", "broadcaster_id=" + await IdOfAsync(login).ConfigureAwait(false) + "&first=100").ConfigureAwait(false)).Select(u => new ConfigSource(u));
+        return (await GetAsync("channels/vips", "broadcaster_id=" + await IdOfAsync(login).ConfigureAwait(false) + "&first=100").ConfigureAwait(false)).Select(u => new TwitchUser(u));
     }
 
     /// <summary>Banned and timed-out users by user id.</summary>
-    public async Task<Dictionary<string, CachedValue>> GetBannedAsync(string login)
+    public async Task<Dictionary<string, BanEntry>> GetBannedAsync(string login)
     {
         return (await GetAsync("moderation/banned", "broadcaster_id=" + await IdOfAsync(login).ConfigureAwait(false) + "&first=100").ConfigureAwait(false)).ToDictionary(u => (string)u["user_id"],
             // A timeout ends at expires_at; a ban's is empty and never ends.
-            u => new CachedValue { Timestamp = u["expires_at"].Type == JTokenType.Date ? ((DateTime)u["expires_at"]).ToLocalTime() : DateTime.MaxValue });
+            u => new BanEntry { Timestamp = u["expires_at"].Type == JTokenType.Date ? ((DateTime)u["expires_at"]).ToLocalTime() : DateTime.MaxValue });
     }
 
     /// <summary>The channel's custom rewards; with rewardId only that one.</summary>
-    public async Task<List<ChannelResponse>> GetRewardsAsync(string login, bool onlyManageable, string rewardId = null)
+    public async Task<List<CustomReward>> GetRewardsAsync(string login, bool onlyManageable, string rewardId = null)
     {
         string query = "broadcaster_id=" + await IdOfAsync(login).ConfigureAwait(false) + "&only_manageable_rewards=" + (onlyManageable ? "true" : "false")
             + (rewardId == null ? "" : "&id=" + WebUtility.UrlEncode(rewardId));
-        return (await GetAsync("channel_points/custom_rewards", query).ConfigureAwait(false)).Select(r => new ChannelResponse(r)).ToList();
+        return (await GetAsync("channel_points/custom_rewards", query).ConfigureAwait(false)).Select(r => new CustomReward(r)).ToList();
     }
 
     private async Task<string> IdOfAsync(string login)

@@ -636,9 +636,9 @@ public class BotSettings : INotifyPropertyChanged
 			// Each account's login object, found under the key on the right, is saved in the token
 			// store under the fixed Guid on the left. Keys that are absent or not objects are
 			// skipped.
-			accounts[KnownGuids.FirstKey] = "broadcaster";
-			accounts[KnownGuids.SecondKey] = "bot";
-			accounts[KnownGuids.FourthKey] = "integration";
+			accounts[KnownGuids.BroadcasterKey] = "broadcaster";
+			accounts[KnownGuids.BotKey] = "bot";
+			accounts[KnownGuids.IntegrationKey] = "integration";
 			foreach (var account in accounts)
 				if (settings.TryGetValue(account.Value, out var accountToken) && accountToken.Type == JTokenType.Object)
 				{
@@ -652,7 +652,7 @@ public class BotSettings : INotifyPropertyChanged
 			if (settings.TryGetValue("streamlabs", out var streamlabsToken) && streamlabsToken.Type == JTokenType.Object)
 			{
 				var streamlabsRefresh = ((JObject)streamlabsToken).Value<string>("refreshToken");
-				tokenStore.UpdateRefreshToken(KnownGuids.ThirdKey, streamlabsRefresh);
+				tokenStore.UpdateRefreshToken(KnownGuids.StreamlabsKey, streamlabsRefresh);
 			}
 			tokenStore.Dispose();
 			// Only the "bot" key is deleted here. The other login keys remain in the JSON.

@@ -52,7 +52,7 @@ public partial class ConnectionHandler
         private Viewer result;
         private string key;
         private ConfiguredTaskAwaitable<Viewer>.ConfiguredTaskAwaiter channelAwaiter;
-        private ConfiguredTaskAwaitable<ChannelResponse>.ConfiguredTaskAwaiter responseAwaiter;
+        private ConfiguredTaskAwaitable<CustomReward>.ConfiguredTaskAwaiter responseAwaiter;
     }
 
     private sealed class LoadStep
@@ -63,7 +63,7 @@ public partial class ConnectionHandler
         public bool IsSameReward(Character reward) => reward.Id == GetDetail(GetPayload(redemption));
 
         /// <summary>The redeemed reward as the channel lists it.</summary>
-        public async Task<ChannelResponse> FetchRewardAsync()
+        public async Task<CustomReward> FetchRewardAsync()
         {
             return (await owner.requestSink.GetRewardsAsync(owner.LastEnvelope.Login, false, GetDetail(GetPayload(redemption))).ConfigureAwait(false)).FirstOrDefault();
         }

@@ -12,7 +12,7 @@ using Twitch.Common.Enums;
 public partial class ConnectionHandler
 {
     private EventHandler<Character> bbb;
-    private EventHandler<CacheSession> bbd;
+    private EventHandler<TwitchSession> bbd;
     /// <summary>Set when a close is asked for, so the close handlers schedule no reconnect.</summary>
     private bool stopRequested;
     private bool pingStopRequested;
@@ -31,7 +31,7 @@ public partial class ConnectionHandler
     /// </summary>
     private Task<Viewer> GetViewerAsync(string id, string login, string name, ViewerRole role = default(ViewerRole), object state = null)
     {
-        return Task.FromResult(cache.UpsertViewer(new ConfigSource { UserId = id, Login = login, DisplayName = name, Role = role, IsSubscribed = subscribedChannels.Contains(id) }));
+        return Task.FromResult(cache.UpsertViewer(new TwitchUser { UserId = id, Login = login, DisplayName = name, Role = role, IsSubscribed = subscribedChannels.Contains(id) }));
     }
 
     /// <summary>A dropped PubSub connection is retried when the ping timer fires (RaiseReconnecting).</summary>
@@ -84,10 +84,10 @@ public partial class ConnectionHandler
     private static void EmitSourceMessage(IWorker pubSub, string id) => pubSub.LogDebug(id);
     private static void EmitSourceNotice(IWorker pubSub, string id) => pubSub.LogNotice(id);
     private static void EmitSourceStatus(IWorker pubSub, string token) => pubSub.SendStatusReport(token);
-    private static string GetViewerId(CacheItemArgs account) => account.UserId;
+    private static string GetViewerId(TwitchAccount account) => account.UserId;
     /// <summary>A chat member not yet known has only a login: Twitch is asked by that.</summary>
     private static string GetViewerId(Viewer viewer) => viewer.Name;
-    private static string GetMessageText(CacheSession session) => session.AccessToken;
+    private static string GetMessageText(TwitchSession session) => session.AccessToken;
 
     private static void bei(TwitchChatClient chat, string text) => chat.SendAsync(text);
     private static Task bek(TwitchChatClient chat, string text) => chat.SendAsync(text);

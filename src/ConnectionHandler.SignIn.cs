@@ -13,14 +13,14 @@ using Twitch.Common.Enums;
 /// </summary>
 public partial class ConnectionHandler
 {
-    private static Task<CacheItemArgs> GetStatusAsync(ApiClient api) => api.GetAccountAsync();
+    private static Task<TwitchAccount> GetStatusAsync(ApiClient api) => api.GetAccountAsync();
 
     /// <summary>Who is in the broadcaster's chat, each with their role in the channel.</summary>
-    private static async Task<List<ConfigSource>> QueryItemsAsync(ApiClient api, CacheItemArgs broadcaster)
+    private static async Task<List<TwitchUser>> QueryItemsAsync(ApiClient api, TwitchAccount broadcaster)
     {
         var moderators = (await api.GetModeratorsAsync(broadcaster.Login).ConfigureAwait(false)).Select(m => m.UserId).ToList();
         // Only affiliates and partners have VIPs.
-        var vips = broadcaster.IsReady() || broadcaster.IsVisible()
+        var vips = broadcaster.IsAffiliate() || broadcaster.IsPartner()
             ? (await api.GetVipsAsync(broadcaster.Login).ConfigureAwait(false)).Select(v => v.UserId).ToList() : new List<string>();
         var chatters = await api.GetChattersAsync(broadcaster).ConfigureAwait(false);
         foreach (var chatter in chatters)
@@ -29,25 +29,25 @@ public partial class ConnectionHandler
         return chatters;
     }
 
-    private static Task<List<ConfigSource>> FindItemsAsync(ApiClient api, string login) => api.FindUsersAsync(new[] { login });
+    private static Task<List<TwitchUser>> FindItemsAsync(ApiClient api, string login) => api.FindUsersAsync(new[] { login });
 
-    private static Task<IEnumerable<ConfigSource>> ListItemsAsync(ApiClient api, string login) => api.GetModeratorsAsync(login);
+    private static Task<IEnumerable<TwitchUser>> ListItemsAsync(ApiClient api, string login) => api.GetModeratorsAsync(login);
 
-    private static Task<IEnumerable<ConfigSource>> FindItemsLazyAsync(ApiClient api, string login) => api.GetVipsAsync(login);
+    private static Task<IEnumerable<TwitchUser>> FindItemsLazyAsync(ApiClient api, string login) => api.GetVipsAsync(login);
 
-    private static Task<Dictionary<string, CachedValue>> GetItemMapAsync(ApiClient api, string login) => api.GetBannedAsync(login);
+    private static Task<Dictionary<string, BanEntry>> GetItemMapAsync(ApiClient api, string login) => api.GetBannedAsync(login);
 
-    private static Task<List<ChannelResponse>> FetchItemsAsync(ApiClient api, string login, bool onlyManageable) => api.GetRewardsAsync(login, onlyManageable);
+    private static Task<List<CustomReward>> FetchItemsAsync(ApiClient api, string login, bool onlyManageable) => api.GetRewardsAsync(login, onlyManageable);
 
     /// <summary>Chat members not yet known, looked up by login, at most 100 at a time.</summary>
-    private Task<List<ConfigSource>> FetchViewersAsync(IEnumerable<string> logins) => requestSink.FindUsersAsync(logins);
+    private Task<List<TwitchUser>> FetchViewersAsync(IEnumerable<string> logins) => requestSink.FindUsersAsync(logins);
 
     /// <summary>A chat member: JOIN and PART name only the login, so a viewer already known keeps its id.</summary>
-    private ConfigSource CreateViewer(ChannelMember member) => new ConfigSource { UserId = cache.FindViewerByName(member.Login)?.Id, Login = member.Login };
+    private TwitchUser CreateViewer(ChannelMember member) => new TwitchUser { UserId = cache.FindViewerByName(member.Login)?.Id, Login = member.Login };
 
-    private static bool IsValidViewer(ConfigSource viewer) => viewer.IsTracked;
+    private static bool IsValidViewer(TwitchUser viewer) => viewer.IsTracked;
 
-    private static bool IsSameViewer(Viewer pending, ConfigSource viewer) => pending.Name == viewer.Login;
+    private static bool IsSameViewer(Viewer pending, TwitchUser viewer) => pending.Name == viewer.Login;
 
     private static void WriteLog(string text) => Serilog.Log.Information(text);
 
@@ -134,7 +134,7 @@ public partial class ConnectionHandler
 
         public async Task<bool> ProcessAsync()
         {
-            CacheSession session = Owner.activeSession;
+            TwitchSession session = Owner.activeSession;
             if (StopOnError || !await Owner.sessionInfo.CheckSessionAsync(session).ConfigureAwait(false))
             {
                 try

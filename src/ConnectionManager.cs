@@ -9,7 +9,7 @@ public partial class ConnectionHandler
 		string error = null;
 		try
 		{
-			CacheSession session = await sessionInfo.FetchSessionAsync(eventNames, true, null);
+			TwitchSession session = await sessionInfo.FetchSessionAsync(eventNames, true, null);
 			// Stored before the checks, so a null or invalid session is what remains in
 			// activeSession until Reset runs.
 			activeSession = session;

@@ -74,7 +74,7 @@ public partial class ConnectionHandler
     /// <summary>Finds the stored reward a fetched channel reward stands for.</summary>
     private sealed class IdMatcher
     {
-        public ChannelResponse Target;
+        public CustomReward Target;
 
         public bool Matches(Character reward) => reward.Id == Target.Id;
     }

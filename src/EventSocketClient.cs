@@ -130,7 +130,7 @@ public partial class EventSocketClient : SocketClientBase
 
     public async Task ConnectAsync()
     {
-        if (!_tokenStore.TryGetToken(KnownGuids.ThirdKey, out var token) || string.IsNullOrEmpty(token.AccessToken))
+        if (!_tokenStore.TryGetToken(KnownGuids.StreamlabsKey, out var token) || string.IsNullOrEmpty(token.AccessToken))
         {
             OnLogMessage("Connection", "No token available.");
             return;

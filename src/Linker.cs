@@ -43,22 +43,22 @@ public partial class ConnectionHandler
         return payload.GetId();
     }
 
-    internal static string GetTitle(ChannelResponse response)
+    internal static string GetTitle(CustomReward response)
     {
         return response.Id;
     }
 
-    internal static string GetSubtitle(ChannelResponse response)
+    internal static string GetSubtitle(CustomReward response)
     {
         return response.Name;
     }
 
-    internal static int GetOrdinal(ChannelResponse response)
+    internal static int GetOrdinal(CustomReward response)
     {
         return response.Cost;
     }
 
-    internal static bool IsActive(ChannelResponse response)
+    internal static bool IsActive(CustomReward response)
     {
         return response.UserInput;
     }

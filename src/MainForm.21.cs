@@ -387,7 +387,7 @@ public partial class MainForm : System.Windows.Forms.Form
     private sealed class PreviewUpdater
     {
         public MainForm Owner ;
-        public CacheItemArgs Profile ;
+        public TwitchAccount Profile ;
         [ MethodImpl ( MethodImplOptions . NoInlining ) ]
         internal void UpdatePreview ( )
         {
@@ -409,9 +409,9 @@ public partial class MainForm : System.Windows.Forms.Form
             SetEnabledState ( Owner . stopButton , false ) ;
         }
 
-        internal static string GetDisplayText ( CacheItemArgs b )
+        internal static string GetDisplayText ( TwitchAccount b )
         {
-            return b . GetFilePath ( ) ;
+            return b . GetProfileImageUrl ( ) ;
         }
 
         internal static void SetSizeMode ( System.Windows.Forms.PictureBox b , System.Windows.Forms.PictureBoxSizeMode x )
@@ -424,7 +424,7 @@ public partial class MainForm : System.Windows.Forms.Form
             b . Image = x ;
         }
 
-        internal static string GetDescription ( CacheItemArgs b )
+        internal static string GetDescription ( TwitchAccount b )
         {
             return b . GetDisplayName ( ) ;
         }

@@ -166,7 +166,7 @@ public partial class MainForm : Form
 	{
 		public MainForm Owner;
 
-		public CacheItemArgs Item;
+		public TwitchAccount Item;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void LoadPicture()
@@ -193,9 +193,9 @@ public partial class MainForm : Form
 			SetControlEnabled(Owner.clearButton, false);
 		}
 
-		internal static string GetItemText(CacheItemArgs b)
+		internal static string GetItemText(TwitchAccount b)
 		{
-			return b.GetFilePath();
+			return b.GetProfileImageUrl();
 		}
 
 		internal static void SetPictureSizeMode(PictureBox b, PictureBoxSizeMode x)
@@ -208,7 +208,7 @@ public partial class MainForm : Form
 			b.Image = x;
 		}
 
-		internal static string GetSourceText(ConfigSource b)
+		internal static string GetSourceText(TwitchUser b)
 		{
 			return b.GetName();
 		}
@@ -218,14 +218,14 @@ public partial class MainForm : Form
 			b.Text = x;
 		}
 
-		internal static bool IsItemReady(CacheItemArgs b)
+		internal static bool IsItemReady(TwitchAccount b)
 		{
-			return b.IsReady();
+			return b.IsAffiliate();
 		}
 
-		internal static bool IsItemVisible(CacheItemArgs b)
+		internal static bool IsItemVisible(TwitchAccount b)
 		{
-			return b.IsVisible();
+			return b.IsPartner();
 		}
 
 		internal static void SetControlEnabled(Control b, bool x)

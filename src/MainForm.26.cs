@@ -50,7 +50,7 @@ public partial class MainForm : Form
     {
         // A missing entry and an empty stored value are both treated as no credential, and nothing
         // is started.
-        if (!this.tokenStore.TryGetToken(KnownGuids.ThirdKey, out CacheSession session) || string.IsNullOrEmpty(session.AccessToken))
+        if (!this.tokenStore.TryGetToken(KnownGuids.StreamlabsKey, out TwitchSession session) || string.IsNullOrEmpty(session.AccessToken))
         {
             this.AddLogEntry("", "", null);
             return;

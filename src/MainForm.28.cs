@@ -39,7 +39,7 @@ public partial class MainForm : Form
 			if (context.InputBox.Text != lastInputText)
 			{
 				lastInputText = context.InputBox.Text;
-				tokenStore.SaveTokens(KnownGuids.ThirdKey, lastInputText, null, 0);
+				tokenStore.SaveTokens(KnownGuids.StreamlabsKey, lastInputText, null, 0);
 			}
 		}
 	}

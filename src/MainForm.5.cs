@@ -184,7 +184,7 @@ public partial class MainForm : Form
         connectionManager.Failed -= OnSessionMessageReceived;
     }
 
-    private void OnProfileLoaded(object sender, CacheItemArgs e)
+    private void OnProfileLoaded(object sender, TwitchAccount e)
     {
         // A new updater is created for each loaded profile and carries the form and profile into
         // the UI-thread call.
@@ -216,7 +216,7 @@ public partial class MainForm : Form
 
         // The cached token is filled in before TextChanged is hooked, so restoring it does not
         // count as a user edit.
-        if (tokenStore.TryGetToken(KnownGuids.ThirdKey, out CacheSession session) && !string.IsNullOrEmpty(session.AccessToken))
+        if (tokenStore.TryGetToken(KnownGuids.StreamlabsKey, out TwitchSession session) && !string.IsNullOrEmpty(session.AccessToken))
             textBoxToken.Text = session.AccessToken;
 
         textBoxToken.TextChanged += OnTokenTextChanged;

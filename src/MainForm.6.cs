@@ -184,7 +184,7 @@ public partial class MainForm : Form
 		}
 	}
 
-	private void OnItemAdded(object sender, CacheItemArgs e)
+	private void OnItemAdded(object sender, TwitchAccount e)
 	{
 		ImageLoader loader = new ImageLoader();
 		loader.Owner = this;

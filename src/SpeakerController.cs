@@ -13,7 +13,7 @@ public partial class ConnectionHandler
         remove { RemoveHandler(ref messagePosted, value); }
     }
 
-    public event EventHandler<CacheItemArgs> ItemAdded
+    public event EventHandler<TwitchAccount> ItemAdded
     {
         add { AddHandler(ref itemAdded, value); }
         remove { RemoveHandler(ref itemAdded, value); }
@@ -81,7 +81,7 @@ public partial class ConnectionHandler
     {
         WriteLog("");
         activeSession = null;
-        dispatcher.DeleteToken(KnownGuids.SecondKey);
+        dispatcher.DeleteToken(KnownGuids.BotKey);
     }
 
     /// <summary>

@@ -7,19 +7,19 @@ using Serilog;
 public partial class ConnectionHandler
 {
 	/// <summary>
-	/// Clears any earlier stop request, then reuses the session held under SecondKey or creates
+	/// Clears any earlier stop request, then reuses the session held under BotKey or creates
 	/// one, applies endpoint and token, checks the login and announces the current item. When
 	/// skipValidation is true and no token is set, it returns before any service starts.
 	/// </summary>
 	public async Task ResetAsync(bool skipValidation)
 	{
 		stopRequested = false;
-		if (!dispatcher.TryGetToken(KnownGuids.SecondKey, out activeSession))
+		if (!dispatcher.TryGetToken(KnownGuids.BotKey, out activeSession))
 		{
-			activeSession = new CacheSession();
+			activeSession = new TwitchSession();
 		}
-		activeSession.SetEndpoint(credentials.Endpoint);
-		activeSession.SetToken(credentials.Token);
+		activeSession.SetClientId(credentials.Endpoint);
+		activeSession.SetClientSecret(credentials.Token);
 		if (string.IsNullOrEmpty(activeSession.AccessToken))
 		{
 			if (skipValidation)
@@ -36,7 +36,7 @@ public partial class ConnectionHandler
 			return;
 		}
 		Log.Information("");
-		LastEnvelope = await ExecuteAsync<CacheItemArgs>(GetChannelInfoAsync).ConfigureAwait(false);
+		LastEnvelope = await ExecuteAsync<TwitchAccount>(GetChannelInfoAsync).ConfigureAwait(false);
 		if (LastEnvelope != null)
 		{
 			Log.Information("" + LastEnvelope.GetDisplayName() + "");

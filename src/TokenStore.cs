@@ -28,10 +28,10 @@ public class AuthToken
 /// </summary>
 public static class KnownGuids
 {
-    public static System.Guid FirstKey = Guid.Parse("6B3EF998-2205-492A-ADE4-0179C0F4A505");
-    public static Guid SecondKey = Guid.Parse("2FB74692-696D-437A-9B60-8A5A3B1CD114");
-    public static Guid ThirdKey = Guid.Parse("7413FB07-CCB5-4BC6-92F3-69D845BB90C6");
-    public static Guid FourthKey = Guid.Parse("95146BC9-551C-4A3F-8CD7-47E559538CAE");
+    public static System.Guid BroadcasterKey = Guid.Parse("6B3EF998-2205-492A-ADE4-0179C0F4A505");
+    public static Guid BotKey = Guid.Parse("2FB74692-696D-437A-9B60-8A5A3B1CD114");
+    public static Guid StreamlabsKey = Guid.Parse("7413FB07-CCB5-4BC6-92F3-69D845BB90C6");
+    public static Guid IntegrationKey = Guid.Parse("95146BC9-551C-4A3F-8CD7-47E559538CAE");
 }
 
 
@@ -62,7 +62,7 @@ public partial class TokenStore : IDisposable
         return !string.IsNullOrEmpty(item.RefreshToken);
     }
 
-    public bool TryGetToken(Guid keyDescriptor, out CacheSession tokens)
+    public bool TryGetToken(Guid keyDescriptor, out TwitchSession tokens)
     {
         AuthToken item = null;
         tokens = null;
@@ -75,7 +75,7 @@ public partial class TokenStore : IDisposable
             {
                 return false;
             }
-            tokens = new CacheSession();
+            tokens = new TwitchSession();
             tokens.AccessToken = item.AccessToken;
             tokens.RefreshToken = item.RefreshToken;
             tokens.ExpiresIn = item.ExpiresIn;
@@ -91,7 +91,7 @@ public partial class TokenStore : IDisposable
     /// Upsert: updates the record under id if present, otherwise inserts one; silently does nothing
     /// without a database.
     /// </summary>
-    public void SaveToken(Guid id, CacheSession tokens)
+    public void SaveToken(Guid id, TwitchSession tokens)
     {
         AuthToken voiceTemp;
 
@@ -127,7 +127,7 @@ public partial class TokenStore : IDisposable
 
     public void SaveTokens(Guid id, string accessToken, string refreshToken, long expiresIn)
     {
-        CacheSession session = new CacheSession();
+        TwitchSession session = new TwitchSession();
         session.AccessToken = accessToken;
         session.RefreshToken = refreshToken;
         session.ExpiresIn = expiresIn;
@@ -141,7 +141,7 @@ public partial class TokenStore : IDisposable
     /// </summary>
     public void UpdateRefreshToken(Guid id, string value)
     {
-        CacheSession session = new CacheSession();
+        TwitchSession session = new TwitchSession();
         session.RefreshToken = value;
         SaveToken(id, session);
     }

@@ -23,7 +23,7 @@ public partial class ConnectionHandler
             try
             {
                 var viewerAwaiter = default(ConfiguredTaskAwaitable<Viewer>.ConfiguredTaskAwaiter);
-                var fetchAwaiter = default(ConfiguredTaskAwaitable<ChannelResponse>.ConfiguredTaskAwaiter);
+                var fetchAwaiter = default(ConfiguredTaskAwaitable<CustomReward>.ConfiguredTaskAwaiter);
                 bool rewardFetched = false;
                 Character reward = null;
 
@@ -42,7 +42,7 @@ public partial class ConnectionHandler
                     // skipped and the code goes straight to building the new reward from the
                     // response.
                     fetchAwaiter = responseAwaiter;
-                    responseAwaiter = default(ConfiguredTaskAwaitable<ChannelResponse>.ConfiguredTaskAwaiter);
+                    responseAwaiter = default(ConfiguredTaskAwaitable<CustomReward>.ConfiguredTaskAwaiter);
                     State = state = -1;
                     rewardFetched = true;
                 }
@@ -98,7 +98,7 @@ public partial class ConnectionHandler
                         // reward that is already known never causes a fetch.
                         if (reward == null)
                         {
-                            fetchAwaiter = owner.ExecuteAsync<ChannelResponse>(context.FetchRewardAsync)
+                            fetchAwaiter = owner.ExecuteAsync<CustomReward>(context.FetchRewardAsync)
                                 .ConfigureAwait(false)
                                 .GetAwaiter();
                             if (!fetchAwaiter.IsCompleted)
@@ -117,7 +117,7 @@ public partial class ConnectionHandler
                 // is spoken only through the generic path, and only when SpeakGeneric is on.
                 if (rewardFetched)
                 {
-                    ChannelResponse response = fetchAwaiter.GetResult();
+                    CustomReward response = fetchAwaiter.GetResult();
                     reward = new Character
                     {
                         Id = GetTitle(response),

@@ -84,19 +84,19 @@ public partial class ConnectionHandler {
         }
     }
 
-    public event EventHandler<CacheSession> SessionReceived {
+    public event EventHandler<TwitchSession> SessionReceived {
         add {
-            EventHandler<CacheSession> current = bbd, previous;
+            EventHandler<TwitchSession> current = bbd, previous;
             do {
                 previous = current;
-                current = Interlocked.CompareExchange(ref bbd, (EventHandler<CacheSession>)Delegate.Combine(previous, value), previous);
+                current = Interlocked.CompareExchange(ref bbd, (EventHandler<TwitchSession>)Delegate.Combine(previous, value), previous);
             } while (current != previous);
         }
         remove {
-            EventHandler<CacheSession> current = bbd, previous;
+            EventHandler<TwitchSession> current = bbd, previous;
             do {
                 previous = current;
-                current = Interlocked.CompareExchange(ref bbd, (EventHandler<CacheSession>)Delegate.Remove(previous, value), previous);
+                current = Interlocked.CompareExchange(ref bbd, (EventHandler<TwitchSession>)Delegate.Remove(previous, value), previous);
             } while (current != previous);
         }
     }
@@ -130,17 +130,17 @@ public partial class ConnectionHandler {
         SessionReceived += OnMessageReceived;
         dispatcher2.MessageReceived += OnDiscoveryMessage;
 
-        var options = new SocketOptions();
+        var options = new OAuthOptions();
         options.ApplicationName = Module.t<string>(1133777274);
         options.ApplicationVersion = Module.q<string>(799123942);
-        options.Endpoint = credentials.Endpoint;
-        options.Token = credentials.Token;
+        options.ClientId = credentials.Endpoint;
+        options.ClientSecret = credentials.Token;
         options.BaseAddress = Module.s<string>(1088766493);
         options.Scope = Module.r<string>(1919543785);
         options.RedirectUri = Module.q<string>(-301780776);
         options.ResponseType = Module.r<string>(-148645782);
         options.UserAgent = Module.s<string>(1872791003);
-        sessionInfo = new Fetcher(options);
+        sessionInfo = new TwitchOAuthClient(options);
 
         requestSink = new ApiClient(credentials.Endpoint);
         outgoingQueue = new TwitchChatClient(Module.s<string>(316186989), requestSink);
@@ -205,11 +205,11 @@ public partial class ConnectionHandler {
         purgeTimer.Start();
     }
 
-    private void OnMessageReceived(object sender, CacheSession session) {
+    private void OnMessageReceived(object sender, TwitchSession session) {
         lastMessageTime = DateTime.Now;
         // The token is stored and handed to the API client before the renewal timer is rearmed, so
         // later calls use the new session.
-        dispatcher.SaveToken(KnownGuids.SecondKey, session);
+        dispatcher.SaveToken(KnownGuids.BotKey, session);
         requestSink.SetAccessToken(session.AccessToken);
         // The handler is detached and the timer stopped before the interval changes, so a new
         // session replaces the pending renewal instead of adding a second Elapsed subscription.

@@ -20,9 +20,9 @@ public partial class ConnectionHandler
     private System.Timers.Timer keepAliveTimer2;
     private readonly System.Timers.Timer keepAliveTimer;
     private readonly UdpDiscoveryListener dispatcher2;
-    private CacheSession activeSession;
-    private readonly Fetcher sessionInfo;
-    private CacheItemArgs lastEnvelope;
+    private TwitchSession activeSession;
+    private readonly TwitchOAuthClient sessionInfo;
+    private TwitchAccount lastEnvelope;
 
     private EventHandler connectedHandler;
     private EventHandler disconnectedHandler;
@@ -37,7 +37,7 @@ public partial class ConnectionHandler
 
     private bool isConnected;
 
-    private EventHandler<CacheSession> connectionInfoHandler;
+    private EventHandler<TwitchSession> connectionInfoHandler;
     private EventHandler<string> messagePosted;
 
     /// <summary>
@@ -54,7 +54,7 @@ public partial class ConnectionHandler
 
     private bool isBusy;
 
-    private EventHandler<CacheItemArgs> itemAdded;
+    private EventHandler<TwitchAccount> itemAdded;
     private EventHandler started;
     private EventHandler stopped;
     private EventHandler<ElapsedArgs> valueChanged;
@@ -97,7 +97,7 @@ public partial class ConnectionHandler
         get => channel != null && IsChatSourceClosed(channel);
     }
 
-    public CacheItemArgs LastEnvelope
+    public TwitchAccount LastEnvelope
     {
         get => lastEnvelope;
         // Only this class may replace the last envelope; callers can read it but not set it.

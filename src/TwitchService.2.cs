@@ -17,7 +17,7 @@ public partial class ConnectionHandler
         // ToList runs the sequence once, so the count that is logged and the set that is merged
         // come from the same items.
         var list3 =
-            (await ExecuteAsync<IEnumerable<ConfigSource>>(GetModeratorsAsync).ConfigureAwait(false)).ToList();
+            (await ExecuteAsync<IEnumerable<TwitchUser>>(GetModeratorsAsync).ConfigureAwait(false)).ToList();
         Serilog.Log.Information(
             $"{LastEnvelope.GetDisplayName()} - Retrieved total {list3.Count} messages.");
         RaiseMessageReceived("Messages",
@@ -25,10 +25,10 @@ public partial class ConnectionHandler
 
         // When the source is neither enabled nor stale, this stays empty and Merge gets only the
         // first set.
-        var list = new List<ConfigSource>();
-        if (LastEnvelope.IsReady() || LastEnvelope.IsVisible())
+        var list = new List<TwitchUser>();
+        if (LastEnvelope.IsAffiliate() || LastEnvelope.IsPartner())
         {
-            list.AddRange(await ExecuteAsync<IEnumerable<ConfigSource>>(GetFollowersAsync).ConfigureAwait(false));
+            list.AddRange(await ExecuteAsync<IEnumerable<TwitchUser>>(GetFollowersAsync).ConfigureAwait(false));
             Serilog.Log.Information(
                 $"{LastEnvelope.GetDisplayName()} - Retrieved total {list.Count} updated messages.");
             RaiseMessageReceived("Messages",
@@ -45,7 +45,7 @@ public partial class ConnectionHandler
     {
         Serilog.Log.Debug("Closing.");
         var tasks = new List<Task>();
-        if (LastEnvelope.IsReady() || LastEnvelope.IsVisible())
+        if (LastEnvelope.IsAffiliate() || LastEnvelope.IsPartner())
         {
             tasks.Add(FlushAsync());
         }

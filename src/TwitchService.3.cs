@@ -13,7 +13,7 @@ public partial class ConnectionHandler
 {
 	private partial struct KeepAliveStateMachine
 	{
-		internal static DateTime GetTimestamp(CachedValue value)
+		internal static DateTime GetTimestamp(BanEntry value)
 		{
 			return value.Timestamp;
 		}
@@ -43,17 +43,17 @@ public partial class ConnectionHandler
 
 		public ConnectionHandler owner;
 
-		private ConfiguredTaskAwaitable<List<ChannelResponse>>.ConfiguredTaskAwaiter awaiter;
+		private ConfiguredTaskAwaitable<List<CustomReward>>.ConfiguredTaskAwaiter awaiter;
 
 		void IAsyncStateMachine.MoveNext()
 		{
-			List<ChannelResponse> rewards;
-			ConfiguredTaskAwaitable<List<ChannelResponse>>.ConfiguredTaskAwaiter rewardsAwaiter;
+			List<CustomReward> rewards;
+			ConfiguredTaskAwaitable<List<CustomReward>>.ConfiguredTaskAwaiter rewardsAwaiter;
 			IdMatcher id;
 			Character character;
 			int num = state;
 			ConnectionHandler service = owner;
-			List<ChannelResponse>.Enumerator enumerator;
+			List<CustomReward>.Enumerator enumerator;
 			try
 			{
 				if (num != 0)
@@ -61,7 +61,7 @@ public partial class ConnectionHandler
 					// The fetch goes through ExecuteAsync and ConfigureAwait(false), so the rest
 					// of the merge and the event handlers may run off the UI thread; UI
 					// subscribers must marshal themselves.
-					ConfiguredTaskAwaitable<List<ChannelResponse>> rewardsTask = service.ExecuteAsync<List<ChannelResponse>>(new Func<Task<List<ChannelResponse>>>(service.GetSubscribersAsync)).ConfigureAwait(continueOnCapturedContext: false);
+					ConfiguredTaskAwaitable<List<CustomReward>> rewardsTask = service.ExecuteAsync<List<CustomReward>>(new Func<Task<List<CustomReward>>>(service.GetSubscribersAsync)).ConfigureAwait(continueOnCapturedContext: false);
 					rewardsAwaiter = rewardsTask.GetAwaiter();
 					if (!rewardsAwaiter.IsCompleted)
 					{
@@ -76,7 +76,7 @@ public partial class ConnectionHandler
 				else
 				{
 					rewardsAwaiter = awaiter;
-					awaiter = default(ConfiguredTaskAwaitable<List<ChannelResponse>>.ConfiguredTaskAwaiter);
+					awaiter = default(ConfiguredTaskAwaitable<List<CustomReward>>.ConfiguredTaskAwaiter);
 					num = (state = -1);
 				}
 				rewards = rewardsAwaiter.GetResult();
@@ -153,22 +153,22 @@ public partial class ConnectionHandler
 			builder.SetStateMachine(stateMachine);
 		}
 
-		internal static string GetId(ChannelResponse response)
+		internal static string GetId(CustomReward response)
 		{
 			return response.Id;
 		}
 
-		internal static string GetName(ChannelResponse response)
+		internal static string GetName(CustomReward response)
 		{
 			return response.Name;
 		}
 
-		internal static int GetCost(ChannelResponse response)
+		internal static int GetCost(CustomReward response)
 		{
 			return response.Cost;
 		}
 
-		internal static bool GetUserInput(ChannelResponse response)
+		internal static bool GetUserInput(CustomReward response)
 		{
 			return response.UserInput;
 		}

@@ -22,7 +22,7 @@ public partial class ConnectionHandler
         // Splits pending ids into groups of at most 100, so 250 ids become three requests of 100,
         // 100 and 50.
         var batches = StringBatcher.Batch(pending.Select(GetViewerId), 100);
-        var fetched = new List<ConfigSource>();
+        var fetched = new List<TwitchUser>();
         foreach (var batch in batches)
         {
             var page = batch;
@@ -56,7 +56,7 @@ public partial class ConnectionHandler
         {
             // async void: callers cannot await this, so HttpStatusException is caught here; it and a
             // null load log an error and leave the cache unchanged.
-            var viewers = await ExecuteAsync<List<ConfigSource>>(GetViewersAsync).ConfigureAwait(false);
+            var viewers = await ExecuteAsync<List<TwitchUser>>(GetViewersAsync).ConfigureAwait(false);
             if (viewers != null)
             {
                 Log.Debug("Loaded {Count} viewers", viewers.Count);

@@ -29,7 +29,7 @@ public partial class ConnectionHandler
     /// <summary>
     /// Subscribers receive the record the cache returns, not the argument that was passed in.
     /// </summary>
-    private Viewer PublishViewer(ConfigSource user)
+    private Viewer PublishViewer(TwitchUser user)
     {
         var userStateChange = cache.UpsertViewer(user);
         statusChangedHandler?.Invoke(this, userStateChange);
@@ -62,29 +62,29 @@ public partial class ConnectionHandler
         return NotifyViewer(parti);
     }
 
-    private Task<List<ConfigSource>> GetViewersAsync() => 
+    private Task<List<TwitchUser>> GetViewersAsync() => 
         QueryItemsAsync(requestSink, LastEnvelope);
 
-    private Task<CacheItemArgs> GetChannelInfoAsync() => GetStatusAsync(requestSink);
+    private Task<TwitchAccount> GetChannelInfoAsync() => GetStatusAsync(requestSink);
     
-    private Task<List<ConfigSource>> GetViewerListAsync() => 
+    private Task<List<TwitchUser>> GetViewerListAsync() => 
         FindItemsAsync(requestSink, LastEnvelope.UserLogin());
 
-    private void MarkViewerProcessed(ConfigSource user) => subscribedChannels.Add(user.UserId);
+    private void MarkViewerProcessed(TwitchUser user) => subscribedChannels.Add(user.UserId);
 
-    private Task<IEnumerable<ConfigSource>> GetFollowersAsync() => 
+    private Task<IEnumerable<TwitchUser>> GetFollowersAsync() => 
         FindItemsLazyAsync(requestSink, LastEnvelope.UserLogin());
 
-    private Task<IEnumerable<ConfigSource>> GetModeratorsAsync() => 
+    private Task<IEnumerable<TwitchUser>> GetModeratorsAsync() => 
         ListItemsAsync(requestSink, LastEnvelope.UserLogin());
 
-    private Task<List<ConfigSource>> QueryViewersAsync() =>
+    private Task<List<TwitchUser>> QueryViewersAsync() =>
         QueryItemsAsync(requestSink, LastEnvelope);
 
-    private Task<Dictionary<string, CachedValue>> GetViewerStatsAsync() =>
+    private Task<Dictionary<string, BanEntry>> GetViewerStatsAsync() =>
         GetItemMapAsync(requestSink, LastEnvelope.UserLogin());
 
-    private Task<List<ChannelResponse>> GetSubscribersAsync() =>
+    private Task<List<CustomReward>> GetSubscribersAsync() =>
          FetchItemsAsync(requestSink, LastEnvelope.UserLogin(), true);
 
     private bool IsIgnoredVoice(IgnoreProfile b) =>

@@ -42,7 +42,7 @@ public class Viewer : INotifyPropertyChanged
     /// <summary>
     /// A viewer seen now, from an API user record.
     /// </summary>
-    public Viewer(ConfigSource source)
+    public Viewer(TwitchUser source)
     {
         Id = source.UserId;
         Name = source.UserLogin();

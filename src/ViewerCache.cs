@@ -40,7 +40,7 @@ public class ViewerCache
     /// added.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public Viewer UpsertViewer(ConfigSource source)
+    public Viewer UpsertViewer(TwitchUser source)
     {
         lock (_lock)
         {
@@ -150,7 +150,7 @@ public class ViewerCache
     /// the cache. Cached viewers not in the list are marked absent.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public (List<Viewer>, List<Viewer>) DiffViewers(List<ConfigSource> sources)
+    public (List<Viewer>, List<Viewer>) DiffViewers(List<TwitchUser> sources)
     {
         var stopwatch = Stopwatch.StartNew();
         // Sources with an empty name are dropped before comparing.
@@ -190,7 +190,7 @@ public class ViewerCache
     /// Present value.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public (List<Viewer>, List<Viewer>) DiffPresentViewers(List<ConfigSource> sources, bool present = true)
+    public (List<Viewer>, List<Viewer>) DiffPresentViewers(List<TwitchUser> sources, bool present = true)
     {
         var stopwatch = Stopwatch.StartNew();
         var incoming = sources.Where(x => !string.IsNullOrEmpty(x.UserLogin())).Select(x => new Viewer(x)).ToList();
@@ -219,7 +219,7 @@ public class ViewerCache
     /// Returns viewers now subscribed (old and new) plus incoming viewers unknown to the cache.
     /// Cached subscribers not in the list lose Subscribed.
     /// </summary>
-    public (List<Viewer>, List<Viewer>) DiffSubscriptions(List<ConfigSource> sources)
+    public (List<Viewer>, List<Viewer>) DiffSubscriptions(List<TwitchUser> sources)
     {
         var incoming = sources.Select(x => new Viewer(x)).ToList();
         var known = GetViewers();
@@ -250,7 +250,7 @@ public class ViewerCache
     /// a VIP. Moderators or VIPs in neither list drop to Viewer.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void ApplyViewerSnapshot(List<ConfigSource> moderatorSources, List<ConfigSource> vipSources)
+    public void ApplyViewerSnapshot(List<TwitchUser> moderatorSources, List<TwitchUser> vipSources)
     {
         var stopwatch = Stopwatch.StartNew();
         lock (_lock)
@@ -311,7 +311,7 @@ public class ViewerCache
         }
     }
 
-    public List<Viewer> ConvertViewers(List<ConfigSource> sources)
+    public List<Viewer> ConvertViewers(List<TwitchUser> sources)
     {
         var incoming = sources.Select(x => new Viewer(x)).ToList();
 
@@ -359,10 +359,10 @@ public class ViewerCache
     /// Syncs the cache with a full source list. Known ids are refreshed, new ids are added and
     /// announced, and the rest are marked absent.
     /// </summary>
-    public void RefreshViewers(List<ConfigSource> sources, Dictionary<string, CachedValue> timeouts = null)
+    public void RefreshViewers(List<TwitchUser> sources, Dictionary<string, BanEntry> timeouts = null)
     {
         if (timeouts == null)
-            timeouts = new Dictionary<string, CachedValue>();
+            timeouts = new Dictionary<string, BanEntry>();
 
         lock (_lock)
         {

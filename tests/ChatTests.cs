@@ -14,12 +14,12 @@ using Xunit;
 /// <summary>The stand-in server with Twitch chat pointed at it, and the account "streamer" signed in.</summary>
 public class ChatServer : SignInServer
 {
-    public readonly CacheSession Session;
+    public readonly TwitchSession Session;
 
     public ChatServer()
     {
         Post("twitch-api", "{\"users\": [{\"id\": \"1\", \"login\": \"streamer\", \"display_name\": \"Streamer\"}]}");
-        var signIn = new Fetcher(new SocketOptions { Endpoint = "client", Token = "secret", ResponseType = "code" })
+        var signIn = new TwitchOAuthClient(new OAuthOptions { ClientId = "client", ClientSecret = "secret", ResponseType = "code" })
             .FetchSessionAsync(new List<string> { "chat:read", "chat:edit" }, true, null);
         Visit();
         Session = signIn.Result;
@@ -79,7 +79,7 @@ public abstract class SignedInCore : ChatServer, IDisposable
         var profile = profiles.AddProfile(name + "-" + Guid.NewGuid().ToString("N"));
         profiles.AddVoice(profile, new SpeechMarker { Name = "English_(America)", Volume = 1 });
         Settings.DefaultVoice = Voice = profile.Id;
-        Services.GetRequiredService<TokenStore>().SaveToken(KnownGuids.SecondKey, Session);
+        Services.GetRequiredService<TokenStore>().SaveToken(KnownGuids.BotKey, Session);
     }
 
     void IDisposable.Dispose()
@@ -170,7 +170,7 @@ public class ChatTests : SpokenTexts
     [Fact]
     public void ChatIsSpokenWithTheNameButNotForAnIgnoredViewer()
     {
-        chat.Viewers.SetIgnored(chat.Viewers.UpsertViewer(new ConfigSource { UserId = "5", Login = "eve", DisplayName = "Eve" }), true);
+        chat.Viewers.SetIgnored(chat.Viewers.UpsertViewer(new TwitchUser { UserId = "5", Login = "eve", DisplayName = "Eve" }), true);
 
         chat.Say(ChatCore.Message("eve", "5", "do not read me") + "\r\n" + ChatCore.Message("bob", "42", "hello there"));
 
@@ -182,7 +182,7 @@ public class ChatTests : SpokenTexts
     [Fact]
     public void AModeratorCommandIsAnsweredInChatAndAVoiceCommandSpoken()
     {
-        chat.Viewers.UpsertViewer(new ConfigSource { UserId = "6", Login = "fay", DisplayName = "Fay" });
+        chat.Viewers.UpsertViewer(new TwitchUser { UserId = "6", Login = "fay", DisplayName = "Fay" });
         chat.Settings.customCommands.Permissions = UserRole.Moderator;
         chat.Settings.customCommands.Commands.Add(new VoiceCommand { Command = "[1326453826]robot", Voice = chat.Voice });
 
@@ -280,7 +280,7 @@ public class ChatTests : SpokenTexts
         Assert.False(chat.Viewers.FindViewerByName("gus").Present);
 
         // A viewer known under the same login spelt with capitals leaves too.
-        var hal = chat.Viewers.UpsertViewer(new ConfigSource { UserId = "10", Login = "Hal", DisplayName = "Hal" });
+        var hal = chat.Viewers.UpsertViewer(new TwitchUser { UserId = "10", Login = "Hal", DisplayName = "Hal" });
         Assert.True(hal.Present);
         chat.Say(":hal!hal@hal.tmi.twitch.tv PART #streamer");
         for (int i = 0; i < 50 && hal.Present; i++)

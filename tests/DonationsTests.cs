@@ -83,7 +83,7 @@ public class DonationsTests : IDisposable
     {
         using (var tokens = TokenStore.Open())
         {
-            tokens.SaveTokens(KnownGuids.ThirdKey, "socket-token", null, 0);
+            tokens.SaveTokens(KnownGuids.StreamlabsKey, "socket-token", null, 0);
             var client = ConnectStreamlabs(tokens);
 
             _server.Post("streamlabs", @"{""type"":""event"",""for"":""alerts"",""message"":[
@@ -102,7 +102,7 @@ public class DonationsTests : IDisposable
         _settings.events.DonationMinAmount = 5;
         using (var tokens = TokenStore.Open())
         {
-            tokens.SaveTokens(KnownGuids.ThirdKey, "socket-token", null, 0);
+            tokens.SaveTokens(KnownGuids.StreamlabsKey, "socket-token", null, 0);
             var client = ConnectStreamlabs(tokens);
 
             _server.Post("streamlabs", @"{""type"":""event"",""message"":[
@@ -120,7 +120,7 @@ public class DonationsTests : IDisposable
         _settings.streamlabs.AutoReconnect = true;
         using (var tokens = TokenStore.Open())
         {
-            tokens.SaveTokens(KnownGuids.ThirdKey, "socket-token", null, 0);
+            tokens.SaveTokens(KnownGuids.StreamlabsKey, "socket-token", null, 0);
             var client = ConnectStreamlabs(tokens);
             var reconnected = new ManualResetEventSlim();
             client.Connected += (s, e) => reconnected.Set();
@@ -139,7 +139,7 @@ public class DonationsTests : IDisposable
     {
         using (var tokens = TokenStore.Open())
         {
-            tokens.DeleteToken(KnownGuids.ThirdKey);
+            tokens.DeleteToken(KnownGuids.StreamlabsKey);
             var client = new EventSocketClient(_settings, tokens, new ViewerCache(_settings, _profiles), _profiles, _engine);
             var logged = new BlockingCollection<string>();
             client.LogReceived += (s, e) => logged.Add(e.Item2);
@@ -170,7 +170,7 @@ public class DonationsTests : IDisposable
     {
         using (var tokens = TokenStore.Open())
         {
-            tokens.SaveTokens(KnownGuids.ThirdKey, "socket-token", null, 0);
+            tokens.SaveTokens(KnownGuids.StreamlabsKey, "socket-token", null, 0);
             var streamlabs = ConnectStreamlabs(tokens);
 
             _server.Post("streamlabs", @"{""type"":""event"",""for"":""alerts""}");

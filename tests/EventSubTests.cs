@@ -159,7 +159,7 @@ public class EventSubJobTests : SpokenTexts
     [Fact]
     public void AModeratorsWhisperRunsAsAChatCommand()
     {
-        core.Viewers.UpsertViewer(new ConfigSource { UserId = "11", Login = "mo", DisplayName = "Mo", Role = ViewerRole.Moderator });
+        core.Viewers.UpsertViewer(new TwitchUser { UserId = "11", Login = "mo", DisplayName = "Mo", Role = ViewerRole.Moderator });
         try
         {
             PubSub("whispers.1", "{'message':{'userId':'11','userLogin':'mo','userName':'Mo','text':'" + Module.p<string>(775602274) + " off'}}");
@@ -260,7 +260,7 @@ public class EventSubJobTests : SpokenTexts
     [Fact]
     public void ATimeoutHoldsTheViewerUntilItEnds()
     {
-        var viewer = core.Viewers.UpsertViewer(new ConfigSource { UserId = "14", Login = "fay", DisplayName = "Fay" });
+        var viewer = core.Viewers.UpsertViewer(new TwitchUser { UserId = "14", Login = "fay", DisplayName = "Fay" });
 
         PubSub("chat_moderator_actions.1", "{'data':{'moderation_action':'" + Module.r<string>(-1559498566) + "','target_user_id':'14','target_user_login':'fay','args':['fay','1','spam']}}");
         for (int i = 0; i < 50 && !viewer.TimedOut; i++)

@@ -136,7 +136,7 @@ static class MainWindowTestWindow
         // No Twitch account is signed in as the window opens (the other tests share the data
         // folder), or the window would sign in with its token as it loads.
         using (var kept = AppBootstrap.CreateServices(new BotSettings()))
-            kept.GetRequiredService<TokenStore>().DeleteToken(KnownGuids.SecondKey);
+            kept.GetRequiredService<TokenStore>().DeleteToken(KnownGuids.BotKey);
         Exception failure = null;
         var thread = new Thread(() =>
         {

@@ -20,13 +20,13 @@ public class MainWindowViewersTests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Path.GetTempPath(), "mainwindow-tests-" + Guid.NewGuid()));
     }
 
-    private static ConfigSource Viewer(string login) =>
-        new ConfigSource { UserId = Guid.NewGuid().ToString("N"), Login = login, DisplayName = login.ToUpperInvariant() };
+    private static TwitchUser Viewer(string login) =>
+        new TwitchUser { UserId = Guid.NewGuid().ToString("N"), Login = login, DisplayName = login.ToUpperInvariant() };
 
     [Fact]
     public void TheViewerListShowsTheStoredViewersAndThoseTheCoreFetchesLater()
     {
-        var stored = new List<ConfigSource> { Viewer("alice"), Viewer("bob") };
+        var stored = new List<TwitchUser> { Viewer("alice"), Viewer("bob") };
         MainWindowTestWindow.Run((form, services) =>
         {
             var cache = services.GetRequiredService<ViewerCache>();
@@ -37,7 +37,7 @@ public class MainWindowViewersTests
 
             // The core refreshes the viewers from its own thread: the stored ones are seen again,
             // a new one is added.
-            var fetched = cache.GetViewers().Select(v => new ConfigSource { UserId = v.Id, Login = v.Name, DisplayName = v.Display }).ToList();
+            var fetched = cache.GetViewers().Select(v => new TwitchUser { UserId = v.Id, Login = v.Name, DisplayName = v.Display }).ToList();
             fetched.Add(Viewer("carol"));
             var refresh = Task.Run(() => cache.RefreshViewers(fetched));
             Assert.True(SignInServer.Eventually(() => refresh.IsCompleted && list.Items.Count == known + 1));

@@ -98,7 +98,7 @@ public class SignInTests : IClassFixture<SignInServer>
         {
             var core = program.Services.GetRequiredService<ConnectionHandler>();
             var tokens = program.Services.GetRequiredService<TokenStore>();
-            CacheItemArgs shown = null;
+            TwitchAccount shown = null;
             core.ItemAdded += (sender, account) => shown = account;
 
             var signIn = core.ResetAsync(false);
@@ -106,12 +106,12 @@ public class SignInTests : IClassFixture<SignInServer>
             signIn.Wait();
             Assert.Equal("Streamer", shown.GetName());
             Assert.True(core.IsBusy);
-            Assert.True(tokens.TryGetToken(KnownGuids.SecondKey, out CacheSession kept) && !string.IsNullOrEmpty(kept.AccessToken));
+            Assert.True(tokens.TryGetToken(KnownGuids.BotKey, out TwitchSession kept) && !string.IsNullOrEmpty(kept.AccessToken));
 
             core.ShutdownAsync(true).Wait();
             Assert.False(core.IsBusy);
             core.Reset();
-            Assert.False(tokens.TryGetToken(KnownGuids.SecondKey, out _));
+            Assert.False(tokens.TryGetToken(KnownGuids.BotKey, out _));
         }
     }
 
@@ -133,7 +133,7 @@ public class SignInTests : IClassFixture<SignInServer>
             Character added = null;
             core.RewardAdded += (sender, reward) => added = reward;
             // The viewer was known from an earlier stream under another display name.
-            cache.UpsertViewer(new ConfigSource { UserId = "4", Login = "viewer", DisplayName = "Old name" });
+            cache.UpsertViewer(new TwitchUser { UserId = "4", Login = "viewer", DisplayName = "Old name" });
 
             var signIn = core.ResetAsync(false);
             server.Visit();
@@ -159,19 +159,19 @@ public class SignInTests : IClassFixture<SignInServer>
             var core = program.Services.GetRequiredService<ConnectionHandler>();
             var tokens = program.Services.GetRequiredService<TokenStore>();
             server.Post("twitch-auth", "{\"expires_in\": 2}");
-            CacheSession first;
+            TwitchSession first;
             try
             {
                 var signIn = core.ResetAsync(false);
                 server.Visit();
                 signIn.Wait();
-                Assert.True(tokens.TryGetToken(KnownGuids.SecondKey, out first));
+                Assert.True(tokens.TryGetToken(KnownGuids.BotKey, out first));
             }
             finally
             {
                 server.Post("twitch-auth", "{\"expires_in\": 14400}");
             }
-            Assert.True(SignInServer.Eventually(() => tokens.TryGetToken(KnownGuids.SecondKey, out CacheSession now) && now.AccessToken != first.AccessToken));
+            Assert.True(SignInServer.Eventually(() => tokens.TryGetToken(KnownGuids.BotKey, out TwitchSession now) && now.AccessToken != first.AccessToken));
             core.ShutdownAsync(true).Wait();
         }
     }
@@ -183,7 +183,7 @@ public class SignInTests : IClassFixture<SignInServer>
         {
             var core = program.Services.GetRequiredService<ConnectionHandler>();
             var tokens = program.Services.GetRequiredService<TokenStore>();
-            tokens.SaveTokens(KnownGuids.SecondKey, "unknown", "unknown", 14400);
+            tokens.SaveTokens(KnownGuids.BotKey, "unknown", "unknown", 14400);
             ChatMessageArgs error = null;
             core.Failed += (sender, e) => error = e;
 
@@ -191,7 +191,7 @@ public class SignInTests : IClassFixture<SignInServer>
 
             Assert.NotNull(error);
             Assert.False(core.IsBusy);
-            Assert.False(tokens.TryGetToken(KnownGuids.SecondKey, out _));
+            Assert.False(tokens.TryGetToken(KnownGuids.BotKey, out _));
         }
     }
 }
@@ -204,7 +204,7 @@ public sealed class SignInProgram : IDisposable
     public SignInProgram(ServiceProvider services)
     {
         Services = services;
-        services.GetRequiredService<TokenStore>().DeleteToken(KnownGuids.SecondKey);
+        services.GetRequiredService<TokenStore>().DeleteToken(KnownGuids.BotKey);
     }
 
     public void Dispose()

@@ -30,7 +30,7 @@ public class SignInWindowTests : IClassFixture<ChatServer>
             var browser = Task.Run(() => server.Visit());
             Assert.True(SignInServer.Eventually(() => Find("titleLabel").Text == "Streamer"));
             Assert.StartsWith("Signed in", browser.Result);
-            Assert.True(tokens.TryGetToken(KnownGuids.SecondKey, out CacheSession kept) && !string.IsNullOrEmpty(kept.AccessToken));
+            Assert.True(tokens.TryGetToken(KnownGuids.BotKey, out TwitchSession kept) && !string.IsNullOrEmpty(kept.AccessToken));
             // The picture is the account's, drawn round at 48 by 48.
             Assert.Equal(48, ((PictureBox)Find("previewBox")).Image.Width);
 
@@ -48,7 +48,7 @@ public class SignInWindowTests : IClassFixture<ChatServer>
             Assert.True(SignInServer.Eventually(() => !core.IsBusy && Find("clearButton").Enabled));
             Assert.False(core.IsRequestActive || core.IsHeartbeatAlive || core.IsReconnecting);
             ((Button)Find("clearButton")).PerformClick();
-            Assert.False(tokens.TryGetToken(KnownGuids.SecondKey, out _));
+            Assert.False(tokens.TryGetToken(KnownGuids.BotKey, out _));
         });
     }
 
@@ -65,7 +65,7 @@ public class SignInWindowTests : IClassFixture<ChatServer>
         }, settings =>
         {
             using (var kept = AppBootstrap.CreateServices(settings))
-                kept.GetRequiredService<TokenStore>().SaveToken(KnownGuids.SecondKey, server.Session);
+                kept.GetRequiredService<TokenStore>().SaveToken(KnownGuids.BotKey, server.Session);
         });
     }
 }

@@ -73,9 +73,9 @@ public class StoresTests
 
         using (var tokens = TokenStore.Open())
         {
-            Assert.True(tokens.TryGetToken(KnownGuids.SecondKey, out var bot));
+            Assert.True(tokens.TryGetToken(KnownGuids.BotKey, out var bot));
             Assert.Equal(("a", "r", 123L), (bot.AccessToken, bot.RefreshToken, bot.ExpiresIn));
-            Assert.True(tokens.TryGetToken(KnownGuids.ThirdKey, out var streamlabs));
+            Assert.True(tokens.TryGetToken(KnownGuids.StreamlabsKey, out var streamlabs));
             Assert.Equal("slr", streamlabs.RefreshToken);
         }
 
@@ -123,7 +123,7 @@ public class StoresTests
         var cache = new ViewerCache(settings, profiles);
         cache.LoadCache();
         var voice = Guid.NewGuid();
-        var viewer = cache.UpsertViewer(new ConfigSource { UserId = "1001", Login = "alice", DisplayName = "Alice", Role = ViewerRole.Moderator });
+        var viewer = cache.UpsertViewer(new TwitchUser { UserId = "1001", Login = "alice", DisplayName = "Alice", Role = ViewerRole.Moderator });
         cache.SetNickname(viewer, "Al");
         cache.SetIgnored(viewer, true);
         cache.TrySetForced(viewer, true);
@@ -142,14 +142,14 @@ public class StoresTests
     public void TokensSurviveARestart()
     {
         using (var tokens = TokenStore.Open())
-            tokens.SaveTokens(KnownGuids.FirstKey, "access", "refresh", 3600);
+            tokens.SaveTokens(KnownGuids.BroadcasterKey, "access", "refresh", 3600);
 
         using (var tokens = TokenStore.Open())
         {
-            Assert.True(tokens.TryGetToken(KnownGuids.FirstKey, out var token));
+            Assert.True(tokens.TryGetToken(KnownGuids.BroadcasterKey, out var token));
             Assert.Equal(("access", "refresh", 3600L), (token.AccessToken, token.RefreshToken, token.ExpiresIn));
-            Assert.True(tokens.DeleteToken(KnownGuids.FirstKey));
-            Assert.False(tokens.TryGetToken(KnownGuids.FirstKey, out _));
+            Assert.True(tokens.DeleteToken(KnownGuids.BroadcasterKey));
+            Assert.False(tokens.TryGetToken(KnownGuids.BroadcasterKey, out _));
         }
     }
 

@@ -1,4 +1,4 @@
-// Stands in for Twitch sign-in (OAuth at id.twitch.tv/oauth2, client Fetcher), at TWITCH_AUTH_URL = http://127.0.0.1:{port}/oauth2/.
+// Stands in for Twitch sign-in (OAuth at id.twitch.tv/oauth2, client TwitchOAuthClient), at TWITCH_AUTH_URL = http://127.0.0.1:{port}/oauth2/.
 // Grants at once; POST /control/twitch-auth {"expires_in": 300} sets the lifetime of tokens issued afterwards.
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 /// A Twitch session: the OAuth tokens, the seconds the access token has left and the scopes granted.
 /// TokenStore keeps it as AuthToken.
 /// </summary>
-public class CacheSession
+public class TwitchSession
 {
     public string AccessToken { get; set; }
     public string RefreshToken { get; set; }
@@ -15,7 +15,7 @@ public class CacheSession
     private string clientId;
     private string clientSecret;
 
-    public void SetEndpoint(string endpoint) => clientId = endpoint;
+    public void SetClientId(string clientId) => this.clientId = clientId;
 
-    public void SetToken(string token) => clientSecret = token;
+    public void SetClientSecret(string clientSecret) => this.clientSecret = clientSecret;
 }

@@ -5,7 +5,7 @@ using Twitch.Common.Enums;
 /// A Twitch user as the API lists it: from users (id, login, display_name) or from chatters,
 /// moderators and VIPs (user_id, user_login, user_name).
 /// </summary>
-public class ConfigSource
+public class TwitchUser
 {
     public string UserId { get; set; }
     public string Login { get; set; }
@@ -16,11 +16,11 @@ public class ConfigSource
     /// <summary>Known to Twitch: it has a user id.</summary>
     public bool IsTracked => !string.IsNullOrEmpty(UserId);
 
-    public ConfigSource()
+    public TwitchUser()
     {
     }
 
-    internal ConfigSource(JToken user)
+    internal TwitchUser(JToken user)
     {
         UserId = (string)(user["id"] ?? user["user_id"]);
         Login = (string)(user["login"] ?? user["user_login"]);
@@ -35,22 +35,22 @@ public class ConfigSource
 /// <summary>
 /// The signed-in account, with its picture and whether it is an affiliate or a partner.
 /// </summary>
-public class CacheItemArgs : ConfigSource
+public class TwitchAccount : TwitchUser
 {
     public string ProfileImageUrl { get; set; }
     public string BroadcasterType { get; set; }
 
-    internal CacheItemArgs(JToken user) : base(user)
+    internal TwitchAccount(JToken user) : base(user)
     {
         ProfileImageUrl = (string)user["profile_image_url"];
         BroadcasterType = (string)user["broadcaster_type"];
     }
 
-    public string GetFilePath() => ProfileImageUrl;
+    public string GetProfileImageUrl() => ProfileImageUrl;
 
     public string GetDisplayName() => DisplayName;
 
-    public bool IsReady() => BroadcasterType == "affiliate";
+    public bool IsAffiliate() => BroadcasterType == "affiliate";
 
-    public bool IsVisible() => BroadcasterType == "partner";
+    public bool IsPartner() => BroadcasterType == "partner";
 }

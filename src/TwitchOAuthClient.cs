@@ -10,15 +10,15 @@ using System.Text;
 using System.Threading.Tasks;
 
 /// <summary>
-/// What the sign-in needs to know of the application: its client id (Endpoint) and secret (Token),
+/// What the sign-in needs to know of the application: its client id and secret,
 /// the OAuth address (BaseAddress) and the address the browser is sent back to (RedirectUri).
 /// </summary>
-public class SocketOptions
+public class OAuthOptions
 {
     public string ApplicationName { get; set; }
     public string ApplicationVersion { get; set; }
-    public string Endpoint { get; set; }
-    public string Token { get; set; }
+    public string ClientId { get; set; }
+    public string ClientSecret { get; set; }
     public string BaseAddress { get; set; }
     public string Scope { get; set; }
     public string RedirectUri { get; set; }
@@ -31,12 +31,12 @@ public class SocketOptions
 /// redirect address, the code exchanged for tokens, and tokens checked and refreshed. The OAuth
 /// address is TWITCH_AUTH_URL when set, the redirect address TWITCH_REDIRECT_URL.
 /// </summary>
-public class Fetcher
+public class TwitchOAuthClient
 {
     private static readonly HttpClient http = new HttpClient();
-    private readonly SocketOptions options;
+    private readonly OAuthOptions options;
 
-    public Fetcher(SocketOptions options)
+    public TwitchOAuthClient(OAuthOptions options)
     {
         this.options = options;
     }
@@ -48,7 +48,7 @@ public class Fetcher
     /// for a session. Throws TimeoutException when no redirect comes in time (five minutes when
     /// timeout is null) and SignInRefusedException when the sign-in is refused.
     /// </summary>
-    public async Task<CacheSession> FetchSessionAsync(List<string> scopes, bool forceVerify, TimeSpan? timeout)
+    public async Task<TwitchSession> FetchSessionAsync(List<string> scopes, bool forceVerify, TimeSpan? timeout)
     {
         string redirect = Environment.GetEnvironmentVariable("TWITCH_REDIRECT_URL") ?? options.RedirectUri;
         string state = Guid.NewGuid().ToString("N");
@@ -59,7 +59,7 @@ public class Fetcher
         {
             OpenBrowser(Address("authorize?") + new Dictionary<string, string>
             {
-                ["client_id"] = options.Endpoint,
+                ["client_id"] = options.ClientId,
                 ["redirect_uri"] = redirect,
                 ["response_type"] = options.ResponseType,
                 ["scope"] = string.Join(" ", scopes),
@@ -89,7 +89,7 @@ public class Fetcher
     /// <summary>
     /// Whether the session holds a token granted every scope asked for; error says what is missing.
     /// </summary>
-    public bool ValidateSession(CacheSession session, ref string error, List<string> scopes)
+    public bool ValidateSession(TwitchSession session, ref string error, List<string> scopes)
     {
         var missing = scopes.Except(session.Scopes).ToList();
         error = string.IsNullOrEmpty(session.AccessToken) ? "No access token was granted."
@@ -101,7 +101,7 @@ public class Fetcher
     /// Asks Twitch whether the session's token still holds, and sets the seconds it has left and its
     /// scopes. False when the token is refused.
     /// </summary>
-    public async Task<bool> CheckSessionAsync(CacheSession session)
+    public async Task<bool> CheckSessionAsync(TwitchSession session)
     {
         var request = new HttpRequestMessage(HttpMethod.Get, Address("validate"));
         request.Headers.Authorization = new AuthenticationHeaderValue("OAuth", session.AccessToken);
@@ -121,21 +121,21 @@ public class Fetcher
     /// <summary>
     /// A new session from the refresh token; throws SignInRefusedException when Twitch refuses it.
     /// </summary>
-    public Task<CacheSession> RefreshSessionAsync(CacheSession session)
+    public Task<TwitchSession> RefreshSessionAsync(TwitchSession session)
     {
         return RequestTokenAsync(new Dictionary<string, string> { ["grant_type"] = "refresh_token", ["refresh_token"] = session.RefreshToken });
     }
 
-    private async Task<CacheSession> RequestTokenAsync(Dictionary<string, string> form)
+    private async Task<TwitchSession> RequestTokenAsync(Dictionary<string, string> form)
     {
-        form["client_id"] = options.Endpoint;
-        form["client_secret"] = options.Token;
+        form["client_id"] = options.ClientId;
+        form["client_secret"] = options.ClientSecret;
         using (var response = await http.PostAsync(Address("token"), new FormUrlEncodedContent(form)).ConfigureAwait(false))
         {
             var json = await response.ReadJsonAsync().ConfigureAwait(false);
             if (!response.IsSuccessStatusCode)
                 throw new SignInRefusedException((string)json["message"]);
-            return new CacheSession
+            return new TwitchSession
             {
                 AccessToken = (string)json["access_token"],
                 RefreshToken = (string)json["refresh_token"],

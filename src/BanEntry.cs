@@ -3,7 +3,7 @@ using System;
 /// <summary>
 /// A timeout entry from the Twitch API: Timestamp is when it ends.
 /// </summary>
-public class CachedValue
+public class BanEntry
 {
     public DateTime Timestamp { get; set; }
 
