@@ -99,7 +99,7 @@ public partial class ConnectionHandler
       return;
     }
 
-    SpeechMarker voice = profile.GetRandomVoice();
+    VoiceSettings voice = profile.GetRandomVoice();
     if (voice == null)
     {
       return;

@@ -352,7 +352,7 @@ public class BotSettings : INotifyPropertyChanged
 	public ChannelPointSettings channelPoints = new ChannelPointSettings();
 
 	[JsonProperty("customCommands")]
-	public UserModel customCommands = new UserModel();
+	public CustomCommandSettings customCommands = new CustomCommandSettings();
 
 	[JsonProperty("defaultVoice")]
 	public Guid? DefaultVoice
@@ -404,8 +404,8 @@ public class BotSettings : INotifyPropertyChanged
 	public TextToSpeechSettings textToSpeech = new TextToSpeechSettings();
 
 	[JsonProperty("replacements")]
-	public ObservableCollection<FilterRule> replacements =
-		new ObservableCollection<FilterRule>();
+	public ObservableCollection<ReplacementRule> replacements =
+		new ObservableCollection<ReplacementRule>();
 
 	[JsonProperty("streamlabs")]
 	public StreamlabsSettings streamlabs = new StreamlabsSettings();
@@ -549,7 +549,7 @@ public class BotSettings : INotifyPropertyChanged
 
 		// A null entry yields a null profile id, so an unset voice stays unset. This relies on
 		// repository being opened, which only happens in the V2 step.
-		Guid? CreateVoiceProfile(string name, SpeechMarker voiceEntry)
+		Guid? CreateVoiceProfile(string name, VoiceSettings voiceEntry)
 		{
 			if (voiceEntry == null)
 				return null;
@@ -600,24 +600,24 @@ public class BotSettings : INotifyPropertyChanged
 			// Each stored voice object becomes a profile in the repository, and the JSON then
 			// holds only that profile's Guid, or null. The names, such as "Reward {name}", keep
 			// profiles from different sources apart.
-			var defaultVoice = settings["defaultVoice"].ToObject<SpeechMarker>();
+			var defaultVoice = settings["defaultVoice"].ToObject<VoiceSettings>();
 			settings["defaultVoice"] = CreateVoiceProfile("Default", defaultVoice);
-			var highlightVoice = settings["highlightVoice"].ToObject<SpeechMarker>();
+			var highlightVoice = settings["highlightVoice"].ToObject<VoiceSettings>();
 			settings["highlightVoice"] = CreateVoiceProfile("Highlight", highlightVoice);
 
 			foreach (var reward in settings["channelPoints"]["rewards"])
 			{
-				var rewardVoice = reward["voice"].ToObject<SpeechMarker>();
+				var rewardVoice = reward["voice"].ToObject<VoiceSettings>();
 				reward["voice"] = CreateVoiceProfile(string.Format("Reward {0}", reward["name"]), rewardVoice);
 			}
 
 			var eventSettings = settings["events"];
-			var eventVoice = eventSettings["voice"].ToObject<SpeechMarker>();
+			var eventVoice = eventSettings["voice"].ToObject<VoiceSettings>();
 			eventSettings["voice"] = CreateVoiceProfile("Events", eventVoice);
 
 			foreach (var command in settings["customCommands"]["commands"])
 			{
-				var commandVoice = command["voice"].ToObject<SpeechMarker>();
+				var commandVoice = command["voice"].ToObject<VoiceSettings>();
 				command["voice"] = CreateVoiceProfile(string.Format("Command {0}", command["name"]), commandVoice);
 			}
 

@@ -10,6 +10,6 @@ public class ChannelPointSettings : INotifyPropertyChanged
 
     private bool _speakGeneric;
 
-    public ObservableCollection<Character> Rewards { get; set; } = new ObservableCollection<Character>();
+    public ObservableCollection<ChannelPointReward> Rewards { get; set; } = new ObservableCollection<ChannelPointReward>();
     public bool SpeakGeneric { get => _speakGeneric; set => this.Set(ref _speakGeneric, value, PropertyChanged); }
 }

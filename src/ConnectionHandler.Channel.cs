@@ -60,7 +60,7 @@ public partial class ConnectionHandler
         public ConnectionHandler owner;
         public RedemptionAddedEvent redemption;
 
-        public bool IsSameReward(Character reward) => reward.Id == GetDetail(GetPayload(redemption));
+        public bool IsSameReward(ChannelPointReward reward) => reward.Id == GetDetail(GetPayload(redemption));
 
         /// <summary>The redeemed reward as the channel lists it.</summary>
         public async Task<CustomReward> FetchRewardAsync()
@@ -73,14 +73,14 @@ public partial class ConnectionHandler
     {
         public RewardRemovedEvent redemption;
 
-        public bool Matches(Character reward) => reward.Id == redemption.GetId();
+        public bool Matches(ChannelPointReward reward) => reward.Id == redemption.GetId();
     }
 
     private sealed class RedemptionSourceFilter
     {
         public RewardUpdatedEvent source;
 
-        public bool Matches(Character reward) => reward.Id == source.GetId();
+        public bool Matches(ChannelPointReward reward) => reward.Id == source.GetId();
     }
 
     /// <summary>A timeout's cooldown: a repeat timeout ends at its own duration from now.</summary>

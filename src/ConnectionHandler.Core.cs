@@ -11,7 +11,7 @@ using Twitch.Common.Enums;
 /// </summary>
 public partial class ConnectionHandler
 {
-    private EventHandler<Character> bbb;
+    private EventHandler<ChannelPointReward> bbb;
     private EventHandler<TwitchSession> bbd;
     /// <summary>Set when a close is asked for, so the close handlers schedule no reconnect.</summary>
     private bool stopRequested;

@@ -172,7 +172,7 @@ public partial class ConnectionHandler
 		// entry.
 		if (xD is null)
 		{
-			var message = new Character()
+			var message = new ChannelPointReward()
 			{
 				Id = e.Id,
 				Name = e.Title,

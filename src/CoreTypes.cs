@@ -18,9 +18,9 @@ public class LogContext : EventDetails
     public object Redemption { get; set; }
     public object Payload { get; set; }
     public object Target { get; set; }
-    public SpeechMarker Voice { get; set; }
-    public SpeechMarker Speaker { get; set; }
-    public SpeechMarker Engine { get; set; }
+    public VoiceSettings Voice { get; set; }
+    public VoiceSettings Speaker { get; set; }
+    public VoiceSettings Engine { get; set; }
     public string Username { get; set; }
     public string Text { get; set; }
     public string Message { get; set; }
@@ -29,7 +29,7 @@ public class LogContext : EventDetails
 /// <summary>A text the companion tool asked to be spoken, with its voice and the user it names.</summary>
 public class SpeechRequest2 : EventDetails
 {
-    public SpeechMarker Voice { get; set; }
+    public VoiceSettings Voice { get; set; }
     public string User { get; set; }
     public string Text { get; set; }
     public SpeechRequest Source { get; set; }
@@ -76,12 +76,12 @@ public partial class ConnectionHandler
     {
         public CustomReward Target;
 
-        public bool Matches(Character reward) => reward.Id == Target.Id;
+        public bool Matches(ChannelPointReward reward) => reward.Id == Target.Id;
     }
 
-    public event EventHandler<Character> RewardAdded;
-    public event EventHandler<Character> RewardRemoved;
-    public event EventHandler<Character> UserInputChanged;
+    public event EventHandler<ChannelPointReward> RewardAdded;
+    public event EventHandler<ChannelPointReward> RewardRemoved;
+    public event EventHandler<ChannelPointReward> UserInputChanged;
 }
 
 /// <summary>

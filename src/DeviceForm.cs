@@ -36,7 +36,7 @@ public class DeviceForm : Form
 		this.volumeValueLabel.Text = string.Format("{0:P0}", num);
 	}
 
-	public SpeechMarker CurrentSettings
+	public VoiceSettings CurrentSettings
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		get
@@ -44,7 +44,7 @@ public class DeviceForm : Form
 			// SelectedItem is a VoiceDescriptor only for engine voices; the leading "(None)" string
 			// fails the cast, so Name falls back to "(None)".
 			VoiceDescriptor deviceItem = this.soundComboBox.SelectedItem as VoiceDescriptor;
-			return new SpeechMarker
+			return new VoiceSettings
 			{
 				Pitch = DoubleParsingExtensions.ParseDouble(this.startTextBox.Text),
 				Rate = DoubleParsingExtensions.ParseDouble(this.stopTextBox.Text),
@@ -136,14 +136,14 @@ public class DeviceForm : Form
 	private void SaveButton_Click(object sender, EventArgs e)
 	{
 		VoiceDescriptor deviceItem = this.soundComboBox.SelectedItem as VoiceDescriptor;
-		SpeechMarker item = new SpeechMarker
+		VoiceSettings item = new VoiceSettings
 		{
 			Pitch = DoubleParsingExtensions.ParseDouble(this.startTextBox.Text),
 			Rate = DoubleParsingExtensions.ParseDouble(this.stopTextBox.Text),
 			Name = ((deviceItem != null) ? deviceItem.DisplayName : "(None)"),
 			Volume = (float)this.volumeTrackBar.Value / 100f
 		};
-		// The same SpeechMarker instance goes to the engine and into the request, so it is what a
+		// The same VoiceSettings instance goes to the engine and into the request, so it is what a
 		// later double-click reloads.
 		this.speechEngine.SpeakText(this.descriptionTextBox.Text, item, this.botSettings.textToSpeech.DeviceGuid, new DeviceRequest
 		{

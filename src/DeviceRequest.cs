@@ -4,7 +4,7 @@
 /// </summary>
 public class DeviceRequest
 {
-    public SpeechMarker Settings { get; set; }
+    public VoiceSettings Settings { get; set; }
 
     public string Text { get; set; }
 }

@@ -3,7 +3,7 @@ using TwitchSpeaker.Enums;
 /// <summary>
 /// One event template (AlertSettings.EventStrings); "type" is stored as a number.
 /// </summary>
-public class EventEntry : FilterItem
+public class EventEntry : WeightedMessage
 {
     public EventString Type { get; set; }
 

@@ -9,11 +9,11 @@ using System.Runtime.CompilerServices;
 public class FilterListItem
     : ListViewItem
 {
-    private readonly FilterItem _filter;
+    private readonly WeightedMessage _filter;
 
-    public FilterItem Filter => _filter;
+    public WeightedMessage Filter => _filter;
 
-    public FilterListItem(FilterItem filter)
+    public FilterListItem(WeightedMessage filter)
     {
         _filter = filter;
         Tag = filter;

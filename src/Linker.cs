@@ -113,7 +113,7 @@ public partial class ConnectionHandler
         filter.redemption = removal;
         // FirstOrDefault takes only the first match, so if two stored rewards match, only one is
         // removed per notice.
-        Character reward = settings.channelPoints.Rewards.FirstOrDefault(new Func<Character, bool>(filter.Matches));
+        ChannelPointReward reward = settings.channelPoints.Rewards.FirstOrDefault(new Func<ChannelPointReward, bool>(filter.Matches));
         // A removal for a reward that was never stored changes nothing: no save and no event.
         if (reward == null)
         {
@@ -123,7 +123,7 @@ public partial class ConnectionHandler
         settings.Save();
         // The delegate is copied to a local first so that a handler unsubscribing between the null
         // check and the call cannot cause a null invocation.
-        EventHandler<Character> eventHandler = RewardRemoved;
+        EventHandler<ChannelPointReward> eventHandler = RewardRemoved;
         if (eventHandler != null)
         {
             eventHandler(this, reward);
@@ -140,7 +140,7 @@ public partial class ConnectionHandler
         filter.source = source;
         // Only the first matching reward is refreshed; an unknown reward is ignored without
         // saving.
-        Character reward = settings.channelPoints.Rewards.FirstOrDefault(new Func<Character, bool>(filter.Matches));
+        ChannelPointReward reward = settings.channelPoints.Rewards.FirstOrDefault(new Func<ChannelPointReward, bool>(filter.Matches));
         if (reward == null)
         {
             return;
@@ -153,7 +153,7 @@ public partial class ConnectionHandler
         settings.Save();
         // UserInputChanged is raised on every refresh, even when only the cost or name changed, so
         // listeners must allow for an unchanged input flag.
-        EventHandler<Character> eventHandler = UserInputChanged;
+        EventHandler<ChannelPointReward> eventHandler = UserInputChanged;
         if (eventHandler != null)
         {
             eventHandler(this, reward);

@@ -77,7 +77,7 @@ public partial class MainForm : Form
     {
         // Builds the same voice as the add handler but only speaks it as a preview; nothing is
         // stored.
-        var voice = new SpeechMarker
+        var voice = new VoiceSettings
         {
             Pitch = DoubleParsingExtensions.ParseDouble(startTextBox.Text),
             Rate = DoubleParsingExtensions.ParseDouble(_y9mFzcEZ4vWb5M3XncalUlvnize.Text),
@@ -114,7 +114,7 @@ public partial class MainForm : Form
         if (profileItem == null)
             return;
 
-        var voice = new SpeechMarker
+        var voice = new VoiceSettings
         {
             Pitch = DoubleParsingExtensions.ParseDouble(startTextBox.Text),
             Rate = DoubleParsingExtensions.ParseDouble(_y9mFzcEZ4vWb5M3XncalUlvnize.Text),

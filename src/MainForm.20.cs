@@ -105,7 +105,7 @@ public partial class MainForm : Form
             return command.Voice == Record.Id;
         }
 
-        internal bool MatchesChannel(Character character)
+        internal bool MatchesChannel(ChannelPointReward character)
         {
             return character.Voice == Record.Id;
         }
@@ -126,7 +126,7 @@ public partial class MainForm : Form
             return command.Voice == Id;
         }
 
-        internal bool MatchesChannelVoice(Character character)
+        internal bool MatchesChannelVoice(ChannelPointReward character)
         {
             return character.Voice == Id;
         }

@@ -140,7 +140,7 @@ public partial class MainForm : Form
 
 		public object Sender;
 
-		public Character Args;
+		public ChannelPointReward Args;
 
 		internal void InvokeHandler()
 		{
@@ -154,7 +154,7 @@ public partial class MainForm : Form
 
 		public object Sender;
 
-		public Character Args;
+		public ChannelPointReward Args;
 
 		internal void InvokeFinish()
 		{

@@ -34,7 +34,7 @@ public partial class MainForm : Form
 	private void PopulateControls()
 	{
 		List<ListViewItem> items = new List<ListViewItem>();
-		foreach (FilterRule rule in settings.replacements)
+		foreach (ReplacementRule rule in settings.replacements)
 		{
 			items.Add(new ReplaceRuleListItem(rule));
 		}
@@ -177,7 +177,7 @@ public partial class MainForm : Form
 	private void OnAddRuleClick(object sender, EventArgs x)
 	{
 		errorLabel.Visible=false;
-		FilterRule rule;
+		ReplacementRule rule;
 		try
 		{
 			// The pattern is compiled only to check it. A syntax error shows its message and
@@ -190,7 +190,7 @@ public partial class MainForm : Form
 			errorLabel.Visible=true;
 			return;
 		}
-		rule = new FilterRule(matchTextBox.Text,replacementTextBox.Text,enabledCheckBox2.Checked);
+		rule = new ReplacementRule(matchTextBox.Text,replacementTextBox.Text,enabledCheckBox2.Checked);
 		settings.replacements.Add(rule);
 		settings.Save();
 		entryListView.Items.Add(new ReplaceRuleListItem(rule));
@@ -263,7 +263,7 @@ public partial class MainForm : Form
 		}
 		// Each enabled rule runs on the output of the one before it. For example, "a"→"b" followed
 		// by "b"→"c" turns "a" into "c", while the reverse order turns it into "b".
-		foreach (FilterRule rule in settings.replacements)
+		foreach (ReplacementRule rule in settings.replacements)
 		{
 			if(!rule.Enabled)
 			{

@@ -143,7 +143,7 @@ public partial class MainForm : Form
 		return result;
 	}
 
-	private void OnUserJoined(object sender, Character e)
+	private void OnUserJoined(object sender, ChannelPointReward e)
 	{
 		EventInvokeClosure closure = new EventInvokeClosure();
 		closure.Owner = this;
@@ -160,7 +160,7 @@ public partial class MainForm : Form
 		itemList.Items.Add(value);
 	}
 
-	private void OnUserLeft(object sender, Character e)
+	private void OnUserLeft(object sender, ChannelPointReward e)
 	{
 		EventFinishClosure closure = new EventFinishClosure();
 		closure.Owner = this;

@@ -386,7 +386,7 @@ public partial class MainForm : Form
 
         internal TreeNode GetCommandNode(VoiceCommand command) => new TreeNode(command.Command);
 
-        internal TreeNode GetNameNode(Character character) => new TreeNode(character.Name);
+        internal TreeNode GetNameNode(ChannelPointReward character) => new TreeNode(character.Name);
 
         internal TreeNode GetItemNode(Viewer viewer) => new TreeNode(viewer.Display);
     }

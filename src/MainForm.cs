@@ -51,7 +51,7 @@ public partial class MainForm : Form
 
         List<ListViewItem> items = new List<ListViewItem>();
 
-        foreach (FilterItem filter in selected.User.Messages)
+        foreach (WeightedMessage filter in selected.User.Messages)
         {
             items.Add(new FilterListItem(filter));
         }

@@ -251,13 +251,13 @@ public class ProfileRepository
         }
     }
 
-    public void AddVoice(VoiceProfile profile, SpeechMarker voice)
+    public void AddVoice(VoiceProfile profile, VoiceSettings voice)
     {
         // The profile must not be null here either.
         AddVoiceById(profile.Id, voice);
     }
 
-    public void AddVoiceById(Guid? profileId, SpeechMarker voice)
+    public void AddVoiceById(Guid? profileId, VoiceSettings voice)
     {
         if (profileId == null || profileId == Guid.Empty)
             return;
@@ -292,7 +292,7 @@ public class ProfileRepository
         }
     }
 
-    public void RemoveVoice(VoiceProfile profile, SpeechMarker voice)
+    public void RemoveVoice(VoiceProfile profile, VoiceSettings voice)
     {
         if (profile == null || voice == null)
             return;
@@ -300,7 +300,7 @@ public class ProfileRepository
         RemoveVoiceById(profile.Id, voice);
     }
 
-    public void RemoveVoiceById(Guid? profileId, SpeechMarker voice)
+    public void RemoveVoiceById(Guid? profileId, VoiceSettings voice)
     {
         if (profileId == null || profileId == Guid.Empty)
             return;
@@ -336,7 +336,7 @@ public class ProfileRepository
     /// Unlike FindProfile, a missing or empty primary id returns null even when fallbacks are
     /// given. The profile found chooses one voice with PickVoice.
     /// </summary>
-    public SpeechMarker FindVoice(Guid? profileId, params Guid?[] fallbackIds)
+    public VoiceSettings FindVoice(Guid? profileId, params Guid?[] fallbackIds)
     {
         var id = profileId;
         if (id == null || id == Guid.Empty)

@@ -9,11 +9,11 @@ using System.Windows.Forms;
 public class ReplaceRuleListItem
     : ListViewItem
 {
-    private readonly FilterRule _chatReplacement;
+    private readonly ReplacementRule _chatReplacement;
 
-    public FilterRule Rule => _chatReplacement;
+    public ReplacementRule Rule => _chatReplacement;
 
-    public ReplaceRuleListItem(FilterRule rule)
+    public ReplaceRuleListItem(ReplacementRule rule)
     {
         _chatReplacement = rule;
         Tag = rule;

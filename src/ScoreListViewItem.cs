@@ -6,11 +6,11 @@ using static ObfuscationMethods;
 /// </summary>
 public class ScoreListViewItem : ListViewItem
 {
-	private readonly SpeechMarker _modifier;
+	private readonly VoiceSettings _modifier;
 
-	public SpeechMarker Modifier => _modifier;
+	public VoiceSettings Modifier => _modifier;
 
-	public ScoreListViewItem(SpeechMarker modifier)
+	public ScoreListViewItem(VoiceSettings modifier)
 	{
 		_modifier = modifier;
 		base.Tag = modifier;

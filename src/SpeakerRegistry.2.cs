@@ -142,13 +142,13 @@ public partial class SpeakerRegistry
 		pendingEvents.Enqueue(request);
 	}
 
-	public SpeechMarker CreateRequest(double rate = 1.0, double pitch = 1.0)
+	public VoiceSettings CreateRequest(double rate = 1.0, double pitch = 1.0)
 	{
 		VoiceDescriptor voice = FindVoice(string.Empty, true);
 		// rate and pitch are passed by ref and may be changed according to the chosen voice's
 		// provider before the profile is built; volume is fixed at 1.0.
 		RandomizeProsody(true, voice.Provider, ref rate, ref pitch);
-		return new SpeechMarker { Name = voice.DisplayName, Rate = rate, Volume = 1f, Pitch = pitch };
+		return new VoiceSettings { Name = voice.DisplayName, Rate = rate, Volume = 1f, Pitch = pitch };
 	}
 
 	private static bool IsPauseSet(ManualResetEventSlim gate) => gate.IsSet;

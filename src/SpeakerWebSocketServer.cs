@@ -317,7 +317,7 @@ public class SpeakerWebSocketServer
             return builder.Error(Module.p<string>(-406944976));
         }
 
-        SpeechMarker voice = profile.GetRandomVoice();
+        VoiceSettings voice = profile.GetRandomVoice();
 
         if (voice == null)
         {

@@ -453,7 +453,7 @@ public class SpeechEngine : SocketClientBase
             // only when the backend picked the voice at random (the request's IsSsml flag holds that).
             if (e.IsSsml)
             {
-                var settings = new SpeechMarker
+                var settings = new VoiceSettings
                 {
                     Name = e.VoiceName,
                     Pitch = e.Pitch,
@@ -472,7 +472,7 @@ public class SpeechEngine : SocketClientBase
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public void SpeakText(string text, SpeechMarker settings, Guid? voiceId, object context = null)
+    public void SpeakText(string text, VoiceSettings settings, Guid? voiceId, object context = null)
     {
         // A null settings object drops the text silently, with nothing spoken and no error raised.
         if (settings == null)

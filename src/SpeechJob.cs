@@ -3,7 +3,7 @@
 /// </summary>
 public class SpeechJob
 {
-    public SpeechMarker Voice { get; set; }
+    public VoiceSettings Voice { get; set; }
 
     public string RequestId { get; set; }
 

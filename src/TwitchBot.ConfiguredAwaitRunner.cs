@@ -25,7 +25,7 @@ public partial class ConnectionHandler
                 var viewerAwaiter = default(ConfiguredTaskAwaitable<Viewer>.ConfiguredTaskAwaiter);
                 var fetchAwaiter = default(ConfiguredTaskAwaitable<CustomReward>.ConfiguredTaskAwaiter);
                 bool rewardFetched = false;
-                Character reward = null;
+                ChannelPointReward reward = null;
 
                 // Resuming after the viewer lookup: move the stored awaiter back into the local
                 // and clear the field so the completed task is not held, then fall through to
@@ -118,7 +118,7 @@ public partial class ConnectionHandler
                 if (rewardFetched)
                 {
                     CustomReward response = fetchAwaiter.GetResult();
-                    reward = new Character
+                    reward = new ChannelPointReward
                     {
                         Id = GetTitle(response),
                         Name = GetSubtitle(response),
@@ -162,7 +162,7 @@ public partial class ConnectionHandler
             Builder.SetResult();
         }
 
-        private void SpeakReward(ConnectionHandler owner, Character reward)
+        private void SpeakReward(ConnectionHandler owner, ChannelPointReward reward)
         {
             var redemption = context.redemption;
 
@@ -186,7 +186,7 @@ public partial class ConnectionHandler
                     return;
                 }
 
-                SpeechMarker engine = voice.GetRandomVoice();
+                VoiceSettings engine = voice.GetRandomVoice();
                 if (engine == null)
                 {
                     return;
@@ -234,7 +234,7 @@ public partial class ConnectionHandler
                     return;
                 }
 
-                SpeechMarker engine = voice.GetRandomVoice();
+                VoiceSettings engine = voice.GetRandomVoice();
                 if (engine == null)
                 {
                     return;
@@ -279,7 +279,7 @@ public partial class ConnectionHandler
                     return;
                 }
 
-                SpeechMarker engine = voice.GetRandomVoice();
+                VoiceSettings engine = voice.GetRandomVoice();
                 if (engine == null)
                 {
                     return;

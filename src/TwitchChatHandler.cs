@@ -45,24 +45,24 @@ public partial class ConnectionHandler {
     private readonly Dictionary<string, DateTime> lastSpokeTimes = new Dictionary<string, DateTime>();
     private string lastSpokerId = string.Empty;
 
-    public event EventHandler<Character> Connected {
+    public event EventHandler<ChannelPointReward> Connected {
         add {
             // Lock-free add: the combined delegate is written only if the field still holds the
             // value read; if another thread changed it in between, the loop retries with the newer
             // value, so concurrent subscribers are not lost.
-            EventHandler<Character> current = bbb, previous;
+            EventHandler<ChannelPointReward> current = bbb, previous;
             do {
                 previous = current;
-                current = Interlocked.CompareExchange(ref bbb, (EventHandler<Character>)Delegate.Combine(previous, value), previous);
+                current = Interlocked.CompareExchange(ref bbb, (EventHandler<ChannelPointReward>)Delegate.Combine(previous, value), previous);
             } while (current != previous);
         }
         remove {
             // Same compare-and-swap retry as add, so a concurrent subscribe or unsubscribe is not
             // overwritten.
-            EventHandler<Character> current = bbb, previous;
+            EventHandler<ChannelPointReward> current = bbb, previous;
             do {
                 previous = current;
-                current = Interlocked.CompareExchange(ref bbb, (EventHandler<Character>)Delegate.Remove(previous, value), previous);
+                current = Interlocked.CompareExchange(ref bbb, (EventHandler<ChannelPointReward>)Delegate.Remove(previous, value), previous);
             } while (current != previous);
         }
     }

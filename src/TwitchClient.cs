@@ -30,9 +30,9 @@ public partial class ConnectionHandler
     private EventHandler<ChatMessageArgs> failedHandler;
     private EventHandler<Viewer> statusChangedHandler;
     private EventHandler<Viewer> dataReceivedHandler;
-    private EventHandler<Character> messageReceivedHandler;
-    private EventHandler<Character> messageSentHandler;
-    private EventHandler<Character> acknowledgedHandler;
+    private EventHandler<ChannelPointReward> messageReceivedHandler;
+    private EventHandler<ChannelPointReward> messageSentHandler;
+    private EventHandler<ChannelPointReward> acknowledgedHandler;
     private EventHandler<Tuple<string, string>> messageHandler;
 
     private bool isConnected;
@@ -145,13 +145,13 @@ public partial class ConnectionHandler
         remove => dataReceivedHandler -= value;
     }
 
-    public event EventHandler<Character> MessageReceived
+    public event EventHandler<ChannelPointReward> MessageReceived
     {
         add => messageReceivedHandler += value;
         remove => messageReceivedHandler -= value;
     }
 
-    public event EventHandler<Character> MessageSent
+    public event EventHandler<ChannelPointReward> MessageSent
     {
         add => messageSentHandler += value;
         remove => messageSentHandler -= value;

@@ -50,7 +50,7 @@ public partial class ConnectionHandler
 			List<CustomReward> rewards;
 			ConfiguredTaskAwaitable<List<CustomReward>>.ConfiguredTaskAwaiter rewardsAwaiter;
 			IdMatcher id;
-			Character character;
+			ChannelPointReward character;
 			int num = state;
 			ConnectionHandler service = owner;
 			List<CustomReward>.Enumerator enumerator;
@@ -93,7 +93,7 @@ public partial class ConnectionHandler
 							// Matching is by IdMatcher against the fetched reward, so a saved
 							// reward whose Id is absent from the fetch is left in settings
 							// untouched, not removed.
-							character = service.settings.channelPoints.Rewards.FirstOrDefault(new Func<Character, bool>(id.Matches));
+							character = service.settings.channelPoints.Rewards.FirstOrDefault(new Func<ChannelPointReward, bool>(id.Matches));
 							if (character != null)
 							{
 								// Only Cost, Name and UserInput are refreshed from the channel;
@@ -103,7 +103,7 @@ public partial class ConnectionHandler
 								character.UserInput = GetUserInput(id.Target);
 								// UserInputChanged fires for every matched reward, whether or not
 								// any field actually changed.
-								EventHandler<Character> eventHandler = service.UserInputChanged;
+								EventHandler<ChannelPointReward> eventHandler = service.UserInputChanged;
 								eventHandler?.Invoke(service, character);
 							}
 							else
@@ -111,7 +111,7 @@ public partial class ConnectionHandler
 								// New rewards start with no voice (Guid.Empty) and neither ignored
 								// nor reading their input aloud, so the user has to configure
 								// them.
-								character = new Character
+								character = new ChannelPointReward
 								{
 									Id = GetId(id.Target),
 									Name = GetName(id.Target),
@@ -122,7 +122,7 @@ public partial class ConnectionHandler
 									Voice = Guid.Empty
 								};
 								service.settings.channelPoints.Rewards.Add(character);
-								EventHandler<Character> eventHandler2 = service.RewardAdded;
+								EventHandler<ChannelPointReward> eventHandler2 = service.RewardAdded;
 								eventHandler2?.Invoke(service, character);
 							}
 						}

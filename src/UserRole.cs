@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// Roles allowed to speak or run commands (BotSettings.Permissions, UserModel.Permissions).
+/// Roles allowed to speak or run commands (BotSettings.Permissions, CustomCommandSettings.Permissions).
 /// </summary>
 [Flags]
 public enum UserRole

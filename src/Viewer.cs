@@ -14,7 +14,7 @@ public class Viewer : INotifyPropertyChanged
     private ViewerRole _role;
     private bool _present, _subscribed, _timedOut, _forced, _regular, _ignored;
     private DateTime _lastActive;
-    private SpeechMarker _lastVoice;
+    private VoiceSettings _lastVoice;
     private Guid? _lastVoiceDevice, _voice;
 
     public string Id { get => _id; set => this.Set(ref _id, value, PropertyChanged); }
@@ -31,7 +31,7 @@ public class Viewer : INotifyPropertyChanged
     public bool Regular { get => _regular; set => this.Set(ref _regular, value, PropertyChanged); }
     public bool Ignored { get => _ignored; set => this.Set(ref _ignored, value, PropertyChanged); }
     public DateTime LastActive { get => _lastActive; set => this.Set(ref _lastActive, value, PropertyChanged); }
-    public SpeechMarker LastVoice { get => _lastVoice; set => this.Set(ref _lastVoice, value, PropertyChanged); }
+    public VoiceSettings LastVoice { get => _lastVoice; set => this.Set(ref _lastVoice, value, PropertyChanged); }
     public Guid? LastVoiceDevice { get => _lastVoiceDevice; set => this.Set(ref _lastVoiceDevice, value, PropertyChanged); }
     public Guid? Voice { get => _voice; set => this.Set(ref _voice, value, PropertyChanged); }
 

@@ -547,7 +547,7 @@ public class ViewerCache
         }
     }
 
-    public void SetLastVoice(Viewer viewer, SpeechMarker s)
+    public void SetLastVoice(Viewer viewer, VoiceSettings s)
     {
         lock (_lock)
         {
@@ -555,7 +555,7 @@ public class ViewerCache
         }
     }
 
-    public void SetLastVoiceDevice(Viewer viewer, SpeechMarker voice, Guid? guid)
+    public void SetLastVoiceDevice(Viewer viewer, VoiceSettings voice, Guid? guid)
     {
         lock (_lock)
         {
@@ -634,7 +634,7 @@ public class ViewerCache
         }
     }
 
-    public void SyncPointWithVoice(Viewer viewer, SpeechMarker x)
+    public void SyncPointWithVoice(Viewer viewer, VoiceSettings x)
     {
         lock (_lock) { }
     }
@@ -731,7 +731,7 @@ public class ViewerCache
                 foreach (var property in v.Properties())
                 {
                     var value = property.Value;
-                    var voice = value["<voice>"].ToObject<SpeechMarker>();
+                    var voice = value["<voice>"].ToObject<VoiceSettings>();
                     value["<profile-id>"] = CreateProfile(string.Format("<profile-name>", value["<name>"]), voice);
                     ((JObject)value).Remove("<obsolete-v1>");
                     users.Add(value["<id>"].ToString(), value);
@@ -793,7 +793,7 @@ public class ViewerCache
                                 var record = new VoiceHistoryStore.VoiceRecord();
                                 record.UserId = userId;
                                 record.Timestamp = entry.Value<DateTime>("<timestamp>");
-                                var voice = entry["<history-voice>"].ToObject<SpeechMarker>();
+                                var voice = entry["<history-voice>"].ToObject<VoiceSettings>();
                                 record.VoiceName = voice.Name;
                                 record.VoiceRate = voice.Rate;
                                 record.VoicePitch = voice.Pitch;
@@ -966,7 +966,7 @@ public class ViewerCache
     /// <summary>
     /// A null voice creates no profile and yields null.
     /// </summary>
-    private Guid? CreateProfile(string d, SpeechMarker p)
+    private Guid? CreateProfile(string d, VoiceSettings p)
     {
         if (p == null)
             return null;

@@ -9,7 +9,7 @@ public class VoiceAssignment : EventDetails
     /// <summary>The chat message; its type comes with the chat client.</summary>
     public dynamic Context { get; set; }
 
-    public SpeechMarker Voice { get; set; }
+    public VoiceSettings Voice { get; set; }
 
     public string Message { get; set; }
 

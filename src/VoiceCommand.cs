@@ -2,7 +2,7 @@ using System.ComponentModel;
 using Newtonsoft.Json;
 
 /// <summary>
-/// Unlike Character, this has no Id and no custom equality, so it compares by reference.
+/// Unlike ChannelPointReward, this has no Id and no custom equality, so it compares by reference.
 /// </summary>
 public class VoiceCommand : INotifyPropertyChanged
 {

@@ -38,9 +38,9 @@ public partial class VoiceHistoryStore : IDisposable
         [BsonField("voicePitch")]
         public double VoicePitch { get; set; }
 
-        public SpeechMarker ToSettings()
+        public VoiceSettings ToSettings()
         {
-            SpeechMarker val = new SpeechMarker();
+            VoiceSettings val = new VoiceSettings();
             val.Name = VoiceName;
             val.Rate = VoiceRate;
             val.Pitch = VoicePitch;
@@ -76,7 +76,7 @@ public partial class VoiceHistoryStore : IDisposable
 
     }
 
-    public void SaveVoiceSettings(Viewer user, SpeechMarker voiceSetting)
+    public void SaveVoiceSettings(Viewer user, VoiceSettings voiceSetting)
     {
         // A null viewer saves nothing; a null voiceSetting throws.
         if (user == null)

@@ -9,15 +9,15 @@ using static ObfuscationMethods;
 /// </summary>
 public class VoiceListViewItem : ListViewItem
 {
-	private readonly Character _character;
+	private readonly ChannelPointReward _character;
 
 	private VoiceProfile _profile;
 
 	private readonly ProfileRepository _profileRepository;
 
-	public Character User => _character;
+	public ChannelPointReward User => _character;
 
-	public VoiceListViewItem(Character character)
+	public VoiceListViewItem(ChannelPointReward character)
 	{
 		_profileRepository = (ProfileRepository)AppBootstrap.Services.GetService(typeof(ProfileRepository));
 		_character = character;

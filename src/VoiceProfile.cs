@@ -10,7 +10,7 @@ using System.Runtime.CompilerServices;
 /// </summary>
 public class VoiceProfile : INotifyPropertyChanged
 {
-	private ObservableCollection<SpeechMarker> _voices = new ObservableCollection<SpeechMarker>();
+	private ObservableCollection<VoiceSettings> _voices = new ObservableCollection<VoiceSettings>();
 
 	private Guid _id;
 
@@ -56,7 +56,7 @@ public class VoiceProfile : INotifyPropertyChanged
 		}
 	}
 
-	public ObservableCollection<SpeechMarker> Voices
+	public ObservableCollection<VoiceSettings> Voices
 	{
 		get
 		{
@@ -86,15 +86,15 @@ public class VoiceProfile : INotifyPropertyChanged
 	}
 
 	/// <summary>
-	/// Returns SpeechMarker.Default when the profile has no voices, so callers always get a voice
+	/// Returns VoiceSettings.Default when the profile has no voices, so callers always get a voice
 	/// back; a single voice is returned directly.
 	/// </summary>
-	public SpeechMarker GetRandomVoice()
+	public VoiceSettings GetRandomVoice()
 	{
 		int count = Voices.Count;
 		if (count == 0)
 		{
-			return SpeechMarker.Default;
+			return VoiceSettings.Default;
 		}
 		if (count == 1)
 		{

@@ -32,12 +32,12 @@ public partial class VoiceSettingsForm : Form
 		labelVolumeValue.Text = string.Format("{0:0.0}x", volume);
 	}
 
-	public SpeechMarker CurrentSettings
+	public VoiceSettings CurrentSettings
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)] get
 		{
 			VoiceDescriptor device = default(VoiceDescriptor);
-			SpeechMarker settings = new SpeechMarker()
+			VoiceSettings settings = new VoiceSettings()
 			{
 				Pitch = DoubleParsingExtensions.ParseDouble(textBoxPitch.Text),
 				Rate = DoubleParsingExtensions.ParseDouble(textBoxRate.Text),
@@ -129,7 +129,7 @@ public partial class VoiceSettingsForm : Form
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void OnTestClick(object sender, EventArgs e)
 	{
-		SpeechMarker settings = new SpeechMarker()
+		VoiceSettings settings = new VoiceSettings()
 		{
 			Pitch = DoubleParsingExtensions.ParseDouble(textBoxPitch.Text),
 			Rate = DoubleParsingExtensions.ParseDouble(textBoxRate.Text),

@@ -137,7 +137,7 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		SpeechMarker voice = audioDevice.GetRandomVoice();
+		VoiceSettings voice = audioDevice.GetRandomVoice();
 		if (voice == null)
 		{
 			return;
@@ -220,7 +220,7 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		SpeechMarker voice = audioDevice.GetRandomVoice();
+		VoiceSettings voice = audioDevice.GetRandomVoice();
 		if (voice == null)
 		{
 			return;

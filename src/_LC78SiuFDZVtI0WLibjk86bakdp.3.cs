@@ -9,7 +9,7 @@ public partial class ConnectionHandler {
     /// spoken, except an over-long message, which is reported instead.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void SpeakChatMessage(ChatMessage context, Viewer viewer, string commandPrefix = null, SpeechMarker voiceOverride = null, bool skipUserName = true) {
+    private void SpeakChatMessage(ChatMessage context, Viewer viewer, string commandPrefix = null, VoiceSettings voiceOverride = null, bool skipUserName = true) {
         // The emotes' places count from the start of the message as sent, so they are taken out
         // before it is trimmed or a word is removed.
         string message = bez(context);
@@ -81,7 +81,7 @@ public partial class ConnectionHandler {
             }
         }
 
-        SpeechMarker voice = null;
+        VoiceSettings voice = null;
         Guid? device = null;
 
         VoiceProfile viewerProfile = clock.FindProfile(viewer.Voice);

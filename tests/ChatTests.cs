@@ -77,7 +77,7 @@ public abstract class SignedInCore : ChatServer, IDisposable
         Assert.True(initialized.Wait(20000));
         var profiles = Services.GetRequiredService<ProfileRepository>();
         var profile = profiles.AddProfile(name + "-" + Guid.NewGuid().ToString("N"));
-        profiles.AddVoice(profile, new SpeechMarker { Name = "English_(America)", Volume = 1 });
+        profiles.AddVoice(profile, new VoiceSettings { Name = "English_(America)", Volume = 1 });
         Settings.DefaultVoice = Voice = profile.Id;
         Services.GetRequiredService<TokenStore>().SaveToken(KnownGuids.BotKey, Session);
     }

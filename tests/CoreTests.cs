@@ -47,7 +47,7 @@ public class CoreTests : IDisposable
         _engine.InitializeEngines();
         Assert.True(initialized.Wait(20000));
         var profiles = _services.GetRequiredService<ProfileRepository>();
-        profiles.AddVoice(profiles.AddProfile(_profile), new SpeechMarker { Name = "English_(America)", Volume = 1 });
+        profiles.AddVoice(profiles.AddProfile(_profile), new VoiceSettings { Name = "English_(America)", Volume = 1 });
     }
 
     public void Dispose()

@@ -39,7 +39,7 @@ public class DonationsTests : IDisposable
         _server = server;
         _settings.textToSpeech.DeviceGuid = new DownloadService().Devices.First().Identifier;
         var profile = _profiles.AddProfile("Alerts");
-        _profiles.AddVoice(profile, new SpeechMarker { Name = "English_(America)", Rate = 0, Pitch = 0, Volume = 1 });
+        _profiles.AddVoice(profile, new VoiceSettings { Name = "English_(America)", Rate = 0, Pitch = 0, Volume = 1 });
         _settings.DefaultVoice = profile.Id;
         _settings.events.EventStrings = new ObservableCollection<EventEntry>
         {

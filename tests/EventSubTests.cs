@@ -90,7 +90,7 @@ public class EventSubCore : SignedInCore
             new EventEntry(EventString.HypeTrainEnded, 1f, "hype train ended at level %level% with %contributors% contributors", true),
             new EventEntry(EventString.GoalFinished, 1f, "%title% is complete", true),
         };
-        settings.channelPoints.Rewards.Add(new Character { Id = "w1", Name = "Say it", Cost = 50, UserInput = true, SayInput = true });
+        settings.channelPoints.Rewards.Add(new ChannelPointReward { Id = "w1", Name = "Say it", Cost = 50, UserInput = true, SayInput = true });
     })
     {
         Core.ResetAsync(false).Wait();
@@ -241,7 +241,7 @@ public class EventSubJobTests : SpokenTexts
     public void TheChannelsRewardsAreAddedUpdatedAndRemoved()
     {
         var rewards = core.Settings.channelPoints.Rewards;
-        Character Reward() { for (int i = 0; i < 50 && !rewards.Any(r => r.Id == "w2"); i++) Thread.Sleep(100); return rewards.FirstOrDefault(r => r.Id == "w2"); }
+        ChannelPointReward Reward() { for (int i = 0; i < 50 && !rewards.Any(r => r.Id == "w2"); i++) Thread.Sleep(100); return rewards.FirstOrDefault(r => r.Id == "w2"); }
 
         Notify("channel.channel_points_custom_reward.add", "{'id':'w2','title':'Hydrate','cost':100,'is_user_input_required':false}");
         Assert.Equal(new object[] { "Hydrate", 100, false }, new object[] { Reward().Name, Reward().Cost, Reward().UserInput });

@@ -147,11 +147,11 @@ public class MainWindowAlertsTests
         {
             settings.Enabled = settings.events.Speak = settings.events.ChannelPoints = true;
             settings.events.Voice = fallback.Id;
-            settings.channelPoints.Rewards = new ObservableCollection<Character>
+            settings.channelPoints.Rewards = new ObservableCollection<ChannelPointReward>
             {
-                new Character { Id = "r-1", Name = "Hydrate", Cost = 100, Messages = { new FilterItem { Weight = 1f, Enabled = true, String = "old line" } } },
-                new Character { Id = "r-2", Name = "Say it", Cost = 50, UserInput = true },
-                new Character { Id = "r-3", Name = "Dance", Cost = 10 },
+                new ChannelPointReward { Id = "r-1", Name = "Hydrate", Cost = 100, Messages = { new WeightedMessage { Weight = 1f, Enabled = true, String = "old line" } } },
+                new ChannelPointReward { Id = "r-2", Name = "Say it", Cost = 50, UserInput = true },
+                new ChannelPointReward { Id = "r-3", Name = "Dance", Cost = 10 },
             };
         });
 
@@ -170,7 +170,7 @@ static class MainWindowAlertsSpeech
     {
         var profiles = new ProfileRepository();
         var profile = profiles.AddProfile("alerts-" + voice + "-" + Guid.NewGuid().ToString("N"));
-        profiles.AddVoice(profile, new SpeechMarker { Name = voice, Volume = 1 });
+        profiles.AddVoice(profile, new VoiceSettings { Name = voice, Volume = 1 });
         profiles.Save();
         return profile;
     }

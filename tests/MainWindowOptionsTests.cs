@@ -361,7 +361,7 @@ static class MainWindowOptionsSpeech
         Environment.SetEnvironmentVariable("AUDIO_OUT_DIR", Path.Combine(Path.GetTempPath(), "mainwindow-options-audio"));
         var profiles = services.GetRequiredService<ProfileRepository>();
         var profile = profiles.AddProfile("speaker-" + Guid.NewGuid().ToString("N"));
-        profiles.AddVoice(profile, new SpeechMarker { Name = "English_(America)", Volume = 1 });
+        profiles.AddVoice(profile, new VoiceSettings { Name = "English_(America)", Volume = 1 });
 
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();

@@ -130,7 +130,7 @@ public class SignInTests : IClassFixture<SignInServer>
             var core = program.Services.GetRequiredService<ConnectionHandler>();
             var settings = program.Services.GetRequiredService<BotSettings>();
             var cache = program.Services.GetRequiredService<ViewerCache>();
-            Character added = null;
+            ChannelPointReward added = null;
             core.RewardAdded += (sender, reward) => added = reward;
             // The viewer was known from an earlier stream under another display name.
             cache.UpsertViewer(new TwitchUser { UserId = "4", Login = "viewer", DisplayName = "Old name" });

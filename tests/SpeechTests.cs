@@ -52,7 +52,7 @@ public class SpeechTests : IDisposable
     }
 
     private void Speak(string text, string voice = Voice, double rate = 0, float volume = 1, object context = null, double pitch = 0) =>
-        _engine.SpeakText(text, new SpeechMarker { Name = voice, Rate = rate, Pitch = pitch, Volume = volume }, _settings.textToSpeech.DeviceGuid, context ?? new DeviceRequest { Text = text });
+        _engine.SpeakText(text, new VoiceSettings { Name = voice, Rate = rate, Pitch = pitch, Volume = volume }, _settings.textToSpeech.DeviceGuid, context ?? new DeviceRequest { Text = text });
 
     /// <summary>Acts from another thread shortly after the speech has started, as a person would.</summary>
     private void OnStarted(string text, Action act)

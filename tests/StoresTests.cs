@@ -27,7 +27,7 @@ public class StoresTests
         settings.MaxWords = 7;
         settings.badWords.Add("heck");
         settings.textToSpeech.DeviceGuid = device;
-        settings.channelPoints.Rewards.Add(new Character { Id = "r1", Name = "Hydrate", Cost = 100 });
+        settings.channelPoints.Rewards.Add(new ChannelPointReward { Id = "r1", Name = "Hydrate", Cost = 100 });
         settings.events.EventStrings.Add(new EventEntry(EventString.Raid, 2f, "raid!", true));
         settings.Save();
 
@@ -102,7 +102,7 @@ public class StoresTests
     {
         var profiles = new ProfileRepository();
         var profile = profiles.AddProfile("Narrator");
-        var voice = new SpeechMarker { Name = "en-gb", Rate = 1.2, Pitch = 0.9, Volume = 0.8f };
+        var voice = new VoiceSettings { Name = "en-gb", Rate = 1.2, Pitch = 0.9, Volume = 0.8f };
         var device = Guid.NewGuid();
         profiles.AddVoice(profile, voice);
         profiles.SetAudioDevice(profile, device);
@@ -157,7 +157,7 @@ public class StoresTests
     public void VoiceHistoryIsKeptPerViewer()
     {
         var viewer = new Viewer { Id = "2002", Name = "bob" };
-        var voice = new SpeechMarker { Name = "en-us", Rate = 1.1, Pitch = 1, Volume = 0.7f };
+        var voice = new VoiceSettings { Name = "en-us", Rate = 1.1, Pitch = 1, Volume = 0.7f };
         using (var history = new VoiceHistoryStore())
             history.SaveVoiceSettings(viewer, voice);
 

@@ -62,7 +62,7 @@ public class VoiceEnginesTests : IDisposable
         SpeechRequest kept = null;
         _engine.SpeechPaused += (s, e) => { kept = e; played.Set(); };
         _engine.SpeechFinished += (s, e) => { failure = e.Style; played.Set(); };
-        _engine.SpeakText(SpokenText, new SpeechMarker { Name = voice.DisplayName, Rate = 1, Pitch = 0, Volume = 1 }, null);
+        _engine.SpeakText(SpokenText, new VoiceSettings { Name = voice.DisplayName, Rate = 1, Pitch = 0, Volume = 1 }, null);
 
         // Markup made of hidden strings is spoken as its placeholders (Azure's runs half a
         // minute): what is still speaking after a while is cut, as a person would skip it.

@@ -92,7 +92,7 @@ public class WebSocketServerTests : IDisposable
         _engine.InitializeEngines();
         Assert.True(initialized.Wait(20000));
         var profile = _profiles.AddProfile("Caster");
-        _profiles.AddVoice(profile, new SpeechMarker { Name = "English_(America)", Volume = 1 });
+        _profiles.AddVoice(profile, new VoiceSettings { Name = "English_(America)", Volume = 1 });
         var played = new BlockingCollection<SpeechRequest>();
         _engine.SpeechPaused += (s, e) => played.Add(e);
 

@@ -3,7 +3,7 @@ using System.ComponentModel;
 /// <summary>
 /// A text replacement applied before speaking: the regex Replace becomes With.
 /// </summary>
-public class FilterRule : INotifyPropertyChanged
+public class ReplacementRule : INotifyPropertyChanged
 {
     public event PropertyChangedEventHandler PropertyChanged;
 
@@ -15,7 +15,7 @@ public class FilterRule : INotifyPropertyChanged
     public string With { get => _with; set => this.Set(ref _with, value, PropertyChanged); }
     public bool Enabled { get => _enabled; set => this.Set(ref _enabled, value, PropertyChanged); }
 
-    public FilterRule(string replace, string with, bool enabled)
+    public ReplacementRule(string replace, string with, bool enabled)
     {
         Replace = replace;
         With = with;

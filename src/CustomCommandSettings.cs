@@ -6,7 +6,7 @@ using static ObfuscationMethods;
 /// <summary>
 /// Per-user settings saved as JSON: voice commands and the roles allowed to run them.
 /// </summary>
-public class UserModel : INotifyPropertyChanged
+public class CustomCommandSettings : INotifyPropertyChanged
 {
 	public event PropertyChangedEventHandler? PropertyChanged;
 

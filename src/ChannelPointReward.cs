@@ -8,7 +8,7 @@ using Newtonsoft.Json;
 /// Equality and hashing use Id alone, so two records with the same Id are equal even when their
 /// names or costs differ.
 /// </summary>
-public class Character : INotifyPropertyChanged, IEquatable<Character>
+public class ChannelPointReward : INotifyPropertyChanged, IEquatable<ChannelPointReward>
 {
     public event PropertyChangedEventHandler? PropertyChanged;
 
@@ -72,23 +72,23 @@ public class Character : INotifyPropertyChanged, IEquatable<Character>
     [JsonIgnore]
     public bool HasMessages => Messages.Count > 0;
 
-    private ObservableCollection<FilterItem> _messages = new ObservableCollection<FilterItem>();
+    private ObservableCollection<WeightedMessage> _messages = new ObservableCollection<WeightedMessage>();
 
     [JsonProperty("messages")]
-    public ObservableCollection<FilterItem> Messages
+    public ObservableCollection<WeightedMessage> Messages
     {
         get => _messages;
         set => _messages = value;
     }
 
-    public void AddMessage(FilterItem message)
+    public void AddMessage(WeightedMessage message)
     {
         Messages.Add(message);
 
         ResetOptionsCache();
     }
 
-    public void RemoveMessage(FilterItem message)
+    public void RemoveMessage(WeightedMessage message)
     {
         Messages.Remove(message);
 
@@ -172,19 +172,19 @@ public class Character : INotifyPropertyChanged, IEquatable<Character>
     }
 
     public override bool Equals(object? obj)
-        => Equals(obj as Character);
+        => Equals(obj as ChannelPointReward);
 
     /// <summary>
-    /// Requires the same runtime type, so a subclass never equals a base Character with the same
+    /// Requires the same runtime type, so a subclass never equals a base ChannelPointReward with the same
     /// Id.
     /// </summary>
-    public bool Equals(Character? other)
+    public bool Equals(ChannelPointReward? other)
         => other != null && GetType() == other.GetType() && Id == other.Id;
 
     public override int GetHashCode()
         => (Id != null ? Id.GetHashCode() : 0);
 
-    public static bool operator ==(Character? a, Character? b)
+    public static bool operator ==(ChannelPointReward? a, ChannelPointReward? b)
     {
         if (a is null)
             return b is null;
@@ -192,7 +192,7 @@ public class Character : INotifyPropertyChanged, IEquatable<Character>
         return a.Equals(b);
     }
 
-    public static bool operator !=(Character a, Character b)
+    public static bool operator !=(ChannelPointReward a, ChannelPointReward b)
         => !(a == b);
 
     private Guid? _voice;

@@ -2,20 +2,20 @@ using System;
 using Newtonsoft.Json;
 using Serilog;
 
-public class SpeechMarker : IEquatable<SpeechMarker>
+public class VoiceSettings : IEquatable<VoiceSettings>
 {
     /// <summary>
     /// One shared instance with public setters, so changing any property changes it for every
     /// caller. Rate is never set and stays 0.
     /// </summary>
-    private static readonly SpeechMarker DefaultMarker = new SpeechMarker()
+    private static readonly VoiceSettings DefaultSettings = new VoiceSettings()
     {
         Name = "_DEFAULT",
         Pitch = 1d,
         Volume = 1f,
     };
 
-    public static SpeechMarker Default => DefaultMarker;
+    public static VoiceSettings Default => DefaultSettings;
 
     [JsonProperty("name")]
     public string Name { get; set; }
@@ -28,10 +28,10 @@ public class SpeechMarker : IEquatable<SpeechMarker>
 
     public override bool Equals(object b)
     {
-        return Equals(b as SpeechMarker);
+        return Equals(b as VoiceSettings);
     }
 
-    public bool Equals(SpeechMarker other)
+    public bool Equals(VoiceSettings other)
     {
         if (other is null)
         {
@@ -58,7 +58,7 @@ public class SpeechMarker : IEquatable<SpeechMarker>
 
     public override int GetHashCode()
     {
-        // Name ignores case here too, so markers that are equal share a hash code.
+        // Name ignores case here too, so settings that are equal share a hash code.
         return $"{Name?.ToUpperInvariant()}-{Rate}-{Pitch}-{Volume}".GetHashCode();
     }
 
@@ -67,7 +67,7 @@ public class SpeechMarker : IEquatable<SpeechMarker>
         return $"{Name}-{Rate}-{Pitch}-{Volume}";
     }
 
-    public static bool operator ==(SpeechMarker b, SpeechMarker x)
+    public static bool operator ==(VoiceSettings b, VoiceSettings x)
     {
         // Two nulls compare equal, and a null left side never calls Equals.
         if (b is null)
@@ -78,7 +78,7 @@ public class SpeechMarker : IEquatable<SpeechMarker>
         return b.Equals(x);
     }
 
-    public static bool operator !=(SpeechMarker b, SpeechMarker x)
+    public static bool operator !=(VoiceSettings b, VoiceSettings x)
     {
         return !(b == x);
     }

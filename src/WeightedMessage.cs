@@ -1,10 +1,10 @@
 using System.ComponentModel;
 
 /// <summary>
-/// A weighted text line: a reward message (Character.Messages), or an event template (EventEntry).
+/// A weighted text line: a reward message (ChannelPointReward.Messages), or an event template (EventEntry).
 /// A weight of 0 means a random weight.
 /// </summary>
-public class FilterItem : INotifyPropertyChanged
+public class WeightedMessage : INotifyPropertyChanged
 {
     public event PropertyChangedEventHandler PropertyChanged;
 
