@@ -28,7 +28,7 @@ public partial class MainForm : Form
 
         foreach (var voice in selection.Context.Profile.Voices)
         {
-            this.deviceList.Items.Add(new ScoreListViewItem(voice));
+            this.deviceList.Items.Add(new VoiceSettingsListItem(voice));
         }
 
         this.deviceList.EndUpdate();
@@ -247,7 +247,7 @@ public partial class MainForm : Form
         this.defaultVoiceMenuItem.Enabled = false;
         this.menuItemEdit.Enabled         = true;
 
-        var voiceItem = hitTest.Item as ScoreListViewItem;
+        var voiceItem = hitTest.Item as VoiceSettingsListItem;
         if (voiceItem != null)
         {
             this.voiceContextMenu.Tag         = voiceItem;

@@ -10,7 +10,7 @@ public partial class MainForm : Form
         if (deviceList.SelectedItems.Count != 1)
             return;
 
-        var item = deviceList.SelectedItems[0] as ScoreListViewItem;
+        var item = deviceList.SelectedItems[0] as VoiceSettingsListItem;
         if (item == null)
             return;
 
@@ -40,7 +40,7 @@ public partial class MainForm : Form
         if (deviceList.SelectedItems.Count != 1)
             return;
 
-        var item = deviceList.SelectedItems[0] as ScoreListViewItem;
+        var item = deviceList.SelectedItems[0] as VoiceSettingsListItem;
         if (item == null)
             return;
 
@@ -129,7 +129,7 @@ public partial class MainForm : Form
 
         // Each call adds a new entry; the same settings added twice appear twice.
         deviceRegistry.AddVoice(profileItem.Profile, voice);
-        deviceList.Items.Add(new ScoreListViewItem(voice));
+        deviceList.Items.Add(new VoiceSettingsListItem(voice));
     }
 
     void UpdateValueLabel(object sender, EventArgs x)

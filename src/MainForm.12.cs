@@ -132,10 +132,10 @@ public partial class MainForm : Form
 
         // Commands are gathered first and added in a single AddRange, so the list control is
         // updated once rather than once per command.
-        var commandItems = new List<VoiceListItem>();
+        var commandItems = new List<VoiceCommandListItem>();
         foreach (var command in settings.customCommands.Commands)
         {
-            commandItems.Add(new VoiceListItem(command));
+            commandItems.Add(new VoiceCommandListItem(command));
         }
         voiceList.Items.AddRange(commandItems.ToArray());
 
@@ -237,7 +237,7 @@ public partial class MainForm : Form
 
         foreach (var reward in settings.channelPoints.Rewards)
         {
-            itemList.Items.Add(new VoiceListViewItem(reward));
+            itemList.Items.Add(new RewardListItem(reward));
         }
 
         ResetVoiceOptions(speakerComboBox);

@@ -21,7 +21,7 @@ public partial class MainForm : Form
             return;
         }
 
-        var item = voiceList.SelectedItems[0] as VoiceListItem;
+        var item = voiceList.SelectedItems[0] as VoiceCommandListItem;
         if (item == null)
         {
             throw new InvalidOperationException("The selected entry is not a voice command.");
@@ -44,7 +44,7 @@ public partial class MainForm : Form
             return;
         }
 
-        var item = voiceList.SelectedItems[0] as VoiceListItem;
+        var item = voiceList.SelectedItems[0] as VoiceCommandListItem;
         if (item == null)
         {
             throw new InvalidOperationException("The selected entry is not a voice command.");
@@ -74,7 +74,7 @@ public partial class MainForm : Form
             return;
         }
 
-        var item = voiceList.SelectedItems[0] as VoiceListItem;
+        var item = voiceList.SelectedItems[0] as VoiceCommandListItem;
         if (item == null)
         {
             throw new InvalidOperationException("The selected entry is not a voice command.");
@@ -95,7 +95,7 @@ public partial class MainForm : Form
     private void OnAddCommandClicked(object sender, EventArgs e)
     {
         var command = new VoiceCommand { Command = nameTextBox4.Text };
-        voiceList.Items.Add(new VoiceListItem(command));
+        voiceList.Items.Add(new VoiceCommandListItem(command));
         settings.customCommands.Commands.Add(command);
         settings.Save();
         // Clearing the name raises OnNameTextChanged, which disables the add button again.

@@ -7,12 +7,12 @@ public partial class MainForm : Form {
 		if (itemList.SelectedIndices.Count != 1)
 			return;
 
-		var voiceItem = itemList.SelectedItems[0] as VoiceListViewItem;
+		var voiceItem = itemList.SelectedItems[0] as RewardListItem;
 		if (voiceItem == null)
 			throw new ApplicationException("Cannot be null");
 
 		if (eventListView.SelectedIndices.Count == 1) {
-			var filterItem = eventListView.SelectedItems[0] as FilterListItem;
+			var filterItem = eventListView.SelectedItems[0] as WeightedMessageListItem;
 			if (filterItem == null)
 				throw new ApplicationException("Cannot be null");
 			
@@ -49,7 +49,7 @@ public partial class MainForm : Form {
 			return;
 		}
 		
-		var filterItem = eventListView.SelectedItems[0] as FilterListItem;
+		var filterItem = eventListView.SelectedItems[0] as WeightedMessageListItem;
 		if (filterItem == null)
 			throw new ApplicationException("Cannot be null");
 

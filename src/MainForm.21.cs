@@ -320,7 +320,7 @@ public partial class MainForm : System.Windows.Forms.Form
 
     private sealed class ItemHolder
     {
-        public VoiceListItem Owner ;
+        public VoiceCommandListItem Owner ;
 
         internal bool MatchesVoice ( VoiceProfileSnapshot b ) {
             System.Nullable<System.Guid> x =

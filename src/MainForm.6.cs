@@ -156,7 +156,7 @@ public partial class MainForm : Form
 			Invoke(new Action(closure.InvokeHandler));
 			return;
 		}
-		VoiceListViewItem value = new VoiceListViewItem(closure.Args);
+		RewardListItem value = new RewardListItem(closure.Args);
 		itemList.Items.Add(value);
 	}
 
@@ -173,7 +173,7 @@ public partial class MainForm : Form
 		}
 		// Only the first item for this user is removed; the return also ends the loop before the
 		// collection it walks is changed.
-		foreach (VoiceListViewItem item in itemList.Items)
+		foreach (RewardListItem item in itemList.Items)
 		{
 			if (item.User != closure.Args)
 			{

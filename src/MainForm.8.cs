@@ -91,7 +91,7 @@ public partial class MainForm : Form
 
             foreach(var voice in pastVoiceStore.GetPastVoicesFor(viewerInfo))
             {
-                items.Add(new SessionListViewItem(voice));
+                items.Add(new VoiceRecordListItem(voice));
             }
 
             // The selection is cleared before the items, so no selected index is left pointing at

@@ -192,7 +192,7 @@ public partial class MainForm : Form
 
     private void WriteLog(string message) => AddLogEntry(string.Empty, message);
 
-    private void RemoveUserItem(VoiceListViewItem item, bool update)
+    private void RemoveUserItem(RewardListItem item, bool update)
     {
         item.ReleaseVoice();
         item.DetachUser();

@@ -35,7 +35,7 @@ public partial class MainForm : Form
             return;
         }
 
-        VoiceListViewItem selected = itemList.SelectedItems[0] as VoiceListViewItem;
+        RewardListItem selected = itemList.SelectedItems[0] as RewardListItem;
 
         if (selected == null)
         {
@@ -44,7 +44,7 @@ public partial class MainForm : Form
 
         // Existing filter rows are detached from their filters before the list is cleared, so rows
         // from the previous entry stop being tied to that entry's filters.
-        foreach (FilterListItem filterItem in eventListView.Items)
+        foreach (WeightedMessageListItem filterItem in eventListView.Items)
         {
             filterItem.DetachFilter();
         }
@@ -53,7 +53,7 @@ public partial class MainForm : Form
 
         foreach (WeightedMessage filter in selected.User.Messages)
         {
-            items.Add(new FilterListItem(filter));
+            items.Add(new WeightedMessageListItem(filter));
         }
 
         eventListView.Items.Clear();
@@ -79,7 +79,7 @@ public partial class MainForm : Form
             return;
         }
 
-        VoiceListViewItem reward = itemList.SelectedItems[0] as VoiceListViewItem;
+        RewardListItem reward = itemList.SelectedItems[0] as RewardListItem;
 
         if (reward == null)
         {
@@ -109,7 +109,7 @@ public partial class MainForm : Form
             return;
         }
         
-        VoiceListViewItem reward = itemList.SelectedItems[0] as VoiceListViewItem;
+        RewardListItem reward = itemList.SelectedItems[0] as RewardListItem;
 
         if (reward == null)
         {
@@ -149,7 +149,7 @@ public partial class MainForm : Form
             return;
         }
 
-        VoiceListViewItem reward = itemList.SelectedItems[0] as VoiceListViewItem;
+        RewardListItem reward = itemList.SelectedItems[0] as RewardListItem;
 
         if (reward == null)
         {
@@ -168,7 +168,7 @@ public partial class MainForm : Form
             return;
         }
 
-        VoiceListViewItem reward = itemList.SelectedItems[0] as VoiceListViewItem;
+        RewardListItem reward = itemList.SelectedItems[0] as RewardListItem;
 
         if (reward == null)
         {

@@ -235,7 +235,7 @@ public partial class MainForm
 		if ( itemListView.SelectedItems.Count != 1 )
 			return;
 
-		if ( !( itemListView.SelectedItems[0] is SessionListViewItem voice ) )
+		if ( !( itemListView.SelectedItems[0] is VoiceRecordListItem voice ) )
 			throw new InvalidOperationException( "The selected item is not a voice" );
 
 		var user = GetSelectedViewer();
@@ -256,7 +256,7 @@ public partial class MainForm
 		if ( itemListView.SelectedItems.Count != 1 )
 			return;
 
-		if ( !( itemListView.SelectedItems[0] is SessionListViewItem voice ) )
+		if ( !( itemListView.SelectedItems[0] is VoiceRecordListItem voice ) )
 			throw new InvalidOperationException( "The selected item is not a voice" );
 
 		var user = GetSelectedViewer();
@@ -283,7 +283,7 @@ public partial class MainForm
 		if ( itemListView.SelectedItems.Count != 1 )
 			return;
 
-		if ( !( itemListView.SelectedItems[0] is SessionListViewItem ) )
+		if ( !( itemListView.SelectedItems[0] is VoiceRecordListItem ) )
 			throw new InvalidOperationException( "The selected item is not a voice" );
 
 		// reset by clearing the past voices
@@ -325,7 +325,7 @@ public partial class MainForm
 		_O020ZxVPiFO32HSidbmaeinBf0i.Visible = pastVoices > 0;
 
 		// Get the item in question
-		if ( info.Item is SessionListViewItem voice )
+		if ( info.Item is VoiceRecordListItem voice )
 			{
 			// The clicked voice is stored on the menu so its handlers know their target.
 			listViewContextMenu.Tag = voice;

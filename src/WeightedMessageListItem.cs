@@ -6,14 +6,14 @@ using System.Runtime.CompilerServices;
 /// <summary>
 /// List row for a weighted chat filter: weight, enabled flag, and filter text.
 /// </summary>
-public class FilterListItem
+public class WeightedMessageListItem
     : ListViewItem
 {
     private readonly WeightedMessage _filter;
 
     public WeightedMessage Filter => _filter;
 
-    public FilterListItem(WeightedMessage filter)
+    public WeightedMessageListItem(WeightedMessage filter)
     {
         _filter = filter;
         Tag = filter;

@@ -3,13 +3,13 @@ using System.Windows.Forms;
 /// <summary>
 /// List row that carries one history record for lookups when it is selected.
 /// </summary>
-public class SessionListViewItem : ListViewItem
+public class VoiceRecordListItem : ListViewItem
 {
 	private readonly VoiceHistoryStore.VoiceRecord _session;
 
 	public VoiceHistoryStore.VoiceRecord Session => _session;
 
-	public SessionListViewItem(VoiceHistoryStore.VoiceRecord session)
+	public VoiceRecordListItem(VoiceHistoryStore.VoiceRecord session)
 	{
 		_session = session;
 		Tag = session;

@@ -4,13 +4,13 @@ using static ObfuscationMethods;
 /// <summary>
 /// Read-only row for a voice modifier; it does not follow later changes to the modifier.
 /// </summary>
-public class ScoreListViewItem : ListViewItem
+public class VoiceSettingsListItem : ListViewItem
 {
 	private readonly VoiceSettings _modifier;
 
 	public VoiceSettings Modifier => _modifier;
 
-	public ScoreListViewItem(VoiceSettings modifier)
+	public VoiceSettingsListItem(VoiceSettings modifier)
 	{
 		_modifier = modifier;
 		base.Tag = modifier;

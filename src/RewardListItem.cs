@@ -7,7 +7,7 @@ using static ObfuscationMethods;
 /// List row for one character: name, cost, ignored flag, read-aloud flag and voice profile name, in
 /// that column order.
 /// </summary>
-public class VoiceListViewItem : ListViewItem
+public class RewardListItem : ListViewItem
 {
 	private readonly ChannelPointReward _character;
 
@@ -17,7 +17,7 @@ public class VoiceListViewItem : ListViewItem
 
 	public ChannelPointReward User => _character;
 
-	public VoiceListViewItem(ChannelPointReward character)
+	public RewardListItem(ChannelPointReward character)
 	{
 		_profileRepository = (ProfileRepository)AppBootstrap.Services.GetService(typeof(ProfileRepository));
 		_character = character;

@@ -6,7 +6,7 @@ using System.Windows.Forms;
 /// List row showing a voice command and the name of its voice; it listens to both the command and
 /// the voice so the row stays current.
 /// </summary>
-public class VoiceListItem
+public class VoiceCommandListItem
     : ListViewItem
 {
     private readonly VoiceCommand _speakerCommand;
@@ -15,7 +15,7 @@ public class VoiceListItem
 
     public VoiceCommand Model => _speakerCommand;
 
-    public VoiceListItem(VoiceCommand speakerCommand)
+    public VoiceCommandListItem(VoiceCommand speakerCommand)
     {
         _appSpeechService = (ProfileRepository)AppBootstrap.Services.GetService(typeof(ProfileRepository));
 
