@@ -14,14 +14,14 @@ public partial class MainForm : Form
         if (item == null)
             return;
 
-        startTextBox.Text = item.Modifier.Pitch.ToString();
-        _y9mFzcEZ4vWb5M3XncalUlvnize.Text = item.Modifier.Rate.ToString();
+        startTextBox.Text = item.Settings.Pitch.ToString();
+        _y9mFzcEZ4vWb5M3XncalUlvnize.Text = item.Settings.Rate.ToString();
         // Volume is stored as a fraction and the track bar as a whole percent, so 0.75 shows as
         // 75; the cast truncates any remainder.
-        levelTrackBar.Value = (int)(item.Modifier.Volume * 100f);
+        levelTrackBar.Value = (int)(item.Settings.Volume * 100f);
         // FindIndex returns -1 when the saved name is not listed, which leaves the combo box
         // with no selection.
-        languageComboBox.SelectedIndex = pendingActions.FindIndex(option => (option as VoiceDescriptor)?.DisplayName == item.Modifier.Name);
+        languageComboBox.SelectedIndex = pendingActions.FindIndex(option => (option as VoiceDescriptor)?.DisplayName == item.Settings.Name);
     }
 
     void HandleDeleteKey2(object sender, KeyEventArgs e)
@@ -53,7 +53,7 @@ public partial class MainForm : Form
 
         // The voice is removed from the registry before the row, since the row's item is what
         // identifies it; both lists must have exactly one selection or nothing happens.
-        deviceRegistry.RemoveVoice(profileItem.Profile, item.Modifier);
+        deviceRegistry.RemoveVoice(profileItem.Profile, item.Settings);
 
         deviceList.Items.Remove(item);
     }

@@ -20,10 +20,10 @@ public partial class MainForm : Form {
 			// 0.
 			float.TryParse(templateTextBox.Text, out var weight);
 			
-			filterItem.Filter.Weight  = weight;
-			filterItem.Filter.Enabled = enableEffectsCheckBox.Checked;
-			filterItem.Filter.String  = nameTextBox2.Text;
-			voiceItem.User.Invalidate();
+			filterItem.Message.Weight  = weight;
+			filterItem.Message.Enabled = enableEffectsCheckBox.Checked;
+			filterItem.Message.String  = nameTextBox2.Text;
+			voiceItem.Reward.Invalidate();
 			
 			settings.Save();
 		}
@@ -53,13 +53,13 @@ public partial class MainForm : Form {
 		if (filterItem == null)
 			throw new ApplicationException("Cannot be null");
 
-		nameTextBox2.Text             = filterItem.Filter.String;
+		nameTextBox2.Text             = filterItem.Message.String;
 		cancelButton.Enabled          = true;
 		confirmButton.Enabled         = true;
-		enableEffectsCheckBox.Checked = filterItem.Filter.Enabled;
+		enableEffectsCheckBox.Checked = filterItem.Message.Enabled;
 		// Weight is shown with one decimal, so 0.25 is displayed as "0.3" and saving it back
 		// without an edit stores 0.3.
-		templateTextBox.Text          = filterItem.Filter.Weight.ToString("0.0");
+		templateTextBox.Text          = filterItem.Message.Weight.ToString("0.0");
 	}
 
 	void LoadProfileItems() {

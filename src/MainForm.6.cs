@@ -175,7 +175,7 @@ public partial class MainForm : Form
 		// collection it walks is changed.
 		foreach (RewardListItem item in itemList.Items)
 		{
-			if (item.User != closure.Args)
+			if (item.Reward != closure.Args)
 			{
 				continue;
 			}

@@ -195,7 +195,7 @@ public partial class MainForm : Form
     private void RemoveUserItem(RewardListItem item, bool update)
     {
         item.ReleaseVoice();
-        item.DetachUser();
+        item.DetachReward();
         itemList.Items.Remove(item);
     }
 

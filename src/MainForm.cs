@@ -46,12 +46,12 @@ public partial class MainForm : Form
         // from the previous entry stop being tied to that entry's filters.
         foreach (WeightedMessageListItem filterItem in eventListView.Items)
         {
-            filterItem.DetachFilter();
+            filterItem.DetachMessage();
         }
 
         List<ListViewItem> items = new List<ListViewItem>();
 
-        foreach (WeightedMessage filter in selected.User.Messages)
+        foreach (WeightedMessage filter in selected.Reward.Messages)
         {
             items.Add(new WeightedMessageListItem(filter));
         }
@@ -61,14 +61,14 @@ public partial class MainForm : Form
 
         // FindIndex returns -1 when no voice option matches the stored voice, and setting
         // SelectedIndex to -1 leaves the combo box with no selection.
-        int index = voiceOptions.ToList().FindIndex(voice => Equals(voice.AudioDevice, selected.User.Voice));
+        int index = voiceOptions.ToList().FindIndex(voice => Equals(voice.AudioDevice, selected.Reward.Voice));
         // Changing the index raises SpeakerComboBox_SelectedIndexChanged, which writes the chosen
         // voice back to this same entry; with no selection that handler returns early.
         speakerComboBox.SelectedIndex = index;
         editButton.Enabled = true;
-        ignoredCheckBox.Checked = selected.User.Ignored;
+        ignoredCheckBox.Checked = selected.Reward.Ignored;
         ignoredCheckBox.Enabled = true;
-        sayInputCheckBox.Checked = selected.User.SayInput;
+        sayInputCheckBox.Checked = selected.Reward.SayInput;
         sayInputCheckBox.Enabled = true;
     }
 
@@ -99,7 +99,7 @@ public partial class MainForm : Form
             throw new Exception("[message-2]");
         }
 
-        reward.User.Voice = selectedItem.AudioDevice;
+        reward.Reward.Voice = selectedItem.AudioDevice;
     }
 
     private void DeleteButton_Click(object sender, EventArgs e)
@@ -121,7 +121,7 @@ public partial class MainForm : Form
         reward.ReleaseVoice();
         itemList.Items.Remove(reward);
         
-        settings.channelPoints.Rewards.Remove(reward.User);
+        settings.channelPoints.Rewards.Remove(reward.Reward);
         settings.Save();
     }
 
@@ -157,7 +157,7 @@ public partial class MainForm : Form
         }
 
         // Runs on each checkbox change, so every toggle triggers a save.
-        reward.User.Ignored = ignoredCheckBox.Checked;
+        reward.Reward.Ignored = ignoredCheckBox.Checked;
         settings.Save();
     }
 
@@ -176,7 +176,7 @@ public partial class MainForm : Form
         }
 
         // As with the ignored flag, every toggle is saved at once.
-        reward.User.SayInput = sayInputCheckBox.Checked;
+        reward.Reward.SayInput = sayInputCheckBox.Checked;
         settings.Save();
     }
 

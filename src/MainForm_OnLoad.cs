@@ -242,7 +242,7 @@ public partial class MainForm
 
 		// A fresh profile is always created, replacing any voice the viewer already had.
 		var profile = deviceRegistry.AddProfile( "Voice of " + user.Name );
-		deviceRegistry.AddVoice( profile, voice.Session.ToSettings() );
+		deviceRegistry.AddVoice( profile, voice.Record.ToSettings() );
 
 		user.Voice = profile.Id;
 		}
@@ -264,12 +264,12 @@ public partial class MainForm
 		// OnListViewItemChanged.
 		if ( user.Voice.HasValue )
 			{
-			deviceRegistry.AddVoiceById( user.Voice, voice.Session.ToSettings() );
+			deviceRegistry.AddVoiceById( user.Voice, voice.Record.ToSettings() );
 			return;
 			}
 
 		var profile = deviceRegistry.AddProfile( "Voice of " + user.Name );
-		deviceRegistry.AddVoice( profile, voice.Session.ToSettings() );
+		deviceRegistry.AddVoice( profile, voice.Record.ToSettings() );
 
 		user.Voice = profile.Id;
 		}

@@ -4,31 +4,31 @@ using System.Windows.Forms;
 using static ObfuscationMethods;
 
 /// <summary>
-/// List row for one character: name, cost, ignored flag, read-aloud flag and voice profile name, in
+/// List row for one reward: name, cost, ignored flag, read-aloud flag and voice profile name, in
 /// that column order.
 /// </summary>
 public class RewardListItem : ListViewItem
 {
-	private readonly ChannelPointReward _character;
+	private readonly ChannelPointReward _reward;
 
 	private VoiceProfile _profile;
 
 	private readonly ProfileRepository _profileRepository;
 
-	public ChannelPointReward User => _character;
+	public ChannelPointReward Reward => _reward;
 
-	public RewardListItem(ChannelPointReward character)
+	public RewardListItem(ChannelPointReward reward)
 	{
 		_profileRepository = (ProfileRepository)AppBootstrap.Services.GetService(typeof(ProfileRepository));
-		_character = character;
-		base.Tag = character;
-		character.PropertyChanged += OnUserPropertyChanged;
-		base.Text = character.Name;
-		base.SubItems.Add(character.Cost.ToString());
-		base.SubItems.Add(character.Ignored ? GetString(1939550688) : GetString(-423971618));
-		base.SubItems.Add(character.SayInput ? GetString(2108204792) : GetString(-1064230491));
-		// A character whose voice has no profile still gets a row, with an empty voice column.
-		_profile = _profileRepository.FindProfile(_character.Voice);
+		_reward = reward;
+		base.Tag = reward;
+		reward.PropertyChanged += OnRewardPropertyChanged;
+		base.Text = reward.Name;
+		base.SubItems.Add(reward.Cost.ToString());
+		base.SubItems.Add(reward.Ignored ? GetString(1939550688) : GetString(-423971618));
+		base.SubItems.Add(reward.SayInput ? GetString(2108204792) : GetString(-1064230491));
+		// A reward whose voice has no profile still gets a row, with an empty voice column.
+		_profile = _profileRepository.FindProfile(_reward.Voice);
 		if (_profile != null)
 		{
 			_profile.PropertyChanged += OnProfilePropertyChanged;
@@ -47,25 +47,25 @@ public class RewardListItem : ListViewItem
 		}
 	}
 
-	public void DetachUser()
+	public void DetachReward()
 	{
-		User.PropertyChanged -= OnUserPropertyChanged;
+		Reward.PropertyChanged -= OnRewardPropertyChanged;
 	}
 
-	private void OnUserPropertyChanged(object? sender, PropertyChangedEventArgs e)
+	private void OnRewardPropertyChanged(object? sender, PropertyChangedEventArgs e)
 	{
 		if (ListView.InvokeRequired)
 		{
-			ListView.BeginInvoke(new Action(() => OnUserPropertyChanged(sender, e)));
+			ListView.BeginInvoke(new Action(() => OnRewardPropertyChanged(sender, e)));
 			return;
 		}
-		SubItems[0].Text = _character.Name;
-		SubItems[1].Text = _character.Cost.ToString();
-		SubItems[2].Text = _character.Ignored ? GetString(269893676) : GetString(728628102);
-		SubItems[3].Text = _character.SayInput ? GetString(269893676) : GetString(728628102);
+		SubItems[0].Text = _reward.Name;
+		SubItems[1].Text = _reward.Cost.ToString();
+		SubItems[2].Text = _reward.Ignored ? GetString(269893676) : GetString(728628102);
+		SubItems[3].Text = _reward.SayInput ? GetString(269893676) : GetString(728628102);
 		// The voice may have changed, so the profile subscription is moved to whichever profile
 		// now matches, and at most one is held at a time.
-		VoiceProfile profile = _profileRepository.FindProfile(_character.Voice);
+		VoiceProfile profile = _profileRepository.FindProfile(_reward.Voice);
 		if (profile == null)
 		{
 			if (_profile != null)

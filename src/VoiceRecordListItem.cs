@@ -5,18 +5,18 @@ using System.Windows.Forms;
 /// </summary>
 public class VoiceRecordListItem : ListViewItem
 {
-	private readonly VoiceHistoryStore.VoiceRecord _session;
+	private readonly VoiceHistoryStore.VoiceRecord _record;
 
-	public VoiceHistoryStore.VoiceRecord Session => _session;
+	public VoiceHistoryStore.VoiceRecord Record => _record;
 
-	public VoiceRecordListItem(VoiceHistoryStore.VoiceRecord session)
+	public VoiceRecordListItem(VoiceHistoryStore.VoiceRecord record)
 	{
-		_session = session;
-		Tag = session;
-		Text = session.Timestamp.ToString();
-		SubItems.Add(session.VoiceName);
-		SubItems.Add(session.VoiceRate.ToString());
-		SubItems.Add(session.VoicePitch.ToString());
-		SubItems.Add(session.VoiceVolume.ToString());
+		_record = record;
+		Tag = record;
+		Text = record.Timestamp.ToString();
+		SubItems.Add(record.VoiceName);
+		SubItems.Add(record.VoiceRate.ToString());
+		SubItems.Add(record.VoicePitch.ToString());
+		SubItems.Add(record.VoiceVolume.ToString());
 	}
 }

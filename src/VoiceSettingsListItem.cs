@@ -2,21 +2,21 @@ using System.Windows.Forms;
 using static ObfuscationMethods;
 
 /// <summary>
-/// Read-only row for a voice modifier; it does not follow later changes to the modifier.
+/// Read-only row for voice settings; it does not follow later changes to the settings.
 /// </summary>
 public class VoiceSettingsListItem : ListViewItem
 {
-	private readonly VoiceSettings _modifier;
+	private readonly VoiceSettings _settings;
 
-	public VoiceSettings Modifier => _modifier;
+	public VoiceSettings Settings => _settings;
 
-	public VoiceSettingsListItem(VoiceSettings modifier)
+	public VoiceSettingsListItem(VoiceSettings settings)
 	{
-		_modifier = modifier;
-		base.Tag = modifier;
-		base.Text = modifier.Name;
-		base.SubItems.Add(modifier.Rate.ToString());
-		base.SubItems.Add(modifier.Pitch.ToString());
-		base.SubItems.Add(string.Format(GetString(433095169), modifier.Volume));
+		_settings = settings;
+		base.Tag = settings;
+		base.Text = settings.Name;
+		base.SubItems.Add(settings.Rate.ToString());
+		base.SubItems.Add(settings.Pitch.ToString());
+		base.SubItems.Add(string.Format(GetString(433095169), settings.Volume));
 	}
 }

@@ -4,30 +4,30 @@ using System.Windows.Forms;
 using System.Runtime.CompilerServices;
 
 /// <summary>
-/// List row for a weighted chat filter: weight, enabled flag, and filter text.
+/// List row for a weighted chat message: weight, enabled flag, and message text.
 /// </summary>
 public class WeightedMessageListItem
     : ListViewItem
 {
-    private readonly WeightedMessage _filter;
+    private readonly WeightedMessage _message;
 
-    public WeightedMessage Filter => _filter;
+    public WeightedMessage Message => _message;
 
-    public WeightedMessageListItem(WeightedMessage filter)
+    public WeightedMessageListItem(WeightedMessage message)
     {
-        _filter = filter;
-        Tag = filter;
-        Text = filter.Weight.ToString();
-        SubItems.Add(filter.Enabled ? "True" : "False");
-        SubItems.Add(filter.String);
-        filter.PropertyChanged += OnPropertyChanged;
+        _message = message;
+        Tag = message;
+        Text = message.Weight.ToString();
+        SubItems.Add(message.Enabled ? "True" : "False");
+        SubItems.Add(message.String);
+        message.PropertyChanged += OnPropertyChanged;
     }
 
-    public void DetachFilter()
+    public void DetachMessage()
     {
-        // Removes the handler from the filter so the filter stops calling into a row that has been
+        // Removes the handler from the message so the message stops calling into a row that has been
         // discarded.
-        Filter.PropertyChanged -= OnPropertyChanged;
+        Message.PropertyChanged -= OnPropertyChanged;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -45,9 +45,9 @@ public class WeightedMessageListItem
                         return;
                     }
 
-                    SubItems[0].Text = _filter.Weight.ToString();
-                    SubItems[1].Text = _filter.Enabled ? "True" : "False";
-                    SubItems[2].Text = _filter.String;
+                    SubItems[0].Text = _message.Weight.ToString();
+                    SubItems[1].Text = _message.Enabled ? "True" : "False";
+                    SubItems[2].Text = _message.String;
                     break;
                 }
         }
