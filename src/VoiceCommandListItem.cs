@@ -9,27 +9,27 @@ using System.Windows.Forms;
 public class VoiceCommandListItem
     : ListViewItem
 {
-    private readonly VoiceCommand _speakerCommand;
-    private VoiceProfile _speechVoice;
-    private readonly ProfileRepository _appSpeechService;
+    private readonly VoiceCommand _command;
+    private VoiceProfile _profile;
+    private readonly ProfileRepository _profileRepository;
 
-    public VoiceCommand Model => _speakerCommand;
+    public VoiceCommand Model => _command;
 
-    public VoiceCommandListItem(VoiceCommand speakerCommand)
+    public VoiceCommandListItem(VoiceCommand command)
     {
-        _appSpeechService = (ProfileRepository)AppBootstrap.Services.GetService(typeof(ProfileRepository));
+        _profileRepository = (ProfileRepository)AppBootstrap.Services.GetService(typeof(ProfileRepository));
 
-        _speakerCommand = speakerCommand;
-        Tag = speakerCommand;
+        _command = command;
+        Tag = command;
         // Subscribed for the row's lifetime; DetachVoice unsubscribes when the row is discarded.
-        _speakerCommand.PropertyChanged += OnConfigChanged;
-        Text = speakerCommand.Command;
+        _command.PropertyChanged += OnCommandChanged;
+        Text = command.Command;
         // A null result means no profile was found; the row then shows an empty voice name.
-        _speechVoice = _appSpeechService.FindProfile(_speakerCommand.Voice, Array.Empty<Guid?>());
-        if (_speechVoice != null)
-            _speechVoice.PropertyChanged += OnVoiceChanged;
+        _profile = _profileRepository.FindProfile(_command.Voice, Array.Empty<Guid?>());
+        if (_profile != null)
+            _profile.PropertyChanged += OnVoiceChanged;
 
-        SubItems.Add(_speechVoice?.Name ?? String.Empty);
+        SubItems.Add(_profile?.Name ?? String.Empty);
     }
 
     /// <summary>
@@ -38,9 +38,9 @@ public class VoiceCommandListItem
     /// </summary>
     public void DetachVoice()
     {
-        if (_speechVoice != null)
-            _speechVoice.PropertyChanged -= OnVoiceChanged;
-        _speakerCommand.PropertyChanged -= OnConfigChanged;
+        if (_profile != null)
+            _profile.PropertyChanged -= OnVoiceChanged;
+        _command.PropertyChanged -= OnCommandChanged;
     }
 
     private void OnVoiceChanged(object sender, PropertyChangedEventArgs e)
@@ -55,17 +55,17 @@ public class VoiceCommandListItem
 
         // Reads the field rather than the sender, so it always shows the currently tracked
         // profile.
-        SubItems[1].Text = _speechVoice?.Name ?? String.Empty;
+        SubItems[1].Text = _profile?.Name ?? String.Empty;
     }
 
-    private void OnConfigChanged(object sender, PropertyChangedEventArgs e)
+    private void OnCommandChanged(object sender, PropertyChangedEventArgs e)
     {
         UpdateUI(e.PropertyName);
     }
 
     private void UpdateUI(string forPropertyName)
     {
-        if (_speakerCommand == null)
+        if (_command == null)
             return;
 
         if (ListView.InvokeRequired)
@@ -78,18 +78,18 @@ public class VoiceCommandListItem
         {
             default:
                 {
-                    SubItems[0].Text = _speakerCommand.Command;
-                    VoiceProfile voice = _appSpeechService.FindProfile(_speakerCommand.Voice, Array.Empty<Guid?>());
+                    SubItems[0].Text = _command.Command;
+                    VoiceProfile voice = _profileRepository.FindProfile(_command.Voice, Array.Empty<Guid?>());
                     // Rebinding only when the profile instance changes keeps exactly one
                     // subscription, so a profile never ends up with duplicate handlers.
-                    if (!ReferenceEquals(voice, _speechVoice))
+                    if (!ReferenceEquals(voice, _profile))
                     {
-                        if (_speechVoice != null)
-                            _speechVoice.PropertyChanged -= OnVoiceChanged;
+                        if (_profile != null)
+                            _profile.PropertyChanged -= OnVoiceChanged;
 
-                        _speechVoice = voice;
-                        if (_speechVoice != null)
-                            _speechVoice.PropertyChanged += OnVoiceChanged;
+                        _profile = voice;
+                        if (_profile != null)
+                            _profile.PropertyChanged += OnVoiceChanged;
                     }
 
                     SubItems[1].Text = voice?.Name ?? String.Empty;
