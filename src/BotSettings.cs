@@ -16,11 +16,11 @@ public class BotSettings : INotifyPropertyChanged
 	public event PropertyChangedEventHandler PropertyChanged;
 
 	[JsonIgnore]
-	private static string DataFile => ZipExporter.GetDataPath("Settings.json");
+	private static string DataFile => AppPaths.GetDataPath("Settings.json");
 	[JsonIgnore]
-	private static string WorkingFile => ZipExporter.GetDataPath("Settings.json.working");
+	private static string WorkingFile => AppPaths.GetDataPath("Settings.json.working");
 	[JsonIgnore]
-	private static string BackupFile => ZipExporter.GetDataPath("Settings.json.backup");
+	private static string BackupFile => AppPaths.GetDataPath("Settings.json.backup");
 
 	[JsonIgnore]
 	private static bool _initialized = false;
@@ -458,7 +458,7 @@ public class BotSettings : INotifyPropertyChanged
 				// truncates the real settings file.
 				using (var file = new StreamWriter(WorkingFile, false))
 				{
-					ConfigStore.SaveSerializer.Serialize(file, this);
+					FileSerializers.SaveSerializer.Serialize(file, this);
 					file.Flush();
 				}
 				// On a first save there is nothing to replace, so the working file is simply moved

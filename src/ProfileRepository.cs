@@ -61,19 +61,19 @@ public class ProfileRepository
     private static string ConfigFilePath
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        get => ZipExporter.GetDataPath("voiceprofiles.json");
+        get => AppPaths.GetDataPath("voiceprofiles.json");
     }
 
     private static string TempFilePath
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        get => ZipExporter.GetDataPath("voiceprofiles.json.tmp");
+        get => AppPaths.GetDataPath("voiceprofiles.json.tmp");
     }
 
     private static string BackupFilePath
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        get => ZipExporter.GetDataPath("voiceprofiles.json.bak");
+        get => AppPaths.GetDataPath("voiceprofiles.json.bak");
     }
 
     /// <summary>
@@ -402,7 +402,7 @@ public class ProfileRepository
             }
         }
 
-        var file = json.ToObject<ProfileFile>(ConfigStore.LoadSerializer);
+        var file = json.ToObject<ProfileFile>(FileSerializers.LoadSerializer);
         // Deserializing can yield null, for example when the file holds a JSON null. An empty file
         // object then replaces it, and it is saved so the file on disk is repaired.
         if (file == null)
@@ -461,7 +461,7 @@ public class ProfileRepository
                 // the existing config intact and only the temp file partial.
                 using (var writer = new StreamWriter(TempFilePath, false))
                 {
-                    ConfigStore.SaveSerializer.Serialize(writer, file);
+                    FileSerializers.SaveSerializer.Serialize(writer, file);
                     writer.Flush();
                 }
 

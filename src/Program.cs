@@ -10,7 +10,7 @@ internal static class Program
 	{
 		Log.Logger = new LoggerConfiguration().MinimumLevel.Verbose()
 			.WriteTo.Console(levelSwitch: AppBootstrap.ConsoleLevelSwitch)
-			.WriteTo.File(ZipExporter.GetDataPath("log.txt"), levelSwitch: AppBootstrap.FileLevelSwitch)
+			.WriteTo.File(AppPaths.GetDataPath("log.txt"), levelSwitch: AppBootstrap.FileLevelSwitch)
 			.CreateLogger();
 		Application.EnableVisualStyles();
 		Application.SetCompatibleTextRenderingDefault(false);

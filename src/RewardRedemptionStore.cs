@@ -71,7 +71,7 @@ public partial class RewardRedemptionStore : IDisposable
         _liteDatabase.Dispose();
     }
 
-    private static string DatabasePath => ZipExporter.GetDataPath("ChannelPointRedemptionDatabase");
+    private static string DatabasePath => AppPaths.GetDataPath("ChannelPointRedemptionDatabase");
 
     public class RewardRedemption
     {

@@ -96,7 +96,7 @@ public static class TemplateFormatter
 			PropertyInfo[] properties = array[i].GetType().GetProperties();
 			foreach (PropertyInfo property in properties)
 			{
-				if (property.GetCustomAttributes(typeof(PropertyMarkerAttribute), false).Length != 0)
+				if (property.GetCustomAttributes(typeof(TemplateIgnoreAttribute), false).Length != 0)
 				{
 					continue;
 				}

@@ -156,7 +156,7 @@ public partial class TokenStore : IDisposable
     }
 
 
-    private static string DatabaseDirectory => ZipExporter.GetDataPath("data");
+    private static string DatabaseDirectory => AppPaths.GetDataPath("data");
 
     /// <summary>
     /// Construction alone leaves db null; InternalLoad must run before the store is usable.

@@ -161,8 +161,8 @@ public class UpdateForm : Form
     }
     #endregion
 
-    string UpdateDirectory => Path.Combine(ZipExporter.BaseDirectory, "updates");
-    string PreviousVersionDirectory => Path.Combine(ZipExporter.BaseDirectory, string.Format("previous_{0}", AppBootstrap.CurrentVersion));
+    string UpdateDirectory => Path.Combine(AppPaths.BaseDirectory, "updates");
+    string PreviousVersionDirectory => Path.Combine(AppPaths.BaseDirectory, string.Format("previous_{0}", AppBootstrap.CurrentVersion));
 
     bool _downloadCompleted;
     bool _isDownloading;
@@ -344,7 +344,7 @@ public class UpdateForm : Form
     {
         _isBusy = true;
         _cancellation = new CancellationTokenSource();
-        string downloadPath = ZipExporter.GetDownloadPath(_selectedRelease.GetFileName());
+        string downloadPath = AppPaths.GetDownloadPath(_selectedRelease.GetFileName());
         if (File.Exists(downloadPath))
         {
             File.Delete(downloadPath);
@@ -380,7 +380,7 @@ public class UpdateForm : Form
         cancelBtn.Enabled = false;
         _isDownloading = false;
         _cancellation = null;
-        if (!_selectedRelease.IsValidDownload(ZipExporter.GetDownloadPath(_selectedRelease.GetFileName())))
+        if (!_selectedRelease.IsValidDownload(AppPaths.GetDownloadPath(_selectedRelease.GetFileName())))
         {
             label14.Text = "Downloaded file is invalid";
             MessageBox.Show("The downloaded update is damaged, please try again.", "Invalid download", MessageBoxButtons.OK, MessageBoxIcon.Hand);
@@ -454,15 +454,15 @@ public class UpdateForm : Form
         Log.Information(string.Format("Updating from {0} to {1}", AppBootstrap.CurrentVersion, _selectedRelease.GetVersion()));
         Log.Information("Update file: " + fileName);
 
-        if (!File.Exists(ZipExporter.GetDownloadPath(fileName)))
+        if (!File.Exists(AppPaths.GetDownloadPath(fileName)))
         {
             Log.Error("Update aborted: {Reason}", "update file not found");
             MessageBox.Show("Unable to find the update file " + fileName + "." + Environment.NewLine + Environment.NewLine + "Please restart " + AppBootstrap.AppName + " and try again.", "Update file missing", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             Environment.Exit(0);
         }
 
-        string backupFile = Path.Combine(ZipExporter.ArchiveDirectory, string.Format("backup_{0}_{1:yyyyMMdd_HHmmss}.zip", AppBootstrap.CurrentVersion, DateTime.Now));
-        var sourceFiles = Directory.GetFiles(ZipExporter.BaseDirectory, "*.*").Where(f => !f.EndsWith(".zip")).ToList();
+        string backupFile = Path.Combine(AppPaths.ArchiveDirectory, string.Format("backup_{0}_{1:yyyyMMdd_HHmmss}.zip", AppBootstrap.CurrentVersion, DateTime.Now));
+        var sourceFiles = Directory.GetFiles(AppPaths.BaseDirectory, "*.*").Where(f => !f.EndsWith(".zip")).ToList();
         Invoke(new Action(() =>
         {
             progressBar1.Value = 0;
@@ -512,7 +512,7 @@ public class UpdateForm : Form
         Log.Information("Extracting update to " + UpdateDirectory);
         try
         {
-            using (var archive = ZipFile.OpenRead(ZipExporter.GetDownloadPath(fileName)))
+            using (var archive = ZipFile.OpenRead(AppPaths.GetDownloadPath(fileName)))
             {
                 int entryCount = archive.Entries.Count;
                 Invoke(new Action(() =>
@@ -564,7 +564,7 @@ public class UpdateForm : Form
         {
             foreach (string source in entryNames)
             {
-                string target = Path.Combine(ZipExporter.BaseDirectory, Path.GetFileName(source));
+                string target = Path.Combine(AppPaths.BaseDirectory, Path.GetFileName(source));
                 if (File.Exists(target))
                 {
                     Log.Verbose("Moving old file " + target);

@@ -39,8 +39,8 @@ public class UsageTracker
         col.Insert(usage);
     }
     
-    private static string TokenPath => ZipExporter.GetDataPath("TtsUsageDatabase");
-    private static string MigrationPath => ZipExporter.GetDataPath("TtsUsage.json");
+    private static string TokenPath => AppPaths.GetDataPath("TtsUsageDatabase");
+    private static string MigrationPath => AppPaths.GetDataPath("TtsUsage.json");
 
     public void CloseDatabase()
     {

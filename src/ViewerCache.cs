@@ -679,9 +679,9 @@ public class ViewerCache
     /// The cache, temp and backup paths share one folder, so File.Replace in Save can swap the
     /// files within it.
     /// </summary>
-    private static string CacheFilePath { [MethodImpl(MethodImplOptions.NoInlining)] get => ZipExporter.GetDataPath("/ТаблицаПользователей.сер"); }
-    private static string TempFilePath { [MethodImpl(MethodImplOptions.NoInlining)] get => ZipExporter.GetDataPath("/База.сер"); }
-    private static string BackupFilePath { [MethodImpl(MethodImplOptions.NoInlining)] get => ZipExporter.GetDataPath(@"/ТаблицаПользователей.bak"); }
+    private static string CacheFilePath { [MethodImpl(MethodImplOptions.NoInlining)] get => AppPaths.GetDataPath("/ТаблицаПользователей.сер"); }
+    private static string TempFilePath { [MethodImpl(MethodImplOptions.NoInlining)] get => AppPaths.GetDataPath("/База.сер"); }
+    private static string BackupFilePath { [MethodImpl(MethodImplOptions.NoInlining)] get => AppPaths.GetDataPath(@"/ТаблицаПользователей.bak"); }
 
     /// <summary>
     /// Loads the cache file and upgrades older formats step by step (legacy to 2, 2 to 3, 3 to 4)
@@ -851,7 +851,7 @@ public class ViewerCache
                 tr.Close();
         }
 
-        var w = v.ToObject<ViewerCacheFile>(ConfigStore.LoadSerializer);
+        var w = v.ToObject<ViewerCacheFile>(FileSerializers.LoadSerializer);
 
         // A null result is replaced with an empty file object and saved.
         if (w == null)
@@ -919,7 +919,7 @@ public class ViewerCache
                 // write succeeds.
                 using (var writer = new StreamWriter(TempFilePath, false))
                 {
-                    ConfigStore.SaveSerializer.Serialize(writer, file);
+                    FileSerializers.SaveSerializer.Serialize(writer, file);
                     writer.Flush();
                 }
 

@@ -54,7 +54,7 @@ public partial class VoiceHistoryStore : IDisposable
     private int _entryLimit;
     private LiteDatabase _database;
     private const string CollectionName = "pastVoices";
-    private static string DatabaseDirectory => ZipExporter.GetDataPath("data");
+    private static string DatabaseDirectory => AppPaths.GetDataPath("data");
 
     /// <summary>
     /// The constructor opens the database, so a new instance is ready to use.

@@ -34,10 +34,10 @@ public class MainWindowOptionsTests : IDisposable
     public MainWindowOptionsTests()
     {
         BotSettings.ReadConfig();
-        settingsBefore = File.ReadAllText(ZipExporter.GetDataPath("Settings.json"));
+        settingsBefore = File.ReadAllText(AppPaths.GetDataPath("Settings.json"));
     }
 
-    public void Dispose() => File.WriteAllText(ZipExporter.GetDataPath("Settings.json"), settingsBefore);
+    public void Dispose() => File.WriteAllText(AppPaths.GetDataPath("Settings.json"), settingsBefore);
 
     [Fact]
     public void VoiceCommandsTakeTheirVoicesAndTheRoleBoxesSetThePermissions()

@@ -19,9 +19,9 @@ public class StoresTests
     [Fact]
     public void SettingsSurviveARestart()
     {
-        File.Delete(ZipExporter.GetDataPath("Settings.json"));
+        File.Delete(AppPaths.GetDataPath("Settings.json"));
         var settings = BotSettings.ReadConfig();
-        Assert.True(File.Exists(ZipExporter.GetDataPath("Settings.json")));
+        Assert.True(File.Exists(AppPaths.GetDataPath("Settings.json")));
 
         var device = Guid.NewGuid();
         settings.MaxWords = 7;
@@ -44,7 +44,7 @@ public class StoresTests
     [Fact]
     public void AnOlderSettingsFileIsMigrated()
     {
-        File.WriteAllText(ZipExporter.GetDataPath("Settings.json"), @"{
+        File.WriteAllText(AppPaths.GetDataPath("Settings.json"), @"{
             ""ignoredVoices"": [""Microsoft David""], ""ignoredUsers"": [""nightbot""],
             ""defaultVoice"": { ""name"": ""en"", ""rate"": 1.5, ""volume"": 0.5, ""pitch"": 1.0 },
             ""highlightVoice"": null,
@@ -79,7 +79,7 @@ public class StoresTests
             Assert.Equal("slr", streamlabs.RefreshToken);
         }
 
-        var saved = JObject.Parse(File.ReadAllText(ZipExporter.GetDataPath("Settings.json")));
+        var saved = JObject.Parse(File.ReadAllText(AppPaths.GetDataPath("Settings.json")));
         Assert.Equal(6, saved.Value<int>("version"));
         Assert.False(saved.ContainsKey("bot"));
     }
@@ -87,7 +87,7 @@ public class StoresTests
     [Fact]
     public void AnOlderSettingsFileWithOnlyItsIgnoredUsersIsMigrated()
     {
-        File.WriteAllText(ZipExporter.GetDataPath("Settings.json"), @"{
+        File.WriteAllText(AppPaths.GetDataPath("Settings.json"), @"{
             ""ignoredUsers"": [""nightbot""], ""defaultVoice"": null, ""highlightVoice"": null, ""channelPoints"": { ""rewards"": [] },
             ""events"": { ""voice"": null }, ""customCommands"": { ""commands"": [] }
         }");
@@ -175,7 +175,7 @@ public class StoresTests
         using (var store = new RewardRedemptionStore())
             store.Redeem(new Viewer { Id = "3003" }, "red-1", "r1", "Hydrate", 100);
 
-        using (var db = new LiteDatabase(new ConnectionString { Filename = ZipExporter.GetDataPath("ChannelPointRedemptionDatabase"), Connection = ConnectionType.Shared }))
+        using (var db = new LiteDatabase(new ConnectionString { Filename = AppPaths.GetDataPath("ChannelPointRedemptionDatabase"), Connection = ConnectionType.Shared }))
         {
             var row = db.GetCollection<RewardRedemptionStore.RewardRedemption>("rewardRedemptions").FindAll().Single(x => x.RedemptionId == "red-1");
             Assert.Equal(("3003", "r1", "Hydrate", 100), (row.UserId, row.RewardId, row.Name, row.Cost));

@@ -115,7 +115,7 @@ public class UpdateTests : IClassFixture<UpdateServer>
     [Fact]
     public void DownloadLandsInTheDownloadFolder()
     {
-        string path = ZipExporter.GetDownloadPath("update-next.zip");
+        string path = AppPaths.GetDownloadPath("update-next.zip");
         using (var form = Check("Beta", out _))
         {
             var button = (Button)form.Controls["updateRestartBtn"];

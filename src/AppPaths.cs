@@ -5,7 +5,7 @@ using System.IO;
 /// Where the program keeps its files: its data folder under the user's application data folder,
 /// and its own folder.
 /// </summary>
-public static class ZipExporter
+public static class AppPaths
 {
     private static string DataDirectory => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "TwitchSpeaker");
 

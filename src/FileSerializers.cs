@@ -5,7 +5,7 @@ using Newtonsoft.Json.Serialization;
 /// The JSON serializers of the settings, profile and viewer files: camel-case names, and values
 /// read from a file take the place of the defaults.
 /// </summary>
-public static class ConfigStore
+public static class FileSerializers
 {
     public static readonly JsonSerializer LoadSerializer = new JsonSerializer
     {
