@@ -23,7 +23,7 @@ public partial class EventSocketClient : SocketClientBase
 
     private bool EndWebSocketConnection;
 
-    private readonly Timer _ReConnectWebsocketTimer;
+    private readonly Timer _reconnectTimer;
 
     #endregion
 
@@ -56,28 +56,28 @@ public partial class EventSocketClient : SocketClientBase
 
         WebsocketHandler = new SocketManager();
         WebsocketHandler.MessageReceived += WsHandlerOnConnected;
-        WebsocketHandler.Closed += _websocketHandlerOnOnErrorReceived;
+        WebsocketHandler.Closed += OnWebsocketClosed;
         WebsocketHandler.DonationReceived += OnDonation;
         WebsocketHandler.MerchandiseReceived += OnMerch;
 
         // AutoReset is false, so each close arms exactly one reconnect attempt and the next
         // attempt waits for the next close.
-        _ReConnectWebsocketTimer = new Timer();
-        _ReConnectWebsocketTimer.Interval = TimeSpan.FromSeconds(2).TotalMilliseconds;
-        _ReConnectWebsocketTimer.AutoReset = false;
+        _reconnectTimer = new Timer();
+        _reconnectTimer.Interval = TimeSpan.FromSeconds(2).TotalMilliseconds;
+        _reconnectTimer.AutoReset = false;
     }
 
     private void WsHandlerOnConnected(object sender, string s)
     {
         // Unhooks any pending reconnect handler and resets the delay to 2 seconds, so a later drop
         // starts the backoff over.
-        _ReConnectWebsocketTimer.Elapsed -= _ReConnectWebsocketTimerEvent;
+        _reconnectTimer.Elapsed -= OnReconnectTimerElapsed;
             
-        _ReConnectWebsocketTimer.Interval = TimeSpan.FromSeconds(2).TotalMilliseconds;
+        _reconnectTimer.Interval = TimeSpan.FromSeconds(2).TotalMilliseconds;
         Connected?.Invoke(this, EventArgs.Empty);
     }
 
-    private void _websocketHandlerOnOnErrorReceived(object sender, WebSocketCloseStatus e)
+    private void OnWebsocketClosed(object sender, WebSocketCloseStatus e)
     {
         StateChanged?.Invoke(this, EventArgs.Empty);
 
@@ -88,19 +88,19 @@ public partial class EventSocketClient : SocketClientBase
         if (!_settings.streamlabs.AutoReconnect)
             return;
 
-        if (_ReConnectWebsocketTimer.Enabled)
+        if (_reconnectTimer.Enabled)
         {
             // Unhooks before re-adding so the timer never holds the handler twice, which would
             // fire two reconnects per tick.
-            _ReConnectWebsocketTimer.Elapsed -= _ReConnectWebsocketTimerEvent;
-            _ReConnectWebsocketTimer.Stop();
+            _reconnectTimer.Elapsed -= OnReconnectTimerElapsed;
+            _reconnectTimer.Stop();
         }
 
-        _ReConnectWebsocketTimer.Elapsed += _ReConnectWebsocketTimerEvent;
-        _ReConnectWebsocketTimer.Start();
+        _reconnectTimer.Elapsed += OnReconnectTimerElapsed;
+        _reconnectTimer.Start();
     }
 
-    private async void _ReConnectWebsocketTimerEvent(object sender, ElapsedEventArgs e)
+    private async void OnReconnectTimerElapsed(object sender, ElapsedEventArgs e)
     {
         if (EndWebSocketConnection)
             return;
@@ -108,10 +108,10 @@ public partial class EventSocketClient : SocketClientBase
         Log.Debug("Trying to reconnect to twitch websocket!");
         // Unhooked before connecting, so a failed attempt only retries after the next close
         // re-arms the timer.
-        _ReConnectWebsocketTimer.Elapsed -= _ReConnectWebsocketTimerEvent;
+        _reconnectTimer.Elapsed -= OnReconnectTimerElapsed;
         // Doubles the wait for the next attempt, giving 2, 4, 8 seconds and so on until a
         // successful connect resets it.
-        _ReConnectWebsocketTimer.Interval *= 2;
+        _reconnectTimer.Interval *= 2;
         await ConnectAsync();
     }
 
@@ -124,8 +124,8 @@ public partial class EventSocketClient : SocketClientBase
     public void CancelReconnect()
     {
         // Unlike Disconnect, this stops the timer but leaves the Elapsed handler attached.
-        if (_ReConnectWebsocketTimer.Enabled)
-            _ReConnectWebsocketTimer.Stop();
+        if (_reconnectTimer.Enabled)
+            _reconnectTimer.Stop();
     }
 
     public async Task ConnectAsync()
@@ -148,10 +148,10 @@ public partial class EventSocketClient : SocketClientBase
     {
         // Set before Close so the close callback sees it and skips auto-reconnect when true.
         EndWebSocketConnection = endConnection;
-        if (_ReConnectWebsocketTimer.Enabled)
+        if (_reconnectTimer.Enabled)
         {
-            _ReConnectWebsocketTimer.Elapsed -= _ReConnectWebsocketTimerEvent;
-            _ReConnectWebsocketTimer.Stop();
+            _reconnectTimer.Elapsed -= OnReconnectTimerElapsed;
+            _reconnectTimer.Stop();
         }
 
         if (WebsocketHandler.IsConnected)

@@ -15,7 +15,7 @@ public class UsageTracker
 
     public UsageTracker()
     {
-        _liteDatabase = new LiteDatabase(new ConnectionString { Filename = TokenPath, Connection = ConnectionType.Shared });
+        _liteDatabase = new LiteDatabase(new ConnectionString { Filename = DatabasePath, Connection = ConnectionType.Shared });
     }
 
     public void LogUsage(string? userId, SpeechRequest args)
@@ -39,7 +39,7 @@ public class UsageTracker
         col.Insert(usage);
     }
     
-    private static string TokenPath => AppPaths.GetDataPath("TtsUsageDatabase");
+    private static string DatabasePath => AppPaths.GetDataPath("TtsUsageDatabase");
     private static string MigrationPath => AppPaths.GetDataPath("TtsUsage.json");
 
     public void CloseDatabase()
