@@ -32,8 +32,8 @@ public class DeviceForm : Form
 	{
 		// The track bar runs 0 to 200, so volume is 0.0 to 2.0; a value of 150 gives 1.5, shown as
 		// "150 %".
-		float num = (float)this.volumeTrackBar.Value / 100f;
-		this.volumeValueLabel.Text = string.Format("{0:P0}", num);
+		float volume = this.volumeTrackBar.Value / 100f;
+		this.volumeValueLabel.Text = string.Format("{0:P0}", volume);
 	}
 
 	public VoiceSettings CurrentSettings
@@ -43,13 +43,13 @@ public class DeviceForm : Form
 		{
 			// SelectedItem is a VoiceDescriptor only for engine voices; the leading "(None)" string
 			// fails the cast, so Name falls back to "(None)".
-			VoiceDescriptor deviceItem = this.soundComboBox.SelectedItem as VoiceDescriptor;
+			VoiceDescriptor voice = this.soundComboBox.SelectedItem as VoiceDescriptor;
 			return new VoiceSettings
 			{
 				Pitch = DoubleParsingExtensions.ParseDouble(this.startTextBox.Text),
 				Rate = DoubleParsingExtensions.ParseDouble(this.stopTextBox.Text),
-				Name = ((deviceItem != null) ? deviceItem.DisplayName : "(None)"),
-				Volume = (float)this.volumeTrackBar.Value / 100f
+				Name = ((voice != null) ? voice.DisplayName : "(None)"),
+				Volume = this.volumeTrackBar.Value / 100f
 			};
 		}
 	}
@@ -108,18 +108,17 @@ public class DeviceForm : Form
 
 	private void PlayingListBox_MouseDoubleClick(object sender, MouseEventArgs e)
 	{
-		SpeechRequest deviceEventArgs = this.playingListBox.SelectedItem as SpeechRequest;
-		if (deviceEventArgs == null)
+		SpeechRequest request = this.playingListBox.SelectedItem as SpeechRequest;
+		if (request == null)
 		{
 			return;
 		}
-		this.descriptionTextBox.Text = deviceEventArgs.Text.Trim();
-		this.startTextBox.Text = deviceEventArgs.Pitch.ToString();
-		this.stopTextBox.Text = deviceEventArgs.SpeakingRate.ToString();
+		this.descriptionTextBox.Text = request.Text.Trim();
+		this.startTextBox.Text = request.Pitch.ToString();
+		this.stopTextBox.Text = request.SpeakingRate.ToString();
 		// FindString returns -1 when no item starts with the id, which clears the selection rather
 		// than throwing.
-		int num = this.soundComboBox.FindString(deviceEventArgs.VoiceName);
-		this.soundComboBox.SelectedIndex = num;
+		this.soundComboBox.SelectedIndex = this.soundComboBox.FindString(request.VoiceName);
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -135,13 +134,13 @@ public class DeviceForm : Form
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	private void SaveButton_Click(object sender, EventArgs e)
 	{
-		VoiceDescriptor deviceItem = this.soundComboBox.SelectedItem as VoiceDescriptor;
+		VoiceDescriptor voice = this.soundComboBox.SelectedItem as VoiceDescriptor;
 		VoiceSettings item = new VoiceSettings
 		{
 			Pitch = DoubleParsingExtensions.ParseDouble(this.startTextBox.Text),
 			Rate = DoubleParsingExtensions.ParseDouble(this.stopTextBox.Text),
-			Name = ((deviceItem != null) ? deviceItem.DisplayName : "(None)"),
-			Volume = (float)this.volumeTrackBar.Value / 100f
+			Name = ((voice != null) ? voice.DisplayName : "(None)"),
+			Volume = this.volumeTrackBar.Value / 100f
 		};
 		// The same VoiceSettings instance goes to the engine and into the request, so it is what a
 		// later double-click reloads.

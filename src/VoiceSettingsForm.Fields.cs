@@ -10,10 +10,10 @@ public partial class VoiceSettingsForm : Form
 	private readonly ProfileRepository _profileRepository;
 
 	/// <summary>
-	/// Wraps _devices, whose first entry is always the "Default device" string; OnDevicesChanged
+	/// Wraps _voices, whose first entry is always the "Default device" string; OnVoicesChanged
 	/// refills the list in place and calls ResetBindings so the combo box sees the new items.
 	/// </summary>
-	private readonly BindingList<object> _deviceBinding;
+	private readonly BindingList<object> _voiceBinding;
 
 	/// <summary>
 	/// Set by EditViewer before the dialog is shown.

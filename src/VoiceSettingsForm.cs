@@ -8,21 +8,21 @@ using System.Windows.Forms;
 
 public partial class VoiceSettingsForm : Form
 {
-	private readonly List<object> _devices = new List<object>();
+	private readonly List<object> _voices = new List<object>();
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	public VoiceSettingsForm(SpeechEngine speechEngine, BotSettings botSettings, ProfileRepository profileRepository)
 	{
-		_devices.Add("Default device");
+		_voices.Add("Default device");
 		InitializeComponent();
 		_speechEngine = speechEngine;
 		_botSettings = botSettings;
 		_profileRepository = profileRepository;
-		_speechEngine.VoiceOptionsChanged += OnDevicesChanged;
+		_speechEngine.VoiceOptionsChanged += OnVoicesChanged;
 		_speechEngine.SpeechPaused += OnSpeechPaused;
-		_speechEngine.SpeechStarted += OnSpeechStateChanged;
-		_deviceBinding = new BindingList<object>(_devices);
-		comboBoxDevice.DataSource = _deviceBinding;
-		OnDevicesChanged(null, EventArgs.Empty);
+		_speechEngine.SpeechStarted += OnSpeechStarted;
+		_voiceBinding = new BindingList<object>(_voices);
+		comboBoxDevice.DataSource = _voiceBinding;
+		OnVoicesChanged(null, EventArgs.Empty);
 		trackBarVolume.ValueChanged += OnVolumeChanged;
 	}
 	[MethodImpl(MethodImplOptions.NoInlining)]
@@ -36,7 +36,7 @@ public partial class VoiceSettingsForm : Form
 	{
 		[MethodImpl(MethodImplOptions.NoInlining)] get
 		{
-			VoiceDescriptor device = default(VoiceDescriptor);
+			VoiceDescriptor voice = default(VoiceDescriptor);
 			VoiceSettings settings = new VoiceSettings()
 			{
 				Pitch = DoubleParsingExtensions.ParseDouble(textBoxPitch.Text),
@@ -44,9 +44,9 @@ public partial class VoiceSettingsForm : Form
 				Volume = trackBarVolume.Value / 100f
 			};
 
-			device = comboBoxDevice.SelectedItem as VoiceDescriptor;
+			voice = comboBoxDevice.SelectedItem as VoiceDescriptor;
 
-			settings.Name = device == null ?"" : device.DisplayName;
+			settings.Name = voice == null ?"" : voice.DisplayName;
 
 			return settings;
 		}
@@ -76,13 +76,13 @@ public partial class VoiceSettingsForm : Form
 		return true;
 	}
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void OnDevicesChanged(object sender, System.EventArgs e)
+	private void OnVoicesChanged(object sender, System.EventArgs e)
 	{
-		_devices.Clear();
-		_devices.Add("Default device");
-		_devices.AddRange(_speechEngine.VoiceOptions.ToArray());
-		_deviceBinding.ResetBindings();
-		buttonTest.Enabled=(_devices.Count > 1);
+		_voices.Clear();
+		_voices.Add("Default device");
+		_voices.AddRange(_speechEngine.VoiceOptions.ToArray());
+		_voiceBinding.ResetBindings();
+		buttonTest.Enabled=(_voices.Count > 1);
 	}
 
 	private void OnSpeechPaused(object sender, SpeechRequest e)
@@ -97,7 +97,7 @@ public partial class VoiceSettingsForm : Form
 		}));
 	}
 
-	private void OnSpeechStateChanged(object sender, SpeechRequest e)
+	private void OnSpeechStarted(object sender, SpeechRequest e)
 	{
 		if(!IsHandleCreated|| IsDisposed)return;
 
@@ -136,9 +136,9 @@ public partial class VoiceSettingsForm : Form
 			Volume = trackBarVolume.Value / 100f
 		};
 
-		VoiceDescriptor device = comboBoxDevice.SelectedItem as VoiceDescriptor;
+		VoiceDescriptor voice = comboBoxDevice.SelectedItem as VoiceDescriptor;
 
-		settings.Name = device == null ? "" : device.DisplayName;
+		settings.Name = voice == null ? "" : voice.DisplayName;
 
 		DeviceRequest request = new DeviceRequest()
 		{
@@ -152,9 +152,9 @@ public partial class VoiceSettingsForm : Form
 	{
 	    if (disposing)
 	    {
-	        _speechEngine.VoiceOptionsChanged -= OnDevicesChanged;
+	        _speechEngine.VoiceOptionsChanged -= OnVoicesChanged;
 	        _speechEngine.SpeechPaused -= OnSpeechPaused;
-	        _speechEngine.SpeechStarted -= OnSpeechStateChanged;
+	        _speechEngine.SpeechStarted -= OnSpeechStarted;
 	        components?.Dispose();
 	    }
 	    base.Dispose(disposing);
