@@ -40,12 +40,12 @@ public partial class VoiceHistoryStore : IDisposable
 
         public VoiceSettings ToSettings()
         {
-            VoiceSettings val = new VoiceSettings();
-            val.Name = VoiceName;
-            val.Rate = VoiceRate;
-            val.Pitch = VoicePitch;
-            val.Volume = VoiceVolume;
-            return val;
+            VoiceSettings settings = new VoiceSettings();
+            settings.Name = VoiceName;
+            settings.Rate = VoiceRate;
+            settings.Pitch = VoicePitch;
+            settings.Volume = VoiceVolume;
+            return settings;
         }
     }
 
@@ -67,10 +67,7 @@ public partial class VoiceHistoryStore : IDisposable
 
     public void Add(VoiceRecord entry)
     {
-        LiteDatabase liteDatabase = _database;
-        // Same collection as CollectionName; keep the two strings in step.
-        string name = "pastVoices";
-        var col = liteDatabase.GetCollection<VoiceRecord>(name);
+        var col = _database.GetCollection<VoiceRecord>(CollectionName);
 
         col.Insert(entry);
 
@@ -83,9 +80,7 @@ public partial class VoiceHistoryStore : IDisposable
         {
             return;
         }
-        LiteDatabase liteDatabase = _database;
-        string name = "pastVoices";
-        ILiteCollection<VoiceRecord> val = liteDatabase.GetCollection<VoiceRecord>(name);
+        ILiteCollection<VoiceRecord> collection = _database.GetCollection<VoiceRecord>(CollectionName);
 
 
         // Always inserts a new row, never updates, so history grows with each save.
@@ -98,7 +93,7 @@ public partial class VoiceHistoryStore : IDisposable
         item.VoiceVolume = voiceSetting.Volume;
         item.VoicePitch = voiceSetting.Pitch;
 
-        val.Insert(item);
+        collection.Insert(item);
 
     }
 
@@ -122,11 +117,9 @@ public partial class VoiceHistoryStore : IDisposable
         {
             return;
         }
-        LiteDatabase liteDatabase = _database;
-        string name = "pastVoices";
-        ILiteCollection<VoiceRecord> val = liteDatabase.GetCollection<VoiceRecord>(name);
+        ILiteCollection<VoiceRecord> collection = _database.GetCollection<VoiceRecord>(CollectionName);
         // Inserts in batches of 5000 documents.
-        val.InsertBulk((IEnumerable<VoiceRecord>)items, 5000);
+        collection.InsertBulk(items, 5000);
     }
 
 
