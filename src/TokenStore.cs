@@ -43,14 +43,14 @@ public partial class TokenStore : IDisposable
     }
 
 
-    public bool HasRefreshToken(Guid keyDescriptor)
+    public bool HasRefreshToken(Guid key)
     {
         // Unlike the other reads this does not check db, so it throws if the database was never
         // opened.
-        ILiteCollection<AuthToken> val = db.GetCollection<AuthToken>("voice");
-        BsonValue id = new BsonValue(keyDescriptor);
+        ILiteCollection<AuthToken> collection = db.GetCollection<AuthToken>("voice");
+        BsonValue id = new BsonValue(key);
 
-        AuthToken item = val.FindById(id);
+        AuthToken item = collection.FindById(id);
 
         if (item == null)
         {
@@ -62,14 +62,14 @@ public partial class TokenStore : IDisposable
         return !string.IsNullOrEmpty(item.RefreshToken);
     }
 
-    public bool TryGetToken(Guid keyDescriptor, out TwitchSession tokens)
+    public bool TryGetToken(Guid key, out TwitchSession tokens)
     {
         AuthToken item = null;
         tokens = null;
         // With no open database this reports no token rather than throwing.
         if (db != null)
         {
-            item = db.GetCollection<AuthToken>("voice").FindById(new BsonValue(keyDescriptor));
+            item = db.GetCollection<AuthToken>("voice").FindById(new BsonValue(key));
 
             if (item == null)
             {
@@ -93,33 +93,33 @@ public partial class TokenStore : IDisposable
     /// </summary>
     public void SaveToken(Guid id, TwitchSession tokens)
     {
-        AuthToken voiceTemp;
+        AuthToken token;
 
         if (db == null)
         {
             return;
         }
 
-        ILiteCollection<AuthToken> val = db.GetCollection<AuthToken>("voice");
-        AuthToken voiceSetting = val.FindById(new BsonValue(id));
+        ILiteCollection<AuthToken> collection = db.GetCollection<AuthToken>("voice");
+        AuthToken stored = collection.FindById(new BsonValue(id));
 
         // Every field is overwritten, so values left null or zero in tokens replace what was
         // stored.
-        if (voiceSetting != null)
+        if (stored != null)
         {
-            voiceSetting.AccessToken = tokens.AccessToken;
-            voiceSetting.RefreshToken = tokens.RefreshToken;
-            voiceSetting.ExpiresIn = tokens.ExpiresIn;
-            val.Update(voiceSetting);
+            stored.AccessToken = tokens.AccessToken;
+            stored.RefreshToken = tokens.RefreshToken;
+            stored.ExpiresIn = tokens.ExpiresIn;
+            collection.Update(stored);
         }
         else
         {
-            voiceTemp = new AuthToken();
-            voiceTemp.Id = id;
-            voiceTemp.AccessToken = tokens.AccessToken;
-            voiceTemp.RefreshToken = tokens.RefreshToken;
-            voiceTemp.ExpiresIn = tokens.ExpiresIn;
-            val.Insert(voiceTemp);
+            token = new AuthToken();
+            token.Id = id;
+            token.AccessToken = tokens.AccessToken;
+            token.RefreshToken = tokens.RefreshToken;
+            token.ExpiresIn = tokens.ExpiresIn;
+            collection.Insert(token);
         }
 
     }
@@ -150,9 +150,9 @@ public partial class TokenStore : IDisposable
     /// <summary>
     /// Returns false when no record has this identifier; throws if the database is not open.
     /// </summary>
-    public bool DeleteToken(Guid Identifier)
+    public bool DeleteToken(Guid key)
     {
-        return db.GetCollection<AuthToken>("voice").Delete(new BsonValue(Identifier));
+        return db.GetCollection<AuthToken>("voice").Delete(new BsonValue(key));
     }
 
 
