@@ -27,16 +27,16 @@ public class AlertSettings : INotifyPropertyChanged
     /// Adding or removing a template invalidates only the cached table for that template's event
     /// type.
     /// </summary>
-    public void AddEventString(EventEntry type)
+    public void AddEventString(EventEntry entry)
     {
-        EventStrings.Add(type);
-        UpdateEventType(type.Type);
+        EventStrings.Add(entry);
+        UpdateEventType(entry.Type);
     }
 
-    public void RemoveEventString(EventEntry type)
+    public void RemoveEventString(EventEntry entry)
     {
-        EventStrings.Remove(type);
-        UpdateEventType(type.Type);
+        EventStrings.Remove(entry);
+        UpdateEventType(entry.Type);
     }
 
     public void UpdateEventType(EventString type)

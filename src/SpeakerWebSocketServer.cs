@@ -25,11 +25,11 @@ public class SpeakerWebSocketServer
 
     private readonly ConcurrentDictionary<string, ClientSocketBehavior> sessions = new();
 
-    public SpeakerWebSocketServer(BotSettings settings, SpeechEngine speaker, ProfileRepository appState)
+    public SpeakerWebSocketServer(BotSettings settings, SpeechEngine speechEngine, ProfileRepository profiles)
     {
         this.settings = settings;
-        speechEngine = speaker;
-        profiles = appState;
+        this.speechEngine = speechEngine;
+        this.profiles = profiles;
     }
 
     public void Shutdown() => StopServer();

@@ -183,8 +183,8 @@ public static class TemplateFormatter
 				stringBuilder.Append(c);
 				continue;
 			}
-			string text2 = value.ToString();
-			stringBuilder.Append((!string.IsNullOrEmpty(text2) ? prefix : string.Empty) + text2);
+			string formatted = value.ToString();
+			stringBuilder.Append((!string.IsNullOrEmpty(formatted) ? prefix : string.Empty) + formatted);
 			// Together with the loop increment this skips the name and the closing percent. For
 			// "%ab%" at i=0, length is 2 and the next char read is index 4.
 			i += length + 1;

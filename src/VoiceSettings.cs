@@ -97,12 +97,12 @@ public class EventRecord
     public string Description => $"{Timestamp:yyyy-MM-dd-HH}-{MarkerValue.ToUpperInvariant()}-{DecoratorValue}";
     public EventDetails Details { get; set; }
 
-    public EventRecord(string m, string d, EventDetails details)
+    public EventRecord(string marker, string decorator, EventDetails details)
     {
         // Local time at construction, not when the event happened.
         Timestamp = DateTime.Now;
-        MarkerValue = m;
-        DecoratorValue = d;
+        MarkerValue = marker;
+        DecoratorValue = decorator;
         Details = details;
     }
 }
