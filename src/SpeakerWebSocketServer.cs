@@ -340,9 +340,7 @@ public class SpeakerWebSocketServer
             Log.Debug(voice.Name + Module.t<string>(1320026204) + envelope.Id);
 
             RaiseNotification(Module.p<string>(775208168), voice.Name + Module.t<string>(1320026204) + envelope.Id);
-            JObject obj = builder.Error(voice.Name + Module.r<string>(-299058940));
-
-            return obj;
+            return builder.Error(voice.Name + Module.r<string>(-299058940));
         }
         return builder.Success(null);
     }

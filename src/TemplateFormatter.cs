@@ -90,17 +90,16 @@ public static class TemplateFormatter
 				new FormatValue(Environment.NewLine)
 			}
 		};
-		object[] array = args;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < args.Length; i++)
 		{
-			PropertyInfo[] properties = array[i].GetType().GetProperties();
+			PropertyInfo[] properties = args[i].GetType().GetProperties();
 			foreach (PropertyInfo property in properties)
 			{
 				if (property.GetCustomAttributes(typeof(TemplateIgnoreAttribute), false).Length != 0)
 				{
 					continue;
 				}
-				object value = property.GetValue(array[i]);
+				object value = property.GetValue(args[i]);
 				IEnumerable<PropertyFormatAttribute> enumerable = property.GetCustomAttributes(typeof(PropertyFormatAttribute), false).Cast<PropertyFormatAttribute>();
 				if (enumerable.Count() == 0)
 				{

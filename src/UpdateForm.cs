@@ -336,8 +336,7 @@ public class UpdateForm : Form
 
     void InstalledVersionLinky_LinkClicked(object sender, LinkLabelLinkClickedEventArgs e)
     {
-        var x = new ChangelogForm();
-        x.ShowReleaseNotes(this, _selectedRelease);
+        new ChangelogForm().ShowReleaseNotes(this, _selectedRelease);
     }
 
     async Task DownloadUpdateAsync()
