@@ -59,10 +59,10 @@ public class ViewerCache
                 return e;
             }
 
-            var l = new Viewer(source);
-            _viewers.Add(l.Id, l);
-            ViewerChanged?.Invoke(this, l);
-            return l;
+            var viewer = new Viewer(source);
+            _viewers.Add(viewer.Id, viewer);
+            ViewerChanged?.Invoke(this, viewer);
+            return viewer;
         }
     }
 
@@ -123,23 +123,23 @@ public class ViewerCache
     /// Equality for the diff methods. Viewers match by Id; when both Ids are null or empty, they
     /// match by Name ignoring case. Null on the left never matches, even null on both sides.
     /// </summary>
-    private static bool AreSameViewer(Viewer viewer, Viewer x)
+    private static bool AreSameViewer(Viewer viewer, Viewer other)
     {
         if (viewer != null)
         {
-            if (x == null)
+            if (other == null)
                 return false;
 
-            if (ReferenceEquals(viewer, x))
+            if (ReferenceEquals(viewer, other))
                 return true;
 
-            if (viewer.GetType() != x.GetType())
+            if (viewer.GetType() != other.GetType())
                 return false;
 
-            if (string.IsNullOrEmpty(viewer.Id) && string.IsNullOrEmpty(x.Id))
-                return string.Equals(viewer.Name, x.Name, StringComparison.OrdinalIgnoreCase);
+            if (string.IsNullOrEmpty(viewer.Id) && string.IsNullOrEmpty(other.Id))
+                return string.Equals(viewer.Name, other.Name, StringComparison.OrdinalIgnoreCase);
 
-            return viewer.Id == x.Id;
+            return viewer.Id == other.Id;
         }
         return false;
     }
@@ -389,18 +389,18 @@ public class ViewerCache
                 }
             }
 
-            var l = new List<Viewer>();
+            var added = new List<Viewer>();
 
             foreach (var i in newcomers)
             {
                 var j = new Viewer(i);
                 _viewers.Add(j.Id, j);
 
-                l.Add(j);
+                added.Add(j);
             }
 
-            if (l.Count > 0)
-                NewViewers?.Invoke(this, l);
+            if (added.Count > 0)
+                NewViewers?.Invoke(this, added);
 
             foreach (var viewer in missing)
             {
@@ -439,19 +439,19 @@ public class ViewerCache
         }
     }
 
-    public Viewer FindViewerByDisplayName(string id)
+    public Viewer FindViewerByDisplayName(string displayName)
     {
         lock (_lock)
         {
-            return _viewers.Values.FirstOrDefault(x => string.Equals(x.Display, id, StringComparison.OrdinalIgnoreCase));
+            return _viewers.Values.FirstOrDefault(x => string.Equals(x.Display, displayName, StringComparison.OrdinalIgnoreCase));
         }
     }
 
-    public Viewer FindViewerByName(string id)
+    public Viewer FindViewerByName(string name)
     {
         lock (_lock)
         {
-            return _viewers.Values.FirstOrDefault(x => string.Equals(x.Name, id, StringComparison.OrdinalIgnoreCase));
+            return _viewers.Values.FirstOrDefault(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase));
         }
     }
 
@@ -485,27 +485,27 @@ public class ViewerCache
         }
     }
 
-    public Viewer TimeoutViewerByName(string b)
+    public Viewer TimeoutViewerByName(string name)
     {
         lock (_lock)
         {
-            var q = _viewers.Values.FirstOrDefault(x => string.Equals(x.Name, b, StringComparison.OrdinalIgnoreCase));
-            if (q != null)
+            var viewer = _viewers.Values.FirstOrDefault(x => string.Equals(x.Name, name, StringComparison.OrdinalIgnoreCase));
+            if (viewer != null)
             {
-                q.TimedOut = true;
+                viewer.TimedOut = true;
             }
-            return q;
+            return viewer;
         }
     }
 
-    public Viewer TimeoutViewerById(string b)
+    public Viewer TimeoutViewerById(string id)
     {
         lock (_lock)
         {
-            if (_viewers.TryGetValue(b, out Viewer q))
+            if (_viewers.TryGetValue(id, out Viewer viewer))
             {
-                q.TimedOut = true;
-                return q;
+                viewer.TimedOut = true;
+                return viewer;
             }
 
             return null;
@@ -547,11 +547,11 @@ public class ViewerCache
         }
     }
 
-    public void SetLastVoice(Viewer viewer, VoiceSettings s)
+    public void SetLastVoice(Viewer viewer, VoiceSettings voice)
     {
         lock (_lock)
         {
-            viewer.LastVoice = s;
+            viewer.LastVoice = voice;
         }
     }
 
@@ -594,27 +594,27 @@ public class ViewerCache
         }
     }
 
-    public void SetIgnored(Viewer viewer, bool b)
+    public void SetIgnored(Viewer viewer, bool ignored)
     {
         lock (_lock)
         {
-            viewer.Ignored = b;
+            viewer.Ignored = ignored;
         }
     }
 
     /// <summary>
     /// Returns whether the value changed; setting the same value returns false.
     /// </summary>
-    public bool TrySetRegular(Viewer viewer, bool n)
+    public bool TrySetRegular(Viewer viewer, bool regular)
     {
         lock (_lock)
         {
-            if (viewer.Regular == n)
+            if (viewer.Regular == regular)
             {
                 return false;
             }
 
-            viewer.Regular = n;
+            viewer.Regular = regular;
             return true;
         }
     }
@@ -622,19 +622,19 @@ public class ViewerCache
     /// <summary>
     /// Returns whether the value changed.
     /// </summary>
-    public bool TrySetForced(Viewer viewer, bool n)
+    public bool TrySetForced(Viewer viewer, bool forced)
     {
         lock (_lock)
         {
-            if (viewer.Forced == n)
+            if (viewer.Forced == forced)
                 return false;
 
-            viewer.Forced = n;
+            viewer.Forced = forced;
             return true;
         }
     }
 
-    public void SyncPointWithVoice(Viewer viewer, VoiceSettings x)
+    public void SyncPointWithVoice(Viewer viewer, VoiceSettings voice)
     {
         lock (_lock) { }
     }
@@ -667,11 +667,11 @@ public class ViewerCache
         }
     }
 
-    public void SetNickname(Viewer viewer, string b)
+    public void SetNickname(Viewer viewer, string nickname)
     {
         lock (_lock)
         {
-            viewer.Nickname = b;
+            viewer.Nickname = nickname;
         }
     }
 
@@ -705,19 +705,19 @@ public class ViewerCache
             return;
         }
 
-        TextReader tr = null;
-        JsonTextReader tw = null;
-        JObject v = null;
+        TextReader reader = null;
+        JsonTextReader jsonReader = null;
+        JObject json = null;
         bool needsSave = false;
 
         try
         {
-            tr = new StreamReader(CacheFilePath);
-            tw = new JsonTextReader(tr);
+            reader = new StreamReader(CacheFilePath);
+            jsonReader = new JsonTextReader(reader);
 
-            v = (JObject)JToken.ReadFrom(tw);
+            json = (JObject)JToken.ReadFrom(jsonReader);
 
-            v.TryGetValue("version", out JToken jsonVersion);
+            json.TryGetValue("version", out JToken jsonVersion);
             // A missing or non-integer "version" marks the legacy layout, where the root object
             // holds the users directly.
             bool isLegacy = jsonVersion == null || jsonVersion.Type != JTokenType.Integer;
@@ -728,7 +728,7 @@ public class ViewerCache
             {
                 var users = new JObject();
 
-                foreach (var property in v.Properties())
+                foreach (var property in json.Properties())
                 {
                     var value = property.Value;
                     var voice = value["<voice>"].ToObject<VoiceSettings>();
@@ -737,9 +737,9 @@ public class ViewerCache
                     users.Add(value["<id>"].ToString(), value);
                 }
 
-                v = new JObject();
-                v["version"] = 2;
-                v["users"] = users;
+                json = new JObject();
+                json["version"] = 2;
+                json["users"] = users;
                 _profiles.Save();
             }
 
@@ -747,7 +747,7 @@ public class ViewerCache
             // also take the 2-to-3 step.
             if (isLegacy || jsonVersion.Value<int>() == 2)
             {
-                if (v.TryGetValue("users", out JToken jsonUsers) && jsonUsers.Type == JTokenType.Object)
+                if (json.TryGetValue("users", out JToken jsonUsers) && jsonUsers.Type == JTokenType.Object)
                 {
                     foreach (JProperty property in jsonUsers)
                     {
@@ -765,10 +765,10 @@ public class ViewerCache
                     }
                 }
 
-                v["version"] = 3;
+                json["version"] = 3;
                 // jsonVersion is read again so the version 3 check below sees the value just
                 // written.
-                v.TryGetValue("version", out jsonVersion);
+                json.TryGetValue("version", out jsonVersion);
                 needsSave = true;
             }
 
@@ -776,7 +776,7 @@ public class ViewerCache
             // stores; both lists are removed from each user.
             if (jsonVersion.Value<int>() == 3)
             {
-                if (v.TryGetValue("users", out JToken jsonUsers) && jsonUsers.Type == JTokenType.Object)
+                if (json.TryGetValue("users", out JToken jsonUsers) && jsonUsers.Type == JTokenType.Object)
                 {
                     var voiceRecords = new List<VoiceHistoryStore.VoiceRecord>();
                     var redemptions = new List<RewardRedemptionStore.RewardRedemption>();
@@ -837,26 +837,26 @@ public class ViewerCache
                     redemptionStore.Dispose();
                 }
 
-                v["version"] = 4;
-                v.TryGetValue("version", out jsonVersion);
+                json["version"] = 4;
+                json.TryGetValue("version", out jsonVersion);
                 needsSave = true;
             }
         }
         finally
         {
-            if (tw != null)
-                tw.Close();
+            if (jsonReader != null)
+                jsonReader.Close();
 
-            if (tr != null)
-                tr.Close();
+            if (reader != null)
+                reader.Close();
         }
 
-        var w = v.ToObject<ViewerCacheFile>(FileSerializers.LoadSerializer);
+        var file = json.ToObject<ViewerCacheFile>(FileSerializers.LoadSerializer);
 
         // A null result is replaced with an empty file object and saved.
-        if (w == null)
+        if (file == null)
         {
-            w = new ViewerCacheFile();
+            file = new ViewerCacheFile();
             needsSave = true;
         }
 
@@ -864,15 +864,15 @@ public class ViewerCache
         // NewViewers reports every loaded user.
         lock (_lock)
         {
-            _version = w.Version;
+            _version = file.Version;
             _viewers.Clear();
 
-            foreach (var i in w.Users)
+            foreach (var i in file.Users)
             {
                 _viewers.Add(i.Key, i.Value);
             }
 
-            NewViewers?.Invoke(this, w.Users.Values.ToList());
+            NewViewers?.Invoke(this, file.Users.Values.ToList());
         }
 
         _loaded = true;
@@ -892,17 +892,17 @@ public class ViewerCache
         if (!_loaded)
             return;
 
-        var sw = Stopwatch.StartNew();
+        var stopwatch = Stopwatch.StartNew();
 
         // A named mutex serializes saves across processes on the same path. Slashes are removed
         // from the path to form the name.
-        using (var mm = new Mutex(false, CacheFilePath.Replace("/", "")))
+        using (var mutex = new Mutex(false, CacheFilePath.Replace("/", "")))
         {
             bool acquired = false;
 
             try
             {
-                acquired = mm.WaitOne();
+                acquired = mutex.WaitOne();
 
                 // The dictionary is copied under the lock so serializing works on a snapshot.
                 ViewerCacheFile file;
@@ -939,12 +939,12 @@ public class ViewerCache
                 // ReleaseMutex only runs if WaitOne succeeded; releasing a mutex that is not held
                 // throws.
                 if (acquired)
-                    mm.ReleaseMutex();
+                    mutex.ReleaseMutex();
             }
         }
 
-        sw.Stop();
-        Log.Debug($"Пользователи успешно сохранены; Время: {sw.Elapsed.TotalMilliseconds}");
+        stopwatch.Stop();
+        Log.Debug($"Пользователи успешно сохранены; Время: {stopwatch.Elapsed.TotalMilliseconds}");
     }
 
     static ViewerCache()
@@ -966,14 +966,14 @@ public class ViewerCache
     /// <summary>
     /// A null voice creates no profile and yields null.
     /// </summary>
-    private Guid? CreateProfile(string d, VoiceSettings p)
+    private Guid? CreateProfile(string name, VoiceSettings voice)
     {
-        if (p == null)
+        if (voice == null)
             return null;
 
-        var t = _profiles.AddProfile(d);
-        _profiles.AddVoice(t, p);
-        return t.Id;
+        var profile = _profiles.AddProfile(name);
+        _profiles.AddVoice(profile, voice);
+        return profile.Id;
     }
 
     public class FuncEqualityComparer<T> : IEqualityComparer<T>
