@@ -19,7 +19,7 @@ public class DeviceForm : Form
 		this.voiceBinding = new BindingList<object>(this.voiceItems);
 		this.InitializeComponent();
 		this.speechEngine.SpeechStarted += this.OnSpeechStarted;
-		this.speechEngine.SpeechPaused += this.OnSpeechPaused;
+		this.speechEngine.SpeechPlayed += this.OnSpeechPlayed;
 		this.speechEngine.VoiceOptionsChanged += this.RefreshVoices;
 		this.soundComboBox.DataSource = this.voiceBinding;
 		// Fills the list once at startup, since VoicesChanged only fires on later changes.
@@ -76,7 +76,7 @@ public class DeviceForm : Form
 		this.saveButton.Enabled = (this.voiceItems.Count > 1);
 	}
 
-	private void OnSpeechPaused(object sender, SpeechRequest e)
+	private void OnSpeechPlayed(object sender, SpeechRequest e)
 	{
 		// Engine events may arrive off the UI thread; BeginInvoke marshals them, and the handle
 		// check avoids invoking before the window exists or after disposal.
@@ -156,7 +156,7 @@ public class DeviceForm : Form
 		if (disposing)
 		{
 			this.speechEngine.SpeechStarted -= this.OnSpeechStarted;
-			this.speechEngine.SpeechPaused -= this.OnSpeechPaused;
+			this.speechEngine.SpeechPlayed -= this.OnSpeechPlayed;
 			this.speechEngine.VoiceOptionsChanged -= this.RefreshVoices;
 			IContainer container = this.components;
 			if (container != null)

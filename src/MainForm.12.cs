@@ -90,8 +90,8 @@ public partial class MainForm : Form
         itemListBox2.DataSource = pendingItems;
         Log.Debug("Initializing speech engine");
         changeNotifier.SpeechStarted += UpdateVoiceStatus;
-        changeNotifier.SpeechPaused += ShowVoiceDetails;
-        changeNotifier.SpeechFinished += LogVoiceMessage;
+        changeNotifier.SpeechPlayed += ShowVoiceDetails;
+        changeNotifier.SpeechFailed += LogVoiceMessage;
         changeNotifier.SpeechStopped += ApplyVoiceOnUi;
 
         changeNotifier.StateChanged += OnStateChanged;

@@ -191,8 +191,8 @@ public partial class MainForm : Form
         UnwireEvents();
 
         changeNotifier.SpeechStarted -= UpdateVoiceStatus;
-        changeNotifier.SpeechPaused -= ShowVoiceDetails;
-        changeNotifier.SpeechFinished -= LogVoiceMessage;
+        changeNotifier.SpeechPlayed -= ShowVoiceDetails;
+        changeNotifier.SpeechFailed -= LogVoiceMessage;
         changeNotifier.SpeechStopped -= ApplyVoiceOnUi;
         changeNotifier.StateChanged -= OnStateChanged;
         changeNotifier.ErrorOccurred -= LogMessage;

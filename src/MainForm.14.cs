@@ -176,7 +176,7 @@ public partial class MainForm : Form
 
         settings.textToSpeech.EnabledVoiceTypes.Remove(voiceType);
         // Speaking stays disabled until OnVoiceReady signals that the voice has loaded.
-        changeNotifier.LoadVoiceAsync(voiceType);
+        changeNotifier.DeactivateEngineAsync(voiceType);
         speakButton2.Enabled = false;
         voiceButtons[voiceType].Enabled = true;
         settings.Save();

@@ -80,7 +80,7 @@ public partial class MainForm : Form
 	{
 		try
 		{
-			if (await changeNotifier.ValidateVoiceAsync())
+			if (await changeNotifier.InitializeWindowsVoicesAsync())
 			{
 				settings.textToSpeech.EnabledVoiceTypes.Add(VoiceType.SAPI5);
 				windowsEngineButton.Enabled = false;

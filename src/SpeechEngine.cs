@@ -18,8 +18,8 @@ public class SpeechEngine : SocketClientBase
     public event EventHandler VoiceOptionsChanged;
     public event EventHandler<State> StateChanged;
     public event EventHandler<SpeechRequest> SpeechStopped;
-    public event EventHandler<SpeechRequest> SpeechFinished;
-    public event EventHandler<SpeechRequest> SpeechPaused;
+    public event EventHandler<SpeechRequest> SpeechFailed;
+    public event EventHandler<SpeechRequest> SpeechPlayed;
     public event EventHandler<SpeechRequest> SpeechStarted;
     public event EventHandler<string> ErrorOccurred;
 
@@ -43,7 +43,7 @@ public class SpeechEngine : SocketClientBase
 
         _backend.SpeakingStarted += OnBackendSpeechStarted;
         _backend.SpeakingFinished += OnBackendSpeechFinished;
-        _backend.RequestFailed += OnBackendSpeechPaused;
+        _backend.RequestFailed += OnBackendRequestFailed;
         _backend.EventDispatched += OnBackendSpeechStopped;
         _backend.StateChanged += OnBackendStateChanged;
     }
@@ -57,7 +57,7 @@ public class SpeechEngine : SocketClientBase
     {
         if (_settings.textToSpeech.EnabledVoiceTypes.Contains(VoiceType.SAPI5))
         {
-            await ValidateVoiceAsync();
+            await InitializeWindowsVoicesAsync();
         }
 
         if (_settings.textToSpeech.EnabledVoiceTypes.Contains(VoiceType.AmazonPolly))
@@ -351,7 +351,7 @@ public class SpeechEngine : SocketClientBase
     /// The Windows voices need no configuration check, so this step always runs when that engine is
     /// enabled.
     /// </summary>
-    public async Task<bool> ValidateVoiceAsync()
+    public async Task<bool> InitializeWindowsVoicesAsync()
     {
         try
         {
@@ -368,7 +368,7 @@ public class SpeechEngine : SocketClientBase
         return false;
     }
 
-    public async Task LoadVoiceAsync(VoiceType voice)
+    public async Task DeactivateEngineAsync(VoiceType voice)
     {
         await _backend.DeactivateVoiceAsync(voice);
         RefreshVoiceOptions();
@@ -416,9 +416,9 @@ public class SpeechEngine : SocketClientBase
 
     /// <summary>
     /// The registry raises no event on a pause: this takes its RequestFailed, a speech that could
-    /// not be synthesized (Style holds the error), and passes it on as SpeechFinished.
+    /// not be synthesized (Style holds the error), and passes it on as SpeechFailed.
     /// </summary>
-    private void OnBackendSpeechPaused(object sender, SpeechRequest e)
+    private void OnBackendRequestFailed(object sender, SpeechRequest e)
     {
         var request = e.Metadata as VoiceAssignment;
         if (request != null)
@@ -428,16 +428,16 @@ public class SpeechEngine : SocketClientBase
             e.Metadata = request;
         }
 
-        SpeechFinished?.Invoke(this, e);
+        SpeechFailed?.Invoke(this, e);
     }
 
     /// <summary>
-    /// A speech played to its end is passed on as SpeechPaused, which the voice dialogs and the
+    /// A speech played to its end is passed on as SpeechPlayed, which the voice dialogs and the
     /// main window's voice tree take as played.
     /// </summary>
     private void OnBackendSpeechFinished(object sender, SpeechRequest e)
     {
-        SpeechPaused?.Invoke(this, e);
+        SpeechPlayed?.Invoke(this, e);
     }
 
     private void OnBackendSpeechStarted(object sender, SpeechRequest e)

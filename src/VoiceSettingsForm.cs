@@ -18,7 +18,7 @@ public partial class VoiceSettingsForm : Form
 		_botSettings = botSettings;
 		_profileRepository = profileRepository;
 		_speechEngine.VoiceOptionsChanged += OnVoicesChanged;
-		_speechEngine.SpeechPaused += OnSpeechPaused;
+		_speechEngine.SpeechPlayed += OnSpeechPlayed;
 		_speechEngine.SpeechStarted += OnSpeechStarted;
 		_voiceBinding = new BindingList<object>(_voices);
 		comboBoxDevice.DataSource = _voiceBinding;
@@ -85,7 +85,7 @@ public partial class VoiceSettingsForm : Form
 		buttonTest.Enabled=(_voices.Count > 1);
 	}
 
-	private void OnSpeechPaused(object sender, SpeechRequest e)
+	private void OnSpeechPlayed(object sender, SpeechRequest e)
 	{
 		if(!IsHandleCreated|| IsDisposed)return;
 
@@ -153,7 +153,7 @@ public partial class VoiceSettingsForm : Form
 	    if (disposing)
 	    {
 	        _speechEngine.VoiceOptionsChanged -= OnVoicesChanged;
-	        _speechEngine.SpeechPaused -= OnSpeechPaused;
+	        _speechEngine.SpeechPlayed -= OnSpeechPlayed;
 	        _speechEngine.SpeechStarted -= OnSpeechStarted;
 	        components?.Dispose();
 	    }

@@ -246,7 +246,7 @@ public class ChatTests : SpokenTexts
         chat.Core.StatusChanged += (s, e) => { if (e.Item2.StartsWith("dan")) reported.Set(); };
         var spoke = new System.Diagnostics.Stopwatch();
         var ended = new ManualResetEventSlim();
-        chat.Engine.SpeechPaused += (s, e) => { if (e.Text.Contains("long story")) ended.Set(); };
+        chat.Engine.SpeechPlayed += (s, e) => { if (e.Text.Contains("long story")) ended.Set(); };
         chat.Engine.SpeechStarted += (s, e) =>
         {
             if (!e.Text.Contains("long story"))

@@ -72,11 +72,11 @@ public class CoreTests : IDisposable
     /// <summary>Speak a text as a user, with the voice of a profile named in the message.</summary>
     private void Speak(string text) => Send(1711905599, (-1400746950, "companion"), (1966988985, _profile), (1456654994, text));
 
-    /// <summary>Counts the speeches played to their end (the engine reports them on SpeechPaused).</summary>
+    /// <summary>Counts the speeches played to their end (the engine reports them on SpeechPlayed).</summary>
     private CountdownEvent CountPlayed(int count)
     {
         var played = new CountdownEvent(count);
-        _engine.SpeechPaused += (s, e) => played.Signal();
+        _engine.SpeechPlayed += (s, e) => played.Signal();
         return played;
     }
 

@@ -144,7 +144,7 @@ public class EventSubJobTests : SpokenTexts
     public void ABanStopsAndSkipsTheViewersSpeech()
     {
         var ended = new ManualResetEventSlim();
-        core.Engine.SpeechPaused += (s, e) => { if (e.Text.Contains("long story")) ended.Set(); };
+        core.Engine.SpeechPlayed += (s, e) => { if (e.Text.Contains("long story")) ended.Set(); };
         core.Say(SignedInCore.Message("dan", "9", "this is a long story that goes on and on about nothing at all for quite a while") + "\r\n"
             + SignedInCore.Message("dan", "9", "and the sequel") + "\r\n" + SignedInCore.Message("eve", "10", "unrelated"));
         Assert.Contains("long story", NextSpoken());

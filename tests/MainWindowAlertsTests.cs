@@ -183,7 +183,7 @@ static class MainWindowAlertsSpeech
         var engine = services.GetRequiredService<SpeechEngine>();
         engine.SpeechStarted += (s, e) => started.Enqueue(e);
         // Raised as the backend finishes a playback.
-        engine.SpeechPaused += (s, e) => { if (started.Contains(e)) spoken.Enqueue(e); };
+        engine.SpeechPlayed += (s, e) => { if (started.Contains(e)) spoken.Enqueue(e); };
         Assert.True(SignInServer.Eventually(() => engine.VoiceOptionCount > 0));
         return spoken;
     }

@@ -376,7 +376,7 @@ static class MainWindowOptionsSpeech
         var engine = services.GetRequiredService<SpeechEngine>();
         EventHandler<SpeechRequest> started = (s, e) => spoken.Add(e), finished = (s, e) => played.Add(e);
         engine.SpeechStarted += started;
-        engine.SpeechPaused += finished;
+        engine.SpeechPlayed += finished;
         var client = new WebSocket("ws://127.0.0.1:" + port + "/");
         try
         {
@@ -397,7 +397,7 @@ static class MainWindowOptionsSpeech
         finally
         {
             engine.SpeechStarted -= started;
-            engine.SpeechPaused -= finished;
+            engine.SpeechPlayed -= finished;
             ((IDisposable)client).Dispose();
         }
     }

@@ -191,7 +191,7 @@ public class MainWindowProfilesTests
                 var started = new ConcurrentQueue<SpeechRequest>();
                 var played = new ConcurrentQueue<SpeechRequest>();
                 engine.SpeechStarted += (s, e) => started.Enqueue(e);
-                engine.SpeechPaused += (s, e) => played.Enqueue(e);
+                engine.SpeechPlayed += (s, e) => played.Enqueue(e);
 
                 var voice = MainWindowTestWindow.Find<ComboBox>(form, "languageComboBox");
                 Assert.True(SignInServer.Eventually(() => voice.Items.Count > 1));

@@ -60,11 +60,11 @@ public class SpeechTests : IDisposable
         _engine.SpeechStarted += (s, e) => { if (e.Text.StartsWith(text)) Task.Run(async () => { await Task.Delay(300); act(); }); };
     }
 
-    /// <summary>Counts the speeches played to their end or cut: the main window and the dialogs list them on SpeechPaused.</summary>
+    /// <summary>Counts the speeches played to their end or cut: the main window and the dialogs list them on SpeechPlayed.</summary>
     private CountdownEvent CountPlayed(int count)
     {
         var played = new CountdownEvent(count);
-        _engine.SpeechPaused += (s, e) => played.Signal();
+        _engine.SpeechPlayed += (s, e) => played.Signal();
         return played;
     }
 
@@ -214,8 +214,8 @@ public class SpeechTests : IDisposable
         Start();
         var played = CountPlayed(1);
         var failed = new ManualResetEventSlim();
-        _engine.SpeechFinished += (s, e) => failed.Set();
-        OnStarted("one", () => _engine.LoadVoiceAsync(VoiceType.SAPI5).Wait());
+        _engine.SpeechFailed += (s, e) => failed.Set();
+        OnStarted("one", () => _engine.DeactivateEngineAsync(VoiceType.SAPI5).Wait());
         Speak("one two three four five");
         Speak("six");
 

@@ -60,8 +60,8 @@ public class VoiceEnginesTests : IDisposable
         var played = new ManualResetEventSlim();
         string failure = null;
         SpeechRequest kept = null;
-        _engine.SpeechPaused += (s, e) => { kept = e; played.Set(); };
-        _engine.SpeechFinished += (s, e) => { failure = e.Style; played.Set(); };
+        _engine.SpeechPlayed += (s, e) => { kept = e; played.Set(); };
+        _engine.SpeechFailed += (s, e) => { failure = e.Style; played.Set(); };
         _engine.SpeakText(SpokenText, new VoiceSettings { Name = voice.DisplayName, Rate = 1, Pitch = 0, Volume = 1 }, null);
 
         // Markup made of hidden strings is spoken as its placeholders (Azure's runs half a

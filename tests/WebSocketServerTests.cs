@@ -94,7 +94,7 @@ public class WebSocketServerTests : IDisposable
         var profile = _profiles.AddProfile("Caster");
         _profiles.AddVoice(profile, new VoiceSettings { Name = "English_(America)", Volume = 1 });
         var played = new BlockingCollection<SpeechRequest>();
-        _engine.SpeechPaused += (s, e) => played.Add(e);
+        _engine.SpeechPlayed += (s, e) => played.Add(e);
 
         Assert.True(_server.StartServer());
         Connect();
