@@ -53,7 +53,7 @@ internal class LocalizedResources
         }
     }
 
-    internal static global::System.Drawing.Bitmap ImageThird
+    internal static global::System.Drawing.Bitmap ProfileImagePlaceholder
     {
         get
         {
@@ -69,7 +69,7 @@ internal class LocalizedResources
         }
     }
 
-    internal static string TextResource
+    internal static string ChangelogStyle
     {
         get
         {

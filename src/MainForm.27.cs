@@ -75,7 +75,7 @@ public partial class MainForm : Form
 			this.closeButton.Text = Module.q<string>(-1433087054);
 			this.closeButton.Enabled = true;
 			this.clearButton.Enabled = true;
-			this.previewBox.Image = LocalizedResources.ImageThird;
+			this.previewBox.Image = LocalizedResources.ProfileImagePlaceholder;
 			this.previewBox.Refresh();
 			this.titleLabel.Text = Module.r<string>(-1472607881);
 			this.statusLabel.Text = string.Empty;

@@ -14,7 +14,7 @@ public partial class MainForm : Form
 			replayButton.Text = Module.p<string>(-1457931978);
 			replayButton.Enabled = true;
 			secondaryButton.Enabled = true;
-			statusPictureBox.Image = LocalizedResources.ImageThird;
+			statusPictureBox.Image = LocalizedResources.ProfileImagePlaceholder;
 			statusPictureBox.Refresh();
 			statusLabel.Text = Module.s<string>(-415499498);
 		}

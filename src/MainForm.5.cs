@@ -161,7 +161,7 @@ public partial class MainForm : Form
     {
         connectionManager.ItemAdded += OnProfileLoaded;
         connectionManager.Failed += OnSessionMessageReceived;
-        pictureBoxLogo.Image = LocalizedResources.ImageThird;
+        pictureBoxLogo.Image = LocalizedResources.ProfileImagePlaceholder;
         pictureBoxLogo.Refresh();
 
         labelTitle.Font = new Font(SystemFonts.DefaultFont.FontFamily, 12f, FontStyle.Bold);

@@ -59,7 +59,7 @@ public partial class MainForm : Form
 		nextButton.Enabled = false;
 		connectButton.Click += ConnectButton_Click;
 		connectButton.Enabled = false;
-		previewBox.Image = LocalizedResources.ImageThird;
+		previewBox.Image = LocalizedResources.ProfileImagePlaceholder;
 		previewBox.Refresh();
 	}
 
@@ -133,7 +133,7 @@ public partial class MainForm : Form
 		{
 			bitmap?.Dispose();
 			WriteLog(Strings.r<string>(1440516213));
-			result = LocalizedResources.ImageThird;
+			result = LocalizedResources.ProfileImagePlaceholder;
 		}
 		finally
 		{

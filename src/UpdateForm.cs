@@ -640,7 +640,7 @@ public class UpdateForm : Form
         {
             Text = $"Release Changelog for {release.GetVersion()}";
 
-            string style = "<style>" + LocalizedResources.TextResource + "</style>";
+            string style = "<style>" + LocalizedResources.ChangelogStyle + "</style>";
             var pipeline = new MarkdownPipelineBuilder().UseAdvancedExtensions().Build();
             string changelog = Markdown.ToHtml(release.GetBody(), pipeline);
 
