@@ -38,7 +38,6 @@ public class DataListViewItem : ListViewItem
 		}
 		SubItems[1].Text = Item.Enabled ? GetString(2108204792) : GetString(-698801218);
 		SubItems[2].Text = Item.String;
-		float weight = Item.Weight;
-		SubItems[0].Text = weight.ToString(GetString(-1693413456));
+		SubItems[0].Text = Item.Weight.ToString(GetString(-1693413456));
 	}
 }

@@ -10,11 +10,9 @@ public class VoiceProfileListItem : ListViewItem
 
 	public VoiceProfileListItem(VoiceProfile profile)
 	{
-		ListViewItem.ListViewSubItemCollection subItems = SubItems;
-		int count = profile.Voices.Count;
 		// Sub-item 0 holds Text, so this count becomes sub-item 1, which the handler below
 		// rewrites.
-		subItems.Add(count.ToString());
+		SubItems.Add(profile.Voices.Count.ToString());
 		Tag = profile;
 		Text = profile.Name;
 		profile.PropertyChanged += OnProfilePropertyChanged;
@@ -36,7 +34,6 @@ public class VoiceProfileListItem : ListViewItem
 			return;
 		}
 		SubItems[0].Text = Profile.Name;
-		int count = Profile.Voices.Count;
-		SubItems[1].Text = count.ToString();
+		SubItems[1].Text = Profile.Voices.Count.ToString();
 	}
 }
