@@ -3,7 +3,7 @@ using System.ComponentModel;
 
 public class IgnoreProfileItem : IEquatable<IgnoreProfileItem>
 {
-    private readonly IgnoreProfile _voiceProfile = null!;
+    private readonly IgnoreProfile _profile = null!;
 
     public string Name { get; set; } = null!;
     public Guid? Id { get; set; }
@@ -14,27 +14,27 @@ public class IgnoreProfileItem : IEquatable<IgnoreProfileItem>
 
     public IgnoreProfileItem(IgnoreProfile profile)
     {
-        _voiceProfile = profile;
+        _profile = profile;
         // Detach must be called to undo this subscription, or the profile keeps a reference to
         // this item.
-        _voiceProfile.PropertyChanged += _voiceProfile_PropertyChanged;
-        Name = _voiceProfile.Name;
-        Id = _voiceProfile.Id;
+        _profile.PropertyChanged += OnProfilePropertyChanged;
+        Name = _profile.Name;
+        Id = _profile.Id;
     }
 
-    private void _voiceProfile_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+    private void OnProfilePropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
-        Name = _voiceProfile.Name;
+        Name = _profile.Name;
     }
 
     public void Detach()
     {
         // Items built with the parameterless constructor have no profile and nothing to
         // unsubscribe.
-        if (_voiceProfile == null!)
+        if (_profile == null!)
             return;
 
-        _voiceProfile.PropertyChanged -= _voiceProfile_PropertyChanged;
+        _profile.PropertyChanged -= OnProfilePropertyChanged;
     }
 
     public override string ToString() => Name;
