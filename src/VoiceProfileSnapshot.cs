@@ -109,17 +109,17 @@ public class VoiceProfileSnapshot : IEquatable<VoiceProfileSnapshot>
 		return AudioDevice.GetHashCode();
 	}
 
-	public static bool operator ==(VoiceProfileSnapshot? b, VoiceProfileSnapshot? x)
+	public static bool operator ==(VoiceProfileSnapshot? left, VoiceProfileSnapshot? right)
 	{
-		if (b is null)
+		if (left is null)
 		{
-			return x is null;
+			return right is null;
 		}
-		return b.Equals(x);
+		return left.Equals(right);
 	}
 
-	public static bool operator !=(VoiceProfileSnapshot? b, VoiceProfileSnapshot? x)
+	public static bool operator !=(VoiceProfileSnapshot? left, VoiceProfileSnapshot? right)
 	{
-		return !(b == x);
+		return !(left == right);
 	}
 }

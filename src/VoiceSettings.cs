@@ -26,9 +26,9 @@ public class VoiceSettings : IEquatable<VoiceSettings>
     [JsonProperty("pitch")]
     public double Pitch { get; set; }
 
-    public override bool Equals(object b)
+    public override bool Equals(object obj)
     {
-        return Equals(b as VoiceSettings);
+        return Equals(obj as VoiceSettings);
     }
 
     public bool Equals(VoiceSettings other)
@@ -67,20 +67,20 @@ public class VoiceSettings : IEquatable<VoiceSettings>
         return $"{Name}-{Rate}-{Pitch}-{Volume}";
     }
 
-    public static bool operator ==(VoiceSettings b, VoiceSettings x)
+    public static bool operator ==(VoiceSettings left, VoiceSettings right)
     {
         // Two nulls compare equal, and a null left side never calls Equals.
-        if (b is null)
+        if (left is null)
         {
-            return x is null;
+            return right is null;
         }
 
-        return b.Equals(x);
+        return left.Equals(right);
     }
 
-    public static bool operator !=(VoiceSettings b, VoiceSettings x)
+    public static bool operator !=(VoiceSettings left, VoiceSettings right)
     {
-        return !(b == x);
+        return !(left == right);
     }
 }
 
