@@ -134,10 +134,10 @@ public class SpeakerWebSocketServer
 
         try
         {
-            JObject obj = JObject.Parse(json);
+            JObject message = JObject.Parse(json);
 
-            bool hasRequest = obj.ContainsKey(Module.s<string>(1490218798)) && obj[Module.r<string>(-1138106081)].Type == JTokenType.String;
-            bool hasId = obj.ContainsKey(Module.q<string>(-1400746950)) && obj[Module.s<string>(2075375929)].Type == JTokenType.String;
+            bool hasRequest = message.ContainsKey(Module.s<string>(1490218798)) && message[Module.r<string>(-1138106081)].Type == JTokenType.String;
+            bool hasId = message.ContainsKey(Module.q<string>(-1400746950)) && message[Module.s<string>(2075375929)].Type == JTokenType.String;
 
             if (!(hasRequest & hasId))
             {
@@ -145,7 +145,7 @@ public class SpeakerWebSocketServer
                 return;
             }
 
-            var envelope = new ClientMessage(sender, obj);
+            var envelope = new ClientMessage(sender, message);
             channel.Writer.TryWrite(envelope);
         }
         catch (JsonReaderException)
