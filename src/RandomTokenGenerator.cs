@@ -73,12 +73,12 @@ public class UdpDiscoveryListener
             // re-arming the loop.
             return;
         }
-        var s = Encoding.UTF8.GetString(receiveBytes);
-        if (!string.IsNullOrEmpty(s))
+        var text = Encoding.UTF8.GetString(receiveBytes);
+        if (!string.IsNullOrEmpty(text))
         {
             try
             {
-                var json = Newtonsoft.Json.Linq.JObject.Parse(s);
+                var json = Newtonsoft.Json.Linq.JObject.Parse(text);
                 if (json.ContainsKey(Module.s<string>(-211745112)))
                 {
                     MessageReceived?.Invoke(this, new DiscoveryMessageEventArgs {PayloadText = (string)json[Module.r<string>(-785942123)], PayloadJson = json });
