@@ -16,11 +16,11 @@ public class BotSettings : INotifyPropertyChanged
 	public event PropertyChangedEventHandler PropertyChanged;
 
 	[JsonIgnore]
-	private static string DataFile => ZipExporter.GetDataPath("Settings.json");
+	private static string DataFile => AppPaths.GetDataPath("Settings.json");
 	[JsonIgnore]
-	private static string WorkingFile => ZipExporter.GetDataPath("Settings.json.working");
+	private static string WorkingFile => AppPaths.GetDataPath("Settings.json.working");
 	[JsonIgnore]
-	private static string BackupFile => ZipExporter.GetDataPath("Settings.json.backup");
+	private static string BackupFile => AppPaths.GetDataPath("Settings.json.backup");
 
 	[JsonIgnore]
 	private static bool _initialized = false;
@@ -352,7 +352,7 @@ public class BotSettings : INotifyPropertyChanged
 	public ChannelPointSettings channelPoints = new ChannelPointSettings();
 
 	[JsonProperty("customCommands")]
-	public UserModel customCommands = new UserModel();
+	public CustomCommandSettings customCommands = new CustomCommandSettings();
 
 	[JsonProperty("defaultVoice")]
 	public Guid? DefaultVoice
@@ -397,15 +397,15 @@ public class BotSettings : INotifyPropertyChanged
 	}
 
 	[JsonProperty("ignoredVoicesProfiles")]
-	public ObservableCollection<VoiceProfile2> ignoredVoicesProfiles =
-		new ObservableCollection<VoiceProfile2>();
+	public ObservableCollection<IgnoreProfile> ignoredVoicesProfiles =
+		new ObservableCollection<IgnoreProfile>();
 
 	[JsonProperty("textToSpeech")]
 	public TextToSpeechSettings textToSpeech = new TextToSpeechSettings();
 
 	[JsonProperty("replacements")]
-	public ObservableCollection<FilterRule> replacements =
-		new ObservableCollection<FilterRule>();
+	public ObservableCollection<ReplacementRule> replacements =
+		new ObservableCollection<ReplacementRule>();
 
 	[JsonProperty("streamlabs")]
 	public StreamlabsSettings streamlabs = new StreamlabsSettings();
@@ -458,7 +458,7 @@ public class BotSettings : INotifyPropertyChanged
 				// truncates the real settings file.
 				using (var file = new StreamWriter(WorkingFile, false))
 				{
-					ConfigStore.SaveSerializer.Serialize(file, this);
+					FileSerializers.SaveSerializer.Serialize(file, this);
 					file.Flush();
 				}
 				// On a first save there is nothing to replace, so the working file is simply moved
@@ -549,7 +549,7 @@ public class BotSettings : INotifyPropertyChanged
 
 		// A null entry yields a null profile id, so an unset voice stays unset. This relies on
 		// repository being opened, which only happens in the V2 step.
-		Guid? CreateVoiceProfile(string name, SpeechMarker voiceEntry)
+		Guid? CreateVoiceProfile(string name, VoiceSettings voiceEntry)
 		{
 			if (voiceEntry == null)
 				return null;
@@ -573,7 +573,7 @@ public class BotSettings : INotifyPropertyChanged
 			// Both keys are enumerated below once either one is present.
 			if (settings.ContainsKey("ignoredVoices") || settings.ContainsKey("ignoredUsers"))
 			{
-				var ignoredProfile = new VoiceProfile2();
+				var ignoredProfile = new IgnoreProfile();
 				ignoredProfile.Id = Guid.NewGuid();
 				ignoredProfile.Name = "Global";
 				foreach (var ignoredVoice in settings["ignoredVoices"] ?? new JArray())
@@ -600,24 +600,24 @@ public class BotSettings : INotifyPropertyChanged
 			// Each stored voice object becomes a profile in the repository, and the JSON then
 			// holds only that profile's Guid, or null. The names, such as "Reward {name}", keep
 			// profiles from different sources apart.
-			var defaultVoice = settings["defaultVoice"].ToObject<SpeechMarker>();
+			var defaultVoice = settings["defaultVoice"].ToObject<VoiceSettings>();
 			settings["defaultVoice"] = CreateVoiceProfile("Default", defaultVoice);
-			var highlightVoice = settings["highlightVoice"].ToObject<SpeechMarker>();
+			var highlightVoice = settings["highlightVoice"].ToObject<VoiceSettings>();
 			settings["highlightVoice"] = CreateVoiceProfile("Highlight", highlightVoice);
 
 			foreach (var reward in settings["channelPoints"]["rewards"])
 			{
-				var rewardVoice = reward["voice"].ToObject<SpeechMarker>();
+				var rewardVoice = reward["voice"].ToObject<VoiceSettings>();
 				reward["voice"] = CreateVoiceProfile(string.Format("Reward {0}", reward["name"]), rewardVoice);
 			}
 
 			var eventSettings = settings["events"];
-			var eventVoice = eventSettings["voice"].ToObject<SpeechMarker>();
+			var eventVoice = eventSettings["voice"].ToObject<VoiceSettings>();
 			eventSettings["voice"] = CreateVoiceProfile("Events", eventVoice);
 
 			foreach (var command in settings["customCommands"]["commands"])
 			{
-				var commandVoice = command["voice"].ToObject<SpeechMarker>();
+				var commandVoice = command["voice"].ToObject<VoiceSettings>();
 				command["voice"] = CreateVoiceProfile(string.Format("Command {0}", command["name"]), commandVoice);
 			}
 
@@ -636,9 +636,9 @@ public class BotSettings : INotifyPropertyChanged
 			// Each account's login object, found under the key on the right, is saved in the token
 			// store under the fixed Guid on the left. Keys that are absent or not objects are
 			// skipped.
-			accounts[KnownGuids.FirstKey] = "broadcaster";
-			accounts[KnownGuids.SecondKey] = "bot";
-			accounts[KnownGuids.FourthKey] = "integration";
+			accounts[KnownGuids.BroadcasterKey] = "broadcaster";
+			accounts[KnownGuids.BotKey] = "bot";
+			accounts[KnownGuids.IntegrationKey] = "integration";
 			foreach (var account in accounts)
 				if (settings.TryGetValue(account.Value, out var accountToken) && accountToken.Type == JTokenType.Object)
 				{
@@ -652,7 +652,7 @@ public class BotSettings : INotifyPropertyChanged
 			if (settings.TryGetValue("streamlabs", out var streamlabsToken) && streamlabsToken.Type == JTokenType.Object)
 			{
 				var streamlabsRefresh = ((JObject)streamlabsToken).Value<string>("refreshToken");
-				tokenStore.UpdateRefreshToken(KnownGuids.ThirdKey, streamlabsRefresh);
+				tokenStore.UpdateRefreshToken(KnownGuids.StreamlabsKey, streamlabsRefresh);
 			}
 			tokenStore.Dispose();
 			// Only the "bot" key is deleted here. The other login keys remain in the JSON.

@@ -29,7 +29,7 @@ public partial class ConnectionHandler
     /// <summary>
     /// Subscribers receive the record the cache returns, not the argument that was passed in.
     /// </summary>
-    private ViewerInfo2 PublishViewer(ConfigSource user)
+    private Viewer PublishViewer(TwitchUser user)
     {
         var viewer = cache.UpsertViewer(user);
         viewerChanged?.Invoke(this, viewer);
@@ -39,7 +39,7 @@ public partial class ConnectionHandler
     /// <summary>
     /// The handler gets the cache's returned record, and only after the cache has updated it.
     /// </summary>
-    private ViewerInfo2 MarkViewerAbsent(ViewerInfo2 viewer)
+    private Viewer MarkViewerAbsent(Viewer viewer)
     {
         var absent = cache.MarkViewerAbsent(viewer);
         viewerChanged?.Invoke(this, absent);
@@ -49,7 +49,7 @@ public partial class ConnectionHandler
     /// <summary>
     /// Returns null and notifies no one when no cached viewer has this display name.
     /// </summary>
-    private ViewerInfo2 SetViewerRole(string user, ViewerRole role)
+    private Viewer SetViewerRole(string user, ViewerRole role)
     {
         var viewer = cache.FindViewerByDisplayName(user);
         
@@ -62,32 +62,32 @@ public partial class ConnectionHandler
         return MarkViewerAbsent(viewer);
     }
 
-    private Task<List<ConfigSource>> GetChattersAsync() => 
+    private Task<List<TwitchUser>> GetChattersAsync() => 
         FetchChattersAsync(api, Account);
 
-    private Task<CacheItemArgs> GetAccountAsync() => FetchAccountAsync(api);
+    private Task<TwitchAccount> GetAccountAsync() => FetchAccountAsync(api);
     
-    private Task<List<ConfigSource>> FindBroadcasterAsync() => 
+    private Task<List<TwitchUser>> FindBroadcasterAsync() => 
         FindUserAsync(api, Account.UserLogin());
 
-    private void MarkSubscribed(ConfigSource user) => subscriberIds.Add(user.UserId);
+    private void MarkSubscribed(TwitchUser user) => subscriberIds.Add(user.UserId);
 
-    private Task<IEnumerable<ConfigSource>> GetVipsAsync() => 
+    private Task<IEnumerable<TwitchUser>> GetVipsAsync() => 
         FetchVipsAsync(api, Account.UserLogin());
 
-    private Task<IEnumerable<ConfigSource>> GetModeratorsAsync() => 
+    private Task<IEnumerable<TwitchUser>> GetModeratorsAsync() => 
         FetchModeratorsAsync(api, Account.UserLogin());
 
-    private Task<List<ConfigSource>> QueryViewersAsync() =>
+    private Task<List<TwitchUser>> QueryViewersAsync() =>
         FetchChattersAsync(api, Account);
 
-    private Task<Dictionary<string, CachedValue>> GetBannedAsync() =>
+    private Task<Dictionary<string, BanEntry>> GetBannedAsync() =>
         FetchBannedAsync(api, Account.UserLogin());
 
-    private Task<List<ChannelResponse>> GetManageableRewardsAsync() =>
+    private Task<List<CustomReward>> GetManageableRewardsAsync() =>
          FetchRewardsAsync(api, Account.UserLogin(), true);
 
-    private bool IsIgnoredVoice(VoiceProfile2 b) =>
+    private bool IsIgnoredVoice(IgnoreProfile b) =>
         b.Id == settings.IgnoredVoicesProfile;
 
     private bool IsNotAllowedEmote(Emote a) =>

@@ -13,7 +13,7 @@ public partial class ConnectionHandler
 {
 	private partial struct KeepAliveStateMachine
 	{
-		internal static DateTime GetTimestamp(CachedValue value)
+		internal static DateTime GetTimestamp(BanEntry value)
 		{
 			return value.Timestamp;
 		}
@@ -43,17 +43,17 @@ public partial class ConnectionHandler
 
 		public ConnectionHandler owner;
 
-		private ConfiguredTaskAwaitable<List<ChannelResponse>>.ConfiguredTaskAwaiter awaiter;
+		private ConfiguredTaskAwaitable<List<CustomReward>>.ConfiguredTaskAwaiter awaiter;
 
 		void IAsyncStateMachine.MoveNext()
 		{
-			List<ChannelResponse> rewards;
-			ConfiguredTaskAwaitable<List<ChannelResponse>>.ConfiguredTaskAwaiter rewardsAwaiter;
+			List<CustomReward> rewards;
+			ConfiguredTaskAwaitable<List<CustomReward>>.ConfiguredTaskAwaiter rewardsAwaiter;
 			IdMatcher matcher;
-			Character reward;
+			ChannelPointReward reward;
 			int num = state;
 			ConnectionHandler handler = owner;
-			List<ChannelResponse>.Enumerator enumerator;
+			List<CustomReward>.Enumerator enumerator;
 			try
 			{
 				if (num != 0)
@@ -61,7 +61,7 @@ public partial class ConnectionHandler
 					// The fetch goes through ExecuteAsync and ConfigureAwait(false), so the rest
 					// of the merge and the event handlers may run off the UI thread; UI
 					// subscribers must marshal themselves.
-					rewardsAwaiter = handler.ExecuteAsync<List<ChannelResponse>>(handler.GetManageableRewardsAsync).ConfigureAwait(continueOnCapturedContext: false).GetAwaiter();
+					rewardsAwaiter = handler.ExecuteAsync<List<CustomReward>>(handler.GetManageableRewardsAsync).ConfigureAwait(continueOnCapturedContext: false).GetAwaiter();
 					if (!rewardsAwaiter.IsCompleted)
 					{
 						// State 0 marks "suspended on the fetch"; on resume the awaiter field is
@@ -75,7 +75,7 @@ public partial class ConnectionHandler
 				else
 				{
 					rewardsAwaiter = awaiter;
-					awaiter = default(ConfiguredTaskAwaitable<List<ChannelResponse>>.ConfiguredTaskAwaiter);
+					awaiter = default(ConfiguredTaskAwaitable<List<CustomReward>>.ConfiguredTaskAwaiter);
 					num = (state = -1);
 				}
 				rewards = rewardsAwaiter.GetResult();
@@ -102,7 +102,7 @@ public partial class ConnectionHandler
 								reward.UserInput = GetUserInput(matcher.Target);
 								// UserInputChanged fires for every matched reward, whether or not
 								// any field actually changed.
-								EventHandler<Character> eventHandler = handler.UserInputChanged;
+								EventHandler<ChannelPointReward> eventHandler = handler.UserInputChanged;
 								eventHandler?.Invoke(handler, reward);
 							}
 							else
@@ -110,7 +110,7 @@ public partial class ConnectionHandler
 								// New rewards start with no voice (Guid.Empty) and neither ignored
 								// nor reading their input aloud, so the user has to configure
 								// them.
-								reward = new Character
+								reward = new ChannelPointReward
 								{
 									Id = GetId(matcher.Target),
 									Name = GetName(matcher.Target),
@@ -121,7 +121,7 @@ public partial class ConnectionHandler
 									Voice = Guid.Empty
 								};
 								handler.settings.channelPoints.Rewards.Add(reward);
-								EventHandler<Character> eventHandler = handler.RewardAdded;
+								EventHandler<ChannelPointReward> eventHandler = handler.RewardAdded;
 								eventHandler?.Invoke(handler, reward);
 							}
 						}
@@ -152,22 +152,22 @@ public partial class ConnectionHandler
 			builder.SetStateMachine(stateMachine);
 		}
 
-		internal static string GetId(ChannelResponse response)
+		internal static string GetId(CustomReward response)
 		{
 			return response.Id;
 		}
 
-		internal static string GetName(ChannelResponse response)
+		internal static string GetName(CustomReward response)
 		{
 			return response.Name;
 		}
 
-		internal static int GetCost(ChannelResponse response)
+		internal static int GetCost(CustomReward response)
 		{
 			return response.Cost;
 		}
 
-		internal static bool GetUserInput(ChannelResponse response)
+		internal static bool GetUserInput(CustomReward response)
 		{
 			return response.UserInput;
 		}
@@ -311,7 +311,7 @@ public partial class ConnectionHandler
 			return string.Format(format, arg0, arg1, arg2);
 		}
 
-		internal static Task SendTextAsync(ChatClient2 client, string message)
+		internal static Task SendTextAsync(TwitchChatClient client, string message)
 		{
 			return client.SendAsync(message);
 		}

@@ -25,7 +25,7 @@ public partial class ConnectionHandler
 		cooldown.request = request;
 		// The cooldown is recorded even when StopAndSkipOnTimeout is off; only the speech-stopping
 		// step below depends on that setting.
-		ViewerInfo2 viewer = this.cache.TimeoutViewerByName(GetTargetLogin(cooldown.request));
+		Viewer viewer = this.cache.TimeoutViewerByName(GetTargetLogin(cooldown.request));
 		if (viewer != null)
 		{
 			// AddOrUpdate keeps one expiry per viewer id; a repeat timeout replaces the stored
@@ -49,7 +49,7 @@ public partial class ConnectionHandler
 	{
 	}
 
-	private string GetDisplayName(ViewerInfo2 viewer)
+	private string GetDisplayName(Viewer viewer)
 	{
 		string text = viewer.Display;
 		// The nickname is used only when one is set and swapping is enabled; otherwise the display
@@ -65,7 +65,7 @@ public partial class ConnectionHandler
 	/// Roles are checked in order and the first allowed match wins; a viewer matching no allowed
 	/// role still passes if plain viewers are permitted.
 	/// </summary>
-	private bool HasPermission(ViewerInfo2 viewer)
+	private bool HasPermission(Viewer viewer)
 	{
 		if (viewer.Role == ViewerRole.Broadcaster && HasRole(settings.customCommands.Permissions, UserRole.Broadcaster))
 		{

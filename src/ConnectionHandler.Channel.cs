@@ -25,7 +25,7 @@ public partial class ConnectionHandler
 
     private void OnChannelConnected(object sender, EventArgs e) => OnConnected(sender, e);
 
-    private void OnChannelRewardRemoved(object sender, RewardRemoval removal) => OnRewardRemoved(removal);
+    private void OnChannelRewardRemoved(object sender, RewardRemovedEvent removal) => OnRewardRemoved(removal);
 
     private void OnBanRequested(object sender, BanRequest request) => OnUserBanned(sender, request);
 
@@ -46,23 +46,23 @@ public partial class ConnectionHandler
         public int State;
         public AsyncVoidMethodBuilder Builder;
         public ConnectionHandler Owner;
-        public RedemptionContext Redemption;
+        public RedemptionAddedEvent Redemption;
         private RedemptionLookup context;
-        private ViewerInfo2 viewer;
+        private Viewer viewer;
         private string spokenName;
-        private ConfiguredTaskAwaitable<ViewerInfo2>.ConfiguredTaskAwaiter viewerLookupAwaiter;
-        private ConfiguredTaskAwaitable<ChannelResponse>.ConfiguredTaskAwaiter responseAwaiter;
+        private ConfiguredTaskAwaitable<Viewer>.ConfiguredTaskAwaiter viewerLookupAwaiter;
+        private ConfiguredTaskAwaitable<CustomReward>.ConfiguredTaskAwaiter responseAwaiter;
     }
 
     private sealed class RedemptionLookup
     {
         public ConnectionHandler owner;
-        public RedemptionContext redemption;
+        public RedemptionAddedEvent redemption;
 
-        public bool IsSameReward(Character reward) => reward.Id == GetRewardId(GetReward(redemption));
+        public bool IsSameReward(ChannelPointReward reward) => reward.Id == GetRewardId(GetReward(redemption));
 
         /// <summary>The redeemed reward as the channel lists it.</summary>
-        public async Task<ChannelResponse> FetchRewardAsync()
+        public async Task<CustomReward> FetchRewardAsync()
         {
             return (await owner.api.GetRewardsAsync(owner.Account.Login, false, GetRewardId(GetReward(redemption))).ConfigureAwait(false)).FirstOrDefault();
         }
@@ -70,16 +70,16 @@ public partial class ConnectionHandler
 
     private sealed class RemovedRewardMatcher
     {
-        public RewardRemoval removal;
+        public RewardRemovedEvent removal;
 
-        public bool Matches(Character reward) => reward.Id == removal.GetId();
+        public bool Matches(ChannelPointReward reward) => reward.Id == removal.GetId();
     }
 
     private sealed class UpdatedRewardMatcher
     {
-        public RedemptionSource source;
+        public RewardUpdatedEvent source;
 
-        public bool Matches(Character reward) => reward.Id == source.GetId();
+        public bool Matches(ChannelPointReward reward) => reward.Id == source.GetId();
     }
 
     /// <summary>A timeout's cooldown: a repeat timeout ends at its own duration from now.</summary>

@@ -35,32 +35,32 @@ public partial class ConnectionHandler
         await ConnectChatAsync().ConfigureAwait(false);
     }
 
-    private void OnChatMessage(object sender, AlertSink message) => HandleChatMessage(message);
+    private void OnChatMessage(object sender, ChatMessageEventArgs message) => HandleChatMessage(message);
 
-    private void OnChatCheer(object sender, AlertSink message) => HandleChatMessage(message);
+    private void OnChatCheer(object sender, ChatMessageEventArgs message) => HandleChatMessage(message);
 
     private void OnMembersJoined(object sender, List<ChannelMember> members) => UpdateJoinedViewers(members);
 
     private void OnMembersLeft(object sender, List<ChannelMember> members) => UpdateLeftViewers(members);
 
-    private void OnChatRaid(object sender, MessageEvent raid) => OnRaid(raid);
+    private void OnChatRaid(object sender, RaidNotice raid) => OnRaid(raid);
 
-    private void OnChatSubscription(object sender, ChatEventSource sub) => OnSubscription(sub);
+    private void OnChatSubscription(object sender, SubNotice sub) => OnSubscription(sub);
 
-    private void OnChatResubscription(object sender, HostEvent resub) => OnResubscribe(resub);
+    private void OnChatResubscription(object sender, ResubNotice resub) => OnResubscribe(resub);
 
-    private void OnChatGiftSubscription(object sender, ChatEvent gift) => SpeakGiftSubscription(gift);
+    private void OnChatGiftSubscription(object sender, SubGiftNotice gift) => SpeakGiftSubscription(gift);
 
-    private void OnChatGiftBomb(object sender, CheerEvent bomb) => OnGiftBomb(bomb);
+    private void OnChatGiftBomb(object sender, GiftBombNotice bomb) => OnGiftBomb(bomb);
 
-    private static ChatContext GetContext(AlertSink alert) => alert._KmDedscD2d2MTIqRMMaWDLOdgGS();
-    private static int GetBits(ChatContext message) => message.Bits;
-    private static string GetMessageText(ChatContext message) => message.Message;
-    private static List<Emote> GetEmotes(ChatContext message) => message.Emotes;
-    private static List<BannedWord> GetCheerEmotes(ChatContext message) => message.CheerEmotes;
-    private static bool IsAnonymous(ChatContext message) => message._suSLeid7dYuKUov3HFGxBQnKwjl();
-    private static bool IsAction(ChatContext message) => message.IsAction;
-    private static bool IsHighlighted(ChatContext message) => message.IsHighlighted;
+    private static ChatMessage GetContext(ChatMessageEventArgs alert) => alert.GetChatMessage();
+    private static int GetBits(ChatMessage message) => message.Bits;
+    private static string GetMessageText(ChatMessage message) => message.Message;
+    private static List<Emote> GetEmotes(ChatMessage message) => message.Emotes;
+    private static List<CheerEmote> GetCheerEmotes(ChatMessage message) => message.CheerEmotes;
+    private static bool IsAnonymous(ChatMessage message) => message.IsAnonymousCheer();
+    private static bool IsAction(ChatMessage message) => message.IsAction;
+    private static bool IsHighlighted(ChatMessage message) => message.IsHighlighted;
 }
 
 /// <summary>A subscription plan as it is spoken: Prime, or Tier 1 to 3 for 1000, 2000 and 3000.</summary>

@@ -42,22 +42,22 @@ public partial class ConnectionHandler
   /// </summary>
   private async void SubscribeChannelEvents()
   {
-    List<MessageItem> subscriptions = new List<MessageItem>();
+    List<EventSubSubscription> subscriptions = new List<EventSubSubscription>();
     string broadcasterId = account.UserId.ToString();
 
     // Every subscription is for the same broadcaster id, which is read only once.
-    subscriptions.Add(new KeywordItem(broadcasterId));
-    subscriptions.Add(new PhraseItem(broadcasterId));
-    subscriptions.Add(new PrefixItem(broadcasterId));
-    subscriptions.Add(new SuffixItem(broadcasterId));
-    subscriptions.Add(new EmoteItem(broadcasterId));
-    subscriptions.Add(new MentionItem(broadcasterId));
-    subscriptions.Add(new LinkItem(broadcasterId));
-    subscriptions.Add(new CommandItem(broadcasterId));
+    subscriptions.Add(new FollowSubscription(broadcasterId));
+    subscriptions.Add(new RewardAddSubscription(broadcasterId));
+    subscriptions.Add(new RewardUpdateSubscription(broadcasterId));
+    subscriptions.Add(new RewardRemoveSubscription(broadcasterId));
+    subscriptions.Add(new RedemptionAddSubscription(broadcasterId));
+    subscriptions.Add(new HypeTrainBeginSubscription(broadcasterId));
+    subscriptions.Add(new HypeTrainProgressSubscription(broadcasterId));
+    subscriptions.Add(new HypeTrainEndSubscription(broadcasterId));
 
     // The subscriptions are made before the keepalive watch starts.
-    await channel.ProcessItemsAsync(subscriptions);
-    await channel.StartProcessing();
+    await channel.SubscribeAsync(subscriptions);
+    await channel.StartKeepaliveWatch();
   }
 
   /// <summary>
@@ -70,7 +70,7 @@ public partial class ConnectionHandler
       return;
     }
 
-    ViewerInfo2 viewer = await GetViewerAsync(contribution.GetUserId(), contribution.GetLogin(), contribution.GetUserName(), ViewerRole.Viewer, null).ConfigureAwait(false);
+    Viewer viewer = await GetViewerAsync(contribution.GetUserId(), contribution.GetLogin(), contribution.GetUserName(), ViewerRole.Viewer, null).ConfigureAwait(false);
 
     RaiseMessageReceived(Module.p<string>(1162081682), string.Format(Module.p<string>(509838647), contribution.GetDescription(), contribution.GetUserName(), contribution.GetAmount()));
 
@@ -99,7 +99,7 @@ public partial class ConnectionHandler
       return;
     }
 
-    SpeechMarker voice = profile.GetRandomVoice();
+    VoiceSettings voice = profile.GetRandomVoice();
     if (voice == null)
     {
       return;

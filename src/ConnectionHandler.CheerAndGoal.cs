@@ -18,12 +18,12 @@ public partial class ConnectionHandler
 		stateMachine.Builder.Start(ref stateMachine);
 	}
 
-	private void OnChannelRewardAdded(object sender, RewardSelection e)
+	private void OnChannelRewardAdded(object sender, RewardAddedEvent e)
 	{
 		OnRewardAdded(e);
 	}
 
-	private void OnChannelRedemption(object sender, RedemptionContext e)
+	private void OnChannelRedemption(object sender, RedemptionAddedEvent e)
 	{
 		RedemptionStateMachine stateMachine = default(RedemptionStateMachine);
 		stateMachine.Builder = AsyncVoidMethodBuilder.Create();
@@ -38,7 +38,7 @@ public partial class ConnectionHandler
 	/// the first one that fails. The amount is read again from alert each time it is needed.
 	/// </summary>
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void SpeakCheer(ViewerInfo2 viewer, AlertSink alert)
+	private void SpeakCheer(Viewer viewer, ChatMessageEventArgs alert)
 	{
 		if (!settings.Enabled)
 		{
@@ -137,7 +137,7 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		SpeechMarker voice = profile.GetRandomVoice();
+		VoiceSettings voice = profile.GetRandomVoice();
 		if (voice == null)
 		{
 			return;
@@ -163,17 +163,17 @@ public partial class ConnectionHandler
 		}
 	}
 
-	private void OnChannelHypeTrainBegin(object sender, AlertData e)
+	private void OnChannelHypeTrainBegin(object sender, HypeTrainBeginEvent e)
 	{
 		OnHypeTrainStarted(e);
 	}
 
-	private void OnChannelHypeTrainProgress(object sender, ChatContext2 e)
+	private void OnChannelHypeTrainProgress(object sender, HypeTrainProgressEvent e)
 	{
 		OnHypeTrainProgress(e);
 	}
 
-	private void OnChannelHypeTrainEnd(object sender, AlertRequest e)
+	private void OnChannelHypeTrainEnd(object sender, HypeTrainEndEvent e)
 	{
 		OnHypeTrainEnded(e);
 	}
@@ -220,7 +220,7 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		SpeechMarker voice = profile.GetRandomVoice();
+		VoiceSettings voice = profile.GetRandomVoice();
 		if (voice == null)
 		{
 			return;

@@ -137,7 +137,7 @@ public partial class ConnectionHandler
 			component.Dispose();
 		}
 
-		internal static bool IsReady(ChatClient2 chat)
+		internal static bool IsReady(TwitchChatClient chat)
 		{
 			return chat.IsReady();
 		}
@@ -152,9 +152,9 @@ public partial class ConnectionHandler
 			return pubSub.IsRunning();
 		}
 
-		internal static bool IsPaused(IPauseState channel)
+		internal static bool IsPaused(TwitchEventSubClient channel)
 		{
-			return channel.IsPaused();
+			return channel.IsConnectedOrDropped();
 		}
 	}
 

@@ -37,7 +37,7 @@ public partial class ConnectionHandler {
     private readonly ConcurrentDictionary<string, DateTime> timeoutEnds = new ConcurrentDictionary<string, DateTime>();
     private readonly System.Timers.Timer purgeTimer = new System.Timers.Timer();
     private readonly HashSet<string> announcedFollowers = new HashSet<string>();
-    private readonly ConcurrentDictionary<string, ViewerInfo2> hypeTrainContributors = new ConcurrentDictionary<string, ViewerInfo2>();
+    private readonly ConcurrentDictionary<string, Viewer> hypeTrainContributors = new ConcurrentDictionary<string, Viewer>();
     /// <summary>
     /// Lock object for the plain collections below, which are not thread-safe on their own.
     /// </summary>
@@ -45,24 +45,24 @@ public partial class ConnectionHandler {
     private readonly Dictionary<string, DateTime> lastSpokeTimes = new Dictionary<string, DateTime>();
     private string lastSpokerId = string.Empty;
 
-    public event EventHandler<Character> Connected {
+    public event EventHandler<ChannelPointReward> Connected {
         add {
             // Lock-free add: the combined delegate is written only if the field still holds the
             // value read; if another thread changed it in between, the loop retries with the newer
             // value, so concurrent subscribers are not lost.
-            EventHandler<Character> current = connected, previous;
+            EventHandler<ChannelPointReward> current = connected, previous;
             do {
                 previous = current;
-                current = Interlocked.CompareExchange(ref connected, (EventHandler<Character>)Delegate.Combine(previous, value), previous);
+                current = Interlocked.CompareExchange(ref connected, (EventHandler<ChannelPointReward>)Delegate.Combine(previous, value), previous);
             } while (current != previous);
         }
         remove {
             // Same compare-and-swap retry as add, so a concurrent subscribe or unsubscribe is not
             // overwritten.
-            EventHandler<Character> current = connected, previous;
+            EventHandler<ChannelPointReward> current = connected, previous;
             do {
                 previous = current;
-                current = Interlocked.CompareExchange(ref connected, (EventHandler<Character>)Delegate.Remove(previous, value), previous);
+                current = Interlocked.CompareExchange(ref connected, (EventHandler<ChannelPointReward>)Delegate.Remove(previous, value), previous);
             } while (current != previous);
         }
     }
@@ -84,19 +84,19 @@ public partial class ConnectionHandler {
         }
     }
 
-    public event EventHandler<CacheSession> SessionReceived {
+    public event EventHandler<TwitchSession> SessionReceived {
         add {
-            EventHandler<CacheSession> current = sessionReceived, previous;
+            EventHandler<TwitchSession> current = sessionReceived, previous;
             do {
                 previous = current;
-                current = Interlocked.CompareExchange(ref sessionReceived, (EventHandler<CacheSession>)Delegate.Combine(previous, value), previous);
+                current = Interlocked.CompareExchange(ref sessionReceived, (EventHandler<TwitchSession>)Delegate.Combine(previous, value), previous);
             } while (current != previous);
         }
         remove {
-            EventHandler<CacheSession> current = sessionReceived, previous;
+            EventHandler<TwitchSession> current = sessionReceived, previous;
             do {
                 previous = current;
-                current = Interlocked.CompareExchange(ref sessionReceived, (EventHandler<CacheSession>)Delegate.Remove(previous, value), previous);
+                current = Interlocked.CompareExchange(ref sessionReceived, (EventHandler<TwitchSession>)Delegate.Remove(previous, value), previous);
             } while (current != previous);
         }
     }
@@ -130,32 +130,32 @@ public partial class ConnectionHandler {
         SessionReceived += OnSessionReceived;
         discoveryListener.MessageReceived += OnDiscoveryMessage;
 
-        var options = new SocketOptions();
+        var options = new OAuthOptions();
         options.ApplicationName = Module.t<string>(1133777274);
         options.ApplicationVersion = Module.q<string>(799123942);
-        options.Endpoint = credentials.ClientId;
-        options.Token = credentials.ClientSecret;
+        options.ClientId = credentials.ClientId;
+        options.ClientSecret = credentials.ClientSecret;
         options.BaseAddress = Module.s<string>(1088766493);
         options.Scope = Module.r<string>(1919543785);
         options.RedirectUri = Module.q<string>(-301780776);
         options.ResponseType = Module.r<string>(-148645782);
         options.UserAgent = Module.s<string>(1872791003);
-        sessionFetcher = new Fetcher(options);
+        sessionFetcher = new TwitchOAuthClient(options);
 
         api = new ApiClient(credentials.ClientId);
-        chatClient = new ChatClient2(Module.s<string>(316186989), api);
+        chatClient = new TwitchChatClient(Module.s<string>(316186989), api);
         chatClient.Connected += OnChatConnected;
         chatClient.Closed += OnChatClosed;
-        chatClient.AlertReceived += OnChatMessage;
-        chatClient.GiftReceived += OnChatCheer;
+        chatClient.MessageReceived += OnChatMessage;
+        chatClient.CheerReceived += OnChatCheer;
         chatClient.MembersJoined += OnMembersJoined;
         chatClient.MembersLeft += OnMembersLeft;
-        chatClient.MessageEventReceived += OnChatRaid;
-        chatClient.SourceChanged += OnChatSubscription;
-        chatClient.HostReceived += OnChatResubscription;
-        chatClient.ChatEventReceived += OnChatGiftSubscription;
-        chatClient.CheerReceived += OnChatGiftBomb;
-        chatClient.ChatMessageReceived += OnChatMessageDeleted;
+        chatClient.RaidReceived += OnChatRaid;
+        chatClient.SubReceived += OnChatSubscription;
+        chatClient.ResubReceived += OnChatResubscription;
+        chatClient.SubGiftReceived += OnChatGiftSubscription;
+        chatClient.GiftBombReceived += OnChatGiftBomb;
+        chatClient.ChatCleared += OnChatMessageDeleted;
 
         connection = new ConnectionKeeper();
         connection.Connected += OnPubSubConnected;
@@ -166,18 +166,18 @@ public partial class ConnectionHandler {
         connection.BanRequested += OnBanRequested;
         connection.TimeoutRequested += OnTimeoutRequested;
 
-        channel = new IPauseState(api);
+        channel = new TwitchEventSubClient(api);
         channel.Connected += OnChannelConnected;
         channel.Closed += OnChannelClosed;
         channel.Started += OnChannelStarted;
-        channel.MessageReceived += OnChannelFollow;
-        channel.SubscriptionReceived += OnChannelRewardAdded;
-        channel.Deleted += OnChannelRewardUpdated;
-        channel.ChannelUpdated += OnChannelRewardRemoved;
-        channel.RaidReceived += OnChannelRedemption;
-        channel.BitsReceived += OnChannelHypeTrainBegin;
-        channel.GiftReceived += OnChannelHypeTrainProgress;
-        channel.HostReceived += OnChannelHypeTrainEnd;
+        channel.FollowReceived += OnChannelFollow;
+        channel.RewardAdded += OnChannelRewardAdded;
+        channel.RewardUpdated += OnChannelRewardUpdated;
+        channel.RewardRemoved += OnChannelRewardRemoved;
+        channel.RewardRedeemed += OnChannelRedemption;
+        channel.HypeTrainBegan += OnChannelHypeTrainBegin;
+        channel.HypeTrainProgressed += OnChannelHypeTrainProgress;
+        channel.HypeTrainEnded += OnChannelHypeTrainEnd;
 
         tokenRenewalTimer = new System.Timers.Timer();
         // Single-shot: it fires once per session and is rearmed only when the next session
@@ -205,11 +205,11 @@ public partial class ConnectionHandler {
         purgeTimer.Start();
     }
 
-    private void OnSessionReceived(object sender, CacheSession session) {
+    private void OnSessionReceived(object sender, TwitchSession session) {
         lastSessionTime = DateTime.Now;
         // The token is stored and handed to the API client before the renewal timer is rearmed, so
         // later calls use the new session.
-        tokenStore.SaveToken(KnownGuids.SecondKey, session);
+        tokenStore.SaveToken(KnownGuids.BotKey, session);
         api.SetAccessToken(session.AccessToken);
         // The handler is detached and the timer stopped before the interval changes, so a new
         // session replaces the pending renewal instead of adding a second Elapsed subscription.

@@ -178,7 +178,7 @@ public partial class ConnectionHandler
 	}
 
 	[AsyncStateMachine(typeof(RefreshEntryStateMachine))]
-	internal Task RequestAsync(ViewerInfo2 viewer, int expirySeconds)
+	internal Task RequestAsync(Viewer viewer, int expirySeconds)
 	{
 		RefreshEntryStateMachine stateMachine = default(RefreshEntryStateMachine);
 		stateMachine.Builder = AsyncTaskMethodBuilder.Create();
@@ -196,7 +196,7 @@ public partial class ConnectionHandler
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]
-	private void OnChatMessageDeleted(object sender, _J75Dww7L8mnm2koigCOJN2B7EAZ message)
+	private void OnChatMessageDeleted(object sender, ChatClear message)
 	{
 		// Deleted messages are ignored entirely unless the stop-and-skip setting is on; no viewer
 		// lookup happens in that case.
@@ -238,12 +238,12 @@ public partial class ConnectionHandler
 		}
 	}
 
-	private void OnChannelFollow(object sender, ViewerInfo info)
+	private void OnChannelFollow(object sender, EventSubUser info)
 	{
 		SpeakFollow(info);
 	}
 
-	private void OnChannelRewardUpdated(object sender, RedemptionSource source)
+	private void OnChannelRewardUpdated(object sender, RewardUpdatedEvent source)
 	{
 		OnRewardUpdated(source);
 	}

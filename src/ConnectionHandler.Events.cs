@@ -13,7 +13,7 @@ public partial class ConnectionHandler
         remove { RemoveHandler(ref messagePosted, value); }
     }
 
-    public event EventHandler<CacheItemArgs> SignedIn
+    public event EventHandler<TwitchAccount> SignedIn
     {
         add { AddHandler(ref signedIn, value); }
         remove { RemoveHandler(ref signedIn, value); }
@@ -81,7 +81,7 @@ public partial class ConnectionHandler
     {
         WriteLog("");
         activeSession = null;
-        tokenStore.DeleteToken(KnownGuids.SecondKey);
+        tokenStore.DeleteToken(KnownGuids.BotKey);
     }
 
     /// <summary>

@@ -10,34 +10,34 @@ public partial class ConnectionHandler
     private readonly RewardRedemptionStore redemptionStore;
     private readonly ProfileRepository profiles;
     private readonly SpeechEngine speechEngine;
-    private readonly ChatClient2 chatClient;
+    private readonly TwitchChatClient chatClient;
     private readonly ApiClient api;
     private readonly IPubSubConnection connection;
-    private readonly IPauseState channel;
+    private readonly TwitchEventSubClient channel;
     /// <summary>
     /// Not readonly, unlike the other timers, so this one can be reassigned after construction.
     /// </summary>
     private System.Timers.Timer keepAliveTimer2;
     private readonly System.Timers.Timer tokenRenewalTimer;
     private readonly UdpDiscoveryListener discoveryListener;
-    private CacheSession activeSession;
-    private readonly Fetcher sessionFetcher;
-    private CacheItemArgs account;
+    private TwitchSession activeSession;
+    private readonly TwitchOAuthClient sessionFetcher;
+    private TwitchAccount account;
 
     private EventHandler connectedHandler;
     private EventHandler disconnectedHandler;
     private EventHandler reconnectingHandler;
     private EventHandler<NoticeArgs> failedHandler;
-    private EventHandler<ViewerInfo2> viewerChanged;
-    private EventHandler<ViewerInfo2> dataReceivedHandler;
-    private EventHandler<Character> messageReceivedHandler;
-    private EventHandler<Character> messageSentHandler;
-    private EventHandler<Character> acknowledgedHandler;
+    private EventHandler<Viewer> viewerChanged;
+    private EventHandler<Viewer> dataReceivedHandler;
+    private EventHandler<ChannelPointReward> messageReceivedHandler;
+    private EventHandler<ChannelPointReward> messageSentHandler;
+    private EventHandler<ChannelPointReward> acknowledgedHandler;
     private EventHandler<Tuple<string, string>> messageLogged;
 
     private bool isChatConnected;
 
-    private EventHandler<CacheSession> connectionInfoHandler;
+    private EventHandler<TwitchSession> connectionInfoHandler;
     private EventHandler<string> messagePosted;
 
     /// <summary>
@@ -54,7 +54,7 @@ public partial class ConnectionHandler
 
     private bool isSignedIn;
 
-    private EventHandler<CacheItemArgs> signedIn;
+    private EventHandler<TwitchAccount> signedIn;
     private EventHandler chatConnected;
     private EventHandler chatConnecting;
     private EventHandler<ReconnectArgs> chatDisconnected;
@@ -97,7 +97,7 @@ public partial class ConnectionHandler
         get => channel != null && IsConnected(channel);
     }
 
-    public CacheItemArgs Account
+    public TwitchAccount Account
     {
         get => account;
         // Only this class may replace the account; callers can read it but not set it.
@@ -133,25 +133,25 @@ public partial class ConnectionHandler
         remove => failedHandler -= value;
     }
 
-    public event EventHandler<ViewerInfo2> ViewerChanged
+    public event EventHandler<Viewer> ViewerChanged
     {
         add => viewerChanged += value;
         remove => viewerChanged -= value;
     }
 
-    public event EventHandler<ViewerInfo2> DataReceived
+    public event EventHandler<Viewer> DataReceived
     {
         add => dataReceivedHandler += value;
         remove => dataReceivedHandler -= value;
     }
 
-    public event EventHandler<Character> MessageReceived
+    public event EventHandler<ChannelPointReward> MessageReceived
     {
         add => messageReceivedHandler += value;
         remove => messageReceivedHandler -= value;
     }
 
-    public event EventHandler<Character> MessageSent
+    public event EventHandler<ChannelPointReward> MessageSent
     {
         add => messageSentHandler += value;
         remove => messageSentHandler -= value;

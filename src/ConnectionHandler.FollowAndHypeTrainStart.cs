@@ -22,7 +22,7 @@ public partial class ConnectionHandler
     /// <param name="viewer">
     /// The user followed the channel.
     /// </param>
-    private async void SpeakFollow(ViewerInfo viewer)
+    private async void SpeakFollow(EventSubUser viewer)
     {
         // Disabled speaker or disabled follow alerts drop the event before the follower is
         // recorded, so a later follow can still be announced once alerts are on.
@@ -43,7 +43,7 @@ public partial class ConnectionHandler
         // The name is recorded before the lookup awaits, so a second follow event for the same
         // name arriving meanwhile is already skipped; if the lookup throws, the follower stays
         // marked and is never announced.
-        ViewerInfo2 follower = await GetViewerAsync(viewer.GetId(),
+        Viewer follower = await GetViewerAsync(viewer.GetId(),
                                                     viewer.GetLogin(),
                                                     viewer.GetDisplayName(),
                                                     ViewerRole.Viewer,
@@ -93,7 +93,7 @@ public partial class ConnectionHandler
     /// <param name="data">
     /// The hype train started info.
     /// </param>
-    private async void OnHypeTrainStarted(AlertData data)
+    private async void OnHypeTrainStarted(HypeTrainBeginEvent data)
     {
         if (!settings.Enabled)
             return;
@@ -101,9 +101,9 @@ public partial class ConnectionHandler
         if (!settings.events.HypeTrain)
             return;
 
-        ViewerInfo conductorProfile = data.GetProfile();
+        EventSubUser conductorProfile = data.GetLastContributor();
 
-        ViewerInfo2 conductor = await GetViewerAsync(conductorProfile.GetId(),
+        Viewer conductor = await GetViewerAsync(conductorProfile.GetId(),
                                                      conductorProfile.GetLogin(),
                                                      conductorProfile.GetDisplayName(),
                                                      ViewerRole.Viewer,
@@ -113,20 +113,20 @@ public partial class ConnectionHandler
         hypeTrainContributors.Clear();
         hypeTrainContributors.TryAdd(conductor.Id, conductor);
 
-        // Fraction of the level already complete, e.g. duration 30 over source length 120 gives
-        // 0.25; a zero source length yields Infinity or NaN rather than an exception, because this
+        // Fraction of the level already complete, e.g. progress 30 over goal 120 gives
+        // 0.25; a zero goal yields Infinity or NaN rather than an exception, because this
         // is double division.
-        hypeTrainProgress = (double)data.GetDuration() / data.GetSourceLength();
+        hypeTrainProgress = (double)data.GetProgress() / data.GetGoal();
 
         // Interlocked keeps the level write atomic for readers on other threads.
-        Interlocked.Exchange(ref hypeTrainLevel, data.GetAmount());
+        Interlocked.Exchange(ref hypeTrainLevel, data.GetLevel());
 
-        RaiseMessageReceived("", string.Format("", hypeTrainProgress, data.GetAmount()));
+        RaiseMessageReceived("", string.Format("", hypeTrainProgress, data.GetLevel()));
 
         if (!settings.events.Speak)
             return;
 
-        var level = new HypeTrainLevelPayload<int, string>(data.GetAmount(),
+        var level = new HypeTrainLevelPayload<int, string>(data.GetLevel(),
                                                hypeTrainProgress.ToString(""));
 
         string text = TemplateFormatter.Format(

@@ -5,7 +5,7 @@ using TwitchSpeaker.Enums;
 
 public partial class ConnectionHandler
 {
-    private async void SpeakGiftSubscription(ChatEvent chatEvent)
+    private async void SpeakGiftSubscription(SubGiftNotice chatEvent)
     {
         // The recipient is added before any settings check, so it is recorded even when alerts are
         // disabled or suppressed.
@@ -13,7 +13,7 @@ public partial class ConnectionHandler
 
         // The recipient lookup also runs before the settings checks, and recipient.Display is read
         // below without a null check.
-        ViewerInfo2 recipient = await GetViewerAsync(chatEvent.GetRecipientId(), chatEvent.GetRecipientLogin(),
+        Viewer recipient = await GetViewerAsync(chatEvent.GetRecipientId(), chatEvent.GetRecipientLogin(),
             chatEvent.GetRecipientDisplayName(), default(ViewerRole), null).ConfigureAwait(false);
 
         if (!settings.Enabled) return;
@@ -21,9 +21,9 @@ public partial class ConnectionHandler
         if (!settings.events.Subscriptions) return;
         if (chatEvent.IsSuppressed()) return;
 
-        string message = SpokenPlan.GetText(chatEvent.GetChatLog());
+        string message = SpokenPlan.GetText(chatEvent.GetPlan());
 
-        ViewerInfo2 gifter = null;
+        Viewer gifter = null;
         string gifterName;
         if (chatEvent.IsAnonymous())
             gifterName = Module.r<string>(1063490561);

@@ -11,8 +11,8 @@ using Twitch.Common.Enums;
 /// </summary>
 public partial class ConnectionHandler
 {
-    private EventHandler<Character> connected;
-    private EventHandler<CacheSession> sessionReceived;
+    private EventHandler<ChannelPointReward> connected;
+    private EventHandler<TwitchSession> sessionReceived;
     /// <summary>Set when a close is asked for, so the close handlers schedule no reconnect.</summary>
     private bool stopRequested;
     private bool pubSubStopRequested;
@@ -29,9 +29,9 @@ public partial class ConnectionHandler
     /// The viewer as the cache holds them, added or refreshed from what the event carries; the
     /// subscriber flag comes from the ids seen subscribed in chat.
     /// </summary>
-    private Task<ViewerInfo2> GetViewerAsync(string id, string login, string name, ViewerRole role = default(ViewerRole), object state = null)
+    private Task<Viewer> GetViewerAsync(string id, string login, string name, ViewerRole role = default(ViewerRole), object state = null)
     {
-        return Task.FromResult(cache.UpsertViewer(new ConfigSource { UserId = id, Login = login, DisplayName = name, Role = role, IsSubscribed = subscriberIds.Contains(id) }));
+        return Task.FromResult(cache.UpsertViewer(new TwitchUser { UserId = id, Login = login, DisplayName = name, Role = role, IsSubscribed = subscriberIds.Contains(id) }));
     }
 
     /// <summary>A dropped PubSub connection is retried when the PubSub reconnect timer fires (OnPubSubClosed).</summary>
@@ -77,18 +77,18 @@ public partial class ConnectionHandler
     private static void ListenToWhispers(IPubSubConnection pubSub, string id) => pubSub.ListenToWhispers(id);
     private static void ListenToModeratorActions(IPubSubConnection pubSub, string id) => pubSub.ListenToChatModeratorActions(id);
     private static void SendListen(IPubSubConnection pubSub, string token) => pubSub.SendListenRequest(token);
-    private static string GetViewerId(CacheItemArgs account) => account.UserId;
+    private static string GetViewerId(TwitchAccount account) => account.UserId;
     /// <summary>A chat member not yet known has only a login: Twitch is asked by that.</summary>
-    private static string GetViewerLogin(ViewerInfo2 viewer) => viewer.Name;
-    private static string GetAccessToken(CacheSession session) => session.AccessToken;
+    private static string GetViewerLogin(Viewer viewer) => viewer.Name;
+    private static string GetAccessToken(TwitchSession session) => session.AccessToken;
 
-    private static void SendChat(ChatClient2 chat, string text) => chat.SendAsync(text);
-    private static Task SendChatAsync(ChatClient2 chat, string text) => chat.SendAsync(text);
+    private static void SendChat(TwitchChatClient chat, string text) => chat.SendAsync(text);
+    private static Task SendChatAsync(TwitchChatClient chat, string text) => chat.SendAsync(text);
     private static void WaitFor(Task sending, int milliseconds) => sending.Wait(milliseconds);
     /// <summary>Send's unqueued branch: the PubSub connection takes no text (nothing calls Send).</summary>
     private static void SendToPubSub(IPubSubConnection pubSub, string text) => throw new NotSupportedException(text);
 
-    private static bool IsConnected(ChatClient2 chat) => chat.IsConnected();
+    private static bool IsConnected(TwitchChatClient chat) => chat.IsConnected();
     private static bool IsConnected(IPubSubConnection pubSub) => pubSub.IsConnected;
-    private static bool IsConnected(IPauseState events) => events.IsConnected();
+    private static bool IsConnected(TwitchEventSubClient events) => events.IsConnected();
 }

@@ -17,7 +17,7 @@ public partial class ConnectionHandler
         // ToList runs the sequence once, so the count that is logged and the set that is merged
         // come from the same items.
         var moderators =
-            (await ExecuteAsync<IEnumerable<ConfigSource>>(GetModeratorsAsync).ConfigureAwait(false)).ToList();
+            (await ExecuteAsync<IEnumerable<TwitchUser>>(GetModeratorsAsync).ConfigureAwait(false)).ToList();
         Serilog.Log.Information(
             $"{Account.GetDisplayName()} - Retrieved total {moderators.Count} messages.");
         RaiseMessageReceived("Messages",
@@ -25,10 +25,10 @@ public partial class ConnectionHandler
 
         // When the source is neither enabled nor stale, this stays empty and Merge gets only the
         // first set.
-        var vips = new List<ConfigSource>();
-        if (Account.IsReady() || Account.IsVisible())
+        var vips = new List<TwitchUser>();
+        if (Account.IsAffiliate() || Account.IsPartner())
         {
-            vips.AddRange(await ExecuteAsync<IEnumerable<ConfigSource>>(GetVipsAsync).ConfigureAwait(false));
+            vips.AddRange(await ExecuteAsync<IEnumerable<TwitchUser>>(GetVipsAsync).ConfigureAwait(false));
             Serilog.Log.Information(
                 $"{Account.GetDisplayName()} - Retrieved total {vips.Count} updated messages.");
             RaiseMessageReceived("Messages",
@@ -45,7 +45,7 @@ public partial class ConnectionHandler
     {
         Serilog.Log.Debug("Closing.");
         var tasks = new List<Task>();
-        if (Account.IsReady() || Account.IsVisible())
+        if (Account.IsAffiliate() || Account.IsPartner())
         {
             tasks.Add(FlushAsync());
         }

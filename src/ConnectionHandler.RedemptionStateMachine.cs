@@ -22,10 +22,10 @@ public partial class ConnectionHandler
             ConnectionHandler owner = Owner;
             try
             {
-                var viewerAwaiter = default(ConfiguredTaskAwaitable<ViewerInfo2>.ConfiguredTaskAwaiter);
-                var fetchAwaiter = default(ConfiguredTaskAwaitable<ChannelResponse>.ConfiguredTaskAwaiter);
+                var viewerAwaiter = default(ConfiguredTaskAwaitable<Viewer>.ConfiguredTaskAwaiter);
+                var fetchAwaiter = default(ConfiguredTaskAwaitable<CustomReward>.ConfiguredTaskAwaiter);
                 bool rewardFetched = false;
-                Character reward = null;
+                ChannelPointReward reward = null;
 
                 // Resuming after the viewer lookup: move the stored awaiter back into the local
                 // and clear the field so the completed task is not held, then fall through to
@@ -33,7 +33,7 @@ public partial class ConnectionHandler
                 if (state == 0)
                 {
                     viewerAwaiter = viewerLookupAwaiter;
-                    viewerLookupAwaiter = default(ConfiguredTaskAwaitable<ViewerInfo2>.ConfiguredTaskAwaiter);
+                    viewerLookupAwaiter = default(ConfiguredTaskAwaitable<Viewer>.ConfiguredTaskAwaiter);
                     State = state = -1;
                 }
                 else if (state == 1)
@@ -42,7 +42,7 @@ public partial class ConnectionHandler
                     // skipped and the code goes straight to building the new reward from the
                     // response.
                     fetchAwaiter = responseAwaiter;
-                    responseAwaiter = default(ConfiguredTaskAwaitable<ChannelResponse>.ConfiguredTaskAwaiter);
+                    responseAwaiter = default(ConfiguredTaskAwaitable<CustomReward>.ConfiguredTaskAwaiter);
                     State = state = -1;
                     rewardFetched = true;
                 }
@@ -98,7 +98,7 @@ public partial class ConnectionHandler
                         // reward that is already known never causes a fetch.
                         if (reward == null)
                         {
-                            fetchAwaiter = owner.ExecuteAsync<ChannelResponse>(context.FetchRewardAsync)
+                            fetchAwaiter = owner.ExecuteAsync<CustomReward>(context.FetchRewardAsync)
                                 .ConfigureAwait(false)
                                 .GetAwaiter();
                             if (!fetchAwaiter.IsCompleted)
@@ -117,8 +117,8 @@ public partial class ConnectionHandler
                 // is spoken only through the generic path, and only when SpeakGeneric is on.
                 if (rewardFetched)
                 {
-                    ChannelResponse response = fetchAwaiter.GetResult();
-                    reward = new Character
+                    CustomReward response = fetchAwaiter.GetResult();
+                    reward = new ChannelPointReward
                     {
                         Id = GetId(response),
                         Name = GetName(response),
@@ -162,7 +162,7 @@ public partial class ConnectionHandler
             Builder.SetResult();
         }
 
-        private void SpeakReward(ConnectionHandler owner, Character reward)
+        private void SpeakReward(ConnectionHandler owner, ChannelPointReward reward)
         {
             var redemption = context.redemption;
 
@@ -186,7 +186,7 @@ public partial class ConnectionHandler
                     return;
                 }
 
-                SpeechMarker engine = voice.GetRandomVoice();
+                VoiceSettings engine = voice.GetRandomVoice();
                 if (engine == null)
                 {
                     return;
@@ -234,7 +234,7 @@ public partial class ConnectionHandler
                     return;
                 }
 
-                SpeechMarker engine = voice.GetRandomVoice();
+                VoiceSettings engine = voice.GetRandomVoice();
                 if (engine == null)
                 {
                     return;
@@ -279,7 +279,7 @@ public partial class ConnectionHandler
                     return;
                 }
 
-                SpeechMarker engine = voice.GetRandomVoice();
+                VoiceSettings engine = voice.GetRandomVoice();
                 if (engine == null)
                 {
                     return;
@@ -312,7 +312,7 @@ public partial class ConnectionHandler
             Builder.SetStateMachine(stateMachine);
         }
 
-        internal static string GetUserId(RedemptionContext redemption)
+        internal static string GetUserId(RedemptionAddedEvent redemption)
         {
             return redemption.GetUserId();
         }

@@ -3,29 +3,29 @@ using System.Linq;
 
 public partial class ConnectionHandler
 {
-    internal static string GetUserLogin(RedemptionContext context)
+    internal static string GetUserLogin(RedemptionAddedEvent context)
     {
-        return context.GetFirstText();
+        return context.GetUserLogin();
     }
 
-    internal static string GetUserName(RedemptionContext context)
+    internal static string GetUserName(RedemptionAddedEvent context)
     {
-        return context.GetSecondText();
+        return context.GetUserName();
     }
 
-    internal static RedemptionPayload GetReward(RedemptionContext context)
+    internal static RedeemedReward GetReward(RedemptionAddedEvent context)
     {
-        return context.GetPayload();
+        return context.GetReward();
     }
 
-    internal static string GetRewardTitle(RedemptionPayload payload)
+    internal static string GetRewardTitle(RedeemedReward payload)
     {
-        return payload.GetText();
+        return payload.GetTitle();
     }
 
-    internal static int GetRewardCost(RedemptionPayload payload)
+    internal static int GetRewardCost(RedeemedReward payload)
     {
-        return payload.GetCount();
+        return payload.GetCost();
     }
 
     internal static string FormatText(string format, object arg0, object arg1, object arg2)
@@ -33,39 +33,39 @@ public partial class ConnectionHandler
         return string.Format(format, arg0, arg1, arg2);
     }
 
-    internal static string GetRedemptionId(RedemptionContext context)
+    internal static string GetRedemptionId(RedemptionAddedEvent context)
     {
-        return context.GetLabel();
+        return context.GetId();
     }
 
-    internal static string GetRewardId(RedemptionPayload payload)
+    internal static string GetRewardId(RedeemedReward payload)
     {
-        return payload.GetDetail();
+        return payload.GetId();
     }
 
-    internal static string GetId(ChannelResponse response)
+    internal static string GetId(CustomReward response)
     {
         return response.Id;
     }
 
-    internal static string GetName(ChannelResponse response)
+    internal static string GetName(CustomReward response)
     {
         return response.Name;
     }
 
-    internal static int GetCost(ChannelResponse response)
+    internal static int GetCost(CustomReward response)
     {
         return response.Cost;
     }
 
-    internal static bool HasUserInput(ChannelResponse response)
+    internal static bool HasUserInput(CustomReward response)
     {
         return response.UserInput;
     }
 
-    internal static string GetUserInput(RedemptionContext context)
+    internal static string GetUserInput(RedemptionAddedEvent context)
     {
-        return context.GetIdentifier();
+        return context.GetUserInput();
     }
 
     internal static string JoinStrings(string[] values)
@@ -88,17 +88,17 @@ public partial class ConnectionHandler
         return first + second;
     }
 
-    internal static int GetCost(RedemptionSource record)
+    internal static int GetCost(RewardUpdatedEvent record)
     {
         return record.GetCost();
     }
 
-    internal static string GetName(RedemptionSource record)
+    internal static string GetName(RewardUpdatedEvent record)
     {
-        return record.GetName();
+        return record.GetTitle();
     }
 
-    internal static bool HasUserInput(RedemptionSource record)
+    internal static bool HasUserInput(RewardUpdatedEvent record)
     {
         return record.HasUserInput();
     }
@@ -107,13 +107,13 @@ public partial class ConnectionHandler
     /// Drops the stored reward matching a removal notice. The reward is taken out of the settings
     /// and saved before RewardRemoved is raised, so listeners see the list already without it.
     /// </summary>
-    private async void OnRewardRemoved(RewardRemoval removal)
+    private async void OnRewardRemoved(RewardRemovedEvent removal)
     {
         RemovedRewardMatcher filter = new RemovedRewardMatcher();
         filter.removal = removal;
         // FirstOrDefault takes only the first match, so if two stored rewards match, only one is
         // removed per notice.
-        Character reward = settings.channelPoints.Rewards.FirstOrDefault(filter.Matches);
+        ChannelPointReward reward = settings.channelPoints.Rewards.FirstOrDefault(filter.Matches);
         // A removal for a reward that was never stored changes nothing: no save and no event.
         if (reward == null)
         {
@@ -123,7 +123,7 @@ public partial class ConnectionHandler
         settings.Save();
         // The delegate is copied to a local first so that a handler unsubscribing between the null
         // check and the call cannot cause a null invocation.
-        EventHandler<Character> eventHandler = RewardRemoved;
+        EventHandler<ChannelPointReward> eventHandler = RewardRemoved;
         if (eventHandler != null)
         {
             eventHandler(this, reward);
@@ -134,13 +134,13 @@ public partial class ConnectionHandler
     /// Refreshes cost, name and input flag of the matching stored reward. Other fields are left as
     /// they are.
     /// </summary>
-    private async void OnRewardUpdated(RedemptionSource source)
+    private async void OnRewardUpdated(RewardUpdatedEvent source)
     {
         UpdatedRewardMatcher filter = new UpdatedRewardMatcher();
         filter.source = source;
         // Only the first matching reward is refreshed; an unknown reward is ignored without
         // saving.
-        Character reward = settings.channelPoints.Rewards.FirstOrDefault(filter.Matches);
+        ChannelPointReward reward = settings.channelPoints.Rewards.FirstOrDefault(filter.Matches);
         if (reward == null)
         {
             return;
@@ -153,7 +153,7 @@ public partial class ConnectionHandler
         settings.Save();
         // UserInputChanged is raised on every refresh, even when only the cost or name changed, so
         // listeners must allow for an unchanged input flag.
-        EventHandler<Character> eventHandler = UserInputChanged;
+        EventHandler<ChannelPointReward> eventHandler = UserInputChanged;
         if (eventHandler != null)
         {
             eventHandler(this, reward);

@@ -9,7 +9,7 @@ public partial class ConnectionHandler
 		string error = null;
 		try
 		{
-			CacheSession session = await sessionFetcher.FetchSessionAsync(scopes, true, null);
+			TwitchSession session = await sessionFetcher.FetchSessionAsync(scopes, true, null);
 			// Stored before the checks, so a null or invalid session is what remains in
 			// activeSession until Reset runs.
 			activeSession = session;
@@ -28,7 +28,7 @@ public partial class ConnectionHandler
 			sessionReceived?.Invoke(this, activeSession);
 			return true;
 		}
-		catch (FetchException2 ex)
+		catch (SignInRefusedException ex)
 		{
 			failedHandler?.Invoke(this, new NoticeArgs(Module.r<string>(1676917965), ex.Message, true));
 		}

@@ -13,14 +13,14 @@ using Twitch.Common.Enums;
 /// </summary>
 public partial class ConnectionHandler
 {
-    private static Task<CacheItemArgs> FetchAccountAsync(ApiClient api) => api.GetAccountAsync();
+    private static Task<TwitchAccount> FetchAccountAsync(ApiClient api) => api.GetAccountAsync();
 
     /// <summary>Who is in the broadcaster's chat, each with their role in the channel.</summary>
-    private static async Task<List<ConfigSource>> FetchChattersAsync(ApiClient api, CacheItemArgs broadcaster)
+    private static async Task<List<TwitchUser>> FetchChattersAsync(ApiClient api, TwitchAccount broadcaster)
     {
         var moderators = (await api.GetModeratorsAsync(broadcaster.Login).ConfigureAwait(false)).Select(m => m.UserId).ToList();
         // Only affiliates and partners have VIPs.
-        var vips = broadcaster.IsReady() || broadcaster.IsVisible()
+        var vips = broadcaster.IsAffiliate() || broadcaster.IsPartner()
             ? (await api.GetVipsAsync(broadcaster.Login).ConfigureAwait(false)).Select(v => v.UserId).ToList() : new List<string>();
         var chatters = await api.GetChattersAsync(broadcaster).ConfigureAwait(false);
         foreach (var chatter in chatters)
@@ -29,25 +29,25 @@ public partial class ConnectionHandler
         return chatters;
     }
 
-    private static Task<List<ConfigSource>> FindUserAsync(ApiClient api, string login) => api.FindUsersAsync(new[] { login });
+    private static Task<List<TwitchUser>> FindUserAsync(ApiClient api, string login) => api.FindUsersAsync(new[] { login });
 
-    private static Task<IEnumerable<ConfigSource>> FetchModeratorsAsync(ApiClient api, string login) => api.GetModeratorsAsync(login);
+    private static Task<IEnumerable<TwitchUser>> FetchModeratorsAsync(ApiClient api, string login) => api.GetModeratorsAsync(login);
 
-    private static Task<IEnumerable<ConfigSource>> FetchVipsAsync(ApiClient api, string login) => api.GetVipsAsync(login);
+    private static Task<IEnumerable<TwitchUser>> FetchVipsAsync(ApiClient api, string login) => api.GetVipsAsync(login);
 
-    private static Task<Dictionary<string, CachedValue>> FetchBannedAsync(ApiClient api, string login) => api.GetBannedAsync(login);
+    private static Task<Dictionary<string, BanEntry>> FetchBannedAsync(ApiClient api, string login) => api.GetBannedAsync(login);
 
-    private static Task<List<ChannelResponse>> FetchRewardsAsync(ApiClient api, string login, bool onlyManageable) => api.GetRewardsAsync(login, onlyManageable);
+    private static Task<List<CustomReward>> FetchRewardsAsync(ApiClient api, string login, bool onlyManageable) => api.GetRewardsAsync(login, onlyManageable);
 
     /// <summary>Chat members not yet known, looked up by login, at most 100 at a time.</summary>
-    private Task<List<ConfigSource>> FetchViewersAsync(IEnumerable<string> logins) => api.FindUsersAsync(logins);
+    private Task<List<TwitchUser>> FetchViewersAsync(IEnumerable<string> logins) => api.FindUsersAsync(logins);
 
     /// <summary>A chat member: JOIN and PART name only the login, so a viewer already known keeps its id.</summary>
-    private ConfigSource CreateViewer(ChannelMember member) => new ConfigSource { UserId = cache.FindViewerByName(member.Login)?.Id, Login = member.Login };
+    private TwitchUser CreateViewer(ChannelMember member) => new TwitchUser { UserId = cache.FindViewerByName(member.Login)?.Id, Login = member.Login };
 
-    private static bool IsValidViewer(ConfigSource viewer) => viewer.IsTracked;
+    private static bool IsValidViewer(TwitchUser viewer) => viewer.IsTracked;
 
-    private static bool IsSameViewer(ViewerInfo2 pending, ConfigSource viewer) => pending.Name == viewer.Login;
+    private static bool IsSameViewer(Viewer pending, TwitchUser viewer) => pending.Name == viewer.Login;
 
     private static void WriteLog(string text) => Serilog.Log.Information(text);
 
@@ -134,14 +134,14 @@ public partial class ConnectionHandler
 
         public async Task<bool> CheckSessionAsync()
         {
-            CacheSession session = Owner.activeSession;
+            TwitchSession session = Owner.activeSession;
             if (Renew || !await Owner.sessionFetcher.CheckSessionAsync(session).ConfigureAwait(false))
             {
                 try
                 {
                     session = await Owner.sessionFetcher.RefreshSessionAsync(session).ConfigureAwait(false);
                 }
-                catch (FetchException2 ex)
+                catch (SignInRefusedException ex)
                 {
                     Owner.Reset();
                     Owner.failedHandler?.Invoke(Owner, new NoticeArgs("Twitch", ex.Message, false));

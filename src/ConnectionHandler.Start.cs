@@ -7,19 +7,19 @@ using Serilog;
 public partial class ConnectionHandler
 {
 	/// <summary>
-	/// Clears any earlier stop request, then reuses the session held under SecondKey or creates
+	/// Clears any earlier stop request, then reuses the session held under BotKey or creates
 	/// one, applies endpoint and token, checks the login and announces the current item. When
 	/// skipValidation is true and no token is set, it returns before any service starts.
 	/// </summary>
 	public async Task SignInAsync(bool skipValidation)
 	{
 		stopRequested = false;
-		if (!tokenStore.TryGetToken(KnownGuids.SecondKey, out activeSession))
+		if (!tokenStore.TryGetToken(KnownGuids.BotKey, out activeSession))
 		{
-			activeSession = new CacheSession();
+			activeSession = new TwitchSession();
 		}
-		activeSession.SetEndpoint(credentials.ClientId);
-		activeSession.SetToken(credentials.ClientSecret);
+		activeSession.SetClientId(credentials.ClientId);
+		activeSession.SetClientSecret(credentials.ClientSecret);
 		if (string.IsNullOrEmpty(activeSession.AccessToken))
 		{
 			if (skipValidation)
@@ -36,7 +36,7 @@ public partial class ConnectionHandler
 			return;
 		}
 		Log.Information("");
-		Account = await ExecuteAsync<CacheItemArgs>(GetAccountAsync).ConfigureAwait(false);
+		Account = await ExecuteAsync<TwitchAccount>(GetAccountAsync).ConfigureAwait(false);
 		if (Account != null)
 		{
 			Log.Information("" + Account.GetDisplayName() + "");

@@ -5,14 +5,14 @@ using TwitchSpeaker.Enums;
 
 public partial class ConnectionHandler
 {
-	private async void OnSubscription(ChatEventSource source)
+	private async void OnSubscription(SubNotice source)
 	{
 		// The channel is recorded and the viewer looked up before any settings check, so this
 		// happens even when speaking subscriptions is turned off.
 		subscriberIds.Add(source.UserId);
 		// ConfigureAwait(false) means everything after this may run off the UI thread, including
 		// the RaiseMessageReceived handlers.
-		ViewerInfo2 viewer = await GetViewerAsync(source.UserId, source.UserLogin, source.UserName).ConfigureAwait(false);
+		Viewer viewer = await GetViewerAsync(source.UserId, source.UserLogin, source.UserName).ConfigureAwait(false);
 		if (!settings.Enabled)
 		{
 			return;
@@ -26,14 +26,14 @@ public partial class ConnectionHandler
 			return;
 		}
 
-		string tier = SpokenPlan.Extract(source.Log);
+		string tier = SpokenPlan.Extract(source.Plan);
 		string viewerName = GetDisplayName(viewer);
 		// The emotes' places count from the start of the message as sent, so they are taken out
 		// before it is trimmed or a word is removed.
 		string message = source.Message;
 		if (!string.IsNullOrEmpty(message))
 		{
-			ApplyEmoteFilters(source.Emotes, new List<BannedWord>(), ref message);
+			ApplyEmoteFilters(source.Emotes, new List<CheerEmote>(), ref message);
 		}
 		message = message.Trim();
 		if (TryFilterBadWords(ref message))
@@ -138,7 +138,7 @@ public partial class ConnectionHandler
 		{
 			return;
 		}
-		ViewerInfo2 viewer = await GetViewerAsync(whisperEvent.Message.UserId, whisperEvent.Message.UserLogin, whisperEvent.Message.UserName).ConfigureAwait(false);
+		Viewer viewer = await GetViewerAsync(whisperEvent.Message.UserId, whisperEvent.Message.UserLogin, whisperEvent.Message.UserName).ConfigureAwait(false);
 		string text = whisperEvent.Message.Text.Trim();
 		if (text.StartsWith(Module.p<string>(775602274)))
 		{

@@ -22,7 +22,7 @@ public partial class ConnectionHandler
         // Splits pending ids into groups of at most 100, so 250 ids become three requests of 100,
         // 100 and 50.
         var batches = StringBatcher.Batch(pending.Select(GetViewerLogin), 100);
-        var fetched = new List<ConfigSource>();
+        var fetched = new List<TwitchUser>();
         foreach (var batch in batches)
         {
             // A null result skips the batch and the remaining batches are still fetched.
@@ -53,7 +53,7 @@ public partial class ConnectionHandler
         {
             // async void: callers cannot await this, so HttpStatusException is caught here; it and a
             // null load log an error and leave the cache unchanged.
-            var viewers = await ExecuteAsync<List<ConfigSource>>(GetChattersAsync).ConfigureAwait(false);
+            var viewers = await ExecuteAsync<List<TwitchUser>>(GetChattersAsync).ConfigureAwait(false);
             if (viewers != null)
             {
                 Log.Debug("Loaded {Count} viewers", viewers.Count);

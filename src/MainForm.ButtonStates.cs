@@ -191,7 +191,7 @@ public partial class MainForm : Form {
         OnSpeakClick(speakButton, EventArgs.Empty);
     }
 
-    private bool IsIgnoredVoicesProfile(ItemViewModel choice) {
+    private bool IsIgnoredVoicesProfile(IgnoreProfileItem choice) {
         return settings.IgnoredVoicesProfile == choice.Id;
     }
 }

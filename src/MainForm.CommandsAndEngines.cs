@@ -21,7 +21,7 @@ public partial class MainForm : Form
             return;
         }
 
-        var item = voiceList.SelectedItems[0] as VoiceListItem;
+        var item = voiceList.SelectedItems[0] as VoiceCommandListItem;
         if (item == null)
         {
             throw new InvalidOperationException("The selected entry is not a voice command.");
@@ -43,7 +43,7 @@ public partial class MainForm : Form
             return;
         }
 
-        var item = voiceList.SelectedItems[0] as VoiceListItem;
+        var item = voiceList.SelectedItems[0] as VoiceCommandListItem;
         if (item == null)
         {
             throw new InvalidOperationException("The selected entry is not a voice command.");
@@ -73,7 +73,7 @@ public partial class MainForm : Form
             return;
         }
 
-        var item = voiceList.SelectedItems[0] as VoiceListItem;
+        var item = voiceList.SelectedItems[0] as VoiceCommandListItem;
         if (item == null)
         {
             throw new InvalidOperationException("The selected entry is not a voice command.");
@@ -94,7 +94,7 @@ public partial class MainForm : Form
     private void OnAddCommandClicked(object sender, EventArgs e)
     {
         var command = new VoiceCommand { Command = nameTextBox4.Text };
-        voiceList.Items.Add(new VoiceListItem(command));
+        voiceList.Items.Add(new VoiceCommandListItem(command));
         settings.customCommands.Commands.Add(command);
         settings.Save();
         // Clearing the name raises OnNameTextChanged, which disables the add button again.
@@ -175,7 +175,7 @@ public partial class MainForm : Form
 
         settings.textToSpeech.EnabledVoiceTypes.Remove(voiceType);
         // Speaking stays disabled until OnVoiceReady signals that the voice has loaded.
-        speechEngine.LoadVoiceAsync(voiceType);
+        speechEngine.DeactivateEngineAsync(voiceType);
         speakButton2.Enabled = false;
         engineButtons[voiceType].Enabled = true;
         settings.Save();

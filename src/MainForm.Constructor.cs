@@ -29,7 +29,7 @@ public partial class MainForm : Form
     private BindingList<EventDetails> spokenHistory = new BindingList<EventDetails>();
     private Timer updateCheckTimer = new Timer();
     private object timerLock = new object();
-    private BindingList<ItemViewModel> ignoredProfileChoices = new BindingList<ItemViewModel>();
+    private BindingList<IgnoreProfileItem> ignoredProfileChoices = new BindingList<IgnoreProfileItem>();
 
     /// <summary>
     /// Keeps this constructor out of inlining so it stays its own frame in stack traces and
@@ -49,7 +49,7 @@ public partial class MainForm : Form
                     EventSocketClient eventSocketClient,
                     AudioDeviceNotifier downloadService,
                     TipSpeakerClient tipSpeakerClient,
-                    ServiceResolver2 serviceResolver,
+                    DeviceFormResolver serviceResolver,
                     SpeakerWebSocketServer session)
     {
         InitializeComponent();
@@ -90,8 +90,8 @@ public partial class MainForm : Form
         spokenHistoryListBox.DataSource = spokenHistory;
         Log.Debug("Initializing speech engine");
         speechEngine.SpeechStarted += RemoveFromQueueList;
-        speechEngine.SpeechPaused += AddToSpokenHistory;
-        speechEngine.SpeechFinished += LogVoiceMessage;
+        speechEngine.SpeechPlayed += AddToSpokenHistory;
+        speechEngine.SpeechFailed += LogVoiceMessage;
         speechEngine.SpeechStopped += AddToQueueList;
 
         speechEngine.StateChanged += OnStateChanged;
@@ -122,7 +122,7 @@ public partial class MainForm : Form
             // Each profile is added both to voiceOptions and to profileList, so the two stay in
             // the same order apart from the leading Default entry.
             voiceOptions.Add(new VoiceProfileSnapshot(profile));
-            profileList.Items.Add(new VoiceListItem2(profile));
+            profileList.Items.Add(new VoiceProfileListItem(profile));
         }
         profileRepository.ProfileAdded += OnProfileAdded;
         profileRepository.ProfileRemoved += RemoveVoiceOption;
@@ -132,10 +132,10 @@ public partial class MainForm : Form
 
         // Commands are gathered first and added in a single AddRange, so the list control is
         // updated once rather than once per command.
-        var commandItems = new List<VoiceListItem>();
+        var commandItems = new List<VoiceCommandListItem>();
         foreach (var command in settings.customCommands.Commands)
         {
-            commandItems.Add(new VoiceListItem(command));
+            commandItems.Add(new VoiceCommandListItem(command));
         }
         voiceList.Items.AddRange(commandItems.ToArray());
 
@@ -237,7 +237,7 @@ public partial class MainForm : Form
 
         foreach (var reward in settings.channelPoints.Rewards)
         {
-            itemList.Items.Add(new VoiceListViewItem(reward));
+            itemList.Items.Add(new RewardListItem(reward));
         }
 
         ResetVoiceOptions(speakerComboBox);

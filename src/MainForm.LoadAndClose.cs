@@ -189,8 +189,8 @@ public partial class MainForm : Form
         UnwireEvents();
 
         speechEngine.SpeechStarted -= RemoveFromQueueList;
-        speechEngine.SpeechPaused -= AddToSpokenHistory;
-        speechEngine.SpeechFinished -= LogVoiceMessage;
+        speechEngine.SpeechPlayed -= AddToSpokenHistory;
+        speechEngine.SpeechFailed -= LogVoiceMessage;
         speechEngine.SpeechStopped -= AddToQueueList;
         speechEngine.StateChanged -= OnStateChanged;
         speechEngine.ErrorOccurred -= LogMessage;

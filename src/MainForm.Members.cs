@@ -21,7 +21,7 @@ public partial class MainForm : Form
     private readonly UsageTracker usageTracker;
     private readonly EventSocketClient eventSocketClient;
     private readonly TipSpeakerClient tipSpeakerClient;
-    private readonly ServiceResolver2 serviceResolver;
+    private readonly DeviceFormResolver serviceResolver;
     private readonly SpeakerWebSocketServer webSocketServer;
 
     private static Color defaultBackColor;
@@ -41,7 +41,7 @@ public partial class MainForm : Form
     private DataTable viewersTable;
     private DataView viewersView;
     private ToolStripLabel updateLabel;
-    private VoiceProfile2 selectedProfile;
+    private IgnoreProfile selectedProfile;
     private DeviceForm deviceForm;
     private string lastInputText;
     private NotifyIcon trayIcon;
@@ -192,10 +192,10 @@ public partial class MainForm : Form
 
     private void WriteLog(string message) => AddLogEntry(string.Empty, message);
 
-    private void RemoveUserItem(VoiceListViewItem item, bool update)
+    private void RemoveUserItem(RewardListItem item, bool update)
     {
         item.ReleaseVoice();
-        item.DetachUser();
+        item.DetachReward();
         itemList.Items.Remove(item);
     }
 
@@ -295,13 +295,13 @@ public partial class MainForm : Form
     private sealed partial class ItemsHolder
     {
         public MainForm Host;
-        public IList<ViewerInfo2> Items;
+        public IList<Viewer> Items;
     }
 
     private sealed class ItemAddedContext
     {
         public MainForm Host;
-        public ViewerInfo2 Item;
+        public Viewer Item;
 
         internal void RunLocked()
         {
@@ -386,8 +386,8 @@ public partial class MainForm : Form
 
         internal TreeNode GetCommandNode(VoiceCommand command) => new TreeNode(command.Command);
 
-        internal TreeNode GetNameNode(Character character) => new TreeNode(character.Name);
+        internal TreeNode GetNameNode(ChannelPointReward character) => new TreeNode(character.Name);
 
-        internal TreeNode GetItemNode(ViewerInfo2 viewer) => new TreeNode(viewer.Display);
+        internal TreeNode GetItemNode(Viewer viewer) => new TreeNode(viewer.Display);
     }
 }

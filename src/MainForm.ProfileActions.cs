@@ -16,7 +16,7 @@ public partial class MainForm : Form
         }
 
         var selection = new SelectionState();
-        selection.Context = this.profileList.SelectedItems[0] as VoiceListItem2;
+        selection.Context = this.profileList.SelectedItems[0] as VoiceProfileListItem;
         if (selection.Context == null)
         {
             throw new ArgumentNullException(Module.q<string>(36787043));
@@ -28,7 +28,7 @@ public partial class MainForm : Form
 
         foreach (var voice in selection.Context.Profile.Voices)
         {
-            this.profileVoiceList.Items.Add(new ScoreListViewItem(voice));
+            this.profileVoiceList.Items.Add(new VoiceSettingsListItem(voice));
         }
 
         this.profileVoiceList.EndUpdate();
@@ -112,7 +112,7 @@ public partial class MainForm : Form
             return;
         }
 
-        var item = this.profileList.SelectedItems[0] as VoiceListItem2;
+        var item = this.profileList.SelectedItems[0] as VoiceProfileListItem;
         if (item == null)
         {
             throw new ArgumentNullException(Module.t<string>(-739433717));
@@ -131,7 +131,7 @@ public partial class MainForm : Form
             return;
         }
 
-        var item = this.profileList.SelectedItems[0] as VoiceListItem2;
+        var item = this.profileList.SelectedItems[0] as VoiceProfileListItem;
         if (item == null)
         {
             throw new ArgumentNullException(Module.q<string>(36787043));
@@ -152,7 +152,7 @@ public partial class MainForm : Form
             return;
         }
 
-        var item = this.profileList.SelectedItems[0] as VoiceListItem2;
+        var item = this.profileList.SelectedItems[0] as VoiceProfileListItem;
         if (item == null)
         {
             throw new ArgumentNullException(Module.s<string>(-484754264));
@@ -184,7 +184,7 @@ public partial class MainForm : Form
 
         if (this.profileList.SelectedItems.Count == 1)
         {
-            var item = this.profileList.SelectedItems[0] as VoiceListItem2;
+            var item = this.profileList.SelectedItems[0] as VoiceProfileListItem;
             if (item == null)
             {
                 throw new ArgumentNullException(Module.r<string>(-1071393899));
@@ -213,7 +213,7 @@ public partial class MainForm : Form
             return;
         }
 
-        var item = this.profileList.SelectedItems[0] as VoiceListItem2;
+        var item = this.profileList.SelectedItems[0] as VoiceProfileListItem;
         if (item == null)
         {
             throw new ArgumentNullException(Module.q<string>(36787043));
@@ -246,7 +246,7 @@ public partial class MainForm : Form
         this.removeVoiceMenuItem.Enabled = false;
         this.clearVoicesMenuItem.Enabled = true;
 
-        var voiceItem = hitTest.Item as ScoreListViewItem;
+        var voiceItem = hitTest.Item as VoiceSettingsListItem;
         if (voiceItem != null)
         {
             this.voiceContextMenu.Tag        = voiceItem;

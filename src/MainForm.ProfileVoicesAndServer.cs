@@ -10,18 +10,18 @@ public partial class MainForm : Form
         if (profileVoiceList.SelectedItems.Count != 1)
             return;
 
-        var item = profileVoiceList.SelectedItems[0] as ScoreListViewItem;
+        var item = profileVoiceList.SelectedItems[0] as VoiceSettingsListItem;
         if (item == null)
             return;
 
-        pitchTextBox.Text = item.Modifier.Pitch.ToString();
-        rateTextBox.Text = item.Modifier.Rate.ToString();
+        pitchTextBox.Text = item.Settings.Pitch.ToString();
+        rateTextBox.Text = item.Settings.Rate.ToString();
         // Volume is stored as a fraction and the track bar as a whole percent, so 0.75 shows as
         // 75; the cast truncates any remainder.
-        levelTrackBar.Value = (int)(item.Modifier.Volume * 100f);
+        levelTrackBar.Value = (int)(item.Settings.Volume * 100f);
         // FindIndex returns -1 when the saved name is not listed, which leaves the combo box
         // with no selection.
-        voiceNameComboBox.SelectedIndex = voiceNameOptions.FindIndex(option => (option as VoiceDescriptor)?.DisplayName == item.Modifier.Name);
+        voiceNameComboBox.SelectedIndex = voiceNameOptions.FindIndex(option => (option as VoiceDescriptor)?.DisplayName == item.Settings.Name);
     }
 
     void HandleDeleteKey2(object sender, KeyEventArgs e)
@@ -40,20 +40,20 @@ public partial class MainForm : Form
         if (profileVoiceList.SelectedItems.Count != 1)
             return;
 
-        var item = profileVoiceList.SelectedItems[0] as ScoreListViewItem;
+        var item = profileVoiceList.SelectedItems[0] as VoiceSettingsListItem;
         if (item == null)
             return;
 
         if (profileList.SelectedItems.Count != 1)
             return;
 
-        var profileItem = profileList.SelectedItems[0] as VoiceListItem2;
+        var profileItem = profileList.SelectedItems[0] as VoiceProfileListItem;
         if (profileItem == null)
             return;
 
         // The voice is removed from the registry before the row, since the row's item is what
         // identifies it; both lists must have exactly one selection or nothing happens.
-        profileRepository.RemoveVoice(profileItem.Profile, item.Modifier);
+        profileRepository.RemoveVoice(profileItem.Profile, item.Settings);
 
         profileVoiceList.Items.Remove(item);
     }
@@ -63,7 +63,7 @@ public partial class MainForm : Form
         if (profileList.SelectedItems.Count != 1)
             return;
 
-        var profileItem = profileList.SelectedItems[0] as VoiceListItem2;
+        var profileItem = profileList.SelectedItems[0] as VoiceProfileListItem;
         if (profileItem == null)
             return;
 
@@ -77,7 +77,7 @@ public partial class MainForm : Form
     {
         // Builds the same voice as the add handler but only speaks it as a preview; nothing is
         // stored.
-        var voice = new SpeechMarker
+        var voice = new VoiceSettings
         {
             Pitch = DoubleParsingExtensions.ParseDouble(pitchTextBox.Text),
             Rate = DoubleParsingExtensions.ParseDouble(rateTextBox.Text),
@@ -110,11 +110,11 @@ public partial class MainForm : Form
         if (profileList.SelectedItems.Count != 1)
             return;
 
-        var profileItem = profileList.SelectedItems[0] as VoiceListItem2;
+        var profileItem = profileList.SelectedItems[0] as VoiceProfileListItem;
         if (profileItem == null)
             return;
 
-        var voice = new SpeechMarker
+        var voice = new VoiceSettings
         {
             Pitch = DoubleParsingExtensions.ParseDouble(pitchTextBox.Text),
             Rate = DoubleParsingExtensions.ParseDouble(rateTextBox.Text),
@@ -129,7 +129,7 @@ public partial class MainForm : Form
 
         // Each call adds a new entry; the same settings added twice appear twice.
         profileRepository.AddVoice(profileItem.Profile, voice);
-        profileVoiceList.Items.Add(new ScoreListViewItem(voice));
+        profileVoiceList.Items.Add(new VoiceSettingsListItem(voice));
     }
 
     void UpdateValueLabel(object sender, EventArgs e)

@@ -115,7 +115,7 @@ public partial class MainForm : System.Windows.Forms.Form
             .OnSettingsPropertyChanged ( Sender , ChangedArgs ) ;
         }
 
-        internal bool MatchesIgnoredVoice ( ItemViewModel choice ) {
+        internal bool MatchesIgnoredVoice ( IgnoreProfileItem choice ) {
             // This is a lifted Guid? comparison, so two nulls count as a match. With no ignored
             // profile set, a view model whose Id is null matches.
             return Owner . settings . IgnoredVoicesProfile == choice . Id ;
@@ -316,7 +316,7 @@ public partial class MainForm : System.Windows.Forms.Form
 
     private sealed class ItemHolder
     {
-        public VoiceListItem Owner ;
+        public VoiceCommandListItem Owner ;
 
         internal bool MatchesVoice ( VoiceProfileSnapshot snapshot ) {
             // Nulls on both sides match, as in the other lifted comparisons.
@@ -326,9 +326,9 @@ public partial class MainForm : System.Windows.Forms.Form
 
     private sealed class EntrySelection
     {
-        public ItemViewModel Profile ;
+        public IgnoreProfileItem Profile ;
 
-        internal bool MatchesId ( VoiceProfile2 candidate ) {
+        internal bool MatchesId ( IgnoreProfile candidate ) {
             // A non-null Guid against a null Profile.Id is always false, so a profile with no Id
             // matches nothing.
             return candidate . Id == Profile . Id ;
@@ -339,7 +339,7 @@ public partial class MainForm : System.Windows.Forms.Form
     {
         public string Name ;
 
-        internal bool MatchesName ( VoiceProfile2 profile ) {
+        internal bool MatchesName ( IgnoreProfile profile ) {
             return NamesEqual ( profile . Name ,
             Name ) ;
         }
@@ -355,7 +355,7 @@ public partial class MainForm : System.Windows.Forms.Form
     {
         public System.Guid Id ;
 
-        internal bool MatchesIdentifier ( VoiceProfile2 profile ) {
+        internal bool MatchesIdentifier ( IgnoreProfile profile ) {
             // This is exact Guid equality. Guid.Empty matches only profiles whose Id is also
             // Guid.Empty.
             return profile . Id == Id ;
@@ -377,7 +377,7 @@ public partial class MainForm : System.Windows.Forms.Form
     private sealed class PreviewUpdater
     {
         public MainForm Owner ;
-        public CacheItemArgs Profile ;
+        public TwitchAccount Profile ;
         [ MethodImpl ( MethodImplOptions . NoInlining ) ]
         internal void UpdatePreview ( )
         {
@@ -399,9 +399,9 @@ public partial class MainForm : System.Windows.Forms.Form
             SetEnabledState ( Owner . stopButton , false ) ;
         }
 
-        internal static string GetDisplayText ( CacheItemArgs args )
+        internal static string GetDisplayText ( TwitchAccount args )
         {
-            return args . GetFilePath ( ) ;
+            return args . GetProfileImageUrl ( ) ;
         }
 
         internal static void SetSizeMode ( System.Windows.Forms.PictureBox pictureBox , System.Windows.Forms.PictureBoxSizeMode mode )
@@ -414,7 +414,7 @@ public partial class MainForm : System.Windows.Forms.Form
             pictureBox . Image = image ;
         }
 
-        internal static string GetDescription ( CacheItemArgs args )
+        internal static string GetDescription ( TwitchAccount args )
         {
             return args . GetDisplayName ( ) ;
         }

@@ -14,7 +14,7 @@ public partial class MainForm : Form
 			replayButton.Text = Module.p<string>(-1457931978);
 			replayButton.Enabled = true;
 			secondaryButton.Enabled = true;
-			statusPictureBox.Image = LocalizedResources.ImageThird;
+			statusPictureBox.Image = LocalizedResources.ProfileImagePlaceholder;
 			statusPictureBox.Refresh();
 			statusLabel.Text = Module.s<string>(-415499498);
 		}
@@ -39,7 +39,7 @@ public partial class MainForm : Form
 			if (context.InputBox.Text != lastInputText)
 			{
 				lastInputText = context.InputBox.Text;
-				tokenStore.SaveTokens(KnownGuids.ThirdKey, lastInputText, null, 0);
+				tokenStore.SaveTokens(KnownGuids.StreamlabsKey, lastInputText, null, 0);
 			}
 		}
 	}

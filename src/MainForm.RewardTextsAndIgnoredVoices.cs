@@ -7,12 +7,12 @@ public partial class MainForm : Form {
 		if (itemList.SelectedIndices.Count != 1)
 			return;
 
-		var voiceItem = itemList.SelectedItems[0] as VoiceListViewItem;
+		var voiceItem = itemList.SelectedItems[0] as RewardListItem;
 		if (voiceItem == null)
 			throw new ApplicationException("Cannot be null");
 
 		if (rewardTextListView.SelectedIndices.Count == 1) {
-			var filterItem = rewardTextListView.SelectedItems[0] as FilterListItem;
+			var filterItem = rewardTextListView.SelectedItems[0] as WeightedMessageListItem;
 			if (filterItem == null)
 				throw new ApplicationException("Cannot be null");
 			
@@ -20,10 +20,10 @@ public partial class MainForm : Form {
 			// 0.
 			float.TryParse(rewardWeightTextBox.Text, out var weight);
 			
-			filterItem.Filter.Weight  = weight;
-			filterItem.Filter.Enabled = rewardTextEnabledCheckBox.Checked;
-			filterItem.Filter.String  = rewardStringTextBox.Text;
-			voiceItem.User.Invalidate();
+			filterItem.Message.Weight  = weight;
+			filterItem.Message.Enabled = rewardTextEnabledCheckBox.Checked;
+			filterItem.Message.String  = rewardStringTextBox.Text;
+			voiceItem.Reward.Invalidate();
 			
 			settings.Save();
 		}
@@ -49,29 +49,29 @@ public partial class MainForm : Form {
 			return;
 		}
 		
-		var filterItem = rewardTextListView.SelectedItems[0] as FilterListItem;
+		var filterItem = rewardTextListView.SelectedItems[0] as WeightedMessageListItem;
 		if (filterItem == null)
 			throw new ApplicationException("Cannot be null");
 
-		rewardStringTextBox.Text          = filterItem.Filter.String;
+		rewardStringTextBox.Text          = filterItem.Message.String;
 		updateRewardTextButton.Enabled    = true;
 		removeRewardTextButton.Enabled    = true;
-		rewardTextEnabledCheckBox.Checked = filterItem.Filter.Enabled;
+		rewardTextEnabledCheckBox.Checked = filterItem.Message.Enabled;
 		// Weight is shown with one decimal, so 0.25 is displayed as "0.3" and saving it back
 		// without an edit stores 0.3.
-		rewardWeightTextBox.Text          = filterItem.Filter.Weight.ToString("0.0");
+		rewardWeightTextBox.Text          = filterItem.Message.Weight.ToString("0.0");
 	}
 
 	void LoadProfileItems() {
 		// The "Default" entry has a null Id and is always at index 0; DeleteProfile relies on that
 		// position.
-		ignoredProfileChoices.Add(new ItemViewModel {
+		ignoredProfileChoices.Add(new IgnoreProfileItem {
 			Name = "Default",
 			Id   = null
 		});
 
 		foreach (var profile in settings.ignoredVoicesProfiles)
-			ignoredProfileChoices.Add(new ItemViewModel(profile));
+			ignoredProfileChoices.Add(new IgnoreProfileItem(profile));
 
 		// With no selected profile, null == null matches "Default"; if nothing matches, the index
 		// is -1 and the combo box is left with no selection.
@@ -84,7 +84,7 @@ public partial class MainForm : Form {
 	}
 
 	private void ShowSelectedProfile(object sender, EventArgs e) {
-		var selectedItem = presetComboBox.SelectedItem as ItemViewModel;
+		var selectedItem = presetComboBox.SelectedItem as IgnoreProfileItem;
 		if (selectedItem == null)
 			throw new ApplicationException("Cannot be null");
 
@@ -119,13 +119,13 @@ public partial class MainForm : Form {
 		if (settings.ignoredVoicesProfiles.Any(profile => profile.Name == name))
 			return;
 		
-		var newProfile = new VoiceProfile2 {
+		var newProfile = new IgnoreProfile {
 			Id   = Guid.NewGuid(),
 			Name = name
 		};
 		settings.ignoredVoicesProfiles.Add(newProfile);
 
-		var newItem = new ItemViewModel(newProfile);
+		var newItem = new IgnoreProfileItem(newProfile);
 		
 		ignoredProfileChoices.Add(newItem);
 		presetComboBox.Items.Add(newItem);
@@ -133,7 +133,7 @@ public partial class MainForm : Form {
 	}
 
 	private void DeleteProfile(object sender, EventArgs e) {
-		var selectedItem = presetComboBox.SelectedItem as ItemViewModel;
+		var selectedItem = presetComboBox.SelectedItem as IgnoreProfileItem;
 		if (selectedItem == null)
 			throw new ApplicationException("Cannot be null");
 

@@ -161,7 +161,7 @@ public partial class MainForm
 	private void OnIgnoredClick ( object sender, EventArgs e )
 		{
 		// Wir gehen mal vom null fall aus
-		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
+		if ( !( listContextMenu.Tag is Viewer ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// The menu item shows the current state, so passing its negation toggles it.
@@ -171,7 +171,7 @@ public partial class MainForm
 	[MethodImpl( MethodImplOptions.NoInlining )]
 	private void OnRegularClick ( object sender, EventArgs e )
 		{
-		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
+		if ( !( listContextMenu.Tag is Viewer ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// Negating the checked state toggles the regular flag of the tagged viewer.
@@ -181,7 +181,7 @@ public partial class MainForm
 	[MethodImpl( MethodImplOptions.NoInlining )]
 	private void OnForcedClick ( object sender, EventArgs e )
 		{
-		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
+		if ( !( listContextMenu.Tag is Viewer ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// Negating the checked state toggles forcing for the tagged viewer.
@@ -191,19 +191,19 @@ public partial class MainForm
 	[MethodImpl( MethodImplOptions.NoInlining )]
 	private void OnEditViewerClick ( object sender, EventArgs e )
 		{
-		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
+		if ( !( listContextMenu.Tag is Viewer ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
-		var resolver = (ServiceResolver)serviceProvider.GetService( typeof( ServiceResolver ) );
+		var resolver = (VoiceSettingsFormResolver)serviceProvider.GetService( typeof( VoiceSettingsFormResolver ) );
 		// The viewer list is refreshed only when the edit dialog reports a change.
-		if ( resolver.ResolveService().EditViewer( this, ourTag ) )
+		if ( resolver.GetVoiceSettingsForm().EditViewer( this, ourTag ) )
 			RefreshViewers();
 		}
 
 	[MethodImpl( MethodImplOptions.NoInlining )]
 	private void OnNicknameClick ( object sender, EventArgs e )
 		{
-		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
+		if ( !( listContextMenu.Tag is Viewer ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// A non-string result means the prompt was cancelled, and the nickname stays unchanged.
@@ -216,7 +216,7 @@ public partial class MainForm
 	[MethodImpl( MethodImplOptions.NoInlining )]
 	private void OnResetNicknameClick ( object sender, EventArgs e )
 		{
-		if ( !( listContextMenu.Tag is ViewerInfo2 ourTag ) )
+		if ( !( listContextMenu.Tag is Viewer ourTag ) )
 			throw new Exception( "`Tag` is not of Type `VoicesCtrlLeft`" );
 
 		// Null clears the nickname back to its default.
@@ -235,14 +235,14 @@ public partial class MainForm
 		if ( itemListView.SelectedItems.Count != 1 )
 			return;
 
-		if ( !( itemListView.SelectedItems[0] is SessionListViewItem voice ) )
+		if ( !( itemListView.SelectedItems[0] is VoiceRecordListItem voice ) )
 			throw new InvalidOperationException( "The selected item is not a voice" );
 
 		var user = GetSelectedViewer();
 
 		// A fresh profile is always created, replacing any voice the viewer already had.
 		var profile = profileRepository.AddProfile( "Voice of " + user.Name );
-		profileRepository.AddVoice( profile, voice.Session.ToSettings() );
+		profileRepository.AddVoice( profile, voice.Record.ToSettings() );
 
 		user.Voice = profile.Id;
 		}
@@ -256,7 +256,7 @@ public partial class MainForm
 		if ( itemListView.SelectedItems.Count != 1 )
 			return;
 
-		if ( !( itemListView.SelectedItems[0] is SessionListViewItem voice ) )
+		if ( !( itemListView.SelectedItems[0] is VoiceRecordListItem voice ) )
 			throw new InvalidOperationException( "The selected item is not a voice" );
 
 		var user = GetSelectedViewer();
@@ -264,12 +264,12 @@ public partial class MainForm
 		// OnNewProfileClick.
 		if ( user.Voice.HasValue )
 			{
-			profileRepository.AddVoiceById( user.Voice, voice.Session.ToSettings() );
+			profileRepository.AddVoiceById( user.Voice, voice.Record.ToSettings() );
 			return;
 			}
 
 		var profile = profileRepository.AddProfile( "Voice of " + user.Name );
-		profileRepository.AddVoice( profile, voice.Session.ToSettings() );
+		profileRepository.AddVoice( profile, voice.Record.ToSettings() );
 
 		user.Voice = profile.Id;
 		}
@@ -283,7 +283,7 @@ public partial class MainForm
 		if ( itemListView.SelectedItems.Count != 1 )
 			return;
 
-		if ( !( itemListView.SelectedItems[0] is SessionListViewItem ) )
+		if ( !( itemListView.SelectedItems[0] is VoiceRecordListItem ) )
 			throw new InvalidOperationException( "The selected item is not a voice" );
 
 		// reset by clearing the past voices
@@ -325,7 +325,7 @@ public partial class MainForm
 		clearPastMenuItem.Visible = pastVoices > 0;
 
 		// Get the item in question
-		if ( info.Item is SessionListViewItem voice )
+		if ( info.Item is VoiceRecordListItem voice )
 			{
 			// The clicked voice is stored on the menu so its handlers know their target.
 			listViewContextMenu.Tag = voice;

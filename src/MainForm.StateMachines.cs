@@ -140,7 +140,7 @@ public partial class MainForm : Form
 
 		public object Sender;
 
-		public Character Args;
+		public ChannelPointReward Args;
 
 		internal void InvokeHandler()
 		{
@@ -154,7 +154,7 @@ public partial class MainForm : Form
 
 		public object Sender;
 
-		public Character Args;
+		public ChannelPointReward Args;
 
 		internal void InvokeFinish()
 		{
@@ -166,7 +166,7 @@ public partial class MainForm : Form
 	{
 		public MainForm Owner;
 
-		public CacheItemArgs Item;
+		public TwitchAccount Item;
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		internal void LoadPicture()
@@ -193,9 +193,9 @@ public partial class MainForm : Form
 			SetControlEnabled(Owner.clearButton, false);
 		}
 
-		internal static string GetItemText(CacheItemArgs args)
+		internal static string GetItemText(TwitchAccount args)
 		{
-			return args.GetFilePath();
+			return args.GetProfileImageUrl();
 		}
 
 		internal static void SetPictureSizeMode(PictureBox pictureBox, PictureBoxSizeMode mode)
@@ -208,7 +208,7 @@ public partial class MainForm : Form
 			pictureBox.Image = image;
 		}
 
-		internal static string GetSourceText(ConfigSource source)
+		internal static string GetSourceText(TwitchUser source)
 		{
 			return source.GetName();
 		}
@@ -218,14 +218,14 @@ public partial class MainForm : Form
 			control.Text = text;
 		}
 
-		internal static bool IsItemReady(CacheItemArgs args)
+		internal static bool IsItemReady(TwitchAccount args)
 		{
-			return args.IsReady();
+			return args.IsAffiliate();
 		}
 
-		internal static bool IsItemVisible(CacheItemArgs args)
+		internal static bool IsItemVisible(TwitchAccount args)
 		{
-			return args.IsVisible();
+			return args.IsPartner();
 		}
 
 		internal static void SetControlEnabled(Control control, bool enabled)

@@ -59,7 +59,7 @@ public partial class MainForm : Form
 		nextButton.Enabled = false;
 		connectButton.Click += ConnectButton_Click;
 		connectButton.Enabled = false;
-		previewBox.Image = LocalizedResources.ImageThird;
+		previewBox.Image = LocalizedResources.ProfileImagePlaceholder;
 		previewBox.Refresh();
 	}
 
@@ -133,7 +133,7 @@ public partial class MainForm : Form
 		{
 			bitmap?.Dispose();
 			WriteLog(Strings.r<string>(1440516213));
-			result = LocalizedResources.ImageThird;
+			result = LocalizedResources.ProfileImagePlaceholder;
 		}
 		finally
 		{
@@ -143,7 +143,7 @@ public partial class MainForm : Form
 		return result;
 	}
 
-	private void OnUserJoined(object sender, Character e)
+	private void OnUserJoined(object sender, ChannelPointReward e)
 	{
 		EventInvokeClosure closure = new EventInvokeClosure();
 		closure.Owner = this;
@@ -156,10 +156,10 @@ public partial class MainForm : Form
 			Invoke(new Action(closure.InvokeHandler));
 			return;
 		}
-		itemList.Items.Add(new VoiceListViewItem(closure.Args));
+		itemList.Items.Add(new RewardListItem(closure.Args));
 	}
 
-	private void OnUserLeft(object sender, Character e)
+	private void OnUserLeft(object sender, ChannelPointReward e)
 	{
 		EventFinishClosure closure = new EventFinishClosure();
 		closure.Owner = this;
@@ -172,9 +172,9 @@ public partial class MainForm : Form
 		}
 		// Only the first item for this user is removed; the return also ends the loop before the
 		// collection it walks is changed.
-		foreach (VoiceListViewItem item in itemList.Items)
+		foreach (RewardListItem item in itemList.Items)
 		{
-			if (item.User != closure.Args)
+			if (item.Reward != closure.Args)
 			{
 				continue;
 			}
@@ -183,7 +183,7 @@ public partial class MainForm : Form
 		}
 	}
 
-	private void OnItemAdded(object sender, CacheItemArgs e)
+	private void OnItemAdded(object sender, TwitchAccount e)
 	{
 		ImageLoader loader = new ImageLoader();
 		loader.Owner = this;

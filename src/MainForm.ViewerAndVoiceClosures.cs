@@ -15,7 +15,7 @@ public partial class MainForm : Form
             // every item in Items is bound before the lock is released.
             lock (Host.refreshLock)
             {
-                foreach (ViewerInfo2 item in Items)
+                foreach (Viewer item in Items)
                 {
                     Host.BindViewerRow(item);
                 }
@@ -49,7 +49,7 @@ public partial class MainForm : Form
     {
         public MainForm Owner;
         public DataRow Row;
-        public ViewerInfo2 Participant;
+        public Viewer Participant;
 
         internal void OnPropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -63,11 +63,11 @@ public partial class MainForm : Form
 
             Console.WriteLine(e.PropertyName + " changed");
             string propertyName = e.PropertyName;
-            if (propertyName == nameof(ViewerInfo2.LastActive))
+            if (propertyName == nameof(Viewer.LastActive))
             {
                 Row["LastActive"] = Participant.LastActive;
             }
-            else if (propertyName == nameof(ViewerInfo2.Present))
+            else if (propertyName == nameof(Viewer.Present))
             {
                 Row["SpokenLast30Minutes"] = Participant.Present;
             }
@@ -84,7 +84,7 @@ public partial class MainForm : Form
 
     private sealed class ViewerHolder
     {
-        public ViewerInfo2 Participant;
+        public Viewer Participant;
 
         internal bool IsSameVoice(VoiceProfileSnapshot snapshot)
         {
@@ -103,12 +103,12 @@ public partial class MainForm : Form
             return command.Voice == Record.Id;
         }
 
-        internal bool MatchesChannel(Character character)
+        internal bool MatchesChannel(ChannelPointReward character)
         {
             return character.Voice == Record.Id;
         }
 
-        internal bool MatchesParticipant(ViewerInfo2 participant)
+        internal bool MatchesParticipant(Viewer participant)
         {
             return participant.Voice == Record.Id;
         }
@@ -117,19 +117,19 @@ public partial class MainForm : Form
     private sealed class SelectionState
     {
         public Guid Id;
-        public VoiceListItem2 Context;
+        public VoiceProfileListItem Context;
 
         internal bool MatchesCommandVoice(VoiceCommand command)
         {
             return command.Voice == Id;
         }
 
-        internal bool MatchesChannelVoice(Character character)
+        internal bool MatchesChannelVoice(ChannelPointReward character)
         {
             return character.Voice == Id;
         }
 
-        internal bool MatchesParticipantVoice(ViewerInfo2 participant)
+        internal bool MatchesParticipantVoice(Viewer participant)
         {
             return participant.Voice == Id;
         }

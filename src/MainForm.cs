@@ -35,7 +35,7 @@ public partial class MainForm : Form
             return;
         }
 
-        VoiceListViewItem selected = itemList.SelectedItems[0] as VoiceListViewItem;
+        RewardListItem selected = itemList.SelectedItems[0] as RewardListItem;
 
         if (selected == null)
         {
@@ -44,16 +44,16 @@ public partial class MainForm : Form
 
         // Existing filter rows are detached from their filters before the list is cleared, so rows
         // from the previous entry stop being tied to that entry's filters.
-        foreach (FilterListItem filterItem in rewardTextListView.Items)
+        foreach (WeightedMessageListItem filterItem in rewardTextListView.Items)
         {
-            filterItem.DetachFilter();
+            filterItem.DetachMessage();
         }
 
         List<ListViewItem> items = new List<ListViewItem>();
 
-        foreach (FilterItem filter in selected.User.Messages)
+        foreach (WeightedMessage filter in selected.Reward.Messages)
         {
-            items.Add(new FilterListItem(filter));
+            items.Add(new WeightedMessageListItem(filter));
         }
 
         rewardTextListView.Items.Clear();
@@ -63,11 +63,11 @@ public partial class MainForm : Form
         // SelectedIndex to -1 leaves the combo box with no selection.
         // Changing the index raises SpeakerComboBox_SelectedIndexChanged, which writes the chosen
         // voice back to this same entry; with no selection that handler returns early.
-        speakerComboBox.SelectedIndex = voiceOptions.ToList().FindIndex(voice => Equals(voice.AudioDevice, selected.User.Voice));
+        speakerComboBox.SelectedIndex = voiceOptions.ToList().FindIndex(voice => Equals(voice.AudioDevice, selected.Reward.Voice));
         deleteRewardButton.Enabled = true;
-        ignoredCheckBox.Checked = selected.User.Ignored;
+        ignoredCheckBox.Checked = selected.Reward.Ignored;
         ignoredCheckBox.Enabled = true;
-        sayInputCheckBox.Checked = selected.User.SayInput;
+        sayInputCheckBox.Checked = selected.Reward.SayInput;
         sayInputCheckBox.Enabled = true;
     }
 
@@ -78,7 +78,7 @@ public partial class MainForm : Form
             return;
         }
 
-        VoiceListViewItem reward = itemList.SelectedItems[0] as VoiceListViewItem;
+        RewardListItem reward = itemList.SelectedItems[0] as RewardListItem;
 
         if (reward == null)
         {
@@ -98,7 +98,7 @@ public partial class MainForm : Form
             throw new Exception("[message-2]");
         }
 
-        reward.User.Voice = selectedItem.AudioDevice;
+        reward.Reward.Voice = selectedItem.AudioDevice;
     }
 
     private void DeleteRewardButton_Click(object sender, EventArgs e)
@@ -108,7 +108,7 @@ public partial class MainForm : Form
             return;
         }
         
-        VoiceListViewItem reward = itemList.SelectedItems[0] as VoiceListViewItem;
+        RewardListItem reward = itemList.SelectedItems[0] as RewardListItem;
 
         if (reward == null)
         {
@@ -120,7 +120,7 @@ public partial class MainForm : Form
         reward.ReleaseVoice();
         itemList.Items.Remove(reward);
         
-        settings.channelPoints.Rewards.Remove(reward.User);
+        settings.channelPoints.Rewards.Remove(reward.Reward);
         settings.Save();
     }
 
@@ -148,7 +148,7 @@ public partial class MainForm : Form
             return;
         }
 
-        VoiceListViewItem reward = itemList.SelectedItems[0] as VoiceListViewItem;
+        RewardListItem reward = itemList.SelectedItems[0] as RewardListItem;
 
         if (reward == null)
         {
@@ -156,7 +156,7 @@ public partial class MainForm : Form
         }
 
         // Runs on each checkbox change, so every toggle triggers a save.
-        reward.User.Ignored = ignoredCheckBox.Checked;
+        reward.Reward.Ignored = ignoredCheckBox.Checked;
         settings.Save();
     }
 
@@ -167,7 +167,7 @@ public partial class MainForm : Form
             return;
         }
 
-        VoiceListViewItem reward = itemList.SelectedItems[0] as VoiceListViewItem;
+        RewardListItem reward = itemList.SelectedItems[0] as RewardListItem;
 
         if (reward == null)
         {
@@ -175,7 +175,7 @@ public partial class MainForm : Form
         }
 
         // As with the ignored flag, every toggle is saved at once.
-        reward.User.SayInput = sayInputCheckBox.Checked;
+        reward.Reward.SayInput = sayInputCheckBox.Checked;
         settings.Save();
     }
 

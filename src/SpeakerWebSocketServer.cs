@@ -25,11 +25,11 @@ public class SpeakerWebSocketServer
 
     private readonly ConcurrentDictionary<string, ClientSocketBehavior> sessions = new();
 
-    public SpeakerWebSocketServer(BotSettings settings, SpeechEngine speaker, ProfileRepository appState)
+    public SpeakerWebSocketServer(BotSettings settings, SpeechEngine speechEngine, ProfileRepository profiles)
     {
         this.settings = settings;
-        speechEngine = speaker;
-        profiles = appState;
+        this.speechEngine = speechEngine;
+        this.profiles = profiles;
     }
 
     public void Shutdown() => StopServer();
@@ -134,10 +134,10 @@ public class SpeakerWebSocketServer
 
         try
         {
-            JObject obj = JObject.Parse(json);
+            JObject message = JObject.Parse(json);
 
-            bool hasRequest = obj.ContainsKey(Module.s<string>(1490218798)) && obj[Module.r<string>(-1138106081)].Type == JTokenType.String;
-            bool hasId = obj.ContainsKey(Module.q<string>(-1400746950)) && obj[Module.s<string>(2075375929)].Type == JTokenType.String;
+            bool hasRequest = message.ContainsKey(Module.s<string>(1490218798)) && message[Module.r<string>(-1138106081)].Type == JTokenType.String;
+            bool hasId = message.ContainsKey(Module.q<string>(-1400746950)) && message[Module.s<string>(2075375929)].Type == JTokenType.String;
 
             if (!(hasRequest & hasId))
             {
@@ -145,7 +145,7 @@ public class SpeakerWebSocketServer
                 return;
             }
 
-            var envelope = new ClientMessage(sender, obj);
+            var envelope = new ClientMessage(sender, message);
             channel.Writer.TryWrite(envelope);
         }
         catch (JsonReaderException)
@@ -317,7 +317,7 @@ public class SpeakerWebSocketServer
             return builder.Error(Module.p<string>(-406944976));
         }
 
-        SpeechMarker voice = profile.GetRandomVoice();
+        VoiceSettings voice = profile.GetRandomVoice();
 
         if (voice == null)
         {
@@ -340,9 +340,7 @@ public class SpeakerWebSocketServer
             Log.Debug(voice.Name + Module.t<string>(1320026204) + envelope.Id);
 
             RaiseNotification(Module.p<string>(775208168), voice.Name + Module.t<string>(1320026204) + envelope.Id);
-            JObject obj = builder.Error(voice.Name + Module.r<string>(-299058940));
-
-            return obj;
+            return builder.Error(voice.Name + Module.r<string>(-299058940));
         }
         return builder.Success(null);
     }

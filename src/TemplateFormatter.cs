@@ -90,17 +90,16 @@ public static class TemplateFormatter
 				new FormatValue(Environment.NewLine)
 			}
 		};
-		object[] array = args;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < args.Length; i++)
 		{
-			PropertyInfo[] properties = array[i].GetType().GetProperties();
+			PropertyInfo[] properties = args[i].GetType().GetProperties();
 			foreach (PropertyInfo property in properties)
 			{
-				if (property.GetCustomAttributes(typeof(PropertyMarkerAttribute), false).Length != 0)
+				if (property.GetCustomAttributes(typeof(TemplateIgnoreAttribute), false).Length != 0)
 				{
 					continue;
 				}
-				object value = property.GetValue(array[i]);
+				object value = property.GetValue(args[i]);
 				IEnumerable<PropertyFormatAttribute> enumerable = property.GetCustomAttributes(typeof(PropertyFormatAttribute), false).Cast<PropertyFormatAttribute>();
 				if (enumerable.Count() == 0)
 				{
@@ -183,8 +182,8 @@ public static class TemplateFormatter
 				stringBuilder.Append(c);
 				continue;
 			}
-			string text2 = value.ToString();
-			stringBuilder.Append((!string.IsNullOrEmpty(text2) ? prefix : string.Empty) + text2);
+			string formatted = value.ToString();
+			stringBuilder.Append((!string.IsNullOrEmpty(formatted) ? prefix : string.Empty) + formatted);
 			// Together with the loop increment this skips the name and the closing percent. For
 			// "%ab%" at i=0, length is 2 and the next char read is index 4.
 			i += length + 1;

@@ -4,12 +4,12 @@
 /// </summary>
 public class VoiceAssignment : EventDetails
 {
-    public ViewerInfo2 User { get; set; }
+    public Viewer User { get; set; }
 
     /// <summary>The chat message; its type comes with the chat client.</summary>
     public dynamic Context { get; set; }
 
-    public SpeechMarker Voice { get; set; }
+    public VoiceSettings Voice { get; set; }
 
     public string Message { get; set; }
 

@@ -38,14 +38,14 @@ public partial class VoiceHistoryStore : IDisposable
         [BsonField("voicePitch")]
         public double VoicePitch { get; set; }
 
-        public SpeechMarker ToSettings()
+        public VoiceSettings ToSettings()
         {
-            SpeechMarker val = new SpeechMarker();
-            val.Name = VoiceName;
-            val.Rate = VoiceRate;
-            val.Pitch = VoicePitch;
-            val.Volume = VoiceVolume;
-            return val;
+            VoiceSettings settings = new VoiceSettings();
+            settings.Name = VoiceName;
+            settings.Rate = VoiceRate;
+            settings.Pitch = VoicePitch;
+            settings.Volume = VoiceVolume;
+            return settings;
         }
     }
 
@@ -54,7 +54,7 @@ public partial class VoiceHistoryStore : IDisposable
     private int _entryLimit;
     private LiteDatabase _database;
     private const string CollectionName = "pastVoices";
-    private static string DatabaseDirectory => ZipExporter.GetDataPath("data");
+    private static string DatabaseDirectory => AppPaths.GetDataPath("data");
 
     /// <summary>
     /// The constructor opens the database, so a new instance is ready to use.
@@ -67,25 +67,20 @@ public partial class VoiceHistoryStore : IDisposable
 
     public void Add(VoiceRecord entry)
     {
-        LiteDatabase liteDatabase = _database;
-        // Same collection as CollectionName; keep the two strings in step.
-        string name = "pastVoices";
-        var col = liteDatabase.GetCollection<VoiceRecord>(name);
+        var col = _database.GetCollection<VoiceRecord>(CollectionName);
 
         col.Insert(entry);
 
     }
 
-    public void SaveVoiceSettings(ViewerInfo2 user, SpeechMarker voiceSetting)
+    public void SaveVoiceSettings(Viewer user, VoiceSettings voiceSetting)
     {
         // A null viewer saves nothing; a null voiceSetting throws.
         if (user == null)
         {
             return;
         }
-        LiteDatabase liteDatabase = _database;
-        string name = "pastVoices";
-        ILiteCollection<VoiceRecord> val = liteDatabase.GetCollection<VoiceRecord>(name);
+        ILiteCollection<VoiceRecord> collection = _database.GetCollection<VoiceRecord>(CollectionName);
 
 
         // Always inserts a new row, never updates, so history grows with each save.
@@ -98,7 +93,7 @@ public partial class VoiceHistoryStore : IDisposable
         item.VoiceVolume = voiceSetting.Volume;
         item.VoicePitch = voiceSetting.Pitch;
 
-        val.Insert(item);
+        collection.Insert(item);
 
     }
 
@@ -106,13 +101,13 @@ public partial class VoiceHistoryStore : IDisposable
     /// <summary>
     /// A viewer's saved voices, newest first.
     /// </summary>
-    public List<VoiceRecord> GetPastVoicesFor(ViewerInfo2 user)
+    public List<VoiceRecord> GetPastVoicesFor(Viewer user)
         => _database.GetCollection<VoiceRecord>(CollectionName).Find(x => x.UserId == user.Id).OrderByDescending(x => x.Timestamp).ToList();
 
-    public int GetPastVoicesCountFor(ViewerInfo2 user)
+    public int GetPastVoicesCountFor(Viewer user)
         => _database.GetCollection<VoiceRecord>(CollectionName).Count(x => x.UserId == user.Id);
 
-    public void ClearPastVoicesFor(ViewerInfo2 user)
+    public void ClearPastVoicesFor(Viewer user)
         => _database.GetCollection<VoiceRecord>(CollectionName).DeleteMany(x => x.UserId == user.Id);
 
     public void AddRange(List<VoiceRecord> items)
@@ -122,11 +117,9 @@ public partial class VoiceHistoryStore : IDisposable
         {
             return;
         }
-        LiteDatabase liteDatabase = _database;
-        string name = "pastVoices";
-        ILiteCollection<VoiceRecord> val = liteDatabase.GetCollection<VoiceRecord>(name);
+        ILiteCollection<VoiceRecord> collection = _database.GetCollection<VoiceRecord>(CollectionName);
         // Inserts in batches of 5000 documents.
-        val.InsertBulk((IEnumerable<VoiceRecord>)items, 5000);
+        collection.InsertBulk(items, 5000);
     }
 
 

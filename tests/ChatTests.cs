@@ -14,12 +14,12 @@ using Xunit;
 /// <summary>The stand-in server with Twitch chat pointed at it, and the account "streamer" signed in.</summary>
 public class ChatServer : SignInServer
 {
-    public readonly CacheSession Session;
+    public readonly TwitchSession Session;
 
     public ChatServer()
     {
         Post("twitch-api", "{\"users\": [{\"id\": \"1\", \"login\": \"streamer\", \"display_name\": \"Streamer\"}]}");
-        var signIn = new Fetcher(new SocketOptions { Endpoint = "client", Token = "secret", ResponseType = "code" })
+        var signIn = new TwitchOAuthClient(new OAuthOptions { ClientId = "client", ClientSecret = "secret", ResponseType = "code" })
             .FetchSessionAsync(new List<string> { "chat:read", "chat:edit" }, true, null);
         Visit();
         Session = signIn.Result;
@@ -77,9 +77,9 @@ public abstract class SignedInCore : ChatServer, IDisposable
         Assert.True(initialized.Wait(20000));
         var profiles = Services.GetRequiredService<ProfileRepository>();
         var profile = profiles.AddProfile(name + "-" + Guid.NewGuid().ToString("N"));
-        profiles.AddVoice(profile, new SpeechMarker { Name = "English_(America)", Volume = 1 });
+        profiles.AddVoice(profile, new VoiceSettings { Name = "English_(America)", Volume = 1 });
         Settings.DefaultVoice = Voice = profile.Id;
-        Services.GetRequiredService<TokenStore>().SaveToken(KnownGuids.SecondKey, Session);
+        Services.GetRequiredService<TokenStore>().SaveToken(KnownGuids.BotKey, Session);
     }
 
     void IDisposable.Dispose()
@@ -170,7 +170,7 @@ public class ChatTests : SpokenTexts
     [Fact]
     public void ChatIsSpokenWithTheNameButNotForAnIgnoredViewer()
     {
-        chat.Viewers.SetIgnored(chat.Viewers.UpsertViewer(new ConfigSource { UserId = "5", Login = "eve", DisplayName = "Eve" }), true);
+        chat.Viewers.SetIgnored(chat.Viewers.UpsertViewer(new TwitchUser { UserId = "5", Login = "eve", DisplayName = "Eve" }), true);
 
         chat.Say(ChatCore.Message("eve", "5", "do not read me") + "\r\n" + ChatCore.Message("bob", "42", "hello there"));
 
@@ -182,7 +182,7 @@ public class ChatTests : SpokenTexts
     [Fact]
     public void AModeratorCommandIsAnsweredInChatAndAVoiceCommandSpoken()
     {
-        chat.Viewers.UpsertViewer(new ConfigSource { UserId = "6", Login = "fay", DisplayName = "Fay" });
+        chat.Viewers.UpsertViewer(new TwitchUser { UserId = "6", Login = "fay", DisplayName = "Fay" });
         chat.Settings.customCommands.Permissions = UserRole.Moderator;
         chat.Settings.customCommands.Commands.Add(new VoiceCommand { Command = "[1326453826]robot", Voice = chat.Voice });
 
@@ -246,7 +246,7 @@ public class ChatTests : SpokenTexts
         chat.Core.MessageLogged += (s, e) => { if (e.Item2.StartsWith("dan")) reported.Set(); };
         var spoke = new System.Diagnostics.Stopwatch();
         var ended = new ManualResetEventSlim();
-        chat.Engine.SpeechPaused += (s, e) => { if (e.Text.Contains("long story")) ended.Set(); };
+        chat.Engine.SpeechPlayed += (s, e) => { if (e.Text.Contains("long story")) ended.Set(); };
         chat.Engine.SpeechStarted += (s, e) =>
         {
             if (!e.Text.Contains("long story"))
@@ -280,7 +280,7 @@ public class ChatTests : SpokenTexts
         Assert.False(chat.Viewers.FindViewerByName("gus").Present);
 
         // A viewer known under the same login spelt with capitals leaves too.
-        var hal = chat.Viewers.UpsertViewer(new ConfigSource { UserId = "10", Login = "Hal", DisplayName = "Hal" });
+        var hal = chat.Viewers.UpsertViewer(new TwitchUser { UserId = "10", Login = "Hal", DisplayName = "Hal" });
         Assert.True(hal.Present);
         chat.Say(":hal!hal@hal.tmi.twitch.tv PART #streamer");
         for (int i = 0; i < 50 && hal.Present; i++)
@@ -293,17 +293,17 @@ public class ChatTests : SpokenTexts
     {
         var api = new ApiClient("client");
         api.SetAccessToken(chat.Session.AccessToken);
-        var client = new ChatClient2("[316186989]", api);
-        var messages = new BlockingCollection<ChatContext>();
-        client.AlertReceived += (s, e) => messages.Add(e._KmDedscD2d2MTIqRMMaWDLOdgGS());
+        var client = new TwitchChatClient("[316186989]", api);
+        var messages = new BlockingCollection<ChatMessage>();
+        client.MessageReceived += (s, e) => messages.Add(e.GetChatMessage());
         client.ConnectAsync("client", chat.Session.AccessToken).Wait();
         try
         {
             chat.Say("@badges=vip/1;display-name=Bob;emotes=25:0-4;subscriber=1;user-id=42 :bob!bob@bob.tmi.twitch.tv PRIVMSG #streamer :\u0001ACTION Kappa waves\u0001\r\nPING :tmi.twitch.tv");
             Assert.True(messages.TryTake(out var message, 5000));
             Assert.Equal(new object[] { "42", "bob", "Bob", ViewerRole.Vip, true, true, "Kappa waves", 0 },
-                new object[] { message._Qm3JcJqbaAlfNvwg2mgK0Ojy9WP(), message._u0iHRACrvJ7RYkJCcfPK7tIqYMD(), message._f1h7SLPHQjWJquYXcbhy2Pgbc8(),
-                    message._Uasd3D9FaePSAJ2JI4zFzVy1Zir(), message._LoeoDtXL6iyIT2BEIgM0a1hOlW7(), message.IsAction, message._hD7BljPEX4hXcO3L7OVdnHRvfNq(), message.Emotes[0].Start });
+                new object[] { message.GetUserId(), message.GetLogin(), message.GetDisplayName(),
+                    message.GetRole(), message.IsSubscriber(), message.IsAction, message.GetMessage(), message.Emotes[0].Start });
             Assert.True(chat.Sent("PONG :tmi.twitch.tv"));
         }
         finally

@@ -75,7 +75,7 @@ public class MainWindowAlertsTests
             Assert.Equal(2, list.Items.Count);
 
             // A follow, handed to the core as its channel client hands it on, speaks the one text left on.
-            MainWindowAlertsSpeech.Hand(services, "OnChannelFollow", new ViewerInfo(JObject.Parse("{'user_id':'71','user_login':'ann','user_name':'Ann'}")));
+            MainWindowAlertsSpeech.Hand(services, "OnChannelFollow", new EventSubUser(JObject.Parse("{'user_id':'71','user_login':'ann','user_name':'Ann'}")));
             var request = MainWindowAlertsSpeech.Spoken(services, spoken, "Ann is here");
             Assert.Equal("English_(Great_Britain)", request.VoiceName);
         }, settings =>
@@ -147,11 +147,11 @@ public class MainWindowAlertsTests
         {
             settings.Enabled = settings.events.Speak = settings.events.ChannelPoints = true;
             settings.events.Voice = fallback.Id;
-            settings.channelPoints.Rewards = new ObservableCollection<Character>
+            settings.channelPoints.Rewards = new ObservableCollection<ChannelPointReward>
             {
-                new Character { Id = "r-1", Name = "Hydrate", Cost = 100, Messages = { new FilterItem { Weight = 1f, Enabled = true, String = "old line" } } },
-                new Character { Id = "r-2", Name = "Say it", Cost = 50, UserInput = true },
-                new Character { Id = "r-3", Name = "Dance", Cost = 10 },
+                new ChannelPointReward { Id = "r-1", Name = "Hydrate", Cost = 100, Messages = { new WeightedMessage { Weight = 1f, Enabled = true, String = "old line" } } },
+                new ChannelPointReward { Id = "r-2", Name = "Say it", Cost = 50, UserInput = true },
+                new ChannelPointReward { Id = "r-3", Name = "Dance", Cost = 10 },
             };
         });
 
@@ -170,7 +170,7 @@ static class MainWindowAlertsSpeech
     {
         var profiles = new ProfileRepository();
         var profile = profiles.AddProfile("alerts-" + voice + "-" + Guid.NewGuid().ToString("N"));
-        profiles.AddVoice(profile, new SpeechMarker { Name = voice, Volume = 1 });
+        profiles.AddVoice(profile, new VoiceSettings { Name = voice, Volume = 1 });
         profiles.Save();
         return profile;
     }
@@ -183,7 +183,7 @@ static class MainWindowAlertsSpeech
         var engine = services.GetRequiredService<SpeechEngine>();
         engine.SpeechStarted += (s, e) => started.Enqueue(e);
         // Raised as the backend finishes a playback.
-        engine.SpeechPaused += (s, e) => { if (started.Contains(e)) spoken.Enqueue(e); };
+        engine.SpeechPlayed += (s, e) => { if (started.Contains(e)) spoken.Enqueue(e); };
         Assert.True(SignInServer.Eventually(() => engine.VoiceOptionCount > 0));
         return spoken;
     }
@@ -199,9 +199,9 @@ static class MainWindowAlertsSpeech
         run.Wait();
     }
 
-    public static RedemptionContext Redemption(string reward, string input)
+    public static RedemptionAddedEvent Redemption(string reward, string input)
     {
-        return new RedemptionContext(JObject.Parse("{'id':'" + Guid.NewGuid() + "','user_id':'72','user_login':'cid','user_name':'Cid','user_input':'"
+        return new RedemptionAddedEvent(JObject.Parse("{'id':'" + Guid.NewGuid() + "','user_id':'72','user_login':'cid','user_name':'Cid','user_input':'"
             + input + "','reward':{'id':'" + reward + "','title':'any','cost':1}}"));
     }
 

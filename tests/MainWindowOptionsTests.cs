@@ -34,10 +34,10 @@ public class MainWindowOptionsTests : IDisposable
     public MainWindowOptionsTests()
     {
         BotSettings.ReadConfig();
-        settingsBefore = File.ReadAllText(ZipExporter.GetDataPath("Settings.json"));
+        settingsBefore = File.ReadAllText(AppPaths.GetDataPath("Settings.json"));
     }
 
-    public void Dispose() => File.WriteAllText(ZipExporter.GetDataPath("Settings.json"), settingsBefore);
+    public void Dispose() => File.WriteAllText(AppPaths.GetDataPath("Settings.json"), settingsBefore);
 
     [Fact]
     public void VoiceCommandsTakeTheirVoicesAndTheRoleBoxesSetThePermissions()
@@ -361,7 +361,7 @@ static class MainWindowOptionsSpeech
         Environment.SetEnvironmentVariable("AUDIO_OUT_DIR", Path.Combine(Path.GetTempPath(), "mainwindow-options-audio"));
         var profiles = services.GetRequiredService<ProfileRepository>();
         var profile = profiles.AddProfile("speaker-" + Guid.NewGuid().ToString("N"));
-        profiles.AddVoice(profile, new SpeechMarker { Name = "English_(America)", Volume = 1 });
+        profiles.AddVoice(profile, new VoiceSettings { Name = "English_(America)", Volume = 1 });
 
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
@@ -376,7 +376,7 @@ static class MainWindowOptionsSpeech
         var engine = services.GetRequiredService<SpeechEngine>();
         EventHandler<SpeechRequest> started = (s, e) => spoken.Add(e), finished = (s, e) => played.Add(e);
         engine.SpeechStarted += started;
-        engine.SpeechPaused += finished;
+        engine.SpeechPlayed += finished;
         var client = new WebSocket("ws://127.0.0.1:" + port + "/");
         try
         {
@@ -397,7 +397,7 @@ static class MainWindowOptionsSpeech
         finally
         {
             engine.SpeechStarted -= started;
-            engine.SpeechPaused -= finished;
+            engine.SpeechPlayed -= finished;
             ((IDisposable)client).Dispose();
         }
     }

@@ -52,7 +52,7 @@ public class SpeechTests : IDisposable
     }
 
     private void Speak(string text, string voice = Voice, double rate = 0, float volume = 1, object context = null, double pitch = 0) =>
-        _engine.SpeakText(text, new SpeechMarker { Name = voice, Rate = rate, Pitch = pitch, Volume = volume }, _settings.textToSpeech.DeviceGuid, context ?? new DeviceRequest { Text = text });
+        _engine.SpeakText(text, new VoiceSettings { Name = voice, Rate = rate, Pitch = pitch, Volume = volume }, _settings.textToSpeech.DeviceGuid, context ?? new DeviceRequest { Text = text });
 
     /// <summary>Acts from another thread shortly after the speech has started, as a person would.</summary>
     private void OnStarted(string text, Action act)
@@ -60,11 +60,11 @@ public class SpeechTests : IDisposable
         _engine.SpeechStarted += (s, e) => { if (e.Text.StartsWith(text)) Task.Run(async () => { await Task.Delay(300); act(); }); };
     }
 
-    /// <summary>Counts the speeches played to their end or cut: the main window and the dialogs list them on SpeechPaused.</summary>
+    /// <summary>Counts the speeches played to their end or cut: the main window and the dialogs list them on SpeechPlayed.</summary>
     private CountdownEvent CountPlayed(int count)
     {
         var played = new CountdownEvent(count);
-        _engine.SpeechPaused += (s, e) => played.Signal();
+        _engine.SpeechPlayed += (s, e) => played.Signal();
         return played;
     }
 
@@ -214,8 +214,8 @@ public class SpeechTests : IDisposable
         Start();
         var played = CountPlayed(1);
         var failed = new ManualResetEventSlim();
-        _engine.SpeechFinished += (s, e) => failed.Set();
-        OnStarted("one", () => _engine.LoadVoiceAsync(VoiceType.SAPI5).Wait());
+        _engine.SpeechFailed += (s, e) => failed.Set();
+        OnStarted("one", () => _engine.DeactivateEngineAsync(VoiceType.SAPI5).Wait());
         Speak("one two three four five");
         Speak("six");
 
@@ -241,8 +241,8 @@ public class SpeechTests : IDisposable
     {
         Start();
         var played = CountPlayed(1);
-        var viewer = new ViewerInfo2 { Id = "speech-" + Guid.NewGuid(), Name = "viewer" };
-        _engine.ApplyIgnoredVoices(new VoiceProfile2 { Voices = new System.Collections.ObjectModel.ObservableCollection<string>(_engine.VoiceOptions.Select(v => v.DisplayName).Where(n => n != Voice)) });
+        var viewer = new Viewer { Id = "speech-" + Guid.NewGuid(), Name = "viewer" };
+        _engine.ApplyIgnoredVoices(new IgnoreProfile { Voices = new System.Collections.ObjectModel.ObservableCollection<string>(_engine.VoiceOptions.Select(v => v.DisplayName).Where(n => n != Voice)) });
         // The engine keeps the voice before it passes the start on; playback runs on meanwhile.
         var started = new ManualResetEventSlim();
         _engine.SpeechStarted += (s, e) => started.Set();

@@ -19,15 +19,15 @@ public class StoresTests
     [Fact]
     public void SettingsSurviveARestart()
     {
-        File.Delete(ZipExporter.GetDataPath("Settings.json"));
+        File.Delete(AppPaths.GetDataPath("Settings.json"));
         var settings = BotSettings.ReadConfig();
-        Assert.True(File.Exists(ZipExporter.GetDataPath("Settings.json")));
+        Assert.True(File.Exists(AppPaths.GetDataPath("Settings.json")));
 
         var device = Guid.NewGuid();
         settings.MaxWords = 7;
         settings.badWords.Add("heck");
         settings.textToSpeech.DeviceGuid = device;
-        settings.channelPoints.Rewards.Add(new Character { Id = "r1", Name = "Hydrate", Cost = 100 });
+        settings.channelPoints.Rewards.Add(new ChannelPointReward { Id = "r1", Name = "Hydrate", Cost = 100 });
         settings.events.EventStrings.Add(new EventEntry(EventString.Raid, 2f, "raid!", true));
         settings.Save();
 
@@ -44,7 +44,7 @@ public class StoresTests
     [Fact]
     public void AnOlderSettingsFileIsMigrated()
     {
-        File.WriteAllText(ZipExporter.GetDataPath("Settings.json"), @"{
+        File.WriteAllText(AppPaths.GetDataPath("Settings.json"), @"{
             ""ignoredVoices"": [""Microsoft David""], ""ignoredUsers"": [""nightbot""],
             ""defaultVoice"": { ""name"": ""en"", ""rate"": 1.5, ""volume"": 0.5, ""pitch"": 1.0 },
             ""highlightVoice"": null,
@@ -73,13 +73,13 @@ public class StoresTests
 
         using (var tokens = TokenStore.Open())
         {
-            Assert.True(tokens.TryGetToken(KnownGuids.SecondKey, out var bot));
+            Assert.True(tokens.TryGetToken(KnownGuids.BotKey, out var bot));
             Assert.Equal(("a", "r", 123L), (bot.AccessToken, bot.RefreshToken, bot.ExpiresIn));
-            Assert.True(tokens.TryGetToken(KnownGuids.ThirdKey, out var streamlabs));
+            Assert.True(tokens.TryGetToken(KnownGuids.StreamlabsKey, out var streamlabs));
             Assert.Equal("slr", streamlabs.RefreshToken);
         }
 
-        var saved = JObject.Parse(File.ReadAllText(ZipExporter.GetDataPath("Settings.json")));
+        var saved = JObject.Parse(File.ReadAllText(AppPaths.GetDataPath("Settings.json")));
         Assert.Equal(6, saved.Value<int>("version"));
         Assert.False(saved.ContainsKey("bot"));
     }
@@ -87,7 +87,7 @@ public class StoresTests
     [Fact]
     public void AnOlderSettingsFileWithOnlyItsIgnoredUsersIsMigrated()
     {
-        File.WriteAllText(ZipExporter.GetDataPath("Settings.json"), @"{
+        File.WriteAllText(AppPaths.GetDataPath("Settings.json"), @"{
             ""ignoredUsers"": [""nightbot""], ""defaultVoice"": null, ""highlightVoice"": null, ""channelPoints"": { ""rewards"": [] },
             ""events"": { ""voice"": null }, ""customCommands"": { ""commands"": [] }
         }");
@@ -102,7 +102,7 @@ public class StoresTests
     {
         var profiles = new ProfileRepository();
         var profile = profiles.AddProfile("Narrator");
-        var voice = new SpeechMarker { Name = "en-gb", Rate = 1.2, Pitch = 0.9, Volume = 0.8f };
+        var voice = new VoiceSettings { Name = "en-gb", Rate = 1.2, Pitch = 0.9, Volume = 0.8f };
         var device = Guid.NewGuid();
         profiles.AddVoice(profile, voice);
         profiles.SetAudioDevice(profile, device);
@@ -123,7 +123,7 @@ public class StoresTests
         var cache = new ViewerCache(settings, profiles);
         cache.LoadCache();
         var voice = Guid.NewGuid();
-        var viewer = cache.UpsertViewer(new ConfigSource { UserId = "1001", Login = "alice", DisplayName = "Alice", Role = ViewerRole.Moderator });
+        var viewer = cache.UpsertViewer(new TwitchUser { UserId = "1001", Login = "alice", DisplayName = "Alice", Role = ViewerRole.Moderator });
         cache.SetNickname(viewer, "Al");
         cache.SetIgnored(viewer, true);
         cache.TrySetForced(viewer, true);
@@ -142,22 +142,22 @@ public class StoresTests
     public void TokensSurviveARestart()
     {
         using (var tokens = TokenStore.Open())
-            tokens.SaveTokens(KnownGuids.FirstKey, "access", "refresh", 3600);
+            tokens.SaveTokens(KnownGuids.BroadcasterKey, "access", "refresh", 3600);
 
         using (var tokens = TokenStore.Open())
         {
-            Assert.True(tokens.TryGetToken(KnownGuids.FirstKey, out var token));
+            Assert.True(tokens.TryGetToken(KnownGuids.BroadcasterKey, out var token));
             Assert.Equal(("access", "refresh", 3600L), (token.AccessToken, token.RefreshToken, token.ExpiresIn));
-            Assert.True(tokens.DeleteToken(KnownGuids.FirstKey));
-            Assert.False(tokens.TryGetToken(KnownGuids.FirstKey, out _));
+            Assert.True(tokens.DeleteToken(KnownGuids.BroadcasterKey));
+            Assert.False(tokens.TryGetToken(KnownGuids.BroadcasterKey, out _));
         }
     }
 
     [Fact]
     public void VoiceHistoryIsKeptPerViewer()
     {
-        var viewer = new ViewerInfo2 { Id = "2002", Name = "bob" };
-        var voice = new SpeechMarker { Name = "en-us", Rate = 1.1, Pitch = 1, Volume = 0.7f };
+        var viewer = new Viewer { Id = "2002", Name = "bob" };
+        var voice = new VoiceSettings { Name = "en-us", Rate = 1.1, Pitch = 1, Volume = 0.7f };
         using (var history = new VoiceHistoryStore())
             history.SaveVoiceSettings(viewer, voice);
 
@@ -173,9 +173,9 @@ public class StoresTests
     public void RedemptionsAreKept()
     {
         using (var store = new RewardRedemptionStore())
-            store.Redeem(new ViewerInfo2 { Id = "3003" }, "red-1", "r1", "Hydrate", 100);
+            store.Redeem(new Viewer { Id = "3003" }, "red-1", "r1", "Hydrate", 100);
 
-        using (var db = new LiteDatabase(new ConnectionString { Filename = ZipExporter.GetDataPath("ChannelPointRedemptionDatabase"), Connection = ConnectionType.Shared }))
+        using (var db = new LiteDatabase(new ConnectionString { Filename = AppPaths.GetDataPath("ChannelPointRedemptionDatabase"), Connection = ConnectionType.Shared }))
         {
             var row = db.GetCollection<RewardRedemptionStore.RewardRedemption>("rewardRedemptions").FindAll().Single(x => x.RedemptionId == "red-1");
             Assert.Equal(("3003", "r1", "Hydrate", 100), (row.UserId, row.RewardId, row.Name, row.Cost));
