@@ -1,4 +1,4 @@
-// Stands in for the CereVoice cloud voice service (004 AllaVelClient), at CEREVOICE_URL = http://127.0.0.1:{port}/cerevoice/.
+// Stands in for the CereVoice cloud voice service (AllaVelClient), at CEREVOICE_URL = http://127.0.0.1:{port}/cerevoice/.
 // The client's routes and JSON keys are hidden in its source: this serves the placeholders it sends and reads.
 using System.Net;
 using System.Text.Json.Nodes;

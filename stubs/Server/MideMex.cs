@@ -1,4 +1,4 @@
-// Stands in for the MideMex voice service (011 MidemexClient), at MIDEMEX_URL = http://127.0.0.1:{port}/midemex/.
+// Stands in for the MideMex voice service (MidemexClient), at MIDEMEX_URL = http://127.0.0.1:{port}/midemex/.
 // The client's JSON keys are blanked ("") in its source, so each entry holds the one key "" the client reads.
 using System.Text.Json.Nodes;
 

@@ -1,4 +1,4 @@
-// Stands in for StreamElements realtime (006 StreamElementsClient under TipSpeakerClient), at
+// Stands in for StreamElements realtime (StreamElementsClient under TipSpeakerClient), at
 // STREAMELEMENTS_URL = ws://127.0.0.1:{port}/streamelements/socket.io/?EIO=3&transport=websocket.
 // Events posted to /control/streamelements go to every authenticated client as 42["event",{posted}].
 using System.Collections.Concurrent;

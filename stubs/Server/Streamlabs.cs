@@ -1,4 +1,4 @@
-// Stands in for the Streamlabs socket API (007 SocketManager under EventSocketClient), at STREAMLABS_URL = ws://127.0.0.1:{port}/streamlabs/socket.io/,
+// Stands in for the Streamlabs socket API (SocketManager under EventSocketClient), at STREAMLABS_URL = ws://127.0.0.1:{port}/streamlabs/socket.io/,
 // to which the client appends its token. Events posted to /control/streamlabs go to every connected client as 42["event",{posted}].
 using System.Collections.Concurrent;
 

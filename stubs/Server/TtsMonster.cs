@@ -1,4 +1,4 @@
-// Stands in for TTS Monster (008 TtsClient): voices at TTSMONSTER_URL = http://127.0.0.1:{port}/ttsmonster/,
+// Stands in for TTS Monster (TtsClient): voices at TTSMONSTER_URL = http://127.0.0.1:{port}/ttsmonster/,
 // generation at TTSMONSTER_GENERATE_URL = http://127.0.0.1:{port}/ttsmonster/generateTTS, then the MP3 it links to.
 using System.Collections.Concurrent;
 using System.Text.Json.Nodes;

@@ -1,4 +1,4 @@
-// Stands in for Twitch chat (001 TwitchChatClient): IRC with tags over a WebSocket at TWITCH_CHAT_URL = ws://127.0.0.1:{port}/twitch-chat/.
+// Stands in for Twitch chat (TwitchChatClient): IRC with tags over a WebSocket at TWITCH_CHAT_URL = ws://127.0.0.1:{port}/twitch-chat/.
 // Lines posted to /control/twitchchat (raw IRC, as Twitch sends them) go to every joined client; GET /twitch-chat/sent reads back what clients sent.
 using System.Collections.Concurrent;
 using System.Net.WebSockets;

@@ -1,4 +1,4 @@
-// Stands in for Twitch EventSub over a WebSocket (001 TwitchEventSubClient) at TWITCH_EVENTSUB_URL = ws://127.0.0.1:{port}/eventsub, with its subscription call POST /helix/eventsub/subscriptions.
+// Stands in for Twitch EventSub over a WebSocket (TwitchEventSubClient) at TWITCH_EVENTSUB_URL = ws://127.0.0.1:{port}/eventsub, with its subscription call POST /helix/eventsub/subscriptions.
 // POST /control/twitch-eventsub {"type": "channel.follow", "event": {...}} (Twitch's field names) notifies each session subscribed to that type; {"type": "session_reconnect"} moves every session to a new connection.
 // GET /helix/eventsub/subscriptions lists the subscriptions of the sessions connected.
 using System.Collections.Concurrent;

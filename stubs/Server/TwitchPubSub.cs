@@ -1,4 +1,4 @@
-// Stands in for Twitch PubSub (010 ConnectionKeeper) at PUBSUB_URL = ws://127.0.0.1:{port}/pubsub: LISTEN, PING, and the messages of the topics listened to.
+// Stands in for Twitch PubSub (ConnectionKeeper) at PUBSUB_URL = ws://127.0.0.1:{port}/pubsub: LISTEN, PING, and the messages of the topics listened to.
 // POST /control/twitch-pubsub {"topic": "whispers.44", "message": {...}} sends a MESSAGE frame to each client listening to that topic; {"type": "RECONNECT"} goes to every client.
 // GET /pubsub/topics reads back the topics the connected clients listen to.
 using System.Collections.Concurrent;

@@ -1,4 +1,4 @@
-// Stands in for the update feed (001 NotificationService) at UPDATE_URL = http://127.0.0.1:{port}/updates/: the latest
+// Stands in for the update feed (NotificationService) at UPDATE_URL = http://127.0.0.1:{port}/updates/: the latest
 // release of each channel (releases.json, or the feed last posted to /control/updates), a release's download address,
 // and the download itself: a zip holding the release's notes.
 using System.IO.Compression;

@@ -1,4 +1,4 @@
-// Stands in for the Welderia cloud voice service (002 WelderiaCloudClient), at WELDERIA_URL = http://127.0.0.1:{port}/welderia/.
+// Stands in for the Welderia cloud voice service (WelderiaCloudClient), at WELDERIA_URL = http://127.0.0.1:{port}/welderia/.
 using System.Text.Json.Nodes;
 
 public static class Welderia
